@@ -1,0 +1,16 @@
+using Evritra.LdeApi.Marshal.Core.Interfaces;
+using Evritra.LdeApi.Marshal.Ldar;
+
+namespace Evritra.LdeApi.Marshal.Factories
+{
+    public class ConfigIniApiFactory
+    {
+        /// <summary>
+        /// Returns a new ConfigIniApi on every call; callers see only IConfigIniApi.
+        /// </summary>
+        public static IConfigIniApi CreateConfigIniApi()
+        {
+            return new ConfigIniApi();
+        }
+    }
+}

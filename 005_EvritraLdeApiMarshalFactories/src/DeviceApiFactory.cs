@@ -1,0 +1,16 @@
+using Evritra.LdeApi.Marshal.Core.Interfaces;
+using Evritra.LdeApi.Marshal.Ldar;
+
+namespace Evritra.LdeApi.Marshal.Factories
+{
+    public static class DeviceApiFactory
+    {
+        /// <summary>
+        /// Every call builds a separate DeviceApi, so instances share nothing here.
+        /// </summary>
+        public static IDeviceApi CreateDeviceApi()
+        {
+            return new DeviceApi();
+        }
+    }
+}

@@ -1,0 +1,17 @@
+using Evritra.LdeApi.Marshal.Core.Interfaces;
+using Evritra.LdeApi.Marshal.Ldar;
+
+namespace Evritra.LdeApi.Marshal.Factories
+{
+    public static class ExecutionApiFactory
+    {
+        /// <summary>
+        /// Passes the caller's configIniApi straight into ExecutionApi; this factory never creates
+        /// or checks one.
+        /// </summary>
+        public static IExecutionApi CreateExecutionApi(IConfigIniApi configIniApi)
+        {
+            return new ExecutionApi(configIniApi);
+        }
+    }
+}

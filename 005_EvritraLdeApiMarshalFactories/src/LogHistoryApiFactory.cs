@@ -1,0 +1,16 @@
+using Evritra.LdeApi.Marshal.Core.Interfaces;
+using Evritra.LdeApi.Marshal.Ldar;
+
+namespace Evritra.LdeApi.Marshal.Factories
+{
+    public static class LogHistoryApiFactory
+    {
+        /// <summary>
+        /// Each call returns a fresh LogHistoryApi behind the ILogHistoryApi interface.
+        /// </summary>
+        public static ILogHistoryApi CreateLogHistoryApi()
+        {
+            return new LogHistoryApi();
+        }
+    }
+}

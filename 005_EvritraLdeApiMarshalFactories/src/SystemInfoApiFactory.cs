@@ -1,0 +1,16 @@
+using Evritra.LdeApi.Marshal.Core.Interfaces;
+using Evritra.LdeApi.Marshal.Ldar;
+
+namespace Evritra.LdeApi.Marshal.Factories
+{
+    public static class SystemInfoApiFactory
+    {
+        /// <summary>
+        /// Returns a new SystemInfoApi per call; callers depend only on ISystemInfoApi.
+        /// </summary>
+        public static ISystemInfoApi CreateSystemInfoApi()
+        {
+            return new SystemInfoApi();
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace GenericMessagingAddin.Model
+{
+    public enum MeesageScenario
+    {
+        Normal   = 0,
+        Alarm    = 1,
+        Reminder = 2,
+        IncomingCall = 3,
+        Urgent = 4,
+    }
+}

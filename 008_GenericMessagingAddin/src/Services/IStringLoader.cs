@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+namespace GenericMessagingAddin.Services
+{
+    public interface IStringLoader
+    {
+        Task<string> GetStringAsync(string appId, string id);
+    }
+}

@@ -1,0 +1,116 @@
+namespace GenericMessagingAddin.Utilities
+{
+    using System;
+    using System.Linq;
+    using System.Security.Cryptography;
+    using Evritra.VantageService.Utilities;
+    using Microsoft.IdentityModel.Tokens;
+    using System.IdentityModel.Tokens.Jwt;
+
+    public class JwtHelper
+    {
+        /// <summary>
+        /// The token lifetime is not checked, but the token must still carry an expiration claim.
+        /// The issuer and audience must match exactly. Any failure, including a bad key, returns
+        /// false.
+        /// </summary>
+        public static bool IsJsonSigned(string jsonContent, string issuer, string audience, string publicKey)
+        {
+            try
+            {
+                ECDsa eCDsa = GetPublicKey(publicKey);
+                if (eCDsa == null)
+                {
+                    throw new Exception("public key is null.");
+                }
+
+                TokenValidationParameters validationParameters = new TokenValidationParameters
+                {
+                    ValidateLifetime = false,
+                    RequireExpirationTime = true,
+                    RequireSignedTokens = true,
+                    ValidateAudience = true,
+                    ValidateIssuer = true,
+                    ValidIssuer = issuer,
+                    ValidAudience = audience,
+                    IssuerSigningKey = new ECDsaSecurityKey(eCDsa),
+                };
+
+                // Validate
+                JwtSecurityTokenHandler tokenHandler = new JwtSecurityTokenHandler();
+                // The default size cap is lifted so that large signed payloads are not rejected.
+                tokenHandler.MaximumTokenSizeInBytes = int.MaxValue;
+                return tokenHandler.ValidateToken(jsonContent, validationParameters, out SecurityToken validatedToken).Identity.IsAuthenticated;
+            }
+            catch (Exception ex)
+            {
+                LogUtil.Logger.Error("Exception while IsJsonSigned. ErrMsg:" + ex.Message);
+            }
+
+            return false;
+        }
+
+        /// <summary>
+        /// Builds JSON-like text from the payload claims without verifying the signature. String
+        /// values are quoted but not escaped, and other values use ToString. Returns empty when the
+        /// token cannot be read.
+        /// </summary>
+        public static string Decode(string tokenContent)
+        {
+            try
+            {
+                var tokenHandler = new JwtSecurityTokenHandler();
+                tokenHandler.MaximumTokenSizeInBytes = int.MaxValue;
+                var token = tokenHandler.ReadJwtToken(tokenContent);
+                var tokenS = "{" + Environment.NewLine;
+                var items = token.Payload.ToArray();
+                for (int i = 0; i < items.Length; i++)
+                {
+                    var item = items[i];
+                    object value = item.Value;
+                    if (item.Value is string)
+                    {
+                        value = string.Format("\"{0}\"", item.Value);
+                    }
+
+                    tokenS += string.Format("\"{0}\":{1}", item.Key, value);
+                    if (i != items.Length - 1)
+                    {
+                        tokenS += ",";
+                    }
+
+                    tokenS += Environment.NewLine;
+                }
+
+                tokenS += "}";
+                return tokenS;
+            }
+            catch (Exception ex)
+            {
+                LogUtil.Logger.Error("Exception while Decode. ErrMsg:" + ex.Message);
+            }
+
+            return string.Empty;
+        }
+
+        private static ECDsa GetPublicKey(string publicKey)
+        {
+            try
+            {
+                // The key must be a base64 ECC public blob. The P-384 hash setting must match the
+                // signing curve.
+                var ecDsa = new ECDsaCng(CngKey.Import(Convert.FromBase64String(publicKey), CngKeyBlobFormat.EccPublicBlob))
+                {
+                    HashAlgorithm = CngAlgorithm.ECDsaP384,
+                };
+                return ecDsa;
+            }
+            catch (Exception ex)
+            {
+                LogUtil.Logger.Error("Exception while GetPublicKey. ErrMsg:" + ex.Message);
+            }
+
+            return null;
+        }
+    }
+}

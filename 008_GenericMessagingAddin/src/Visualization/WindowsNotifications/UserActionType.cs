@@ -1,0 +1,10 @@
+namespace GenericMessagingAddin.Visualization.WindowsNotifications
+{
+    public enum UserActionType
+    {
+        None,
+        Timeout,
+        XButton,
+        EffectiveArea
+    }
+}

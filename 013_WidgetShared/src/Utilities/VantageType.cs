@@ -1,0 +1,11 @@
+namespace WidgetShared.Utilities
+{
+    /// <summary>
+    /// Order sets the values: Consumer is 0.
+    /// </summary>
+    public enum VantageType
+    {
+        Consumer,
+        Commercial
+    }
+}

@@ -1,0 +1,10 @@
+namespace BrivoRix.Common
+{
+    /// <summary>
+    /// One-time start-up step.
+    /// </summary>
+    public interface IMelroVoInitialization
+    {
+        void Execute();
+    }
+}

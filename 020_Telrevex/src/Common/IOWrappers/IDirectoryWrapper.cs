@@ -1,0 +1,7 @@
+namespace Common.IOWrappers
+{
+    public interface IDirectoryWrapper
+    {
+        string[] GetFiles(string path, string searchPatterns);   
+    }
+}

@@ -1,0 +1,7 @@
+namespace Common.telrevex_util
+{
+    internal interface IContainer
+    {
+        IContainerValue GetValue(string valueName);
+    }
+}

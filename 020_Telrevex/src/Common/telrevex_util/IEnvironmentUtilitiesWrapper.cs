@@ -1,0 +1,7 @@
+namespace Common.telrevex_util
+{
+    public interface IEnvironmentUtilitiesWrapper
+    {
+        bool IsOnlyVantageLEInstalled();
+    }
+}

@@ -1,0 +1,14 @@
+namespace Telrevex.ConnectionSettings
+{
+    public interface IConnectionSettings
+    {
+        ConnectionSettingsBean GetConnectionForURL(string url);
+    }
+
+    public enum CONNECTION_TYPE
+    {
+        DIRECT = 0,
+        PROXY  = 1,
+        SOCK   = 2
+    }
+}

@@ -1,0 +1,4 @@
+namespace Telrevex.Helpcenter.LocalRepository
+{
+    public delegate void searchingFolderDelegate(string folderName);
+}

@@ -1,0 +1,4 @@
+namespace Telrevex.LocalRepositoryDatabase
+{
+    public delegate void DatabaseEvent(int total, int current);
+}

@@ -1,0 +1,5 @@
+namespace Telrevex.Nls
+{
+    public enum LanguageType { Override, OS, Default, English, Error };
+    
+}

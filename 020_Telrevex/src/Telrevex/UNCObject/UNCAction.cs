@@ -1,0 +1,16 @@
+namespace Telrevex.UNCObject
+{
+    public enum UNCAction
+    {
+        Connect,
+        DownloadBean,
+        DownloadFile,
+        IsFileExist,
+        IsFolderExist,
+        GetFilesInFolder,
+        GetSubFolder,
+        QueryFile,
+        LaunchIE,
+        None
+    }
+}

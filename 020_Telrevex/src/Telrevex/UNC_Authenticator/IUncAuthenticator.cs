@@ -1,0 +1,8 @@
+namespace Telrevex.UNC_Authenticator
+{
+    public interface IUncAuthenticator
+    {
+        void Connect(string share);
+        void Disconnect();
+    }
+}

@@ -1,0 +1,10 @@
+namespace Telrevex.Util.Enum
+{
+    public enum ExecuteType
+    {
+        Scheduler,
+        Dock,
+        Cmd,        
+        Manual
+    }
+}

@@ -1,0 +1,10 @@
+namespace Telrevex.XmlPackageProcessor
+{
+    public enum Brand
+    {
+        All = 1,
+        Think = 2,
+        EvritraNotebook = 3,
+        Lenovodesktop = 4
+    }
+}

@@ -1,0 +1,7 @@
+namespace Telrevex.XmlPackageProcessor
+{
+    public interface IElement
+    {
+        string ElementName { get; }
+    }
+}

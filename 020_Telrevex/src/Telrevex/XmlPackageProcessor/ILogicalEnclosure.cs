@@ -1,0 +1,8 @@
+namespace Telrevex.XmlPackageProcessor
+{
+    public interface ILogicalEnclosure
+    {
+        RuleList Rules
+        {set;get;}
+    }
+}

@@ -1,0 +1,10 @@
+using Newtonsoft.Json;
+
+namespace Telrevex.XmlPackageProcessor
+{
+    [JsonConverter(typeof(IRuleConverter))]
+    public interface IRule : IElement
+    {
+        RuleType RuleType { get; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Telrevex.XmlPackageProcessor
+{
+    public enum KeyType
+    {
+        REG_SZ = 0,
+        REG_BINARY = 1,
+        REG_DWORD = 2,
+        REG_EXPAND_SZ = 3
+    }
+}

@@ -1,0 +1,9 @@
+namespace Telrevex.XmlPackageProcessor
+{
+    public enum ReturnCodeType
+    {
+        nulltype,
+        rc,
+        rcfailure
+    }
+}

@@ -1,0 +1,8 @@
+namespace Telrevex.XmlPackageProcessor
+{
+    public enum RuleType
+    {
+        LogicalEnclosure = 0,
+        Method = 1
+    }
+}

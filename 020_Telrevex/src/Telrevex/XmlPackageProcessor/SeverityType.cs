@@ -1,0 +1,12 @@
+namespace Telrevex.XmlPackageProcessor
+{
+    public enum SeverityType
+    {
+        Critical = 1,
+        Recommended = 2,
+        Optional = 3,
+        Extra = 9,
+        Default = 0,
+        Offer = 10
+    }
+}

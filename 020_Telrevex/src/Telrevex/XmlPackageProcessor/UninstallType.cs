@@ -1,0 +1,9 @@
+namespace Telrevex.XmlPackageProcessor
+{
+    public enum UninstallType
+    {
+        inf = 0,
+        arp = 1,
+        cmd = 2
+    }
+}

@@ -1,0 +1,101 @@
+namespace GarneVel.InjectionObject.Components
+{
+    using System;
+    using System.Runtime.InteropServices;
+    using System.Threading.Tasks;
+    using Evritra.VantageService.Utilities.LogUtil;
+    using Windows.Storage;
+    using WidgetShared.Utilities;
+
+    [ComVisible(true)]
+    [ClassInterface(ClassInterfaceType.None)]
+    public class StorageItemWrapper
+    {
+        private Windows.Storage.IStorageItem storageItem;
+
+        private IVantageUiDispatcher uiDispatcher;
+
+        public int Attributes
+        {
+            get
+            {
+                return (int)this.storageItem.Attributes;
+            }
+        }
+
+        public double DateCreated
+        {
+            get
+            {
+                return (double)this.storageItem.DateCreated.Ticks;
+            }
+        }
+
+        public string Name
+        {
+            get
+            {
+                return this.storageItem.Name;
+            }
+        }
+
+        public string Path
+        {
+            get
+            {
+                return this.storageItem.Path;
+            }
+        }
+
+        internal StorageItemWrapper(Windows.Storage.IStorageItem storageItem, IVantageUiDispatcher dispather)
+        {
+            this.storageItem = storageItem;
+            this.uiDispatcher = dispather;
+        }
+
+        public void RenameAsync(string desiredName, object callback)
+        {
+            Task.Run(
+                async () =>
+                {
+                    await this.storageItem.RenameAsync(desiredName);
+                    new COMHelper(this.uiDispatcher).InvokeJsCallBack(callback);
+                });
+        }
+
+        public void RenameAsync2(string desiredName, int option, object callback)
+        {
+            Task.Run(
+                async () =>
+                {
+                    await this.storageItem.RenameAsync(desiredName, (Windows.Storage.NameCollisionOption)option);
+                    new COMHelper(this.uiDispatcher).InvokeJsCallBack(callback);
+                });
+        }
+
+        public void DeleteAsync(object callback)
+        {
+            Task.Run(
+                async () =>
+                {
+                    await this.storageItem.DeleteAsync();
+                    new COMHelper(this.uiDispatcher).InvokeJsCallBack(callback);
+                });
+        }
+
+        public void DeleteAsync2(int option, object callback)
+        {
+            Task.Run(
+                async () =>
+                {
+                    await this.storageItem.DeleteAsync((Windows.Storage.StorageDeleteOption)option);
+                    new COMHelper(this.uiDispatcher).InvokeJsCallBack(callback);
+                });
+        }
+
+        public bool IsOfType(int type)
+        {
+            return this.storageItem.IsOfType((Windows.Storage.StorageItemTypes)type);
+        }
+    }
+}

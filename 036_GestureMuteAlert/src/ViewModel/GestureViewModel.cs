@@ -1,0 +1,117 @@
+using GestureMuteAlert.Utils;
+
+using Evritra.VantageService.Utilities;
+
+using System.Globalization;
+using System.Windows;
+
+namespace GestureMuteAlert.ViewModel
+{
+    /// <summary>
+    /// View model holding mute state, theme flags and localized strings for a gesture view.
+    /// </summary>
+    public class GestureViewModel : PropertyChangedBase
+    {
+        public LocalizedStrings Loc { get; } = new LocalizedStrings(nameof(GestureViewModel));
+
+        public GestureViewModel()
+        {
+            // Static events keep this instance reachable until the finalizer removes the handlers.
+            Helper.LanguageChanged += LanguageChanged;
+            Helper.HighContrastChanged += HighContrastChanged;
+            Helper.DarkLightModeChanged += DarkLightModeChanged;
+            Init();
+        }
+
+        ~GestureViewModel()
+        {
+            Helper.LanguageChanged -= LanguageChanged;
+            Helper.HighContrastChanged -= HighContrastChanged;
+            Helper.DarkLightModeChanged -= DarkLightModeChanged;
+        }
+
+        /// <summary>
+        /// Starts as muted.
+        /// </summary>
+        private bool _isMuted = true;
+        public bool IsMuted
+        {
+            get => _isMuted;
+            set
+            {
+                if (_isMuted != value)
+                {
+                    _isMuted = value;
+                    NotifyPropertyChanged(nameof(IsMuted));
+                }
+            }
+        }
+
+        private bool _isHighContrast = SystemParameters.HighContrast;
+        public bool IsHighContrast
+        {
+            get => _isHighContrast;
+            // Notifies on every set, even when the value is unchanged.
+            set
+            {
+                _isHighContrast = value;
+                NotifyPropertyChanged(nameof(IsHighContrast));
+            }
+        }
+
+        private bool _isHighContrastLight;
+        public bool IsHighContrastLight
+        {
+            get => _isHighContrastLight;
+            set
+            {
+                _isHighContrastLight = value;
+                NotifyPropertyChanged(nameof(IsHighContrastLight));
+            }
+        }
+
+        private bool _isDarkMode = false;
+        public bool IsDarkMode
+        {
+            get => _isDarkMode;
+            set
+            {
+                _isDarkMode = value;
+                NotifyPropertyChanged(nameof(IsDarkMode));
+            }
+        }
+
+        public void SwitchLanguage(CultureInfo ci)
+        {
+            Loc.Refresh(ci);
+        }
+
+        private void Init()
+        {
+            bool isHighContrastLight = false;
+            Helper.GetHighContrastBorderColor(ref isHighContrastLight);
+            IsHighContrastLight = isHighContrastLight;
+        }
+
+        private void LanguageChanged(string language)
+        {
+            LogUtil.Logger.Info("language changed: " + CultureInfo.CurrentUICulture.Name + ", " + language);
+            // Throws for a language name that CultureInfo doesn't recognise.
+            SwitchLanguage(new CultureInfo(language));
+        }
+
+        private void HighContrastChanged(bool ishighContrast)
+        {
+            IsHighContrast = ishighContrast;
+            bool isHighContrastLight = false;
+            Helper.GetHighContrastBorderColor(ref isHighContrastLight);
+            IsHighContrastLight = isHighContrastLight;
+            LogUtil.Logger.Info($"gesture HighContrastChanged: IsHighContrast={IsHighContrast}, isHighContrastLight={IsHighContrastLight}");
+        }
+
+        private void DarkLightModeChanged(bool isDarkMode)
+        {
+            IsDarkMode = isDarkMode;
+        }
+    }
+}

@@ -1,0 +1,160 @@
+using System;
+using System.Runtime.CompilerServices;
+using Evritra.VantageService.Utilities;
+using Rendavan.Environment;
+using Rendavan.Util;
+using Telrevex.XmlPackageProcessor;
+
+
+namespace Rendavan.Engine
+{
+	/// <summary>
+    ///	Description: This class executes a windows command, it is used to run install commands. 
+	///	The commands are passed on to the UserProcessExecutor, which runs them in the user's process.
+	///
+	/// </summary>
+	public class UserProcessInstaller
+	{
+        #region public methods
+		private UserProcessInstaller() {}
+
+		const string windowsService = "RendavanCommandLauncher.exe";
+		const string ACTION_PARAM     = " /execute ";
+		const string DIRECTORY_PARAM  = " /directory ";
+		const string INSTALL_TYPE_PARAM = " /type ";
+		const string ARGS_PARAM       = " /arguments ";
+        const string HIDE_WINDOW      = " /hide";
+
+		private static string rendavanDirectory = EnvironmentManager.InstallDirectory;
+        
+		// The installation type, for customized handling of install commands
+		private enum InstallationType { 
+			COMMAND, 
+			SHELL, 
+			INF, 
+			INF_BY_COMPATIBLE_ID,
+            Offer
+		};
+
+		/// <summary>
+		/// Only this overload is synchronized, so calls to the other overloads can run at the same
+		/// time on other threads.
+		/// </summary>
+		[MethodImpl(MethodImplOptions.Synchronized)]
+		private static int CommonExecutor(string directory, string command, string arguments, InstallationType type) {
+            return CommonExecutor(directory, command, arguments, type, false, RebootType.NOTSET); 
+		}
+        private static int CommonExecutor(string directory, string command, string arguments, InstallationType type, bool hideWindow)
+        {
+            return CommonExecutor(directory, command, arguments, type, hideWindow, RebootType.NOTSET);
+        }
+		/// <summary>
+		/// Returns int.MinValue when the directory is null or empty or when the executor throws, so
+		/// callers must tell that value apart from a real exit code.
+		/// </summary>
+		private static int CommonExecutor(string directory, string command, string arguments, InstallationType type, bool hideWindow, RebootType reboot) {
+			int code=int.MinValue;
+			try{
+            
+				if(directory==null || directory == "") {
+					LogUtil.Logger.Warn("The directory cannot be empty");
+					return code;
+				}
+                    
+				if(arguments!= null) {
+					LogUtil.Logger.Info("I received this info:" 
+						+"\nDirectory: " + directory
+						+"\nCommand: " + command
+						+"\nArguments: " + arguments 
+						+"\nInstall type: " + type.ToString());
+				}
+                
+                // For MSU and MSI packages under a forced restart, the package's own restart is
+                // turned into norestart, and the reboot is signalled through
+                // ExitWindows.BNeedReboot instead.
+                if (reboot == RebootType.FORCERESTART)
+                {
+                    // The check is not case-sensitive and matches the extension anywhere in the
+                    // command, not only at the end.
+                    if (command.ToUpper().IndexOf(".MSU") > -1 || command.ToUpper().IndexOf(".MSI") > -1)
+                    {
+                        // The replace is case-sensitive, so "ForceRestart" is left unchanged and "
+                        // /norestart " is appended as well.
+                        if (arguments != null && arguments.IndexOf("forcerestart") > -1)
+                            arguments = arguments.Replace("forcerestart", "norestart");
+                        else
+                            arguments += " /norestart ";
+                        ExitWindows.BNeedReboot = true;
+                    }
+                }
+
+                code = UserProcessExecutor.ExecuteCommand(directory, command, arguments, type.ToString(), hideWindow);
+			}
+			catch(Exception e){
+				LogUtil.Logger.Error("Error executing command: " + command +", e:"+ e.Message);
+				return code;
+			}
+			return code;
+		}
+
+        /// <summary>
+        /// Severity OFFER runs with the Offer type; every other severity is treated as a plain
+        /// command.
+        /// </summary>
+        public static int ExecuteCommand(SeverityType severitytype, string directory, string command, string arguments)
+        {
+            if (SeverityType.OFFER == severitytype)
+                return CommonExecutor(directory, command, arguments, InstallationType.Offer);
+            else
+                return CommonExecutor(directory, command, arguments, InstallationType.COMMAND);
+        }
+        public static int ExecuteCommand(SeverityType severitytype, string directory, string command, string arguments, RebootType reboot)
+        {
+            if (SeverityType.OFFER == severitytype)
+                return CommonExecutor(directory, command, arguments, InstallationType.Offer, false, reboot);
+            else
+                return CommonExecutor(directory, command, arguments, InstallationType.COMMAND, false, reboot);
+        }
+		public static int ExecuteCommand(string directory, string command, string arguments){
+			return CommonExecutor(directory, command, arguments, InstallationType.COMMAND);
+		}
+        public static int ExecuteCommand(string directory, string command, string arguments, RebootType reboot)
+        {
+            return CommonExecutor(directory, command, arguments, InstallationType.COMMAND, false, reboot);
+        }
+		public static int ExecuteHideCommand(string directory, string command, string arguments){
+			return CommonExecutor(directory, command, arguments, InstallationType.COMMAND,true);
+		}
+		/// <summary>
+		/// CommonExecutor already catches its own exceptions, so this catch only adds a second
+		/// safety net.
+		/// </summary>
+		public static int ExecuteShell(string directory, string command, string arguments){
+			int code = int.MinValue;
+			try{
+				code = CommonExecutor(directory, command, arguments, InstallationType.SHELL);
+			}
+			catch(Exception e){
+				LogUtil.Logger.Warn("Error extracting the executable file name , e: " + e.Message);
+			}
+			return code;
+		}
+		/// <summary>
+		/// The hardware id is passed in the arguments slot, so it is also what gets logged as
+		/// "Arguments".
+		/// </summary>
+		public static int ExecuteInf(string directory, string infFile, string hardwareId) {
+			return CommonExecutor(directory, infFile, hardwareId, InstallationType.INF);	
+		}
+        public static int ExecuteInfByCompatibleID(string directory, string infFile, string hardwareId)
+        {
+			return CommonExecutor(directory, infFile, hardwareId, InstallationType.INF_BY_COMPATIBLE_ID);	
+		}
+
+		public static void  Main()
+		{
+			ExecuteShell(".", "\\calc.exe", "");
+		}
+        #endregion
+	}
+}

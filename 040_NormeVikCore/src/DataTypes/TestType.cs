@@ -1,0 +1,12 @@
+namespace NormeVik.Core.DataTypes
+{
+    /// <summary>
+    /// All appears to mean both Quick and Extended.
+    /// </summary>
+    public enum TestType
+    {
+        Quick,
+        Extended,
+        All
+    }
+}

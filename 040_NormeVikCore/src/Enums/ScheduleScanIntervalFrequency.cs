@@ -1,0 +1,13 @@
+namespace NormeVik.Core.Enums
+{
+    /// <summary>
+    /// Day is not an option in ScheduleScanEnum.
+    /// </summary>
+    public enum ScheduleScanIntervalFrequency
+    {
+        Day, 
+        Week,
+        Month,
+        Quarter
+    }
+}

@@ -1,0 +1,16 @@
+namespace NormeVik.Core.Enums
+{
+    public enum ScheduleType
+    {
+        /// <summary>
+        /// The attribute holds the scheduled task's name; changing it leaves tasks already
+        /// registered under the old name.
+        /// </summary>
+        [Utils.TaskScheduleName(@"GarneVel.HardwareScan.SScan")]
+        ScheduleScan,
+        [Utils.TaskScheduleName(@"GarneVel.HardwareScan.SScanNoToast")]
+        ScheduleScanNoToast,
+        [Utils.TaskScheduleName(@"GarneVel.HardwareScan.SScanNoToastPostpone")]
+        ScheduleScanNoToastPostpone
+    }
+}

@@ -1,0 +1,13 @@
+namespace NormeVik.Core.Enums
+{
+    /// <summary>
+    /// Any is 0, so it is the default when the segment is omitted.
+    /// </summary>
+    public enum SegmentType
+    {
+        Any,
+        Commercial,
+        Consumer,
+        Baiying
+    }
+}

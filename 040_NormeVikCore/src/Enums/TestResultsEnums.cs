@@ -1,0 +1,16 @@
+namespace NormeVik.Core.Enums
+{
+    /// <summary>
+    /// Outcome codes for a single test execution within a scan.
+    /// </summary>
+    public enum TestResultsEnums
+    {
+        SUCCESS,
+        ABORTED,
+        FAILURE,
+        NOT_EXECUTED,
+        NOT_IMPLEMENTED,
+        NOT_SUPPORTED,
+        WARNING
+    }
+}

@@ -1,0 +1,28 @@
+namespace ThinkKBDAddin.Entry.Agents
+{
+    /// <summary>
+    /// Reports whether the Fn and Ctrl keys are swapped; location is left unchanged on failure.
+    /// </summary>
+    internal class FnCtrlAgent
+    {
+        /// <summary>
+        /// Get the location information of Fn and Ctrl.
+        /// </summary>
+        /// <param name="location">Null</param>
+        /// <returns> TRUE - successful; FALSE - failed</returns>
+        public bool GetFnKeyLocation(ref bool location)
+        {
+            bool result = false;
+            BaseUtilityAgent bUA = new BaseUtilityAgent();
+
+            bool isExchanged = false;
+            if (bUA.GetFnKeyLocation(ref isExchanged))
+            {
+                location = isExchanged;
+                result = true;
+            }
+
+            return result;
+        }
+    }
+}

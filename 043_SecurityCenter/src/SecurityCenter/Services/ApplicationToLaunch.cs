@@ -1,0 +1,9 @@
+namespace SecurityCenter.Services
+{
+    internal enum ApplicationToLaunch
+    {
+        QuickSetting = 1,
+        UACControl,
+        BitLockerControl
+    }
+}

@@ -1,0 +1,11 @@
+namespace SecurityCenter.Services
+{
+    public enum McAfeeCallType
+    {
+        GetMcAfeeProtectionStatusPhase1 = 0,
+        GetMcAfeeProtectionStatusPhase2,
+        OpenWssInContext,
+        LaunchMcAfeeBuy,
+        UnregisterMcAfeeService
+    }
+}

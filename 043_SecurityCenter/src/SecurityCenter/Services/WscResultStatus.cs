@@ -1,0 +1,10 @@
+namespace SecurityCenter.Services
+{
+    public enum WscResultStatus
+    {
+        SUCCESS,
+        FAILED,
+        WSCFAILED,
+        MCAFEEFAILED
+    }
+}

@@ -1,0 +1,7 @@
+namespace SecurityCenter.Utilities
+{
+    public interface IAddinCloudSettings
+    {
+        string GetSetting(string settingName);
+    }
+}

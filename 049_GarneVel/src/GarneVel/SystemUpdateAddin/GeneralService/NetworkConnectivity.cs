@@ -1,0 +1,8 @@
+namespace GarneVel.SystemUpdateAddin.GeneralService
+{
+    public enum NetworkConnectivity
+    {
+        NotConnected = 0,
+        InternetConnected
+    }
+}

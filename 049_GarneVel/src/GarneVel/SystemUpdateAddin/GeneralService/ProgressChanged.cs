@@ -1,0 +1,4 @@
+namespace GarneVel.SystemUpdateAddin.GeneralService
+{
+    public delegate void ProgressChanged(DownloadTask task, double progress);
+}

@@ -1,0 +1,9 @@
+namespace GarneVel.SystemUpdateAddin.ScheduleUpdate
+{
+    public enum ScheduleUpdateStatus
+    {
+        Started,
+        DownloadAndInstallCanceled,
+        Stopped
+    }
+}

@@ -1,0 +1,6 @@
+namespace GarneVel.SystemUpdateAddin
+{
+    public delegate void OnSystemResumeDelegate();
+
+    public delegate void OnSystemSuspendDelegate();
+}

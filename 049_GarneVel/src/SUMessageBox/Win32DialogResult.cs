@@ -1,0 +1,57 @@
+using System.Runtime.CompilerServices;
+
+namespace SUMessageBox
+{
+    public enum Win32DialogResult
+    {
+        /// <summary>
+        /// Use for timer expiration
+        /// </summary>
+        Close = -3,
+
+        /// <summary>
+        /// Use when clicking OK or YES
+        /// </summary>
+        OK_YES = -4,
+
+        /// <summary>
+        /// Use when clicking NO or Cancel
+        /// </summary>
+        NO_Cancel = -5,
+
+        /// <summary>
+        /// Use when do not disturb mode is detected
+        /// </summary>
+        CanceledForDND = -7,
+
+        /// <summary>
+        /// Use for exceptions on the messageBox showing
+        /// </summary>
+        UnExpected = -6,
+
+        /// <summary>
+        /// Use when clicking Later
+        /// </summary>
+        Later = -8,
+
+        /// <summary>
+        /// Use for timeout
+        /// </summary>
+        Timeout_Later = -9,
+
+        /// <summary>
+        /// Use for timeout
+        /// </summary>
+        Timeout_Cancel = -10,
+
+        /// <summary>
+        /// Use for Badge Complete Success
+        /// </summary>
+        Badge_Success = -11,
+
+        /// <summary>
+        /// Use for Badge Complete Failure
+        /// </summary>
+        Badge_Failure = -12,
+    }
+}

@@ -1,0 +1,10 @@
+using Newtonsoft.Json;
+
+namespace UsageReminder.Model
+{
+    public class DeviceFilterResult : Serialization<DeviceFilterResult>
+    {
+        [JsonProperty("result")]
+        public dynamic Result;
+    }
+}

@@ -1,0 +1,15 @@
+using System.Collections.Generic;
+
+namespace UsageReminder.Model
+{
+    public class Notification
+    {
+        public string Id { get; set; }
+        public Dictionary<string, string> Resources { get; set; }
+        public Notification() { }
+        public Notification(string Id, string text, Dictionary<string, string> Substitution)
+        {
+            this.Id = Id;
+        }
+    }
+}
