@@ -1,0 +1,14 @@
+namespace Evritra.VantageService.Utilities.Contract
+{
+    /// <summary>
+    /// One request to an add-in: the contract, the command and its JSON payload.
+    /// </summary>
+    public class Request
+    {
+        public string Contract { get; set; }
+
+        public string Command { get; set; }
+
+        public string Payload { get; set; }
+    }
+}

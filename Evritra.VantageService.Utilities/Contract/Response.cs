@@ -1,0 +1,16 @@
+namespace Evritra.VantageService.Utilities.Contract
+{
+    /// <summary>
+    /// An add-in's answer: its type, JSON payload and error code with its description.
+    /// </summary>
+    public class Response
+    {
+        public ResponseType Type { get; set; }
+
+        public string Payload { get; set; }
+
+        public int ErrorCode { get; set; }
+
+        public string ErrorDesc { get; set; }
+    }
+}

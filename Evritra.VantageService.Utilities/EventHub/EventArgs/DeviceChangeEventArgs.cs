@@ -1,0 +1,9 @@
+namespace Evritra.VantageService.Utilities.EventHub.EventArgs
+{
+    /// <summary>
+    /// A device arrived or was removed.
+    /// </summary>
+    public class DeviceChangeEventArgs
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Evritra.VantageService.Utilities.EventHub.EventArgs
+{
+    /// <summary>
+    /// The network connection changed.
+    /// </summary>
+    public class NetworkChangeEventArgs
+    {
+    }
+}

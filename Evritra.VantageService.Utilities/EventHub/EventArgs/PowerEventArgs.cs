@@ -1,0 +1,9 @@
+namespace Evritra.VantageService.Utilities.EventHub.EventArgs
+{
+    /// <summary>
+    /// The power state changed.
+    /// </summary>
+    public class PowerEventArgs
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Evritra.VantageService.Utilities.EventHub.EventArgs
+{
+    /// <summary>
+    /// A watched process started or stopped.
+    /// </summary>
+    public class ProcessMonitorEventArgs
+    {
+    }
+}

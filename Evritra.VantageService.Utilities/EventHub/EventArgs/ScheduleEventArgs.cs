@@ -1,0 +1,9 @@
+namespace Evritra.VantageService.Utilities.EventHub.EventArgs
+{
+    /// <summary>
+    /// A scheduled task of the add-in fired.
+    /// </summary>
+    public class ScheduleEventArgs
+    {
+    }
+}

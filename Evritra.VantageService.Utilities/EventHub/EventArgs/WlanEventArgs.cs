@@ -1,0 +1,9 @@
+namespace Evritra.VantageService.Utilities.EventHub.EventArgs
+{
+    /// <summary>
+    /// A WLAN connection changed.
+    /// </summary>
+    public class WlanEventArgs
+    {
+    }
+}
