@@ -1,9 +1,11 @@
+using Evritra.VantageService.Utilities.SerializeUtil;
+
 namespace Evritra.VantageService.Utilities.Contract
 {
     /// <summary>
     /// One request to an add-in: the contract, the command and its JSON payload.
     /// </summary>
-    public class Request
+    public class Request : Serialization<Request>
     {
         public string Contract { get; set; }
 

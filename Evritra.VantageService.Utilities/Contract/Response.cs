@@ -1,9 +1,11 @@
+using Evritra.VantageService.Utilities.SerializeUtil;
+
 namespace Evritra.VantageService.Utilities.Contract
 {
     /// <summary>
     /// An add-in's answer: its type, JSON payload and error code with its description.
     /// </summary>
-    public class Response
+    public class Response : Serialization<Response>
     {
         public ResponseType Type { get; set; }
 

@@ -7,10 +7,15 @@ namespace Evritra.VantageService.Utilities.LogUtil
 {
     /// <summary>
     /// The service's log: each line goes to a file named after the running module, under the
-    /// common application data folder, and to the trace listeners.
+    /// common application data folder, and to the trace listeners. Its members are static; the
+    /// class stays open so that the callers' other spelling, LogUtil.Logger, names the same log.
     /// </summary>
-    public static class Logger
+    public class Logger
     {
+        protected Logger()
+        {
+        }
+
         public enum Level
         {
             Trace = 0,

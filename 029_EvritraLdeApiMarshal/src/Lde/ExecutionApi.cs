@@ -208,6 +208,16 @@ namespace Evritra.LdeApi.Marshal.Lde
         }
 
         /// <summary>
+        /// Keeps the config ini wrapper, with the parse-error callback it holds, reachable for as
+        /// long as this engine lives; the caller still owns and disposes it.
+        /// </summary>
+        public ExecutionApi(IConfigIniApi configIniApi) : this()
+        {
+            _configIniApi = configIniApi;
+        }
+        private readonly IConfigIniApi _configIniApi;
+
+        /// <summary>
         /// Safety net when Dispose is never called, so the native instance is still destroyed. It
         /// runs on the finalizer thread, and the registered delegates may already be collected by
         /// then.

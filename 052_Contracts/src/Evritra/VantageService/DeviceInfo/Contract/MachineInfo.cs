@@ -26,9 +26,9 @@ namespace Evritra.VantageService.DeviceInfo.Contract
         public OperatingSystemInfo Os { get; set; }
 
         /// <summary>
-        /// Absent "memories" leaves this null, not empty, so iterate only after a null check.
+        /// Absent "memorys" (the key that the device-info producer writes) leaves this null, not empty, so iterate only after a null check.
         /// </summary>
-        [JsonProperty("memories")]
+        [JsonProperty("memorys")]
         public IList<MemoryInfo> Memories { get; set; }
 
         public override string ToString()

@@ -1,0 +1,12 @@
+namespace Evritra.CertificateValidation
+{
+    /// <summary>
+    /// Whether a file carries a valid signature that Windows trusts.
+    /// </summary>
+    public enum TrustStatus
+    {
+        Unknown,
+        Trusted,
+        NotTrusted
+    }
+}

@@ -1,0 +1,16 @@
+namespace Evritra.VantageService.Utilities.DeviceInformation.OS
+{
+    /// <summary>
+    /// What the operating system tells of itself and of the user's region.
+    /// </summary>
+    public interface IWindowsInfo
+    {
+        string CurrentLocale { get; }
+
+        string CurrentGeo { get; }
+
+        string OsName { get; }
+
+        string OsFullVersion { get; }
+    }
+}

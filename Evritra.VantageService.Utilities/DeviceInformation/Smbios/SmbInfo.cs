@@ -1,0 +1,64 @@
+using System;
+using System.Security.Cryptography;
+using System.Text;
+using Evritra.VantageService.Utilities.DeviceInformation.Smbios.Model;
+using Evritra.VantageService.Utilities.RegistryUtil;
+
+namespace Evritra.VantageService.Utilities.DeviceInformation.Smbios
+{
+    /// <summary>
+    /// The SMBIOS values that Windows copies into HKLM\HARDWARE\DESCRIPTION\System\BIOS; a value
+    /// that is not there reads as null.
+    /// </summary>
+    public class SmbInfo : ISmbInfo
+    {
+        private const string BiosKey = @"HKEY_LOCAL_MACHINE\HARDWARE\DESCRIPTION\System\BIOS";
+
+        private readonly IRegistryQuery _registry;
+
+        public SmbInfo(IRegistryQuery registry)
+        {
+            _registry = registry;
+        }
+
+        public string Mtm => _registry.QueryValue(BiosKey, "SystemProductName");
+
+        public string Family => _registry.QueryValue(BiosKey, "SystemFamily");
+
+        public string SubBrand => _registry.QueryValue(BiosKey, "SystemVersion");
+
+        public string EvritraSerialNumber => _registry.QueryValue(BiosKey, "SystemSerialNumber");
+
+        /// <summary>
+        /// Think and Idea machines name their brand at the start of the family; other machines of
+        /// the maker carry its name; anything else has none.
+        /// </summary>
+        public BrandType Brand
+        {
+            get
+            {
+                string family = Family ?? string.Empty;
+                if (family.StartsWith("Think", StringComparison.OrdinalIgnoreCase)) return BrandType.Think;
+                if (family.StartsWith("Idea", StringComparison.OrdinalIgnoreCase)) return BrandType.Idea;
+                string maker = _registry.QueryValue(BiosKey, "SystemManufacturer") ?? string.Empty;
+                return maker.IndexOf("Evritra", StringComparison.OrdinalIgnoreCase) >= 0 ? BrandType.Evritra : BrandType.None;
+            }
+        }
+
+        /// <summary>
+        /// A stable id of the machine that does not show its serial number: a SHA-256 of it.
+        /// </summary>
+        public string EvritraDeviceId
+        {
+            get
+            {
+                string serial = EvritraSerialNumber;
+                if (string.IsNullOrEmpty(serial)) return null;
+                using (var sha = SHA256.Create())
+                {
+                    return BitConverter.ToString(sha.ComputeHash(Encoding.UTF8.GetBytes(serial))).Replace("-", string.Empty).ToLowerInvariant();
+                }
+            }
+        }
+    }
+}
