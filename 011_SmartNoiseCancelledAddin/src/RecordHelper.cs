@@ -1,4 +1,3 @@
-using LogUtil = Evritra.VantageService.Utilities.LogUtil;
 using NAudio.CoreAudioApi;
 using NAudio.Wave;
 using System;

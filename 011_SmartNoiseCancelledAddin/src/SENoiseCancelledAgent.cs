@@ -1,4 +1,3 @@
-using LogUtil = Evritra.VantageService.Utilities.LogUtil;
 using Newtonsoft.Json.Linq;
 using SmartNoiseCancelledAddin.ContractHandlers;
 

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Reflection;
-using LogUtil = Evritra.VantageService.Utilities.LogUtil;
 
 using Microsoft.Win32;
 

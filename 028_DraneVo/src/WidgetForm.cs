@@ -35,7 +35,6 @@ using WidgetShared.utils;
 using WidgetShared.Utils;
 using Addin = Evritra.VantageService.Utilities.Addin;
 using Clipboard = System.Windows.Forms.Clipboard;
-using LogUtil = Evritra.VantageService.Utilities.LogUtil;
 using Timer = System.Threading.Timer;
 using Win32 = WidgetShared.Utilities.NativeMethod;
 

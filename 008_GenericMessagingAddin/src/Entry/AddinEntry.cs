@@ -13,7 +13,6 @@ using Evritra.VantageService.Utilities.SerializeUtil;
 using System;
 using System.ComponentModel.Composition;
 using System.Threading.Tasks;
-using LogUtil = Evritra.VantageService.Utilities.LogUtil;
 
 namespace GenericMessagingAddin.Entry
 {

@@ -8,7 +8,6 @@ using System.ComponentModel;
 using System.Data;
 using System.IO;
 using System.Linq;
-using LogUtil = Evritra.VantageService.Utilities.LogUtil;
 
 namespace GenericMessagingAddin.Model
 {

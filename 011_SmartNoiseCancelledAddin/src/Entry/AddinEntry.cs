@@ -4,7 +4,6 @@ using GarneVel.Addin;
 using Evritra.VantageService.Utilities.Addin;
 using Evritra.VantageService.Utilities.Contract;
 using Evritra.VantageService.Utilities.ConfigUtil;
-using LogUtil = Evritra.VantageService.Utilities.LogUtil;
 using EventHub = Evritra.VantageService.Utilities.EventHub;
 using SmartNoiseCancelledAddin.Entry.Dispatcher;
 using SmartNoiseCancelledAddin.ContractHandlers;

@@ -6,7 +6,6 @@ using Evritra.VantageService.Utilities.LogUtil;
 using Evritra.VantageService.Utilities.EventHub;
 using Evritra.VantageService.Utilities.EventHub.EventArgs;
 using Microsoft.Win32;
-using LogUtil = Evritra.VantageService.Utilities.LogUtil;
 
 namespace SmartPanelAddin.ContractHandlers
 {

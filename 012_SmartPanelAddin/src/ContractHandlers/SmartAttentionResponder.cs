@@ -1,7 +1,6 @@
 using Evritra.VantageService.Utilities.Contract;
 using Evritra.VantageService.Utilities.LogUtil;
 using System;
-using LogUtil = Evritra.VantageService.Utilities.LogUtil;
 
 namespace SmartPanelAddin.ContractHandlers
 {

@@ -4,7 +4,6 @@ using Evritra.VantageService.Utilities.DeviceInformation.Smbios;
 using Evritra.VantageService.Utilities.LogUtil;
 using Microsoft.Win32;
 using System;
-using LogUtil = Evritra.VantageService.Utilities.LogUtil;
 
 namespace SmartPanelAddin.ContractHandlers
 { 

@@ -6,7 +6,6 @@ using GarneVel.Addin;
 using Evritra.VantageService.Utilities.Addin;
 using Evritra.VantageService.Utilities.Contract;
 using Evritra.VantageService.Utilities.EventHub.EventArgs;
-using LogUtil = Evritra.VantageService.Utilities.LogUtil;
 
 namespace SESmartBoostAddin.Entry
 {

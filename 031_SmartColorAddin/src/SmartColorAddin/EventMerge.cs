@@ -1,4 +1,3 @@
-using LogUtil = Evritra.VantageService.Utilities.LogUtil;
 using System;
 using System.Collections.Concurrent;
 using System.Timers;

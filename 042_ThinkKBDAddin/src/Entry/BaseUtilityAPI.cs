@@ -5,7 +5,6 @@ using System.Diagnostics;
 using System.Text;
 using Microsoft.Win32;
 using System.IO;
-using LogUtil = Evritra.VantageService.Utilities.LogUtil;
 
 using Evritra.CertificateValidation;
 

@@ -12,7 +12,6 @@ using PrinoRix.Model;
 using GarneVel;
 using Evritra.VantageService.Utilities;
 using Evritra.VantageService.Utilities.SerializeUtil;
-using LogUtil = Evritra.VantageService.Utilities.LogUtil;
 
 namespace PrinoRix.Util
 {

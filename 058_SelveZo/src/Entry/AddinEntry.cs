@@ -4,7 +4,6 @@ using SelveZo.Entry.Dispatcher;
 using System;
 using Evritra.VantageService.Utilities.Addin;
 using Evritra.VantageService.Utilities.Contract;
-using LogUtil = Evritra.VantageService.Utilities.LogUtil;
 
 namespace SelveZo.Entry
 {

@@ -10,7 +10,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using SmartDisplayAddin.AddinStatusMgrHandlers;
 using Evritra.CertificateValidation;
-using LogUtil = Evritra.VantageService.Utilities.LogUtil;
 using GarneVel;
 
 namespace SmartWirelessAddin.ContractHandlers

@@ -1,6 +1,5 @@
 using Evritra.VantageService.Utilities.ConfigUtil;
 using Evritra.VantageService.Utilities.IO;
-using LogUtil = Evritra.VantageService.Utilities.LogUtil;
 using EventHub = Evritra.VantageService.Utilities.EventHub;
 using System;
 using Evritra.VantageService.Utilities.EventHub.EventArgs;

@@ -1,5 +1,4 @@
 using Evritra.VantageService.Utilities.EventHub.EventArgs;
-using LogUtil = Evritra.VantageService.Utilities.LogUtil;
 
 namespace SESmartBoostAddin.Entry.Dispatcher
 {

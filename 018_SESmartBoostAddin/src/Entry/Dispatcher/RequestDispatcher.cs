@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Evritra.VantageService.Utilities.Contract;
-using LogUtil = Evritra.VantageService.Utilities.LogUtil;
 
 namespace SESmartBoostAddin.Entry.Dispatcher
 {

@@ -1,6 +1,5 @@
 using Evritra.VantageService.Utilities;
 using Evritra.VantageService.Utilities.Contract;
-using LogUtil = Evritra.VantageService.Utilities.LogUtil;
 using Microsoft.Win32;
 using System;
 

@@ -1,5 +1,4 @@
 using Evritra.VantageService.Utilities.Contract;
-using LogUtil = Evritra.VantageService.Utilities.LogUtil;
 using System;
 
 namespace SmartColorAddin.ContractHandlers

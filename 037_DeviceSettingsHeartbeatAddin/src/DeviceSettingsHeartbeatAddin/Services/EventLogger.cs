@@ -1,7 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 using DeviceSettingsHeartbeatAddin.Model;
 using DeviceSettingsHeartbeatAddin.Model.BatteryMgmt;
-using LogUtil = Evritra.VantageService.Utilities.LogUtil;
 using Evritra.VantageService.Utilities.TelemetryClient;
 using System;
 

@@ -9,7 +9,6 @@ using DeviceSettingsHeartbeatAddin.Model;
 using DeviceSettingsHeartbeatAddin.Model.BatteryMgmt;
 using Evritra.VantageService.Utilities.EventHub;
 using Evritra.VantageService.Utilities.EventHub.EventArgs;
-using LogUtil = Evritra.VantageService.Utilities.LogUtil;
 using Evritra.VantageService.Utilities.SerializeUtil;
 using Microsoft.Win32;
 using Windows.UI.Popups;

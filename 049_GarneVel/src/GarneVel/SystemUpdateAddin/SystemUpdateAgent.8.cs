@@ -13,7 +13,6 @@ using GarneVel.SystemUpdateAddin.GeneralService;
 using Evritra.VantageService.Utilities.Contract;
 using Evritra.VantageService.Utilities.RegistryUtil;
 using Evritra.VantageService.Utilities;
-using LogUtil = Evritra.VantageService.Utilities.LogUtil;
 using SerializeUtil = Evritra.VantageService.Utilities.SerializeUtil;
 using Evritra.VantageService.Utilities.Addin;
 using Evritra.Modern.Contracts.SystemOptimization.SystemUpdate;

@@ -4,7 +4,6 @@ using SelveZo.ContractHandlers;
 using SelveZo.PayloadTypes;
 using SelveZo.SystemUtil;
 using System;
-using LogUtil = Evritra.VantageService.Utilities.LogUtil;
 
 namespace SelveZo.Entry.Dispatcher
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SQLite;
 using System.Runtime.CompilerServices;
-using LogUtil = Evritra.VantageService.Utilities.LogUtil;
 using GenericMessagingAddin.Services.Repositories.Messages;
 
 namespace GenericMessagingAddin.Services.Repositories.SQLite

@@ -4,7 +4,6 @@ using System.Data;
 using System.Data.SQLite;
 using System.Runtime.CompilerServices;
 using GenericMessagingAddin.Model;
-using LogUtil = Evritra.VantageService.Utilities.LogUtil;
 
 namespace GenericMessagingAddin.Services.Repositories.SQLite
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using LogUtil = Evritra.VantageService.Utilities.LogUtil;
 using GenericMessagingAddin.Services.Repositories.SQLite;
 
 namespace GenericMessagingAddin.Services.Repositories.Schedule

@@ -1,6 +1,5 @@
 using Evritra.VantageService.Utilities.EventHub.EventArgs;
 using System;
-using LogUtil = Evritra.VantageService.Utilities.LogUtil;
 using SmartColorAddin.ContractHandlers;
 
 namespace SmartColorAddin.Entry.Dispatcher

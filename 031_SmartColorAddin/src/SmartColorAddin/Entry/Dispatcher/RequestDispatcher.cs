@@ -1,5 +1,4 @@
 using Evritra.VantageService.Utilities.Contract;
-using LogUtil = Evritra.VantageService.Utilities.LogUtil;
 using SmartColorAddin.ContractHandlers;
 using System;
 using System.Collections.Generic;

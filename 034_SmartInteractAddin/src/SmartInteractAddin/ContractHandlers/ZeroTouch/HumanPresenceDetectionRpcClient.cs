@@ -1,5 +1,4 @@
 using Evritra.VantageService.Utilities;
-using LogUtil = Evritra.VantageService.Utilities.LogUtil;
 using SmartSenseHsaRpcClient;
 using System;
 using System.Threading.Tasks;

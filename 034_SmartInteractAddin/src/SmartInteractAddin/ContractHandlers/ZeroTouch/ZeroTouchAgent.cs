@@ -5,7 +5,6 @@ using Evritra.VantageService.Utilities;
 using Evritra.VantageService.Utilities.Contract;
 using Evritra.VantageService.Utilities.EventHub;
 using Newtonsoft.Json;
-using LogUtil = Evritra.VantageService.Utilities.LogUtil;
 using Evritra.VantageService.Utilities.EventHub.EventArgs;
 using System.IO;
 using SmartInteractAddin.PayloadTypes.Hypothesis;
