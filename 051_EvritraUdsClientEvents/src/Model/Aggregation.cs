@@ -10,12 +10,9 @@ public class Aggregation
     public AggregationMethod Method { get; set; }
     [JsonPropertyName("count")]
     public int Count { get; set; }
-    /// <summary>
-    /// The JSON names are crossed: FirstTime serializes as "lastTime" and LastTime as "firstTime".
-    /// </summary>
-    [JsonPropertyName("lastTime")]
-    public DateTime FirstTime { get; set; }
     [JsonPropertyName("firstTime")]
+    public DateTime FirstTime { get; set; }
+    [JsonPropertyName("lastTime")]
     public DateTime LastTime { get; set; }
 
     /// <summary>

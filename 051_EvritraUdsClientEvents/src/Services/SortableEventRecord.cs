@@ -12,7 +12,7 @@ public class SortableEventRecord : EventRecord
     /// <summary>
     /// Property for a common fingerprint of the event (used for grouping)
     /// </summary>
-    public string FingerprintActionAndName => $"{FingerprintDay}-{Event?.Action}{Event?.Name}";
+    public string FingerprintActionAndName => $"{FingerprintDay}-{Event?.Action}+{Event?.Name}";
     /// <summary>
     /// Property for a common fingerprint for event action (used for grouping)
     /// </summary>
@@ -28,7 +28,7 @@ public class SortableEventRecord : EventRecord
     /// <summary>
     /// Service property for our distinct grouping of identities
     /// </summary>
-    public int FingerprintDay => Event.Timestamp.DayOfYear;
+    public int FingerprintDay => Event.Timestamp.Year * 1000 + Event.Timestamp.DayOfYear;
 
     /// <summary>
     /// Gets a consistent fingerprint for grouping event records with similar context

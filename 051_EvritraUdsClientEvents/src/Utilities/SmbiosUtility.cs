@@ -64,7 +64,7 @@ namespace Evritra.Uds.ClientEvents.Utilities
                 byte[] data = new byte[size];
                 Marshal.Copy(buffer, data, 0, (int)size);
 
-                // The whole returned block is parsed as it stands, starting at offset zero.
+                // The whole returned block is parsed; the parser skips its RawSMBIOSData header.
                 return ParseRsmbFirmwareTable(data);
             }
             finally
@@ -84,7 +84,9 @@ namespace Evritra.Uds.ClientEvents.Utilities
 
             // Each structure is a formatted area whose length is its second byte, followed by a
             // string set that ends in two zero bytes.
-            int offset = 0;
+            // The structures start after the 8-byte RawSMBIOSData header (calling method, major,
+            // minor, DMI revision, 4-byte table length).
+            int offset = 8;
             while (offset < data.Length)
             {
                 byte type = data[offset];
@@ -151,7 +153,8 @@ namespace Evritra.Uds.ClientEvents.Utilities
                 }
                 else if (type == 3)
                 {
-                    var enclosureType = data[offset + 5];
+                    // Bit 7 only flags a chassis lock; the type is in the low seven bits.
+                    var enclosureType = (byte)(data[offset + 5] & 0x7F);
                     info.Type3EnclosureType = GetEnclosureTypeName(enclosureType);
                 }
 

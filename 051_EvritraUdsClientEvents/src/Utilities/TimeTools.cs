@@ -27,8 +27,8 @@ namespace Evritra.Uds.ClientEvents.Utilities
         public static DateTime FromString(string timestamp)
         {
             // The "O" round-trip format must match exactly; any other layout throws
-            // FormatException.
-            return DateTime.ParseExact(timestamp, "O", CultureInfo.InvariantCulture);
+            // FormatException. RoundtripKind keeps a "Z" value in UTC instead of local time.
+            return DateTime.ParseExact(timestamp, "O", CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind);
         }
 
         /// <summary>
