@@ -1,5 +1,5 @@
 using Evritra.LdeApi.Marshal.Core.Interfaces;
-using Evritra.LdeApi.Marshal.Ldar;
+using Evritra.LdeApi.Marshal.Lde;
 
 namespace Evritra.LdeApi.Marshal.Factories
 {
