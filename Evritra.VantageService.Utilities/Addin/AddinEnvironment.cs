@@ -7,13 +7,13 @@ namespace Evritra.VantageService.Utilities.Addin
 {
     /// <summary>
     /// What the host keeps for the running add-in: its name and the cloud settings it was given,
-    /// read from cloudsettings.json in the add-in's folder under AddinConfigRoot.
+    /// read from cloudsettings.json in the add-in's folder under AddinConfigRoot; null until Setup.
     /// </summary>
     public static class AddinEnvironment
     {
         public static string AddinName { get; private set; }
 
-        public static Dictionary<string, string> CloudSettings { get; private set; } = new Dictionary<string, string>();
+        public static Dictionary<string, string> CloudSettings { get; private set; }
 
         public static void Setup(string addinName)
         {
@@ -22,10 +22,9 @@ namespace Evritra.VantageService.Utilities.Addin
             string file = Path.Combine(VantageConfigUtil.AddinConfigRoot, addinName, "cloudsettings.json");
             try
             {
-                if (File.Exists(file))
-                {
-                    CloudSettings = JsonConvert.DeserializeObject<Dictionary<string, string>>(File.ReadAllText(file)) ?? new Dictionary<string, string>();
-                }
+                CloudSettings = File.Exists(file)
+                    ? JsonConvert.DeserializeObject<Dictionary<string, string>>(File.ReadAllText(file)) ?? new Dictionary<string, string>()
+                    : new Dictionary<string, string>();
             }
             catch (Exception ex)
             {

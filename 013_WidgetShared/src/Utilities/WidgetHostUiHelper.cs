@@ -214,9 +214,7 @@ namespace WidgetShared.Utilities
             var list = new List<WebApp>();
             try
             {
-                // Path is built with a backslash, so a trailing separator on folderPath gives a
-                // doubled one.
-                var path = folderPath + "\\ui-Versions.json";
+                var path = Path.Combine(folderPath, "ui-Versions.json");
                 if(!File.Exists(path))
                 {
                     return list;
