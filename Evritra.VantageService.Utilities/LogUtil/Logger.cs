@@ -16,30 +16,34 @@ namespace Evritra.VantageService.Utilities.LogUtil
         {
         }
 
+        /// <summary>
+        /// A line's level, by every name the callers use; a line is kept when CurrentLevel is at
+        /// least as verbose as it.
+        /// </summary>
         public enum Level
         {
-            Trace = 0,
-            TRACE = Trace,
-            Verbose = Trace,
-            Debug = 1,
-            DEBUG = Debug,
-            Info = 2,
-            INFO = Info,
-            Information = Info,
-            Warn = 3,
+            Fatal = LogLevel.Fatal,
+            FATAL = Fatal,
+            Error = LogLevel.Error,
+            ERROR = Error,
+            Warn = LogLevel.Warn,
             WARN = Warn,
             Warning = Warn,
-            Error = 4,
-            ERROR = Error,
-            Fatal = 5,
-            FATAL = Fatal
+            Info = LogLevel.Info,
+            INFO = Info,
+            Information = Info,
+            Debug = LogLevel.Debug,
+            DEBUG = Debug,
+            Trace = LogLevel.Trace,
+            TRACE = Trace,
+            Verbose = Trace
         }
 
         private static readonly object SyncRoot = new object();
 
         private static string _logFile = LogPathOf(Process.GetCurrentProcess().ProcessName);
 
-        public static Level CurrentLevel { get; set; } = Level.Trace;
+        public static LogLevel CurrentLevel { get; set; } = LogLevel.Trace;
 
         public static string LogFile => _logFile;
 
@@ -52,6 +56,12 @@ namespace Evritra.VantageService.Utilities.LogUtil
         }
 
         public static void Trace(string message) => Log(Level.Trace, message);
+
+        /// <summary>
+        /// The trace writer where trace lines are kept, else null, so that callers build a costly
+        /// line only when it is kept: Logger.Trace()?.Invoke(...).
+        /// </summary>
+        public static Action<string> Trace() => CurrentLevel >= LogLevel.Trace ? Trace : (Action<string>)null;
 
         public static void Debug(string message) => Log(Level.Debug, message);
 
@@ -67,7 +77,7 @@ namespace Evritra.VantageService.Utilities.LogUtil
 
         public static void Log(Level level, string message)
         {
-            if (level < CurrentLevel)
+            if ((LogLevel)level > CurrentLevel)
             {
                 return;
             }

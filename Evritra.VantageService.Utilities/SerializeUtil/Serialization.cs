@@ -14,6 +14,11 @@ namespace Evritra.VantageService.Utilities.SerializeUtil
             return string.IsNullOrEmpty(json) ? default(T) : JsonConvert.DeserializeObject<T>(json);
         }
 
+        public string ToJson()
+        {
+            return JsonConvert.SerializeObject(this);
+        }
+
         public static T FromXml(string xml)
         {
             using (var reader = new StringReader(xml))
