@@ -13,17 +13,25 @@ namespace Evritra.ImController.Contracts.Contracts.SystemManagement.Messaging
         /// than the lowercase names given in the member attributes.
         /// </summary>
         [XmlAttribute("result")]
+        [JsonProperty("result")]
         [JsonConverter(typeof(StringEnumConverter))]
         public Result Result { get; set; }
         [XmlAttribute("description")]
         [JsonProperty("description")]
         public string Description { get; set; }
+        /// <summary>
+        /// Id of the toast shown by Trigger-Message; the caller passes it back to Dismiss-Message.
+        /// </summary>
+        [XmlAttribute("toastDialogId")]
+        [JsonProperty("toastDialogId")]
+        public string ToastDialogId { get; set; }
     }
 
     /// <summary>
     /// XML uses the lowercase XmlEnum names; renaming or reordering members changes the wire
     /// format.
     /// </summary>
+    [JsonConverter(typeof(StringEnumConverter))]
     public enum Result
     {
         [XmlEnum(Name = "success")]

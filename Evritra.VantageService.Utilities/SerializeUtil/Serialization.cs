@@ -5,7 +5,7 @@ using Newtonsoft.Json;
 namespace Evritra.VantageService.Utilities.SerializeUtil
 {
     /// <summary>
-    /// Reads a value of type T from JSON or XML; a contract type derives from it to get its own reader.
+    /// Reads and writes a value of type T as JSON or XML; a contract type derives from it to get its own reader.
     /// </summary>
     public class Serialization<T>
     {
@@ -17,6 +17,15 @@ namespace Evritra.VantageService.Utilities.SerializeUtil
         public string ToJson()
         {
             return JsonConvert.SerializeObject(this);
+        }
+
+        public string ToXml()
+        {
+            using (var writer = new StringWriter())
+            {
+                new XmlSerializer(typeof(T)).Serialize(writer, this);
+                return writer.ToString();
+            }
         }
 
         public static T FromXml(string xml)
