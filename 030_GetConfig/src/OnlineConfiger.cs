@@ -13,11 +13,6 @@ namespace GetConfig
     /// </summary>
     public class OnlineConfiger
     {
-        /// <summary>
-        /// One static client is shared by every instance for async requests; each call clears its
-        /// headers and adds its handler.
-        /// </summary>
-        private static WebClient _webClient = new WebClient();
         private ConfigOptions _configOption { get; set; }
         private string _requestUrl = string.Empty;
         
@@ -166,19 +161,16 @@ namespace GetConfig
             };
             LogUtil.Logger.Info("Send request with param:\n" + param.ToJson());
 
-            // Clearing the shared client's headers stops an earlier X-Ab-Params value from
-            // carrying over.
-            _webClient.Headers.Clear();
-            _webClient.Headers.Add("X-Ab-Params", param.ToJson());
+            // Each async request takes its own client, so that only its own handler gets its result.
+            WebClient webClient = new WebClient();
+            webClient.Headers.Add("X-Ab-Params", param.ToJson());
             if (handler != null)
             {
-                // Handlers are added but never removed, so each call adds one more handler to the
-                // shared client and earlier ones fire again.
-                _webClient.DownloadStringCompleted += handler;
+                webClient.DownloadStringCompleted += handler;
                 // A null handler means no request is sent, but the caller still saves the
                 // timestamp.
                 Uri url = new Uri(serverUrl);
-                _webClient.DownloadStringAsync(url);
+                webClient.DownloadStringAsync(url);
             }
         }
 
@@ -212,9 +204,9 @@ namespace GetConfig
             if (_configOption.RateNumerator > 0 && _configOption.RateDenominator > 0 && _configOption.RateDenominator >= _configOption.RateNumerator)
             {
                 // Buckets run from 1 to Denominator. Example: rate 1/10, hash -37 gives 37 % 10 +
-                // 1 = 8, which is above 1, so the device is not selected. Math.Abs throws
-                // OverflowException for int.MinValue.
-                if (Math.Abs(hashCode) % _configOption.RateDenominator + 1 <= _configOption.RateNumerator)
+                // 1 = 8, which is above 1, so the device is not selected. Widened to long so that
+                // int.MinValue does not overflow Math.Abs.
+                if (Math.Abs((long)hashCode) % _configOption.RateDenominator + 1 <= _configOption.RateNumerator)
                 {
                     LogUtil.Logger.Info("Device is selected.");
                     res = true;
