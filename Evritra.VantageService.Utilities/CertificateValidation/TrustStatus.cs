@@ -7,6 +7,7 @@ namespace Evritra.CertificateValidation
     {
         Unknown,
         Trusted,
+        TRUSTED = Trusted,
         NotTrusted
     }
 }

@@ -9,6 +9,9 @@ namespace Telrevex.ConnectionSettings
     {
         DIRECT = 0,
         PROXY  = 1,
-        SOCK   = 2
+        SOCK   = 2,
+        NET_SOCKS = SOCK,
+        AUTOMATIC = 3,
+        IE = 4
     }
 }

@@ -4,7 +4,7 @@ using System.Security;
 using System.Threading;
 using Evritra.VantageService.Utilities;
 using Telrevex.UNC_Authenticator;
-using Telrevex.Util.Impersonate;
+using Evritra.VantageService.Utilities.Impersonate;
 
 
 namespace Telrevex.ConnectionSettings

@@ -7,7 +7,9 @@ namespace Telrevex.FileDownloader
     {
         HTTPS,
         LOCAL,
-        UNC
+        UNC,
+        SHARED_REPOSITORY,
+        HTTP
     }
 
     public enum DownloaderMethod
@@ -21,7 +23,13 @@ namespace Telrevex.FileDownloader
     {
         Downloaded,
         Failed,
-        AlreadyDownloaded
+        AlreadyDownloaded,
+        DOWNLOAD_OK = Downloaded,
+        SUCCESSFULLY = Downloaded,
+        DOWNLOAD_ERR = Failed,
+        AlreadyDownload = AlreadyDownloaded,
+        DOWNLOAD_IGNORED = AlreadyDownloaded,
+        UserCancel
     }
 
     public delegate void downloadingDelegate(long DownloadedSize);

@@ -148,7 +148,7 @@ namespace Telrevex.FileDownloader
         /// this method allows to download one specific file
         /// </summary>
         /// <param name="bean"></param>
-        public void GeneralDownload(FileToDownloadBean bean, downloadingDelegate downDelegate)
+        public void GeneralDownload(FileToDownloadBean bean, downloadingDelegate downDelegate = null)
         {
             if (bean != null)
             {

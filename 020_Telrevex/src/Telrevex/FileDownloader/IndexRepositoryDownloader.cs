@@ -50,6 +50,7 @@ namespace Telrevex.FileDownloader
 		* This local variable means to stop the proccess of downloading instructed by user.
 		*/
         private bool finished;
+        private downloadingDelegate j;
 
         private IUncAuthenticator unc;
 

@@ -11,6 +11,10 @@ namespace Telrevex.UNCObject
         GetSubFolder,
         QueryFile,
         LaunchIE,
-        None
+        None,
+        GET_UNC_STATUS,
+        MapTo,
+        CONNECT,
+        EXIST
     }
 }

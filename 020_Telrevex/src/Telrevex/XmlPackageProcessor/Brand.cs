@@ -5,6 +5,7 @@ namespace Telrevex.XmlPackageProcessor
         All = 1,
         Think = 2,
         EvritraNotebook = 3,
-        Lenovodesktop = 4
+        Lenovodesktop = 4,
+        BiosDriver = 5
     }
 }

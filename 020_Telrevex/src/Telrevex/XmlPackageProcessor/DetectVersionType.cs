@@ -5,6 +5,7 @@ namespace Telrevex.XmlPackageProcessor
         File = 0,
         Inf = 1,
         Registry = 2,
-        ServiceName = 3
+        ServiceName = 3,
+        Service = 4
     }
 }

@@ -4,6 +4,12 @@ namespace Telrevex.XmlPackageProcessor
     {
         inf = 0,
         shell = 1,
-        cmd = 2
+        cmd = 2,
+        CMD = 3,
+        Shell = 4,
+        Inf = 5,
+        INF = 6,
+        INF_BY_COMPATIBLE_ID = 7,
+        DIRECT_INF = 8
     }
 }

@@ -9,6 +9,12 @@ namespace Telrevex.XmlPackageProcessor
         Application = 1,
         Driver = 2,
         Bios = 3,
-        FirmWare = 4
+        FirmWare = 4,
+        APPLICATION = Application,
+        DRIVER = Driver,
+        BIOS = Bios,
+        FIRMWARE = FirmWare,
+        Firmware = FirmWare,
+        DockFirmware = 5
     }
 }

@@ -4,6 +4,10 @@ namespace Telrevex.XmlPackageProcessor
     {
         nulltype,
         rc,
-        rcfailure
+        rcfailure,
+        Return,
+        ReturnFail,
+        RC,
+        RCFAILURE
     }
 }

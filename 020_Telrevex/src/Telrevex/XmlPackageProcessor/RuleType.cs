@@ -3,6 +3,7 @@ namespace Telrevex.XmlPackageProcessor
     public enum RuleType
     {
         LogicalEnclosure = 0,
-        Method = 1
+        Method = 1,
+        Require = 2
     }
 }

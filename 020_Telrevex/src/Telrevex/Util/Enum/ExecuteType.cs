@@ -5,6 +5,26 @@ namespace Telrevex.Util.Enum
         Scheduler,
         Dock,
         Cmd,        
-        Manual
+        Manual,
+        DownloadUpdates,
+        AutoUpdate,
+        CheckUpdates,
+        InstallUpdates,
+        PLUGIN,
+        AutoUpdateForScheduler,
+        UserActionBeforeReboot,
+        AutoUpdateCommandLine,
+        AutoCheck,
+        Download_And_ScheduleInstall,
+        Download_And_Install,
+        AUTO,
+        DOCK,
+        Normal,
+        ScheduleUpdate,
+        CheckForUpdates,
+        MaualCheckForUpdate,
+        User,
+        Ondemand,
+        Parallel
     }
 }

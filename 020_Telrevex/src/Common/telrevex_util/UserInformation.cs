@@ -1,0 +1,9 @@
+namespace Common.telrevex_util
+{
+    /// <summary>
+    /// What IUserInformationProvider.GetUserInformation returns; nothing reads members of it yet.
+    /// </summary>
+    public class UserInformation
+    {
+    }
+}

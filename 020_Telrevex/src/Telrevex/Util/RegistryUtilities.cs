@@ -1,0 +1,52 @@
+using System;
+using Microsoft.Win32;
+
+namespace Telrevex.Util
+{
+    public static class RegistryUtilities
+    {
+        public enum REGUTIL_KEYS
+        {
+            HKCR,
+            HKCU,
+            HKLM,
+            HKU
+        }
+
+        private static RegistryKey Root(REGUTIL_KEYS key)
+        {
+            switch (key)
+            {
+                case REGUTIL_KEYS.HKCR: return Registry.ClassesRoot;
+                case REGUTIL_KEYS.HKCU: return Registry.CurrentUser;
+                case REGUTIL_KEYS.HKU: return Registry.Users;
+                default: return Registry.LocalMachine;
+            }
+        }
+
+        /// <summary>
+        /// The string value, or null when the key or value is missing.
+        /// </summary>
+        public static string ReadSZ(REGUTIL_KEYS key, string subKey, string name)
+        {
+            using (RegistryKey k = Root(key).OpenSubKey(subKey))
+            {
+                return k?.GetValue(name)?.ToString();
+            }
+        }
+
+        /// <summary>
+        /// The DWORD value, or -1 when the key or value is missing or not a number.
+        /// </summary>
+        public static int ReadDWORD(REGUTIL_KEYS key, string subKey, string name)
+        {
+            using (RegistryKey k = Root(key).OpenSubKey(subKey))
+            {
+                object v = k?.GetValue(name);
+                if (v is int i)
+                    return i;
+                return v != null && int.TryParse(v.ToString(), out int parsed) ? parsed : -1;
+            }
+        }
+    }
+}
