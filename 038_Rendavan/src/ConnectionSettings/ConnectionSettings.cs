@@ -4,7 +4,6 @@ using System.Net.Security;
 using System.Security.Cryptography.X509Certificates;
 using Evritra.VantageService.Utilities;
 using Rendavan.Environment;
-using Rendavan.Security;
 using Telrevex.ConnectionSettings;
 using Telrevex.FileDownloader;
 

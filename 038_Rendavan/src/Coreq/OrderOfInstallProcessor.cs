@@ -1,13 +1,6 @@
 using Rendavan.Beans;
-using Rendavan.Download;
 using Rendavan.Engine;
 using Rendavan.Gur;
-using Rendavan.Install;
-using Rendavan.Install.Command.CMD;
-using Rendavan.Schema;
-using Rendavan.Scheduler;
-using Rendavan.Utils;
-using Rendavan.Controller;
 
 namespace Rendavan.Coreq
 {

@@ -3,24 +3,11 @@ using System.Linq;
 using System.Resources;
 using Rendavan.Egather.Exceptions;
 using Rendavan.Environment;
-using Rendavan.NamedPipes;
-using Rendavan.Utility;
 using System.IO;
 using Evritra.VantageService.Utilities;
 using Evritra.VantageService.Utilities.Extensions.Common;
 using Rendavan.Beans;
-using Rendavan.Commands.ParamObject;
-using Rendavan.Download;
-using Rendavan.Installer;
-using Rendavan.Installer.Actions;
-using Rendavan.Installer.ForceUpdateActionHelper;
-using Rendavan.Interface;
-using Rendavan.Logger;
 using Rendavan.Sdk.Event;
-using Rendavan.Exceptions;
-using Rendavan.HardwareDetection.Common;
-using Rendavan.Monitor;
-using Rendavan.Lib;
 using Evritra.TELREVEX.IA.IA;
 
 namespace Rendavan.Egather

@@ -136,8 +136,8 @@ namespace Rendavan.Gur
         }
 
         /// <summary>
-        /// Both strings are lowercased and logged. The result is whatever CompareTo returns for the
-        /// value against the pattern. A null argument throws at ToLower.
+        /// Both strings are lowercased and logged. The value is compared as a Version with the
+        /// bounds of the pattern. A null argument throws at ToLower.
         /// </summary>
         public static bool parseVersion(string pattern, string val)
         {
@@ -145,8 +145,12 @@ namespace Rendavan.Gur
             val = val.ToLower();
 
             LogUtil.Logger.Info("Pattern Received: '" + pattern + "', Value Received: '" + val + "'");
-            // compare
-            var result = (new Version(val)).CompareTo(pattern);
+            // "a^b" accepts a <= val <= b, "a^" val >= a, "^b" val <= b, and a plain pattern only itself.
+            var caret = pattern.IndexOf('^');
+            var low = (caret < 0 ? pattern : pattern.Substring(0, caret)).Trim();
+            var high = (caret < 0 ? pattern : pattern.Substring(caret + 1)).Trim();
+            var version = new Version(val);
+            var result = (low.Length == 0 || version.CompareTo(new Version(low)) >= 0) && (high.Length == 0 || version.CompareTo(new Version(high)) <= 0);
             LogUtil.Logger.Info("Pattern: '" + pattern + "', Value: '" + val + "' Compare Result: " + result);
             return result;
         }

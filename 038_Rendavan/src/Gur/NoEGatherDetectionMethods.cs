@@ -7,15 +7,12 @@ using System.Management;
 using Telrevex.Util;
 using Evritra.VantageService.Utilities;
 using Rendavan.Beans;
-using Rendavan.Common;
 using Rendavan.Environment;
 using Evritra.CertificateValidation;
 using Rendavan.Engine;
 using Rendavan.Util;
-using Rendavan.Plugin;
 using Telrevex.XmlPackageProcessor;
 using GarneVel.V4.Engine;
-using Rendavan.System32Native;
 
 
 namespace Rendavan.Gur

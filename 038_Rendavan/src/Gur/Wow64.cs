@@ -2,7 +2,6 @@ using System;
 using Evritra.VantageService.Utilities;
 using System.Runtime.InteropServices;
 
-using Rendavan.Environment;
 
 namespace Rendavan.Gur
 {

@@ -5,10 +5,8 @@ using System.Threading.Tasks;
 
 using Rendavan.Beans;
 using Rendavan.Environment;
-using Rendavan.Logic.Action;
 using Rendavan.Sdk.Event;
 
-using Rendavan.Preference;
 using Rendavan.Util;
 using Telrevex.Util.Enum;
 

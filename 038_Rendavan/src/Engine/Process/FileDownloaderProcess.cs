@@ -6,7 +6,6 @@ using System.Threading;
 using Telrevex.FileDownloader;
 using Telrevex.Util;
 using Rendavan.FileDownloader;
-using Rendavan.DAO;
 using Rendavan.Beans;
 using Rendavan.Util;
 using Rendavan.WMI;

@@ -20,7 +20,6 @@ namespace Rendavan.Engine.Process
     using Rendavan.FileDownloader;
     using Rendavan.ConnectionSettings;
     using Rendavan.Egather;
-    using Rendavan.Sdk.LogManager;
     using Rendavan.Beans;
 
     using platformenvironment = Rendavan.Environment;
@@ -29,12 +28,10 @@ namespace Rendavan.Engine.Process
     using Telrevex.Helpcenter.LocalRepository;
 
     using System.Net;
-    using Rendavan.Accessory.NetworkManagement;
     using SystemInformation = Rendavan.Accessory.NetworkManagement.SystemInformation;
     using DeviceInformation = Evritra.VantageService.Utilities.DeviceInformation;
     using System.Linq;
     using Client.rendavan_accesspry;
-    using Rendavan.Util.Filters;
 
     /// <summary>
     /// Quest process in help center group process.

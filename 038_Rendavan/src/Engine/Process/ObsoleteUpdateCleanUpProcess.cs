@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using Rendavan.Beans;
 using Rendavan.Environment;
-using Rendavan.ProcessEngine;
 using Rendavan.Sdk.Event;
 using Rendavan.Util;
 namespace Rendavan.Engine.Process

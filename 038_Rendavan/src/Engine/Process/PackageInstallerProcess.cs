@@ -21,7 +21,6 @@ using Telrevex.XmlPackageProcessor;
 using Telrevex.Util;
 using Telrevex.FileDownloader;
 using Telrevex.UNC_Authenticator;
-using Rendavan.ETW;
 
 namespace Rendavan.Engine.Process
 {

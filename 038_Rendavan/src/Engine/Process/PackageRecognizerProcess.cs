@@ -6,7 +6,6 @@ using System.Linq;
 using Evritra.VantageService.Utilities;
 using Rendavan.Beans;
 using Rendavan.Coreq;
-using Rendavan.Detection;
 using Rendavan.Sdk.Event;
 using Rendavan.UpdateHistory;
 using Rendavan.Util;
