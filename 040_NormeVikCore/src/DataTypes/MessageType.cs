@@ -12,6 +12,10 @@ namespace NormeVik.Core.DataTypes
         Message,
         Warning,
         Critical,
-        Error
+        Error,
+        INFO,
+        CAUTION,
+        WARNING,
+        ERROR
     }
 }

@@ -19,6 +19,10 @@ namespace NormeVik.Core.DataTypes
         [JsonProperty("Error")]
         Error,
         [JsonProperty("cancelled")]
-        Cancel
+        Cancel,
+        PASS = Pass,
+        FAIL = Fail,
+        ERROR = Error,
+        CANCELED = Cancel
     }
 }

@@ -11,6 +11,9 @@ namespace NormeVik.Core.DataTypes
     {
         AsParentProcess,
         AsDeElevatedUser,
-        AsElevatedUser
+        AsElevatedUser,
+        InitTypeElevatedTrusted,
+        InitTypeIsASP,
+        InitTypeStandard
     }
 }

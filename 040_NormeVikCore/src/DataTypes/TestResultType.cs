@@ -23,6 +23,26 @@ namespace NormeVik.Core.DataTypes
         [JsonProperty("na")]
         Na = 6,
         [JsonProperty("notExecuted")]
-        NotExecuted = 7
+        NotExecuted = 7,
+        PASS = Pass,
+        Warn = Warning,
+        Canceled = Cancelled,
+        CANCEL = Cancelled,
+        NA = Na,
+        Error = 8,
+        ERROR = Error,
+        FATAL = 9,
+        UNKNOWN = 10,
+        Abort = 11,
+        Queued = 12,
+        NotTested = 13,
+        NOT_TESTED = NotTested,
+        NoResults = 14,
+        NotScanned = 15,
+        Running = 16,
+        Successful = 17,
+        OutOfDiskTemporaryAreaSpace = 18,
+        SkippedMirrorPartition = 19,
+        AbortedWithBadSectors = 20
     }
 }

@@ -25,7 +25,10 @@ namespace NormeVik.Core.DataTypes
     public enum ToolMessageType
     {
         OnSectorsUpdate,
-        OnDeviceFinish
+        OnDeviceFinish,
+        DATA,
+        StoragePreFixMessage,
+        StoragePostFixMessage
     }
 
     /// <summary>
@@ -41,6 +44,15 @@ namespace NormeVik.Core.DataTypes
         CANCELED,
         NOT_IMPLEMENTED,
         NOT_EXECUTED,
-        UNKNOWN
+        UNKNOWN,
+        SUCCESS,
+        HARDWARE_FAIL,
+        PASSED_WITH_WARNING,
+        ABORTED,
+        OutOfDiskTemporaryAreaSpace,
+        SkippedMirrorPartition,
+        ErrorExecutionScript,
+        Scheduled,
+        Canceled = CANCELED
     }
 }

@@ -12,6 +12,7 @@ namespace NormeVik.Core.Enums
     {
         Critical,
         Warning,
-        None
+        None,
+        NoData
     }
 }

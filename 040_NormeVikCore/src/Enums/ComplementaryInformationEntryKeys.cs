@@ -11,8 +11,8 @@ namespace NormeVik.Core.Enums
     public enum ComplementaryInformationEntryKeys
     {
         [EnumMember(Value = "capacity")]
-        BatteryCapacity,
+        Health,
         [EnumMember(Value = "degraded")]
-        BatteryDegraded
+        Degraded
     }
 }

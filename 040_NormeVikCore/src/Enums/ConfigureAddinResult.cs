@@ -12,6 +12,7 @@ namespace NormeVik.Core.Enums
     {
         Success,
         AlreadyConfigured,
-        Fail
+        Fail,
+        Error = Fail
     }
 }

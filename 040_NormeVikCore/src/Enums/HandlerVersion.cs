@@ -8,6 +8,10 @@ namespace NormeVik.Core.Enums
         V1,
         V2,
         V3,
-        V4
+        V4,
+        V1_0_0_0,
+        V2_0_0_3,
+        V3_0_0_0,
+        V4_0_0_0
     }
 }

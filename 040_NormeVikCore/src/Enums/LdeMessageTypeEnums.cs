@@ -9,6 +9,9 @@ namespace NormeVik.Core.Enums
         WARNING,
         ERROR,
         CRITICAL,
-        UNKNOWN
+        UNKNOWN,
+        INFO,
+        CAUTION,
+        EXCEPTION
     }
 }

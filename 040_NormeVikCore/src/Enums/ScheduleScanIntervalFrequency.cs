@@ -8,6 +8,12 @@ namespace NormeVik.Core.Enums
         Day, 
         Week,
         Month,
-        Quarter
+        Quarter,
+        Daily = Day,
+        Weekly = Week,
+        Monthly = Month,
+        Quarterly = Quarter,
+        NdayEveryoneMonths,
+        NweeksEveryweek
     }
 }

@@ -17,6 +17,7 @@ namespace NormeVik.Core.Enums
         October = 10,
         November = 11,
         December = 12,
-        AllMonths
+        AllMonths,
+        Everymonth = AllMonths
     }
 }

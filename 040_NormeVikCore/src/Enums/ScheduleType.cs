@@ -7,10 +7,10 @@ namespace NormeVik.Core.Enums
         /// registered under the old name.
         /// </summary>
         [Utils.TaskScheduleName(@"GarneVel.HardwareScan.SScan")]
-        ScheduleScan,
+        Basic,
         [Utils.TaskScheduleName(@"GarneVel.HardwareScan.SScanNoToast")]
-        ScheduleScanNoToast,
+        Updates,
         [Utils.TaskScheduleName(@"GarneVel.HardwareScan.SScanNoToastPostpone")]
-        ScheduleScanNoToastPostpone
+        TempPostpone
     }
 }

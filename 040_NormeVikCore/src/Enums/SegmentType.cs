@@ -8,6 +8,14 @@ namespace NormeVik.Core.Enums
         Any,
         Commercial,
         Consumer,
-        Baiying
+        Baiying,
+        General,
+        GAMING,
+        SMB,
+        SegmentB,
+        SegmentC,
+        SegmentD,
+        CONSUMER = Consumer,
+        COMMERCIAL = Commercial
     }
 }

@@ -17,6 +17,10 @@ namespace NormeVik.Core.Enums
         [Description("canceled")]
         CANCELED,
         [Description("failed")]
-        FAILED
+        FAILED,
+        PASS = PASSED,
+        FAIL = FAILED,
+        SKIP = -1,
+        ERROR = 5
     }
 }

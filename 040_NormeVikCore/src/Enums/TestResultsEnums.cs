@@ -11,6 +11,13 @@ namespace NormeVik.Core.Enums
         NOT_EXECUTED,
         NOT_IMPLEMENTED,
         NOT_SUPPORTED,
-        WARNING
+        WARNING,
+        UNKNOWN,
+        PASS,
+        FATAL,
+        NOT_SELECTED,
+        NO_TEST,
+        OTHER,
+        CANCEL
     }
 }

@@ -22,16 +22,16 @@ namespace NormeVik.Core.Factories
             Logger.Log(level, $"[{className}::{caller}] - {message}");
         }
 
-        public static void Trace<T>(string message, [CallerMemberName] string caller = "") => Log<T>(Logger.Level.Trace, message, caller);
-        public static void Debug<T>(string message, [CallerMemberName] string caller = "") => Log<T>(Logger.Level.Debug, message, caller);
-        public static void Info<T>(string message, [CallerMemberName] string caller = "") => Log<T>(Logger.Level.Info, message, caller);
-        public static void Warn<T>(string message, [CallerMemberName] string caller = "") => Log<T>(Logger.Level.Warn, message, caller);
-        public static void Error<T>(string message, [CallerMemberName] string caller = "") => Log<T>(Logger.Level.Error, message, caller);
+        public static void Trace<T>(string request, [CallerMemberName] string recentMethodName = "") => Log<T>(Logger.Level.Trace, request, recentMethodName);
+        public static void Debug<T>(string message, [CallerMemberName] string recentMethodName = "") => Log<T>(Logger.Level.Debug, message, recentMethodName);
+        public static void Info<T>(string message, [CallerMemberName] string recentMethodName = "") => Log<T>(Logger.Level.Info, message, recentMethodName);
+        public static void Warn<T>(string message, [CallerMemberName] string recentMethodName = "") => Log<T>(Logger.Level.Warn, message, recentMethodName);
+        public static void Error<T>(string message, [CallerMemberName] string recentMethodName = "") => Log<T>(Logger.Level.Error, message, recentMethodName);
         /// <summary>
         /// Only the exception message is appended, not its type or stack trace; ex must not be
         /// null, because its Message is read directly.
         /// </summary>
-        public static void Error<T>(string message, System.Exception ex, [CallerMemberName] string caller = "") => Error<T>($"{message}: {ex.Message}", caller);
-        public static void Fatal<T>(string message, [CallerMemberName] string caller = "") => Log<T>(Logger.Level.Fatal, message, caller);
+        public static void Error<T>(string message, System.Exception ex, [CallerMemberName] string recentMethodName = "") => Error<T>($"{message}: {ex.Message}", recentMethodName);
+        public static void Fatal<T>(string message, [CallerMemberName] string recentMethodName = "") => Log<T>(Logger.Level.Fatal, message, recentMethodName);
     }
 }

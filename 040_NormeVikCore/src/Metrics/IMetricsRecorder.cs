@@ -5,7 +5,7 @@ namespace NormeVik.Core.Metrics
     /// </summary>
     public interface IMetricsRecorder
     {
-        GenericActionEvent SendGenericActionMetricsData(string taskName, string type, string data);
+        GenericActionEvent SendGenericActionMetricsData(string taskName, string type, string data = null);
         TaskActionEvent SendTaskActionMetricsData(string taskName, string taskResult, string taskCount, string taskParm, string taskDuration);
     }
 }

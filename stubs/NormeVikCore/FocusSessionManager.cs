@@ -1,0 +1,14 @@
+// Stand-in for the Windows Runtime class Windows.UI.Shell.FocusSessionManager (the Windows 11 shell
+// focus session). Off Windows there is no shell focus session: GetDefault gives no manager, as the
+// real API does where the feature is missing.
+namespace Windows.UI.Shell
+{
+    public sealed class FocusSessionManager
+    {
+        private FocusSessionManager() { }
+
+        public bool IsFocusActive { get; private set; }
+
+        public static FocusSessionManager GetDefault() => null;
+    }
+}
