@@ -5,11 +5,9 @@ using System.Linq;
 using System.Security.Principal;
 using System.Windows.Forms;
 using Common.ContractHandlers;
-using Common.Model.Activity;
 using Common.Model.AddinManifest.Ludp;
 using Common.Model.Device;
 using Common.Model.Sql;
-using Common.Properties;
 using Common.Utils;
 using Evritra.VantageService.Utilities;
 using Evritra.VantageService.Utilities.Addin;
@@ -199,9 +197,9 @@ namespace Common
                         // LocalApplicationData fallback refer to that user, not the service
                         // account.
                         using (new ImpersonateHelper()) {
-                            var sid = WindowsIdentity.GetCurrent().User?.ToString();
-                            LogUtil.Logger.Trace($"Check Vantage installation for user: {sid}");
                             try {
+                                var sid = WindowsIdentity.GetCurrent().User?.ToString();
+                                LogUtil.Logger.Trace($"Check Vantage installation for user: {sid}");
                                 var packages = new PackageManager().FindPackagesForUser(sid);
                                 _vantageInstalledState = new VantageInstalledState {
                                     Consumer =

@@ -1,5 +1,4 @@
 using Addin = GarneVel.Addin;
-using Common = GenericTelemetryAddin.Common;
 using System.ComponentModel.Composition;
 using System.Threading;
 using Evritra.VantageService.Utilities.Contract;

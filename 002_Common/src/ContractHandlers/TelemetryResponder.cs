@@ -21,7 +21,6 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
-using LogUtil = Evritra.VantageService.Utilities.LogUtil;
 
 namespace Common.ContractHandlers
 {

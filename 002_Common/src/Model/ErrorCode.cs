@@ -1,5 +1,9 @@
 namespace Common.Model
 {
+    // The older numbering of ErrorCode (from 1000, without MissingEventName) is left out: the enum
+    // built is the newer one in ErrorCode.2.cs, which the responders use; the descriptions below
+    // serve it.
+#if ERRORCODE_V1
     /// <summary>
     /// Codes after Success start at 1000 and count up implicitly, so inserting a member in the
     /// middle renumbers every later code a caller may already depend on.
@@ -36,6 +40,7 @@ namespace Common.Model
 
         NotFound
     }
+#endif
 
     internal static class ErrorDescription
     {
@@ -74,6 +79,8 @@ namespace Common.Model
                     return "Deny, Missing AppName";
                 case ErrorCode.MissingSid:
                     return "Deny, Missing User ID";
+                case ErrorCode.MissingEventName:
+                    return "Deny, Missing event name";
                 case ErrorCode.NotInWhiteList:
                     return "Deny, AppKey or AppName not in whitelist";
                 case ErrorCode.NotFound:

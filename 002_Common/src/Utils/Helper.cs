@@ -10,7 +10,6 @@ namespace Common.Utils
     using Common.Model;
     using Common.Model.AddinManifest.Ludp;
     using Common.Model.Device;
-    using Common.Properties;
     using Evritra.VantageService.Utilities;
     using Evritra.VantageService.Utilities.DeviceInformation;
     using Evritra.VantageService.Utilities.Impersonate;

@@ -1,5 +1,4 @@
 using System.Xml.Serialization;
-using Evritra.VantageService.Taskmarshal.Serialize;
 using Evritra.VantageService.Utilities.SerializeUtil;
 using Newtonsoft.Json;
 
