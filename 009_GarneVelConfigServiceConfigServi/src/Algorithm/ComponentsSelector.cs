@@ -136,6 +136,7 @@ namespace GarneVel.ConfigService.ConfigService.Algorithm
                 if (evaluatedCandidate != null)
                 {
                     evaluatedCandidate.Percent = candidate.Percent;
+                    if (evaluatedCandidate.Picked) return true;
                 }
                 // Only devices not picked before are drawn again, with chance (current - previous)
                 // / (100 - previous). For example, 20 -> 50 gives 30/80 = 37.5%, and 20 + 80 *
