@@ -61,6 +61,21 @@ namespace Evritra.LdeApi.Core.Enums
         /// <summary>
         /// Tool progress enum value
         /// </summary>
-        ToolProgress
+        ToolProgress,
+        /// <summary>
+        /// Tool percentage complete enum value
+        /// </summary>
+        ToolPercentageComplete,
+        // The messages of the bad sector recovery tool
+        DeviceTypes,
+        StartupTimestamp,
+        Result,
+        PercentageComplete,
+        CompleteMessageString,
+        Time,
+        // The older names of a test's result, its progress and the end of the run
+        TEST = TestFinish,
+        PROGRESS = TestProgress,
+        TASK = ExecutionFinish
     }
 }

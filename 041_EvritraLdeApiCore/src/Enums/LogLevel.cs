@@ -36,6 +36,13 @@ namespace Evritra.LdeApi.Core.Enums
         /// <summary>
         /// Don't log at all
         /// </summary>
-        None
+        None,
+        // The callers' upper-case names for the same levels
+        TRACE = Trace,
+        DEBUG = Debug,
+        INFO = Info,
+        WARN = Warn,
+        ERROR = Error,
+        FATAL = Fatal
     }
 }

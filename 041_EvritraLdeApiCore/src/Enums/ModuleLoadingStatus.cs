@@ -17,5 +17,9 @@ namespace Evritra.LdeApi.Core.Enums
         /// No devices were found for the module
         /// </summary>
         NoDevices,
+        /// <summary>
+        /// The callers' name for Success
+        /// </summary>
+        Loaded = Success,
     }
 }

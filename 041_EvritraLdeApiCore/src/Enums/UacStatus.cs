@@ -16,6 +16,10 @@ namespace Evritra.LdeApi.Core.Enums
         /// <summary>
         /// User has denied the request
         /// </summary>
-        DeniedByUser
+        DeniedByUser,
+        // The callers' names for the same statuses
+        NA = NotRequired,
+        Allowed = AcceptedByUser,
+        Denied = DeniedByUser
     }
 }

@@ -3,6 +3,7 @@ using Evritra.LdeApi.Core.Models;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using LogHistory = Evritra.LdeApi.Core.Models.LogHistory;
 
 namespace Evritra.LdeApi.Core.Interfaces
 {
