@@ -1,18 +1,27 @@
 using System;
+using System.IO;
+using System.Security.Cryptography.X509Certificates;
 using System.Runtime.InteropServices;
 
 namespace Evritra.CertificateValidation
 {
     /// <summary>
-    /// Checks a file's Authenticode signature through Windows' WinVerifyTrust. Where that check
-    /// can't run, the file is not trusted.
+    /// Checks a file's Authenticode signature through Windows' WinVerifyTrust and that Evritra
+    /// signed it. Where that check can't run, the file is not trusted.
     /// </summary>
     public static class FileValidator
     {
         private static readonly Guid GenericVerifyV2 = new Guid("00AAC56B-CD44-11d0-8CC2-00C04FC295EE");
 
+        private const string Signer = "O=Evritra";
+
         public static TrustStatus GetTrustStatus(string filePath)
         {
+            if (!File.Exists(filePath))
+            {
+                return TrustStatus.FileNotFound;
+            }
+
             try
             {
                 var fileInfo = new WinTrustFileInfo { StructSize = (uint)Marshal.SizeOf(typeof(WinTrustFileInfo)), FilePath = filePath };
@@ -29,7 +38,13 @@ namespace Evritra.CertificateValidation
                         StateAction = 0
                     };
                     Guid action = GenericVerifyV2;
-                    return WinVerifyTrust(IntPtr.Zero, ref action, ref data) == 0 ? TrustStatus.Trusted : TrustStatus.NotTrusted;
+                    if (WinVerifyTrust(IntPtr.Zero, ref action, ref data) != 0)
+                    {
+                        return TrustStatus.NotTrusted;
+                    }
+
+                    string subject = X509Certificate.CreateFromSignedFile(filePath).Subject;
+                    return subject.Contains(Signer) ? TrustStatus.Trusted : TrustStatus.NotTrusted;
                 }
                 finally
                 {

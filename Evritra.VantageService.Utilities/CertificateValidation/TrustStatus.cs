@@ -1,13 +1,20 @@
 namespace Evritra.CertificateValidation
 {
     /// <summary>
-    /// Whether a file carries a valid signature that Windows trusts.
+    /// Whether a file carries a valid signature of Evritra. The callers name the good result
+    /// Trusted, Success or SignedByEvritra, and a missing file FileNotFound or NotFound.
     /// </summary>
     public enum TrustStatus
     {
         Unknown,
         Trusted,
         TRUSTED = Trusted,
-        NotTrusted
+        Success = Trusted,
+        SUCCESS = Trusted,
+        TrustStatusSuccess = Trusted,
+        SignedByEvritra = Trusted,
+        NotTrusted,
+        FileNotFound,
+        NotFound = FileNotFound
     }
 }

@@ -5,8 +5,6 @@ using System.ComponentModel.Composition.Hosting;
 using System.Data.SQLite;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using Common;
 using Common.Utils;
@@ -14,6 +12,7 @@ using Evritra.VantageService.Utilities;
 using Evritra.VantageService.Utilities.Contract;
 using Evritra.VantageService.Utilities.RegistryUtil;
 using GarneVel.Addin;
+using Stubs.Servers;
 
 namespace Tests.Common
 {
@@ -26,24 +25,16 @@ namespace Tests.Common
         public const string OptedInSid = "S-1-5-18";
         public const string OptedOutSid = "S-1-5-21-1-2-3-1001";
 
-        private readonly HttpListener _server = new HttpListener();
+        private readonly LocalWebServer _server = new LocalWebServer();
 
         public IAddin Addin { get; }
 
-        public ConcurrentQueue<string> Posts { get; } = new ConcurrentQueue<string>();
+        public ConcurrentQueue<string> Posts => _server.Posts;
 
-        public int ServerStatus { get; set; } = 200;
+        public int ServerStatus { get => _server.Status; set => _server.Status = value; }
 
         public TelemetryAddinFixture()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            _server.Prefixes.Add($"http://127.0.0.1:{port}/");
-            _server.Start();
-            new Thread(Serve) { IsBackground = true }.Start();
-
             var registry = new RegistryHelper();
             registry.WriteValue($@"HKEY_USERS\{OptedInSid}\Software\Evritra\VantageService", "EvritraWelcomeMetrics", "true");
             registry.WriteValue($@"HKEY_USERS\{OptedOutSid}\Software\Evritra\VantageService", "EvritraWelcomeMetrics", "false");
@@ -57,7 +48,7 @@ namespace Tests.Common
                 ["skipError"] = "400",
                 ["dataRemainTime"] = "7.00:00:00",
                 ["transmissionInterval"] = "01:00:00",
-                ["geoMap"] = $"*=http://127.0.0.1:{port}/ludp",
+                ["geoMap"] = $"*={_server.BaseUrl}ludp",
                 ["adPolicy-container"] = @"HKEY_LOCAL_MACHINE\SOFTWARE\Policies\Evritra\Metrics",
                 ["adPolicy-item"] = "MetricsEnabled",
                 ["adPolicy-enabledValue"] = "1",
@@ -116,28 +107,10 @@ namespace Tests.Common
             return condition();
         }
 
-        private void Serve()
-        {
-            while (_server.IsListening)
-            {
-                try
-                {
-                    var context = _server.GetContext();
-                    Posts.Enqueue(new StreamReader(context.Request.InputStream).ReadToEnd());
-                    context.Response.StatusCode = ServerStatus;
-                    context.Response.Close();
-                }
-                catch (Exception)
-                {
-                    return;
-                }
-            }
-        }
-
         public void Dispose()
         {
             Addin.OnExiting();
-            _server.Stop();
+            _server.Dispose();
         }
     }
 }

@@ -1,0 +1,107 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Evritra.VantageService.Utilities.Addin;
+using Evritra.VantageService.Utilities.EventHub.Subscription;
+using Evritra.VantageService.Utilities.EventHub.Subscription.SubArgs;
+using Newtonsoft.Json;
+
+namespace Evritra.VantageService.Utilities.EventHub
+{
+    /// <summary>
+    /// The running add-in's event subscriptions, kept in subscriptions.json in its data folder,
+    /// where the service reads them. The methods answer 0 for success, else an error code.
+    /// </summary>
+    public static class EventHelper
+    {
+        public const int Success = 0;
+
+        public const int Failed = 1;
+
+        public const int NotFound = 2;
+
+        private static readonly object SyncRoot = new object();
+
+        private static string StoreFile => Path.Combine(VantageConfigUtil.AddinConfigRoot, AddinEnvironment.AddinName ?? string.Empty, "subscriptions.json");
+
+        public static EventSubscription[] GetEventSubscription()
+        {
+            lock (SyncRoot)
+            {
+                return Load().ToArray();
+            }
+        }
+
+        /// <summary>
+        /// Adds the scheduled tasks to the add-in's schedule event; a task of the same name is replaced.
+        /// </summary>
+        public static int RegisterEvent(ScheduleSubArgs subArgs)
+        {
+            return Change(schedules =>
+            {
+                var names = subArgs.Schedules.Select(schedule => schedule.TaskName).ToList();
+                schedules.RemoveAll(schedule => names.Contains(schedule.TaskName));
+                schedules.AddRange(subArgs.Schedules);
+                return Success;
+            });
+        }
+
+        public static int UnRegisterScheduleEvent(string taskName)
+        {
+            return Change(schedules => schedules.RemoveAll(schedule => schedule.TaskName == taskName) > 0 ? Success : NotFound);
+        }
+
+        /// <summary>
+        /// The next run of the named task, or DateTime.MinValue when it is not scheduled.
+        /// </summary>
+        public static DateTime GetNextRunTime(string scheduleName)
+        {
+            DateTime now = DateTime.Now;
+            return Schedules(GetEventSubscription()).Where(schedule => schedule.TaskName == scheduleName)
+                .SelectMany(schedule => schedule.Triggers ?? new ScheduleTrigger[0])
+                .Select(trigger => trigger.NextRunAfter(now))
+                .Where(run => run != DateTime.MinValue).DefaultIfEmpty(DateTime.MinValue).Min();
+        }
+
+        private static int Change(Func<List<ScheduleSubscription>, int> change)
+        {
+            try
+            {
+                lock (SyncRoot)
+                {
+                    List<EventSubscription> subscriptions = Load();
+                    List<ScheduleSubscription> schedules = Schedules(subscriptions);
+                    int result = change(schedules);
+                    subscriptions.RemoveAll(subscription => subscription.Name == ScheduleSubArgs.EventName);
+                    if (schedules.Count > 0)
+                    {
+                        var args = new ScheduleSubArgs { Schedules = schedules.ToArray() };
+                        subscriptions.Add(new EventSubscription { Name = ScheduleSubArgs.EventName, SubscriptionArgsJson = args.ToJson() });
+                    }
+                    Directory.CreateDirectory(Path.GetDirectoryName(StoreFile));
+                    File.WriteAllText(StoreFile, JsonConvert.SerializeObject(subscriptions));
+                    return result;
+                }
+            }
+            catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
+            {
+                LogUtil.Logger.Error("event subscription not saved: " + ex.Message);
+                return Failed;
+            }
+        }
+
+        private static List<EventSubscription> Load()
+        {
+            return File.Exists(StoreFile)
+                ? JsonConvert.DeserializeObject<List<EventSubscription>>(File.ReadAllText(StoreFile))
+                : new List<EventSubscription>();
+        }
+
+        private static List<ScheduleSubscription> Schedules(IEnumerable<EventSubscription> subscriptions)
+        {
+            EventSubscription schedule = subscriptions.FirstOrDefault(subscription => subscription.Name == ScheduleSubArgs.EventName);
+            return ScheduleSubArgs.FromJson(schedule?.SubscriptionArgsJson)?.Schedules?.ToList() ?? new List<ScheduleSubscription>();
+        }
+    }
+}

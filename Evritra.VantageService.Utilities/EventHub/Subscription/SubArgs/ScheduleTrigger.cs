@@ -1,0 +1,100 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Xml.Linq;
+
+namespace Evritra.VantageService.Utilities.EventHub.Subscription.SubArgs
+{
+    /// <summary>
+    /// When a scheduled task runs, as a task scheduler XML definition; its first calendar trigger
+    /// gives the kind, start time and days of month.
+    /// </summary>
+    public class ScheduleTrigger
+    {
+        public ScheduleTypes Type { get; set; }
+
+        public DateTime TriggerTime { get; set; }
+
+        public int[] DaysOfMonth { get; set; } = new int[0];
+
+        public string TriggerXml { get; set; }
+
+        public static ScheduleTrigger CreateXmlTrigger(string xml)
+        {
+            var trigger = new ScheduleTrigger { TriggerXml = xml };
+            XElement calendar = CalendarTriggers(xml).FirstOrDefault();
+            if (calendar != null)
+            {
+                trigger.TriggerTime = DateTime.Parse(Child(calendar, "StartBoundary").Value, CultureInfo.InvariantCulture);
+                trigger.Type = Child(calendar, "ScheduleByDay") != null ? ScheduleTypes.Daily
+                    : Child(calendar, "ScheduleByWeek") != null ? ScheduleTypes.Weekly
+                    : Child(calendar, "ScheduleByMonth") != null ? ScheduleTypes.Monthly
+                    : ScheduleTypes.Once;
+                trigger.DaysOfMonth = calendar.Descendants().Where(e => e.Name.LocalName == "Day").Select(e => (int)e).ToArray();
+            }
+            return trigger;
+        }
+
+        /// <summary>
+        /// The first run after the given time, or DateTime.MinValue when none comes within a year.
+        /// </summary>
+        public DateTime NextRunAfter(DateTime now)
+        {
+            return CalendarTriggers(TriggerXml).Select(calendar => NextRun(calendar, now))
+                .Where(run => run != DateTime.MinValue).DefaultIfEmpty(DateTime.MinValue).Min();
+        }
+
+        internal static XElement Child(XElement element, string name) =>
+            element.Elements().FirstOrDefault(e => e.Name.LocalName == name);
+
+        private static IEnumerable<XElement> CalendarTriggers(string xml) =>
+            XDocument.Parse(xml).Descendants().Where(e => e.Name.LocalName == "CalendarTrigger");
+
+        private static DateTime NextRun(XElement calendar, DateTime now)
+        {
+            DateTime start = DateTime.Parse(Child(calendar, "StartBoundary").Value, CultureInfo.InvariantCulture);
+            DateTime first = start.Date > now.Date ? start.Date : now.Date;
+            for (DateTime day = first; day <= now.Date.AddYears(1); day = day.AddDays(1))
+            {
+                DateTime run = day + start.TimeOfDay;
+                if (run >= start && run > now && RunsOn(calendar, start.Date, day))
+                {
+                    return run;
+                }
+            }
+            return DateTime.MinValue;
+        }
+
+        private static bool RunsOn(XElement calendar, DateTime start, DateTime day)
+        {
+            int days = (day - start).Days;
+            XElement byDay = Child(calendar, "ScheduleByDay");
+            if (byDay != null)
+            {
+                return days % Interval(byDay, "DaysInterval") == 0;
+            }
+            XElement byWeek = Child(calendar, "ScheduleByWeek");
+            if (byWeek != null)
+            {
+                return Names(byWeek, "DaysOfWeek").Contains(day.DayOfWeek.ToString()) && days / 7 % Interval(byWeek, "WeeksInterval") == 0;
+            }
+            XElement byMonth = Child(calendar, "ScheduleByMonth");
+            if (byMonth != null)
+            {
+                return Child(byMonth, "DaysOfMonth").Elements().Any(d => (int)d == day.Day)
+                    && Names(byMonth, "Months").Contains(CultureInfo.InvariantCulture.DateTimeFormat.GetMonthName(day.Month));
+            }
+            return day == start;
+        }
+
+        private static int Interval(XElement schedule, string name)
+        {
+            XElement interval = Child(schedule, name);
+            return interval == null || string.IsNullOrEmpty(interval.Value) ? 1 : (int)interval;
+        }
+
+        private static string[] Names(XElement schedule, string name) =>
+            Child(schedule, name)?.Elements().Select(e => e.Name.LocalName).ToArray() ?? new string[0];
+    }
+}

@@ -1,0 +1,45 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Evritra.VantageService.Utilities.Contract;
+using Newtonsoft.Json;
+
+namespace Evritra.VantageService.Utilities.Messaging
+{
+    /// <summary>
+    /// Queues a message (a toast) with the messaging add-in through the service, which shows it
+    /// later on the app's behalf.
+    /// </summary>
+    public static class MessagingHelper
+    {
+        /// <summary>
+        /// True when the messaging add-in took the message; false when it refused it or the
+        /// service could not be reached.
+        /// </summary>
+        public static bool QueueMessage(string messageId, Dictionary<string, string> substitutions, string associatedApp)
+        {
+            var payload = new
+            {
+                id = messageId,
+                associatedApp,
+                resources = substitutions?.Select(pair => new { key = pair.Key, value = pair.Value }).ToArray()
+            };
+            var request = new Request
+            {
+                Contract = "SystemManagement.Messaging",
+                Command = "Queue-Message",
+                Payload = JsonConvert.SerializeObject(payload)
+            };
+            try
+            {
+                string answer = new GarneVel.RpcClient(messageId).MakeRequest(request.ToJson());
+                return Response.FromJson(answer)?.ErrorCode == 0;
+            }
+            catch (Exception ex)
+            {
+                LogUtil.Logger.Error("QueueMessage failed: " + ex.Message);
+                return false;
+            }
+        }
+    }
+}
