@@ -1,0 +1,10 @@
+using System;
+using Telrevex.XmlPackageProcessor;
+
+namespace Rendavan.Beans
+{
+    [Serializable]
+    public class Update
+    {
+    }
+}

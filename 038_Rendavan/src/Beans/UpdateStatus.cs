@@ -1,0 +1,34 @@
+using System;
+
+namespace Rendavan.Beans
+{
+    /// <summary>
+    /// Where an update stands in the engine's life cycle: found, picked, downloaded, installed,
+    /// declined or deferred by the user, and the failure states. Kept by name in the status
+    /// database and the update history.
+    /// </summary>
+    [Serializable]
+    public enum UpdateStatus
+    {
+        NEW,
+        PICK_LIST,
+        TO_INSTALL,
+        DOWNLOADING,
+        DOWNLOAD_FAILED,
+        INSTALLING,
+        INSTALLING_REBOOT,
+        INSTALL_PENDING,
+        INSTALL_SUCCESSFUL,
+        INSTALL_FAILED,
+        INSTALL_AFTER_REBOOT,
+        INSTALL_PAUSE_CANCEL,
+        INSTALL_PAUSE_CANCEL_DEFERRED,
+        CANCELED,
+        CanceledNoACAdapter,
+        DECLINING,
+        DECLINED,
+        DEFERRED,
+        EXPIRED,
+        NOT_SUPPORTED
+    }
+}
