@@ -29,7 +29,7 @@ namespace Tests.NormeVikCore
             string text = JsonConvert.SerializeObject(category);
             var json = JsonConvert.DeserializeObject<JObject>(text, new JsonSerializerSettings { DateParseHandling = DateParseHandling.None });
             Assert.Equal("2020-01-01T08:00:00Z", (string)json["scanDate"]);
-            Assert.Equal(3, (int)json["response"]["groupResults"][0]["testResults"][0]["result"]);
+            Assert.Equal(3, (int)json["response"]["groupResults"][0]["testResultList"][0]["result"]);
 
             var back = JsonConvert.DeserializeObject<PreviousResults>($"{{\"modulesResults\":[{text}]}}").modulesResults.Single();
             Assert.Equal(category.ScanDate, back.ScanDate);

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using NormeVik.Core.Enums;
 using Evritra.VantageService.Utilities.SerializeUtil;
 using Newtonsoft.Json;
 
@@ -28,5 +29,12 @@ namespace NormeVik.Core.DataTypes
 
         [JsonProperty("toolList")]
         public List<ToolInformationSummary> Tools { get; set; } = new List<ToolInformationSummary>();
+
+        /// <summary>
+        /// Figures worked out after the scan, such as battery health, keyed by kind.
+        /// </summary>
+        [JsonProperty("complementaryInformation")]
+        public Dictionary<ComplementaryInformationKeys, Dictionary<ComplementaryInformationEntryKeys, string>> ComplementaryInformation { get; set; }
+            = new Dictionary<ComplementaryInformationKeys, Dictionary<ComplementaryInformationEntryKeys, string>>();
     }
 }

@@ -9,7 +9,7 @@ namespace NormeVik.Core.DataTypes
     [JsonObject]
     public class GroupResult : BaseGroupResult
     {
-        [JsonProperty("testResults")]
+        [JsonProperty("testResultList")]
         public List<TestResult> TestResults { get; set; } = new List<TestResult>();
     }
 }

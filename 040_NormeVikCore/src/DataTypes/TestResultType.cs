@@ -4,7 +4,7 @@ namespace NormeVik.Core.DataTypes
 {
     /// <summary>
     /// Values are explicit because they are persisted and compared as numbers; do not renumber
-    /// them.
+    /// them. NOT_TESTED (a test of the scan not run yet) differs from NotTested (a test left out).
     /// </summary>
     public enum TestResultType
     {
@@ -31,12 +31,12 @@ namespace NormeVik.Core.DataTypes
         NA = Na,
         Error = 8,
         ERROR = Error,
-        FATAL = 9,
+        FATAL = Fail,
         UNKNOWN = 10,
         Abort = 11,
         Queued = 12,
         NotTested = 13,
-        NOT_TESTED = NotTested,
+        NOT_TESTED = 21,
         NoResults = 14,
         NotScanned = 15,
         Running = 16,

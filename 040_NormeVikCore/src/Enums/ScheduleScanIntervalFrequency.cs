@@ -13,7 +13,7 @@ namespace NormeVik.Core.Enums
         Weekly = Week,
         Monthly = Month,
         Quarterly = Quarter,
-        NdayEveryoneMonths,
-        NweeksEveryweek
+        NdayEveryoneMonths = Month,
+        NweeksEveryweek = Week
     }
 }

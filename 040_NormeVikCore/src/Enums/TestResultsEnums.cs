@@ -1,10 +1,12 @@
 namespace NormeVik.Core.Enums
 {
     /// <summary>
-    /// Outcome codes for a single test execution within a scan.
+    /// Outcome codes for a single test execution within a scan. UNKNOWN comes first, so text that
+    /// does not parse reads as UNKNOWN.
     /// </summary>
     public enum TestResultsEnums
     {
+        UNKNOWN,
         SUCCESS,
         ABORTED,
         FAILURE,
@@ -12,12 +14,11 @@ namespace NormeVik.Core.Enums
         NOT_IMPLEMENTED,
         NOT_SUPPORTED,
         WARNING,
-        UNKNOWN,
-        PASS,
-        FATAL,
-        NOT_SELECTED,
-        NO_TEST,
-        OTHER,
-        CANCEL
+        PASS = SUCCESS,
+        FATAL = FAILURE,
+        NOT_SELECTED = NOT_EXECUTED,
+        NO_TEST = NOT_SUPPORTED,
+        OTHER = NOT_IMPLEMENTED,
+        CANCEL = ABORTED
     }
 }

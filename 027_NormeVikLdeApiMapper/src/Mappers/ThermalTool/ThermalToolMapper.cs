@@ -12,6 +12,7 @@ using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using ExecutionTypes = Evritra.LdeApi.Core.Enums.ExecutionTypes;
+using Module = Evritra.LdeApi.Core.Models.Module;
 
 namespace NormeVik.LdeApi.Mapper.Mappers.ThermalTool
 {
