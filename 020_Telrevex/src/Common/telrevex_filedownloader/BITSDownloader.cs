@@ -9,6 +9,7 @@ using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using Telrevex.FileDownloader;
 using Common.telrevex_util;
+using Telrevex.Util;
 
 namespace Common.telrevex_filedownloader
 {

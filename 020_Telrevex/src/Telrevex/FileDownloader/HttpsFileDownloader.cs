@@ -679,7 +679,7 @@ namespace Telrevex.FileDownloader
         private static bool ValidadeXML(XmlDocument xml)
         {
             var xmlValidator = new XMLFileValidator();
-            return xmlValidator.GetTrustStatus(xml) == TrustStatus.TRUSTED;
+            return xmlValidator.GetTrustStatus(xml.OuterXml) == TrustStatus.TRUSTED;
         }
 
         #region Properties

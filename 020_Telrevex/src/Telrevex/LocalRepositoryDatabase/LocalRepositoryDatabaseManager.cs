@@ -6,6 +6,7 @@ using Telrevex.Helpcenter.LocalRepository;
 using Telrevex.XmlPackageProcessor;
 using Telrevex.Helpcenter.Quest;
 using Telrevex.Helpcenter.LocalRepositoryIndexProcessor;
+using Telrevex.Helpcenter.LocalRepository;
 
 using Telrevex.FileDownloader;
 using Telrevex.ConnectionSettings;

@@ -4,6 +4,7 @@ namespace Telrevex.XmlPackageProcessor
     {
         LogicalEnclosure = 0,
         Method = 1,
-        Require = 2
+        Require = 2,
+        LogicalElement = LogicalEnclosure
     }
 }

@@ -1541,11 +1541,11 @@ namespace Telrevex.XmlPackageProcessor
 				//save the element one of Level or Version.
 				if(hDD.Level != null)
 				{
-					writeElementText("Level",hDD.Level,writer);
+					writeElementsTexts("Level",hDD.Level,writer);
 				}
 				else if(hDD.Version != null)
 				{
-					writeElementText("Version",hDD.Version,writer);
+					writeElementsTexts("Version",hDD.Version,writer);
 				}
 
 				//Write the end of the HDD element.
@@ -2378,6 +2378,12 @@ namespace Telrevex.XmlPackageProcessor
 
 					//end save the rule element.
 					writer.WriteEndElement();
+				}
+				else if(rule.RuleType == RuleType.Require)
+				{
+					// Rules given with no enclosing element are written back the same way.
+					foreach(object element in ((ILogicalEnclosure)rule).Rules)
+						writeRule((IRule)element,writer);
 				}
 				else
 				{
