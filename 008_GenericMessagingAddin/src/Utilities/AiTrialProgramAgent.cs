@@ -4,7 +4,7 @@ using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using GenericMessagingAddin.Model;
-using GenericMessagingAddin.PayloadTypes.Messaging;
+using QueueMessageCommand = Evritra.ImController.Contracts.Contracts.SystemManagement.Messaging;
 using GenericMessagingAddin.Shared;
 using Evritra.VantageService.Utilities.Addin;
 using Evritra.VantageService.Utilities;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using GenericMessagingAddin.Model;
-using GenericMessagingAddin.PayloadTypes.Messaging;
+using Evritra.ImController.Contracts.Contracts.SystemManagement.Messaging;
 using GenericMessagingAddin.Services.Cloud;
 using GenericMessagingAddin.Services.Notify;
 using GenericMessagingAddin.Services.Preferences;

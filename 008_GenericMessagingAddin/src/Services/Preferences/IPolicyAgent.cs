@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using GenericMessagingAddin.PayloadTypes.Messaging;
+using Evritra.ImController.Contracts.Contracts.SystemManagement.Messaging;
 
 namespace GenericMessagingAddin.Services.Preferences
 {

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using GenericMessagingAddin.PayloadTypes.Messaging;
+using Evritra.ImController.Contracts.Contracts.SystemManagement.Messaging;
 
 namespace GenericMessagingAddin.Services.Preferences
 {

@@ -1,4 +1,4 @@
-using GenericMessagingAddin.PayloadTypes.Messaging;
+using Evritra.ImController.Contracts.Contracts.SystemManagement.Messaging;
 using GenericMessagingAddin.Services.Repositories.Config;
 using GenericMessagingAddin.Shared.Settings;
 using System;

@@ -1,0 +1,17 @@
+using Evritra.VantageService.Utilities.SerializeUtil;
+using Newtonsoft.Json;
+
+namespace GenericMessagingAddin.PayloadTypes.NotificationCenterContract
+{
+    /// <summary>
+    /// Delete-NotificationsEx payload: the version ("2") and the ids of the notifications.
+    /// </summary>
+    public class DeleteNotificationRequestEx : Serialization<DeleteNotificationRequestEx>
+    {
+        [JsonProperty("version")]
+        public string Version { get; set; }
+
+        [JsonProperty("messageIds")]
+        public string[] MessageIds { get; set; }
+    }
+}
