@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Evritra.VantageService.Utilities.Addin;
+using Evritra.VantageService.Utilities.EventHub.EventArgs;
 using Evritra.VantageService.Utilities.EventHub.Subscription;
 using Evritra.VantageService.Utilities.EventHub.Subscription.SubArgs;
 using Newtonsoft.Json;
@@ -23,6 +24,11 @@ namespace Evritra.VantageService.Utilities.EventHub
 
         private static readonly object SyncRoot = new object();
 
+        /// <summary>
+        /// Raised for each custom event an add-in fires; the service hands it on to the add-ins.
+        /// </summary>
+        public static event Action<Event> CustomEventFired;
+
         private static string StoreFile => Path.Combine(VantageConfigUtil.AddinConfigRoot, AddinEnvironment.AddinName ?? string.Empty, "subscriptions.json");
 
         public static EventSubscription[] GetEventSubscription()
@@ -31,6 +37,27 @@ namespace Evritra.VantageService.Utilities.EventHub
             {
                 return Load().ToArray();
             }
+        }
+
+        public static int FireCustomEvent(Event customEvent)
+        {
+            CustomEventFired?.Invoke(customEvent);
+            return Success;
+        }
+
+        public static int RegisterCustomEvent(EventSubscription subscription)
+        {
+            return ChangeSubscriptions(subscriptions =>
+            {
+                subscriptions.RemoveAll(s => s.Name == subscription.Name);
+                subscriptions.Add(subscription);
+                return Success;
+            });
+        }
+
+        public static int UnRegisterCustomEvent(EventSubscription subscription)
+        {
+            return ChangeSubscriptions(subscriptions => subscriptions.RemoveAll(s => s.Name == subscription.Name) > 0 ? Success : NotFound);
         }
 
         /// <summary>
@@ -66,19 +93,28 @@ namespace Evritra.VantageService.Utilities.EventHub
 
         private static int Change(Func<List<ScheduleSubscription>, int> change)
         {
+            return ChangeSubscriptions(subscriptions =>
+            {
+                List<ScheduleSubscription> schedules = Schedules(subscriptions);
+                int result = change(schedules);
+                subscriptions.RemoveAll(subscription => subscription.Name == ScheduleSubArgs.EventName);
+                if (schedules.Count > 0)
+                {
+                    var args = new ScheduleSubArgs { Schedules = schedules.ToArray() };
+                    subscriptions.Add(new EventSubscription { Name = ScheduleSubArgs.EventName, SubscriptionArgsJson = args.ToJson() });
+                }
+                return result;
+            });
+        }
+
+        private static int ChangeSubscriptions(Func<List<EventSubscription>, int> change)
+        {
             try
             {
                 lock (SyncRoot)
                 {
                     List<EventSubscription> subscriptions = Load();
-                    List<ScheduleSubscription> schedules = Schedules(subscriptions);
-                    int result = change(schedules);
-                    subscriptions.RemoveAll(subscription => subscription.Name == ScheduleSubArgs.EventName);
-                    if (schedules.Count > 0)
-                    {
-                        var args = new ScheduleSubArgs { Schedules = schedules.ToArray() };
-                        subscriptions.Add(new EventSubscription { Name = ScheduleSubArgs.EventName, SubscriptionArgsJson = args.ToJson() });
-                    }
+                    int result = change(subscriptions);
                     Directory.CreateDirectory(Path.GetDirectoryName(StoreFile));
                     File.WriteAllText(StoreFile, JsonConvert.SerializeObject(subscriptions));
                     return result;

@@ -9,6 +9,7 @@ using System.Reflection;
 using System.Text;
 using System.Threading;
 using Evritra.VantageService.Utilities.Contract;
+using Evritra.VantageService.Utilities.EventHub;
 using GarneVel.Addin;
 using Newtonsoft.Json;
 
@@ -56,6 +57,8 @@ namespace AddinHost
                 }
             }
             _exports = new CompositionContainer(catalog).GetExports<IAddin>().ToList();
+            // The custom events that add-ins fire reach the loaded add-ins, as the service's event hub hands them on.
+            EventHelper.CustomEventFired += e => { foreach (IAddin loaded in Snapshot()) loaded.OnCustomEvents(e); };
             Thread server = StartRpcServer(folder, args[0] == "--serve");
             if (args[0] == "--serve")
             {
@@ -82,6 +85,14 @@ namespace AddinHost
             }
             Environment.Exit(0);
             return 0;
+        }
+
+        private static List<IAddin> Snapshot()
+        {
+            lock (Loaded)
+            {
+                return Loaded.Values.ToList();
+            }
         }
 
         /// <summary>
