@@ -29,6 +29,15 @@ namespace Rendavan.Beans
         DECLINED,
         DEFERRED,
         EXPIRED,
-        NOT_SUPPORTED
+        NOT_SUPPORTED,
+        // Names the System Update add-in (049) reads.
+        AVAILABLE,
+        INSTALLED,
+        InstallSuccessAndWaitingForReboot,
+        RollbackSuccess,
+        DWNLDERR,
+        SVCERR,
+        UPDATE_INSTALL,
+        UPDATE_DEPENDENT_SUCCESS
     }
 }

@@ -5,7 +5,6 @@ using Rendavan.Egather.Exceptions;
 using Rendavan.Environment;
 using System.IO;
 using Evritra.VantageService.Utilities;
-using Evritra.VantageService.Utilities.Extensions.Common;
 using Rendavan.Beans;
 using Rendavan.Sdk.Event;
 using Evritra.TELREVEX.IA.IA;

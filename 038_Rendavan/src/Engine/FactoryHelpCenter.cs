@@ -33,7 +33,7 @@ namespace Rendavan.Engine
         /// <param name="total">Part total to download</param>
         /// <param name="strLocalRepository">The repository string which could be LOCAL or SUPPORTCENTER</param>
         /// <returns>IHelpCenter instance</returns>
-        public IProcess GetHelpCenter(int index, int total, String strLocalRepository, LocalRepository.searchingFolderDelegate sfDelegate, Boolean forDockFirmware = false, Boolean isNeedCmdFilter = true)
+        public IProcess GetHelpCenter(int index, int total, String strLocalRepository, Telrevex.Helpcenter.LocalRepository.searchingFolderDelegate sfDelegate, Boolean forDockFirmware = false, Boolean isNeedCmdFilter = true)
         {
             IProcess process = null;
 

@@ -288,7 +288,7 @@ namespace Rendavan.Engine
             if(ValidateEvritraSignature(exePath))
             {
                 ProcessStartInfo psi = new ProcessStartInfo(exePath, arguments);
-                Process p = Process.Start(psi);
+                System.Diagnostics.Process p = System.Diagnostics.Process.Start(psi);
                 p.WaitForExit();
                 retCode = p.ExitCode == 0 ? 1 : -1;
             }
@@ -300,7 +300,7 @@ namespace Rendavan.Engine
             bool bValid = false;
             if(File.Exists(file))
             {
-                TrustStatus status = Evritra.CertificateValidation.FileValidator.GetTrustStatus(file);
+                Evritra.CertificateValidation.TrustStatus status = Evritra.CertificateValidation.FileValidator.GetTrustStatus(file);
 
                 // Only status 0 counts as valid; a file that does not exist is reported as not
                 // valid.

@@ -85,7 +85,7 @@ namespace Rendavan.Engine
                 }
 
 				// Returns int.MinValue when the directory is empty or when an exception is caught.
-				code = Executor.ExecuteCommand(directory, command, arguments, type.ToString(), hideWindow);
+				code = UserProcessExecutor.ExecuteCommand(directory, command, arguments, type.ToString(), hideWindow);
 			}
 			catch(Exception e){
 				LogUtil.Logger.Error("Error executing command: " + command +", e:"+ e.Message);

@@ -10,7 +10,7 @@ using Rendavan.Engine;
 using Rendavan.Environment;
 using Rendavan.Gur;
 using Rendavan.Util;
-using Rendavan.Util.MetricEventFactory;
+using static Rendavan.Util.MetricEventFactory;
 
 using Telrevex.Util;
 using ReturnCodeType = Telrevex.XmlPackageProcessor.ReturnCodeType;

@@ -8,7 +8,7 @@ using Rendavan.Gur;
 using Rendavan.Util;
 using System.IO;
 using System.Runtime.InteropServices;
-using Rendavan.Util.MetricEventFactory;
+using static Rendavan.Util.MetricEventFactory;
 
 namespace Rendavan.GenericPackageInstaller
 {

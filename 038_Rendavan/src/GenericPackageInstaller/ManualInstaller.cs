@@ -8,7 +8,7 @@ using Rendavan.Environment;
 using Rendavan.Gur;
 using Rendavan.Util;
 using Telrevex.XmlPackageProcessor;
-using Rendavan.Util.MetricEventFactory;
+using static Rendavan.Util.MetricEventFactory;
 
 namespace Rendavan.GenericPackageInstaller
 {

@@ -170,7 +170,7 @@ namespace Rendavan.GenericPackageInstaller
 					this.ExtractFiles(installCommand.ExtractCommand);
 				}
 					
-				 GenericPackageInstaller.progress = 75;
+				 this.progress = 75;
 				 if(!FileExist(cmd))
 				 {
 				 	retval=FILE_NOT_FOUND;
@@ -196,7 +196,7 @@ namespace Rendavan.GenericPackageInstaller
 			}
 			finally
 			{
-				GenericPackageInstaller.progress = 99;
+				this.progress = 99;
 			}
 			if(installCommand != null)
 			{

@@ -383,11 +383,11 @@ namespace Rendavan.Gur
             {
                 if (level != null)
                 {
-                    result = egatherDetectionMethods.EvalDriverVersionByHardwareIDByLevel(hardwareIds, level, date, out isInboxDriver, out matchedHardwareId);
+                    result = egatherDetectionMethods.EvalDriverVersionByHardwareIDByLevel(hardwareIds, level, date, ref isInboxDriver, ref matchedHardwareId);
                 }
                 else
                 {
-                    result = egatherDetectionMethods.EvalDriverVersionByHardwareIDByVersion(hardwareIds, version, date, out isInboxDriver, out matchedHardwareId);
+                    result = egatherDetectionMethods.EvalDriverVersionByHardwareIDByVersion(hardwareIds, version, date, ref isInboxDriver, ref matchedHardwareId);
                 }
 
                 // In a severity-override check, a match on an inbox driver is reported as not
@@ -557,7 +557,7 @@ namespace Rendavan.Gur
         private bool EvalOsNLang(IRule osNLang)
         {
             Telrevex.XmlPackageProcessor._OSNLangElement dd = (Telrevex.XmlPackageProcessor._OSNLangElement) osNLang;
-            CultureInfo[] cultureInfos = dd.Langs;
+            string[] cultureInfos = dd.Langs;
 
             return egatherDetectionMethods.EvalOsNLangs(cultureInfos);
         }

@@ -927,6 +927,26 @@ namespace Rendavan.Gur
                 return "";
             return currentBuildNumber;
         }
+        public bool EvalHDDByVersion(string model, string[] versionPatterns)
+        {
+            bool result = false;
+            for (int i = 0; i < versionPatterns.Length && !result; i++)
+            {
+                result = EvalHDDByVersion(model, versionPatterns[i]);
+            }
+            return result;
+        }
+
+        public bool EvalHDDByLevel(string model, string[] levelPatterns)
+        {
+            bool result = false;
+            for (int i = 0; i < levelPatterns.Length && !result; i++)
+            {
+                result = EvalHDDByLevel(model, levelPatterns[i]);
+            }
+            return result;
+        }
+
         public bool EvalHDDByVersion(string model, string versionPattern)
         {
             // No disks gathered means every disk rule fails.

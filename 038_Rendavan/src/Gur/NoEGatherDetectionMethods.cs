@@ -12,7 +12,6 @@ using Evritra.CertificateValidation;
 using Rendavan.Engine;
 using Rendavan.Util;
 using Telrevex.XmlPackageProcessor;
-using GarneVel.V4.Engine;
 
 
 namespace Rendavan.Gur

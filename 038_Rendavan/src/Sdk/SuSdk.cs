@@ -24,7 +24,6 @@ using Telrevex.XmlPackageProcessor;
 using Rendavan.Nls;
 using Telrevex.Helpcenter;
 using global::System;
-using static Telrevex.Util.Extension;
 using Common.telrevex_util;
 using Rendavan.Sdk.Event;
 

@@ -1,5 +1,9 @@
 using System;
+using System.Management;
+using System.ServiceProcess;
+using Evritra.VantageService.Utilities;
 using Microsoft.Win32;
+using Rendavan.Egather;
 
 namespace Rendavan.Util
 {
@@ -25,6 +29,81 @@ namespace Rendavan.Util
         public static int GetOSVersionMinor()
         {
             return ReadVersionPart("CurrentMinorVersionNumber", System.Environment.OSVersion.Version.Minor);
+        }
+
+        /// <summary>
+        /// SMBIOS BIOS version from WMI Win32_BIOS, or "" when WMI cannot tell.
+        /// </summary>
+        public static string GetBIOSVersionByWMI()
+        {
+            return ReadBios("SMBIOSBIOSVersion");
+        }
+
+        /// <summary>
+        /// Release date of the BIOS as WMI gives it (yyyyMMddHHmmss.ffffff+zzz), or "".
+        /// </summary>
+        public static string GetBIOSReleaseDateByWMI()
+        {
+            return ReadBios("ReleaseDate");
+        }
+
+        /// <summary>
+        /// BIOS version in the gathered system data, or "".
+        /// </summary>
+        public static string GetBIOSVersionByEgather()
+        {
+            try
+            {
+                return EgatherManager.EgatherMinimal?.BIOSVersion ?? string.Empty;
+            }
+            catch (Exception ex)
+            {
+                LogUtil.Logger.Error("Cannot gather the BIOS version: " + ex.Message);
+                return string.Empty;
+            }
+        }
+
+        /// <summary>
+        /// Restarts the Windows Management Instrumentation service after a WMI failure.
+        /// </summary>
+        public static void RestartWMIService()
+        {
+            try
+            {
+                using (ServiceController wmi = new ServiceController("Winmgmt"))
+                {
+                    if (wmi.Status == ServiceControllerStatus.Running)
+                    {
+                        wmi.Stop();
+                        wmi.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromSeconds(30));
+                    }
+                    wmi.Start();
+                    wmi.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromSeconds(30));
+                }
+            }
+            catch (Exception ex)
+            {
+                LogUtil.Logger.Error("Cannot restart the WMI service: " + ex.Message);
+            }
+        }
+
+        private static string ReadBios(string property)
+        {
+            try
+            {
+                using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("root\\CIMV2", "SELECT " + property + " FROM Win32_BIOS"))
+                {
+                    foreach (ManagementBaseObject bios in searcher.Get())
+                    {
+                        return (bios[property] as string ?? string.Empty).Trim();
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                LogUtil.Logger.Error("Cannot read " + property + " of Win32_BIOS: " + ex.Message);
+            }
+            return string.Empty;
         }
 
         private static int ReadVersionPart(string valueName, int fallback)

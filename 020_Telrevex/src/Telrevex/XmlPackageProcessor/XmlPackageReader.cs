@@ -463,7 +463,8 @@ namespace Telrevex.XmlPackageProcessor
 			if (string.IsNullOrEmpty(value))
 				return default(T);
 			T result;
-			if (!Enum.TryParse(value.Trim(), true, out result))
+			// The exact name first: some enums hold names that differ only in case (CMD and cmd).
+			if (!Enum.TryParse(value.Trim(), false, out result) && !Enum.TryParse(value.Trim(), true, out result))
 				throw new InvalidPackageException("'" + value + "' is not a valid " + typeof(T).Name);
 			return result;
 		}

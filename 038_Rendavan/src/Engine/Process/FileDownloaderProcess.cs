@@ -403,11 +403,11 @@ namespace Rendavan.Engine.Process
                                 + computedCrc + " and they do not match.";
                                 string updateTitle = string.Empty;
 
-                                foreach (Update update in session.UpdateRequest)
+                                foreach (Update requested in session.UpdateRequest)
                                 {
-                                    if (bean.packageid == update.Id)
+                                    if (bean.packageid == requested.Id)
                                     {
-                                        updateTitle = update.Title;
+                                        updateTitle = requested.Title;
                                         break;
                                     }
                                 }

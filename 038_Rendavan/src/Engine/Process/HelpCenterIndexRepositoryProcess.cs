@@ -20,7 +20,6 @@ using Rendavan.Egather;
 
 using System.Threading;
 
-using Telrevex.Helpcenter.HttpsServiceWrapper;
 
 namespace Rendavan.Engine.Process
 {

@@ -28,7 +28,6 @@ namespace Rendavan.Engine.Process
     using Telrevex.Helpcenter.LocalRepository;
 
     using System.Net;
-    using SystemInformation = Rendavan.Accessory.NetworkManagement.SystemInformation;
     using DeviceInformation = Evritra.VantageService.Utilities.DeviceInformation;
     using System.Linq;
     using Client.rendavan_accesspry;

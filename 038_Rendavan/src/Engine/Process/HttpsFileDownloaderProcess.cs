@@ -4,7 +4,6 @@ using System.Linq;
 using Rendavan.Sdk.Event;
 
 using Telrevex.FileDownloader;
-using Telrevex.Task;
 using Evritra.VantageService.Utilities;
 using Rendavan.Util;
 

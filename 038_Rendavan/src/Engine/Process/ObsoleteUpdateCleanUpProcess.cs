@@ -7,6 +7,7 @@ using Rendavan.Beans;
 using Rendavan.Environment;
 using Rendavan.Sdk.Event;
 using Rendavan.Util;
+using Telrevex.FileDownloader;
 namespace Rendavan.Engine.Process
 {
 	internal class ObsoleteUpdateCleanUpProcess : AbstractProcess
@@ -61,7 +62,7 @@ namespace Rendavan.Engine.Process
 
 		private void CachePackagesInCatalog()
 		{
-			using (List<string>.Enumerator enumerator = session.Sources.GetEnumerator())
+			using (HashSet<string>.Enumerator enumerator = session.Sources.GetEnumerator())
 			{
 				while (enumerator.MoveNext())
 				{
@@ -117,7 +118,7 @@ namespace Rendavan.Engine.Process
 
 		private void RemoveNotAvailablePackagesInstaller()
 		{
-			using (List<string>.Enumerator enumerator = session.Sources.GetEnumerator())
+			using (HashSet<string>.Enumerator enumerator = session.Sources.GetEnumerator())
 			{
 				while (enumerator.MoveNext())
 				{

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Telrevex.XmlPackageProcessor;
 using Rendavan.Beans;
-using Telrevex.Task;
 using Evritra.VantageService.Utilities;
 using System.Collections;
 

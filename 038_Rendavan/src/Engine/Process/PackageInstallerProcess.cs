@@ -211,7 +211,7 @@ namespace Rendavan.Engine.Process
 							this.FillArrayList(myFilesList, upd);
 							if (upd.Package.Severity.Type == SeverityType.Critical)
 							{
-								this.UpdateXML(upd.Title);
+								UpdateXML(upd.Title);
 							}							
 							LogUtil.Logger.Info(string.Format("upd {0} was installed successfully", upd.Title));
 							// Removes everything under the update's local folder except the files
@@ -910,7 +910,7 @@ namespace Rendavan.Engine.Process
 								database.ChangeStatus(upd1, UpdateStatus.INSTALL_SUCCESSFUL);
 								if (SeverityType.Critical == upd1.Package.Severity.Type)
 								{
-									this.UpdateXML(upd1.Title);
+									UpdateXML(upd1.Title);
 								}
 								LogUtil.Logger.Info(string.Format("Update {0} was installed successfully", upd1.Title));
 								if (cDirectory.StartsWith("\\") && !Directory.Exists(cDirectory))

@@ -1,0 +1,27 @@
+namespace Evritra.Modern.Contracts.SystemOptimization.SystemUpdate
+{
+    /// <summary>
+    /// One update of a check-for-updates result, as the add-in fills it from an Update.
+    /// </summary>
+    public class UpdateInformation
+    {
+        public string PackageID { get; set; }
+        public string CoreqPackageID { get; set; }
+        public string PackageName { get; set; }
+        public string PackageDesc { get; set; }
+        public string PackageVersion { get; set; }
+        public string CurrentInstalledVersion { get; set; }
+        public string Crc { get; set; }
+        public string PackageDescPath { get; set; }
+        public string Category { get; set; }
+        public string PackageReleaseDate { get; set; }
+        public string PackageVendor { get; set; }
+        public string PackageType { get; set; }
+        public string PackageSeverity { get; set; }
+        public string PackageRebootType { get; set; }
+        public string PackageSize { get; set; }
+        public string DiskSpaceRequired { get; set; }
+        public string PackageTips { get; set; }
+        public string ReadmeUrl { get; set; }
+    }
+}

@@ -1,0 +1,118 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Management;
+using Evritra.VantageService.Utilities;
+using Newtonsoft.Json.Linq;
+using Rendavan.Environment;
+
+namespace Rendavan.Util
+{
+    /// <summary>
+    /// Finds an attached dock: the USB hubs (WMI Win32_USBHub) are matched against the supported
+    /// docks listed in SupportedDocks.json beside the engine, entries
+    /// {"dock_identifier": "VID_xxxx&amp;PID_yyyy/...", "machine_type": "..."}.
+    /// </summary>
+    public class USBDevInfo
+    {
+        private static readonly object instanceLock = new object();
+        private static USBDevInfo instance;
+
+        public static string SupportedDocksFile = Path.Combine(EnvironmentManager.InstallDirectory, "SupportedDocks.json");
+
+        private USBDevInfo()
+        {
+        }
+
+        public static USBDevInfo Instance
+        {
+            get
+            {
+                lock (instanceLock)
+                {
+                    if (instance == null)
+                    {
+                        instance = new USBDevInfo();
+                    }
+                    return instance;
+                }
+            }
+        }
+
+        public bool IsDockFound { get; private set; }
+
+        /// <summary>
+        /// Machine type of the dock found, or "".
+        /// </summary>
+        public string MachineType { get; private set; } = string.Empty;
+
+        /// <summary>
+        /// Looks for a supported dock again; true when one is attached.
+        /// </summary>
+        public bool Refresh()
+        {
+            Clear();
+            try
+            {
+                List<USBDeviceInfo> hubs = GetUSBHubDevices();
+                foreach (JObject dock in GetLocalListSupportedDocks().OfType<JObject>())
+                {
+                    string[] ids = Convert.ToString(dock["dock_identifier"]).Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
+                    if (hubs.Any(hub => hub.DeviceID != null && ids.Any(id => hub.DeviceID.Contains(id))))
+                    {
+                        IsDockFound = true;
+                        MachineType = Convert.ToString(dock["machine_type"]);
+                        break;
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                LogUtil.Logger.Error("Dock detection failed: " + ex.Message);
+            }
+            return IsDockFound;
+        }
+
+        public void Clear()
+        {
+            IsDockFound = false;
+            MachineType = string.Empty;
+        }
+
+        /// <summary>
+        /// The USB hubs of the system; empty where WMI cannot be asked.
+        /// </summary>
+        public static List<USBDeviceInfo> GetUSBHubDevices()
+        {
+            List<USBDeviceInfo> devices = new List<USBDeviceInfo>();
+            try
+            {
+                using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("root\\CIMV2", "SELECT DeviceID, PNPDeviceID FROM Win32_USBHub"))
+                {
+                    foreach (ManagementBaseObject hub in searcher.Get())
+                    {
+                        devices.Add(new USBDeviceInfo(hub["DeviceID"] as string, hub["PNPDeviceID"] as string));
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                LogUtil.Logger.Info("Cannot list the USB hubs: " + ex.Message);
+            }
+            return devices;
+        }
+
+        /// <summary>
+        /// The entries of the supported docks file (JObjects); empty when the file is missing.
+        /// </summary>
+        public static List<object> GetLocalListSupportedDocks()
+        {
+            if (!File.Exists(SupportedDocksFile))
+            {
+                return new List<object>();
+            }
+            return JArray.Parse(File.ReadAllText(SupportedDocksFile)).Cast<object>().ToList();
+        }
+    }
+}
