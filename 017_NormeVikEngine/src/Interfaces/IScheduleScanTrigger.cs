@@ -12,7 +12,7 @@ namespace NormeVik.Engine.Interfaces
     /// </summary>
     public interface IScheduleScanTrigger
     {
-        ScheduleTrigger CreateXmlTrigger(List<XElement> calendarTrigger, ScheduleType scheduleType = ScheduleType.Default);
+        ScheduleTrigger CreateXmlTrigger(List<XElement> calendarTrigger, ScheduleType scheduleType = ScheduleType.Basic);
 
         XElement CreateDailyTrigger(DateTime triggerTime, short? daysIntervals = 1);
 

@@ -367,7 +367,7 @@ namespace NormeVik.Engine.Services
                 LogUtil.Logger.Trace($"[TriggerScheduleScanDirectly] protocolArgument = [{protocolArgument}], " +
                                         $"loggedInUserSessionId = [{loggedInUserSessionId}], explorerPath = [{explorerPath}]");
 
-                IProcessWrapper protocolLauncher = processLauncherWrapper.LaunchUserProcessOnSession(explorerPath, protocolArgument, loggedInUserSessionId, null, isAddAdminPrivilege: true);
+                IProcessWrapper protocolLauncher = processLauncherWrapper.LaunchUserProcessOnSession(explorerPath, protocolArgument, loggedInUserSessionId, null, elevated: true);
                 // Waits for the launcher to exit before disposing the launcher wrapper; a null
                 // process means the launch failed and nothing is awaited.
                 protocolLauncher?.WaitForExit();

@@ -47,7 +47,7 @@ namespace NormeVik.Engine.Services
         /// <see cref="ScheduleTrigger"/></param>
         /// <param name="scheduleType">Type of schedule <see cref="ScheduleType"/></param>
         /// <returns>MSFT Scheduler XML format.</returns>
-        public ScheduleTrigger CreateXmlTrigger(List<XElement> calendarTrigger, ScheduleType scheduleType = ScheduleType.Scan)
+        public ScheduleTrigger CreateXmlTrigger(List<XElement> calendarTrigger, ScheduleType scheduleType = ScheduleType.Basic)
         {
             string xmlString = GenerateScheduleXml(scheduleType.ToTaskSchedulerName(), calendarTrigger);
             return ScheduleTrigger.CreateXmlTrigger(xmlString);
@@ -127,11 +127,12 @@ namespace NormeVik.Engine.Services
             // or duplicate check, and an empty array gives an empty DaysOfMonth.
             List<XElement> monthDays = days.Select(day => new XElement("Day", day.ToString())).ToList();
             // Unlike the weekly case, the month mask is split bit by bit, so any combination
-            // works; Everymonth is skipped so it is never emitted as an element.
+            // works; the combined values Everymonth and AllMonthsExceptFeb are skipped so they are
+            // never emitted as elements.
             List<XElement> monthNames = Enum
                 .GetValues(typeof(MonthsOfYear))
                 .Cast<MonthsOfYear>()
-                .Where(month => month != MonthsOfYear.Everymonth)
+                .Where(month => month != MonthsOfYear.Everymonth && month != MonthsOfYear.AllMonthsExceptFeb)
                 .Where(month => (months & month) == month)
                 .Select(month => new XElement(month.ToString()))
                 .ToList();
