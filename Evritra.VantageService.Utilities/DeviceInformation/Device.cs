@@ -14,5 +14,7 @@ namespace Evritra.VantageService.Utilities.DeviceInformation
         public static ISmbInfo Smbios { get; } = new SmbInfo(Registry);
 
         public static IWindowsInfo Os { get; } = new WindowsInfo(Registry);
+
+        public static DeviceTag Tag { get; } = new DeviceTag();
     }
 }

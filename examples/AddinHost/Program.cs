@@ -74,8 +74,16 @@ namespace AddinHost
             }
             if (args[1] == "--event")
             {
-                RaiseEvent(addin, args[2], args.Length > 3 ? args[3] : "{}");
-                Console.WriteLine($"raised {args[2]} on {addin.Name}");
+                try
+                {
+                    RaiseEvent(addin, args[2], args.Length > 3 ? args[3] : "{}");
+                    Console.WriteLine($"raised {args[2]} on {addin.Name}");
+                }
+                catch (TargetInvocationException ex)
+                {
+                    // As the service does, an add-in's failure in an event is reported, not fatal.
+                    Console.WriteLine($"{args[2]} failed in {addin.Name}: {ex.InnerException?.GetBaseException().Message}");
+                }
             }
             else
             {

@@ -23,6 +23,8 @@ namespace Tests.NormeVikEngine
             public string CurrentGeo => "US";
             public string OsName => "Windows";
             public string OsFullVersion { get; set; }
+            public bool IsSMode => false;
+            public string OsSku => "win11";
         }
 
         private class Focus : IFocusAssistService

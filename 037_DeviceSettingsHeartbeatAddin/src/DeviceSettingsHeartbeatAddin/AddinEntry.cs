@@ -8,6 +8,7 @@ using Evritra.VantageService.Utilities.Addin;
 using Evritra.VantageService.Utilities.Contract;
 using Evritra.VantageService.Utilities.EventHub.EventArgs;
 using Evritra.VantageService.Utilities.LogUtil;
+using Evritra.VantageService.Utilities.SerializeUtil;
 using DeviceSettingsHeartbeatAddin.Entry;
 using DeviceSettingsHeartbeatAddin.Toast;
 

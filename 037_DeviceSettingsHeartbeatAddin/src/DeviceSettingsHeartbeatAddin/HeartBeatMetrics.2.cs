@@ -5,10 +5,8 @@ using System.Threading.Tasks;
 using GarneVel;
 using Evritra.VantageService.Utilities;
 using System.Management;
-using GarneVel.SmartSenseRpcClient;
 using SmartStandbyClient;
 using Newtonsoft.Json.Linq;
-using SelveZo;
 using SelveZo.PayloadTypes;
 using Newtonsoft.Json;
 using HeartbeatMetrics.Model.IdeaKBDManager;
@@ -310,17 +308,6 @@ namespace DeviceSettingsHeartbeatAddin
             return count;
         }
 
-        /// <summary>
-        /// Battery Information: Configurable charging options, Conservation mode
-        /// </summary>
-        private async static void ThinkBatteryInformation()
-        {
-            // The task body is empty, so this method adds no settings; being async void, any
-            // exception it threw could not be caught by the caller.
-            await Task.Run(() =>
-            {
-            });
-        }
         /// <summary>
         /// smart engine feature
         /// </summary>
@@ -695,7 +682,7 @@ namespace DeviceSettingsHeartbeatAddin
                             // Find returns null when no setting has this key, and reading
                             // setting.Value then throws; the catch below logs it and DefaultUDK is
                             // not added.
-                            Setting setting = userDefinedKeyResponse.SettingList[0].Settings.Find(i => i.Key == "UserDefinedKeyActionType");
+                            var setting = userDefinedKeyResponse.SettingList[0].Settings.Find(i => i.Key == "UserDefinedKeyActionType");
                             string defaultUDK = string.Empty;
                             // Action types outside "0".."3" leave defaultUDK as an empty string,
                             // which is still added to the report.

@@ -4,6 +4,7 @@ using Evritra.Modern.Contracts.PowerProfile;
 using Evritra.Modern.Contracts.SystemManagement.BatteryManagement;
 using Evritra.VantageService.Utilities;
 using Evritra.VantageService.Utilities.DeviceInformation;
+using Smbios = Evritra.VantageService.Utilities.DeviceInformation.Smbios;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using System;

@@ -267,7 +267,7 @@ namespace DeviceSettingsHeartbeatAddin
 
         /// <summary>
         /// Reads OLED display settings. It maps the selected color profile to a readable mode name
-        /// and records the three dimmer timers through AddItemForVanNVelvitor, not by adding to
+        /// and records the three dimmer timers through AddItemForVanNBaiying, not by adding to
         /// _settingsDictionary directly.
         /// </summary>
         private static void ColorSettings()
@@ -359,24 +359,24 @@ namespace DeviceSettingsHeartbeatAddin
 
                                     // A mode entry is recorded for every "SelectedColorProfile"
                                     // setting, even when parsing failed.
-                                    AddItemForVanNVelvitor("Features.HardwareSettings.DisplayCameraAudio.ColorSettings.Mode", mode);
+                                    AddItemForVanNBaiying("Features.HardwareSettings.DisplayCameraAudio.ColorSettings.Mode", mode);
                                 }
                                 else if(setting.key == "TaskbarDimmer")
                                 {
                                     // All three dimmers share GetSettingTimerValue, so they are
                                     // formatted the same way.
                                     string value = GetSettingTimerValue(setting);
-                                    AddItemForVanNVelvitor("Features.HardwareSettings.DisplayCameraAudio.OLEDPowerSettings.TaskBarDimComboBox", value);
+                                    AddItemForVanNBaiying("Features.HardwareSettings.DisplayCameraAudio.OLEDPowerSettings.TaskBarDimComboBox", value);
                                 }
                                 else if (setting.key == "BackgroundDimmer")
                                 {
                                     string value = GetSettingTimerValue(setting);
-                                    AddItemForVanNVelvitor("Features.HardwareSettings.DisplayCameraAudio.OLEDPowerSettings.BackgroundDimComboBox", value);
+                                    AddItemForVanNBaiying("Features.HardwareSettings.DisplayCameraAudio.OLEDPowerSettings.BackgroundDimComboBox", value);
                                 }
                                 else if (setting.key == "DisplayDimmer")
                                 {
                                     string value = GetSettingTimerValue(setting);
-                                    AddItemForVanNVelvitor("Features.HardwareSettings.DisplayCameraAudio.OLEDPowerSettings.DisplayDimComboBox", value);
+                                    AddItemForVanNBaiying("Features.HardwareSettings.DisplayCameraAudio.OLEDPowerSettings.DisplayDimComboBox", value);
                                 }
                             }
 

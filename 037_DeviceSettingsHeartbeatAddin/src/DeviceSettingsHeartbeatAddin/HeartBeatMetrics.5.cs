@@ -1,14 +1,10 @@
-using Evritra.Modern.ComponentServices.Power;
 using Evritra.Modern.Contracts.Keyboard;
 using Evritra.Modern.Contracts.SmartSense;
-using Evritra.Modern.Utilities.Types;
-using GarneVel.AddinInterface.Exported;
 using Evritra.VantageService.Utilities;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Evritra.Modern.Contracts.Audio;
 using System.Management;
 using HeartbeatMetrics.Model.ThinkKBDManager;
 

@@ -317,7 +317,7 @@ namespace DeviceSettingsHeartbeatAddin
             return square;
         }
 
-        private static string GetSettingTimerValue(Setting setting)
+        private static string GetSettingTimerValue(Evritra.Modern.Contracts.OLED.Setting setting)
         {
             string displayTimeOut;
             if (string.Equals(setting.trigger, "None"))

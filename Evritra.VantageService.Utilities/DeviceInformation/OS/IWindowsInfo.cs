@@ -12,5 +12,9 @@ namespace Evritra.VantageService.Utilities.DeviceInformation.OS
         string OsName { get; }
 
         string OsFullVersion { get; }
+
+        bool IsSMode { get; }
+
+        string OsSku { get; }
     }
 }

@@ -25,5 +25,15 @@ namespace Evritra.VantageService.Utilities.DeviceInformation.OS
         public string OsName => _registry.QueryValue(CurrentVersionKey, "ProductName") ?? Environment.OSVersion.Platform.ToString();
 
         public string OsFullVersion => Environment.OSVersion.Version.ToString();
+
+        /// <summary>
+        /// Windows in S mode runs store apps only, which the code-integrity policy tells.
+        /// </summary>
+        public bool IsSMode => _registry.QueryValue(@"HKEY_LOCAL_MACHINE\SYSTEM\CurrentControlSet\Control\CI\Policy", "SkuPolicyRequired") == "1";
+
+        /// <summary>
+        /// "win11" from build 22000 on, else "win10".
+        /// </summary>
+        public string OsSku => Environment.OSVersion.Version.Build >= 22000 ? "win11" : "win10";
     }
 }

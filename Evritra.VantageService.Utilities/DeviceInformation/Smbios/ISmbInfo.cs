@@ -18,5 +18,9 @@ namespace Evritra.VantageService.Utilities.DeviceInformation.Smbios
         string EvritraSerialNumber { get; }
 
         string EvritraDeviceId { get; }
+
+        EnclosureType EvritraEnclosureType { get; }
+
+        string BiosVersion { get; }
     }
 }

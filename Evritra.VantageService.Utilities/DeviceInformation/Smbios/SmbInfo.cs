@@ -1,4 +1,5 @@
 using System;
+using System.Management;
 using System.Security.Cryptography;
 using System.Text;
 using Evritra.VantageService.Utilities.DeviceInformation.Smbios.Model;
@@ -28,6 +29,39 @@ namespace Evritra.VantageService.Utilities.DeviceInformation.Smbios
         public string SubBrand => _registry.QueryValue(BiosKey, "SystemVersion");
 
         public string EvritraSerialNumber => _registry.QueryValue(BiosKey, "SystemSerialNumber");
+
+        public string BiosVersion => _registry.QueryValue(BiosKey, "BIOSVersion");
+
+        /// <summary>
+        /// From the first SMBIOS chassis type that WMI reports: 8-10 and 14 are portable cases,
+        /// 30-32 tablets and detachables, 3-7 and 13-16 desktop cases; Unknown where WMI can't tell.
+        /// </summary>
+        public EnclosureType EvritraEnclosureType
+        {
+            get
+            {
+                try
+                {
+                    using (var searcher = new ManagementObjectSearcher("SELECT ChassisTypes FROM Win32_SystemEnclosure"))
+                    {
+                        foreach (ManagementObject enclosure in searcher.Get())
+                        {
+                            foreach (ushort type in (ushort[])enclosure["ChassisTypes"] ?? new ushort[0])
+                            {
+                                if (type >= 8 && type <= 10 || type == 14) return EnclosureType.Laptop;
+                                if (type >= 30 && type <= 32) return EnclosureType.Tablet;
+                                if (type >= 3 && type <= 7 || type >= 13 && type <= 16) return EnclosureType.Desktop;
+                            }
+                        }
+                    }
+                }
+                catch (Exception ex) when (!(ex is OutOfMemoryException))
+                {
+                    LogUtil.Logger.Warn("chassis type not available: " + ex.Message);
+                }
+                return EnclosureType.Unknown;
+            }
+        }
 
         /// <summary>
         /// Think and Idea machines name their brand at the start of the family; other machines of

@@ -1,8 +1,6 @@
 using Evritra.VantageService.Utilities;
 using Microsoft.Win32;
 
-using Windows.UI.Notifications;
-using Windows.Data.Xml.Dom;
 
 namespace DeviceSettingsHeartbeatAddin.Toast
 {

@@ -1,7 +1,5 @@
 using Evritra.VantageService.Utilities;
 using Microsoft.Win32;
-using Windows.Data.Xml.Dom;
-using Windows.UI.Notifications;
 
 namespace DeviceSettingsHeartbeatAddin.Toast
 {

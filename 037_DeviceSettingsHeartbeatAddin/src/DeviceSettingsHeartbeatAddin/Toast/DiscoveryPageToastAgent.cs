@@ -11,7 +11,6 @@ using Evritra.VantageService.Utilities.EventHub;
 using Evritra.VantageService.Utilities.EventHub.EventArgs;
 using Evritra.VantageService.Utilities.SerializeUtil;
 using Microsoft.Win32;
-using Windows.UI.Popups;
 using Newtonsoft.Json.Linq;
 using GarneVel;
 using System.Text;

@@ -11,6 +11,7 @@ namespace Evritra.VantageService.Utilities.DeviceInformation.Smbios.Model
         Think,
         Idea,
         GYCN,
-        MotoMobility
+        MotoMobility,
+        YOGAHome
     }
 }

@@ -1,0 +1,10 @@
+
+namespace Evritra.Modern.Contracts.BatteryManagement
+{
+    public enum BatteryNightChargeModeType
+    {
+        NotSupported,
+        On,
+        Off
+    }
+}

@@ -1,0 +1,11 @@
+using Newtonsoft.Json;
+using System.Collections.Generic;
+
+namespace Evritra.Modern.Contracts.Display
+{
+    public class SettingList
+    {
+        [JsonProperty("Items")]
+        public List<Setting> Items { get; set; } = new List<Setting>();
+    }
+}

@@ -1,0 +1,11 @@
+
+namespace Evritra.Modern.Contracts.Keyboard
+{
+    public enum BacklightMaxLevelType
+    {
+        NoCapability,
+        OneLevel,
+        TwoLevel,
+        Auto
+    }
+}

@@ -1,0 +1,10 @@
+
+namespace Evritra.Modern.Contracts.PowerProfile
+{
+    public enum USBChargingInBatteryModeStatusType
+    {
+        NotSupported,
+        ChargingInBatteryModeEnabled,
+        ChargingInBatteryModeDisabled
+    }
+}

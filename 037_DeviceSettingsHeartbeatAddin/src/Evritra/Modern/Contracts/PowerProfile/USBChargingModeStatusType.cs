@@ -1,0 +1,10 @@
+
+namespace Evritra.Modern.Contracts.PowerProfile
+{
+    public enum USBChargingModeStatusType
+    {
+        NotSupported,
+        AlwaysOnEnabled,
+        AlwaysOnDisabled
+    }
+}

@@ -1,0 +1,9 @@
+
+namespace Evritra.Modern.Contracts.PowerProfile
+{
+    public enum YesNoType
+    {
+        No,
+        Yes
+    }
+}

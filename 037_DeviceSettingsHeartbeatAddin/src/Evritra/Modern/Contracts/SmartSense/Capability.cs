@@ -1,0 +1,13 @@
+using Newtonsoft.Json;
+
+namespace Evritra.Modern.Contracts.SmartSense
+{
+    public class Capability
+    {
+        [JsonProperty("key")]
+        public string Key { get; set; }
+
+        [JsonProperty("value")]
+        public string Value { get; set; }
+    }
+}

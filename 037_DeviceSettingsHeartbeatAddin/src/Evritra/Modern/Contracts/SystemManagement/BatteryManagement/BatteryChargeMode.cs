@@ -1,0 +1,10 @@
+
+namespace Evritra.Modern.Contracts.SystemManagement.BatteryManagement
+{
+    public enum BatteryChargeMode
+    {
+        Normal,
+        Quick,
+        Storage
+    }
+}

@@ -1,0 +1,11 @@
+
+namespace Evritra.Modern.Contracts.SystemManagement.BatteryManagement
+{
+    public enum BatteryTemporaryModeType
+    {
+        None,
+        Permanent,
+        PlugIn,
+        DynamicLifeSpan
+    }
+}

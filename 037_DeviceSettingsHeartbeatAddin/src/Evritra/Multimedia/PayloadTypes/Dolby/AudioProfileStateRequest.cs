@@ -1,0 +1,11 @@
+using Newtonsoft.Json;
+using System.Collections.Generic;
+
+namespace Evritra.Multimedia.PayloadTypes.Dolby
+{
+    public class AudioProfileStateRequest
+    {
+        [JsonProperty("SettingList")]
+        public List<SettingList> SettingList { get; set; } = new List<SettingList>();
+    }
+}

@@ -1,0 +1,13 @@
+using Newtonsoft.Json;
+
+namespace Evritra.Multimedia.PayloadTypes
+{
+    public class Setting
+    {
+        [JsonProperty("key")]
+        public string Key { get; set; }
+
+        [JsonProperty("value")]
+        public string Value { get; set; }
+    }
+}

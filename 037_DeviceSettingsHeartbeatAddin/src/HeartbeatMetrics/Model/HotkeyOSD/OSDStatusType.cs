@@ -1,0 +1,10 @@
+
+namespace HeartbeatMetrics.Model.HotkeyOSD
+{
+    public enum OSDStatusType
+    {
+        NotSupported,
+        On,
+        Off
+    }
+}

@@ -1,0 +1,9 @@
+
+namespace HeartbeatMetrics.Model.HotkeyOSD
+{
+    public enum OSDType
+    {
+        CapsLk,
+        NumLk
+    }
+}

@@ -1,0 +1,10 @@
+using Newtonsoft.Json;
+
+namespace HeartbeatMetrics.Model.Power
+{
+    public class CapabilityResponse
+    {
+        [JsonProperty("Capabilities")]
+        public CapabilityType Capabilities { get; set; }
+    }
+}

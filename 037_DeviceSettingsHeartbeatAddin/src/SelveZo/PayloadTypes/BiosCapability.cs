@@ -1,0 +1,10 @@
+using Newtonsoft.Json;
+
+namespace SelveZo.PayloadTypes
+{
+    public class BiosCapability
+    {
+        [JsonProperty("SupportGPUMode")]
+        public int SupportGPUMode { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+
+namespace SelveZo.PayloadTypes
+{
+    public enum GPUModeStatus
+    {
+        Hybrid,
+        Discrete,
+        UMA,
+        Auto
+    }
+}

@@ -1,0 +1,10 @@
+using Newtonsoft.Json;
+
+namespace SelveZo.PayloadTypes
+{
+    public class IOControlResponse
+    {
+        [JsonProperty("IOControlItems")]
+        public IOControlItem[] IOControlItems { get; set; }
+    }
+}

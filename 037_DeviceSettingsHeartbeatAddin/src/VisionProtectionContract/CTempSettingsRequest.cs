@@ -1,0 +1,10 @@
+using Newtonsoft.Json;
+
+namespace VisionProtectionContract
+{
+    public class CTempSettingsRequest
+    {
+        [JsonProperty("List")]
+        public SettingList List { get; set; }
+    }
+}
