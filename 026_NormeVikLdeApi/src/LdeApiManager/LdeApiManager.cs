@@ -34,6 +34,7 @@ using DoScanRequest = NormeVik.Core.DataTypes.DoScanRequest;
 using DoThermalToolRequest = NormeVik.Core.DataTypes.DoThermalToolRequest;
 using EstimatedTimeModel = NormeVik.Core.Models.EstimatedTimeModel;
 using RecoverBadSectorsRequest = NormeVik.Core.DataTypes.RecoverBadSectorsRequest;
+using Module = Evritra.LdeApi.Core.Models.Module;
 
 namespace NormeVik.LdeApi.LdeApiManager
 {

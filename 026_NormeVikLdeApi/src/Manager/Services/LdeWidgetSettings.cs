@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using Evritra.LdeApi.Core.JsonObjects;
-using Evritra.VantageService.Utilities;
+using DeviceInformation = Evritra.VantageService.Utilities.DeviceInformation;
 
 namespace NormeVik.LdeApi.Manager.Services
 {

@@ -122,9 +122,10 @@ namespace NormeVik.LdeApi.Manager.Services
             }
 
             LoggerFactory.Info<LogHistoryService>("End");
-            // The regex only checks digit counts, so an out-of-range value such as month 13 makes
-            // ParseExact throw a FormatException.
-            return DateTime.ParseExact(match.Groups["datetime"].Value, _dateTimeFromFileNamePattern, CultureInfo.InvariantCulture);
+            // The regex only checks digit counts, so an out-of-range value such as month 13 does
+            // not parse and is treated as a name that does not match.
+            return DateTime.TryParseExact(match.Groups["datetime"].Value, _dateTimeFromFileNamePattern, CultureInfo.InvariantCulture,
+                DateTimeStyles.None, out var fileDate) ? fileDate : DateTime.MinValue;
         }
 
         private string[] GetExistingLogFileNames(string basePath)
