@@ -664,7 +664,7 @@ namespace Rendavan.Engine
                             xmlDoc.XmlResolver = null;
                             xmlDoc.LoadXml(contents);
 
-                            var status = validator.GetTrustStatus(xmlDoc);
+                            var status = validator.GetTrustStatus(xmlDoc.OuterXml);
                             //If we have digital signature in update info xml, but signature is invalid, delete the update and do not process.
                             //In case the info xml is re-written with malware input
                             if (EnvironmentManager.Instance.PackageSignature && status != Evritra.CertificateValidation.TrustStatus.SUCCESS)

@@ -893,9 +893,9 @@ namespace Rendavan.Engine
                 // An empty detected version is sent as "0". Null is passed through unchanged.
                 updateTaskParams.OldVersion = string.Empty == tempOldVersion ? "0" : tempOldVersion;
                 updateTaskParams.NewVersion = update.Package.Version;
-                if (DllImportWrapper.IsCurrentLoggedUserAdministratorFunc != null)
+                if (Rendavan.Util.DllImportWrapper.IsCurrentLoggedUserAdministratorFunc != null)
                 {
-                    updateTaskParams.PrivLevel = DllImportWrapper.IsCurrentLoggedUserAdministratorFunc() ? MetricEventFactory.Constants.PrivLevel.admin.ToString() : MetricEventFactory.Constants.PrivLevel.user.ToString();
+                    updateTaskParams.PrivLevel = Rendavan.Util.DllImportWrapper.IsCurrentLoggedUserAdministratorFunc() ? MetricEventFactory.Constants.PrivLevel.admin.ToString() : MetricEventFactory.Constants.PrivLevel.user.ToString();
                 }
                 updateTaskParams.InstallerExecuted = installerExecuted;
                 updateTaskParams.VantageVersion = EnvironmentManager.CurrentUapVersion;

@@ -9,7 +9,6 @@ using Rendavan.Util;
 using Rendavan.Environment;
 using Rendavan.Beans;
 
-using Telrevex.XmlPackageProcessor.Utils;
 using Rendavan.Egather;
 
 using Evritra.VantageService.Utilities.LogUtil;

@@ -144,9 +144,9 @@ namespace Rendavan.Sdk
             {
                 ShutDownApplication();
                 LogUtil.Logger.Warn("The application is disabled, then we must finish right here.");
-                if (DllImportWrapper.KillProcessFunc != null)
+                if (Rendavan.Util.DllImportWrapper.KillProcessFunc != null)
                 {
-                    DllImportWrapper.KillProcessFunc("UNCServer.exe");
+                    Rendavan.Util.DllImportWrapper.KillProcessFunc("UNCServer.exe");
                 }
                 Rendavan.Util.Tools.SUExitEnvironment();
             }

@@ -22,5 +22,7 @@ namespace Evritra.VantageService.Utilities.DeviceInformation.Smbios
         EnclosureType EvritraEnclosureType { get; }
 
         string BiosVersion { get; }
+
+        string Manufacturer { get; }
     }
 }

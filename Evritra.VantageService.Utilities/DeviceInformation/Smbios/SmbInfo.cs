@@ -32,6 +32,8 @@ namespace Evritra.VantageService.Utilities.DeviceInformation.Smbios
 
         public string BiosVersion => _registry.QueryValue(BiosKey, "BIOSVersion");
 
+        public string Manufacturer => _registry.QueryValue(BiosKey, "SystemManufacturer");
+
         /// <summary>
         /// From the first SMBIOS chassis type that WMI reports: 8-10 and 14 are portable cases,
         /// 30-32 tablets and detachables, 3-7 and 13-16 desktop cases; Unknown where WMI can't tell.
@@ -74,7 +76,7 @@ namespace Evritra.VantageService.Utilities.DeviceInformation.Smbios
                 string family = Family ?? string.Empty;
                 if (family.StartsWith("Think", StringComparison.OrdinalIgnoreCase)) return BrandType.Think;
                 if (family.StartsWith("Idea", StringComparison.OrdinalIgnoreCase)) return BrandType.Idea;
-                string maker = _registry.QueryValue(BiosKey, "SystemManufacturer") ?? string.Empty;
+                string maker = Manufacturer ?? string.Empty;
                 return maker.IndexOf("Evritra", StringComparison.OrdinalIgnoreCase) >= 0 ? BrandType.Evritra : BrandType.None;
             }
         }

@@ -88,6 +88,14 @@ namespace Telrevex.ConnectionSettings
             }
         }
 
+        /// <summary>
+        /// The credential of a user who has no password kept.
+        /// </summary>
+        public NetworkCredential NetworkCredential(string userName)
+        {
+            return NetworkCredential(userName, new SecureString());
+        }
+
         public NetworkCredential NetworkCredential(string userName, SecureString password)
         {
             int backlashIndex = userName.IndexOf("\\");

@@ -18,6 +18,17 @@ namespace Telrevex.Util
             }
         }
 
+        /// <summary>
+        /// The SHA-256 of a stream from its current position to its end.
+        /// </summary>
+        public static string GetSHA256Hash(Stream stream)
+        {
+            using (SHA256 sha = SHA256.Create())
+            {
+                return BitConverter.ToString(sha.ComputeHash(stream)).Replace("-", "");
+            }
+        }
+
         public static string GetCrc32(string filePath)
         {
             uint crc = 0xFFFFFFFF;
@@ -39,15 +50,17 @@ namespace Telrevex.Util
         }
 
         /// <summary>
-        /// True when the file's checksum equals the expected one: SHA-256 when isSha256, else CRC-32.
-        /// A missing file or an empty expected value does not validate.
+        /// True when the file's checksum equals the expected one: CRC-32 when the expected value has
+        /// 8 hex digits, else SHA-256. With isValidateFileExistence a missing file does not validate
+        /// (else reading it throws). An empty expected value does not validate.
         /// </summary>
-        public static bool ValidateCrc(string filePath, string expected, bool isSha256)
+        public static bool ValidateCrc(string filePath, string expected, bool isValidateFileExistence)
         {
-            if (string.IsNullOrEmpty(expected) || !File.Exists(filePath))
+            if (string.IsNullOrEmpty(expected) || (isValidateFileExistence && !File.Exists(filePath)))
                 return false;
-            string actual = isSha256 ? GetSHA256Hash(filePath) : GetCrc32(filePath);
-            return string.Equals(actual, expected.Trim(), StringComparison.OrdinalIgnoreCase);
+            expected = expected.Trim();
+            string actual = expected.Length == 8 ? GetCrc32(filePath) : GetSHA256Hash(filePath);
+            return string.Equals(actual, expected, StringComparison.OrdinalIgnoreCase);
         }
     }
 }

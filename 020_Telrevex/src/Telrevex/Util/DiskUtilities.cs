@@ -26,5 +26,22 @@ namespace Telrevex.Util
             if (File.Exists(path))
                 File.Delete(path);
         }
+
+        /// <summary>
+        /// Deletes a directory and everything under it, clearing read-only files first.
+        /// </summary>
+        public static void DeleteDirectory(string path)
+        {
+            if (!Directory.Exists(path))
+                return;
+            foreach (string file in Directory.GetFiles(path, "*", SearchOption.AllDirectories))
+                File.SetAttributes(file, FileAttributes.Normal);
+            Directory.Delete(path, true);
+        }
+
+        public static void CopyFile(string source, string destination, bool overwrite)
+        {
+            File.Copy(source, destination, overwrite);
+        }
     }
 }

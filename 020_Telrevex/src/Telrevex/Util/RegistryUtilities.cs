@@ -10,7 +10,9 @@ namespace Telrevex.Util
             HKCR,
             HKCU,
             HKLM,
-            HKU
+            HKU,
+            HKEY_LOCAL_MACHINE = HKLM,
+            USERMACHINE = HKLM
         }
 
         private static RegistryKey Root(REGUTIL_KEYS key)
@@ -46,6 +48,17 @@ namespace Telrevex.Util
                 if (v is int i)
                     return i;
                 return v != null && int.TryParse(v.ToString(), out int parsed) ? parsed : -1;
+            }
+        }
+
+        /// <summary>
+        /// Deletes one value of a key; a missing key does nothing, a missing value throws only when asked.
+        /// </summary>
+        public static void DeleteRegName(REGUTIL_KEYS key, string subKey, string name, bool throwOnMissingValue)
+        {
+            using (RegistryKey k = Root(key).OpenSubKey(subKey, true))
+            {
+                k?.DeleteValue(name, throwOnMissingValue);
             }
         }
     }

@@ -140,7 +140,7 @@ namespace Rendavan.Engine.Process
 						XmlResolver = null
 					};
 					xmlDocument.LoadXml(xml);
-					TrustStatus trustStatus = xMLFileValidator.GetTrustStatus(xmlDocument);
+					TrustStatus trustStatus = xMLFileValidator.GetTrustStatus(xmlDocument.OuterXml);
 					// A nonzero trust status rejects the package only when signature checking is
 					// turned on. The folder is queued and deleted after the loop, so the files are
 					// not removed while other packages are still being read.

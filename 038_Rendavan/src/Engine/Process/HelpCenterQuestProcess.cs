@@ -486,7 +486,7 @@ namespace Rendavan.Engine.Process
                 SecurityProtocolUtil.SetSecurityProtocol();
                 
                 httpWebRequest = (HttpWebRequest)WebRequest.Create(catalogInfo.UrlOfCatalogDescritorFile);
-                ConnectionSettings.ConnectionSettings conn_set = new ConnectionSettings.ConnectionSettings();
+                Rendavan.ConnectionSettings.ConnectionSettings conn_set = new Rendavan.ConnectionSettings.ConnectionSettings();
                 ConnectionSettingsBean connBean = conn_set.GetConnectionForURL(catalogInfo.UrlOfCatalogDescritorFile);
                 WebProxy webProxy = GetProxy(connBean);
 
