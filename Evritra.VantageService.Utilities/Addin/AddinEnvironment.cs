@@ -15,6 +15,33 @@ namespace Evritra.VantageService.Utilities.Addin
 
         public static Dictionary<string, string> CloudSettings { get; private set; }
 
+        private static int _keepAliveRequests;
+
+        /// <summary>
+        /// Whether the add-in asked the service to keep it loaded while it is idle.
+        /// </summary>
+        public static bool KeepAlive => _keepAliveRequests > 0;
+
+        public static bool RequestKeepAlive()
+        {
+            System.Threading.Interlocked.Increment(ref _keepAliveRequests);
+            return true;
+        }
+
+        /// <summary>
+        /// Takes back one request; false when none was open.
+        /// </summary>
+        public static bool CancelKeepAlive()
+        {
+            int left = System.Threading.Interlocked.Decrement(ref _keepAliveRequests);
+            if (left < 0)
+            {
+                System.Threading.Interlocked.Increment(ref _keepAliveRequests);
+                return false;
+            }
+            return true;
+        }
+
         public static void Setup(string addinName)
         {
             AddinName = addinName;

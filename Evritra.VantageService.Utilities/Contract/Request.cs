@@ -12,5 +12,10 @@ namespace Evritra.VantageService.Utilities.Contract
         public string Command { get; set; }
 
         public string Payload { get; set; }
+
+        /// <summary>
+        /// The client that sent the request, where the service knows it.
+        /// </summary>
+        public string ClientId { get; set; }
     }
 }

@@ -7,6 +7,8 @@ namespace Evritra.VantageService.Utilities.RegistryUtil
     {
         string QueryValue(string keyPath, string valueName, bool isWow6432 = false);
 
+        string[] QuerySubKeys(string keyPath, bool isWow6432 = false);
+
         bool WriteValue(string keyPath, string valueName, object value, bool isWow6432 = false, RegistryValueType type = RegistryValueType.String);
     }
 }

@@ -52,6 +52,25 @@ namespace Evritra.VantageService.Utilities.RegistryUtil
         }
 
         /// <summary>
+        /// The names of the key's subkeys, or null where the key can't be read.
+        /// </summary>
+        public string[] QuerySubKeys(string keyPath, bool isWow6432 = false)
+        {
+            try
+            {
+                using (RegistryKey key = OpenKey(keyPath, isWow6432, false))
+                {
+                    return key?.GetSubKeyNames();
+                }
+            }
+            catch (Exception ex)
+            {
+                LogUtil.Logger.Error($"QuerySubKeys {keyPath} failed: {ex.Message}");
+                return null;
+            }
+        }
+
+        /// <summary>
         /// Every value of the key by name, or null where the key can't be read.
         /// </summary>
         public Dictionary<string, string> QueryAll(string keyPath, bool isWow6432 = false)

@@ -26,6 +26,11 @@ namespace Evritra.VantageService.Utilities.TelemetryClient
         /// True when the telemetry add-in stored the event; false when it refused it or the
         /// service could not be reached.
         /// </summary>
+        public Task<bool> LogEvent(string eventName, object data, object extra)
+        {
+            return LogEvent(eventName, extra == null ? data : new { data, extra });
+        }
+
         public Task<bool> LogEvent(string eventName, object data)
         {
             return Task.Run(() =>

@@ -13,5 +13,10 @@ namespace Windows.Management.Deployment
         {
             return new List<Package>();
         }
+
+        public IEnumerable<Package> FindPackagesForUser(string userSecurityId, string packageFamilyName)
+        {
+            return new List<Package>();
+        }
     }
 }

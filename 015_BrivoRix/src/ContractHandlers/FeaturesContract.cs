@@ -48,7 +48,7 @@ namespace BrivoRix.ContractHandlers
             ref bool stopDefaultScan)
         {
             // Scenario configurations are only included when the request lists scenarios.
-            var request = GetStatesRequest.FromJson(payload);
+            var request = PayloadTypes.V2.GetStatesRequest.FromJson(payload);
             var result = new ModeStates();
             if (request.Scenarios != null)
             {

@@ -123,23 +123,23 @@ namespace BrivoRix.Entry
                 },
                 {
                     @"HKEY_LOCAL_MACHINE\SOFTWARE\WOW6432NODE\MICROSOFT\WINDOWS\CURRENTVERSION\UNINSTALL\{8465B8DC-186B-4A1E-BFE2-AECE1E9BB000}_IS1",
-                    AdaptiveModesEnvironment.VelvitorUninstalled
+                    AdaptiveModesEnvironment.BaiyingUninstalled
                 },
                 {
                     @"HKEY_LOCAL_MACHINE\SOFTWARE\WOW6432NODE\MICROSOFT\WINDOWS\CURRENTVERSION\UNINSTALL\{8465B8DC-186B-4A1E-BFE2-AECE1E9BB5A9}_IS1",
-                    AdaptiveModesEnvironment.VelvitorUninstalled
+                    AdaptiveModesEnvironment.BaiyingUninstalled
                 },
                 {
                     @"HKEY_LOCAL_MACHINE\SOFTWARE\WOW6432NODE\MICROSOFT\WINDOWS\CURRENTVERSION\UNINSTALL\{8465B8DC-186B-4A1E-BFE2-AECE1E9BB001}_IS1",
-                    AdaptiveModesEnvironment.VelvitorUninstalled
+                    AdaptiveModesEnvironment.BaiyingUninstalled
                 },
                 {
                     @"HKEY_LOCAL_MACHINE\SOFTWARE\WOW6432NODE\MICROSOFT\WINDOWS\CURRENTVERSION\UNINSTALL\{8465B8DC-186B-4A1E-BFE2-AECE1E9BB002}_IS1",
-                    AdaptiveModesEnvironment.VelvitorUninstalled
+                    AdaptiveModesEnvironment.BaiyingUninstalled
                 },
                 { @"HKEY_LOCAL_MACHINE\SYSTEM\CURRENTCONTROLSET\CONTROL\POWER\USER\POWERSCHEMES", PowerManager.PowerChanged },
                 {
-                    @"HKEY_LOCAL_MACHINE\SYSTEM\CURRENTCONTROLSET\SERVICES\LENOVOPROCESSMANAGEMENT\PERFORMANCE\POWERSLIDER",
+                    @"HKEY_LOCAL_MACHINE\SYSTEM\CURRENTCONTROLSET\SERVICES\EVRITRAPROCESSMANAGEMENT\PERFORMANCE\POWERSLIDER",
                     ContractHandlers.Eco.Dispatcher.DispatcherChanged
                 },
                 {

@@ -1,9 +1,12 @@
 namespace Evritra.VantageService.Utilities.EventHub.EventArgs
 {
     /// <summary>
-    /// A watched registry value changed.
+    /// A watched registry value changed: the key's path and the value's new data.
     /// </summary>
     public class RegistryChangeEventArgs
     {
+        public string KeyPath { get; set; }
+
+        public string NewValue { get; set; }
     }
 }

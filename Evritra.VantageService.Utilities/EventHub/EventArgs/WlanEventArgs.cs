@@ -5,5 +5,6 @@ namespace Evritra.VantageService.Utilities.EventHub.EventArgs
     /// </summary>
     public class WlanEventArgs
     {
+        public WlanEventTrigger Trigger { get; set; }
     }
 }

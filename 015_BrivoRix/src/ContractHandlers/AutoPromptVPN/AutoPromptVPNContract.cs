@@ -302,7 +302,7 @@ namespace BrivoRix.ContractHandlers.AutoPromptVPN
             try
             {
                 // In the "cn" geo or on the Baiying edition, no VPN is ever launched.
-                if (DeviceInformation.Device.Os.CurrentGeo.ToLowerInvariant() == "cn" || AdaptiveModesEnvironment.GetVantageType(true) == VantageType.Baiying)
+                if (Evritra.VantageService.Utilities.DeviceInformation.Device.Os.CurrentGeo.ToLowerInvariant() == "cn" || AdaptiveModesEnvironment.GetVantageType(true) == VantageType.Baiying)
                 {
                     return;
                 }

@@ -86,7 +86,7 @@ namespace BrivoRix.ContractHandlers.DistractingDomains
 
             // The second default list is used when the geo is "cn" or the Vantage type is Baiying.
             // Defaults are created disabled, with Ids 1 to N in order.
-            if (DeviceInformation.Device.Os.CurrentGeo.ToLowerInvariant() != "cn" && AdaptiveModesEnvironment.GetVantageType(false) != VantageType.Baiying)
+            if (Evritra.VantageService.Utilities.DeviceInformation.Device.Os.CurrentGeo.ToLowerInvariant() != "cn" && AdaptiveModesEnvironment.GetVantageType(false) != VantageType.Baiying)
             {
                 return new List<BlockedDomain>(){
                     new BlockedDomain()

@@ -1,4 +1,3 @@
-using GarneVel.AddinInterface;
 
 using Evritra.VantageService.Utilities;
 using Newtonsoft.Json;
