@@ -61,6 +61,19 @@ namespace Evritra.VantageService.Utilities.EventHub
         }
 
         /// <summary>
+        /// Subscribes the add-in to the given session changes without delay; a second call replaces the first.
+        /// </summary>
+        public static int RegisterEvent(UndelayedSessionChangeSubArgs subArgs)
+        {
+            return RegisterCustomEvent(new EventSubscription { Name = UndelayedSessionChangeSubArgs.EventName, SubscriptionArgsJson = subArgs.ToJson() });
+        }
+
+        public static int UnRegisterEvent(UndelayedSessionChangeSubArgs subArgs)
+        {
+            return UnRegisterCustomEvent(new EventSubscription { Name = UndelayedSessionChangeSubArgs.EventName });
+        }
+
+        /// <summary>
         /// Adds the scheduled tasks to the add-in's schedule event; a task of the same name is replaced.
         /// </summary>
         public static int RegisterEvent(ScheduleSubArgs subArgs)

@@ -5,5 +5,7 @@ namespace Windows.ApplicationModel
     public sealed class Package
     {
         public PackageId Id { get; set; }
+
+        public PackageStatus Status { get; } = new PackageStatus();
     }
 }

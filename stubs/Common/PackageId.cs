@@ -5,5 +5,7 @@ namespace Windows.ApplicationModel
     public sealed class PackageId
     {
         public string FamilyName { get; set; }
+
+        public PackageVersion Version { get; set; }
     }
 }

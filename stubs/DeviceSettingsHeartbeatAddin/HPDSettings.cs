@@ -1,7 +1,7 @@
 // Part of the stand-in for the human-presence sensor client (see HumanPresenceDetection.cs): the settings it reports.
 namespace SmartSenseHsaRpcClient
 {
-    public class HPDSettings
+    public partial class HPDSettings
     {
         public bool Capacity { get; set; }
 

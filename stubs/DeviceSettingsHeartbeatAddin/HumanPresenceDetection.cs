@@ -5,7 +5,7 @@ using System;
 // sensor: no capability, no settings, and no answer to internal requests (null).
 namespace SmartSenseHsaRpcClient
 {
-    public class HumanPresenceDetection : IDisposable
+    public partial class HumanPresenceDetection : IDisposable
     {
         public HPDCapability Capability { get; private set; } = HPDCapability.None;
 

@@ -3,6 +3,6 @@ namespace SmartSenseHsaRpcClient
 {
     public enum SensorType
     {
-        NotSupport, Approach, LeavingAware
+        NotSupport, Approach, LeavingAware, CVDSP
     }
 }

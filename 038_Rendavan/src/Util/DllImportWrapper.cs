@@ -19,6 +19,8 @@ namespace Rendavan.Util
 
         public static Func<bool> IsCurrentLoggedUserAdministratorFunc;
 
+        public static Func<string, bool> KillProcessFunc;
+
         public static CreateChildProcessDelegate CreateChildProcessFunc;
     }
 }

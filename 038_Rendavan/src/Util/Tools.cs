@@ -32,6 +32,14 @@ namespace Rendavan.Util
         }
 
         /// <summary>
+        /// The OS is Windows 8 or 8.1 (NT 6.2 or 6.3).
+        /// </summary>
+        public static bool IsWin8()
+        {
+            return System.Environment.OSVersion.Platform == PlatformID.Win32NT && GetOSVersionMajor() == 6 && GetOSVersionMinor() >= 2;
+        }
+
+        /// <summary>
         /// SMBIOS BIOS version from WMI Win32_BIOS, or "" when WMI cannot tell.
         /// </summary>
         public static string GetBIOSVersionByWMI()
@@ -61,6 +69,69 @@ namespace Rendavan.Util
                 LogUtil.Logger.Error("Cannot gather the BIOS version: " + ex.Message);
                 return string.Empty;
             }
+        }
+
+        /// <summary>
+        /// Whether any network interface is up.
+        /// </summary>
+        public static bool IsNetworkAvailable()
+        {
+            return System.Net.NetworkInformation.NetworkInterface.GetIsNetworkAvailable();
+        }
+
+        /// <summary>
+        /// Asks WMI for the BIOS; when WMI does not answer, its service is restarted.
+        /// </summary>
+        public static void EnsureWMIWorking()
+        {
+            try
+            {
+                using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("root\\CIMV2", "SELECT Version FROM Win32_BIOS"))
+                {
+                    searcher.Get().Count.ToString();
+                }
+            }
+            catch (Exception ex)
+            {
+                LogUtil.Logger.Warn("WMI does not answer: " + ex.Message);
+                RestartWMIService();
+            }
+        }
+
+        /// <summary>
+        /// Records why the last check for updates failed (1 connection, 2 proxy, 3 catalog) on the
+        /// session's critical-updates file, which is made when missing.
+        /// </summary>
+        public static void UpdateXMLFailure(int category)
+        {
+            string file = Rendavan.Environment.EnvironmentManager.GetAppDataFolder() + @"session\criticalupdates.xml";
+            try
+            {
+                System.Xml.XmlDocument xml = new System.Xml.XmlDocument();
+                if (System.IO.File.Exists(file))
+                {
+                    xml.Load(file);
+                }
+                else
+                {
+                    System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(file));
+                    xml.LoadXml("<criticalupdates count=\"0\" />");
+                }
+                xml.DocumentElement.SetAttribute("failure", category.ToString());
+                xml.Save(file);
+            }
+            catch (Exception ex)
+            {
+                LogUtil.Logger.Error("Cannot record the failure in " + file + ": " + ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// Ends the engine's process once it has shut its environment down.
+        /// </summary>
+        public static void SUExitEnvironment()
+        {
+            System.Environment.Exit(0);
         }
 
         /// <summary>

@@ -24,5 +24,7 @@ namespace Evritra.VantageService.Utilities.DeviceInformation.Smbios
         string BiosVersion { get; }
 
         string Manufacturer { get; }
+
+        string Mt { get; }
     }
 }

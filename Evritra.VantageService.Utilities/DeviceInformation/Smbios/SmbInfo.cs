@@ -32,6 +32,11 @@ namespace Evritra.VantageService.Utilities.DeviceInformation.Smbios
 
         public string BiosVersion => _registry.QueryValue(BiosKey, "BIOSVersion");
 
+        /// <summary>
+        /// The machine type: the first four characters of the MTM.
+        /// </summary>
+        public string Mt => Mtm == null || Mtm.Length < 4 ? Mtm : Mtm.Substring(0, 4);
+
         public string Manufacturer => _registry.QueryValue(BiosKey, "SystemManufacturer");
 
         /// <summary>

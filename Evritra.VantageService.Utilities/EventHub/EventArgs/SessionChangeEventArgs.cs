@@ -1,9 +1,10 @@
 namespace Evritra.VantageService.Utilities.EventHub.EventArgs
 {
     /// <summary>
-    /// A user session changed (logon, logoff, lock, unlock...).
+    /// A user's session changed (logon, unlock...).
     /// </summary>
     public class SessionChangeEventArgs
     {
+        public SessionChangeTrigger Trigger { get; set; }
     }
 }

@@ -8,7 +8,6 @@ using Microsoft.Win32;
 using Newtonsoft.Json;
 using SmartInteractAddin.PayloadTypes.Toast;
 using Evritra.VantageService.Utilities.LogUtil;
-using GarneVel.AddinInterface;
 using SmartInteractAddin.ContractHandlers;
 
 namespace SmartInteractAddin.Toast

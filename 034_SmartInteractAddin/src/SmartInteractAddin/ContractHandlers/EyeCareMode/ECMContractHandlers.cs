@@ -4,10 +4,8 @@ using Evritra.VantageService.Utilities;
 using SmartInteractAddin.ContractHandlers.EyeCareMode.Utils;
 using SmartInteractAddin.MetricsCapability;
 using SmartInteractAddin.PayloadTypes.EyeCareMode;
-using GarneVel.RpcClient;
 using Newtonsoft.Json;
 using System.ComponentModel.Composition;
-using GarneVel.RpcClient.Extensions;
 
 namespace SmartInteractAddin.ContractHandlers.EyeCareMode
 {

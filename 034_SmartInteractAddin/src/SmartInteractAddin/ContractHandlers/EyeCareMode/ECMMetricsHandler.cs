@@ -3,8 +3,6 @@ using Evritra.VantageService.Utilities.Contract;
 using SmartInteractAddin.ContractHandlers.EyeCareMode.Utils;
 using SmartInteractAddin.MetricsCapability;
 using Newtonsoft.Json;
-using GarneVel.RpcClient.Extensions;
-using GarneVel.RpcClient;
 
 namespace SmartInteractAddin.ContractHandlers.EyeCareMode
 {

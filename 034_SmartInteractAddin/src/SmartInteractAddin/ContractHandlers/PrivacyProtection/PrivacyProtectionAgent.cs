@@ -636,7 +636,7 @@ namespace SmartInteractAddin.ContractHandlers.PrivacyProtection
         private void PrivacyProtectionMetricsData()
         {
             LogUtil.Logger.Info("Send Privacy Alert Metrics Data!");
-            object obj = new c<string, string, string, string, string, string, string>("PrivacyAlert", "event", "SensorData", "True", "0", "null", "0");
+            object obj = new Tuple<string, string, string, string, string, string, string>("PrivacyAlert", "event", "SensorData", "True", "0", "null", "0");
             EventLogger.Instance.Log("TaskAction", obj);
         }
 

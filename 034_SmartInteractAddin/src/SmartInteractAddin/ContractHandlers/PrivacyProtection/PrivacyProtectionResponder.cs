@@ -10,7 +10,6 @@ using Evritra.VantageService.Utilities.LogUtil;
 using Evritra.VantageService.Utilities.Addin;
 using Newtonsoft.Json;
 using SmartInteractAddin.PayloadTypes.PrivacyProtection;
-using Evritra.VantageService.AddinAgent;
 
 namespace SmartInteractAddin.ContractHandlers.PrivacyProtection
 {

@@ -1,6 +1,7 @@
 using System;
 using Microsoft.Win32;
 using Evritra.VantageService.Utilities.LogUtil;
+using SmartInteractAddin.PayloadTypes.PrivacyProtection;
 
 namespace SmartInteractAddin.ContractHandlers.PrivacyProtection
 {

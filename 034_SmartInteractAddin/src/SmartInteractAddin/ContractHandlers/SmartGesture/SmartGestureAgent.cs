@@ -5,7 +5,6 @@ using Evritra.VantageService.Utilities.LogUtil;
 using SmartInteractAddin.PayloadTypes;
 using Windows.ApplicationModel;
 using Windows.Management.Deployment;
-using SmartInteractAddin.PayloadTypes.SmartGesture;
 using SmartInteractAddin.ContractHandlers;
 using Microsoft.Win32;
 using Newtonsoft.Json;

@@ -16,7 +16,6 @@ using Microsoft.Win32;
 using Evritra.VantageService.Utilities;
 using System.Net.NetworkInformation;
 using System.Security.Cryptography.X509Certificates;
-using SmartInteractAddin.PayloadTypes.SmartGesture;
 using System.Security.AccessControl;
 
 namespace SmartInteractAddin.ContractHandlers.SmartGesture

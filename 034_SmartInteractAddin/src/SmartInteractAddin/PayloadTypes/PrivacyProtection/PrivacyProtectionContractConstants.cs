@@ -4,7 +4,7 @@ namespace SmartInteractAddin.PayloadTypes.PrivacyProtection
     /// Command keys, status variable names, registry value names and default values for the privacy
     /// protection contract. The reg* names are value names under privacyProtectionRegPath.
     /// </summary>
-    public class PrivacyProtectionContractConstants
+    public partial class PrivacyProtectionContractConstants
     {
         public const string ContractName = "SystemManagement.PrivacyProtection";
         public const string GetSettings = "Get-AllSettings";

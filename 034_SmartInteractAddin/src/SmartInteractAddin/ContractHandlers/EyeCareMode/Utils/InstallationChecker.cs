@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 
 namespace SmartInteractAddin.ContractHandlers.EyeCareMode.Utils
 {
-    internal static class InstallationChecker
+    public static class InstallationChecker
     {
         internal const int  SIZEOF_WCHAR = 2;
         internal const int PACKAGE_INFORMATION_BASIC = 0;

@@ -4,7 +4,7 @@ using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 
-namespace SmartInteractAddin.ContractHandlers.EyeCareMode.Utils
+namespace LocationPermissionCheck
 {
     [ExcludeFromCodeCoverage]
     public class LocationPermissionCheck

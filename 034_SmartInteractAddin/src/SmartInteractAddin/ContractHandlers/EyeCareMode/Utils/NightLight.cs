@@ -3,7 +3,7 @@ using PlatformInterface;
 using System;
 using Microsoft.Win32;
 using System.Runtime.InteropServices;
-using LocationPermissionCheck;
+using static LocationPermissionCheck.LocationPermissionCheck;
 using System.Threading;
 using Evritra.VantageService.Utilities;
 using System.Collections.Concurrent;
@@ -2979,7 +2979,7 @@ namespace SmartInteractAddin.ContractHandlers.EyeCareMode.Utils
                 eventDesc = "null",
                 isDetail = "0"
             };
-            EventLogger.Instance.Log(metricType: "TaskAction", data: enventData);
+            EventLogger.Instance.Log(eventName: "TaskAction", data: enventData);
 
         }
 

@@ -1,0 +1,87 @@
+using System.ComponentModel.Composition.Hosting;
+using System.Linq;
+using System.Reflection;
+using Evritra.VantageService.Utilities.Contract;
+using GarneVel.Addin;
+using Microsoft.Win32;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Tests.SmartInteractAddin
+{
+    /// <summary>
+    /// The add-in loaded through MEF as the host loads it, each contract through HandleRequest. The machine
+    /// has no touchpad driver, human-presence sensor or graphics colour interface, so the answers are the
+    /// code's own for such a machine.
+    /// </summary>
+    public class SmartInteractAddinTests
+    {
+        private static readonly IAddin Addin =
+            new CompositionContainer(new AssemblyCatalog(Assembly.Load("SmartInteractAddin")))
+                .GetExportedValues<IAddin>().Single(a => a.Name == "SmartInteractAddin");
+
+        private static Response Send(string contract, string command, string payload = null) =>
+            Addin.HandleRequest(new Request { Contract = contract, Command = command, Payload = payload }, null);
+
+        [Fact]
+        public void PrecisionTouchPadStatusIsReadFromTheRegistry()
+        {
+            const string key = @"SOFTWARE\Microsoft\Windows\CurrentVersion\PrecisionTouchPad\Status";
+            using (var k = Registry.CurrentUser.CreateSubKey(key)) k.SetValue("Enabled", 1);
+            try
+            {
+                var res = Send("SystemManagement.PrecisionTouchPad", "Get-PrecisionTouchPad");
+                Assert.Equal(0, res.ErrorCode);
+                Assert.Equal(1, (int)JObject.Parse(res.Payload)["status"]);
+                Assert.False((bool)JObject.Parse(res.Payload)["support"]);
+            }
+            finally
+            {
+                Registry.CurrentUser.DeleteSubKeyTree(key, false);
+            }
+            Assert.Equal(-1, (int)JObject.Parse(Send("SystemManagement.PrecisionTouchPad", "Get-PrecisionTouchPad").Payload)["status"]);
+        }
+
+        [Fact]
+        public void ZeroTouchWithoutSensor()
+        {
+            var metrics = Send("SystemManagement.ZeroTouch", "Get-CapabilityMetrics");
+            Assert.Contains("\"SupportCVDSPZeroTouch\"", metrics.Payload);
+            Assert.Contains("\"False\"", metrics.Payload);
+
+            // Every setter fails without the sensor service; only -255 counts as an error.
+            var set = Send("SystemManagement.ZeroTouch", "Set-Settings", "{\"settingList\":{\"SetApproachEnabled\":\"true\"}}");
+            Assert.Equal(0, set.ErrorCode);
+            Assert.Equal("false", set.Payload);
+
+            Assert.Equal("{\"approach\":{},\"leave\":{}}", Send("SystemManagement.ZeroTouch", "Get-HPDDistanceDefinition").Payload);
+        }
+
+        [Fact]
+        public void VisionProtectionReportsNoGraphicsInterface()
+        {
+            var metrics = JObject.Parse(Send("SystemManagement.VisionProtection", "Get-CapabilityMetrics").Payload);
+            Assert.All(metrics["CapabilityList"], c => Assert.Equal("False", (string)c["value"]));
+
+            var settings = Send("SystemManagement.VisionProtection", "Get-CTempSettings",
+                "{\"ctempSettings\":{\"settings\":[{\"key\":\"Source\",\"value\":\"5.X\"}]}}");
+            var items = JObject.Parse(settings.Payload)["ctempSettings"]["settings"];
+            Assert.Equal("NotAvailable", (string)items.Single(i => (string)i["key"] == "Capability")["value"]);
+            Assert.Equal("False", (string)items.Single(i => (string)i["key"] == "APICapability")["value"]);
+
+            // A request without its settings list fails inside the try and answers an empty list.
+            Assert.Empty(JObject.Parse(Send("SystemManagement.VisionProtection", "Get-CTempSettings", "{}").Payload)["ctempSettings"]["settings"]);
+        }
+
+        [Fact]
+        public void UnknownCommandAndMalformedPayload()
+        {
+            var unknown = Send("SystemManagement.ZeroTouch", "Nope");
+            Assert.Equal(404, unknown.ErrorCode);
+            Assert.Equal("SystemManagement.ZeroTouch-Nope is not supported", unknown.ErrorDesc);
+
+            // A payload that is not JSON throws in the handler and comes back as the exception's answer.
+            Assert.NotEqual(0, Send("SystemManagement.VisionProtection", "Set-CTempSettings", "not json").ErrorCode);
+        }
+    }
+}
