@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.Dynamic;
 using System.Threading.Tasks;
-using Windows.Security.Authentication.Web;
 using Evritra.VantageService.Utilities;
 using Evritra.VantageService.Utilities.Contract;
 using Evritra.VantageService.Utilities.SerializeUtil;

@@ -13,6 +13,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Windows.Networking.Connectivity;
+using NetworkHistory = RenveVel.Model.NetworkHistory.NetworkHistory;
 
 namespace RenveVel
 {
@@ -419,7 +420,7 @@ namespace RenveVel
             // Open with no cipher, or no authentication at all, is the worst rating; Open with
             // some cipher, such as WEP, rates Abnormal.
             if (authenticationType == AuthenticationAlgorithm.Open && encryptionType == CipherAlgorithm.None ||
-                authenticationType == AuthenticationAlgorithm.None)
+                authenticationType == AuthenticationAlgorithm.Unknown)
             {
                 return Assessment.HighlySuspicious;
             }

@@ -20,6 +20,7 @@ using Evritra.VantageService.Utilities;
 using Evritra.VantageService.Utilities.Addin;
 using Microsoft.Win32;
 using Network = RenveVel.Model.NetworkHistory.Network;
+using NetworkHistory = RenveVel.PayloadTypes.NetworkHistory;
 
 namespace RenveVel
 {

@@ -5,7 +5,7 @@ namespace RenveVel
 {
     public static class WlanEnumConverter
     {
-        public static AuthenticationAlgorithm ToAuthenticationAlgorithm(uint authenticationAlgorithm)
+        public static AuthenticationAlgorithm ToAuthenticationAlgorithm(this uint authenticationAlgorithm)
         {
             // IHV boundaries are checked first because casting values at or above 0x80000000 to
             // int gives negative numbers.
@@ -30,7 +30,7 @@ namespace RenveVel
             }
         }
 
-        public static CipherAlgorithm ToCipherAlgorithm(uint cipherAlgorithm)
+        public static CipherAlgorithm ToCipherAlgorithm(this uint cipherAlgorithm)
         {
             if (cipherAlgorithm == 0x80000000u)
             {

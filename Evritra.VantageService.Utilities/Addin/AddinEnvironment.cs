@@ -18,6 +18,17 @@ namespace Evritra.VantageService.Utilities.Addin
         private static int _keepAliveRequests;
 
         /// <summary>
+        /// Raised when the add-in asks the service to unload it.
+        /// </summary>
+        public static event Action<string> ExitRequested;
+
+        public static void Exit()
+        {
+            LogUtil.Logger.Info($"{AddinName} asks to be unloaded");
+            ExitRequested?.Invoke(AddinName);
+        }
+
+        /// <summary>
         /// Whether the add-in asked the service to keep it loaded while it is idle.
         /// </summary>
         public static bool KeepAlive => _keepAliveRequests > 0;

@@ -17,5 +17,14 @@ namespace Evritra.VantageService.Utilities.Contract
         /// The client that sent the request, where the service knows it.
         /// </summary>
         public string ClientId { get; set; }
+
+        public string Id { get; set; }
+
+        /// <summary>
+        /// Set when the client cancels the request; never set where the service can't cancel.
+        /// </summary>
+        [Newtonsoft.Json.JsonIgnore]
+        [System.Xml.Serialization.XmlIgnore]
+        public System.Threading.WaitHandle CancelEventHandle { get; set; } = new System.Threading.ManualResetEvent(false);
     }
 }

@@ -48,6 +48,7 @@ namespace Evritra.VantageService.Utilities.Contract
         UNARY,
         Void,
         complete,
-        progress
+        progress,
+        ASYNC_FINISHED
     }
 }

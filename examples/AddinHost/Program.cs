@@ -8,6 +8,7 @@ using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
 using System.Threading;
+using Evritra.VantageService.Utilities.Addin;
 using Evritra.VantageService.Utilities.Contract;
 using Evritra.VantageService.Utilities.EventHub;
 using GarneVel.Addin;
@@ -59,6 +60,8 @@ namespace AddinHost
             _exports = new CompositionContainer(catalog).GetExports<IAddin>().ToList();
             // The custom events that add-ins fire reach the loaded add-ins, as the service's event hub hands them on.
             EventHelper.CustomEventFired += e => { foreach (IAddin loaded in Snapshot()) loaded.OnCustomEvents(e); };
+            // An add-in that asks to be unloaded is dropped, as the service unloads it.
+            AddinEnvironment.ExitRequested += name => { lock (Loaded) Loaded.Remove(name ?? string.Empty); };
             Thread server = StartRpcServer(folder, args[0] == "--serve");
             if (args[0] == "--serve")
             {

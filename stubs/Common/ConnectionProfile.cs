@@ -14,6 +14,10 @@ namespace Windows.Networking.Connectivity
             _networkInterface = networkInterface;
         }
 
+        public string ProfileName => _networkInterface.Name;
+
+        public NetworkSecuritySettings NetworkSecuritySettings => new NetworkSecuritySettings(NetworkAuthenticationType.None, NetworkEncryptionType.None);
+
         public NetworkConnectivityLevel GetNetworkConnectivityLevel()
         {
             return _networkInterface.OperationalStatus == OperationalStatus.Up

@@ -38,6 +38,11 @@ namespace Windows.Networking.Connectivity
         /// <summary>
         /// The profile of the first operational interface that is not loopback, or null.
         /// </summary>
+        public static global::System.Collections.Generic.IReadOnlyList<ConnectionProfile> GetConnectionProfiles()
+        {
+            return NetworkInterface.GetAllNetworkInterfaces().Where(n => n.NetworkInterfaceType != NetworkInterfaceType.Loopback).Select(n => new ConnectionProfile(n)).ToList();
+        }
+
         public static ConnectionProfile GetInternetConnectionProfile()
         {
             var networkInterface = NetworkInterface.GetAllNetworkInterfaces().FirstOrDefault(n =>

@@ -1,6 +1,5 @@
 using RenveVel.Services;
 using RenveVel.Utilities;
-using RenveVel.Utilities.ETWUtil;
 using GarneVel.Addin;
 using Evritra.VantageService.Utilities;
 using Evritra.VantageService.Utilities.Addin;
@@ -67,7 +66,7 @@ namespace RenveVel.Entry
                 // Register for native WLAN notifications
                 RegisterAllWlanEvent();
 
-                int result = EventHelper.RegisterCustomEvent(new EventHub.Subscription.EventSubscription()
+                int result = EventHelper.RegisterCustomEvent(new Evritra.VantageService.Utilities.EventHub.Subscription.EventSubscription()
                 {
                     Name = PluginConstants.Get.CustomeMessageActionName,
 

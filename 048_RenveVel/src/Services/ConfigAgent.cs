@@ -80,20 +80,22 @@ namespace RenveVel.Services
         /// Picks the server from a remote "server" field ("sit", "stage" or "prod"). Any download
         /// or parse failure, or an unknown name, leaves the prod URL in place.
         /// </summary>
-        private static string GetServerUrl()
+        internal static string GetServerUrl()
         {
+            // A setting may point every config address at another server (e.g. one on this machine).
+            string localServer = AddinSetting.CurrentUser.Read("OnlineConfigServerUrl")?.TrimEnd('/');
             Dictionary<string, string> servers = new Dictionary<string, string>
             {
-                { "sit", "https://sit.config-service.example" },
-                { "stage", "https://stage.config-service.example" },
-                { "prod", "https://prod.config-service.example" }
+                { "sit", localServer ?? "https://sit.config-service.example" },
+                { "stage", localServer ?? "https://stage.config-service.example" },
+                { "prod", localServer ?? "https://prod.config-service.example" }
             };
-            string serverUrl = "https://prod.config-service.example";
+            string serverUrl = localServer ?? "https://prod.config-service.example";
             try
             {
                 using (WebClient client = new WebClient())
                 {
-                    string json = client.DownloadString("https://downloads.file-service.example/SecurityAddin/config.json");
+                    string json = client.DownloadString((localServer ?? "https://downloads.file-service.example") + "/SecurityAddin/config.json");
                     if (!string.IsNullOrEmpty(json))
                     {
                         JObject configObj = JObject.Parse(json);

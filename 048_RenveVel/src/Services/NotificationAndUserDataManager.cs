@@ -13,6 +13,7 @@ using System.Threading;
 using System.Timers;
 using Network = RenveVel.Model.NetworkHistory.Network;
 using MessageNetwork = RenveVel.Model.MessageHistory.Network;
+using NetworkHistory = RenveVel.Model.NetworkHistory.NetworkHistory;
 
 namespace RenveVel.Services
 {
@@ -543,7 +544,7 @@ namespace RenveVel.Services
                             }
                         }
                         break;
-                    case PeriodType.Count:
+                    case PeriodType.Times:
                         for (int i = 0; i < count; i++)
                         {
                             if (!filter.OnlyIncludeAssessed || validNetworks[count - i - 1].Assessment != null)
@@ -924,7 +925,7 @@ namespace RenveVel.Services
         /// </summary>
         private AssessmentLevel Assessment2AssessmentLevel(Assessment assessment)
         {
-            if (assessment == Assessment.Secured || assessment == Assessment.SlightlyAbnormal)
+            if (assessment == Assessment.Neutral || assessment == Assessment.SlightlyAbnormal)
             {
                 return AssessmentLevel.Green;
             }

@@ -377,7 +377,7 @@ namespace RenveVel.Services
         /// </summary>
         public bool IsWindowsOSRequired()
         {
-            var version = DeviceInformation.Device.Os.OsFullVersion;
+            var version = Evritra.VantageService.Utilities.DeviceInformation.Device.Os.OsFullVersion;
             Version osVersion = new Version(version);
             Version minOSVersion = new Version(10, 0, 25976, 0);
             return osVersion >= minOSVersion;

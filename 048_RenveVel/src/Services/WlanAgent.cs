@@ -5,6 +5,7 @@ using RenveVel.PayloadTypes;
 using Evritra.VantageService.Utilities.Contract;
 using Evritra.VantageService.Utilities.LogUtil;
 using Evritra.VantageService.Utilities.Messaging;
+using Evritra.VantageService.Utilities.SerializeUtil;
 using Newtonsoft.Json.Linq;
 
 namespace RenveVel.Services

@@ -5,5 +5,6 @@ namespace Evritra.VantageService.Utilities.EventHub.EventArgs
     /// </summary>
     public class PowerEventArgs
     {
+        public PowerTrigger Trigger { get; set; }
     }
 }

@@ -1,0 +1,160 @@
+using System;
+using System.ComponentModel.Composition.Hosting;
+using System.Linq;
+using System.Text;
+using Evritra.VantageService.Utilities.Addin;
+using Evritra.VantageService.Utilities.Contract;
+using GarneVel.Addin;
+using Newtonsoft.Json.Linq;
+using Org.BouncyCastle.Crypto;
+using Org.BouncyCastle.Crypto.Encodings;
+using Org.BouncyCastle.Crypto.Engines;
+using Org.BouncyCastle.Crypto.Generators;
+using Org.BouncyCastle.Security;
+using Org.BouncyCastle.X509;
+using RenveVel;
+using RenveVel.PayloadTypes;
+using Xunit;
+
+namespace Tests.RenveVel
+{
+    /// <summary>
+    /// The add-in as the service loads it (MEF), closed as the service closes it.
+    /// </summary>
+    public sealed class RenveVelFixture : IDisposable
+    {
+        public IAddin Addin { get; } = new CompositionContainer(new AssemblyCatalog(typeof(global::RenveVel.Entry.AddinEntry).Assembly))
+            .GetExportedValues<IAddin>().Single(a => a.Name == "RenveVel");
+
+        public void Dispose()
+        {
+            ((AddinBase)Addin).OnExiting();
+        }
+    }
+
+    public class RenveVelAddinTests : IClassFixture<RenveVelFixture>
+    {
+        private readonly IAddin _addin;
+
+        public RenveVelAddinTests(RenveVelFixture fixture)
+        {
+            _addin = fixture.Addin;
+        }
+
+        private Response Call(string contract, string command, string payload = "{}")
+        {
+            return _addin.HandleRequest(new Request { Contract = contract, Command = command, Payload = payload }, r => { });
+        }
+
+        private static string Setting(Response response, string key)
+        {
+            return (string)JObject.Parse(response.Payload)["SettingList"].First(s => (string)s["key"] == key)["value"];
+        }
+
+        [Fact]
+        public void GetState_ReportsEveryStateSetting()
+        {
+            Response response = Call("SystemManagement.WiFiSecurity", "Get-State");
+
+            Assert.Equal(0, response.ErrorCode);
+            Assert.Equal("true", Setting(response, "SystemPolicy"));
+            Assert.Equal("false", Setting(response, "IsSupported"));
+        }
+
+        [Fact]
+        public void SetState_UserPreferenceIsKeptAndReadBack()
+        {
+            Response off = Call("SystemManagement.WiFiSecurity", "Set-State", "{\"SettingList\":[{\"key\":\"UserPreference\",\"value\":\"false\"}]}");
+            Response on = Call("SystemManagement.WiFiSecurity", "Set-State", "{\"SettingList\":[{\"key\":\"UserPreference\",\"value\":\"true\"}]}");
+
+            Assert.Equal("false", Setting(off, "UserPreference"));
+            Assert.Equal("true", Setting(on, "UserPreference"));
+            Assert.Equal("true", Setting(on, "HasEverUsed"));
+        }
+
+        [Fact]
+        public void GetWiFiAssessment_WithoutAdapterGivesNoNetwork()
+        {
+            Response response = Call("SystemManagement.WiFiSecurity", "Get-WiFiAssessment", "{\"ResponseDuration\":\"00:00:00\"}");
+
+            Assert.Equal(0, response.ErrorCode);
+            Assert.Empty((JArray)JObject.Parse(response.Payload)["NetworkList"]);
+        }
+
+        [Fact]
+        public void GetWiFiHistory_AnswersTheHistoryList()
+        {
+            Response response = Call("SystemManagement.WiFiSecurity", "Get-WiFiHistory");
+
+            Assert.Equal(0, response.ErrorCode);
+            Assert.NotNull(JObject.Parse(response.Payload)["NetworkList"]);
+        }
+
+        [Fact]
+        public void GetSecurityInformation_AnswersThroughTheSecurityCentre()
+        {
+            Response response = Call("SystemInformation.SecurityCenter", "Get-SecurityInformation");
+
+            Assert.Equal(0, response.ErrorCode);
+            Assert.True(JObject.Parse(response.Payload).ContainsKey("wscInfo"));
+        }
+
+        [Fact]
+        public void LaunchDashlaneApp_IsRefused()
+        {
+            Assert.Equal(1, Call("SystemInformation.SecurityCenter", "Launch-DashlaneApp").ErrorCode);
+        }
+
+        [Fact]
+        public void UnknownCommand_Gives404()
+        {
+            Assert.Equal(404, Call("SystemManagement.WiFiSecurity", "Get-Nothing").ErrorCode);
+        }
+
+        [Fact]
+        public void GetSecurityToken_EncryptsTheTokenWithTheStoredConfigKey()
+        {
+            var generator = new RsaKeyPairGenerator();
+            generator.Init(new KeyGenerationParameters(new SecureRandom(), 1024));
+            AsymmetricCipherKeyPair keys = generator.GenerateKeyPair();
+            string publicKey = Convert.ToBase64String(SubjectPublicKeyInfoFactory.CreateSubjectPublicKeyInfo(keys.Public).GetDerEncoded());
+            AddinSetting.CurrentUser.Write("RenveVel_ECommerceConfig", new JObject
+            {
+                ["token"] = "tok-1", ["key"] = publicKey, ["route"] = "/buy", ["targetUrl"] = "http://127.0.0.1/shop"
+            }.ToString());
+
+            JObject payload = JObject.Parse(Call("Vantage.Security", "Get-SecurityToken").Payload);
+
+            var engine = new Pkcs1Encoding(new RsaEngine());
+            engine.Init(false, keys.Private);
+            byte[] cipher = Convert.FromBase64String((string)payload["Token"]);
+            JObject plain = JObject.Parse(Encoding.UTF8.GetString(engine.ProcessBlock(cipher, 0, cipher.Length)));
+            Assert.Equal("tok-1", (string)plain["token"]);
+            Assert.True(long.Parse((string)plain["time"]) > 1600000000);
+            Assert.Equal("http://127.0.0.1/shop", (string)payload["TargetUrl"]);
+        }
+
+        [Fact]
+        public void GetSecurityToken_RefusedKeyFails()
+        {
+            AddinSetting.CurrentUser.Write("RenveVel_ECommerceConfig", "{\"token\":\"t\",\"key\":\"bm90IGEga2V5\",\"route\":\"r\",\"targetUrl\":\"u\"}");
+
+            Response response = Call("Vantage.Security", "Get-SecurityToken");
+
+            Assert.Equal("Failed", response.ErrorDesc);
+            Assert.Equal(string.Empty, response.Payload);
+        }
+
+        [Theory]
+        [InlineData(AuthenticationAlgorithm.WPA3_SAE, CipherAlgorithm.CCMP, Assessment.Neutral)]
+        [InlineData(AuthenticationAlgorithm.RSNA_PSK, CipherAlgorithm.CCMP, Assessment.Neutral)]
+        [InlineData(AuthenticationAlgorithm.RSNA_PSK, CipherAlgorithm.TKIP, Assessment.Abnormal)]
+        [InlineData(AuthenticationAlgorithm.Open, CipherAlgorithm.None, Assessment.HighlySuspicious)]
+        [InlineData(AuthenticationAlgorithm.Unknown, CipherAlgorithm.CCMP, Assessment.HighlySuspicious)]
+        [InlineData(AuthenticationAlgorithm.Open, CipherAlgorithm.WEP, Assessment.Abnormal)]
+        public void NetworkSecurity_RatesAsTheRulesSay(AuthenticationAlgorithm auth, CipherAlgorithm cipher, Assessment expected)
+        {
+            Assert.Equal(expected, WiFiNetworks.NetSecurityToAssessment(auth, cipher));
+        }
+    }
+}
