@@ -21,6 +21,11 @@ namespace Evritra.VantageService.Utilities.Contract
         public string Id { get; set; }
 
         /// <summary>
+        /// The process id of the program that sent the request; 0 where the service doesn't know it.
+        /// </summary>
+        public uint CallerPid { get; set; }
+
+        /// <summary>
         /// Set when the client cancels the request; never set where the service can't cancel.
         /// </summary>
         [Newtonsoft.Json.JsonIgnore]

@@ -11,5 +11,16 @@ namespace Windows.System
         {
             return Task.FromResult(false);
         }
+
+        // Added for 028_DraneVo's LauncherWrapper and MSStore: no app is registered here either.
+        public static Task<bool> LaunchUriAsync(Uri uri, LauncherOptions options)
+        {
+            return Task.FromResult(false);
+        }
+
+        public static Task<LaunchQuerySupportStatus> QueryUriSupportAsync(Uri uri, LaunchQuerySupportType launchQuerySupportType, string packageFamilyName)
+        {
+            return Task.FromResult(LaunchQuerySupportStatus.AppNotInstalled);
+        }
     }
 }

@@ -15,6 +15,9 @@ namespace Windows.Foundation.Metadata
             => FindType(typeName)?.GetMethods(BindingFlags.Public | BindingFlags.Static | BindingFlags.Instance)
                    .Any(method => method.Name == methodName) == true;
 
+        // Added for 028_DraneVo's MSStore: no Windows API contract is installed here.
+        public static bool IsApiContractPresent(string contractName, ushort majorVersion, ushort minorVersion) => false;
+
         private static Type FindType(string typeName)
         {
             if (string.IsNullOrEmpty(typeName))

@@ -10,6 +10,12 @@ namespace Windows.System.Power
 {
     public static class PowerManager
     {
+        // Added for 028_DraneVo's PowerManagerWrapper: nothing here watches the battery, so they are not raised.
+        public static event EventHandler<object> RemainingChargePercentChanged;
+        public static event EventHandler<object> RemainingDischargeTimeChanged;
+        public static event EventHandler<object> BatteryStatusChanged;
+        public static event EventHandler<object> PowerSupplyStatusChanged;
+
         public static string PowerSupplyRoot { get; set; } = "/sys/class/power_supply";
 
         public static BatteryStatus BatteryStatus

@@ -6,8 +6,6 @@ using NormeVik.LdeApi.LdeApiManager;
 using NormeVik.Core.Services;
 using NormeVik.Core.DataTypes.ConfigureAddin;
 using NormeVik.Core.Factories;
-using NormeVik.Core.Interfaces.ScanProvider;
-using NormeVik.Engine.Providers;
 using NormeVik.Engine.Services;
 using NormeVik.LdeApi.Manager.Interfaces;
 

@@ -7,6 +7,7 @@ using UsageReminder;
 using UsageReminder.Model;
 using UsageReminder.Utilities;
 using Evritra.Modern.CoreTypes.Contracts.SystemInformation;
+using MachineInformation = Evritra.Modern.CoreTypes.Contracts.SystemInformation.MachineInformation;
 using Evritra.Modern.CoreTypes.Utilities;
 using Evritra.Modern.Utilities.Services;
 using Evritra.VantageService.Utilities.LogUtil;

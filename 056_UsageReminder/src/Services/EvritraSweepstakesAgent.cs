@@ -1,5 +1,5 @@
-using Evritra.Modern.CoreTypes.CommonInterfaces;
 using Evritra.Modern.CoreTypes.Contracts.SystemInformation;
+using MachineInformation = Evritra.Modern.CoreTypes.Contracts.SystemInformation.MachineInformation;
 using Evritra.Modern.CoreTypes.Models.AppTagList;
 using Evritra.Modern.Utilities.Services.Wrappers.Settings;
 using Evritra.VantageService.Utilities.LogUtil;

@@ -6,6 +6,7 @@ using Evritra.VantageService.Utilities.LogUtil;
 using Evritra.VantageService.Utilities.SerializeUtil;
 using Newtonsoft.Json;
 using UsageReminder.Model;
+using Response = Evritra.VantageService.Utilities.Contract.Response;
 
 namespace UsageReminder.Utilities
 {

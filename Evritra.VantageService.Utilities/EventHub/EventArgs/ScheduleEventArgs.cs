@@ -5,5 +5,9 @@ namespace Evritra.VantageService.Utilities.EventHub.EventArgs
     /// </summary>
     public class ScheduleEventArgs
     {
+        /// <summary>
+        /// The name of the task that fired.
+        /// </summary>
+        public string TaskName { get; set; }
     }
 }

@@ -4,6 +4,6 @@ namespace GarneVel.SystemUpdateAddin
     {
         void Run(string[] args);
         void EnableAutoUpdateTaskSchedule(bool isEnabled = true);
-        int CreateAutoUpdateTaskSchedule(VantageService.Utilities.EventHub.Subscription.SubArgs.ScheduleTrigger scheduleTrigger, bool isEnabled);
+        int CreateAutoUpdateTaskSchedule(Evritra.VantageService.Utilities.EventHub.Subscription.SubArgs.ScheduleTrigger scheduleTrigger, bool isEnabled);
     }
 }

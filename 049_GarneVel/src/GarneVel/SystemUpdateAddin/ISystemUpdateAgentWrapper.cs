@@ -1,10 +1,7 @@
 using Evritra.Modern.Contracts.SystemOptimization.SystemUpdate;
 using Evritra.VantageService.Utilities.Contract;
-using Evritra.VantageService.Utilities.EventHub.Entities;
-using Evritra.VantageService.Utilities.EventHub.Publishers;
 using Evritra.VantageService.Utilities.LogUtil;
 using Evritra.VantageService.Utilities.RegistryUtil;
-using Evritra.VantageService.Utilities.RpcClients;
 
 using Microsoft.Win32;
 
@@ -12,10 +9,8 @@ using GarneVel.SystemUpdateAddin.Cmd;
 using GarneVel.SystemUpdateAddin.Config;
 using GarneVel.SystemUpdateAddin.Defer;
 using GarneVel.SystemUpdateAddin.GeneralService;
-using GarneVel.SystemUpdateAddin.PayloadTypes;
 using GarneVel.SystemUpdateAddin.ScheduleUpdate;
 using GarneVel.SystemUpdateAddin.ScheduleUpdate.ScheduleUpdateXML;
-using GarneVel.SystemUpdateAddin.Utilities.NativeMessageProtocol;
 
 using Newtonsoft.Json;
 
@@ -31,24 +26,10 @@ using System.Timers;
 using System.Windows.Forms;
 
 using Rendavan.Beans;
-using Rendavan.BusinessLogic.Helpers;
-using Rendavan.BusinessLogic.InstallerDownloadAndExecute;
-using Rendavan.BusinessLogic.ProductSearch;
-using Rendavan.Common.SearchUpdates.WorkerThread;
-using Rendavan.Configuration;
 using Rendavan.Environment;
-using Rendavan.GlobalLockers;
-using Rendavan.InitialDialogLogic;
-using Rendavan.Logic.ProgressThread;
-using Rendavan.Logic.SearchProcess;
-using Rendavan.Report;
-using Rendavan.Reporting;
-using Rendavan.Threading;
+using static Rendavan.Logic.ProgressThread;
 using Rendavan.UpdateHistory;
-using Rendavan.Utils;
 
-using static Rendavan.GlobalLockers.GlobalLock;
-using static Rendavan.Reporting.FinishedStatus;
 
 namespace GarneVel.SystemUpdateAddin
 {

@@ -4,8 +4,6 @@ using System.Windows.Forms;
 using Evritra.VantageService.Utilities.Contract;
 using Microsoft.Win32.TaskScheduler;
 using Newtonsoft.Json;
-using GarneVel.Utilities;
-using Evritra.VantageService.Utilities.WSMan;
 
 namespace GarneVel.SystemUpdateAddin
 {

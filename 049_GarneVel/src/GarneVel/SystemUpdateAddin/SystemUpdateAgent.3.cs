@@ -19,18 +19,12 @@ using Evritra.Modern.Contracts.SystemOptimization.SystemUpdate;
 
 using Rendavan.Beans;
 using Rendavan.Logic;
-using Rendavan.Client.Util;
 using Rendavan.Engine;
 using Rendavan.Environment;
 using Rendavan.Egather;
 using Rendavan.Nls;
-using Com.Evritra.Csi;
-using Telrevex.Comm;
 using Telrevex.FileDownloader;
-using Telrevex.Json.Net;
-using Telrevex.Jsoninfoexchange;
 using Telrevex.Mapping;
-using Telrevex.Notification;
 using Telrevex.XmlPackageProcessor;
 using Telrevex.Util;
 using Telrevex.Util.Enum;
@@ -39,13 +33,10 @@ using Microsoft.Win32.TaskScheduler;
 using TaskScheduler = Microsoft.Win32.TaskScheduler.TaskService;
 using Rendavan.Util;
 
-using Telrevex.Json.Net.Linq;
 using System.Security.AccessControl;
 using System.Security.Principal;
-using Rendavan.Schedule;
 using Evritra.VantageService.Utilities;
 using Evritra.VantageService.Utilities.Contract;
-using GarneVel.SystemUpdateAddin.RpcClient;
 using GarneVel.SystemUpdateAddin.PayloadTypes;
 
 namespace GarneVel.SystemUpdateAddin

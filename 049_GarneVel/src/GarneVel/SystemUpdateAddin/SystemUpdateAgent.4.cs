@@ -1,20 +1,13 @@
 using Evritra.Modern.Contracts.SystemOptimization.SystemUpdate;
 using Evritra.VantageService.Utilities.EventHub.Subscription;
 using Evritra.VantageService.Utilities.EventHub.Subscription.SubArgs;
-using Evritra.VantageService.Utilities.GlobalFlags;
 using Evritra.VantageService.Utilities.LogUtil;
 using Evritra.VantageService.Utilities.RegistryUtil;
-using Evritra.VantageService.Utilities.SingleInstance;
-using Evritra.VantageService.Utilities.ThreadUtil;
-using Evritra.VantageService.Utilities.UserProcessMessenger.MessengerParams;
 using GarneVel.SystemUpdateAddin.Cmd;
 using GarneVel.SystemUpdateAddin.Config;
 using GarneVel.SystemUpdateAddin.Defer;
-using GarneVel.SystemUpdateAddin.NotificationManager;
 using GarneVel.SystemUpdateAddin.ScheduleUpdate;
 using GarneVel.SystemUpdateAddin.ScheduleUpdate.ScheduleUpdateXML;
-using GarneVel.SystemUpdateAddin.Utilities.EnumerableUtilities.SortUtilities;
-using GarneVel.SystemUpdateAddin.Utils;
 using GarneVel.Utilities;
 using System;
 using System.Collections;
@@ -34,12 +27,11 @@ using Rendavan.Environment;
 using Rendavan.Logic;
 using Rendavan.UpdateHistory;
 using Rendavan.Util;
-using Rendavan.Util.MetricEventFactory;
+using static Rendavan.Util.MetricEventFactory;
 using Rendavan.WMI.Dock;
 using Telrevex.Util;
 using Telrevex.Util.Enum;
 using Telrevex.XmlPackageProcessor;
-using HelperMessageMessenger = Evritra.VantageService.Utilities.UserProcessMessenger.HelperMessageMessenger;
 
 
 namespace GarneVel.SystemUpdateAddin

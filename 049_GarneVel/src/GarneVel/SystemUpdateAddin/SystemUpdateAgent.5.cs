@@ -1,12 +1,8 @@
 using Common.telrevex_util;
-using Common.telrevex_util.NativeWrappers;
 using Evritra.CertificateValidation;
 using Evritra.Modern.Contracts.SystemOptimization.SystemUpdate;
 using GarneVel.SystemUpdateAddin.Config;
 using GarneVel.SystemUpdateAddin.Defer;
-using GarneVel.SystemUpdateAddin.Enum;
-using GarneVel.SystemUpdateAddin.Later;
-using GarneVel.SystemUpdateAddin.Preferences;
 using GarneVel.SystemUpdateAddin.ScheduleUpdate;
 using GarneVel.SystemUpdateAddin.Utilities;
 using Evritra.VantageService.Utilities;
@@ -33,16 +29,11 @@ using Rendavan.Beans;
 using Rendavan.Coreq;
 using Rendavan.Engine;
 using Rendavan.Environment;
-using Rendavan.History;
-using Rendavan.Logic.OperatorProcess;
-using Rendavan.Logic.ProgressThread;
+using static Rendavan.Logic.ProgressThread;
 using Rendavan.Sdk;
 using Rendavan.UpdateHistory;
 using Rendavan.Util;
-using Rendavan.Util.MetricEventFactory;
-using Rendavan.Windows;
-using Rendavan.Xml;
-using Windows.Foundation.Collections;
+using static Rendavan.Util.MetricEventFactory;
 using static GarneVel.SystemUpdateAddin.Utilities.Constants;
 
 namespace GarneVel.SystemUpdateAddin

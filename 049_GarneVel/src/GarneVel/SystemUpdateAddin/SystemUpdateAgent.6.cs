@@ -16,9 +16,8 @@ using Newtonsoft.Json;
 using Evritra.Modern.Contracts.SystemOptimization.SystemUpdate;
 using Evritra.VantageService.Utilities.Impersonate;
 using System.Threading.Tasks;
-using GarneVel.SystemUpdateAddin.Hypothesis;
 using Common.IOWrappers;
-using NotificationManager = Rendavan.Util.NotificationManager;
+using NotificationManager = Rendavan.Engine.NotificationManager;
 using Update = Rendavan.Beans.Update;
 
 namespace GarneVel.SystemUpdateAddin

@@ -2,47 +2,35 @@ using System;
 using Evritra.VantageService.Utilities;
 using System.Diagnostics.CodeAnalysis;
 using System.Windows.Forms;
-using Client = Evritra.Modern.Contracts.SystemOptimization.SystemUpdate;
-using Service = Evritra.Modern.MSServiceContract.SystemUpdate;
 using Evritra.CertificateValidation;
 using System.Net.Http;
 using System.Collections.Generic;
 using Rendavan.Beans;
 using System.Runtime.InteropServices;
-using GarneVel.RpcClient;
+using static GarneVel.RpcClient;
 using Microsoft.Win32.TaskScheduler;
 using GarneVel.SystemUpdateAddin.PayloadTypes;
-using GarneVel.SystemUpdateAddin.STManager;
 using Newtonsoft.Json;
 using System.Linq;
-using GarneVel.SystemUpdateAddin.TaskSchedulerWrap;
 using Microsoft.Win32;
 using System.Security.Cryptography.X509Certificates;
 using System.Xml.Serialization;
 using System.Threading.Tasks;
 using Rendavan.Util;
 using System.Collections.Concurrent;
-using Rendavan.Archive;
-using GarneVel.SystemUpdateAddin.Utils;
-using Aga.Controls.Tree;
 using GarneVel.SystemUpdateAddin.Defer;
-using Evritra.VantageService.Utilities.Crypto;
-using static Rendavan.Update;
 using System.Security.Cryptography.Xml;
-using Structure;
-using Rendavan.SystemData.MSCertification;
 using Telrevex.DataTypes;
-using Rendavan.SystemContext.Registry;
 using Common.telrevex_util;
 using System.Security.Policy;
 using GarneVel.SystemUpdateAddin.ScheduleUpdate;
 using GarneVel.SystemUpdateAddin.ScheduleUpdate.ScheduleUpdateXML;
-using Microsoft.Diagnostics.Tracing.Parsers.Kernel;
 using Evritra.Modern.Contracts.SystemOptimization.SystemUpdate;
 using System.Management;
 
 namespace GarneVel.SystemUpdateAddin
 {
+    using Client = Evritra.Modern.Contracts.SystemOptimization.SystemUpdate;
     public partial class SystemUpdateAgent
     {
 

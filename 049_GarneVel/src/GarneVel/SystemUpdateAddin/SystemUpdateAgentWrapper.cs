@@ -2,11 +2,10 @@ using GarneVel.SystemUpdateAddin.PayloadTypes;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Rendavan.Logic.ProgressThread;
+using static Rendavan.Logic.ProgressThread;
 using Evritra.VantageService.Utilities.Contract;
 using Evritra.Modern.Contracts.SystemOptimization.SystemUpdate;
 using Telrevex.Util.Enum;
-using GarneVel.Contract.Model;
 using Rendavan.UpdateHistory;
 
 namespace GarneVel.SystemUpdateAddin

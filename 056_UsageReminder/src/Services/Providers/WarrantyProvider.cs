@@ -32,7 +32,7 @@ namespace UsageReminder.Services.Providers
                     bool isWarrantyAlreadyExtended = warrantyAgent.IsExtendedWarrantySet();
                     if (!isWarrantyAlreadyExtended)
                     {
-                        var warrantyExpirationDate = await warrantyAgent.GetWarrantyExpirationDateAsync(forceRefreshList: true);
+                        var warrantyExpirationDate = await warrantyAgent.GetWarrantyExpirationDateAsync(useCacheIfAvaialble: false);
                         isWarrantyAlreadyExtended = warrantyAgent.IsExtendedWarrantySet();
                         if (warrantyExpirationDate != null && !isWarrantyAlreadyExtended)
                         {

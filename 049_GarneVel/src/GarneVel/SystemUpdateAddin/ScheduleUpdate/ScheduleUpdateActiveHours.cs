@@ -1,4 +1,3 @@
-using Evritra.VantageService.Utilities.ActiveHoursUtil;
 using Evritra.VantageService.Utilities.LogUtil;
 using Evritra.VantageService.Utilities.RegistryUtil;
 using System;

@@ -3,7 +3,6 @@ using Common.telrevex_util;
 using Evritra.VantageService.Utilities.LogUtil;
 
 using System;
-using Systems.Util;
 using Rendavan.Environment;
 
 namespace GarneVel.SystemUpdateAddin.ScheduleUpdate.ScheduleUpdateXML

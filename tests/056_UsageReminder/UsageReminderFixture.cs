@@ -1,0 +1,87 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using Evritra.VantageService.Utilities.Addin;
+using Microsoft.Win32;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace Tests.UsageReminder
+{
+    /// <summary>
+    /// One test's machine: the add-in service on a loopback port (it records each request and
+    /// answers ErrorCode 0, or Answer's payload), the add-in's cloud settings, a LocalAppData and
+    /// ProgramData of its own (their Windows paths are single names here: LocalState + @"\AppState.xml"), and the AddinData registry key that the service creates. Dispose
+    /// removes the registry keys the reminders write.
+    /// </summary>
+    internal sealed class UsageReminderFixture : IDisposable
+    {
+        public const string AddinData = @"SOFTWARE\Evritra\VantageService\AddinData";
+        private readonly TcpListener _listener = new TcpListener(IPAddress.Loopback, 0);
+        public ConcurrentQueue<JObject> Requests { get; } = new ConcurrentQueue<JObject>();
+        public Func<JObject, string> Answer { get; set; } = request => null;
+        public string Root { get; } = Path.Combine(Path.GetTempPath(), "056-" + Guid.NewGuid().ToString("N"));
+        public string LocalState => Path.Combine(Root, @"Packages\E046963F.EvritraCompanion_k1h2ywk1493x8\LocalState");
+
+        public UsageReminderFixture(Dictionary<string, string> cloudSettings, bool companionInstalled = true)
+        {
+            Directory.CreateDirectory(Root);
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Root);
+            Environment.SetEnvironmentVariable("PROGRAMDATA", Root);
+            if (companionInstalled)
+            {
+                Directory.CreateDirectory(LocalState);
+            }
+            typeof(AddinEnvironment).GetProperty("CloudSettings").SetValue(null, cloudSettings);
+            Registry.CurrentUser.CreateSubKey(AddinData).Dispose();
+            _listener.Start();
+            Environment.SetEnvironmentVariable("EVRITRA_RPC_PORT", ((IPEndPoint)_listener.LocalEndpoint).Port.ToString());
+            new Thread(Serve) { IsBackground = true }.Start();
+        }
+
+        private void Serve()
+        {
+            try
+            {
+                while (true)
+                {
+                    using (var client = _listener.AcceptTcpClient())
+                    using (var reader = new StreamReader(client.GetStream()))
+                    using (var writer = new StreamWriter(client.GetStream()) { AutoFlush = true })
+                    {
+                        reader.ReadLine();
+                        var request = JObject.Parse(JsonConvert.DeserializeObject<string>(reader.ReadLine()));
+                        Requests.Enqueue(request);
+                        var response = new JObject { ["ErrorCode"] = 0, ["Payload"] = Answer(request) };
+                        writer.WriteLine(new JObject { ["response"] = response.ToString(Formatting.None) }.ToString(Formatting.None));
+                    }
+                }
+            }
+            catch (SocketException)
+            {
+            }
+        }
+
+        public static string Read(string subKey, string name)
+        {
+            using (var key = Registry.CurrentUser.OpenSubKey(subKey))
+            {
+                return key?.GetValue(name)?.ToString();
+            }
+        }
+
+        public void Dispose()
+        {
+            _listener.Stop();
+            Registry.CurrentUser.DeleteSubKeyTree(AddinData + @"\TalviRio", false);
+            Registry.CurrentUser.DeleteSubKeyTree(@"SOFTWARE\Evritra\ImController\PluginData\EvritraCompanionAppPlugin", false);
+            Registry.CurrentUser.DeleteSubKeyTree(@"Software\Evritra\BatteryGaugeToast", false);
+            Registry.CurrentUser.DeleteSubKeyTree(@"SOFTWARE\Evritra\Metrics", false);
+            Directory.Delete(Root, true);
+        }
+    }
+}
