@@ -58,6 +58,81 @@ namespace Evritra.CertificateValidation
             }
         }
 
+        /// <summary>
+        /// Whether a Windows security catalog holds the file's hash; catalogs are the paths of those
+        /// catalogs (empty when none, or where the check can't run).
+        /// </summary>
+        public static bool IsCatalogSigned(string filePath, out string[] catalogs)
+        {
+            var found = new System.Collections.Generic.List<string>();
+            catalogs = found.ToArray();
+            IntPtr admin = IntPtr.Zero;
+            try
+            {
+                byte[] hash;
+                using (FileStream file = File.OpenRead(filePath))
+                {
+                    if (!CryptCATAdminAcquireContext(out admin, IntPtr.Zero, 0))
+                    {
+                        return false;
+                    }
+                    int size = 0;
+                    CryptCATAdminCalcHashFromFileHandle(file.SafeFileHandle.DangerousGetHandle(), ref size, null, 0);
+                    hash = new byte[size];
+                    if (size == 0 || !CryptCATAdminCalcHashFromFileHandle(file.SafeFileHandle.DangerousGetHandle(), ref size, hash, 0))
+                    {
+                        return false;
+                    }
+                }
+                IntPtr catalog = IntPtr.Zero;
+                while ((catalog = CryptCATAdminEnumCatalogFromHash(admin, hash, hash.Length, 0, ref catalog)) != IntPtr.Zero)
+                {
+                    var info = new CatalogInfo { StructSize = (uint)Marshal.SizeOf(typeof(CatalogInfo)) };
+                    if (CryptCATCatalogInfoFromContext(catalog, ref info, 0))
+                    {
+                        found.Add(info.CatalogFile);
+                    }
+                }
+                catalogs = found.ToArray();
+                return catalogs.Length > 0;
+            }
+            catch (Exception ex) when (ex is DllNotFoundException || ex is EntryPointNotFoundException || ex is IOException || ex is UnauthorizedAccessException)
+            {
+                Evritra.VantageService.Utilities.LogUtil.Logger.Warn("catalog check not available: " + ex.Message);
+                return false;
+            }
+            finally
+            {
+                if (admin != IntPtr.Zero)
+                {
+                    CryptCATAdminReleaseContext(admin, 0);
+                }
+            }
+        }
+
+        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+        private struct CatalogInfo
+        {
+            public uint StructSize;
+            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 260)]
+            public string CatalogFile;
+        }
+
+        [DllImport("wintrust.dll", SetLastError = true)]
+        private static extern bool CryptCATAdminAcquireContext(out IntPtr admin, IntPtr subsystem, uint flags);
+
+        [DllImport("wintrust.dll", SetLastError = true)]
+        private static extern bool CryptCATAdminReleaseContext(IntPtr admin, uint flags);
+
+        [DllImport("wintrust.dll", SetLastError = true)]
+        private static extern bool CryptCATAdminCalcHashFromFileHandle(IntPtr file, ref int size, byte[] hash, uint flags);
+
+        [DllImport("wintrust.dll", SetLastError = true)]
+        private static extern IntPtr CryptCATAdminEnumCatalogFromHash(IntPtr admin, byte[] hash, int size, uint flags, ref IntPtr previous);
+
+        [DllImport("wintrust.dll", CharSet = CharSet.Unicode, SetLastError = true)]
+        private static extern bool CryptCATCatalogInfoFromContext(IntPtr catalog, ref CatalogInfo info, uint flags);
+
         [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
         private struct WinTrustFileInfo
         {

@@ -2,7 +2,7 @@ namespace Evritra.CertificateValidation
 {
     /// <summary>
     /// Whether a file carries a valid signature of Evritra. The callers name the good result
-    /// Trusted, Success or SignedByEvritra, and a missing file FileNotFound or NotFound.
+    /// Trusted, Success, Ok or SignedByEvritra, and a missing file FileNotFound or NotFound.
     /// </summary>
     public enum TrustStatus
     {
@@ -13,7 +13,10 @@ namespace Evritra.CertificateValidation
         SUCCESS = Trusted,
         TrustStatusSuccess = Trusted,
         SignedByEvritra = Trusted,
+        Ok = Trusted,
+        ValidBaseline = Trusted,
         NotTrusted,
+        NotSigned = NotTrusted,
         FileNotFound,
         NotFound = FileNotFound
     }

@@ -52,6 +52,7 @@ namespace Tests.NormeVikLdeApi
         [Fact]
         public async Task EngineCallsLetTheMissingEngineReachTheCaller()
         {
+            await Manager.ChangeServerMode(ServerInitMode.SystemOrAdmin);
             await Assert.ThrowsAsync<DllNotFoundException>(() => Manager.LdeApiGetStatus());
             await Assert.ThrowsAsync<DllNotFoundException>(() => Manager.UpdateWidgetSettings("dark"));
         }

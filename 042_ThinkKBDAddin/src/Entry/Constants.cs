@@ -21,7 +21,7 @@ namespace ThinkKBDAddin.Entry
         public static readonly string AppSelectDialogAssembyName = "appseldlg.dll";
 
         //Registry install path
-        public static readonly string[] RegInstallPath_Skype = { "SOFTWARE\\\\Microsoft\\\\Windows\\\\CurrentVersion\\\\Uninstall\\\\{9016000-012D-0000-1000-0000000FF1CE}",
+        public static readonly string[] RegInstallPath_Skype = { "SOFTWARE\\\\Microsoft\\\\Windows\\\\CurrentVersion\\\\Uninstall\\\\{90160000-012D-0000-1000-0000000FF1CE}",
                                                         "SOFTWARE\\\\Microsoft\\\\Windows\\\\CurrentVersion\\\\App Paths\\\\Lync.exe" };
         public static readonly string[] RegInstallPath_Teams = { "Software\\\\Microsoft\\\\Windows\\\\CurrentVersion\\\\Uninstall\\\\Teams",
                                                         "Software\\\\Microsoft\\\\Windows\\\\CurrentVersion\\\\App Paths\\\\ms-teams.exe" };

@@ -188,7 +188,7 @@ namespace ThinkKBDAddin.Entry
                 _selectedFileInfo.FullName = result[3];
                 _selectedFileInfo.VerificationType = result[4];
                 _selectedFileInfo.SelectApplicationMethod = SelectApplicationMethod.Applications;
-                if (_selectedFileInfo.Type == AppType.Win32 && new Agents.BaseUtilityAgent().IsExecutable(_selectedFileInfo.FilePath)) //win32 applications.
+                if (_selectedFileInfo.Type == AppType.Desktop && new Agents.BaseUtilityAgent().IsExecutable(_selectedFileInfo.FilePath)) //win32 applications.
                 {
                     _selectedFileInfo.IsApplication = true;
                 }

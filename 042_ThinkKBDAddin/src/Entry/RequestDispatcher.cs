@@ -1,6 +1,8 @@
 using Evritra.VantageService.Utilities.Contract;
 using Evritra.VantageService.Utilities.LogUtil;
 using ThinkKBDAddin.ContractHandlers;
+using KBDManagerHandler = ThinkKBDAddin.ContractHandlers.KBDManagerHandler;
+using QuickCleanHandler = ThinkKBDAddin.ContractHandlers.QuickCleanHandler;
 using ThinkKBDAddin.PayloadTypes;
 using ThinkKBDAddin.PayloadTypes.QuickClean;
 using System;
