@@ -49,6 +49,7 @@ namespace Evritra.VantageService.Utilities.Contract
         Void,
         complete,
         progress,
-        ASYNC_FINISHED
+        ASYNC_FINISHED,
+        SDK_ERROR
     }
 }

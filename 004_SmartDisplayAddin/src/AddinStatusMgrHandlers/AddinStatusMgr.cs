@@ -4,6 +4,7 @@ using System.Linq;
 using Evritra.VantageService.Utilities.Addin;
 using Evritra.VantageService.Utilities.LogUtil;
 using Evritra.VantageService.Utilities.DeviceInformation;
+using DeviceInformation = Evritra.VantageService.Utilities.DeviceInformation;
 
 public enum FeatureCode
 {

@@ -1,7 +1,6 @@
 using Evritra.VantageService.Utilities.Addin;
 using Evritra.VantageService.Utilities.Contract;
 using Evritra.VantageService.Utilities.LogUtil;
-using Evritra.VantageService.Utilities.Runtime;
 using Evritra.VantageService.Utilities;
 using System;
 using SmartDisplayAddin.AddinStatusMgrHandlers;

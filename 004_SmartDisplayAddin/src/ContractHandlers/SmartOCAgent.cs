@@ -1,6 +1,5 @@
 using Evritra.CertificateValidation;
 using Evritra.VantageService.Utilities;
-using Evritra.VantageService.Utilities.Utils;
 using System;
 using System.IO;
 using System.Reflection;

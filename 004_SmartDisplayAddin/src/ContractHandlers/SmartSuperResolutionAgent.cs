@@ -1,5 +1,4 @@
 using Evritra.VantageService.Utilities;
-using Evritra.VantageService.Utilities.Utils;
 using System;
 using System.Runtime.InteropServices;
 

@@ -5,5 +5,9 @@ namespace Evritra.VantageService.Utilities.EventHub.EventArgs
     /// </summary>
     public class NetworkChangeEventArgs
     {
+        /// <summary>
+        /// Whether the machine is connected now; null where the service can't tell.
+        /// </summary>
+        public bool? IsConnected { get; set; }
     }
 }

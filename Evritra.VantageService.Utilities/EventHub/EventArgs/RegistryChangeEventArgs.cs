@@ -7,6 +7,8 @@ namespace Evritra.VantageService.Utilities.EventHub.EventArgs
     {
         public string KeyPath { get; set; }
 
+        public string ValueName { get; set; }
+
         public string NewValue { get; set; }
     }
 }

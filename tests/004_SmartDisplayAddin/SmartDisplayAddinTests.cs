@@ -1,0 +1,113 @@
+using System;
+using System.ComponentModel.Composition.Hosting;
+using System.Linq;
+using Evritra.VantageService.Utilities.Contract;
+using Evritra.VantageService.Utilities.EventHub;
+using Evritra.VantageService.Utilities.EventHub.EventArgs;
+using GarneVel.Addin;
+using Microsoft.Win32;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Tests.SmartDisplayAddin
+{
+    /// <summary>
+    /// The add-in loaded through MEF by its Name, as the host loads it. The display, antenna,
+    /// camera and wireless plug-ins are native Windows DLLs that are not here, so requests that
+    /// reach them come back with the dispatcher's error answer.
+    /// </summary>
+    [Collection("SmartDisplayAddin")]
+    public class SmartDisplayAddinTests
+    {
+        private const string BiosKey = @"HKEY_LOCAL_MACHINE\HARDWARE\DESCRIPTION\System\BIOS";
+
+        private readonly IAddin _addin;
+
+        public SmartDisplayAddinTests()
+        {
+            var catalog = new AssemblyCatalog(typeof(global::SmartDisplayAddin.SmartAntennaScanOvertime).Assembly);
+            _addin = new CompositionContainer(catalog).GetExportedValues<IAddin>().Single(a => a.Name == "SmartDisplayAddin");
+        }
+
+        private Response Call(string contract, string command, string payload) =>
+            _addin.HandleRequest(new Request { Contract = contract, Command = command, Payload = payload }, r => { });
+
+        [Fact]
+        public void AdaptiveRefreshRate_GetAbility_OnGamingFamily_AnswersWithoutPlugin()
+        {
+            object old = Registry.GetValue(BiosKey, "SystemFamily", null);
+            Registry.SetValue(BiosKey, "SystemFamily", "Legion 5 Pro");
+            try
+            {
+                var reply = JObject.Parse(Call("Vantage.SmartEngineAdaptiveRefreshRate", "GetAbility", "").Payload);
+                Assert.Equal("F2004", (string)reply["id"]);
+                Assert.Equal(0, (int)reply["items"]["F2004"]);
+            }
+            finally
+            {
+                if (old != null) Registry.SetValue(BiosKey, "SystemFamily", old);
+                else using (var key = Registry.LocalMachine.OpenSubKey(@"HARDWARE\DESCRIPTION\System\BIOS", true)) key?.DeleteValue("SystemFamily", false);
+            }
+        }
+
+        [Fact]
+        public void SmartAntennaMonitor_StopsOnZero_AndRefusesOtherValues()
+        {
+            Assert.Equal("stop", Call("Vantage.SmartEnginePerformance", "Set-SmartAntennaMonitor", "{\"status\":0}").Payload);
+
+            var bad = Call("Vantage.SmartEnginePerformance", "Set-SmartAntennaMonitor", "{\"status\":7}");
+            Assert.Equal("false", bad.Payload);
+            Assert.Equal("no valid para", bad.ErrorDesc);
+        }
+
+        [Fact]
+        public void SmartFps_Initialize_ReportsReady()
+        {
+            var response = Call("Vantage.SmartFpsContract", "Initialize", "{}");
+            Assert.Equal(0, response.ErrorCode);
+            Assert.Equal("1", response.Payload);
+        }
+
+        [Fact]
+        public void SmartWireless_SetRecoveryStatus_RefusesUnknownValue()
+        {
+            var response = Call("Vantage.SmartWireless", "Set-RecoveryStatus", "maybe");
+            Assert.Equal("false", response.Payload);
+            Assert.Equal("no valid para", response.ErrorDesc);
+        }
+
+        [Fact]
+        public void Camera_WithoutPlugin_AnswersWithTheException()
+        {
+            var response = Call("Vantage.SmartEngineCamera", "GetCameraAbility", "{}");
+            Assert.Equal(new DllNotFoundException().HResult, response.ErrorCode);
+            Assert.Contains("SECameraPlugin", response.ErrorDesc);
+        }
+
+        [Fact]
+        public void UnknownCommand_Answers404()
+        {
+            var response = Call("Vantage.SmartEngineCamera", "Nope", "{}");
+            Assert.Equal(404, response.ErrorCode);
+            Assert.Equal("Vantage.SmartEngineCamera-Nope is not supported", response.ErrorDesc);
+        }
+
+        [Fact]
+        public void ProcMonStart_FiresNetCardArrival()
+        {
+            Event fired = null;
+            Action<Event> handler = e => { if (e.Name == "NetCardStatusChange") fired = e; };
+            EventHelper.CustomEventFired += handler;
+            try
+            {
+                try { _addin.OnProcMonEvent(new ProcessMonitorEventArgs { Trigger = ProcMonitorTrigger.Start }); }
+                catch (Exception) { } // the wireless plug-in that follows is not here
+            }
+            finally
+            {
+                EventHelper.CustomEventFired -= handler;
+            }
+            Assert.Equal("1", fired?.EventArgs);
+        }
+    }
+}
