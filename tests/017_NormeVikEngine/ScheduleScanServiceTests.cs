@@ -25,6 +25,7 @@ namespace Tests.NormeVikEngine
             public string OsFullVersion { get; set; }
             public bool IsSMode => false;
             public string OsSku => "win11";
+            public string OsBitness => "64";
         }
 
         private class Focus : IFocusAssistService

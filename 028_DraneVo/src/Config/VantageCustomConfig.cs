@@ -64,7 +64,7 @@ namespace DraneVo.Config
                     Locale = Device.Os.CurrentLocale,
                     IsSMode = Device.Os.IsSMode.ToString(),
 
-                    IsArm = (ArchitectureDetector.CpuArchitecture == Windows.System.ProcessorArchitecture.Arm).ToString()
+                    IsArm = (ArchitectureDetector.CpuArchitecture == (int)Windows.System.ProcessorArchitecture.Arm).ToString()
                 };
 
                 // FilterProcessor is static, so this device info is shared by every instance and

@@ -16,5 +16,7 @@ namespace Evritra.VantageService.Utilities.DeviceInformation.OS
         bool IsSMode { get; }
 
         string OsSku { get; }
+
+        string OsBitness { get; }
     }
 }

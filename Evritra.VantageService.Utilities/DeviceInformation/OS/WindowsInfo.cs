@@ -34,6 +34,11 @@ namespace Evritra.VantageService.Utilities.DeviceInformation.OS
         /// <summary>
         /// "win11" from build 22000 on, else "win10".
         /// </summary>
+        /// <summary>
+        /// "64" or "32", the bitness of the operating system.
+        /// </summary>
+        public string OsBitness => Environment.Is64BitOperatingSystem ? "64" : "32";
+
         public string OsSku => Environment.OSVersion.Version.Build >= 22000 ? "win11" : "win10";
     }
 }

@@ -26,5 +26,11 @@ namespace Evritra.VantageService.Utilities.DeviceInformation.Smbios
         string Manufacturer { get; }
 
         string Mt { get; }
+
+        string BiosDate { get; }
+
+        string EcVersion { get; }
+
+        string Sku { get; }
     }
 }

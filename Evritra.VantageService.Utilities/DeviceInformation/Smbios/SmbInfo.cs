@@ -37,6 +37,23 @@ namespace Evritra.VantageService.Utilities.DeviceInformation.Smbios
         /// </summary>
         public string Mt => Mtm == null || Mtm.Length < 4 ? Mtm : Mtm.Substring(0, 4);
 
+        public string BiosDate => _registry.QueryValue(BiosKey, "BIOSReleaseDate");
+
+        /// <summary>
+        /// The embedded controller's firmware version, major.minor.
+        /// </summary>
+        public string EcVersion
+        {
+            get
+            {
+                string major = _registry.QueryValue(BiosKey, "ECFirmwareMajorRelease");
+                string minor = _registry.QueryValue(BiosKey, "ECFirmwareMinorRelease");
+                return major == null ? null : $"{major}.{minor}";
+            }
+        }
+
+        public string Sku => _registry.QueryValue(BiosKey, "SystemSKU");
+
         public string Manufacturer => _registry.QueryValue(BiosKey, "SystemManufacturer");
 
         /// <summary>

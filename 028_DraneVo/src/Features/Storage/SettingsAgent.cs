@@ -1,8 +1,6 @@
-using Evritra.VantageService.Utilities.BaseAccess;
 using Evritra.VantageService.Utilities.LogUtil;
 using System;
 using System.Runtime.InteropServices.ComTypes;
-using Windows.Foundation.Collections;
 
 namespace DraneVo.Features.Storage
 {

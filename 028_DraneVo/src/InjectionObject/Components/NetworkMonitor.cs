@@ -1,9 +1,7 @@
 using DraneVo.Features.Network;
 using Evritra.VantageService.Utilities.LogUtil;
 using Evritra.VantageService.Utilities;
-using Windows.System.Display;
 using WidgetShared.Utilities;
-using GarneVel.RpcServer;
 using System.Runtime.InteropServices;
 
 namespace DraneVo.InjectionObject.Components

@@ -2,7 +2,6 @@ using System.ComponentModel.Design;
 using System.Runtime.InteropServices.WindowsRuntime;
 using Windows.Devices.Enumeration;
 using Windows.System.Power;
-using Windows.UI.Popups;
 using WidgetShared.Utilities;
 
 namespace DraneVo.InjectionObject.Components

@@ -1,13 +1,10 @@
 using Evritra.VantageService.Utilities.LogUtil;
-using DraneVo.Collector;
-using DraneVo.Features.Api;
 using DraneVo.Features.Metrics.Helper;
 using DraneVo.Features.Storage;
 using DraneVo.Utilities;
 using System;
 using Windows.ApplicationModel;
 using Windows.System.Profile;
-using Windows.UI;
 using Windows.UI.ViewManagement;
 using WidgetShared.Utilities;
 

@@ -1,4 +1,3 @@
-using GarneVel.RpcClient;
 using GarneVel.RpcCommon;
 using DraneVo.Features.Metrics.Helper;
 using System;
@@ -20,7 +19,7 @@ namespace DraneVo.InjectionObject.Components.RpcClients
         private bool _taskRunning = false;
         private IVantageUiDispatcher uiDispatcher = null;
 
-        private static readonly GarneVel.RpcClient.RpcClient RpcClient = new GarneVel.RpcClient.RpcClient("8EEFA2E8-D033-4A08-A484-139C0B09371D");
+        private static readonly GarneVel.RpcClient RpcClient = new GarneVel.RpcClient("8EEFA2E8-D033-4A08-A484-139C0B09371D");
 
         public VantageRpcClient(IVantageUiDispatcher dispather)
         {

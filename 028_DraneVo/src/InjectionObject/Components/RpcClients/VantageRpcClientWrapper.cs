@@ -1,4 +1,3 @@
-using GarneVel.RpcClient;
 using GarneVel.RpcCommon;
 using DraneVo.Features.Metrics.Helper;
 using WidgetShared.Utilities;
