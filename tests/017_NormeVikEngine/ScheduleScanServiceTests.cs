@@ -26,6 +26,7 @@ namespace Tests.NormeVikEngine
             public bool IsSMode => false;
             public string OsSku => "win11";
             public string OsBitness => "64";
+            public System.DateTime FirstRunDate => System.DateTime.MinValue;
         }
 
         private class Focus : IFocusAssistService

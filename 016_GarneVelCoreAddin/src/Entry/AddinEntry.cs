@@ -14,8 +14,8 @@ using Evritra.VantageService.Utilities.Addin;
 using Evritra.VantageService.Utilities.Contract;
 using Evritra.VantageService.Utilities.EventHub;
 using Evritra.VantageService.Utilities.EventHub.EventArgs;
-using Evritra.VantageService.Utilities.Interfaces;
 using Evritra.VantageService.Utilities.LogUtil;
+using Evritra.VantageService.Utilities.SerializeUtil;
 using System;
 using System.ComponentModel.Composition;
 using System.Threading.Tasks;
@@ -112,11 +112,11 @@ namespace GarneVel.CoreAddin.Entry
                     // call fires nothing.
                     if (Kernel32.GetSystemPowerStatus(out var powerStatus))
                     {
-                        if(powerStatus.ACLineStatus == Kernel32.AC_STATUS.AC_LINE_OFFLINE)
+                        if(powerStatus.ACLineStatus == Kernel32.AC_STATUS.AC_OFFLINE)
                         {
                             BleAdsFsm.Instance.Fire(PowerStateTriggers.Drain);
                         }
-                        else if (powerStatus.ACLineStatus == Kernel32.AC_STATUS.AC_LINE_ONLINE)
+                        else if (powerStatus.ACLineStatus == Kernel32.AC_STATUS.AC_ONLINE)
                         {
                             BleAdsFsm.Instance.Fire(PowerStateTriggers.Charge);
                         }

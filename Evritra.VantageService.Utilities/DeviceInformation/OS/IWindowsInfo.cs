@@ -18,5 +18,7 @@ namespace Evritra.VantageService.Utilities.DeviceInformation.OS
         string OsSku { get; }
 
         string OsBitness { get; }
+
+        System.DateTime FirstRunDate { get; }
     }
 }

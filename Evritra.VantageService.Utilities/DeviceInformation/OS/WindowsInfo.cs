@@ -37,6 +37,15 @@ namespace Evritra.VantageService.Utilities.DeviceInformation.OS
         /// <summary>
         /// "64" or "32", the bitness of the operating system.
         /// </summary>
+        /// <summary>
+        /// When Windows was installed (the end of its setup), from its InstallDate seconds since
+        /// 1970; DateTime.MinValue where it is not recorded.
+        /// </summary>
+        public DateTime FirstRunDate =>
+            long.TryParse(_registry.QueryValue(CurrentVersionKey, "InstallDate"), out long seconds)
+                ? DateTimeOffset.FromUnixTimeSeconds(seconds).LocalDateTime
+                : DateTime.MinValue;
+
         public string OsBitness => Environment.Is64BitOperatingSystem ? "64" : "32";
 
         public string OsSku => Environment.OSVersion.Version.Build >= 22000 ? "win11" : "win10";

@@ -9,6 +9,13 @@ namespace Evritra.VantageService.Utilities.EventHub.EventArgs
 
         public string ValueName { get; set; }
 
+        public string OldValue { get; set; }
+
         public string NewValue { get; set; }
+
+        /// <summary>
+        /// Whether the key is watched in the registry's 32-bit view.
+        /// </summary>
+        public bool Is32BitView { get; set; }
     }
 }

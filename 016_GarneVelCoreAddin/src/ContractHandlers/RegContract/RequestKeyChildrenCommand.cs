@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using RegistryKind = Evritra.VantageService.Utilities.RegistryUtil.RegistryValueType;
 using GarneVel.CoreAddin.PayloadTypes.Registry;
 using Evritra.VantageService.Utilities.Contract;
 using Evritra.VantageService.Utilities.DeviceInformation;
@@ -12,7 +13,7 @@ namespace GarneVel.CoreAddin.ContractHandlers.RegContract
 {
     public class RequestKeyChildrenCommand
     {
-        private static readonly IRegistryQuery RegistryQuery = Device.Registry;
+        private static readonly RegistryHelper RegistryQuery = Device.Registry;
 
         /// <summary>
         /// Reads every value and, recursively, every subkey under each requested location.

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Concurrent;
-using GarneVel.AddinInterface;
 using GarneVel.CoreAddin.ContractHandlers.UdcContract.Entity;
 using GarneVel.IpcStructures;
 using Evritra.VantageService.Utilities;

@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using Newtonsoft.Json;
+using MemoryInfo = Evritra.VantageService.DeviceInfo.Contract.MemoryInfo;
+using OperatingSystemInfo = Evritra.VantageService.DeviceInfo.Contract.OperatingSystemInfo;
 
 namespace GarneVel.CoreAddin.PayloadTypes.DeviceInfo
 {

@@ -1,6 +1,7 @@
 using Evritra.VantageService.Utilities.SerializeUtil;
 using Newtonsoft.Json;
 using System;
+using RegistryKind = Evritra.VantageService.Utilities.RegistryUtil.RegistryValueType;
 
 namespace GarneVel.CoreAddin.PayloadTypes.Registry
 {

@@ -1,0 +1,9 @@
+namespace GarneVel.CoreAddin.CustomEvents.BleAdsChangeEvent.FSM
+{
+    public enum PowerStateTriggers
+    {
+        Charge,
+        Drain,
+        LowPower
+    }
+}

@@ -1,0 +1,8 @@
+namespace GarneVel.CoreAddin.CustomEvents.BleAdsChangeEvent.FSM
+{
+    public enum SleepStateTriggers
+    {
+        Sleep,
+        Resume
+    }
+}

@@ -1,0 +1,193 @@
+using System;
+using System.ComponentModel.Composition.Hosting;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Evritra.VantageService.Utilities.Addin;
+using Evritra.VantageService.Utilities.Contract;
+using Evritra.VantageService.Utilities.EventHub;
+using Evritra.VantageService.Utilities.EventHub.EventArgs;
+using GarneVel.Addin;
+using GarneVel.CoreAddin.ContractHandlers.AddinSettingContract.LocalSettings;
+using GarneVel.CoreAddin.ContractHandlers.UpdateOffline;
+using GarneVel.CoreAddin.ContractHandlers.Vantage.Components;
+using GarneVel.CoreAddin.Entry;
+using Microsoft.Win32;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Tests.GarneVelCoreAddin
+{
+    public class CoreAddinTests
+    {
+        private static readonly string Temp = Path.Combine(Path.GetTempPath(), "core-addin-tests-" + Guid.NewGuid().ToString("N"));
+        private static readonly Lazy<IAddin> Addin = new Lazy<IAddin>(() =>
+        {
+            LocalSettingsDb.DbPath = Path.Combine(Temp, "LocalSettings.db");
+            WebAppValidator.UiRoot = Path.Combine(Temp, "UI");
+            ListAllComponentsCommand.AddinsFolder = Path.Combine(Temp, "Addins");
+            var container = new CompositionContainer(new AssemblyCatalog(typeof(AddinEntry).Assembly));
+            return container.GetExportedValues<IAddin>().Single(a => a.Name == "VantageCoreAddin");
+        });
+
+        private static Response Call(string contract, string command, string payload = "", string clientId = null) =>
+            Addin.Value.HandleRequest(new Request { Contract = contract, Command = command, Payload = payload, ClientId = clientId }, null);
+
+        private static JToken Json(Response r) => JToken.Parse(r.Payload);
+
+        [Fact]
+        public void AddinSetting_WritesReadsAndDeletes()
+        {
+            Assert.Equal(0, Call("GarneVel.AddinSetting", "WriteSetting", "{\"table\":\"A\",\"key\":\"k\",\"value\":\"v\"}").ErrorCode);
+            Assert.Equal("v", Call("GarneVel.AddinSetting", "ReadSetting", "{\"table\":\"A\",\"key\":\"k\"}").Payload);
+            Assert.Equal("v", (string)Json(Call("GarneVel.AddinSetting", "ReadAllSettings", "{\"table\":\"A\"}"))["k"]);
+            Assert.Equal(0, Call("GarneVel.AddinSetting", "DeleteTable", "{\"table\":\"A\"}").ErrorCode);
+            Assert.Null(Call("GarneVel.AddinSetting", "ReadSetting", "{\"table\":\"A\",\"key\":\"k\"}").Payload);
+            Assert.Equal(400, Call("GarneVel.AddinSetting", "WriteSetting", "{\"key\":\"k\"}").ErrorCode);
+        }
+
+        [Fact]
+        public void SelfSelect_ReturnsTheStoredConfig()
+        {
+            Call("CustomerInfo.SelfSelect", "Update-Config", "{\"persona\":\"gamer\"}");
+            Assert.Equal("gamer", (string)Json(Call("CustomerInfo.SelfSelect", "Get-Config"))["persona"]);
+        }
+
+        [Fact]
+        public void KeyChildren_SetUnderEvritraOnly_ThenGetReadsBack()
+        {
+            var set = "{\"keyList\":[{\"location\":\"HKCU\\\\SOFTWARE\\\\Evritra\\\\CoreTest\",\"keyChildren\":[{\"name\":\"a\",\"value\":\"1\"}]}," +
+                      "{\"location\":\"HKCU\\\\SOFTWARE\\\\Other\",\"keyChildren\":[{\"name\":\"b\",\"value\":\"2\"}]}]}";
+            Assert.Equal(0, Call("SystemUtilities.Registry-Get-KeyChildren", "Set-KeyChildren", set).ErrorCode);
+            Assert.Null(Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Other")?.GetValue("b"));
+            var got = Json(Call("SystemUtilities.Registry-Get-KeyChildren", "Get-KeyChildren", "{\"keyList\":[{\"location\":\"HKCU\\\\SOFTWARE\\\\Evritra\\\\CoreTest\"}]}"));
+            Assert.Equal("1", (string)got["keyList"][0]["keyChildren"].Single(c => (string)c["name"] == "a")["value"]);
+        }
+
+        [Fact]
+        public void RegistryEvent_FiresOnAChangedValue()
+        {
+            var key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Evritra\CoreRegEvent");
+            key.SetValue("v", "old");
+            var fired = new ManualResetEventSlim();
+            JObject args = null;
+            Action<Event> handler = e => { if (e.Name == "RegistryChangeEvent") { args = JObject.Parse(e.EventArgs); fired.Set(); } };
+            EventHelper.CustomEventFired += handler;
+            try
+            {
+                Assert.Equal("1", Call("GarneVel.RegistryEvent", "SubscribeRegChange", "{\"keyPath\":\"HKLM\\\\SOFTWARE\\\\Evritra\\\\CoreRegEvent\",\"valueName\":\"v\"}").Payload);
+                Thread.Sleep(500);
+                key.SetValue("v", "new");
+                Assert.True(fired.Wait(TimeSpan.FromSeconds(15)));
+                Assert.Equal("new", (string)args["NewValue"]);
+            }
+            finally
+            {
+                EventHelper.CustomEventFired -= handler;
+                Call("GarneVel.RegistryEvent", "UnSubscribeRegChange", "{\"keyPath\":\"HKLM\\\\SOFTWARE\\\\Evritra\\\\CoreRegEvent\",\"valueName\":\"v\"}");
+            }
+        }
+
+        [Fact]
+        public void DeviceInfo_DisksAndMachineInfo()
+        {
+            Assert.NotEmpty(Json(Call("VantageService.DeviceInfo", "Get-DiskInfo"))["disks"]);
+            var machine = Json(Call("VantageService.DeviceInfo", "Get-DeviceInfo"));
+            Assert.NotNull(machine["bios"]);
+            Assert.NotNull(machine["os"]["version"]);
+        }
+
+        [Fact]
+        public void QuietPeriod_Answers()
+        {
+            Assert.NotNull(Json(Call("VantageService.OOBE", "Calc-QuietPeriod"))["isQuietPeriod"]);
+        }
+
+        [Fact]
+        public void ABParams_KeepOneUserIdAndEchoTheApp()
+        {
+            var first = Json(Call("GarneVel.ConfigInfo", "Get-ABParams", "{\"appName\":\"X\"}"));
+            Assert.Equal("X", (string)first["a_name"]);
+            Assert.Equal((string)first["u_uid"], (string)Json(Call("GarneVel.ConfigInfo", "Get-ABParams", "{}"))["u_uid"]);
+        }
+
+        [Fact]
+        public void Components_ListTheHighestVersion()
+        {
+            Addin.Value.ToString();
+            foreach (var v in new[] { "1.9.0", "1.10.0", "notes" })
+                Directory.CreateDirectory(Path.Combine(ListAllComponentsCommand.AddinsFolder, "AddinA", v));
+            var list = Json(Call("Vantage.Components", "List-All"));
+            Assert.Equal("1.10.0", (string)list.Single(c => (string)c["name"] == "AddinA")["version"]);
+        }
+
+        [Fact]
+        public void CommonShell_SetThenGet()
+        {
+            Call("Vantage.CommonShell", "Set-RunningShellInfo", "{\"shellName\":\"s1\",\"pid\":5}");
+            Assert.Equal(5, (int)Json(Call("Vantage.CommonShell", "Get-RunningShellInfo", "{\"shellName\":\"s1\"}"))["pid"]);
+            Assert.Equal(404, Call("Vantage.CommonShell", "Get-RunningShellInfo", "{\"shellName\":\"none\"}").ErrorCode);
+        }
+
+        [Fact]
+        public void BleMonitor_StartStopAndIdleClears()
+        {
+            Call("Vantage.BleDeviceMonitor", "Start", "{\"devices\":[\"d1\",\"d2\"]}");
+            Assert.Equal(new[] { "d2" }, Json(Call("Vantage.BleDeviceMonitor", "Stop", "{\"devices\":[\"d1\"]}"))["devices"].Select(d => (string)d));
+            Call("Vantage.BleDeviceMonitor", "NotifyIdle", "", "client");
+            Assert.Empty(Json(Call("Vantage.BleDeviceMonitor", "GetMonitorDevices"))["devices"]);
+        }
+
+        [Fact]
+        public void SleepPowerEvent_TurnsBleAdvertisingOff()
+        {
+            var fired = new ManualResetEventSlim();
+            Action<Event> handler = e => { if (e.Name == "BleAdsChangeEvent" && !(bool)JObject.Parse(e.EventArgs)["enabled"]) fired.Set(); };
+            EventHelper.CustomEventFired += handler;
+            try
+            {
+                Addin.Value.OnPowerEvent(new PowerEventArgs { Trigger = PowerTrigger.WmPowerSettingSleep });
+                Assert.True(fired.IsSet);
+            }
+            finally
+            {
+                EventHelper.CustomEventFired -= handler;
+                Addin.Value.OnPowerEvent(new PowerEventArgs { Trigger = PowerTrigger.WmPowerSettingWakeUp });
+            }
+        }
+
+        [Fact]
+        public void UpdateUI_LatestValidFolderAndNeedRefresh()
+        {
+            Addin.Value.ToString();
+            foreach (var v in new[] { "2.0.0", "3.0.0" })
+                Directory.CreateDirectory(Path.Combine(WebAppValidator.UiRoot, "c1", v));
+            File.WriteAllText(Path.Combine(WebAppValidator.UiRoot, "c1", "2.0.0", "index.html"), "");
+            var latest = (string)Json(Call("Vantage.UpdateUI", "GetLatestFolder", "", "c1"))["latestFolder"];
+            Assert.EndsWith("2.0.0", latest);
+            Assert.False((bool)Json(Call("Vantage.UpdateUI", "NeedRefresh", new JObject { ["client"] = "c1", ["currentFolder"] = latest }.ToString()))["needRefresh"]);
+            Assert.True((bool)Json(Call("Vantage.UpdateUI", "NeedRefresh", "{\"client\":\"c1\",\"currentFolder\":\"/old\"}"))["needRefresh"]);
+        }
+
+        [Fact]
+        public void Udc_UnreachableTargetAndMissingCommand()
+        {
+            Assert.Equal(408, Call("Vantage2Udc", "MakeRequest", "{\"targetId\":\"no-such-target\",\"command\":\"c\",\"timeout\":200}").ErrorCode);
+            Assert.Equal(404, Call("Vantage2Udc", "MakeRequest", "{\"targetId\":\"t\"}").ErrorCode);
+        }
+
+        [Fact]
+        public void WlanBssList_WithoutWlanServiceIsEmptySuccess()
+        {
+            var r = Call("System.Utilities.CoreWlan", "Get-WlanBSSList");
+            Assert.Equal(0, r.ErrorCode);
+            Assert.Null(r.Payload);
+        }
+
+        [Fact]
+        public void UnknownContract_Is404()
+        {
+            Assert.Equal(404, Call("No.Such", "X").ErrorCode);
+        }
+    }
+}
