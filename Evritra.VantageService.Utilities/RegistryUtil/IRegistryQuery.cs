@@ -7,6 +7,10 @@ namespace Evritra.VantageService.Utilities.RegistryUtil
     {
         string QueryValue(string keyPath, string valueName, bool isWow6432 = false);
 
+        bool DeleteValue(string keyPath, string valueName, bool isWow6432 = false);
+
+        bool DeleteKey(string keyPath, bool isWow6432 = false);
+
         string[] QuerySubKeys(string keyPath, bool isWow6432 = false);
 
         bool WriteValue(string keyPath, string valueName, object value, bool isWow6432 = false, RegistryValueType type = RegistryValueType.String);

@@ -52,6 +52,55 @@ namespace Evritra.VantageService.Utilities.RegistryUtil
         }
 
         /// <summary>
+        /// False where the value or its key is not there or can't be deleted.
+        /// </summary>
+        public bool DeleteValue(string keyPath, string valueName, bool isWow6432 = false)
+        {
+            try
+            {
+                using (RegistryKey key = OpenKey(keyPath, isWow6432, false, true))
+                {
+                    if (key?.GetValue(valueName) == null)
+                    {
+                        return false;
+                    }
+                    key.DeleteValue(valueName);
+                    return true;
+                }
+            }
+            catch (Exception ex)
+            {
+                LogUtil.Logger.Error($"DeleteValue {keyPath}\\{valueName} failed: {ex.Message}");
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Deletes the key with its subkeys; false where it is not there or can't be deleted.
+        /// </summary>
+        public bool DeleteKey(string keyPath, bool isWow6432 = false)
+        {
+            int split = keyPath.LastIndexOf('\\');
+            try
+            {
+                using (RegistryKey parent = OpenKey(keyPath.Substring(0, split), isWow6432, false, true))
+                {
+                    if (parent?.OpenSubKey(keyPath.Substring(split + 1)) == null)
+                    {
+                        return false;
+                    }
+                    parent.DeleteSubKeyTree(keyPath.Substring(split + 1));
+                    return true;
+                }
+            }
+            catch (Exception ex)
+            {
+                LogUtil.Logger.Error($"DeleteKey {keyPath} failed: {ex.Message}");
+                return false;
+            }
+        }
+
+        /// <summary>
         /// The names of the key's subkeys, or null where the key can't be read.
         /// </summary>
         public string[] QuerySubKeys(string keyPath, bool isWow6432 = false)
@@ -89,7 +138,7 @@ namespace Evritra.VantageService.Utilities.RegistryUtil
             }
         }
 
-        private static RegistryKey OpenKey(string keyPath, bool isWow6432, bool create)
+        private static RegistryKey OpenKey(string keyPath, bool isWow6432, bool create, bool writable = false)
         {
             int split = keyPath.IndexOf('\\');
             string hiveName = split < 0 ? keyPath : keyPath.Substring(0, split);
@@ -121,7 +170,7 @@ namespace Evritra.VantageService.Utilities.RegistryUtil
             }
             using (RegistryKey root = RegistryKey.OpenBaseKey(hive, isWow6432 ? RegistryView.Registry32 : RegistryView.Default))
             {
-                return create ? root.CreateSubKey(subKey) : root.OpenSubKey(subKey);
+                return create ? root.CreateSubKey(subKey) : root.OpenSubKey(subKey, writable);
             }
         }
     }
