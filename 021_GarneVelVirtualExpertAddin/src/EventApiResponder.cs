@@ -5,7 +5,6 @@ using Evritra.VantageService.Utilities.EventHub;
 using Evritra.VantageService.Utilities.EventHub.EventArgs;
 using Evritra.VantageService.Utilities.EventHub.Subscription;
 using Evritra.VantageService.Utilities.SerializeUtil;
-using Evritra.VantageService.Utilities.SystemOperations;
 using System;
 using System.Globalization;
 
@@ -70,7 +69,7 @@ namespace GarneVel.VirtualExpertAddin
             Event e = new Event()
             {
                 Name = "Evritra.SystemUpdate.UpdateProgressEvent",
-                EventArgs = new SystemUpdate.UpdateProgressEventArgs()
+                EventArgs = new Evritra.SystemUpdate.UpdateProgressEventArgs()
                 {
                     TotalBytesDownloaded = 512 * 1000,
                     TotalBytesToDownload = 5120 * 1024

@@ -75,6 +75,8 @@ namespace AddinHost
                 Console.Error.WriteLine($"no add-in named {args[0]}");
                 return 1;
             }
+            // As the service does for the add-in it runs: its name, log and cloud settings.
+            AddinEnvironment.Setup(addin.Name);
             if (args[1] == "--event")
             {
                 try

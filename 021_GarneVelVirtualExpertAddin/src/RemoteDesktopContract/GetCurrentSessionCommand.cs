@@ -23,9 +23,9 @@ namespace GarneVel.VirtualExpertAddin.RemoteDesktopContract
 
             return new Response
             {
-                ErrorCode = (int)ErrorCode.SUCCESS,
-                ErrorDesc = ErrorUtils.ToMessage(ErrorCode.SUCCESS),
-                Payload = new GetCurrentSessionResponse { LastError = (int)ErrorCode.SUCCESS, LastErrorMessage = ErrorUtils.ToMessage(ErrorCode.SUCCESS), Pid = pidStr }.ToJson(),
+                ErrorCode = (int)ErrorCode.Success,
+                ErrorDesc = ErrorUtils.ToMessage(ErrorCode.Success),
+                Payload = new GetCurrentSessionResponse { LastError = (int)ErrorCode.Success, LastErrorMessage = ErrorUtils.ToMessage(ErrorCode.Success), Pid = pidStr }.ToJson(),
                 Type = ResponseType.complete
             };
         }

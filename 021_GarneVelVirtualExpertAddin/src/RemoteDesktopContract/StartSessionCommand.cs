@@ -66,9 +66,9 @@ namespace GarneVel.VirtualExpertAddin.RemoteDesktopContract
             {
                 return new Response
                 {
-                    ErrorCode = (int)ErrorCode.SUCCESS,
-                    ErrorDesc = ErrorUtils.ToMessage(ErrorCode.SUCCESS),
-                    Payload = new StartSessionResponse { LastError = (int)ErrorCode.SUCCESS, LastErrorMessage = ErrorUtils.ToMessage(ErrorCode.SUCCESS), Pid = pid.ToString() }.ToJson(),
+                    ErrorCode = (int)ErrorCode.Success,
+                    ErrorDesc = ErrorUtils.ToMessage(ErrorCode.Success),
+                    Payload = new StartSessionResponse { LastError = (int)ErrorCode.Success, LastErrorMessage = ErrorUtils.ToMessage(ErrorCode.Success), Pid = pid.ToString() }.ToJson(),
                     Type = ResponseType.complete
                 };
             }

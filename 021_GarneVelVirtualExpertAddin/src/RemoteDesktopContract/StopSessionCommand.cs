@@ -21,9 +21,9 @@ namespace GarneVel.VirtualExpertAddin.RemoteDesktopContract
 
             return new Response
             {
-                ErrorCode = (int)ErrorCode.SUCCESS,
-                ErrorDesc = ErrorUtils.ToMessage(ErrorCode.SUCCESS),
-                Payload = new StopSessionResponse { LastError = (int)ErrorCode.SUCCESS, LastErrorMessage = ErrorUtils.ToMessage(ErrorCode.SUCCESS) }.ToJson(),
+                ErrorCode = (int)ErrorCode.Success,
+                ErrorDesc = ErrorUtils.ToMessage(ErrorCode.Success),
+                Payload = new StopSessionResponse { LastError = (int)ErrorCode.Success, LastErrorMessage = ErrorUtils.ToMessage(ErrorCode.Success) }.ToJson(),
                 Type = ResponseType.complete
             };
         }

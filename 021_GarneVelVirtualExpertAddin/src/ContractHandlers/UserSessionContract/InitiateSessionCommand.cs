@@ -39,8 +39,8 @@ namespace GarneVel.VirtualExpertAddin.ContractHandlers.UserSessionContract
             {
                 return new Response
                 {
-                    ErrorCode = (int)ErrorCode.SUCCESS,
-                    ErrorDesc = ErrorUtils.ToMessage(ErrorCode.SUCCESS),
+                    ErrorCode = (int)ErrorCode.Success,
+                    ErrorDesc = ErrorUtils.ToMessage(ErrorCode.Success),
                     Payload = "Success",
                     Type = ResponseType.complete
                 };
@@ -56,7 +56,7 @@ namespace GarneVel.VirtualExpertAddin.ContractHandlers.UserSessionContract
         }
 
         /// <summary>
-        /// Only an absolute, well-formed URI is written; anything else returns INVALID_URL without
+        /// Only an absolute, well-formed URI is written; anything else returns InvalidUriFormat without
         /// touching the stored value.
         /// </summary>
         private static int StoreVEBaseUri(string baseUri)
@@ -67,13 +67,13 @@ namespace GarneVel.VirtualExpertAddin.ContractHandlers.UserSessionContract
                 if (!writeResult)
                 {
                     LogUtil.Logger.Debug("Failed to store ve bff base uri");
-                    return (int)ErrorCode.WRITE_FAILED;
+                    return (int)ErrorCode.StorageError;
                 }
             }
             else
-                return (int)ErrorCode.INVALID_URL;
+                return (int)ErrorCode.InvalidUriFormat;
 
-            return (int)ErrorCode.SUCCESS;
+            return (int)ErrorCode.Success;
         }
 
         /// <summary>
@@ -88,13 +88,13 @@ namespace GarneVel.VirtualExpertAddin.ContractHandlers.UserSessionContract
                 if (!writeResult)
                 {
                     LogUtil.Logger.Debug("Failed to store client id");
-                    return (int)ErrorCode.WRITE_FAILED;
+                    return (int)ErrorCode.StorageError;
                 }
             }
             else
                 LogUtil.Logger.Info("No client id received");
 
-            return (int)ErrorCode.SUCCESS;
+            return (int)ErrorCode.Success;
         }
     }
 }

@@ -9,7 +9,7 @@ using System;
 namespace GarneVel.VirtualExpertAddin.ContractHandlers.UserSessionContract
 {
     /// <summary>
-    /// Returns one cloud-provided setting by key, as JSON, or KEY_NOT_FOUND with an empty payload.
+    /// Returns one cloud-provided setting by key, as JSON, or SettingKeyNotFound with an empty payload.
     /// </summary>
     public static class ReadSettingCommand
     {
@@ -32,14 +32,14 @@ namespace GarneVel.VirtualExpertAddin.ContractHandlers.UserSessionContract
             }
 
             // A key that exists but maps to null is reported the same as a missing key.
-            int lastError = response.Value != null ? (int)ErrorCode.SUCCESS : (int)ErrorCode.KEY_NOT_FOUND;
+            int lastError = response.Value != null ? (int)ErrorCode.Success : (int)ErrorCode.SettingKeyNotFound;
 
             if (ErrorUtils.IsSuccess(lastError))
             {
                 return new Response
                 {
-                    ErrorCode = (int)ErrorCode.SUCCESS,
-                    ErrorDesc = ErrorUtils.ToMessage(ErrorCode.SUCCESS),
+                    ErrorCode = (int)ErrorCode.Success,
+                    ErrorDesc = ErrorUtils.ToMessage(ErrorCode.Success),
                     Payload = response.ToJson(),
                     Type = ResponseType.complete
                 };

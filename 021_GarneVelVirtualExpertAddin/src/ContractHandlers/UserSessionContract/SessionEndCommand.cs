@@ -22,7 +22,7 @@ namespace GarneVel.VirtualExpertAddin.ContractHandlers.UserSessionContract
             // No ErrorDesc is set, unlike the other handlers.
             var response = new Response
                     {
-                        ErrorCode = success ? (int)ErrorCode.SUCCESS : (int)ErrorCode.FAIL,
+                        ErrorCode = success ? (int)ErrorCode.Success : (int)ErrorCode.Unknown,
                         Payload = success ? "Success" : "Failed",
                         Type = ResponseType.complete
                     };

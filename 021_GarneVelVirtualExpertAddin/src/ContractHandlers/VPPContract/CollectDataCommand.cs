@@ -22,7 +22,7 @@ namespace GarneVel.VirtualExpertAddin.ContractHandlers.VPPContract
         {
             LogUtil.Logger.Trace("CollectDataCommand handle()");
 
-            int lastError = (int)ErrorCode.SUCCESS;
+            int lastError = (int)ErrorCode.Success;
 
             // Sends an "onGoing" progress response every 5000 ms so the caller sees the blocking
             // work below is still alive; with no callback the ticks do nothing.
@@ -33,7 +33,7 @@ namespace GarneVel.VirtualExpertAddin.ContractHandlers.VPPContract
             if (string.IsNullOrEmpty(veBffBaseUri))
             {
                 LogUtil.Logger.Error("Failed to collect data. BFF base uri is null");
-                lastError = (int)ErrorCode.CLOUD_INFO_NOT_FOUND;
+                lastError = (int)ErrorCode.UserSessionNotActive;
             }
             else
             {
@@ -45,7 +45,7 @@ namespace GarneVel.VirtualExpertAddin.ContractHandlers.VPPContract
                 if (!tokenManager.IsUserSessionActive())
                 {
                     LogUtil.Logger.Error("Failed to collect data. User session not active");
-                    lastError = (int)ErrorCode.CLOUD_INFO_NOT_FOUND;
+                    lastError = (int)ErrorCode.UserSessionNotActive;
                 }
 
                 // Each step runs only while lastError is still success, so the first failure
@@ -56,7 +56,7 @@ namespace GarneVel.VirtualExpertAddin.ContractHandlers.VPPContract
                     if (!isEvritra)
                     {
                         LogUtil.Logger.Error("Failed to collect data. This is not a Evritra Device");
-                        lastError = (int)ErrorCode.ACTION_NOT_SUPPORTED;
+                        lastError = (int)ErrorCode.NonEvritraDevice;
                     }
                 }
 
@@ -68,7 +68,7 @@ namespace GarneVel.VirtualExpertAddin.ContractHandlers.VPPContract
                     if (string.IsNullOrEmpty(udsToken))
                     {
                         LogUtil.Logger.Error("Failed to collect data. Could not fetch access token");
-                        lastError = (int)ErrorCode.AUTH_FAILED;
+                        lastError = (int)ErrorCode.VPPAuthFailure;
                     }
                     else
                     {
@@ -76,7 +76,7 @@ namespace GarneVel.VirtualExpertAddin.ContractHandlers.VPPContract
                         if (!result)
                         {
                             LogUtil.Logger.Error("Failed to collect data");
-                            lastError = (int)ErrorCode.GENERIC_MESSAGE;
+                            lastError = (int)ErrorCode.Unknown;
                         }
                     }
                 }
@@ -90,9 +90,9 @@ namespace GarneVel.VirtualExpertAddin.ContractHandlers.VPPContract
             {
                 return new Response
                 {
-                    ErrorCode = (int)ErrorCode.SUCCESS,
-                    ErrorDesc = ErrorUtils.ToMessage(ErrorCode.SUCCESS),
-                    Payload = new CollectDataResponse { LastError = (int)ErrorCode.SUCCESS, LastErrorMessage = ErrorUtils.ToMessage(ErrorCode.SUCCESS) }.ToJson(),
+                    ErrorCode = (int)ErrorCode.Success,
+                    ErrorDesc = ErrorUtils.ToMessage(ErrorCode.Success),
+                    Payload = new CollectDataResponse { LastError = (int)ErrorCode.Success, LastErrorMessage = ErrorUtils.ToMessage(ErrorCode.Success) }.ToJson(),
                     Type = ResponseType.complete
                 };
             }
