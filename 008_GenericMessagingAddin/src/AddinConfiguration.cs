@@ -11,7 +11,7 @@ using GenericMessagingAddin.Shared.Utilities;
 using GenericMessagingAddin.Shared.Utilities.Patterns.Ioc;
 using Evritra.CertificateValidation;
 
-namespace GenericMessagingAddin
+namespace GenericMessagingAddin.Entry
 {
     public class AddinConfiguration
     {

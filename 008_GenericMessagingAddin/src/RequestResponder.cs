@@ -7,11 +7,9 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Web;
 using System.Xml;
-using Evritra.Messaging.Desktop.Agent.Services;
-using Evritra.Messaging.Desktop.Agent.Singleton;
-using Evritra.Modern.Notifications.Toast.ModernToast;
+using Evritra.Modern.Notifications.Toast;
+using static Evritra.Modern.Notifications.Toast.ModernToast;
 using Evritra.Modern.Notifications.Toast.Templates;
-using Evritra.VantageService.Utilities.Configuration;
 using Evritra.VantageService.Utilities.Contract;
 using Evritra.VantageService.Utilities.EventHub;
 using Evritra.VantageService.Utilities.EventHub.EventArgs;
@@ -41,7 +39,7 @@ using GenericMessagingAddin.Services.Badge;
 using GenericMessagingAddin.Services.NotificationCenter;
 using Newtonsoft.Json;
 using GenericMessagingAddin.Services.NotificationHandler;
-using Constants = Evritra.VantageService.Utilities.EventHub.EventConstants.Constants;
+using Constants = GenericMessagingAddin.Constants;
 using EvritraTelemetry = GenericMessagingAddin.Shared.Telemetry;
 
 namespace GenericMessagingAddin

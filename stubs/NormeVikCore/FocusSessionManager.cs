@@ -9,6 +9,8 @@ namespace Windows.UI.Shell
 
         public bool IsFocusActive { get; private set; }
 
+        public static bool IsSupported => false;
+
         public static FocusSessionManager GetDefault() => null;
     }
 }

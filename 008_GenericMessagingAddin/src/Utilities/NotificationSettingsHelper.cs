@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.ServiceProcess;
 using Windows.UI.Notifications;
-using Evritra.Messaging.Agent;
 using Evritra.VantageService.Utilities;
 using Evritra.VantageService.Utilities.Addin;
 using Evritra.VantageService.Utilities.RegistryUtil;

@@ -3,7 +3,6 @@ using System.Linq;
 using GenericMessagingAddin;
 using GenericMessagingAddin.Model;
 using GenericMessagingAddin.Shared;
-using Evritra.Messaging.Agent;
 using Evritra.VantageService.Utilities;
 using Evritra.VantageService.Utilities.Addin;
 using Evritra.VantageService.Utilities.SerializeUtil;

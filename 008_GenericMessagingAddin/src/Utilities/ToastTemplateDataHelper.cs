@@ -4,7 +4,7 @@ using System.Linq;
 using System.Xml.XPath;
 using GenericMessagingAddin.Model;
 using GenericMessagingAddin.PayloadTypes;
-using GenericMessagingAddin.Shared.Telemetry.EventFactory;
+using static GenericMessagingAddin.Shared.Telemetry.EventFactory;
 using GenericMessagingAddin.Utilities;
 using Evritra.VantageService.Utilities;
 

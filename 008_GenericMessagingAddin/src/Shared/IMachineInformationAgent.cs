@@ -1,0 +1,9 @@
+using GenericMessagingAddin.Shared.CoreTypes.Contracts.SystemInformation.MachineInformation;
+
+namespace GenericMessagingAddin.Shared
+{
+    public interface IMachineInformationAgent
+    {
+        MachineInformation GetSystemInformation();
+    }
+}
