@@ -11,6 +11,8 @@ namespace WidgetShared
         public const string WidgetCurrentEntry = "WidgetCurrentEntry";
         public const string StartUpKey = "StartUp";
         public const string LastTriggerUpdateTimeKey = "LastTriggerUpdateTime";
+        // Vantage's theme mode ("system", "dark" or "light") from its last theme-changed event.
+        public const string VantageThemeModeKey = "VantageThemeMode";
 
         // Machine-wide setting: JSON {"users":[...]} of the users who start the widget at logon.
         public const string StartUpUsersKey = "StartUpUsers";

@@ -7,6 +7,8 @@ using SmartPerformanceUserAddin.PayloadTypes.LargeFileFinder;
 using SmartPerformanceUserAddin.PayloadTypes.SmartUtility;
 using SmartPerformanceUserAddin.Service;
 using SmartUtilitySDK;
+using DiskAnalyzer = SmartUtilitySDK.DiskAnalyzer;
+using DuplicateFileFinder = SmartUtilitySDK.DuplicateFileFinder;
 using System;
 using System.Collections.Generic;
 using System.Linq;

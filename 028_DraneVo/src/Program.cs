@@ -207,7 +207,7 @@ namespace DraneVo
                 RecordUnhandledException(args.ExceptionObject as Exception, "AppDomain.CurrentDomain.UnhandledException");
 
             // Catch exceptions from each AppDomain that uses a task scheduler for async operations.
-            TaskScheduler.UnobservedTaskException += (sender, args) =>
+            System.Threading.Tasks.TaskScheduler.UnobservedTaskException += (sender, args) =>
                 RecordUnhandledException(args.Exception, "TaskScheduler.UnobservedTaskException");
 
             // Catch exceptions from a single specific UI dispatcher thread.

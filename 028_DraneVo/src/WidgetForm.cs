@@ -131,7 +131,7 @@ namespace DraneVo
             }
             Visible = false;
 
-            new LocalSettingsManager().SetStatus(WidgetStatus.Stop);
+            new LocalSettingsManager().SetStatus(WidgetStatus.OnButHidden);
         }
 
         protected override void OnLoad(EventArgs e)
@@ -261,7 +261,7 @@ namespace DraneVo
         {
             // This is to hide the widget if the widget was hidden last time.
             // Do not do this if launched by customer AMO key event.
-            if (new LocalSettingsManager().GetStatus() == WidgetStatus.Stop && 
+            if (new LocalSettingsManager().GetStatus() == WidgetStatus.OnButHidden && 
                 !CommandLineHelper.IsLaunchedByAmoHotKey(_options))
             {
                 _hideWhenStartup = true;
@@ -367,7 +367,7 @@ namespace DraneVo
             try
             {
                 var vantageTheme = await ThemeHelper.GetVantageThemePreference();
-                if (vantageTheme == VantageTheme.System)
+                if (vantageTheme == ThemeMode.System)
                 {
                     DarkModeManager.NotifyUI(ThemeHelper.IsSystemDarkMode());
                 }
@@ -789,7 +789,7 @@ namespace DraneVo
         private void CoreWebView2_NavigationCompleted(object? sender, CoreWebView2NavigationCompletedEventArgs e)
         {
             var localSettings= new LocalSettingsManager();
-            var shouldNotShow = localSettings.GetStatus() == WidgetStatus.Stop;
+            var shouldNotShow = localSettings.GetStatus() == WidgetStatus.OnButHidden;
             var isNotAmoHotKeyStart = !CommandLineHelper.IsLaunchedByAmoHotKey(_options);
    
             // A widget the user hid stays hidden after load, unless it was started by the AMO hot
@@ -808,7 +808,7 @@ namespace DraneVo
                 WidgetApp.MainWnd.Activate();
             }));
 
-            localSettings.SetStatus(WidgetStatus.Show);
+            localSettings.SetStatus(WidgetStatus.On);
         }
 
         private void HandleWv2CommonError(string? errorMessage)
@@ -959,7 +959,7 @@ namespace DraneVo
         {
             // A context menu appears only over selected text, and then holds only Copy. Everything
             // else suppresses the menu.
-            if (args.ContextMenuTarget is not null && args.ContextMenuTarget.Kind == CoreWebView2ContextMenuTargetKind.Selection
+            if (args.ContextMenuTarget is not null && args.ContextMenuTarget.Kind == CoreWebView2ContextMenuTargetKind.SelectedText
                 && !string.IsNullOrWhiteSpace(args.ContextMenuTarget.SelectionText))
             {
                 var copyMenu = args.MenuItems?.FirstOrDefault(x => x.Name.Equals("copy", StringComparison.InvariantCultureIgnoreCase));
@@ -1014,7 +1014,7 @@ namespace DraneVo
                 WindowHelper.AutoAdjustWindowPos(false);                
                 VantageAPI.Intance.WindowManage?.DispatchEvent("WidgetActived", string.Empty);
                 WidgetStatusMetricsHelper.SendAmoActionMetrics(WidgetActionType.Appeared);
-                new LocalSettingsManager().SetStatus(WidgetStatus.Show);
+                new LocalSettingsManager().SetStatus(WidgetStatus.On);
                 VantageAPI.Intance.WindowManage?.DispatchEvent("visibleChanged", Visible);
                 LogUtil.Logger.Info("-=-=-=-=receive the WM_SHOWFIRSTINSTANCE message, and Appear");
             }
@@ -1049,7 +1049,7 @@ namespace DraneVo
             if (!Visible)
             {
                 ShowWidgetForm();
-                new LocalSettingsManager().SetStatus(WidgetStatus.Show);
+                new LocalSettingsManager().SetStatus(WidgetStatus.On);
                 VantageAPI.Intance.WindowManage?.DispatchEvent("visibleChanged", Visible);
             }
             ForceGotoForeground();
@@ -1099,7 +1099,7 @@ namespace DraneVo
         private void Quit(object sender, EventArgs e)
         {
 
-            new LocalSettingsManager().SetStatus(WidgetStatus.End);
+            new LocalSettingsManager().SetStatus(WidgetStatus.Off);
 
             _webView.Stop();
             Dispose();

@@ -13,6 +13,20 @@ namespace Windows.Security.Cryptography.Core
 
         public static HashAlgorithmProvider OpenAlgorithm(string algorithm) => new HashAlgorithmProvider(algorithm);
 
+        /// <summary>
+        /// Length in bytes of a hash of this algorithm.
+        /// </summary>
+        public uint HashLength
+        {
+            get
+            {
+                using (HashAlgorithm algorithm = HashAlgorithm.Create(_name))
+                {
+                    return (uint)(algorithm.HashSize / 8);
+                }
+            }
+        }
+
         public IBuffer HashData(IBuffer data)
         {
             using (HashAlgorithm algorithm = HashAlgorithm.Create(_name))

@@ -17,6 +17,20 @@ namespace Windows.Data.Json
 
         public override string ToString() => Stringify();
 
+        public static bool TryParse(string input, out JsonArray result)
+        {
+            try
+            {
+                result = FromToken(JArray.Parse(input));
+                return true;
+            }
+            catch (Exception)
+            {
+                result = null;
+                return false;
+            }
+        }
+
         internal static JsonArray FromToken(JArray token)
         {
             var result = new JsonArray();

@@ -12,5 +12,6 @@ namespace TaskScheduler
         bool Enabled { get; set; }
 
         DateTime NextRunTime { get; }
+        DateTime LastRunTime { get; }
     }
 }

@@ -6,5 +6,8 @@ namespace TaskScheduler
     public interface IRegisteredTaskCollection
     {
         int Count { get; }
+
+        // 1-based, as the COM collection.
+        IRegisteredTask this[object index] { get; }
     }
 }

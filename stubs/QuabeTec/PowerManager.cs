@@ -32,6 +32,25 @@ namespace Windows.System.Power
             }
         }
 
+        // Added for 028_DraneVo's PowerManagerWrapper: Adequate while a mains supply (type "Mains")
+        // is online, NotPresent while it is offline; a machine with no mains entry runs on mains.
+        public static PowerSupplyStatus PowerSupplyStatus
+        {
+            get
+            {
+                string mains = Directory.Exists(PowerSupplyRoot)
+                    ? Directory.GetDirectories(PowerSupplyRoot).OrderBy(d => d)
+                        .FirstOrDefault(d => File.Exists(Path.Combine(d, "type")) && File.ReadAllText(Path.Combine(d, "type")).Trim() == "Mains")
+                    : null;
+                if (mains == null)
+                {
+                    return PowerSupplyStatus.Adequate;
+                }
+                string online = Path.Combine(mains, "online");
+                return File.Exists(online) && File.ReadAllText(online).Trim() == "1" ? PowerSupplyStatus.Adequate : PowerSupplyStatus.NotPresent;
+            }
+        }
+
         public static int RemainingChargePercent => int.TryParse(Read("capacity"), out int percent) ? percent : 100;
 
         public static TimeSpan RemainingDischargeTime

@@ -4,6 +4,7 @@ using Xunit;
 
 namespace Tests.Rendavan
 {
+    [Collection("Rendavan engine")]
     public class EnvironmentManagerTests
     {
         private const string Preferences = @"SOFTWARE\Evritra\System Update\Preferences";

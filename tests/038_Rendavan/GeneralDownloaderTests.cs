@@ -5,6 +5,7 @@ using Xunit;
 
 namespace Tests.Rendavan
 {
+    [Collection("Rendavan engine")]
     public class GeneralDownloaderTests
     {
         // The general downloader: an http(s) server path goes to the HTTPS downloader (BITS only

@@ -5,6 +5,7 @@ using Xunit;
 
 namespace Tests.Rendavan
 {
+    [Collection("Rendavan engine")]
     public class NlsResourcesTests
     {
         // The strings job: the language is chosen among the translated folders beside the

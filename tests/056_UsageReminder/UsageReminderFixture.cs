@@ -29,7 +29,7 @@ namespace Tests.UsageReminder
 
         public UsageReminderFixture(Dictionary<string, string> cloudSettings, bool companionInstalled = true)
         {
-            Directory.CreateDirectory(Root);
+            Directory.CreateDirectory(Path.Combine(Root, "Evritra", "ImController", "shared"));
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Root);
             Environment.SetEnvironmentVariable("PROGRAMDATA", Root);
             if (companionInstalled)

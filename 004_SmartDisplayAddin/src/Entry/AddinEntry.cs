@@ -225,7 +225,7 @@ namespace SmartDisplayAddin.Entry
         public override void OnSessionChange(SessionChangeEventArgs eventArgs)
         {
             LogUtil.Logger.Info($"OnSessionChange {eventArgs.Trigger}");
-            if ((eventArgs.Trigger == SessionChangeTrigger.WTSSessionLogon) || (eventArgs.Trigger == SessionChangeTrigger.WTSSessionUnlock))
+            if ((eventArgs.Trigger == SessionChangeTrigger.SessionLogon) || (eventArgs.Trigger == SessionChangeTrigger.SessionUnlock))
             {
                 LogUtil.Logger.Info("SessionLogon do wlan recovery.");
                 // Status is initialized before DoRecoveryWork reads the repair state.

@@ -69,8 +69,30 @@ namespace WidgetShared.Utilities
         [DllImport("netapi32.dll")]
         public static extern int NetApiBufferFree(IntPtr buffer);
 
-        [DllImport("shcore.dll")]
-        public static extern int SetProcessDpiAwareness(PROCESS_DPI_AWARENESS value);
+        // Where a Windows library is missing (the program runs under Mono on another system),
+        // these calls answer as a failed call does: E_NOTIMPL, or 0.
+        private const int E_NOTIMPL = unchecked((int)0x80004001);
+
+        public static int SetProcessDpiAwareness(PROCESS_DPI_AWARENESS value)
+        {
+            try { return SetProcessDpiAwarenessNative(value); }
+            catch(Exception e) when (e is DllNotFoundException || e is EntryPointNotFoundException) { return E_NOTIMPL; }
+        }
+
+        public static int GetWindowLong(IntPtr hWnd, int index)
+        {
+            try { return GetWindowLongNative(hWnd, index); }
+            catch(Exception e) when (e is DllNotFoundException || e is EntryPointNotFoundException) { return 0; }
+        }
+
+        public static int SetWindowLong(IntPtr hWnd, int index, int newLong)
+        {
+            try { return SetWindowLongNative(hWnd, index, newLong); }
+            catch(Exception e) when (e is DllNotFoundException || e is EntryPointNotFoundException) { return 0; }
+        }
+
+        [DllImport("shcore.dll", EntryPoint = "SetProcessDpiAwareness")]
+        private static extern int SetProcessDpiAwarenessNative(PROCESS_DPI_AWARENESS value);
 
         [DllImport("user32.dll")]
         [return: MarshalAs(UnmanagedType.Bool)]
@@ -86,11 +108,11 @@ namespace WidgetShared.Utilities
         [DllImport("user32.dll", CharSet = CharSet.Unicode)]
         public static extern IntPtr FindWindow(string className, string windowName);
 
-        [DllImport("user32.dll")]
-        public static extern int GetWindowLong(IntPtr hWnd, int index);
+        [DllImport("user32.dll", EntryPoint = "GetWindowLong")]
+        private static extern int GetWindowLongNative(IntPtr hWnd, int index);
 
-        [DllImport("user32.dll")]
-        public static extern int SetWindowLong(IntPtr hWnd, int index, int newLong);
+        [DllImport("user32.dll", EntryPoint = "SetWindowLong")]
+        private static extern int SetWindowLongNative(IntPtr hWnd, int index, int newLong);
 
         [DllImport("user32.dll", SetLastError = true)]
         public static extern IntPtr SetParent(IntPtr child, IntPtr newParent);
@@ -112,8 +134,32 @@ namespace WidgetShared.Utilities
         [return: MarshalAs(UnmanagedType.Bool)]
         public static extern bool SetPriorityClass(IntPtr hProcess, uint priorityClass);
 
-        [DllImport("kernel32.dll")]
-        public static extern void GetSystemInfo(ref SYSTEM_INFO systemInfo);
+        /// <summary>
+        /// Without kernel32 (not Windows), the processor architecture (PROCESSOR_ARCHITECTURE_*),
+        /// processor count and page size come from the runtime.
+        /// </summary>
+        public static void GetSystemInfo(ref SYSTEM_INFO systemInfo)
+        {
+            try
+            {
+                GetSystemInfoNative(ref systemInfo);
+            }
+            catch(Exception e) when (e is DllNotFoundException || e is EntryPointNotFoundException)
+            {
+                switch(RuntimeInformation.OSArchitecture)
+                {
+                    case Architecture.X64: systemInfo.wProcessorArchitecture = 9; break;
+                    case Architecture.Arm64: systemInfo.wProcessorArchitecture = 12; break;
+                    case Architecture.Arm: systemInfo.wProcessorArchitecture = 5; break;
+                    default: systemInfo.wProcessorArchitecture = 0; break;
+                }
+                systemInfo.dwNumberOfProcessors = (uint)Environment.ProcessorCount;
+                systemInfo.dwPageSize = (uint)Environment.SystemPageSize;
+            }
+        }
+
+        [DllImport("kernel32.dll", EntryPoint = "GetSystemInfo")]
+        private static extern void GetSystemInfoNative(ref SYSTEM_INFO systemInfo);
 
         [DllImport("psapi.dll", SetLastError = true)]
         [return: MarshalAs(UnmanagedType.Bool)]

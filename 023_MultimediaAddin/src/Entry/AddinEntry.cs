@@ -155,7 +155,7 @@ namespace MultimediaAddin.Entry
             // On unlock, the old plugin registry data and the Dolby feature values are cleared
             // first, then the singletons are touched so they are created, and the battery
             // schedules are refreshed.
-            if (eventArgs?.Trigger == SessionChangeTrigger.UnLocked)
+            if (eventArgs?.Trigger == SessionChangeTrigger.SessionUnlock)
             {
                 CommonRequest.DeletedPluginsRegKey();
                 CommonRequest.RemoveFeatureRegKey();

@@ -38,8 +38,10 @@ namespace Rendavan.Beans
             processor.File = filePath;
             processor.LoadFromFile(xmlStream);
             Package = processor.Package;
-            FileName = Path.GetFileName(filePath);
-            string folder = Path.GetDirectoryName(filePath);
+            // The engine builds its paths with '\', which is no separator under Mono.
+            string path = filePath.Replace('\\', Path.DirectorySeparatorChar);
+            FileName = Path.GetFileName(path);
+            string folder = Path.GetDirectoryName(path);
             LocalPath = string.IsNullOrEmpty(folder) ? string.Empty : folder + Path.DirectorySeparatorChar;
         }
 
@@ -74,6 +76,42 @@ namespace Rendavan.Beans
         }
 
         public UpdateStatus Status { get; set; }
+
+        public long DownloadSize => package != null ? package.DownloadSize : 0;
+
+        public long DiskSpaceNeeded => package?.DiskSpaceNeeded != null ? package.DiskSpaceNeeded.Space : 0;
+
+        public string Severity => package?.Severity?.Type.ToString();
+
+        /// <summary>
+        /// The package summary in the update's language, else its default language, else the first.
+        /// </summary>
+        public string Summary
+        {
+            get
+            {
+                TextElement[] descs = package?.Summary?.Descs;
+                if (descs == null || descs.Length == 0)
+                {
+                    return string.Empty;
+                }
+                foreach (TextElement desc in descs)
+                {
+                    if (string.Equals(desc.Id.ToString(), Language, StringComparison.OrdinalIgnoreCase))
+                    {
+                        return desc.Desc;
+                    }
+                }
+                foreach (TextElement desc in descs)
+                {
+                    if (desc.Id == package.Summary.Default)
+                    {
+                        return desc.Desc;
+                    }
+                }
+                return descs[0].Desc;
+            }
+        }
 
         /// <summary>
         /// Folder of the update's files on disk, ending in a separator.

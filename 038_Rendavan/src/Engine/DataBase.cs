@@ -344,6 +344,7 @@ namespace Rendavan.Engine
             
             switch (updateInfo.Status)
             {
+                case UpdateStatus.NEW:
                 case UpdateStatus.TO_INSTALL:
                     {
                         if (!updateValuesTemp.Contains(updateInfo.Id + updateInfo.Package.Version))

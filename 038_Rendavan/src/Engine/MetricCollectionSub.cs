@@ -17,5 +17,14 @@ namespace Rendavan.Engine
                 reason, description, packageName, expectedCrc, computedCrc, taskName, result);
             NewMetricCollection.Exception(taskParams);
         }
+
+        /// <summary>
+        /// The decision taken on the reboot dialog, whichever dialog ran.
+        /// </summary>
+        public static void ClickRebootDialog(bool continueToReboot)
+        {
+            NewMetricCollection.ClickRebootNotification(continueToReboot ? MetricEventFactory.Constants.RebootNotificationAction.YES
+                : MetricEventFactory.Constants.RebootNotificationAction.NO, 0);
+        }
     }
 }

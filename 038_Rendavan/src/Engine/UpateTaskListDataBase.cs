@@ -52,6 +52,21 @@ namespace Rendavan.Engine
         {
         }
 
+        /// <summary>
+        /// The updates of the plugin database by package id; the reboot-delayed checks look
+        /// each pending update up here.
+        /// </summary>
+        public Dictionary<string, Update> PluginRebootDelayedUpdateList
+        {
+            get
+            {
+                Dictionary<string, Update> updates = new Dictionary<string, Update>();
+                Dictionary<Update, string> bundles = new Dictionary<Update, string>();
+                PluginDataBase.Instance.GetPluginDataBase(ref updates, ref bundles);
+                return updates;
+            }
+        }
+
         public static UpateTaskListDataBase Instance
         {
             get

@@ -5,6 +5,27 @@ namespace Evritra.Modern.Contracts.SystemOptimization.SystemUpdate
     /// </summary>
     public class UpdateInformation
     {
+        public UpdateInformation()
+        {
+        }
+
+        /// <summary>
+        /// An update as WMI reports it, with its download size.
+        /// </summary>
+        public UpdateInformation(Rendavan.UpdateHistory.UpdateDefinedInWMI update, string packageSize, string installedDate)
+        {
+            PackageID = update.PackageId;
+            PackageName = update.Title;
+            PackageVersion = update.Version;
+            PackageType = update.PackageType;
+            Category = update.PackageCategory;
+            PackageRebootType = update.RebootType;
+            PackageSeverity = update.Severity;
+            PackageVendor = update.Vendor;
+            PackageSize = packageSize;
+            InstalledDate = installedDate;
+        }
+
         public string PackageID { get; set; }
         public string CoreqPackageID { get; set; }
         public string PackageName { get; set; }
@@ -23,5 +44,7 @@ namespace Evritra.Modern.Contracts.SystemOptimization.SystemUpdate
         public string DiskSpaceRequired { get; set; }
         public string PackageTips { get; set; }
         public string ReadmeUrl { get; set; }
+        public string LicenseUrl { get; set; }
+        public string InstalledDate { get; set; }
     }
 }

@@ -154,6 +154,8 @@ namespace Rendavan.Environment
         }
 
         // Settings
+        /// <summary>The official download server, under which SelectionServer must lie.</summary>
+        public string OfficialServer { get; set; } = ReadSetting("OfficialServer", "https://download.updates.example/");
         public string SelectionServer { get; set; } = ReadSetting("SelectionServer", "https://download.updates.example/catalog");
         public string HTTPSPackageServerName { get; set; } = ReadSetting("HTTPSPackageServerName", "https://download.updates.example");
         public int HTTPSPackageBlockSize { get; set; } = ReadNumber("HTTPSPackageBlockSize", 65536);

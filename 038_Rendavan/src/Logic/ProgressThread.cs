@@ -54,7 +54,29 @@ namespace Rendavan.Logic
             CATALOG_DESC_EMPTY_EXCEPTION,
             CANCEL,
             CANCELING,
-            DEFER
+            DEFER,
+
+            // Names the System Update add-in (049) gives these states.
+            Success = SUCCESS,
+            INDY_OK = SUCCESS,
+            NO_UPDATES_AVAILABLE = UP_TO_DATE,
+            NO_UPDATES = UP_TO_DATE,
+            SUMODE_NO_UPDATES_AVAILABLE = UP_TO_DATE,
+            GENERAL_ERROR = FAILURE,
+            INDY_GENERAL_EXCEPTION = UNKNOWN_EXCEPTION,
+            CALL_IS_TASK_RUNNING = INSTANCE_ISRUNNING,
+            CheckUpdateCanceling = CANCELING,
+            Defer = DEFER,
+
+            // States only the add-in reports.
+            SUMODE_NO_CONTRACT_FOUND_MATCH = 100,
+            SUMODE_FAILED_CONNECT_RCS_SERVER = 101,
+            ABORT = 102,
+            CheckSubprocessError = 103,
+            InsufficientBatteryPower = 104,
+            DownloadAndInstallCanceled = 105,
+            LastCheckForUpdatesCanceled = 106,
+            UnexpectedFailure = 107
         }
 
         public enum ThreadStatus
@@ -63,7 +85,8 @@ namespace Rendavan.Logic
             CriticalProcessRunning,
             CancelingCriticalProcess,
             CancelSuccessful,
-            ProcessFinishedAlready
+            ProcessFinishedAlready,
+            Canceled
         };
         #endregion
 

@@ -284,7 +284,7 @@ namespace Rendavan.Sdk
         {
             // The check uses a lowercase prefix match, so it ignores the case of the configured
             // URL but not extra text before the prefix.
-            if (!EnvironmentManager.Instance.SelectionServer.ToLower().StartsWith("https://download.updates.example/"))//the server URL must be the official download server
+            if (!EnvironmentManager.Instance.SelectionServer.ToLower().StartsWith(EnvironmentManager.Instance.OfficialServer.ToLower()))//the server URL must be the official download server
             {
                 LogUtil.Logger.Error("The server URL is invalid, pls check the configuration and try again!:" + EnvironmentManager.Instance.SelectionServer);
                 throw new HelpCenterInvalidServerException();

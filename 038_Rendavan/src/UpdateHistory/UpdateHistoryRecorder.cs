@@ -10,7 +10,7 @@ namespace Rendavan.UpdateHistory
 {
     /// <summary>
     /// Keeps the update history in the engine's data folder (UpdateHistory.json), one entry per
-    /// update and status.
+    /// update.
     /// </summary>
     public class UpdateHistoryRecorder
     {
@@ -51,14 +51,14 @@ namespace Rendavan.UpdateHistory
         }
 
         /// <summary>
-        /// Adds an entry, or replaces the entry of the same update and status.
+        /// Adds an entry, or replaces the entry of the same update (its latest status).
         /// </summary>
         public void Record(Update update, string status, string errorCode)
         {
             lock (instanceLock)
             {
                 List<DetailedUpdateHistory> list = Load();
-                list.RemoveAll(h => h.Id == update.Id && h.Status == status);
+                list.RemoveAll(h => h.Id == update.Id);
                 list.Add(new DetailedUpdateHistory
                 {
                     Id = update.Id,
@@ -66,7 +66,15 @@ namespace Rendavan.UpdateHistory
                     Version = update.Package != null ? update.Package.Version : null,
                     Status = status,
                     ErrorCode = errorCode,
-                    Date = DateTime.Now.ToString("s")
+                    Date = DateTime.Now.ToString("s"),
+                    InstallDate = update.InstallDate != 0 ? update.InstallDate : DateTime.Now.Ticks,
+                    Crc = update.XMLSHA256,
+                    HardwareId = update.HardwareId,
+                    PackageName = update.Package?.Name,
+                    PackageDesc = update.Title,
+                    PackageSize = update.DownloadSize.ToString(),
+                    PackageReleaseDate = update.Package?.ReleaseDate != null ? update.Package.ReleaseDate.Date.ToString("s") : null,
+                    RebootType = update.Package?.Reboot != null ? update.Package.Reboot.Type.ToString() : null
                 });
                 Directory.CreateDirectory(Path.GetDirectoryName(HistoryFilePath));
                 File.WriteAllText(HistoryFilePath, JsonConvert.SerializeObject(list, Formatting.Indented));
@@ -78,6 +86,55 @@ namespace Rendavan.UpdateHistory
             lock (instanceLock)
             {
                 return Load().ToArray();
+            }
+        }
+
+        public DetailedUpdateHistory SelectById(string id)
+        {
+            lock (instanceLock)
+            {
+                return Load().FirstOrDefault(h => h.Id == id);
+            }
+        }
+
+        /// <summary>
+        /// The entries by update id.
+        /// </summary>
+        public Dictionary<string, DetailedUpdateHistory> GetList()
+        {
+            lock (instanceLock)
+            {
+                var list = new Dictionary<string, DetailedUpdateHistory>();
+                foreach (DetailedUpdateHistory h in Load())
+                {
+                    list[h.Id] = h;
+                }
+                return list;
+            }
+        }
+
+        public void Delete(string id)
+        {
+            lock (instanceLock)
+            {
+                List<DetailedUpdateHistory> list = Load();
+                if (list.RemoveAll(h => h.Id == id) > 0)
+                {
+                    File.WriteAllText(HistoryFilePath, JsonConvert.SerializeObject(list, Formatting.Indented));
+                }
+            }
+        }
+
+        /// <summary>
+        /// When an update was last installed ("s" format), or "" when none was.
+        /// </summary>
+        public string GetLastInstalledTime()
+        {
+            string[] installed = { ParseStatus(UpdateStatus.INSTALL_SUCCESSFUL), ParseStatus(UpdateStatus.INSTALLED) };
+            lock (instanceLock)
+            {
+                List<DateTime> times = Load().Where(h => installed.Contains(h.Status)).Select(h => new DateTime(h.InstallDate)).ToList();
+                return times.Count == 0 ? string.Empty : times.Max().ToString("s");
             }
         }
 

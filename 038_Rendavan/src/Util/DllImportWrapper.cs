@@ -22,5 +22,10 @@ namespace Rendavan.Util
         public static Func<string, bool> KillProcessFunc;
 
         public static CreateChildProcessDelegate CreateChildProcessFunc;
+
+        // Set by the host where it can impersonate the logged-on user.
+        public static Action StartImpersonateLoggedOnUserFunc;
+
+        public static Action StopImpersonateLoggedOnUserFunc;
     }
 }

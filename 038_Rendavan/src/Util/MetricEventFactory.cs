@@ -26,7 +26,7 @@ namespace Rendavan.Util
 
             public enum PrivLevel { admin, user }
 
-            public enum Trigger { Manual, Schedule, Login, Command }
+            public enum Trigger { Manual, Schedule, Login, Command, LESUI, ExternalClient, Unattended }
 
             public enum RebootNotificationAction { YES, NO, CLOSE, LATER }
         }
@@ -34,6 +34,7 @@ namespace Rendavan.Util
         public class ExceptionEventTaskParams
         {
             public string ExceptionInfo { get; set; }
+            public string ExceptionType { get; set; }
         }
 
         public class ApplicabilityExceptionTaskParams
@@ -50,6 +51,12 @@ namespace Rendavan.Util
             public string ExceptionType { get; set; }
             public string PackageID { get; set; }
             public string PreviousVersion { get; set; }
+        }
+
+        public class CheckForUpdatesEventUpdateDescrption
+        {
+            public string UpdateId { get; set; }
+            public string UpdateSeverity { get; set; }
         }
 
         public class CheckForUpdatesEventTaskParams

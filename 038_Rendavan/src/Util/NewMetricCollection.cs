@@ -53,6 +53,29 @@ namespace Rendavan.Util
             Write(MetricEventFactory.Constants.TaskName.InstallUpdate.ToString(), launchMode, taskParams, installTime, result, resultDescription);
         }
 
+        public static void Exception(MetricEventFactory.NotMatchWithLastTimeExceptionTaskParams taskParams)
+        {
+            Exception(taskParams, MetricEventFactory.LaunchMode);
+        }
+
+        public static void CheckForUpdates(string launchMode, int updateCount, MetricEventFactory.CheckForUpdatesEventTaskParams taskParams, string duration, string result, List<MetricEventFactory.CheckForUpdatesEventUpdateDescrption> updates = null)
+        {
+            Write("CheckForUpdates", launchMode, taskParams, duration, result, new { UpdateCount = updateCount, Updates = updates });
+        }
+
+        /// <summary>
+        /// The user's answer on the reboot notification and how often "later" was chosen before.
+        /// </summary>
+        public static void ClickRebootNotification(MetricEventFactory.Constants.RebootNotificationAction action, int clickedLaterCount)
+        {
+            Write("ClickRebootNotification", MetricEventFactory.LaunchMode, null, null, action.ToString(), new { ClickedLaterCount = clickedLaterCount });
+        }
+
+        public static void UpdateCanceledInDNDMode()
+        {
+            Write("UpdateCanceledInDNDMode", MetricEventFactory.LaunchMode, null, null, MetricEventFactory.Constants.TaskResult.Canceled.ToString(), null);
+        }
+
         /// <summary>
         /// The state of the Background Intelligent Transfer Service, which downloads use.
         /// </summary>

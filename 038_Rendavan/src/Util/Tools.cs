@@ -137,6 +137,36 @@ namespace Rendavan.Util
         /// <summary>
         /// Restarts the Windows Management Instrumentation service after a WMI failure.
         /// </summary>
+        /// <summary>
+        /// The items of both lists, a's first; null only when both are null.
+        /// </summary>
+        public static T[] JoinLists<T>(T[] a, T[] b)
+        {
+            if (a == null || b == null)
+            {
+                return a ?? b;
+            }
+            T[] joined = new T[a.Length + b.Length];
+            a.CopyTo(joined, 0);
+            b.CopyTo(joined, a.Length);
+            return joined;
+        }
+
+        /// <summary>
+        /// True when the desktop app (process EvritraVantage) runs.
+        /// </summary>
+        public static bool IsVantage3Running()
+        {
+            try
+            {
+                return System.Diagnostics.Process.GetProcessesByName("EvritraVantage").Length > 0;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+        }
+
         public static void RestartWMIService()
         {
             try

@@ -48,6 +48,21 @@ namespace Rendavan.Util
         public string MachineType { get; private set; } = string.Empty;
 
         /// <summary>
+        /// Product name of the dock found ("product_name" in SupportedDocks.json), or "".
+        /// </summary>
+        public string ProductName { get; private set; } = string.Empty;
+
+        /// <summary>
+        /// Serial number of the dock's hub (the last part of its device id), or "".
+        /// </summary>
+        public string SerialNumber { get; private set; } = string.Empty;
+
+        // Read from the dock's firmware interface, which this engine does not reach: "".
+        public string FWVersion { get; private set; } = string.Empty;
+
+        public string MACAddress { get; private set; } = string.Empty;
+
+        /// <summary>
         /// Looks for a supported dock again; true when one is attached.
         /// </summary>
         public bool Refresh()
@@ -59,10 +74,13 @@ namespace Rendavan.Util
                 foreach (JObject dock in GetLocalListSupportedDocks().OfType<JObject>())
                 {
                     string[] ids = Convert.ToString(dock["dock_identifier"]).Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
-                    if (hubs.Any(hub => hub.DeviceID != null && ids.Any(id => hub.DeviceID.Contains(id))))
+                    USBDeviceInfo found = hubs.FirstOrDefault(hub => hub.DeviceID != null && ids.Any(id => hub.DeviceID.Contains(id)));
+                    if (found != null)
                     {
                         IsDockFound = true;
                         MachineType = Convert.ToString(dock["machine_type"]);
+                        ProductName = Convert.ToString(dock["product_name"]);
+                        SerialNumber = found.DeviceID.Substring(found.DeviceID.LastIndexOf('\\') + 1);
                         break;
                     }
                 }
@@ -78,6 +96,8 @@ namespace Rendavan.Util
         {
             IsDockFound = false;
             MachineType = string.Empty;
+            ProductName = string.Empty;
+            SerialNumber = string.Empty;
         }
 
         /// <summary>
@@ -106,6 +126,29 @@ namespace Rendavan.Util
         /// <summary>
         /// The entries of the supported docks file (JObjects); empty when the file is missing.
         /// </summary>
+        /// <summary>
+        /// Fetches the list of supported docks from the package server (SupportedDocks.json under
+        /// HTTPSPackageServerName) into SupportedDocksFile; on failure the local copy stays.
+        /// </summary>
+        public static void DownloadSupportedDocsJsonFile()
+        {
+            try
+            {
+                string url = EnvironmentManager.Instance.HTTPSPackageServerName.TrimEnd('/') + "/SupportedDocks.json";
+                using (var client = new System.Net.WebClient())
+                {
+                    client.Headers.Add("User-Agent", EnvironmentManager.Instance.HTTPCustomHeader);
+                    string json = client.DownloadString(url);
+                    JArray.Parse(json);
+                    File.WriteAllText(SupportedDocksFile, json);
+                }
+            }
+            catch (Exception ex)
+            {
+                LogUtil.Logger.Warn("Supported docks list not downloaded: " + ex.Message);
+            }
+        }
+
         public static List<object> GetLocalListSupportedDocks()
         {
             if (!File.Exists(SupportedDocksFile))

@@ -7,6 +7,9 @@ namespace Rendavan.Util
     {
         CheckForUpdates,
         DownloadAndInstallUpdate,
-        DetectInstallUpdate
+        DetectInstallUpdate,
+        Download,
+        Install,
+        Reboot
     }
 }

@@ -16,6 +16,9 @@ namespace Rendavan.Util
         ScanCompleted,
         DownloadingInstaller,
         CallingInstaller,
-        VerifyingInstallation
+        VerifyingInstallation,
+        InstallPackages,
+        Cancel,
+        CancelInstall
     }
 }

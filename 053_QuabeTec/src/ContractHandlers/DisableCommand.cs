@@ -5,7 +5,6 @@ using Evritra.VantageService.Utilities.Contract;
 using Evritra.VantageService.Utilities.LogUtil;
 using Newtonsoft.Json;
 using WidgetShared;
-using WidgetShared.PayloadTypes;
 using WidgetShared.Utilities;
 
 namespace QuabeTec.ContractHandlers

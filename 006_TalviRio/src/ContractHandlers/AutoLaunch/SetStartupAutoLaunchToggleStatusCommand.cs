@@ -1,6 +1,4 @@
 using Contracts.RequestType.Handlers;
-using Evritra.VantageService.Contract.AutoLaunch.Request;
-using Evritra.VantageService.Contract.AutoLaunch.Response;
 using Evritra.VantageService.Utilities.Contract;
 using TalviRio.AutoLaunch;
 using System;

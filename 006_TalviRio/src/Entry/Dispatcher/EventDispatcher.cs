@@ -1,10 +1,7 @@
 using Evritra.VantageService.Utilities.LogUtil;
 using Evritra.VantageService.Utilities.EventHub;
 using Evritra.VantageService.Utilities.EventHub.EventArgs;
-using Evritra.VantageService.Utilities.Process;
 using TalviRio.AutoLaunch;
-using TalviRio.PayloadTypes.Constants;
-using TalviRio.Utilities.ExceptionHelper;
 using UsageReminder;
 using System;
 using System.Collections.Generic;

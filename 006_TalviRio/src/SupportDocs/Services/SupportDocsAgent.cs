@@ -41,7 +41,7 @@ namespace TalviRio.SupportDocs.Services
                     // unknown ones, gets the three manual providers.
                     switch(request.RequestType)
                     {
-                        case RequestType.WarrantyTerms:
+                        case RequestType.warranty:
                             documentProviders.Add(new ThinkWarrantyTermsProvider());
                             break;
                         default:
@@ -78,7 +78,7 @@ namespace TalviRio.SupportDocs.Services
                         {
                             response = new SupportDocumentsResponse()
                             {
-                                Result = Result.Success,
+                                Result = Result.success,
                                 GroupList = securityResult.Item1,
                                 ResultDescription = securityResult.Item2
                             };
@@ -97,7 +97,7 @@ namespace TalviRio.SupportDocs.Services
 
                             response = new SupportDocumentsResponse()
                             {
-                                Result = Result.Failure,
+                                Result = Result.fail,
                                 ResultDescription = description
                             };
                         }
@@ -106,7 +106,7 @@ namespace TalviRio.SupportDocs.Services
                     {
                         response = new SupportDocumentsResponse()
                         {
-                            Result = Result.Failure,
+                            Result = Result.fail,
                             ResultDescription = "GetSupportDocumentsAsync: No local documents found."
                         };
                     }
@@ -116,7 +116,7 @@ namespace TalviRio.SupportDocs.Services
                 {
                     response = new SupportDocumentsResponse()
                     {
-                        Result = Result.Failure,
+                        Result = Result.fail,
                         ResultDescription = "GetSupportDocumentsAsync: Request object was incomplete."
                     };
                 }
@@ -127,7 +127,7 @@ namespace TalviRio.SupportDocs.Services
                 // so callers never see an exception from this method.
                 response = new SupportDocumentsResponse()
                 {
-                    Result = Result.Failure,
+                    Result = Result.fail,
                     ResultDescription = "GetSupportDocumentsAsync Failure: " + exc?.ToString()
                 };
             }
@@ -156,7 +156,7 @@ namespace TalviRio.SupportDocs.Services
             {
                 response = new LaunchSupportDocument.SupportDocumentLaunchResponse()
                 {
-                    Result = Result.Failure,
+                    Result = Result.fail,
                     ResultDescription = "LaunchSupportDocumentAsync Failure: " + exc?.ToString()
                 };
             }

@@ -151,7 +151,7 @@ namespace SmartInteractAddin.Entry
                 NightLight nl = null;
                 switch (eventArgs.Trigger)
                 {
-                    case SessionChangeTrigger.UnLock:
+                    case SessionChangeTrigger.SessionUnlock:
                         {
                             LogUtil.Logger.Info("sessionChange trigger: " + eventArgs.ToIntentedJson());
                             SmartGestureAgent sm = SmartGestureAgent.GetInstance();
@@ -180,7 +180,7 @@ namespace SmartInteractAddin.Entry
             {
                 switch (eventArgs.Trigger)
                 {
-                    case SessionChangeTrigger.UnLock:
+                    case SessionChangeTrigger.SessionUnlock:
                         {
                             LogUtil.Logger.Info("UnDelayedSessionChangeEvent trigger: " + eventArgs.ToIntentedJson());
                             NightLight nl = NightLight.Instance;

@@ -151,7 +151,7 @@ namespace Rendavan.Engine.Process
             KeyProcessLogger.Instance.SetCurrentUpdateSubPhase(UpdateSubPhase.SearchingForPackages);
 
             // The folder callback receives text such as "Evritra Help Center (1 of 3)".
-            sfolderDelegate(string.Format("{0} ({1} of {2})",EVRITRA_HELP_CENTER, indexRep, totalReps));
+            sfolderDelegate?.Invoke(string.Format("{0} ({1} of {2})",EVRITRA_HELP_CENTER, indexRep, totalReps));
             //If is Retail Machine, stop Help Center group.
             if (string.CompareOrdinal(environment.Vendor, "UNDEFINED") == 0)
             {
@@ -506,7 +506,7 @@ namespace Rendavan.Engine.Process
                 }
                 else
                 {
-                    // GetProxy returns null for the IE connection type, so that type also reaches
+                    // GetProxy returns null for the IE and direct types, so those also reach
                     // this branch and sends the request without a proxy.
                     httpWebRequest.Proxy = GlobalProxySelection.GetEmptyWebProxy();
                 }
@@ -627,7 +627,7 @@ namespace Rendavan.Engine.Process
         {
             WebProxy webProxy = null;
             NetworkCredential networkCredential = null;
-            if (connBean.ConnectionType == CONNECTION_TYPE.IE)
+            if (connBean.ConnectionType == CONNECTION_TYPE.IE || connBean.ConnectionType == CONNECTION_TYPE.DIRECT)
             {
                 return null;
             }
@@ -1133,7 +1133,7 @@ namespace Rendavan.Engine.Process
                         if (uri.Scheme == Uri.UriSchemeFile)
                         {
                             urlpath = sessionTemp + d.Url.TrimStart("file://".ToCharArray()).Replace(@"/", @"\");
-                            update.FileName = Path.GetFileName(urlpath);
+                            update.FileName = urlpath.Substring(urlpath.LastIndexOf(@"\") + 1);
                             //It is required to remove the _2_ which gets added at the end of folder name i.e.
                             //DRIVER1_2_ will be changed to DRIVER1
                             savelocation = urlpath.Substring(urlpath.LastIndexOf(@"\") + 1);
@@ -1154,7 +1154,7 @@ namespace Rendavan.Engine.Process
                             //HTTP
                             //Build the local path
                             urlpath = sessionTemp + uri.AbsolutePath.Replace(@"/", @"\");
-                            update.FileName = Path.GetFileName(urlpath);
+                            update.FileName = urlpath.Substring(urlpath.LastIndexOf(@"\") + 1);
                             //It is required to remove the _2_ which gets added at the end of folder name i.e.
                             //DRIVER1_2_ will be changed to DRIVER1
                             savelocation = urlpath.Substring(urlpath.LastIndexOf(@"\") + 1);
@@ -1174,7 +1174,7 @@ namespace Rendavan.Engine.Process
                             d.Url = d.Url.TrimStart('/');
 
                         urlpath = sessionTemp + d.Url.Replace(@"/", @"\");
-                        update.FileName = Path.GetFileName(urlpath);
+                        update.FileName = urlpath.Substring(urlpath.LastIndexOf(@"\") + 1);
                         update.LocalPath = urlpath.Substring(0, urlpath.LastIndexOf(@"\") + 1);
                         //It is required to remove the _2_ which gets added at the end of folder name i.e.
                         //DRIVER1_2_ will be changed to DRIVER1

@@ -92,8 +92,8 @@ namespace Rendavan.Engine.Process
 					foreach (string text2 in allUpdateLocalPaths)
 					{
 						// Paths are compared ignoring case. The repository folder is kept if any
-						// cached local path matches it exactly.
-						if (string.Compare(text, text2, ignoreCase: true) == 0)
+						// cached local path matches it exactly, '\' and '/' (Mono's listing) alike.
+						if (string.Compare(text.Replace('\\', '/'), text2.Replace('\\', '/'), ignoreCase: true) == 0)
 						{
 							flag = true;
 						}

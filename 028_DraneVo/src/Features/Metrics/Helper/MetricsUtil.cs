@@ -275,7 +275,7 @@ namespace DraneVo.Features.Metrics.Helper
                 VantageAPI.Intance.Shell.ShellVersion.ToString(),
                 string.Empty,
                 metricEvent.EventName,
-                eventData == null ? null : SerializeUtil.ToJson<object>(eventData),
+                eventData == null ? null : SerializeUtil.ToJson(eventData),
                 DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture));
 
             var request = new Request<string, string, string>("Vantage.Telemetry",
@@ -428,8 +428,8 @@ namespace DraneVo.Features.Metrics.Helper
 
             switch (status)
             {
-                case SvcInstallationStatus.Start:
-                case SvcInstallationStatus.UserCancel:
+                case SvcInstallationStatus.StartInstall:
+                case SvcInstallationStatus.StartUpgrade:
                     SendStartEvent(status);
                     break;
                 case SvcInstallationStatus.Success:

@@ -103,7 +103,7 @@ namespace SmartColorAddin.Entry.Dispatcher
 
         public static void OnSessionChange(SessionChangeEventArgs eventArgs)
         {
-            if (eventArgs.Trigger == SessionChangeTrigger.OnLogon)
+            if (eventArgs.Trigger == SessionChangeTrigger.SessionLogon)
             {
                 LogUtil.Logger.Info($"[YogaMonitor] OnSessionChange");
                 ContractHandlers.SmartColorManagerAgent.GetInstance().OnMultipleMonitorColorSync((int)AddinArrivalDetectionEventEnum.Login, true);

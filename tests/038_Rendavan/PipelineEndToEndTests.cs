@@ -1,0 +1,175 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Security.Cryptography;
+using Microsoft.Win32;
+using Rendavan.Beans;
+using Rendavan.Environment;
+using Rendavan.Sdk;
+using Stubs.Servers;
+using Telrevex.Helpcenter.Quest;
+using Telrevex.Util.Enum;
+using Xunit;
+
+namespace Tests.Rendavan
+{
+    // Search, download and install through the SDK, as the engine's ProgressThread calls it,
+    // against the local web server serving a catalog of one package (Data/pkg1). Run with
+    // MONO_IOMAP=all, as .ci/run does: the engine writes its paths with '\'.
+    [Collection("Rendavan engine")]
+    public class PipelineEndToEndTests : IDisposable
+    {
+        private const string Prefs = @"SOFTWARE\Evritra\System Update\Preferences";
+        private const string Bios = @"HARDWARE\DESCRIPTION\System\BIOS";
+        private const string Os = @"SOFTWARE\Microsoft\Windows NT\CurrentVersion";
+        private const string Bits = @"SOFTWARE\Policies\Evritra\Commercial Vantage";
+        private readonly string root = Path.Combine(Path.GetTempPath(), "038srv-" + Guid.NewGuid().ToString("N"));
+        private readonly string resources = Path.Combine(EnvironmentManager.InstallDirectory, "resources");
+        private readonly LocalWebServer server;
+        private static bool settingsRead;
+
+        public PipelineEndToEndTests()
+        {
+            string data = Path.Combine(EnvironmentManager.InstallDirectory, "Data", "pkg1");
+            if (!Directory.Exists(data))
+                data = "/work/main/tests/038_Rendavan/Data/pkg1";
+            Directory.CreateDirectory(Path.Combine(root, "catalog"));
+            Directory.CreateDirectory(Path.Combine(root, "pkg1"));
+            foreach (string f in Directory.GetFiles(data))
+                File.Copy(f, Path.Combine(root, "pkg1", Path.GetFileName(f)));
+            Write("catalog/catalog.xml", "<packages count=\"1\"><package><location>/pkg1/pkg1_2_.xml</location><category>Driver</category><oslangs/><checksum>" + Sha("pkg1/pkg1_2_.xml") + "</checksum></package></packages>");
+            Write("catalog/20XW_Win10_DESC.xml", "<descriptor><location>catalog.xml</location><checksum>" + Sha("catalog/catalog.xml") + "</checksum></descriptor>");
+            // What an install puts beside the engine: strings and the OS/language mapping.
+            Directory.CreateDirectory(Path.Combine(resources, "translated", "EN", "strings"));
+            Directory.CreateDirectory(Path.Combine(resources, "noTranslated", "strings"));
+            File.WriteAllText(Path.Combine(resources, "translated", "EN", "strings", "TranslatedResources.rpo"), "Title = System Update\n");
+            File.WriteAllText(Path.Combine(resources, "noTranslated", "strings", "NoTranslatedResources.rpo"), "Brand=Evritra\n");
+            File.WriteAllText(EnvironmentManager.MappingInterfacePath, "<Mapping><Languages><Language Code=\"ENU\" Quest=\"EN\" LPS=\"en\"/></Languages><OSs><OS Tvtia=\"Windows 10 Pro\" Quest=\"Windows 10\" PCDPackSpec=\"WIN10\"/></OSs></Mapping>");
+            server = new LocalWebServer(root);
+            using (RegistryKey k = Registry.LocalMachine.CreateSubKey(Prefs))
+            {
+                k.SetValue("SelectionServer", server.BaseUrl + "catalog");
+                k.SetValue("HTTPSPackageServerName", server.BaseUrl.TrimEnd('/'));
+                k.SetValue("OfficialServer", server.BaseUrl);
+                k.SetValue("PackageSignature", "NO");
+            }
+            using (RegistryKey k = Registry.LocalMachine.CreateSubKey(Bios))
+            {
+                k.SetValue("SystemManufacturer", "Evritra");
+                k.SetValue("SystemProductName", "20XW0001");
+            }
+            using (RegistryKey k = Registry.LocalMachine.CreateSubKey(Os))
+                k.SetValue("ProductName", "Windows 10 Pro");
+            using (RegistryKey k = Registry.LocalMachine.CreateSubKey(Bits))
+                k.SetValue("BITSEnabled", "1");
+            // The engine reads its settings once a process (HelloProcess keeps that instance):
+            // read them again once, then point the live instance at each test's server.
+            if (!settingsRead)
+                EnvironmentManager.Instance.closeEM();
+            settingsRead = true;
+            EnvironmentManager em = EnvironmentManager.Instance;
+            em.SelectionServer = server.BaseUrl + "catalog";
+            em.HTTPSPackageServerName = server.BaseUrl.TrimEnd('/');
+            em.OfficialServer = server.BaseUrl;
+            em.PackageSignature = false;
+            global::Rendavan.Egather.EgatherManager.InvalidateEgather();
+            string repo = EnvironmentManager.GetAppDataFolder() + @"session\Repository\pkg1";
+            if (Directory.Exists(repo))
+                Directory.Delete(repo, true);
+        }
+
+        public void Dispose()
+        {
+            server.Dispose();
+            Registry.LocalMachine.DeleteSubKeyTree(Prefs, false);
+            Registry.LocalMachine.DeleteSubKeyTree(Bits, false);
+            using (RegistryKey k = Registry.LocalMachine.CreateSubKey(Os))
+                k.DeleteValue("ProductName", false);
+            using (RegistryKey k = Registry.LocalMachine.CreateSubKey(Bios))
+            {
+                k.DeleteValue("SystemManufacturer", false);
+                k.DeleteValue("SystemProductName", false);
+            }
+            Directory.Delete(root, true);
+            Directory.Delete(resources, true);
+            File.Delete(EnvironmentManager.MappingInterfacePath);
+            global::Rendavan.Egather.EgatherManager.InvalidateEgather();
+            // The BITS policy is read once a process: forget it with the policy gone.
+            typeof(global::Common.telrevex_filedownloader.BitsStateManager).GetField("_IsBitsDownloadEnable", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+        }
+
+        private void Write(string name, string text)
+        {
+            File.WriteAllText(Path.Combine(root, name), text);
+        }
+
+        private string Sha(string name)
+        {
+            using (SHA256 sha = SHA256.Create())
+                return BitConverter.ToString(sha.ComputeHash(File.ReadAllBytes(Path.Combine(root, name)))).Replace("-", "");
+        }
+
+        private static Update[] Search()
+        {
+            SuSdk sdk = SuSdk.Instance;
+            sdk.GetSystemProperties();
+            return sdk.GetApplicableUpdates(null, e => { }, ExecuteType.CheckUpdates, false);
+        }
+
+        [Fact]
+        public void SearchFindsThePackageThatApplieshere()
+        {
+            Update[] found = Search();
+
+            Assert.Equal("20XW0001", EnvironmentManager.Instance.MTM);
+            Update update = Assert.Single(found);
+            Assert.Equal("pkg1", update.Id);
+            Assert.Equal(UpdateStatus.PICK_LIST, update.Status);
+        }
+
+        [Fact]
+        public void DownloadFetchesTheInstaller()
+        {
+            Update[] found = Search();
+            long bytes = 0;
+
+            Update[] done = SuSdk.Instance.DownloadUpdates(found, new Update[0], n => bytes += n);
+
+            Assert.Equal("pkg1", Assert.Single(done).Id);
+            string exe = found[0].LocalPath + "pkg1.exe";
+            Assert.Equal("pkg1 installer\n", File.ReadAllText(exe));
+        }
+
+        // Under Mono no signature is trusted: the installer is not run and the code gives 1000.
+        [Fact]
+        public void InstallStopsAtTheSignatureCheck()
+        {
+            Update[] found = Search();
+
+            Update[] done = SuSdk.Instance.InstallUpdates(found, new Update[0], n => { });
+
+            Assert.Equal(UpdateStatus.INSTALL_FAILED, Assert.Single(done).Status);
+            Assert.Contains("pkg1", EnvironmentManager.UpdatesSignatureFailed);
+        }
+
+        [Fact]
+        public void MissingCatalogDescriptorFailsTheSearch()
+        {
+            File.Delete(Path.Combine(root, "catalog", "20XW_Win10_DESC.xml"));
+
+            Assert.Throws<CatalogDescNotFoundException>(() => Search());
+        }
+
+        [Fact]
+        public void InstallerMissingOnServerIsNotDownloaded()
+        {
+            Update[] found = Search();
+            File.Delete(Path.Combine(root, "pkg1", "pkg1.exe"));
+
+            Update[] done = SuSdk.Instance.DownloadUpdates(found, new Update[0], n => { });
+
+            Assert.DoesNotContain(done, u => u.Id == "pkg1" && u.Status == UpdateStatus.PICK_LIST);
+            Assert.False(File.Exists(found[0].LocalPath + "pkg1.exe"));
+        }
+    }
+}
