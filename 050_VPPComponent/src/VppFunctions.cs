@@ -178,7 +178,8 @@ namespace VPPComponent
         {
             BIOS,
             PnPSignedDriver,
-            ComputerSystem
+            ComputerSystem,
+            Product
 
         }
 
@@ -201,6 +202,10 @@ namespace VPPComponent
 
                 case Win32Table.PnPSignedDriver:
                     return "select * from win32_PnPSignedDriver";
+
+                // The product's family name (SystemFamily) is kept on Win32_ComputerSystem.
+                case Win32Table.Product:
+                    return "select SystemFamily from win32_ComputerSystem";
             }
             return null;
         }

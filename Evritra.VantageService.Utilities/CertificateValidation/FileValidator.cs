@@ -59,6 +59,17 @@ namespace Evritra.CertificateValidation
         }
 
         /// <summary>
+        /// Fetches into the folder the thumbprints of third-party signers that Evritra trusts for the
+        /// files there. They come from Evritra's signing service, which is outside this machine: none
+        /// is fetched, so no other signer is trusted.
+        /// </summary>
+        public static bool FetchAdditionalThumbPrint(string cacheFolder)
+        {
+            Evritra.VantageService.Utilities.LogUtil.Logger.Warn("no trusted signer list is available for " + cacheFolder);
+            return false;
+        }
+
+        /// <summary>
         /// Whether a Windows security catalog holds the file's hash; catalogs are the paths of those
         /// catalogs (empty when none, or where the check can't run).
         /// </summary>

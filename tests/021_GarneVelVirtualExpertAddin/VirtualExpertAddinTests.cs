@@ -14,7 +14,7 @@ using Xunit;
 
 namespace Tests.GarneVelVirtualExpertAddin
 {
-    public class VirtualExpertAddinTests
+    public partial class VirtualExpertAddinTests
     {
         private const string Target = "EvritraVEScheduler";
 

@@ -50,11 +50,14 @@ namespace GarneVel.VirtualExpertAddin.Utils
             }
 
             cancellationTokenSource = new CancellationTokenSource();
+            // The loop keeps its own token: StopKeepLive clears the field, and a task cancelled
+            // before it starts would make Wait throw.
+            CancellationToken token = cancellationTokenSource.Token;
 
             keepLiveTask = Task.Run(async () =>
             {
                 int times = 0;
-                while (!cancellationTokenSource.Token.IsCancellationRequested)
+                while (!token.IsCancellationRequested)
                 {
                     // Integer division rounds the period down to whole seconds. With Interval 2500
                     // the divisor is 2, so the callback runs at ticks 0, 2, 4..., which is every 2
@@ -65,7 +68,7 @@ namespace GarneVel.VirtualExpertAddin.Utils
                     }
                     try
                     {
-                        await Task.Delay(KeepLive.MIN_INTERVAL, cancellationTokenSource.Token);
+                        await Task.Delay(KeepLive.MIN_INTERVAL, token);
                         times++;
                     }
                     catch (TaskCanceledException)
@@ -73,7 +76,7 @@ namespace GarneVel.VirtualExpertAddin.Utils
                         break;
                     }
                 }
-            }, cancellationTokenSource.Token);
+            });
         }
 
         public void StopKeepLive()

@@ -89,7 +89,7 @@ namespace GarneVel.VirtualExpertAddin.RemoteDesktop.Utils
             if (Get3rdPartyThumbprint(filePath))
             {
                 LogUtil.Logger.Info("Download 3rd party thumbprint success.");
-                return FileValidator.GetTrustStatus(filePath) == TrustStatus.Success;
+                return FileValidator.GetTrustStatus(filePath) == Evritra.CertificateValidation.TrustStatus.Success;
             }
 
             LogUtil.Logger.Info("Download 3rd party thumbprint failed.");

@@ -107,6 +107,19 @@ namespace GarneVel.VirtualExpertAddin.Common
         StorageError = -15,
         InvalidToken = -16,
         UserSessionNotActive = -17,
-        SettingKeyNotFound = -18
+        SettingKeyNotFound = -18,
+        // The remote-desktop wrapper (039) names the same codes its own way.
+        WrapperSuccess = Success,
+        WrapperException = Unknown,
+        FunctionNameError = UnknownCommand,
+        OperationCancelled = UserCancelled,
+        RescueRegistryException = EditRescueRegistryFailed,
+        PinLengthError = InvalidPinLength,
+        PinRuleError = PinFormatNotAllowed,
+        UntrustedRescueApplication = SecureCheckFailed,
+        FailedStartRescueProcess = StartProcessFailed,
+        RescueProcessNotExist = NoActiveSession,
+        FailedDownloadRescue = DownloadRescueFailed,
+        RemoteDownloadRescueFailed = DownloadRescueFailed
     }
 }
