@@ -12,7 +12,6 @@ using Evritra.VantageService.Utilities;
 using Evritra.VantageService.Utilities.Contract;
 using Evritra.VantageService.Utilities.DeviceInformation;
 using Evritra.VantageService.Utilities.EventHub.EventArgs;
-using Evritra.VantageService.Utilities.RegistryUtility;
 using Evritra.VantageService.Utilities.SerializeUtil;
 
 using Microsoft.Win32;

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using Microsoft.Win32;
+using SmartInteractAddin.ContractHandlers.PrecisionTouchpad;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using Evritra.VantageService.Utilities.LogUtil;

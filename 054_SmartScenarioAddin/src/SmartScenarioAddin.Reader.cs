@@ -6,7 +6,6 @@ using SmartScenarioAddin;
 
 using System.Linq;
 using Evritra.VantageService.Utilities.LogUtil;
-using Evritra.VantageService.Utilities.PathInfoUtil;
 using Evritra.VantageService.Utilities.Addin;
 using System;
 using SmartScenarioAddin.PayloadTypes;

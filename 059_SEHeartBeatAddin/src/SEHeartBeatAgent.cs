@@ -49,7 +49,7 @@ namespace SEHeartBeatAddin
             agentTaskArray[4] = Task.Run(() => NoiseAgent.GetInstance().GetFeatureMap());
             // Waits at most 15 seconds in total; a task still running after that is skipped, not
             // cancelled, and keeps running in the background.
-            Task.WaitAll(agentTaskArray, TimeSpan.FromSeconds(secondsWait));
+            try { Task.WaitAll(agentTaskArray, TimeSpan.FromSeconds(secondsWait)); } catch (AggregateException) { }
 
             Dictionary<string, string> ret = new Dictionary<string, string>();
             for (int agentTaskIndex = 0; agentTaskIndex < agentTaskArray.Length; agentTaskIndex++)

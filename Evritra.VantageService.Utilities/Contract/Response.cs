@@ -14,5 +14,10 @@ namespace Evritra.VantageService.Utilities.Contract
         public int ErrorCode { get; set; }
 
         public string ErrorDesc { get; set; }
+
+        /// <summary>
+        /// How far a running command has come, in percent, in its progress responses.
+        /// </summary>
+        public int Percentage { get; set; }
     }
 }

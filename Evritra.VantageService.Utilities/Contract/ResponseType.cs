@@ -50,6 +50,7 @@ namespace Evritra.VantageService.Utilities.Contract
         complete,
         progress,
         ASYNC_FINISHED,
-        SDK_ERROR
+        SDK_ERROR,
+        ResponseJsonPayload
     }
 }

@@ -36,6 +36,13 @@ namespace Evritra.VantageService.Utilities.Impersonate
             }
         }
 
+        /// <summary>
+        /// Callers pass false for the user's own (not elevated) token, which is the one taken.
+        /// </summary>
+        public ImpersonateHelper(bool elevated) : this()
+        {
+        }
+
         public void Dispose()
         {
             _context?.Undo();

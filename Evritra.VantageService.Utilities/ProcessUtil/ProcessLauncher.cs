@@ -17,6 +17,11 @@ namespace Evritra.VantageService.Utilities.ProcessUtil
             return LaunchUserProcess(fileName, arguments, null, false, false);
         }
 
+        public Process LaunchUserProcess(string fileName, string arguments, string workDir, bool visible)
+        {
+            return LaunchUserProcess(fileName, arguments, workDir, visible, false);
+        }
+
         public Process LaunchUserProcess(string fileName, string arguments, string workDir, bool visible, bool elevated)
         {
             return LaunchUserProcessOnSession(fileName, arguments, GetLoggedInUserSessionId(), workDir, visible, elevated);

@@ -9,7 +9,7 @@ namespace Evritra.VantageService.Utilities.RegistryUtil
     /// Registry access by full key path. The flag picks the 32-bit view of the hive; failures are
     /// logged and answered with null or false.
     /// </summary>
-    public class RegistryHelper : IRegistryQuery
+    public class RegistryHelper : IRegistryHelper
     {
         public string QueryValue(string keyPath, string valueName, bool isWow6432 = false)
         {

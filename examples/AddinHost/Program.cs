@@ -13,6 +13,7 @@ using Evritra.VantageService.Utilities.Contract;
 using Evritra.VantageService.Utilities.EventHub;
 using GarneVel.Addin;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace AddinHost
 {
@@ -202,6 +203,16 @@ namespace AddinHost
             return thread;
         }
 
+        /// <summary>
+        /// A response as the service sends it to RPC clients: its names in lower case (errorcode,
+        /// payload...), which its callers read.
+        /// </summary>
+        private static string ToWire(Response response)
+        {
+            return new JObject(JObject.FromObject(response).Properties()
+                .Select(p => new JProperty(p.Name.ToLowerInvariant(), p.Value))).ToString(Formatting.None);
+        }
+
         private static void Answer(TcpClient client, Dictionary<string, string> routes)
         {
             using (client)
@@ -218,13 +229,13 @@ namespace AddinHost
                     response = addin == null
                         ? new Response { ErrorCode = 404, ErrorDesc = $"no add-in serves {request?.Contract}" }
                         : addin.HandleRequest(request, progress =>
-                            writer.WriteLine(JsonConvert.SerializeObject(new { progress = JsonConvert.SerializeObject(progress) })));
+                            writer.WriteLine(JsonConvert.SerializeObject(new { progress = ToWire(progress) })));
                 }
                 catch (Exception ex)
                 {
                     response = new Response { ErrorCode = -1, ErrorDesc = ex.GetBaseException().Message };
                 }
-                writer.WriteLine(JsonConvert.SerializeObject(new { response = JsonConvert.SerializeObject(response) }));
+                writer.WriteLine(JsonConvert.SerializeObject(new { response = ToWire(response) }));
             }
         }
     }

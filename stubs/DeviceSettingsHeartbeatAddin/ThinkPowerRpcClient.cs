@@ -9,6 +9,31 @@ namespace ThinkPowerClient
         public const int ServiceNotFound = -1;
 
         public int ClientInitialize() => ServiceNotFound;
+        public int ClientGetChargeStatus(int b, out int value, out bool valid) { value = 0; valid = false; return ServiceNotFound; }
+        public int ClientGetHealthStatus(int b, out int value, out bool valid) { value = 0; valid = false; return ServiceNotFound; }
+        public int ClientGetRemainingCapacity(int b, out int value, out bool valid) { value = 0; valid = false; return ServiceNotFound; }
+        public int ClientGetFullChargeCapacity(int b, out int value, out bool valid) { value = 0; valid = false; return ServiceNotFound; }
+        public int ClientGetCurrent(int b, out int value, out bool valid) { value = 0; valid = false; return ServiceNotFound; }
+        public int ClientGetVoltage(int b, out int value, out bool valid) { value = 0; valid = false; return ServiceNotFound; }
+        public int ClientGetTemperature(int b, out int value, out bool valid) { value = 0; valid = false; return ServiceNotFound; }
+        public int ClientGetCycleCount(int b, out int value, out bool valid) { value = 0; valid = false; return ServiceNotFound; }
+        public int ClientGetDesignCapacity(int b, out int value, out bool valid) { value = 0; valid = false; return ServiceNotFound; }
+        public int ClientGetDesignVoltage(int b, out int value, out bool valid) { value = 0; valid = false; return ServiceNotFound; }
+        public int ClientGetAcAdapterWattage(int b, out int value, out bool valid) { value = 0; valid = false; return ServiceNotFound; }
+        public int ClientGetChargeCompletionTime(int b, out int value, out bool valid) { value = 0; valid = false; return ServiceNotFound; }
+        public int ClientGetRemainingPercentage(int b, out int value, out bool valid) { value = 0; valid = false; return ServiceNotFound; }
+        public int ClientGetRemainingTime(int b, out int value, out bool valid) { value = 0; valid = false; return ServiceNotFound; }
+        public int ClientGetBarCodeNumber(int b, out string value, out bool valid) { value = null; valid = false; return ServiceNotFound; }
+        public int ClientGetDeviceChemistry(int b, out int value, out bool valid) { value = 0; valid = false; return ServiceNotFound; }
+        public int ClientGetDeviceName(int b, out string value, out bool valid) { value = null; valid = false; return ServiceNotFound; }
+        public int ClientGetFirstUsedDate(int b, out string value, out bool valid) { value = null; valid = false; return ServiceNotFound; }
+        public int ClientGetFirmwareVersion(int b, out string value) { value = null; return ServiceNotFound; }
+        public int ClientGetManufactureDate(int b, out string value) { value = null; return ServiceNotFound; }
+        public int ClientGetManufacturerName(int b, out string value) { value = null; return ServiceNotFound; }
+        public int ClientGetDlsPiCapability(int b, out bool value) { value = false; return ServiceNotFound; }
+        public int ClientGetTemporaryChargeMode(int b, out bool value) { value = false; return ServiceNotFound; }
+        public int ClientGetSbsExData(int b, out int value, out bool time, out bool adapter) { value = 0; time = adapter = false; return ServiceNotFound; }
+
 
         public int UpdateSmartBatteryStatus(int batteryIndex) => ServiceNotFound;
 

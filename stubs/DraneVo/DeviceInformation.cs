@@ -8,6 +8,7 @@ namespace Windows.Devices.Enumeration
     public sealed class DeviceInformation
     {
         public string Id { get; set; }
+        public string Name { get; set; }
 
         public EnclosureLocation EnclosureLocation { get; set; }
 

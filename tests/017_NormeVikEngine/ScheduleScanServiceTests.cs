@@ -41,7 +41,8 @@ namespace Tests.NormeVikEngine
         public ScheduleScanServiceTests()
         {
             // The add-in's name decides where the event hub keeps its subscriptions.
-            AddinEnvironment.Setup("NormeVik.Tests017");
+            // A name of its own, so that no other test's subscriptions are there.
+            AddinEnvironment.Setup("NormeVik.Tests017." + Guid.NewGuid().ToString("N"));
             foreach (ScheduleType type in Enum.GetValues(typeof(ScheduleType)))
             {
                 EventHelper.UnRegisterScheduleEvent(type.ToTaskSchedulerName());

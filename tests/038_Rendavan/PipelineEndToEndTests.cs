@@ -72,6 +72,10 @@ namespace Tests.Rendavan
             em.HTTPSPackageServerName = server.BaseUrl.TrimEnd('/');
             em.OfficialServer = server.BaseUrl;
             em.PackageSignature = false;
+            // The live instance may come from a test that ran before the BIOS values were written.
+            em.Vendor = "EVRITRA";
+            // HelloProcess keeps the instance it first saw; a test that renewed the settings leaves it behind.
+            typeof(global::Rendavan.Engine.Process.HelloProcess).GetField("em", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, em);
             global::Rendavan.Egather.EgatherManager.InvalidateEgather();
             string repo = EnvironmentManager.GetAppDataFolder() + @"session\Repository\pkg1";
             if (Directory.Exists(repo))
@@ -90,6 +94,7 @@ namespace Tests.Rendavan
                 k.DeleteValue("SystemManufacturer", false);
                 k.DeleteValue("SystemProductName", false);
             }
+            typeof(global::Common.telrevex_filedownloader.BitsStateManager).GetField("_IsBitsDownloadEnable", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
             Directory.Delete(root, true);
             Directory.Delete(resources, true);
             File.Delete(EnvironmentManager.MappingInterfacePath);

@@ -14,6 +14,7 @@ using Evritra.Modern.Notifications.Toast;
 using static Evritra.Modern.Notifications.Toast.ModernToast;
 using Evritra.VantageService.Utilities;
 using Evritra.VantageService.Utilities.Addin;
+using Evritra.VantageService.Utilities.SerializeUtil;
 using Newtonsoft.Json;
 using Windows.UI.Notifications;
 using static GenericMessagingAddin.Visualization.WindowsNotifications.WindowsNotificationAgent;
@@ -188,7 +189,7 @@ namespace GenericMessagingAddin.Utilities
                             { "MessageId", message.Id.ToString() },
                             { "MessageName", message.Title },
                             { "Source", message.SourceType.ToString() },
-                            { "ActionType", Constants.ActionType.Displayed.ToString() },
+                            { "ActionType", EventFactory.Constants.ActionType.Displayed.ToString() },
                             { "SessionId", message.SessionId },
                             { "Shown", toastResult.Details.Shown.ToString() },
                             { "DND", toastResult.Details.DND.ToString() },
@@ -225,7 +226,7 @@ namespace GenericMessagingAddin.Utilities
                                 break;
                         }
 
-                        metric = EventFactory.CreateMessageActionEvent(message.Association, message.Id.ToString(), message.Title, message.SourceType.ToString(), message.SessionId, Constants.ActionType.Error, nerSetting, addNotificationSucceed? "Entered message center" : string.Empty);
+                        metric = EventFactory.CreateMessageActionEvent(message.Association, message.Id.ToString(), message.Title, message.SourceType.ToString(), message.SessionId, EventFactory.Constants.ActionType.Error, nerSetting, addNotificationSucceed? "Entered message center" : string.Empty);
                         break;
                 }
                 // The display event is logged without await, so failures inside Log are not caught

@@ -16,7 +16,7 @@ namespace GenericMessagingAddin.Utilities
     /// </summary>
     public class ToastTemplateDataHelper
     {
-        public static void EnhanceAddNotificationRequest(NotificationCenterContract.AddNotificationRequest request)
+        public static void EnhanceAddNotificationRequest(PayloadTypes.NotificationCenterContract.AddNotificationRequest request)
         {
             try
             {

@@ -1,5 +1,6 @@
 using Evritra.VantageService.Utilities;
 using Evritra.VantageService.Utilities.Messaging;
+using Contract = Evritra.VantageService.Utilities.Contract;
 using System;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -3,7 +3,6 @@ using System.ComponentModel.Composition;
 using GarneVel.Addin;
 using Evritra.VantageService.Utilities.Addin;
 using Evritra.VantageService.Utilities.Contract;
-using Evritra.VantageService.Utilities.ConfigUtil;
 using EventHub = Evritra.VantageService.Utilities.EventHub;
 using SmartNoiseCancelledAddin.Entry.Dispatcher;
 using SmartNoiseCancelledAddin.ContractHandlers;

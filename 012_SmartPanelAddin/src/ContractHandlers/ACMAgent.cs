@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 
-using Evritra.VantageService.Utilities.Runtime;
 using Evritra.VantageService.Utilities.LogUtil;
 
 namespace SmartPanelAddin.ContractHandlers

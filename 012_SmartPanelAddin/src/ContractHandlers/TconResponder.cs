@@ -1,4 +1,3 @@
-using EvritraTcon_x64;
 using Evritra.VantageService.Utilities;
 using Evritra.VantageService.Utilities.Contract;
 using SmartPanelAddin.Entry.Dispatcher;

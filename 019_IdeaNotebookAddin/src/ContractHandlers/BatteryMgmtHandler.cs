@@ -21,7 +21,7 @@ namespace IdeaNotebookAddin.ContractHandlers
         /// The same agent instance also provides the event monitor; SetMockBatMgmt replaces only
         /// batteryManagement, not this.
         /// </summary>
-        private static ILnvVpcEventMonitor lnvVpcEventMonitor = IdeaNotebookAgent.GetInstance();
+        private static ISelnotraVpcEventMonitor lnvVpcEventMonitor = IdeaNotebookAgent.GetInstance();
 
         public static void SetMockBatMgmt(IBatteryManagement batMgmt)
         {
@@ -87,7 +87,7 @@ namespace IdeaNotebookAddin.ContractHandlers
             try
             {
                 // register if not registered yet
-                var isRegistered = (lnvVpcEventMonitor.StartLnvVpcEventMonitorThread() == 1);
+                var isRegistered = (lnvVpcEventMonitor.StartSelnotraVpcEventMonitorThread() == 1);
 
                 try
                 {
@@ -109,7 +109,7 @@ namespace IdeaNotebookAddin.ContractHandlers
                         {
                             // The monitor signals the handle by its GUID name, so registration
                             // must use the same string as the handle.
-                            lnvVpcEventMonitor.RegisterLnvVpcEvent(LnvVpcEventMonitorType.BatteryChargingMode,
+                            lnvVpcEventMonitor.RegisterSelnotraVpcEvent(SelnotraVpcEventMonitorType.BatteryChargingMode,
                                 eventHandleId.ToString());
                             using (var cancellationToken = new CancellationTokenSource(duration))
                             {
@@ -157,7 +157,7 @@ namespace IdeaNotebookAddin.ContractHandlers
 
                             // Unregister before the handle is disposed, so the monitor never
                             // signals a closed handle.
-                            lnvVpcEventMonitor.UnregisterLnvVpcEvent(LnvVpcEventMonitorType.BatteryChargingMode,
+                            lnvVpcEventMonitor.UnregisterSelnotraVpcEvent(SelnotraVpcEventMonitorType.BatteryChargingMode,
                                 eventHandleId.ToString());
                         }
                     }
@@ -183,7 +183,7 @@ namespace IdeaNotebookAddin.ContractHandlers
                     // that was already running in place.
                     if (!isRegistered)
                     {
-                        lnvVpcEventMonitor.StopLnvVpcEventMonitorThread();
+                        lnvVpcEventMonitor.StopSelnotraVpcEventMonitorThread();
                     }
                 }
 
@@ -201,9 +201,9 @@ namespace IdeaNotebookAddin.ContractHandlers
         /// </summary>
         public static Response SetBatteryChargeMode(string payload, Action<Response> progressCallback = null)
         {
-            // Started here so NotifyLnvEvent below has a running monitor; if this call started it,
+            // Started here so NotifySelnotraEvent below has a running monitor; if this call started it,
             // it stops again in finally.
-            var isRegistered = (lnvVpcEventMonitor.StartLnvVpcEventMonitorThread() == 1);
+            var isRegistered = (lnvVpcEventMonitor.StartSelnotraVpcEventMonitorThread() == 1);
 
             try
             {
@@ -212,7 +212,7 @@ namespace IdeaNotebookAddin.ContractHandlers
 
                 EventUtils.FireCustomEvent(EventUtils.CustomEventType.ChargeModeChangeEvent, batteryMgmtResponse);
                 // Notify monitor threads.
-                lnvVpcEventMonitor.NotifyLnvEvent(LnvVpcEventMonitorType.BatteryChargingMode);
+                lnvVpcEventMonitor.NotifySelnotraEvent(SelnotraVpcEventMonitorType.BatteryChargingMode);
 
                 // Session-change events are registered after any successful mode change.
                 AddinEntry.RegisterUndelayedSessionChangeEvents();
@@ -233,7 +233,7 @@ namespace IdeaNotebookAddin.ContractHandlers
             {
                 if (!isRegistered)
                 {
-                    lnvVpcEventMonitor.StopLnvVpcEventMonitorThread();
+                    lnvVpcEventMonitor.StopSelnotraVpcEventMonitorThread();
                 }
             }
         }

@@ -7,7 +7,6 @@ using Evritra.Modern.Contracts.Keyboard;
 using Evritra.Modern.Contracts.Power;
 using Evritra.VantageService.Utilities.Contract;
 using Evritra.VantageService.Utilities.SerializeUtil;
-using RegionUtilsHelper;
 using System;
 
 namespace IdeaNotebookAddin.ContractHandlers

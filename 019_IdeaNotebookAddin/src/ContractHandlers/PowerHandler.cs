@@ -11,8 +11,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Evritra.VantageService.Utilities.EventHub.EventArgs;
 using IdeaPowerAgent;
-using ToastService.Service;
-using ThreadService;
 
 namespace IdeaNotebookAddin.ContractHandlers
 {

@@ -4,6 +4,7 @@ using Evritra.VantageService.Utilities.EventHub;
 using Evritra.VantageService.Utilities.EventHub.Subscription.SubArgs;
 using Evritra.VantageService.Utilities.LogUtil;
 using Microsoft.Win32;
+using SmartInteractAddin.ContractHandlers.PrecisionTouchpad;
 
 namespace IdeaNotebookAddin.ToastUtils
 {

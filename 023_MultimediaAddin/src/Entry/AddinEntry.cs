@@ -1,8 +1,6 @@
 using GarneVel.Addin;
 using Evritra.VantageService.Utilities.Contract;
 using Evritra.VantageService.Utilities.EventHub.EventArgs;
-using Evritra.VantageService.Utilities.UserEvents;
-using Evritra.VantageService.Utilities.WinStore;
 using MultimediaAddin.ContractHandlers;
 using MultimediaAddin.ContractHandlers.AppScenario;
 using MultimediaAddin.ContractHandlers.Battery;
@@ -15,7 +13,6 @@ using System.Linq;
 using Evritra.VantageService.Utilities.Addin;
 using Evritra.VantageService.Utilities.LogUtil;
 using Evritra.VantageService.Utilities.EventHub;
-using Evritra.VantageService.Utilities.WMIQuery;
 using System.Management;
 using Newtonsoft.Json;
 using Evritra.VantageService.Utilities.SerializeUtil;

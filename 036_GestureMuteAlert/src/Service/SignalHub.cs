@@ -1,6 +1,5 @@
 using GestureMuteAlert.Utils;
 using GarneVel;
-using Evritra.VantageService.Utilities.JsonParser;
 using Evritra.VantageService.Utilities.LogUtil;
 using System;
 using System.Collections.Concurrent;

@@ -9,7 +9,6 @@ using Evritra.VantageService.Utilities;
 using Evritra.VantageService.Utilities.ProcessUtil;
 using Evritra.VantageService.Utilities.WinRTHelper;
 using Microsoft.Win32.SafeHandles;
-using LogUtil = Evritra.VantageService.Utilities.LogUtil.LogUtil;
 
 namespace GestureMuteAlert.Utils
 {
@@ -43,8 +42,8 @@ namespace GestureMuteAlert.Utils
 
             debugInfo = $"fileTrust status to {filePath}:{fileTrust}";
 
-            // Only TrustStatus.None counts as trusted. Any other status is false.
-            return fileTrust == TrustStatus.None;
+            // Only TrustStatus.Trusted counts as trusted. Any other status is false.
+            return fileTrust == TrustStatus.Trusted;
         }
 
         private static readonly ConcurrentDictionary<uint, Tuple<DateTime, bool>> ProcTrust = new ConcurrentDictionary<uint, Tuple<DateTime, bool>>();

@@ -8,6 +8,7 @@ using System.Management;
 using SmartStandbyClient;
 using Newtonsoft.Json.Linq;
 using SelveZo.PayloadTypes;
+using SelveZo.WMI;
 using Newtonsoft.Json;
 using HeartbeatMetrics.Model.IdeaKBDManager;
 

@@ -53,5 +53,22 @@ namespace SUMessageBox
         /// Use for Badge Complete Failure
         /// </summary>
         Badge_Failure = -12,
+
+        OK = 1,
+        Cancel = 2,
+        Yes = 6,
+        No = 7,
+        YesNo = -13,
+        OkCancel = -14,
+        YesNoCancel = -15,
+        ManualClose = -16,
+        PopupFail = -17,
+        ReSchedule = -18,
+        No_DelayDefering = -19,
+        No_Update_UACRejectorCallBrick = -20,
+        StartServiceAppFailNeedShowAgain = -21,
+        VantageNotRunAndStartFailAndNeedShowAgain = -22,
+        OS_DN_SupportedPopup_NoShowConfirm = -23,
+        NeedShowAgainForAddNtfAndLostConnectWithVantageMMF = -24,
     }
 }

@@ -1,13 +1,7 @@
 using Evritra.VantageService.Utilities.Addin;
-using Evritra.VantageService.Utilities.Common;
 using Evritra.VantageService.Utilities.Contract;
 using Evritra.VantageService.Utilities.EventHub.EventArgs;
 using Evritra.VantageService.Utilities.LogUtil;
-using Evritra.VantageService.Utilities.PathInfoUtil;
-using Evritra.VantageService.Utilities.SettingsUtil;
-using Evritra.VantageService.Utilities.StorageUtil;
-using Evritra.VantageService.Utilities.TaskManager;
-using Evritra.VantageService.Utilities.ThreadUtil;
 using SmartScenarioAddin.ContractHandlers;
 using SmartScenarioAddin.Entry.Dispatcher;
 using System;

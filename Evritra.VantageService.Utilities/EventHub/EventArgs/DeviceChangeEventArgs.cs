@@ -5,5 +5,14 @@ namespace Evritra.VantageService.Utilities.EventHub.EventArgs
     /// </summary>
     public class DeviceChangeEventArgs
     {
+        public enum DeviceChangeType
+        {
+            Arrival,
+            Removal
+        }
+
+        public string DeviceName { get; set; }
+
+        public DeviceChangeType Trigger { get; set; }
     }
 }

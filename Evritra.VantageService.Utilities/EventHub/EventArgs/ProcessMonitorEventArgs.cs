@@ -8,5 +8,7 @@ namespace Evritra.VantageService.Utilities.EventHub.EventArgs
         public ProcMonitorTrigger Trigger { get; set; }
 
         public string AppxPfn { get; set; }
+
+        public string ProcessFullPath { get; set; }
     }
 }

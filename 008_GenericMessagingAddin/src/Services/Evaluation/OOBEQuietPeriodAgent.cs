@@ -8,9 +8,9 @@ using GenericMessagingAddin.Shared.Utilities.Patterns.Ioc;
 using GenericMessagingAddin.Services.Repositories.Transaction;
 using GenericMessagingAddin.Shared;
 using Evritra.VantageService.Utilities.LogUtil;
+using Evritra.VantageService.Utilities.SerializeUtil;
 using GenericMessagingAddin.Services.Repositories.Messages;
 using Newtonsoft.Json;
-using static GenericMessagingAddin.Services.Evaluation.AllowedCategoryToastAgent;
 using GenericMessagingAddin.Model;
 using GenericMessagingAddin.Shared.Settings;
 

@@ -1,8 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using System.Web;
-using GarneVel.RpcClient.ImController;
-using GarneVel.RpcClient.Properties;
 using Evritra.VantageService.Utilities;
 using Evritra.VantageService.Utilities.EventHub.EventArgs;
 using GenericMessagingAddin.Services.Cloud;

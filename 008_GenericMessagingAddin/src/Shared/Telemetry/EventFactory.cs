@@ -12,7 +12,7 @@ namespace GenericMessagingAddin.Shared.Telemetry
         }
 
         public static MessagingEvent CreateMessageActionEvent(string association, string messageId, string title, string sourceType,
-            string sessionId, Constants.ActionType action, string reason, string reasonDescription, string extraInfo)
+            string sessionId, Constants.ActionType action, string reason, string reasonDescription, string extraInfo = "")
         {
             return Create("MessageAction", association, messageId, title, sessionId,
                 ("SourceType", sourceType), ("Action", action.ToString()), ("Reason", reason), ("ReasonDescription", reasonDescription), ("ExtraInfo", extraInfo));
@@ -38,9 +38,19 @@ namespace GenericMessagingAddin.Shared.Telemetry
             return Create("CriticalPopupClicked", association, messageId, title, sessionId, ("Option", buttonClicked));
         }
 
-        public static MessagingEvent CreateAddNewNotificationEvent(string association, string messageId, string initiative, string timestamp)
+        public static MessagingEvent CreateAddNewNotificationEvent(string association, string messageId, string initiative, string timestamp, string title = null)
         {
-            return Create("AddNewNotification", association, messageId, null, null, ("Initiative", initiative), ("Timestamp", timestamp));
+            return Create("AddNewNotification", association, messageId, title, null, ("Initiative", initiative), ("Timestamp", timestamp));
+        }
+
+        /// <summary>The daily focus and do-not-disturb state metric; state is the JSON of both flags.</summary>
+        public static MetricEvent CreateFocusAndDNDStateCheckActionEvent(string state)
+        {
+            return new MetricEvent
+            {
+                EventName = "FocusAndDNDStateCheck",
+                EventData = new System.Collections.Generic.Dictionary<string, string> { ["State"] = state }
+            };
         }
 
         public static MessagingEvent CreateMessageDisplayedDetailsActionEvent(string association, object details)

@@ -34,5 +34,28 @@ namespace GenericMessagingAddin.Shared.Telemetry
                 return false;
             }
         }
+
+        /// <summary>
+        /// Sends a metric that is sent whatever the metrics optimization settings say, under the
+        /// request's own application name, version and key.
+        /// </summary>
+        public Task<bool> LogEnforcedMetrics(LogEventRequest request)
+        {
+            if (request == null)
+            {
+                return Task.FromResult(false);
+            }
+            try
+            {
+                var data = Newtonsoft.Json.JsonConvert.DeserializeObject<System.Collections.Generic.Dictionary<string, string>>(request.EData ?? "{}");
+                return new TelemetryLogger(request.AppName, request.AppVersion, request.AppKey)
+                    .LogEvent(request.EventName, data, new { request.SID, request.EventDate });
+            }
+            catch (Exception ex)
+            {
+                LogUtil.Logger.Error($"EventLogger: {request.EventName} not logged. {ex.Message}");
+                return Task.FromResult(false);
+            }
+        }
     }
 }

@@ -1,21 +1,15 @@
 using Evritra.Modern.Notifications.Toast;
 using Evritra.Modern.Notifications.Toast.Templates;
-using Evritra.Modern.Notifications.Toast.Templates.NoIconOneTextBodyOptionListTemplate;
 using Evritra.VantageService.Utilities;
 using System;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Xml;
-using GenericMessagingAddin.Messaging.Persistence.Metrics;
 using GenericMessagingAddin.Model;
 using GenericMessagingAddin.Services.Notify;
 using GenericMessagingAddin.Services.NotificationCenter;
-using GenericMessagingAddin.Services.NotificationHandler;
 using GenericMessagingAddin.Utilities;
 using System.Text.RegularExpressions;
-using Evritra.Modern.Notifications.Toast.Templates.TextAndImageOptionListAndInputTemplate;
-using Evritra.Modern.Notifications.Toast.Templates.TextAndImageOptionListTemplate;
-using GenericMessagingAddin.Contants;
 
 namespace GenericMessagingAddin.Visualization.WindowsNotifications
 {

@@ -1,5 +1,3 @@
-using Evritra.VantageService.Utilities.ConfigUtil;
-using Evritra.VantageService.Utilities.IO;
 using EventHub = Evritra.VantageService.Utilities.EventHub;
 using System;
 using Evritra.VantageService.Utilities.EventHub.EventArgs;

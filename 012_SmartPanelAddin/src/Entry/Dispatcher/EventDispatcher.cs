@@ -5,7 +5,6 @@ using Evritra.VantageService.Utilities.LogUtil;
 using System;
 using System.Windows.Forms;
 using Newtonsoft.Json;
-using Evritra.VantageService.Utilities.Runtime;
 using Newtonsoft.Json.Linq;
 using Microsoft.Win32;
 using System.Threading;

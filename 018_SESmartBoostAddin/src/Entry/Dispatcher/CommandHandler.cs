@@ -1,6 +1,5 @@
 using System;
 
-using GarneVel.AddinInterface;
 using Evritra.VantageService.Utilities.Contract;
 
 using SESmartBoostAddin.ContractHandlers;

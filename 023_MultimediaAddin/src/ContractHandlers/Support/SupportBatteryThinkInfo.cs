@@ -134,7 +134,7 @@ namespace MultimediaAddin.ContractHandlers.Support
             {
                 try
                 {
-                    Battery battery = await Battery.FromIdAsync(deviceInfo.Id);
+                    Windows.Devices.Power.Battery battery = await Windows.Devices.Power.Battery.FromIdAsync(deviceInfo.Id);
                     if (battery != null)
                     {
                         BatteryReport report = battery.GetReport();

@@ -2,8 +2,6 @@ using System;
 using System.Runtime.Remoting.Messaging;
 using System.Xml.Serialization;
 using Evritra.VantageService.Utilities.Contract;
-using Evritra.VantageService.Utilities.Contract.CommandRecord;
-using Evritra.VantageService.Utilities.Contract.CommandParameter;
 using Evritra.VantageService.Utilities;
 using PelvaTia.PayloadTypes.Spectrum;
 using Evritra.VantageService.Utilities.Addin;

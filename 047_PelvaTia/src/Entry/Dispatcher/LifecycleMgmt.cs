@@ -1,11 +1,8 @@
-using Evritra.VantageService.Utilities.EventHub.Events;
 using Spectrum.Contract;
 using System;
 using Evritra.VantageService.Utilities.LogUtil;
 using Evritra.VantageService.Utilities.EventHub.EventArgs;
-using Evritra.VantageService.Utilities.EventHub.Publisher.PubArgs;
 using Evritra.VantageService.Utilities.EventHub.Subscription.SubArgs;
-using Evritra.VantageService.Utilities.Common;
 using Evritra.VantageService.Utilities.Addin;
 using PelvaTia.ContractHandlers.Spectrum.Agents;
 using Evritra.VantageService.Utilities.EventHub;
@@ -20,9 +17,9 @@ namespace PelvaTia.Entry.Dispatcher
     public class LifeCycleMgmt
     {
         #region propertyAndEvents
-        private static object _lock;
+        private static object _lock = new object();
         private static bool spectrumKeepAlive = false;
-        private static SessionChangeSubArgs sessionChangeEvent;
+        private static UndelayedSessionChangeSubArgs sessionChangeEvent = new UndelayedSessionChangeSubArgs { Triggers = new[] { SessionChangeTrigger.SessionLogon } };
 
         public static bool SpectrumKeepAlive
         {
@@ -51,8 +48,6 @@ namespace PelvaTia.Entry.Dispatcher
         {
             try
             {
-                // _lock is never assigned in this class, so this lock statement throws. The catch
-                // below turns that into a log entry.
                 lock (_lock)
                 {
                     if (GetAllAliveStatus())

@@ -4,6 +4,7 @@ using Evritra.VantageService.Utilities.Contract;
 using Evritra.VantageService.Utilities.LogUtil;
 using PelvaTia.ContractHandlers.Spectrum;
 using Spectrum.Contract;
+using PelvaTia.PayloadTypes.Spectrum;
 
 namespace PelvaTia.Entry.Dispatcher
 {

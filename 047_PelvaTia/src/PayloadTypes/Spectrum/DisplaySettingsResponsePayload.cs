@@ -3,7 +3,6 @@ using Evritra.VantageService.Utilities.SerializeUtil;
 using Spectrum.Contract;
 using System.Collections.Generic;
 using Newtonsoft.Json;
-using Evritra.VantageService.Utilities.Common;
 
 namespace PelvaTia.PayloadTypes.Spectrum
 {

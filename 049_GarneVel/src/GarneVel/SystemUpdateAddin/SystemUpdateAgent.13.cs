@@ -85,6 +85,9 @@ namespace GarneVel.SystemUpdateAddin
             SUHelper = 4,
             PendingTask = 5,
             RunonceTask = 6,
+            AgentLetRebootDialog = 7,
+            AgentContinueUpdate = 8,
+            SchedulerContinueAgentWithEvritraResolveInProgress = 9,
         }
 
         /// <summary>

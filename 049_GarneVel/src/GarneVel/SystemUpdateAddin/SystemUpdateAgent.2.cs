@@ -77,8 +77,7 @@ namespace GarneVel.SystemUpdateAddin
                     updateRequest.Language = "en";
                     Modern.Contracts.SystemOptimization.SystemUpdate.UpdateInformationResponse remoteUpdates =
                     await SystemUpdate_GetAvailableUpdates(updateRequest, null
-                        , ExecuteType.AutoCheck
-                        , binstall_system_pac: true, binstall_other: true);
+                        , ExecuteType.AutoCheck);
 
                     SuSdk suSdk = SuSdk.Instance;
                     suSdk.GetUpdatesByStatus(UpdateStatus.INSTALLED);
@@ -394,7 +393,7 @@ namespace GarneVel.SystemUpdateAddin
                 bool bservice = false;
                 // The current version must be stored before IsShowRealResultSupported is read,
                 // because that check depends on the version set here.
-                EnvironmentManager.CurrentUapVersion = SystemUpdateAgent.GetCurrentVantageVersion(out bservice);
+                EnvironmentManager.CurrentUapVersion = GetCurrentVantageVersion(ref bservice);
                 // When real results are not supported, the history kept across a restart is copied
                 // into the editable list first, so the read below includes it.
                 if (!EnvironmentManager.Instance.IsShowRealResultSupported)
@@ -596,7 +595,7 @@ namespace GarneVel.SystemUpdateAddin
                 {
                     using (var fStream = File.OpenRead(_IgnoredUpdatesXmlPath))
                     {
-                        response = Telrevex.Util.Serializer.Deserialize<IgnoredUpdateResponse>(
+                        response = Rendavan.Engine.Serializer.Deserialize<IgnoredUpdateResponse>(
                             System.Xml.Linq.XDocument.Load(fStream).ToString());
                     }
                 }

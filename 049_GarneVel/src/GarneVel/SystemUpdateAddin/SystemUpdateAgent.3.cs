@@ -25,6 +25,7 @@ using Rendavan.Egather;
 using Rendavan.Nls;
 using Telrevex.FileDownloader;
 using Telrevex.Mapping;
+using Language = Telrevex.Mapping.Language;
 using Telrevex.XmlPackageProcessor;
 using Telrevex.Util;
 using Telrevex.Util.Enum;
@@ -66,7 +67,7 @@ namespace GarneVel.SystemUpdateAddin
                 }
             }
 
-            XDocument xdoc = XDocument.Parse(Telrevex.Util.Serializer.Serialize(ignoredUpdates) ?? string.Empty);
+            XDocument xdoc = XDocument.Parse(Rendavan.Engine.Serializer.Serialize(ignoredUpdates) ?? string.Empty);
             xdoc.Save(SystemUpdateAgent._IgnoredUpdatesXmlPath);
             return ignoredUpdates;
         }
@@ -80,12 +81,12 @@ namespace GarneVel.SystemUpdateAddin
                 {
                     if (requestXml.Method.ToLower() == "restart")
                     {
-                        Rendavan.Util.ExitWindows.RestartSystem();
+                        Rendavan.Engine.ExitWindows.RestartSystem();
                         response.Status = Result.Success.ToString();
                     }
                     else if (requestXml.Method.ToLower() == "shutdown")
                     {
-                        Rendavan.Util.ExitWindows.ShutdownSystem();
+                        Rendavan.Engine.ExitWindows.ShutdownSystem();
                         response.Status = Result.Success.ToString();
                     }
                 }
@@ -313,7 +314,7 @@ namespace GarneVel.SystemUpdateAddin
                             // New metric: CheckForUpdates
                             NewMetricCollection.CheckForUpdates(Rendavan.Util.MetricEventFactory.LaunchMode, updateCount, checkUpdatesTaskParams,
                                 taskDurationTimer.Elapsed.TotalSeconds.ToString(),
-                                Rendavan.Util.MetricEventFactory.Constants.TaskResult.SUCCESS.ToString(),
+                                Rendavan.Util.MetricEventFactory.Constants.TaskResult.Success.ToString(),
                                 updateDescriptions);
                         }
                     }
@@ -327,7 +328,7 @@ namespace GarneVel.SystemUpdateAddin
                             response.Status = Convert.ToUInt32(pluginSearchStatus).ToString();
                         }
                         string description =
-                            Rendavan.Util.MetricEventFactory.Constants.TaskResult.ERROR
+                            Rendavan.Util.MetricEventFactory.Constants.TaskResult.Failure
                             + "-rc="
                             + (pluginSearchStatus).ToString().ToLower(CultureInfo.InvariantCulture)
                             + ",reason="
@@ -339,7 +340,7 @@ namespace GarneVel.SystemUpdateAddin
                             PluginDataBase.Instance.SaveCheckUpdateHistoy();
 
                             description =
-                            Rendavan.Util.MetricEventFactory.Constants.TaskResult.SUCCESS
+                            Rendavan.Util.MetricEventFactory.Constants.TaskResult.Success
                             + "-rc="
                             + (ProgressThread.ResultStatus.NO_UPDATES_AVAILABLE).ToString().ToLower(CultureInfo.InvariantCulture)
                             + ",reason="
@@ -370,7 +371,7 @@ namespace GarneVel.SystemUpdateAddin
                     exceptionMsg = e.Message;
                 }
                 string description =
-                    Rendavan.Util.MetricEventFactory.Constants.TaskResult.ERROR
+                    Rendavan.Util.MetricEventFactory.Constants.TaskResult.Failure
                     + "-rc="
                     + (ProgressThread.ResultStatus.INDY_GENERAL_EXCEPTION).ToString().ToLower(CultureInfo.InvariantCulture)
                     + ",reason="
@@ -440,7 +441,7 @@ namespace GarneVel.SystemUpdateAddin
                     using (FileStream fs = File.OpenRead(_SentMetricOfPackage))
                     {
                         problematicPackages =
-                            Telrevex.Util.Serializer.Deserialize<ProblematicPackages>(XDocument.Load(fs).ToString());
+                            Rendavan.Engine.Serializer.Deserialize<ProblematicPackages>(XDocument.Load(fs).ToString());
                     }
                 }
                 else

@@ -8,7 +8,6 @@ using GarneVel.SystemUpdateAddin.Config;
 using GarneVel.SystemUpdateAddin.Defer;
 using GarneVel.SystemUpdateAddin.ScheduleUpdate;
 using GarneVel.SystemUpdateAddin.ScheduleUpdate.ScheduleUpdateXML;
-using GarneVel.Utilities;
 using System;
 using System.Collections;
 using System.Collections.Concurrent;

@@ -35,6 +35,7 @@ using Rendavan.UpdateHistory;
 using Rendavan.Util;
 using static Rendavan.Util.MetricEventFactory;
 using static GarneVel.SystemUpdateAddin.Utilities.Constants;
+using ScheduleUpdateXML = GarneVel.SystemUpdateAddin.ScheduleUpdate.ScheduleUpdateXML;
 
 namespace GarneVel.SystemUpdateAddin
 {
@@ -502,7 +503,7 @@ namespace GarneVel.SystemUpdateAddin
             {
                 bool isLECustom = false;
                 // Any parse or lookup failure is caught, and the method then reports no support.
-                vantageVersion = GetCurrentVantageVersion(out isLECustom);
+                vantageVersion = GetCurrentVantageVersion(ref isLECustom);
                 if (!string.IsNullOrEmpty(vantageVersion))
                 {
                     var sVersion = Version.Parse(vantageVersion.Replace(",", "."));
@@ -587,7 +588,7 @@ namespace GarneVel.SystemUpdateAddin
                             // signature passes.
                             if (Rendavan.Util.ProcessLauncher.ValidateExecutable(exe))
                             {
-                                _ = InteropsHelper.CreateProcess(exe, windir, "evritra-baiying:system-updates");
+                                InteropsHelper.CreateProcess(exe, windir, "evritra-baiying:system-updates");
                             }
                             else
                             {
@@ -644,8 +645,8 @@ namespace GarneVel.SystemUpdateAddin
             {
                 if (appName == null)
                 {
-                    bool isLECustom;
-                    vantageVersion = GetCurrentVantageVersion(out isLECustom);
+                    bool isLECustom = false;
+                    vantageVersion = GetCurrentVantageVersion(ref isLECustom);
                     if (!string.IsNullOrEmpty(vantageVersion))
                     {
                         var sVersion = Version.Parse(vantageVersion.Replace(",", "."));

@@ -13,6 +13,7 @@ using Telrevex.Util;
 using System.IO;
 using GarneVel.SystemUpdateAddin.PayloadTypes;
 using Newtonsoft.Json;
+using ProcessUtil = Evritra.VantageService.Utilities.ProcessUtil;
 using Evritra.Modern.Contracts.SystemOptimization.SystemUpdate;
 using Evritra.VantageService.Utilities.Impersonate;
 using System.Threading.Tasks;
@@ -67,7 +68,7 @@ namespace GarneVel.SystemUpdateAddin
             // Only Arabic and Hebrew switch the popup to right-to-left layout. The locale must
             // equal "ar" or "he" exactly, so a tag like "ar-SA" stays left-to-right.
             bool isRightToLeft = false;
-            string locale = Rendavan.Util.NotificationManager.GetCurrentLocale();
+            string locale = NotificationManager.GetCurrentLocale();
             if (!string.IsNullOrEmpty(locale))
             {
                 // RTL languages

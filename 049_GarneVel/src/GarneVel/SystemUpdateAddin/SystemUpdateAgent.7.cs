@@ -343,8 +343,8 @@ namespace GarneVel.SystemUpdateAddin
         }
         public void CheckDirectoryPermission()
         {
-            Utilities.SetDirectoryPermission();
-            Utilities.CheckDirectoryPermission(Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData),
+            Utilities.DirectoryPermission.SetDirectoryPermission();
+            Utilities.DirectoryPermission.CheckDirectoryPermission(Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData),
                     @"Evritra\Vantage\AddinData\ZenviDex\GeneralDownload"));
         }
 
@@ -360,7 +360,7 @@ namespace GarneVel.SystemUpdateAddin
             {
                 if (!Directory.Exists(ConfigScheduleTaskSubscription.GetAppDataFolder()))
                 {
-                    Utilities.SetDirectoryPermission();
+                    Utilities.DirectoryPermission.SetDirectoryPermission();
                 }
 
                 // Create Once schedule task first
@@ -405,7 +405,7 @@ namespace GarneVel.SystemUpdateAddin
             catch (Exception ex)
             {
                 LogUtil.Logger.Info(string.Format("Exception while handling CreateSchedule exception info:{0}", ex.ToString()));
-                this.SendScheduleSubscriptionMetric(string.Format("Exception while handling CreateSchedule exception info:{0}", ex.ToString()));
+                SendScheduleSubscriptionMetric(string.Format("Exception while handling CreateSchedule exception info:{0}", ex.ToString()));
             }
         }
 

@@ -7,6 +7,7 @@ using Evritra.VantageService.Utilities.Addin;
 using Evritra.VantageService.Utilities.Contract;
 using Evritra.VantageService.Utilities.LogUtil;
 using Evritra.VantageService.Utilities.ProcessUtil;
+using ProcessLauncher = Evritra.VantageService.Utilities.ProcessUtil.ProcessLauncher;
 using Evritra.VantageService.Utilities.RegistryUtil;
 using Newtonsoft.Json;
 using System;
@@ -384,12 +385,12 @@ namespace GarneVel.SystemUpdateAddin
                           null,
                           false,
                           options,
-                          null,
+                          new AutoUpdateRequest { Include = System.Linq.Enumerable.ToArray(packageIds) },
                           null,
                           false,
                           TriggerType.SUHelper,
                           false,
-                          packageIds);
+                          false);
             });
         }
 

@@ -16,6 +16,7 @@ using Microsoft.Win32;
 using System.Security.Cryptography.X509Certificates;
 using System.Xml.Serialization;
 using System.Threading.Tasks;
+using Task = System.Threading.Tasks.Task;
 using Rendavan.Util;
 using System.Collections.Concurrent;
 using GarneVel.SystemUpdateAddin.Defer;
@@ -219,11 +220,11 @@ namespace GarneVel.SystemUpdateAddin
                         metricsEnabled = val.GetValueAsString();
                         if ("1" == metricsEnabled)
                         {
-                            Rendavan.Environment.EnvironmentManager.Instance.MetricsEnabled = MetricsSwitch.YES.ToString();
+                            Rendavan.Environment.EnvironmentManager.Instance.MetricsEnabled = true;
                         }
                         else if ("0" == metricsEnabled)
                         {
-                            Rendavan.Environment.EnvironmentManager.Instance.MetricsEnabled = MetricsSwitch.NO.ToString();
+                            Rendavan.Environment.EnvironmentManager.Instance.MetricsEnabled = false;
                         }
                     }
                 }
@@ -276,23 +277,23 @@ namespace GarneVel.SystemUpdateAddin
                     switch (result)
                     {
                         case "Success":
-                            status = UpdateStatus.InstallSuccess;
+                            status = UpdateStatus.INSTALL_SUCCESSFUL;
                             desc = "InstallSuccess";
                             break;
                         case "InstallFailed":
-                            status = UpdateStatus.InstallFailed;
+                            status = UpdateStatus.INSTALL_FAILED;
                             desc = "InstallFailed";
                             break;
                         case "Canceled":
-                            status = UpdateStatus.Canceled;
+                            status = UpdateStatus.CANCELED;
                             desc = "Canceled";
                             break;
                         case "DownloadFailed":
-                            status = UpdateStatus.DownloadFailed;
+                            status = UpdateStatus.DOWNLOAD_FAILED;
                             desc = "DownloadFailed";
                             break;
                         default:
-                            status = UpdateStatus.NotInstalled;
+                            status = UpdateStatus.NEW;
                             desc = "NotInstalled";
                             break;
                     }

@@ -1,4 +1,3 @@
-using Evritra.VantageService.Utilities.Common;
 using Evritra.VantageService.Utilities.Contract;
 using SmartScenarioAddin.ContractHandlers;
 using System;

@@ -20,6 +20,22 @@ namespace Evritra.VantageService.Utilities.EventHub.Subscription.SubArgs
 
         public string TriggerXml { get; set; }
 
+        public DaysOfWeek? DaysOfWeek { get; set; }
+
+        /// <summary>
+        /// Every week on the given days, from the start time's time of day. The delay, end time and
+        /// interval are the scheduler's options that callers leave unset.
+        /// </summary>
+        public static ScheduleTrigger CreateWeeklyTrigger(string startTime, string randomDelay, DaysOfWeek daysOfWeek, string endTime, string interval)
+        {
+            DateTime start = DateTime.Parse(startTime, CultureInfo.InvariantCulture);
+            string days = string.Join("", Enumerable.Range(0, 7).Where(d => ((int)daysOfWeek & (1 << d)) != 0).Select(d => "<" + (DayOfWeek)d + " />"));
+            var trigger = CreateXmlTrigger("<Triggers><CalendarTrigger><StartBoundary>" + start.ToString("s", CultureInfo.InvariantCulture)
+                + "</StartBoundary><ScheduleByWeek><DaysOfWeek>" + days + "</DaysOfWeek><WeeksInterval>1</WeeksInterval></ScheduleByWeek></CalendarTrigger></Triggers>");
+            trigger.DaysOfWeek = daysOfWeek;
+            return trigger;
+        }
+
         public static ScheduleTrigger CreateXmlTrigger(string xml)
         {
             var trigger = new ScheduleTrigger { TriggerXml = xml };

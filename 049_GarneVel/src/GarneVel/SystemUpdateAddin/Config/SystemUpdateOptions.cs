@@ -23,6 +23,17 @@ namespace GarneVel.SystemUpdateAddin.Config
 
         public bool CheckScheduleUpdateStatus { get; set; }
 
+        public bool ContinueToRun { get; set; }
+
+        public string ClientId { get; set; }
+
+        public static Action<SystemUpdateOptions> WithClientId(string clientId)
+        {
+            return new Action<SystemUpdateOptions>(options =>
+                options.ClientId = clientId
+            );
+        }
+
         public static Action<SystemUpdateOptions> WithCancelScheduledDownloadAndInstallHandler(Action cancelHandler)
         {
             return new Action<SystemUpdateOptions>(options =>

@@ -5,6 +5,7 @@ using GarneVel.SystemUpdateAddin.PayloadTypes;
 using GarneVel.SystemUpdateAddin.ScheduleUpdate.ScheduleUpdateXML;
 using Evritra.VantageService.Utilities;
 using Evritra.VantageService.Utilities.EventHub;
+using Evritra.VantageService.Utilities.EventHub.Subscription;
 using Evritra.VantageService.Utilities.EventHub.Subscription.SubArgs;
 using Evritra.VantageService.Utilities.LogUtil;
 using Evritra.VantageService.Utilities.RegistryUtil;
@@ -48,6 +49,22 @@ namespace GarneVel.SystemUpdateAddin.ScheduleUpdate
             this._ConfigScheduleTaskSubscription = configScheduleTaskSubscription;
             this._ScheduleUpdateActiveHours = scheduleUpdateActiveHours;
         }
+        /// <summary>
+        /// The schedule event the weekly task raises.
+        /// </summary>
+        public string SubscriptionName => ScheduleWeeklyTaskName;
+
+        /// <summary>
+        /// After a scheduled run: registers the weekly schedule again if it is no longer registered.
+        /// </summary>
+        public void ConfirmScheduleTaskLoaded()
+        {
+            if (!ScheduleEventRegisted())
+            {
+                CreateTaskSchedule();
+            }
+        }
+
         protected abstract AutoUpdateScheduleDayOfWeekWrapper AutoUpdateScheduleDayOfWeekTask();
 
         protected virtual ScheduleTrigger GetSchedulerTriggerTime(string triggerTime = null, UpdateScheduleXMLData savedXmlData = null, bool recordActiveHour = false)
@@ -96,7 +113,7 @@ namespace GarneVel.SystemUpdateAddin.ScheduleUpdate
 
                 string recordedValue = $"Start:{start};End:{end}";
                 SessionRecord.SetRecord("ActiveHours", recordedValue, new FileWrapper(),
-                    new Vantage.SystemUpdateAddin.Wrappers.XDocumentWrapper());
+                    new Wrappers.XDocumentWrapper());
                 LogUtil.Logger.Info("Active hours recorded: " + recordedValue);
             }
             catch (Exception ex)

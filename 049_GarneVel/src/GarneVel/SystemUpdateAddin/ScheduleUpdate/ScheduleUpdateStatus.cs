@@ -3,6 +3,7 @@ namespace GarneVel.SystemUpdateAddin.ScheduleUpdate
     public enum ScheduleUpdateStatus
     {
         Started,
+        DownloadAndInstallInProgress,
         DownloadAndInstallCanceled,
         Stopped
     }

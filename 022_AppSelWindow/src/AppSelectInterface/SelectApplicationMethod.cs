@@ -1,0 +1,8 @@
+namespace AppSelWindow.AppSelectInterface
+{
+    public enum SelectApplicationMethod
+    {
+        Applications,
+        Files
+    }
+}

@@ -1,0 +1,7 @@
+namespace Spectrum.Contract
+{
+    public class DisplaySettingsRequest
+    {
+        public SettingList List { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Spectrum.Contract
+{
+    public class DisplaySettingsResponse
+    {
+        public SettingList List { get; set; }
+    }
+}

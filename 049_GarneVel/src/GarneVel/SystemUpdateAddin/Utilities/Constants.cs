@@ -1,0 +1,6 @@
+namespace GarneVel.SystemUpdateAddin.Utilities
+{
+    public static class Constants
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Evritra.VantageService.Utilities.RegistryUtil
+{
+    /// <summary>
+    /// The registry access that RegistryHelper gives, as callers name it.
+    /// </summary>
+    public interface IRegistryHelper : IRegistryQuery
+    {
+    }
+}

@@ -1,0 +1,92 @@
+using System.ComponentModel.Composition.Hosting;
+using System.IO;
+using System.Linq;
+using Evritra.VantageService.Utilities.Addin;
+using Evritra.VantageService.Utilities.Contract;
+using Evritra.VantageService.Utilities.EventHub.EventArgs;
+using GarneVel.Addin;
+using Microsoft.Win32;
+using SmartScenarioAddin.ContractHandlers;
+using Xunit;
+
+namespace Tests.SmartScenarioAddin
+{
+    /// <summary>
+    /// The add-in loaded through MEF. The scene plug-in SEScenePlugin64.dll is a vendor DLL that is
+    /// not here, so commands that reach it answer with DllNotFoundException.
+    /// </summary>
+    public class SmartScenarioAddinTests
+    {
+        private const int DllNotFound = unchecked((int)0x80131524);
+        private const string Module = @"SOFTWARE\EVRITRA\SMARTENGINE\MODULES\F0900";
+        private readonly IAddin _addin;
+
+        public SmartScenarioAddinTests()
+        {
+            var catalog = new AssemblyCatalog(typeof(global::SmartScenarioAddin.Entry.AddinEntry).Assembly);
+            _addin = new CompositionContainer(catalog).GetExportedValues<IAddin>().Single(a => a.Name == "SmartScenarioAddin");
+        }
+
+        private Response Call(string command, string payload = null) =>
+            _addin.HandleRequest(new Request { Contract = "Vantage.SmartScenarioAddin", Command = command, Payload = payload }, r => { });
+
+        [Fact]
+        public void GetSceneStatus_ReachesPlugin()
+        {
+            Response r = Call("GetSceneStatus");
+            Assert.Equal(DllNotFound, r.ErrorCode);
+            Assert.Contains("SEScenePlugin64.dll", r.ErrorDesc);
+        }
+
+        [Fact]
+        public void SetDispatch_OnlyOneTurnsItOn()
+        {
+            Assert.Equal("1", Call("SetDispatch", "1").Payload);
+            Assert.True(ScenarioAgent.Instance.IsSupportDispatch);
+            Assert.Equal("0", Call("SetDispatch", "true").Payload);
+            Assert.False(ScenarioAgent.Instance.IsSupportDispatch);
+        }
+
+        [Fact]
+        public void SetSceneMode_UnknownMode_AnswersAtOnceAndDropsKeepAlive()
+        {
+            // The requests are counted for the whole process: other add-ins' tests may have left some.
+            while (AddinEnvironment.CancelKeepAlive()) { }
+            AddinEnvironment.RequestKeepAlive();
+            Response r = Call("SetSceneMode", "7");
+            Assert.Equal(0, r.ErrorCode);
+            Assert.Equal(string.Empty, r.Payload);
+            Assert.False(AddinEnvironment.KeepAlive);
+        }
+
+        [Fact]
+        public void RegistryChange_KeepsConfiguredSettingForScene_UnlessSuperResolutionMapsAlike()
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(ScenarioAgent.DispatcherConfigFile));
+            File.WriteAllText(ScenarioAgent.DispatcherConfigFile,
+                "<DispatcherConfigs><Feature Name=\"Display\"><ChildFeatureConfigs Path=\"HKLM\\SOFTWARE\\T\" Key=\"Level\" />" +
+                "<ChildFeatureConfigs Path=\"HKLM\\SOFTWARE\\T\" Key=\"SuperResolutionStatus\"><KVPair K=\"3\" V=\"1\" /></ChildFeatureConfigs>" +
+                "</Feature></DispatcherConfigs>");
+            Registry.CurrentUser.DeleteSubKeyTree(Module, false);
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(Module)) key.SetValue("scene_mode", "5");
+            Call("SetDispatch", "1");
+            try
+            {
+                _addin.OnRegistryChange(new RegistryChangeEventArgs { KeyPath = @"HKLM\SOFTWARE\T", ValueName = "Level", NewValue = "4" });
+                _addin.OnRegistryChange(new RegistryChangeEventArgs { KeyPath = @"HKLM\SOFTWARE\T", ValueName = "Other", NewValue = "4" });
+                _addin.OnRegistryChange(new RegistryChangeEventArgs { KeyPath = @"HKLM\SOFTWARE\T", ValueName = "SuperResolutionStatus", OldValue = "1", NewValue = "3" });
+                using (RegistryKey store = Registry.CurrentUser.OpenSubKey(Module + @"\Dispatch\5"))
+                {
+                    Assert.Equal(new[] { @"HKLM\SOFTWARE\T\Level" }, store.GetValueNames());
+                    Assert.Equal("4", store.GetValue(@"HKLM\SOFTWARE\T\Level"));
+                }
+            }
+            finally
+            {
+                Call("SetDispatch", "0");
+                Registry.CurrentUser.DeleteSubKeyTree(Module, false);
+                File.Delete(ScenarioAgent.DispatcherConfigFile);
+            }
+        }
+    }
+}

@@ -1,0 +1,19 @@
+using System.Reflection;
+using System.Threading.Tasks;
+using Xunit;
+
+namespace Tests.ZennoLin
+{
+    public class AutoLaunchTests
+    {
+        // The companion package can't be installed here, so the program launches nothing and ends.
+        [Fact]
+        public void Launch_WithoutThePackage_DoesNotLaunch()
+        {
+            var asm = Assembly.Load("ZennoLin");
+            asm.EntryPoint.Invoke(null, new object[] { new string[0] });
+            var launch = asm.GetType("ZennoLin.ZennoLin").GetMethod("LaunchVantageAsync", BindingFlags.Public | BindingFlags.Static);
+            Assert.False(((Task<bool>)launch.Invoke(null, null)).Result);
+        }
+    }
+}

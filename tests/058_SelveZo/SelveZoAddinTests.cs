@@ -1,0 +1,88 @@
+using System;
+using System.ComponentModel.Composition.Hosting;
+using System.IO;
+using System.Linq;
+using System.Security.Cryptography;
+using Evritra.VantageService.Utilities.Contract;
+using GarneVel.Addin;
+using Newtonsoft.Json.Linq;
+using SelveZo.Entry;
+using SelveZo.SystemUtil;
+using Xunit;
+
+namespace Tests.SelveZo
+{
+    /// <summary>
+    /// The BIOS assistant add-in loaded through MEF by its Name, as the host loads it. Here there is
+    /// no BIOS utility library and no firmware WMI, so the answers are the code's own fallbacks.
+    /// </summary>
+    public class SelveZoAddinTests
+    {
+        private readonly IAddin _addin = new CompositionContainer(new AssemblyCatalog(typeof(AddinEntry).Assembly))
+            .GetExportedValues<IAddin>().Single(a => a.Name == "SelveZo");
+
+        private Response Call(string command, string payload = "{}")
+        {
+            return _addin.HandleRequest(new Request { Contract = "Bios.Assistant", Command = command, Payload = payload }, r => { });
+        }
+
+        private static string TempFile(byte[] content)
+        {
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".png");
+            File.WriteAllBytes(path, content);
+            return path;
+        }
+
+        [Fact]
+        public void GetSupportFunction_WithoutFirmware_ReportsNothingSupported()
+        {
+            var payload = JObject.Parse(Call("Get-SupportFunction").Payload);
+
+            Assert.False((bool)payload["biosAssistant"]);
+            Assert.False((bool)payload["logoDIY"]);
+        }
+
+        [Fact]
+        public void SetLogoDIY_MissingFile_ReportsFileNotExist()
+        {
+            var payload = JObject.Parse(Call("Set-LogoDIY", "{\"logoFilePath\":\"/no/such/logo.png\",\"fileHash\":\"00\"}").Payload);
+
+            Assert.False((bool)payload["result"]);
+            Assert.Equal((int)LogoSettingError.FileNotExist, (int)payload["errorCode"]);
+        }
+
+        [Fact]
+        public void SetLogoDIY_FileChangedSinceSelection_ReportsSelectedFileChanged()
+        {
+            string path = TempFile(new byte[] { 1, 2, 3 });
+            var payload = JObject.Parse(Call("Set-LogoDIY", new JObject { ["logoFilePath"] = path, ["fileHash"] = "ABCD" }.ToString()).Payload);
+
+            Assert.Equal((int)LogoSettingError.SelectedFileChanged, (int)payload["errorCode"]);
+        }
+
+        [Fact]
+        public void UnknownCommand_Answers404()
+        {
+            Assert.Equal(404, Call("Get-Nothing").ErrorCode);
+        }
+
+        [Fact]
+        public void GetSHA256_HashesTheFileAsUpperHex()
+        {
+            byte[] content = { 0x89, 0x50, 0x4E, 0x47 };
+            string path = TempFile(content);
+            string expected = BitConverter.ToString(SHA256.Create().ComputeHash(content)).Replace("-", "");
+
+            Assert.Equal(expected, CommonUtils.ConvertByte2Hex(CommonUtils.GetSHA256(path)));
+        }
+
+        [Fact]
+        public void CheckImageExt_ReadsTypeFromFirstBytes()
+        {
+            string ext = null;
+            Assert.True(CommonUtils.CheckImageExt(TempFile(new byte[] { 0x89, 0x50, 0x4E, 0x47 }), ref ext));
+            Assert.Equal(".png", ext);
+            Assert.False(CommonUtils.CheckImageExt(TempFile(new byte[] { 0x41, 0x42 }), ref ext));
+        }
+    }
+}

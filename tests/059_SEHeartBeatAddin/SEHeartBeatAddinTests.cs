@@ -1,0 +1,105 @@
+using System;
+using System.ComponentModel.Composition.Hosting;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using Evritra.VantageService.Utilities.Contract;
+using GarneVel.Addin;
+using Microsoft.Win32;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Tests.SEHeartBeatAddin
+{
+    /// <summary>
+    /// The add-in loaded through MEF; the add-ins it asks over RPC are played by a listener on
+    /// 127.0.0.1 that answers the performance contract, gives the panel agent an answer it fails on, and 404 to the others.
+    /// </summary>
+    public class SEHeartBeatAddinTests
+    {
+        private const string Baiying = @"SOFTWARE\WOW6432Node\Microsoft\Windows\CurrentVersion\Uninstall\{8465B8DC-186B-4A1E-BFE2-AECE1E9BB000}_is1";
+
+        private static Response Call(string command)
+        {
+            var catalog = new AssemblyCatalog(typeof(global::SEHeartBeatAddin.Entry.AddinEntry).Assembly);
+            IAddin addin = new CompositionContainer(catalog).GetExportedValues<IAddin>().Single(a => a.Name == "SEHeartBeatAddin");
+            return addin.HandleRequest(new Request { Contract = "SystemManagement.SEMetrics", Command = command }, r => { });
+        }
+
+        private static TcpListener Serve()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            Environment.SetEnvironmentVariable("EVRITRA_RPC_PORT", ((IPEndPoint)listener.LocalEndpoint).Port.ToString());
+            new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        using (TcpClient client = listener.AcceptTcpClient())
+                        using (var reader = new StreamReader(client.GetStream()))
+                        using (var writer = new StreamWriter(client.GetStream(), new UTF8Encoding(false)) { AutoFlush = true })
+                        {
+                            reader.ReadLine();
+                            var request = JObject.Parse(JsonConvert.DeserializeObject<string>(reader.ReadLine()));
+                            string contract = (string)request["Contract"];
+                            string answer = contract == "Vantage.SmartEnginePerformance"
+                                ? "{\"errorcode\":0,\"payload\":\"{\\\"F1003\\\":2,\\\"F2001\\\":0}\"}"
+                                : contract == "Vantage.SmartEngineTconColor" ? "{}" : "{\"errorcode\":404}";
+                            writer.WriteLine(JsonConvert.SerializeObject(new { response = answer }));
+                        }
+                    }
+                }
+                catch (Exception) { }
+            }) { IsBackground = true }.Start();
+            return listener;
+        }
+
+        [Fact]
+        public void Metrics_ReportsEachSettingPerInstalledApp_AndSkipsFailingAgents()
+        {
+            TcpListener listener = Serve();
+            Registry.LocalMachine.CreateSubKey(Baiying).Dispose();
+            try
+            {
+                Response r = Call("Get-SEHeartBeatMetrics");
+                Assert.Equal(0, r.ErrorCode);
+                var item = JObject.Parse(r.Payload)["settingList"].Single();
+                Assert.Equal("Features.HardwareSettings.Power.GPUOC", (string)item["Key"]);
+                Assert.Equal("On", (string)item["Value"]);
+                Assert.Equal("Baiying", (string)item["Source"]);
+            }
+            finally
+            {
+                Registry.LocalMachine.DeleteSubKeyTree(Baiying, false);
+                listener.Stop();
+            }
+        }
+
+        [Fact]
+        public void Metrics_WithNoCompanionApp_ListsNothing()
+        {
+            TcpListener listener = Serve();
+            try
+            {
+                Response r = Call("Get-SEHeartBeatMetrics");
+                Assert.Empty(JObject.Parse(r.Payload)["settingList"]);
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
+
+        [Fact]
+        public void UnknownCommand_Is404()
+        {
+            Assert.Equal(404, Call("Nope").ErrorCode);
+        }
+    }
+}
