@@ -9,6 +9,43 @@ namespace Evritra.VantageService.Utilities.ProcessUtil
     public static class ProcessHelper
     {
         /// <summary>
+        /// The full path of the process's program, as the process list gives it.
+        /// </summary>
+        public static string GetProcessFullPath(uint processId)
+        {
+            using (var process = System.Diagnostics.Process.GetProcessById((int)processId))
+            {
+                return process.MainModule.FileName;
+            }
+        }
+
+        /// <summary>
+        /// The full path of the process's program read a second way: the system's link to it where
+        /// the system keeps one (/proc), else WMI.
+        /// </summary>
+        public static string GetProcessFullPath2(int processId)
+        {
+            string exe = $"/proc/{processId}/exe";
+            if (File.Exists(exe))
+            {
+                var target = new byte[4096];
+                int length = readlink(exe, target, target.Length);
+                return length > 0 ? System.Text.Encoding.UTF8.GetString(target, 0, length) : null;
+            }
+            using (var searcher = new ManagementObjectSearcher($"SELECT ExecutablePath FROM Win32_Process WHERE ProcessId = {processId}"))
+            {
+                foreach (ManagementObject process in searcher.Get())
+                {
+                    return process["ExecutablePath"] as string;
+                }
+            }
+            throw new System.ArgumentException($"No process with id {processId}.");
+        }
+
+        [System.Runtime.InteropServices.DllImport("libc", SetLastError = true)]
+        private static extern int readlink(string path, byte[] buffer, int size);
+
+        /// <summary>
         /// The id of the process that started the given one: from /proc where the system keeps it,
         /// else from WMI.
         /// </summary>
