@@ -51,6 +51,7 @@ namespace Evritra.VantageService.Utilities.Contract
         progress,
         ASYNC_FINISHED,
         SDK_ERROR,
-        ResponseJsonPayload
+        ResponseJsonPayload,
+        IN_PROGRESS
     }
 }

@@ -16,5 +16,7 @@ namespace Evritra.VantageService.Utilities.DeviceInformation
         public static IWindowsInfo Os { get; } = new WindowsInfo(Registry);
 
         public static DeviceTag Tag { get; } = new DeviceTag();
+
+        public static ProcessorInfo Processor { get; } = new ProcessorInfo();
     }
 }

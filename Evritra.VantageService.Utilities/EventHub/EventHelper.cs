@@ -87,6 +87,39 @@ namespace Evritra.VantageService.Utilities.EventHub
             });
         }
 
+        /// <summary>
+        /// Removes the add-in's scheduled tasks of these names.
+        /// </summary>
+        public static int UnRegisterEvent(ScheduleSubArgs subArgs)
+        {
+            var names = subArgs.Schedules.Select(schedule => schedule.TaskName).ToList();
+            return Change(schedules => schedules.RemoveAll(schedule => names.Contains(schedule.TaskName)) > 0 ? Success : NotFound);
+        }
+
+        /// <summary>
+        /// Removes the watched registry keys of these friendly names from the add-in's registry
+        /// change subscription.
+        /// </summary>
+        public static int UnRegisterEvent(RegistryChangeEventSubArgs subArgs)
+        {
+            var names = subArgs.Keys.Select(key => key.FriendlyName).ToList();
+            return ChangeSubscriptions(subscriptions =>
+            {
+                EventSubscription registry = subscriptions.FirstOrDefault(s => s.Name == RegistryChangeEventSubArgs.EventName);
+                var keys = RegistryChangeEventSubArgs.FromJson(registry?.SubscriptionArgsJson)?.Keys?.ToList() ?? new List<RegistryChangeSubscription>();
+                if (keys.RemoveAll(key => names.Contains(key.FriendlyName)) == 0)
+                {
+                    return NotFound;
+                }
+                subscriptions.Remove(registry);
+                if (keys.Count > 0)
+                {
+                    subscriptions.Add(new EventSubscription { Name = RegistryChangeEventSubArgs.EventName, SubscriptionArgsJson = new RegistryChangeEventSubArgs { Keys = keys.ToArray() }.ToJson() });
+                }
+                return Success;
+            });
+        }
+
         public static int UnRegisterScheduleEvent(string taskName)
         {
             return Change(schedules => schedules.RemoveAll(schedule => schedule.TaskName == taskName) > 0 ? Success : NotFound);

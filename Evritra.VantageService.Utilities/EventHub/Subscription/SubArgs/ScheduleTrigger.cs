@@ -23,6 +23,11 @@ namespace Evritra.VantageService.Utilities.EventHub.Subscription.SubArgs
         public DaysOfWeek? DaysOfWeek { get; set; }
 
         /// <summary>
+        /// For ON_DAYS_INTERVALS: the number of days between runs.
+        /// </summary>
+        public int DaysIntervals { get; set; }
+
+        /// <summary>
         /// Every week on the given days, from the start time's time of day. The delay, end time and
         /// interval are the scheduler's options that callers leave unset.
         /// </summary>
@@ -57,6 +62,16 @@ namespace Evritra.VantageService.Utilities.EventHub.Subscription.SubArgs
         /// </summary>
         public DateTime NextRunAfter(DateTime now)
         {
+            if (TriggerXml == null)
+            {
+                // A trigger given by its properties: every DaysIntervals days from TriggerTime.
+                if (Type != ScheduleTypes.ON_DAYS_INTERVALS || DaysIntervals < 1)
+                {
+                    return TriggerTime > now ? TriggerTime : DateTime.MinValue;
+                }
+                long intervals = TriggerTime > now ? 0 : (long)Math.Floor((now - TriggerTime).TotalDays / DaysIntervals) + 1;
+                return TriggerTime.AddDays(intervals * DaysIntervals);
+            }
             return CalendarTriggers(TriggerXml).Select(calendar => NextRun(calendar, now))
                 .Where(run => run != DateTime.MinValue).DefaultIfEmpty(DateTime.MinValue).Min();
         }
