@@ -1575,7 +1575,7 @@ namespace GenericMessagingAddin
 		/// <returns>Is calling request exe signed by a trusted publisher.</returns>
 		private bool CheckCaller(int callerPid)
 		{
-			string assemblyFullPath = ProcessHelper.GetProcessFullPath(callerPid);
+			string assemblyFullPath = ProcessHelper.GetProcessFullPath((uint)callerPid);
 			if (string.IsNullOrEmpty(assemblyFullPath))
 			{
 				return false;

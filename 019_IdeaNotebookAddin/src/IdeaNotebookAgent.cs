@@ -27,6 +27,7 @@ using System.Threading.Tasks;
 using IdeaNotebookAddin.ContractHandlers;
 using IdeaNotebookAddin.Entry;
 using IdeaNotebookAddin.ToastUtils;
+using IdeaPowerAgent;
 
 namespace IdeaNotebookAddin
 {
@@ -46,6 +47,8 @@ namespace IdeaNotebookAddin
         /// ACPI VPC driver name.
         /// </summary>
         private static string gAcpiVpcDriverName = "\\\\.\\EnergyDrv";
+
+        public const string REGISTRY_PATH_BAT_WARRANTY_TOAST = Const.KeyAddinBatWarrantyToast;
 
         /// <summary>
         /// Singleton member for IdeaNotebookAgent.

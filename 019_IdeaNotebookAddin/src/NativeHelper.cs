@@ -19,9 +19,9 @@ namespace IdeaNotebookAddin
         //It has a pointer built into it, then a set of methods on it.It's very safe, automatically expanding to 32 or 64 - bit as necessary, and is provided by default on the platforms it's implemented on.
         //Prior to the introduction of the IntPtr type, the integer type int was typically used to hold pointers,
         //which was not portable and did not support64 - bit address spaces.Use IntPtr instead of int when programming on the .NET Framework.
-        [DllImport("kernel32.dll", SetLastError = true, CharSet = CharSet.Auto)]
+        [DllImport("kernel32.dll", EntryPoint = "CreateFile", SetLastError = true, CharSet = CharSet.Auto)]
         [DefaultDllImportSearchPaths(DllImportSearchPath.System32)]
-        public static extern IntPtr CreateFile(
+        private static extern IntPtr CreateFileNative(
             [MarshalAs(UnmanagedType.LPTStr)] string filename,
             [MarshalAs(UnmanagedType.U4)] FileAccess access,
             [MarshalAs(UnmanagedType.U4)] FileShare share,
@@ -29,6 +29,22 @@ namespace IdeaNotebookAddin
             [MarshalAs(UnmanagedType.U4)] FileMode creationDisposition,
             [MarshalAs(UnmanagedType.U4)] FileAttributes flagsAndAttributes,
             IntPtr templateFile);
+
+        /// <summary>
+        /// Where kernel32 is not there (Mono), the driver can't be opened either: the invalid handle is returned.
+        /// </summary>
+        public static IntPtr CreateFile(string filename, FileAccess access, FileShare share, IntPtr securityAttributes,
+            FileMode creationDisposition, FileAttributes flagsAndAttributes, IntPtr templateFile)
+        {
+            try
+            {
+                return CreateFileNative(filename, access, share, securityAttributes, creationDisposition, flagsAndAttributes, templateFile);
+            }
+            catch (Exception e) when (e is DllNotFoundException || e is EntryPointNotFoundException)
+            {
+                return Const.InvalidHandleValue;
+            }
+        }
 
         /// <summary>
         /// CloseHandle is meant for handles obtained from CreateFile. Registry key handles must go

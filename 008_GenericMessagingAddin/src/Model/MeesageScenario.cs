@@ -7,5 +7,6 @@ namespace GenericMessagingAddin.Model
         Reminder = 2,
         IncomingCall = 3,
         Urgent = 4,
+        Expand = 5,
     }
 }

@@ -119,10 +119,10 @@ namespace GenericMessagingAddin.Utilities
                     }
 
                     var queueRequest = new QueueMessageCommand.MessageQueueRequest { Id = trialMsg.Value.Id.ToString(), AssociatedApp = trialMsg.Value.Association };
-                    var queueResponse = await RequestResponder.GetInstance().QueueMessageAsync(queueRequest.ToJson());
+                    var queueResponse = await RequestResponder.GetInstance().QueueMessageAsync(queueRequest.ToJson(), null, System.Threading.CancellationToken.None);
                     LogUtil.Logger.Info("handle AITrialProgram message id: " + trialMsg.Value.Id.ToString() + ", Title: " + trialMsg.Value.Title + ", result is " + queueResponse?.ToIntentedJson());
 
-                    if (queueResponse == null || queueResponse.ErrorCode != (int)ResponseErrorCode.Success)
+                    if (queueResponse == null || queueResponse.ErrorCode != 0)
                     {
                         LogUtil.Logger.Error("Failed to queue AITrialProgram message " + trialMsg.Key + ", continue to process the next AI trial message. Response: " + queueResponse?.ToJson());
                         continue;
@@ -130,9 +130,9 @@ namespace GenericMessagingAddin.Utilities
 
                     // A successful queue call whose result is not Allow falls through to the next
                     // message.
-                    var msgRequestResult = MessageRequestResult.FromJson(queueResponse.Payload);
+                    var msgRequestResult = QueueMessageCommand.MessageRequestResult.FromJson(queueResponse.Payload);
 
-                    if (msgRequestResult.Result == RequestProcessResult.Allow)
+                    if (msgRequestResult.Result == QueueMessageCommand.Result.Success)
                     {
                         LogUtil.Logger.Info("Queue AITrialProgram message " + trialMsg.Key + " successfully. Skip other AI trial messages."); return;
                     }                                       

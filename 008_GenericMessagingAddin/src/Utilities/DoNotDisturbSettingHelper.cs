@@ -6,7 +6,6 @@ namespace GenericMessagingAddin.Utilities
     using GenericMessagingAddin.Services.Badge;
     using GenericMessagingAddin.Shared.Telemetry;
     using Evritra.VantageService.Utilities;
-    using GenericMessagingAddin.Shared.ProtocolCommand.ProtocolDataWorks;
 
     public class DoNotDisturbSettingHelper
     {

@@ -1,6 +1,5 @@
 using IdeaNotebookAddin.Entry;
 using IdeaNotebookAddin.ToastUtils;
-using Evritra.Modern.Contracts.Agent;
 using Evritra.Modern.Contracts.Keyboard;
 using Evritra.Modern.Contracts.Power;
 using Evritra.VantageService.Utilities.Contract;

@@ -13,6 +13,11 @@ namespace Evritra.VantageService.Utilities.EventHub.EventArgs
 
         public string DeviceName { get; set; }
 
+        /// <summary>
+        /// The device interface class of the device.
+        /// </summary>
+        public System.Guid DeviceGuid { get; set; }
+
         public DeviceChangeType Trigger { get; set; }
     }
 }

@@ -1,8 +1,6 @@
 using System;
 using System.Linq;
 using System.Windows;
-using GarneVel.InjectionObject;
-using GarneVel.InjectionObject.Components;
 using Evritra.VantageService.Utilities;
 using System.Net.Http;
 using Windows.ApplicationModel.Activation;
@@ -56,7 +54,7 @@ namespace GarneVel.Protocol.GenericTaskHandler
                     // match is a case-insensitive substring test, so "notificationId" anywhere in
                     // it qualifies.
                     if (!string.IsNullOrWhiteSpace(queryString) &&
-                        queryString.Contains("notificationId", StringComparison.OrdinalIgnoreCase))
+                        queryString.IndexOf("notificationId", StringComparison.OrdinalIgnoreCase) >= 0)
                     {
                         toastRequestArgument = queryString;
                     }

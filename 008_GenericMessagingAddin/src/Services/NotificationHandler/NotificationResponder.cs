@@ -6,7 +6,7 @@ using Evritra.VantageService.Utilities.EventHub.EventArgs;
 using GenericMessagingAddin.Services.Cloud;
 using Evritra.ImController.Contracts.Contracts.SystemManagement.Messaging;
 using GenericMessagingAddin.Services.Repositories.Messages;
-using GenericMessagingAddin.Shared.Contracts.Messaging;
+using GenericMessagingAddin.PayloadTypes.Messaging;
 using GenericMessagingAddin.Shared.CoreTypes.Contracts.Messaging;
 using GenericMessagingAddin.Shared.Telemetry;
 using GenericMessagingAddin.Shared.Utilities;

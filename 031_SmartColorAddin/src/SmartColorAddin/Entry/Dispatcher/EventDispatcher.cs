@@ -65,12 +65,12 @@ namespace SmartColorAddin.Entry.Dispatcher
             if(eventArgs.DeviceGuid.ToString().ToLower() == "e6f07b5f-ee97-4a90-b076-33f57bf4eaa7")
             {
                 _isTriggeringDeviceChangeEvent = true;
-                if(eventArgs.Trigger == DeviceChangeTrigger.DeviceArrival)
+                if(eventArgs.Trigger == DeviceChangeEventArgs.DeviceChangeType.Arrival)
                 {
                     LogUtil.Logger.Info($"[YogaMonitor] YogaMonitor arrival");
                     ContractHandlers.SmartColorManagerAgent.GetInstance().OnMultipleMonitorColorSync((int)AddinArrivalDetectionEventEnum.Arrival, true);
                 }
-                if(eventArgs.Trigger == DeviceChangeTrigger.DeviceRemoveComplete)
+                if(eventArgs.Trigger == DeviceChangeEventArgs.DeviceChangeType.Removal)
                 {
                     LogUtil.Logger.Info($"[YogaMonitor] YogaMonitor leave");
                     ContractHandlers.SmartColorManagerAgent.GetInstance().OnMultipleMonitorColorSync((int)AddinArrivalDetectionEventEnum.Leave, true);

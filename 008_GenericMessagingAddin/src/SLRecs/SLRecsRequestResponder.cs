@@ -1,0 +1,98 @@
+using System;
+using System.Threading.Tasks;
+using Evritra.VantageService.Utilities;
+using GenericMessagingAddin.Model;
+using GenericMessagingAddin.Services.Evaluation;
+using GenericMessagingAddin.Shared.Utilities.Patterns.Ioc;
+using GenericMessagingAddin.Utilities;
+using SLRecs;
+
+namespace GenericMessagingAddin.SLRecs
+{
+    /// <summary>
+    /// Answers the daily, logon, resume and unlock events for SLRecs: it takes the SLRecs message
+    /// from the resources, evaluates it, and marks an SLRecs popup as queued when it passes. The
+    /// popup itself is shown by the desktop message UI.
+    /// </summary>
+    public class SLRecsRequestResponder
+    {
+        private static readonly Lazy<SLRecsRequestResponder> Instance = new Lazy<SLRecsRequestResponder>(() => new SLRecsRequestResponder());
+
+        private SLRecsRequestResponder()
+        {
+        }
+
+        public static SLRecsRequestResponder GetInstance()
+        {
+            return Instance.Value;
+        }
+
+        public Task RespondToDailyEventAsync()
+        {
+            return RespondAsync("daily");
+        }
+
+        public Task RespondToUserLoginEventAsync()
+        {
+            return RespondAsync("logon");
+        }
+
+        public Task RespondToPowerChangeEventAsync()
+        {
+            return RespondAsync("resume");
+        }
+
+        public Task RespondToSessionChangeEventAsync()
+        {
+            return RespondAsync("unlock");
+        }
+
+        private async Task RespondAsync(string trigger)
+        {
+            try
+            {
+                if (MessagingPluginDetector.NeedGMPHandleScheduleTask())
+                {
+                    LogUtil.Logger.Info($"SLRecs ({trigger}): the messaging plugin handles it");
+                    return;
+                }
+
+                Message message = null;
+                foreach (var key in new[] { SLRecsSettingsAgent.OnePageKey, SLRecsSettingsAgent.TwoPageKey, SLRecsSettingsAgent.OnePageWithoutVantageKey })
+                {
+                    message = LoadMessage(key);
+                    if (message != null)
+                    {
+                        break;
+                    }
+                }
+                if (message == null)
+                {
+                    LogUtil.Logger.Info($"SLRecs ({trigger}): no SLRecs message in resources");
+                    return;
+                }
+
+                message.SourceType = MessageSourceType.SLRecs;
+                var evalResult = await InstanceContainer.GetInstance().Resolve<IMessageEvaluationAgent>().EvaluateMessageAsync(message, false, EvaluteActionType.All);
+                LogUtil.Logger.Info($"SLRecs ({trigger}): message {message.Id} evaluated {evalResult}");
+                AddinLifetimeManager.HasSLRecsPopupInQueue = evalResult.OverallResult == EvaluationResult.Pass;
+            }
+            catch (Exception ex)
+            {
+                LogUtil.Logger.Error($"SLRecs ({trigger}): {ex.Message}");
+            }
+        }
+
+        private static Message LoadMessage(string key)
+        {
+            try
+            {
+                return Evritra.VantageService.Utilities.SerializeUtil.Serialization<Message>.FromJson(ResourceLoader.GetInstance().GetSLRecsMessage(key));
+            }
+            catch (Exception)
+            {
+                return null;
+            }
+        }
+    }
+}

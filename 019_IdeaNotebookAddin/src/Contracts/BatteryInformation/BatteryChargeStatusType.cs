@@ -1,0 +1,9 @@
+namespace Evritra.Modern.Contracts.BatteryInformation
+{
+    public enum BatteryChargeStatusType
+    {
+        NO_ACTIVITY,
+        BATTERY_CHARGE,
+        BATTERY_DISCHARGE
+    }
+}

@@ -1,0 +1,8 @@
+namespace Evritra.Modern.Contracts.BatteryInformation
+{
+    public interface IBatteryInformation
+    {
+        CapabilityResponse GetCapability();
+        BatteryInformationResponse GetBatteryInformation();
+    }
+}

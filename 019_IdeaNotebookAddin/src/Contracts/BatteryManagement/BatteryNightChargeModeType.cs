@@ -1,0 +1,8 @@
+namespace Evritra.Modern.Contracts.BatteryManagement
+{
+    public enum BatteryNightChargeModeType
+    {
+        OFF,
+        Enable
+    }
+}

@@ -1,0 +1,8 @@
+namespace Evritra.Modern.Contracts.BatteryManagement.BatteryWarranty
+{
+    public enum MachineType
+    {
+        Mobile,
+        Desktop
+    }
+}

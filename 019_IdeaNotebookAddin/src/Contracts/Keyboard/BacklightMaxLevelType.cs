@@ -1,0 +1,10 @@
+namespace Evritra.Modern.Contracts.Keyboard
+{
+    public enum BacklightMaxLevelType
+    {
+        NoCapability,
+        OnOff,
+        DimLowBright,
+        DimLowMediumHigh
+    }
+}

@@ -1,0 +1,8 @@
+namespace Evritra.Modern.Contracts.Keyboard
+{
+    public enum PrimeKeyType
+    {
+        Normal,
+        ToFn
+    }
+}

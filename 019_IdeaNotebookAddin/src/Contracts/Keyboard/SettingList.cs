@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+using Newtonsoft.Json;
+
+namespace Evritra.Modern.Contracts.Keyboard
+{
+    public class SettingList
+    {
+        [JsonProperty("Items")]
+        public List<Setting> Items { get; set; } = new List<Setting>();
+    }
+}

@@ -1,0 +1,8 @@
+namespace Evritra.Modern.Contracts.Power
+{
+    public enum ItsModeType
+    {
+        UnityStamina,
+        QuickCooling
+    }
+}
