@@ -1,6 +1,5 @@
 using System.Runtime.InteropServices;
 using System.Windows.Threading;
-using Windows.Media.Capture;
 using Evritra.CertificateValidation;
 using Evritra.VantageService.Utilities;
 using Newtonsoft.Json;
