@@ -79,5 +79,29 @@ namespace SLRecs
                 return id;
             }
         }
+    
+
+        /// <summary>
+        /// The protocol prefixes an SLRecs pop-up button may launch: the multi-string value
+        /// ProtocolWhiteList under the add-in's SLRecs key, else web addresses only.
+        /// </summary>
+        public List<string> GetProtocolWhiteList()
+        {
+            try
+            {
+                using (var key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\Evritra\VantageService\AddinData\GenericMessagingAddin\SLRecs"))
+                {
+                    if (key?.GetValue("ProtocolWhiteList") is string[] list)
+                    {
+                        return new List<string>(list);
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                LogUtil.Logger.Warn($"SLRecsSettingsAgent: cannot read the protocol white list. {ex.Message}");
+            }
+            return new List<string> { "http://", "https://" };
+        }
     }
 }

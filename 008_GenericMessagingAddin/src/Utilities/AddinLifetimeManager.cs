@@ -16,6 +16,11 @@ namespace GenericMessagingAddin.Utilities
 
         private int _count;
 
+        private event SystemTimeOutHandler SystemTimeOut;
+
+        /// <summary>Called when the add-in must end while a pop-up still waits for the user.</summary>
+        public delegate void SystemTimeOutHandler();
+
         private AddinLifetimeManager()
         {
         }
@@ -54,6 +59,24 @@ namespace GenericMessagingAddin.Utilities
                 AddinEnvironment.CancelKeepAlive();
             }
             LogUtil.Logger.Info($"AddinLifetimeManager: held {left}");
+        }
+    
+
+        public void AddSystemTimeOutHandler(SystemTimeOutHandler handler)
+        {
+            SystemTimeOut += handler;
+        }
+
+        /// <summary>Drops the handlers of earlier pop-ups.</summary>
+        public void Reset()
+        {
+            SystemTimeOut = null;
+        }
+
+        /// <summary>Tells the waiting pop-ups that the add-in is ending.</summary>
+        public void RaiseSystemTimeOut()
+        {
+            SystemTimeOut?.Invoke();
         }
     }
 }

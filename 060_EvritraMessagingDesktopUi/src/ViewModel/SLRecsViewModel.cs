@@ -15,7 +15,7 @@ namespace Evritra.Messaging.Desktop.Ui.ViewModel
         /// <summary>
         /// Lifetime manager for this add-in
         /// </summary>
-        private readonly GenericMessagingAddin.Shared.AddinLifetimeManager _addinLifetimeManager;
+        private readonly GenericMessagingAddin.Utilities.AddinLifetimeManager _addinLifetimeManager;
 
         /// <summary>
         /// Message manager instance
@@ -244,7 +244,7 @@ namespace Evritra.Messaging.Desktop.Ui.ViewModel
             this.PageTwoOptionList = new System.Collections.ObjectModel.ObservableCollection<Evritra.Messaging.Desktop.Ui.ViewModel.Messaging.SLRecsOptionViewModel>();
             this._window = window;
             this._slRecsRegistry = GenericMessagingAddin.Shared.SLRecs.SLRecsRegistry.GetInstance();
-            this._addinLifetimeManager = GenericMessagingAddin.Shared.AddinLifetimeManager.GetInstance();
+            this._addinLifetimeManager = GenericMessagingAddin.Utilities.AddinLifetimeManager.GetInstance();
             // The lifetime manager is a shared instance from GetInstance, so it is reset before
             // this pop-up registers its handler. The handler is then added so a system timeout
             // reports and closes this pop-up.
@@ -252,7 +252,7 @@ namespace Evritra.Messaging.Desktop.Ui.ViewModel
             // SendUITimeOutStatus is registered here and closes the window through the window
             // dispatcher. It must not touch the window directly, since the shown code does not
             // prove which thread raises the timeout.
-            this._addinLifetimeManager.AddSystemTimeOutHandler(new GenericMessagingAddin.Shared.AddinLifetimeManager.SystemTimeOutHandler(this.SendUITimeOutStatus));
+            this._addinLifetimeManager.AddSystemTimeOutHandler(new GenericMessagingAddin.Utilities.AddinLifetimeManager.SystemTimeOutHandler(this.SendUITimeOutStatus));
         }
 
         /// <summary>

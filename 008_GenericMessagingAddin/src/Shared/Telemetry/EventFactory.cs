@@ -38,6 +38,11 @@ namespace GenericMessagingAddin.Shared.Telemetry
             return Create("CriticalPopupClicked", association, messageId, title, sessionId, ("Option", buttonClicked));
         }
 
+        public static MessagingEvent CreateCriticalPopupDisplayEvent(string association, string messageId, string title, string sessionId)
+        {
+            return Create("CriticalPopupDisplay", association, messageId, title, sessionId);
+        }
+
         public static MessagingEvent CreateAddNewNotificationEvent(string association, string messageId, string initiative, string timestamp, string title = null)
         {
             return Create("AddNewNotification", association, messageId, title, null, ("Initiative", initiative), ("Timestamp", timestamp));

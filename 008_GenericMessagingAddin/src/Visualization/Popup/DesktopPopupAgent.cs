@@ -1,11 +1,9 @@
-using GenericMessagingAddin.Messaging.Persistence.Metrics;
 using Evritra.Messaging.Desktop.Agent.Model;
 using Evritra.Messaging.Desktop.Agent.Services;
 using Evritra.VantageService.Utilities;
 using GenericMessagingAddin.PayloadTypes.Messaging;
 using GenericMessagingAddin.Services;
 using GenericMessagingAddin.Services.Notify;
-using GenericMessagingAddin.Visualization.Notifications;
 using SLRecs;
 using System;
 using System.Collections.Generic;
@@ -393,7 +391,7 @@ namespace GenericMessagingAddin.Visualization.Popup
                 //misc partial protocol
                 if (!string.IsNullOrWhiteSpace(messageClickProtocol) && !string.IsNullOrWhiteSpace(notificationId))
                 {
-                    var notificationDetails = new ForwardMessageInvocationCommand.NotificationInvokedDetailsRequest
+                    var notificationDetails = new Evritra.ImController.Contracts.Contracts.SystemManagement.Messaging.NotificationInvokedDetailsRequest
                     {
                         Arguments = result.EventParamForPlugin,
                     };

@@ -1,6 +1,6 @@
 using System;
 using System.Diagnostics;
-using GenericMessagingAddin.Shared;
+using GenericMessagingAddin.Utilities;
 using GenericMessagingAddin.Shared.CoreTypes.Contracts.Messaging.Delivery;
 using GenericMessagingAddin.Shared.Telemetry;
 using Evritra.Messaging.Desktop.Agent.Model;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Specialized;
 using System.Diagnostics;
 using System.Web;
-using GenericMessagingAddin.Shared;
+using GenericMessagingAddin.Utilities;
 using GenericMessagingAddin.Shared.CoreTypes.Contracts.Messaging.Delivery;
 using GenericMessagingAddin.Shared.SLRecs;
 using GenericMessagingAddin.Shared.Telemetry;
