@@ -8,8 +8,12 @@ using Xunit;
 
 namespace Tests.GenericMessagingAddin
 {
+    [Collection("GenericMessagingAddin")]
     public class DesktopPopupTests
     {
+        // The popups run inside the add-in: it is loaded first, as the host loads it, which registers its services.
+        public DesktopPopupTests() => new GenericMessagingAddinTests();
+
         private static Message SLRecs(string template) => new Message
         {
             Id = Guid.NewGuid(), Title = "Vantage.SLRecs", Association = "E046963F.EvritraCompanion", TemplateName = template,
