@@ -11,6 +11,9 @@ namespace Tests.MelroVoFocus
     // only the pipe ends the wait.
     public class FocusProgramTests
     {
+        // The program reads the pipe on a pool thread; other tests' waiting tasks must not hold it up.
+        static FocusProgramTests() => System.Threading.ThreadPool.SetMinThreads(64, 64);
+
         private static int RunMain(params string[] args)
         {
             return (int)Assembly.Load("MelroVoFocus").EntryPoint.Invoke(null, new object[] { args });
@@ -21,7 +24,7 @@ namespace Tests.MelroVoFocus
         {
             using (var pipe = new AnonymousPipeServerStream(PipeDirection.Out, HandleInheritability.Inheritable))
             {
-                var run = Task.Run(() => RunMain("start", pipe.GetClientHandleAsString(), "25"));
+                var run = Task.Factory.StartNew(() => RunMain("start", pipe.GetClientHandleAsString(), "25"), TaskCreationOptions.LongRunning);
                 Assert.False(run.Wait(500));
                 pipe.WriteByte(1);
                 pipe.Flush();
@@ -34,7 +37,7 @@ namespace Tests.MelroVoFocus
         public void Resume_EndsWhenTheCallerClosesThePipe()
         {
             var pipe = new AnonymousPipeServerStream(PipeDirection.Out, HandleInheritability.Inheritable);
-            var run = Task.Run(() => RunMain("resume", pipe.GetClientHandleAsString()));
+            var run = Task.Factory.StartNew(() => RunMain("resume", pipe.GetClientHandleAsString()), TaskCreationOptions.LongRunning);
             Assert.False(run.Wait(500));
             pipe.Dispose();
             Assert.True(run.Wait(5000));
