@@ -21,7 +21,21 @@ namespace Evritra.CertificateValidation
             {
                 return TrustStatus.FileNotFound;
             }
+            if (!IsSignatureValid(filePath))
+            {
+                return TrustStatus.NotTrusted;
+            }
 
+            string subject = X509Certificate.CreateFromSignedFile(filePath).Subject;
+            return subject.Contains(Signer) ? TrustStatus.Trusted : TrustStatus.NotTrusted;
+        }
+
+        /// <summary>
+        /// Whether WinVerifyTrust finds the file's Authenticode signature valid, whoever signed it;
+        /// false where that check can't run.
+        /// </summary>
+        public static bool IsSignatureValid(string filePath)
+        {
             try
             {
                 var fileInfo = new WinTrustFileInfo { StructSize = (uint)Marshal.SizeOf(typeof(WinTrustFileInfo)), FilePath = filePath };
@@ -38,13 +52,7 @@ namespace Evritra.CertificateValidation
                         StateAction = 0
                     };
                     Guid action = GenericVerifyV2;
-                    if (WinVerifyTrust(IntPtr.Zero, ref action, ref data) != 0)
-                    {
-                        return TrustStatus.NotTrusted;
-                    }
-
-                    string subject = X509Certificate.CreateFromSignedFile(filePath).Subject;
-                    return subject.Contains(Signer) ? TrustStatus.Trusted : TrustStatus.NotTrusted;
+                    return WinVerifyTrust(IntPtr.Zero, ref action, ref data) == 0;
                 }
                 finally
                 {
@@ -54,7 +62,7 @@ namespace Evritra.CertificateValidation
             catch (Exception ex) when (ex is DllNotFoundException || ex is EntryPointNotFoundException)
             {
                 Evritra.VantageService.Utilities.LogUtil.Logger.Warn("signature check not available: " + ex.Message);
-                return TrustStatus.NotTrusted;
+                return false;
             }
         }
 

@@ -24,16 +24,10 @@ namespace Evritra.VantageService.Utilities.Messaging
                 associatedApp,
                 resources = substitutions?.Select(pair => new { key = pair.Key, value = pair.Value }).ToArray()
             };
-            var request = new Request
-            {
-                Contract = "SystemManagement.Messaging",
-                Command = "Queue-Message",
-                Payload = JsonConvert.SerializeObject(payload)
-            };
             try
             {
-                string answer = new GarneVel.RpcClient(messageId).MakeRequest(request.ToJson());
-                return Response.FromJson(answer)?.ErrorCode == 0;
+                Response answer = new RpcClientWrapper().SendRequest("SystemManagement.Messaging", "Queue-Message", JsonConvert.SerializeObject(payload));
+                return answer?.ErrorCode == 0;
             }
             catch (Exception ex)
             {
