@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
+using System.ComponentModel.Composition.Primitives;
+using System.ComponentModel.Composition.ReflectionModel;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -8,9 +11,7 @@ using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
 using System.Threading;
-using Evritra.VantageService.Utilities.Addin;
 using Evritra.VantageService.Utilities.Contract;
-using Evritra.VantageService.Utilities.EventHub;
 using GarneVel.Addin;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -18,143 +19,192 @@ using Newtonsoft.Json.Linq;
 namespace AddinHost
 {
     /// <summary>
-    /// Plays the part of the service that loads add-ins: finds the add-ins beside it with MEF, sends
-    /// one request (or raises one host event) on the add-in of the given name and prints what it
-    /// answers as JSON, progress responses first. While it runs it also answers GarneVel.RpcClient
-    /// requests on 127.0.0.1, sending each contract to the add-in that rpc-routes.json names for it.
+    /// Plays the part of the service that loads add-ins: finds the add-ins beside it with MEF, runs
+    /// each in an application domain of its own, sends requests (or raises host events) on the
+    /// add-ins of the given names, one step after another, and prints what they answer as JSON,
+    /// progress responses first. While it runs it also answers GarneVel.RpcClient requests on
+    /// 127.0.0.1: the service's own contracts, and each other contract sent to the add-in that
+    /// rpc-routes.json names for it.
     /// </summary>
     public static class Program
     {
         private const string Usage =
-            "usage: AddinHost <addin name> <contract> <command> [payload json]\n" +
-            "       AddinHost <addin name> --event <event name> [args json]\n" +
+            "usage: AddinHost [--client <id>] <step> [--then <step>]... [--wait <seconds>]\n" +
+            "  a step: <addin name> <contract> <command> [payload json]\n" +
+            "          <addin name> --event <event name> [args json]\n" +
+            "          --install <installer type> [previous version] | --uninstall <installer type>\n" +
             "       AddinHost --serve";
 
         private static readonly object ConsoleLock = new object();
 
-        private static List<Lazy<IAddin>> _exports;
+        private static readonly Dictionary<string, KeyValuePair<string, string>> Types = new Dictionary<string, KeyValuePair<string, string>>();
 
-        private static readonly Dictionary<string, IAddin> Loaded = new Dictionary<string, IAddin>();
+        private static readonly Dictionary<string, AddinCell> Loaded = new Dictionary<string, AddinCell>();
+
+        private static readonly Hub TheHub = new Hub();
+
+        private static string _folder;
 
         public static int Main(string[] args)
         {
-            if (args.Length == 0 || (args[0] != "--serve" && args.Length < 3))
+            if (args.Length == 0 || (args[0] != "--serve" && args.Length < 2))
             {
                 Console.Error.WriteLine(Usage);
                 return 2;
             }
-            string folder = Path.GetDirectoryName(typeof(Program).Assembly.Location);
-            var catalog = new AggregateCatalog();
-            foreach (string dll in Directory.GetFiles(folder, "*.dll"))
+            _folder = Path.GetDirectoryName(typeof(Program).Assembly.Location);
+            MachineFacts.Fill();
+            Discover();
+            Thread server = StartRpcServer(args[0] == "--serve");
+            if (args[0] == "--serve")
+            {
+                server?.Join();
+                return server == null ? 1 : 0;
+            }
+            string clientId = null;
+            var step = new List<string>();
+            for (int i = 0; i <= args.Length; i++)
+            {
+                if (i == args.Length || args[i] == "--then" || args[i] == "--wait")
+                {
+                    if (step.Count > 0 && !Run(step, clientId))
+                    {
+                        Environment.Exit(1);
+                    }
+                    step.Clear();
+                    if (i < args.Length - 1 && args[i] == "--wait")
+                    {
+                        // Lets the work that the steps started go on, answering RPC meanwhile.
+                        Thread.Sleep(TimeSpan.FromSeconds(double.Parse(args[++i])));
+                    }
+                }
+                else if (args[i] == "--client" && i < args.Length - 1 && step.Count == 0)
+                {
+                    clientId = args[++i];
+                }
+                else
+                {
+                    step.Add(args[i]);
+                }
+            }
+            Environment.Exit(0);
+            return 0;
+        }
+
+        /// <summary>
+        /// Runs one step; false when its add-in or installer can't be had.
+        /// </summary>
+        private static bool Run(List<string> step, string clientId)
+        {
+            string Arg(int index, string otherwise = null) => step.Count > index ? step[index] : otherwise;
+            if (step[0] == "--install" || step[0] == "--uninstall")
+            {
+                AddinCell installer = Find(Arg(1));
+                string failure = installer?.RunInstaller(step[0] == "--install", Arg(2));
+                Print(installer == null ? $"no installer named {Arg(1)}"
+                    : failure == null ? $"{step[0].Substring(2)} hook of {Arg(1)} ran" : $"{step[0].Substring(2)} hook of {Arg(1)} failed: {failure}");
+                return installer != null;
+            }
+            AddinCell addin = Find(step[0]);
+            if (addin == null || step.Count < 3)
+            {
+                Console.Error.WriteLine(addin == null ? $"no add-in named {step[0]}" : Usage);
+                return false;
+            }
+            if (step[1] == "--event")
+            {
+                string failure = addin.Raise(step[2], Arg(3, "{}"));
+                // As the service does, an add-in's failure in an event is reported, not fatal.
+                Print(failure == null ? $"raised {step[2]} on {step[0]}" : $"{step[2]} failed in {step[0]}: {failure}");
+                return true;
+            }
+            var request = new Request { Contract = step[1], Command = step[2], Payload = Arg(3), ClientId = clientId };
+            Print(addin.Handle(JsonConvert.SerializeObject(request), new ProgressSink(Print)));
+            return true;
+        }
+
+        /// <summary>
+        /// Finds every add-in and installer that the assemblies beside the host export, and the name
+        /// each add-in answers to, without building any.
+        /// </summary>
+        private static void Discover()
+        {
+            string addinContract = AttributedModelServices.GetContractName(typeof(IAddin));
+            string installerContract = AttributedModelServices.GetContractName(typeof(IAddinInstallation));
+            foreach (string dll in Directory.GetFiles(_folder, "*.dll"))
             {
                 try
                 {
-                    var assemblyCatalog = new AssemblyCatalog(Assembly.LoadFrom(dll));
-                    assemblyCatalog.Parts.ToArray();
-                    catalog.Catalogs.Add(assemblyCatalog);
+                    foreach (ComposablePartDefinition part in new AssemblyCatalog(Assembly.LoadFrom(dll)).Parts)
+                    {
+                        Type type = ReflectionModelServices.GetPartType(part).Value;
+                        var where = new KeyValuePair<string, string>(dll, type.FullName);
+                        if (part.ExportDefinitions.Any(e => e.ContractName == installerContract))
+                        {
+                            Types[type.Name] = where;
+                        }
+                        else if (part.ExportDefinitions.Any(e => e.ContractName == addinContract))
+                        {
+                            string name;
+                            try
+                            {
+                                name = new AddinCell().ProbeName(dll, type.FullName);
+                            }
+                            catch (Exception)
+                            {
+                                // Its type can't be read here: it is asked in a domain of its own.
+                                AddinCell cell = NewCell(type.Name);
+                                name = cell.ProbeName(dll, type.FullName);
+                            }
+                            Types[name] = where;
+                        }
+                    }
                 }
                 catch (Exception ex)
                 {
                     Console.Error.WriteLine($"skipped {Path.GetFileName(dll)}: {ex.GetBaseException().Message}");
                 }
             }
-            _exports = new CompositionContainer(catalog).GetExports<IAddin>().ToList();
-            // The custom events that add-ins fire reach the loaded add-ins, as the service's event hub hands them on.
-            EventHelper.CustomEventFired += e => { foreach (IAddin loaded in Snapshot()) loaded.OnCustomEvents(e); };
-            // An add-in that asks to be unloaded is dropped, as the service unloads it.
-            AddinEnvironment.ExitRequested += name => { lock (Loaded) Loaded.Remove(name ?? string.Empty); };
-            Thread server = StartRpcServer(folder, args[0] == "--serve");
-            if (args[0] == "--serve")
-            {
-                server?.Join();
-                return server == null ? 1 : 0;
-            }
+        }
 
-            IAddin addin = Find(args[0]);
-            if (addin == null)
+        private static AddinCell NewCell(string name)
+        {
+            var setup = new AppDomainSetup
             {
-                Console.Error.WriteLine($"no add-in named {args[0]}");
-                return 1;
-            }
-            // As the service does for the add-in it runs: its name, log and cloud settings.
-            AddinEnvironment.Setup(addin.Name);
-            if (args[1] == "--event")
+                ApplicationBase = _folder,
+                ConfigurationFile = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile
+            };
+            AppDomain domain = AppDomain.CreateDomain(name, null, setup);
+            return (AddinCell)domain.CreateInstanceFromAndUnwrap(typeof(AddinCell).Assembly.Location, typeof(AddinCell).FullName);
+        }
+
+        /// <summary>
+        /// The loaded add-in (or installer) of that name, built in its own domain on first use.
+        /// </summary>
+        private static AddinCell Find(string name)
+        {
+            lock (Loaded)
             {
+                if (name == null || Loaded.TryGetValue(name, out AddinCell found))
+                {
+                    return name == null ? null : Loaded[name];
+                }
+                if (!Types.TryGetValue(name, out KeyValuePair<string, string> where))
+                {
+                    return null;
+                }
                 try
                 {
-                    RaiseEvent(addin, args[2], args.Length > 3 ? args[3] : "{}");
-                    Console.WriteLine($"raised {args[2]} on {addin.Name}");
+                    AddinCell cell = NewCell(name);
+                    cell.Load(where.Key, where.Value, name, TheHub);
+                    return Loaded[name] = cell;
                 }
-                catch (TargetInvocationException ex)
+                catch (Exception ex)
                 {
-                    // As the service does, an add-in's failure in an event is reported, not fatal.
-                    Console.WriteLine($"{args[2]} failed in {addin.Name}: {ex.InnerException?.GetBaseException().Message}");
+                    Console.Error.WriteLine($"{name} failed to load: {ex.GetBaseException().Message}");
+                    return null;
                 }
             }
-            else
-            {
-                var request = new Request { Contract = args[1], Command = args[2], Payload = args.Length > 3 ? args[3] : null };
-                Response response = addin.HandleRequest(request, progress => Print(JsonConvert.SerializeObject(progress)));
-                Print(JsonConvert.SerializeObject(response));
-            }
-            Environment.Exit(0);
-            return 0;
-        }
-
-        private static List<IAddin> Snapshot()
-        {
-            lock (Loaded)
-            {
-                return Loaded.Values.ToList();
-            }
-        }
-
-        /// <summary>
-        /// The add-in of that name; add-ins are created in turn until one answers to the name.
-        /// </summary>
-        private static IAddin Find(string name)
-        {
-            lock (Loaded)
-            {
-                if (Loaded.TryGetValue(name, out IAddin found))
-                {
-                    return found;
-                }
-                foreach (Lazy<IAddin> export in _exports)
-                {
-                    try
-                    {
-                        IAddin addin = export.Value;
-                        Loaded[addin.Name] = addin;
-                        if (addin.Name == name)
-                        {
-                            return addin;
-                        }
-                    }
-                    catch (Exception ex)
-                    {
-                        Console.Error.WriteLine($"an add-in failed to load: {ex.GetBaseException().Message}");
-                    }
-                }
-                return null;
-            }
-        }
-
-        /// <summary>
-        /// Calls the add-in's On{eventName} (or eventName) callback with its argument read from JSON.
-        /// </summary>
-        private static void RaiseEvent(IAddin addin, string eventName, string argsJson)
-        {
-            MethodInfo method = typeof(IAddin).GetMethods()
-                .FirstOrDefault(m => m.Name == "On" + eventName || m.Name == eventName);
-            if (method == null)
-            {
-                throw new ArgumentException($"no host event {eventName}; events: " +
-                    string.Join(", ", typeof(IAddin).GetMethods().Where(m => m.Name.StartsWith("On")).Select(m => m.Name.Substring(2))));
-            }
-            object[] arguments = method.GetParameters()
-                .Select(p => JsonConvert.DeserializeObject(argsJson, p.ParameterType)).ToArray();
-            method.Invoke(addin, arguments);
         }
 
         private static void Print(string line)
@@ -168,9 +218,9 @@ namespace AddinHost
         /// <summary>
         /// Listens for GarneVel.RpcClient on 127.0.0.1 unless another host does already.
         /// </summary>
-        private static Thread StartRpcServer(string folder, bool serving)
+        private static Thread StartRpcServer(bool serving)
         {
-            string routesFile = Path.Combine(folder, "rpc-routes.json");
+            string routesFile = Path.Combine(_folder, "rpc-routes.json");
             var routes = File.Exists(routesFile)
                 ? JsonConvert.DeserializeObject<Dictionary<string, string>>(File.ReadAllText(routesFile))
                 : new Dictionary<string, string>();
@@ -207,9 +257,9 @@ namespace AddinHost
         /// A response as the service sends it to RPC clients: its names in lower case (errorcode,
         /// payload...), which its callers read.
         /// </summary>
-        private static string ToWire(Response response)
+        private static string ToWire(string responseJson)
         {
-            return new JObject(JObject.FromObject(response).Properties()
+            return new JObject(JObject.Parse(responseJson).Properties()
                 .Select(p => new JProperty(p.Name.ToLowerInvariant(), p.Value))).ToString(Formatting.None);
         }
 
@@ -220,23 +270,78 @@ namespace AddinHost
             using (var reader = new StreamReader(stream, new UTF8Encoding(false)))
             using (var writer = new StreamWriter(stream, new UTF8Encoding(false)) { AutoFlush = true })
             {
-                Response response;
+                string response;
                 try
                 {
-                    JsonConvert.DeserializeObject<string>(reader.ReadLine());
-                    var request = Request.FromJson(JsonConvert.DeserializeObject<string>(reader.ReadLine()));
-                    IAddin addin = request?.Contract != null && routes.TryGetValue(request.Contract, out string name) ? Find(name) : null;
-                    response = addin == null
-                        ? new Response { ErrorCode = 404, ErrorDesc = $"no add-in serves {request?.Contract}" }
-                        : addin.HandleRequest(request, progress =>
-                            writer.WriteLine(JsonConvert.SerializeObject(new { progress = ToWire(progress) })));
+                    string clientId = JsonConvert.DeserializeObject<string>(reader.ReadLine());
+                    var request = JsonConvert.DeserializeObject<Request>(JsonConvert.DeserializeObject<string>(reader.ReadLine()));
+                    request.ClientId = request.ClientId ?? clientId;
+                    AddinCell addin = routes.TryGetValue(request.Contract ?? string.Empty, out string name) ? Find(name) : null;
+                    response = ServiceContracts.Answer(request, _folder)
+                        ?? addin?.Handle(JsonConvert.SerializeObject(request), new ProgressSink(progress =>
+                            writer.WriteLine(JsonConvert.SerializeObject(new { progress = ToWire(progress) }))))
+                        ?? JsonConvert.SerializeObject(new Response { ErrorCode = 404, ErrorDesc = $"no add-in serves {request.Contract}" });
                 }
                 catch (Exception ex)
                 {
-                    response = new Response { ErrorCode = -1, ErrorDesc = ex.GetBaseException().Message };
+                    response = JsonConvert.SerializeObject(new Response { ErrorCode = -1, ErrorDesc = ex.GetBaseException().Message });
                 }
                 writer.WriteLine(JsonConvert.SerializeObject(new { response = ToWire(response) }));
             }
         }
+
+        /// <summary>
+        /// Where the add-ins' domains reach the host: custom events go to every loaded add-in, each on
+        /// its own, and an add-in that asks to exit is dropped, as the service does.
+        /// </summary>
+        private class Hub : MarshalByRefObject, IHostCallbacks
+        {
+            public override object InitializeLifetimeService() => null;
+
+            public void FireCustomEvent(string source, string eventJson)
+            {
+                List<KeyValuePair<string, AddinCell>> loaded;
+                lock (Loaded)
+                {
+                    loaded = Loaded.ToList();
+                }
+                foreach (KeyValuePair<string, AddinCell> addin in loaded)
+                {
+                    ThreadPool.QueueUserWorkItem(_ =>
+                    {
+                        string failure = addin.Value.RaiseCustomEvent(eventJson);
+                        if (failure != null)
+                        {
+                            Console.Error.WriteLine($"CustomEvents from {source} failed in {addin.Key}: {failure}");
+                        }
+                    });
+                }
+            }
+
+            public void Exit(string name)
+            {
+                lock (Loaded)
+                {
+                    Loaded.Remove(name);
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// Takes an add-in's progress responses, as JSON, from its domain to the host's.
+    /// </summary>
+    public class ProgressSink : MarshalByRefObject
+    {
+        private readonly Action<string> _write;
+
+        public ProgressSink(Action<string> write)
+        {
+            _write = write;
+        }
+
+        public override object InitializeLifetimeService() => null;
+
+        public void Write(string responseJson) => _write(responseJson);
     }
 }

@@ -1,0 +1,147 @@
+using System;
+using System.ComponentModel.Composition.Hosting;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Evritra.VantageService.Utilities;
+using Evritra.VantageService.Utilities.Addin;
+using Evritra.VantageService.Utilities.Contract;
+using Evritra.VantageService.Utilities.EventHub;
+using Evritra.VantageService.Utilities.EventHub.EventArgs;
+using GarneVel.Addin;
+using Newtonsoft.Json;
+
+namespace AddinHost
+{
+    /// <summary>
+    /// Receives what the host hands on from the add-ins' domains: custom events they fire and their
+    /// requests to be unloaded.
+    /// </summary>
+    public interface IHostCallbacks
+    {
+        void FireCustomEvent(string source, string eventJson);
+
+        void Exit(string name);
+    }
+
+    /// <summary>
+    /// One add-in in an application domain of its own, as the service runs each add-in apart: its
+    /// name, log, settings, cloud settings and every static of its code stay its own. Requests and
+    /// events cross from the host as JSON and are read here, in the add-in's domain.
+    /// </summary>
+    public class AddinCell : MarshalByRefObject
+    {
+        private IAddin _addin;
+
+        private IAddinInstallation _installer;
+
+        private string _name;
+
+        public override object InitializeLifetimeService() => null;
+
+        /// <summary>
+        /// The name an add-in type answers to, read without running its constructor.
+        /// </summary>
+        public string ProbeName(string assemblyFile, string typeName)
+        {
+            Type type = Assembly.LoadFrom(assemblyFile).GetType(typeName, true);
+            return ((IAddin)System.Runtime.Serialization.FormatterServices.GetUninitializedObject(type)).Name;
+        }
+
+        /// <summary>
+        /// Sets the add-in's environment up, then builds it with MEF from its type.
+        /// </summary>
+        public void Load(string assemblyFile, string typeName, string name, IHostCallbacks host)
+        {
+            _name = name;
+            InstallCloudSettings(name);
+            AddinEnvironment.Setup(name);
+            EventHelper.CustomEventFired += e => host.FireCustomEvent(name, JsonConvert.SerializeObject(e));
+            AddinEnvironment.ExitRequested += _ => host.Exit(name);
+            Type type = Assembly.LoadFrom(assemblyFile).GetType(typeName, true);
+            using (var container = new CompositionContainer(new TypeCatalog(type)))
+            {
+                if (typeof(IAddin).IsAssignableFrom(type))
+                {
+                    _addin = container.GetExportedValue<IAddin>();
+                }
+                else
+                {
+                    _installer = container.GetExportedValue<IAddinInstallation>();
+                }
+            }
+        }
+
+        public string Handle(string requestJson, ProgressSink progressSink)
+        {
+            AddinEnvironment.Setup(_name);
+            var request = JsonConvert.DeserializeObject<Request>(requestJson);
+            Response response = _addin.HandleRequest(request, progress => progressSink.Write(JsonConvert.SerializeObject(progress)));
+            return JsonConvert.SerializeObject(response);
+        }
+
+        /// <summary>
+        /// Calls the add-in's On{eventName} (or eventName) callback with its argument read from JSON;
+        /// answers null, or the add-in's failure, which stays its own.
+        /// </summary>
+        public string Raise(string eventName, string argsJson)
+        {
+            AddinEnvironment.Setup(_name);
+            MethodInfo method = typeof(IAddin).GetMethods().FirstOrDefault(m => m.Name == "On" + eventName || m.Name == eventName);
+            if (method == null)
+            {
+                return $"no host event {eventName}; events: " +
+                    string.Join(", ", typeof(IAddin).GetMethods().Where(m => m.Name.StartsWith("On")).Select(m => m.Name.Substring(2)));
+            }
+            try
+            {
+                method.Invoke(_addin, method.GetParameters().Select(p => JsonConvert.DeserializeObject(argsJson, p.ParameterType)).ToArray());
+                return null;
+            }
+            catch (Exception ex)
+            {
+                return (ex is TargetInvocationException ? ex.InnerException : ex)?.GetBaseException().Message;
+            }
+        }
+
+        public string RaiseCustomEvent(string eventJson) => _addin == null ? null : Raise(nameof(IAddin.OnCustomEvents), eventJson);
+
+        /// <summary>
+        /// Calls the installer's hook: Install after an install or update, else Uninstall.
+        /// </summary>
+        public string RunInstaller(bool install, string previousVersion)
+        {
+            try
+            {
+                if (install)
+                {
+                    _installer.Install(previousVersion);
+                }
+                else
+                {
+                    _installer.Uninstall();
+                }
+                return null;
+            }
+            catch (Exception ex)
+            {
+                return ex.GetBaseException().Message;
+            }
+        }
+
+        /// <summary>
+        /// The service hands each add-in its cloud settings: the ones shipped beside the host as
+        /// cloudsettings/{name}.json are put in the add-in's data folder where none are there yet.
+        /// </summary>
+        private static void InstallCloudSettings(string name)
+        {
+            string shipped = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "cloudsettings", name + ".json");
+            string target = Path.Combine(VantageConfigUtil.AddinConfigRoot, name, "cloudsettings.json");
+            if (File.Exists(shipped) && !File.Exists(target))
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(target));
+                File.Copy(shipped, target);
+            }
+        }
+    }
+}
