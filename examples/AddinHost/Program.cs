@@ -100,7 +100,9 @@ namespace AddinHost
             if (step[0] == "--install" || step[0] == "--uninstall")
             {
                 AddinCell installer = Find(Arg(1));
-                string failure = installer?.RunInstaller(step[0] == "--install", Arg(2));
+                // No ?. on a cell: after it the compiler calls without the check by which Mono
+                // sends the call into the add-in's domain.
+                string failure = installer == null ? null : installer.RunInstaller(step[0] == "--install", Arg(2));
                 Print(installer == null ? $"no installer named {Arg(1)}"
                     : failure == null ? $"{step[0].Substring(2)} hook of {Arg(1)} ran" : $"{step[0].Substring(2)} hook of {Arg(1)} failed: {failure}");
                 return installer != null;
@@ -246,7 +248,7 @@ namespace AddinHost
                 while (true)
                 {
                     TcpClient client = listener.AcceptTcpClient();
-                    ThreadPool.QueueUserWorkItem(_ => Answer(client, routes));
+                    new Thread(() => Answer(client, routes)) { IsBackground = true }.Start();
                 }
             }) { IsBackground = !serving };
             thread.Start();
@@ -278,8 +280,8 @@ namespace AddinHost
                     request.ClientId = request.ClientId ?? clientId;
                     AddinCell addin = routes.TryGetValue(request.Contract ?? string.Empty, out string name) ? Find(name) : null;
                     response = ServiceContracts.Answer(request, _folder)
-                        ?? addin?.Handle(JsonConvert.SerializeObject(request), new ProgressSink(progress =>
-                            writer.WriteLine(JsonConvert.SerializeObject(new { progress = ToWire(progress) }))))
+                        ?? (addin == null ? null : addin.Handle(JsonConvert.SerializeObject(request), new ProgressSink(progress =>
+                            writer.WriteLine(JsonConvert.SerializeObject(new { progress = ToWire(progress) })))))
                         ?? JsonConvert.SerializeObject(new Response { ErrorCode = 404, ErrorDesc = $"no add-in serves {request.Contract}" });
                 }
                 catch (Exception ex)
@@ -307,14 +309,14 @@ namespace AddinHost
                 }
                 foreach (KeyValuePair<string, AddinCell> addin in loaded)
                 {
-                    ThreadPool.QueueUserWorkItem(_ =>
+                    new Thread(() =>
                     {
                         string failure = addin.Value.RaiseCustomEvent(eventJson);
                         if (failure != null)
                         {
                             Console.Error.WriteLine($"CustomEvents from {source} failed in {addin.Key}: {failure}");
                         }
-                    });
+                    }) { IsBackground = true }.Start();
                 }
             }
 
