@@ -24,9 +24,9 @@ namespace Tests.Rendavan
         }
 
         // The local-repository download: the file is copied block by block through the temp
-        // file, then checked against the package's hash.
+        // file, moved into place (MoveFileEx stand-in) and checked against the package's hash.
         [Fact]
-        public void LocalRepositoryFileIsCopiedUpToTheWindowsRename()
+        public void LocalRepositoryFileIsCopiedThroughTheTempFile()
         {
             string root = Path.Combine(Path.GetTempPath(), "h8dl" + Path.GetRandomFileName());
             FileToDownloadBean bean = Bean(root, null);
@@ -36,12 +36,10 @@ namespace Tests.Rendavan
             {
                 new LocalDownload(null) { BlockSize = 4 }.StartDownload(new FileDownloadInfo(bean), n => reported += n);
 
-                // The temp file is moved into place by kernel32's MoveFileEx, which Mono lacks:
-                // the code's own answer is an error, keeping temp and offset for a resume.
                 Assert.Equal(15, reported);
-                Assert.Equal("installer bytes", File.ReadAllText(bean.LocalPath + ".$tmp"));
-                Assert.Equal(DownloadStatus.DOWNLOAD_ERR, bean.Status);
-                Assert.Equal("15;" + bean.CRC, File.ReadAllText(bean.LocalPath + ".$tmp.cfg"));
+                Assert.Equal("installer bytes", File.ReadAllText(bean.LocalPath));
+                Assert.Equal(DownloadStatus.DOWNLOAD_OK, bean.Status);
+                Assert.False(File.Exists(bean.LocalPath + ".$tmp"));
             }
             finally
             {
@@ -50,7 +48,7 @@ namespace Tests.Rendavan
         }
 
         // A file already at the local path is kept only when its hash matches; else it is
-        // recorded as failed and deleted.
+        // recorded as failed and fetched again.
         [Theory]
         [InlineData(true)]
         [InlineData(false)]
@@ -65,9 +63,9 @@ namespace Tests.Rendavan
             {
                 new LocalDownload(null).StartDownload(new FileDownloadInfo(bean), null);
 
-                Assert.Equal(match, File.Exists(bean.LocalPath));
+                Assert.Equal("installer bytes", File.ReadAllText(bean.LocalPath));
                 Assert.Equal(!match, EnvironmentUtilities.IsCrcFailedFile(bean.LocalPath));
-                Assert.Equal(match ? DownloadStatus.DOWNLOAD_IGNORED : DownloadStatus.DOWNLOAD_ERR, bean.Status);
+                Assert.Equal(match ? DownloadStatus.DOWNLOAD_IGNORED : DownloadStatus.DOWNLOAD_OK, bean.Status);
             }
             finally
             {

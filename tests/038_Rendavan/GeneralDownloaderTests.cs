@@ -9,7 +9,7 @@ namespace Tests.Rendavan
     public class GeneralDownloaderTests
     {
         // The general downloader: an http(s) server path goes to the HTTPS downloader (BITS only
-        // when its policy enables it), which fetches into the temp file; a missing file fails.
+        // when its policy enables it), which fetches through the temp file; a missing file fails.
         [Fact]
         public void GeneralDownloaderFetchesFromTheServer()
         {
@@ -26,7 +26,7 @@ namespace Tests.Rendavan
                     GeneralDownloader downloader = new GeneralDownloader();
                     downloader.Download(bean, n => reported += n);
 
-                    Assert.Equal("installer bytes", File.ReadAllText(bean.LocalPath + ".$tmp"));
+                    Assert.Equal("installer bytes", File.ReadAllText(bean.LocalPath));
                     Assert.Equal(15, reported);
                     downloader.Download(missing);
                     Assert.Equal(DownloadStatus.DOWNLOAD_ERR, missing.Status);

@@ -22,29 +22,19 @@ namespace Tests.Rendavan
         private const string Prefs = @"SOFTWARE\Evritra\System Update\Preferences";
         private const string Bios = @"HARDWARE\DESCRIPTION\System\BIOS";
         private const string Os = @"SOFTWARE\Microsoft\Windows NT\CurrentVersion";
-        private const string Bits = @"SOFTWARE\Policies\Evritra\Commercial Vantage";
         private readonly string root = Path.Combine(Path.GetTempPath(), "038srv-" + Guid.NewGuid().ToString("N"));
-        private readonly string resources = Path.Combine(EnvironmentManager.InstallDirectory, "resources");
         private readonly LocalWebServer server;
         private static bool settingsRead;
 
         public PipelineEndToEndTests()
         {
-            string data = Path.Combine(EnvironmentManager.InstallDirectory, "Data", "pkg1");
-            if (!Directory.Exists(data))
-                data = "/work/main/tests/038_Rendavan/Data/pkg1";
+            string data = Path.Combine(EnvironmentManager.InstallDirectory, "038_Rendavan", "Data", "pkg1");
             Directory.CreateDirectory(Path.Combine(root, "catalog"));
             Directory.CreateDirectory(Path.Combine(root, "pkg1"));
             foreach (string f in Directory.GetFiles(data))
                 File.Copy(f, Path.Combine(root, "pkg1", Path.GetFileName(f)));
             Write("catalog/catalog.xml", "<packages count=\"1\"><package><location>/pkg1/pkg1_2_.xml</location><category>Driver</category><oslangs/><checksum>" + Sha("pkg1/pkg1_2_.xml") + "</checksum></package></packages>");
             Write("catalog/20XW_Win10_DESC.xml", "<descriptor><location>catalog.xml</location><checksum>" + Sha("catalog/catalog.xml") + "</checksum></descriptor>");
-            // What an install puts beside the engine: strings and the OS/language mapping.
-            Directory.CreateDirectory(Path.Combine(resources, "translated", "EN", "strings"));
-            Directory.CreateDirectory(Path.Combine(resources, "noTranslated", "strings"));
-            File.WriteAllText(Path.Combine(resources, "translated", "EN", "strings", "TranslatedResources.rpo"), "Title = System Update\n");
-            File.WriteAllText(Path.Combine(resources, "noTranslated", "strings", "NoTranslatedResources.rpo"), "Brand=Evritra\n");
-            File.WriteAllText(EnvironmentManager.MappingInterfacePath, "<Mapping><Languages><Language Code=\"ENU\" Quest=\"EN\" LPS=\"en\"/></Languages><OSs><OS Tvtia=\"Windows 10 Pro\" Quest=\"Windows 10\" PCDPackSpec=\"WIN10\"/></OSs></Mapping>");
             server = new LocalWebServer(root);
             using (RegistryKey k = Registry.LocalMachine.CreateSubKey(Prefs))
             {
@@ -60,8 +50,6 @@ namespace Tests.Rendavan
             }
             using (RegistryKey k = Registry.LocalMachine.CreateSubKey(Os))
                 k.SetValue("ProductName", "Windows 10 Pro");
-            using (RegistryKey k = Registry.LocalMachine.CreateSubKey(Bits))
-                k.SetValue("BITSEnabled", "1");
             // The engine reads its settings once a process (HelloProcess keeps that instance):
             // read them again once, then point the live instance at each test's server.
             if (!settingsRead)
@@ -86,7 +74,6 @@ namespace Tests.Rendavan
         {
             server.Dispose();
             Registry.LocalMachine.DeleteSubKeyTree(Prefs, false);
-            Registry.LocalMachine.DeleteSubKeyTree(Bits, false);
             using (RegistryKey k = Registry.LocalMachine.CreateSubKey(Os))
                 k.DeleteValue("ProductName", false);
             using (RegistryKey k = Registry.LocalMachine.CreateSubKey(Bios))
@@ -94,13 +81,8 @@ namespace Tests.Rendavan
                 k.DeleteValue("SystemManufacturer", false);
                 k.DeleteValue("SystemProductName", false);
             }
-            typeof(global::Common.telrevex_filedownloader.BitsStateManager).GetField("_IsBitsDownloadEnable", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
             Directory.Delete(root, true);
-            Directory.Delete(resources, true);
-            File.Delete(EnvironmentManager.MappingInterfacePath);
             global::Rendavan.Egather.EgatherManager.InvalidateEgather();
-            // The BITS policy is read once a process: forget it with the policy gone.
-            typeof(global::Common.telrevex_filedownloader.BitsStateManager).GetField("_IsBitsDownloadEnable", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
         }
 
         private void Write(string name, string text)
