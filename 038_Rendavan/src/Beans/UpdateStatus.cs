@@ -31,13 +31,14 @@ namespace Rendavan.Beans
         EXPIRED,
         NOT_SUPPORTED,
         // Names the System Update add-in (049) reads.
-        AVAILABLE,
-        INSTALLED,
         InstallSuccessAndWaitingForReboot,
         RollbackSuccess,
-        DWNLDERR,
-        SVCERR,
         UPDATE_INSTALL,
-        UPDATE_DEPENDENT_SUCCESS
+        UPDATE_DEPENDENT_SUCCESS,
+        // The add-in's names of the engine's states.
+        AVAILABLE = PICK_LIST,
+        INSTALLED = INSTALL_SUCCESSFUL,
+        DWNLDERR = DOWNLOAD_FAILED,
+        SVCERR = INSTALL_FAILED
     }
 }

@@ -91,7 +91,7 @@ namespace Rendavan.Engine
         {
             try
             {
-                if (file.Name.Equals(dbDirectory + dbFile2))
+                if (Path.GetFileName(file.Name).Equals(dbFile2))
                 {
 					using (StreamReader sr = new StreamReader(file))
 					{

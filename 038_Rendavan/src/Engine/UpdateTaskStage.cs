@@ -13,7 +13,6 @@ namespace Rendavan.Engine
         downloading,
         installing,
         None,
-        No,
         Idle,
         Idel,
         InitState,

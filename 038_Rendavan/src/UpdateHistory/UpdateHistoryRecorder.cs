@@ -38,11 +38,19 @@ namespace Rendavan.UpdateHistory
         }
 
         /// <summary>
-        /// The text a status is stored under.
+        /// The text a status is stored under: the words the engine's steps record
+        /// (UpdateHistoryManager.SaveUpdateHistory), else the status's name.
         /// </summary>
         public static string ParseStatus(UpdateStatus status)
         {
-            return status.ToString();
+            switch (status)
+            {
+                case UpdateStatus.INSTALL_SUCCESSFUL: return "InstallSuccess";
+                case UpdateStatus.INSTALL_FAILED: return "InstallFailed";
+                case UpdateStatus.DOWNLOAD_FAILED: return "DownloadFailed";
+                case UpdateStatus.CANCELED: return "Canceled";
+                default: return status.ToString();
+            }
         }
 
         public void RecordUpdateInstallationResult(Update update, UpdateStatus status)

@@ -54,10 +54,10 @@ namespace SUMessageBox
         /// </summary>
         Badge_Failure = -12,
 
-        OK = 1,
-        Cancel = 2,
-        Yes = 6,
-        No = 7,
+        OK = OK_YES,
+        Cancel = NO_Cancel,
+        Yes = OK_YES,
+        No = NO_Cancel,
         YesNo = -13,
         OkCancel = -14,
         YesNoCancel = -15,

@@ -88,7 +88,7 @@ namespace Telrevex.Util
 
         public const string VantageFamilyName = "E046963F.EvritraCompanion_k1h2ywk1493x8";
 
-        public const string VantageLEFamilyName = "E046963F.EvritraVantageLE_k1h2ywk1493x8";
+        public const string VantageLEFamilyName = "E046963F.EvritraSettingsforEnterprise_k1h2ywk1493x8";
 
         private const string PackageFamiliesKey = @"Software\Classes\Local Settings\Software\Microsoft\Windows\CurrentVersion\AppModel\Repository\Families\";
 

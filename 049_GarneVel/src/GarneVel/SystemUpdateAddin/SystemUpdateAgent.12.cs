@@ -63,7 +63,7 @@ namespace GarneVel.SystemUpdateAddin
                     bool isFusTask = false;
                     bool isTdrTask = false;
                     bool isRebootDelayPkg = false;
-                    Dictionary<string, Update> releaseInfoDict = SeparateListByRebootType(releaseUpdateIds,out normalupdatelist, out isFusTask, out isTdrTask, out isRebootDelayPkg);
+                    Dictionary<string, Update> releaseInfoDict = SeparateListByRebootType(releaseUpdateIds,ref normalupdatelist, ref isFusTask, ref isTdrTask, ref isRebootDelayPkg);
                     
                     // Every requested id that SeparateListByRebootType did not return as normal is
                     // treated as a reboot-type package, so an id unknown to that method lands here
@@ -130,8 +130,8 @@ namespace GarneVel.SystemUpdateAddin
             // the previous run's percentage.
             Rendavan.Engine.UpateTaskListDataBase.Instance.SetCachedInstallPercent(0);
             bool versionFlag = false;
-            Rendavan.Environment.EnvironmentManager.CurrentUapVersion = GetCurrentVantageVersion(out versionFlag);
-            Rendavan.Environment.EnvironmentManager.IsPreloadSystem = (System.IO.File.Exists("C:\\Windows\\modules.log") ? "yes" : "no");
+            Rendavan.Environment.EnvironmentManager.CurrentUapVersion = GetCurrentVantageVersion(ref versionFlag);
+            Rendavan.Environment.EnvironmentManager.IsPreloadSystem = System.IO.File.Exists("C:\\Windows\\modules.log");
 
             try
             {
@@ -158,7 +158,7 @@ namespace GarneVel.SystemUpdateAddin
                 {
                     // Only packages already known to the plugin database can be acted on; ids it
                     // does not hold are logged and dropped, not reported back as results.
-                    Rendavan.Engine.PluginDataBase.Instance.GetPluginDataBase(out pluginUpdates, out pluginPkgContents);
+                    Rendavan.Engine.PluginDataBase.Instance.GetPluginDataBase(ref pluginUpdates, ref pluginPkgContents);
 
                     int itemCount = requestXml.UpdateItem.Length;
                     for (int i = 0; i < itemCount; i++)
@@ -242,7 +242,7 @@ namespace GarneVel.SystemUpdateAddin
                                 bool isFusTask = false;
                                 bool isTdrTask = false;
                                 bool isRebootDelayPkg = false;
-                                Dictionary<string, Rendavan.Beans.Update> availableUpdateList = SeparateListByRebootType(updatesPackageIdList, out normalupdatelist, out isFusTask, out isTdrTask, out isRebootDelayPkg);
+                                Dictionary<string, Rendavan.Beans.Update> availableUpdateList = SeparateListByRebootType(updatesPackageIdList, ref normalupdatelist, ref isFusTask, ref isTdrTask, ref isRebootDelayPkg);
 
                                 string[] FUSList = updatesPackageIdList.Where(updateId => !normalupdatelist.Contains(updateId)).ToArray();
 
@@ -319,7 +319,7 @@ namespace GarneVel.SystemUpdateAddin
                         // The task list must exist before the run starts, because the status list
                         // read afterwards comes from it.
                         Rendavan.Engine.UpateTaskListDataBase.Instance.CreateUpdateTaskListBeforeDownloadAndInstall(downloadAndInstallArray, sessionId, appName, isNotLdmApp);
-                        Tuple<Update[], ThreadStatus, bool> installResult = await StartDownLoadAndInstall(downloadOnlyArray, installOnlyArray, downloadAndInstallArray, confirmOptions);
+                        Tuple<Update[], ThreadStatus, bool> installResult = await StartDownLoadAndInstall(downloadAndInstallArray.Concat(installOnlyArray).ToArray(), downloadOnlyArray, confirmOptions);
 
                         UpdateStatusItem[] updateStatusList = Rendavan.Engine.UpateTaskListDataBase.Instance.GetUpdateStatusList();
                         Rendavan.Beans.Update[] updateDetails = installResult.Item1;
@@ -358,7 +358,7 @@ namespace GarneVel.SystemUpdateAddin
                                             // The plugin database is read again for each result,
                                             // because the database date lookup needs the plugin's
                                             // own Update instance for this id.
-                                            Rendavan.Engine.PluginDataBase.Instance.GetPluginDataBase(out availableUpdates, out pluginPkgContentsList);
+                                            Rendavan.Engine.PluginDataBase.Instance.GetPluginDataBase(ref availableUpdates, ref pluginPkgContentsList);
 
                                             Update update = null;
 
@@ -499,7 +499,7 @@ namespace GarneVel.SystemUpdateAddin
                         // A declined LDM prompt with deferral on saves the original request so the
                         // scheduled defer task can replay it later, and reports Defer instead of a
                         // cancel.
-                        CreateDeferTask(deferEnabled: true);
+                        CreateDeferTask(decreaseDeferCount: true);
                         Defer.DeferralContext.DeferralContextData deferralContextData = new Defer.DeferralContext.DeferralContextData();
                         deferralContextData.downloadAndInstallRequest = requestXml;
                         Defer.DeferralContext.Instance().Save(deferralContextData);

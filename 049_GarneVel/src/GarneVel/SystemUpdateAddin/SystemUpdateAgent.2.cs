@@ -265,8 +265,8 @@ namespace GarneVel.SystemUpdateAddin
             coreqPackage.DiskSpaceRequired = updt.DiskSpaceNeeded.ToString();
             coreqPackage.PackageTips = updt.Summary;
             var readmes = updt.GetReadmeFiles();
-            FileToDownloadBean readMeFile = (FileToDownloadBean)readmes[0];
-            coreqPackage.ReadmeUrl = readMeFile.ServerPath;
+            FileToDownloadBean readMeFile = readmes.Count > 0 ? (FileToDownloadBean)readmes[0] : null;
+            coreqPackage.ReadmeUrl = readMeFile?.ServerPath;
 
             return coreqPackage;
         }

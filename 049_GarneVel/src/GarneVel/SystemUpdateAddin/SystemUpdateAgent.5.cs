@@ -836,8 +836,11 @@ namespace GarneVel.SystemUpdateAddin
             var threadStatus = await handler.Handle(requestXml.UpdateList, requestXml.SubsetType, confirmOptions);
             var response = handler.CreateResponseFromStatus();
             // The returned status reads every instance in the WMI class, not only the requested
-            // packages. Size and install date are taken from WMI as strings.
-            response.CurrentSystemStatus = ((ManagementObjectCollection)(new ManagementClass("Evritra_SystemUpdate").GetInstances())).OfType<ManagementObject>()
+            // packages. Size and install date are taken from WMI as strings. Without WMI the
+            // response goes back without it.
+            try
+            {
+            response.CurrentSystemStatus = ((ManagementObjectCollection)(new ManagementClass(@"root\Evritra:Evritra_SystemUpdate").GetInstances())).OfType<ManagementObject>()
                  .Select(val => new Evritra.Modern.Contracts.SystemOptimization.SystemUpdate.UpdateInformation(
                      new UpdateDefinedInWMI(
                          (string)val["PackageId"],
@@ -856,6 +859,11 @@ namespace GarneVel.SystemUpdateAddin
                          0),
                      (string)val["DownloadSize"],
                      (string)val["InstalledDate"])).ToArray();
+            }
+            catch (Exception e)
+            {
+                LogUtil.Logger.Error("Reading the update status from WMI failed: " + e.Message);
+            }
             return new Tuple<DownloadAndInstallResponse, ThreadStatus>(response, threadStatus);
         }
 

@@ -131,7 +131,7 @@ namespace GarneVel.SystemUpdateAddin
                     // client keeps receiving progress.
                     if (!_IsReportProgress)
                     {
-                        if (updatetaskstage == UpdateTaskStage.No.ToString())
+                        if (updatetaskstage == UpdateTaskStage.idle.ToString())
                         {
                             if (!string.IsNullOrEmpty(lastSessionId) && lastSessionId == sessionId.ToString())
                             {
@@ -412,7 +412,7 @@ namespace GarneVel.SystemUpdateAddin
                     LogUtil.Logger.Info("SystemUpdate_DoAutoUpdate instances is running!");
                     response.Status = Convert.ToUInt32(Rendavan.Logic.ProgressThread.ResultStatus.CALL_IS_TASK_RUNNING).ToString();
                 }
-                else if (UpateTaskListDataBase.Instance.GetUpdateTaskStage() == UpdateTaskStage.No.ToString())
+                else if (UpateTaskListDataBase.Instance.GetUpdateTaskStage() == UpdateTaskStage.idle.ToString())
                 {
                     _ = Task.Run(async () =>
                     {
@@ -434,7 +434,7 @@ namespace GarneVel.SystemUpdateAddin
                             // Handle the ScheduleUpdate silence installation
                             var options = GetScheduleUpdateOptions();
                             await SearchAndDownloadInstallUpdates(
-                                ExecuteType.ScheduleUpdate,
+                                ExecuteType.User,
                                 null,
                                 allowDefer,
                                 options,

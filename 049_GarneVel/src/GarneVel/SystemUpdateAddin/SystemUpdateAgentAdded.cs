@@ -41,7 +41,10 @@ namespace GarneVel.SystemUpdateAddin
         public Task<Tuple<DownloadAndInstallResponse, ProgressThread.ThreadStatus>> SystemUpdate_DownloadAndInstallUpdates(
             DownloadAndInstallRequest requestXml, uint sessionId, string clientId, Action<Response> intermediateResponseFunction, ConfirmOptions confirmOptions)
         {
-            return DownloadAndInstallUpdatesAndHandleResult(requestXml, sessionId, clientId, intermediateResponseFunction, true, confirmOptions);
+            // The contract's UpdateItem[] (PackageID, action) form has its own handler.
+            return requestXml?.UpdateItem != null
+                ? DownloadAndInstallUpdates(requestXml, clientId, sessionId, intermediateResponseFunction, confirmOptions)
+                : DownloadAndInstallUpdatesAndHandleResult(requestXml, sessionId, clientId, intermediateResponseFunction, true, confirmOptions);
         }
 
         /// <summary>
