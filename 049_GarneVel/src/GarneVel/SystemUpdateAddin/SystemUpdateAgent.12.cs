@@ -402,26 +402,26 @@ namespace GarneVel.SystemUpdateAddin
 
                                     switch (result)
                                     {
-                                        case UpdateTaskStatus.DownloadAndInstallSuccess:
+                                        case UpdateTaskStatus.installed:
                                             resultItem.actionResult = DownloadInstallResult.Success.ToString();
                                             break;
-                                        case UpdateTaskStatus.DownloadFailed:
+                                        case UpdateTaskStatus.downloadfailed:
                                             resultItem.actionResult = DownloadInstallResult.DownloadFailed.ToString();
                                             hasFailure = true;
                                             break;
-                                        case UpdateTaskStatus.InstallFailed:
+                                        case UpdateTaskStatus.installfailed:
                                             resultItem.actionResult = DownloadInstallResult.InstallFailed.ToString();
                                             hasFailure = true;
                                             break;
-                                        case UpdateTaskStatus.Canceled:
+                                        case UpdateTaskStatus.canceled:
                                             resultItem.actionResult = DownloadInstallResult.Canceled.ToString();
                                             hasFailure = true;
                                             break;
-                                        case UpdateTaskStatus.PendingFinalBoot:
-                                            resultItem.actionResult = Rendavan.Engine.UpateTaskListDataBase.GetStatusStringForResponse(UpdateTaskStatus.PendingFinalBoot.ToString());
+                                        case UpdateTaskStatus.pendingdetectinstall:
+                                            resultItem.actionResult = Rendavan.Engine.UpateTaskListDataBase.GetStatusStringForResponse(UpdateTaskStatus.pendingdetectinstall.ToString());
                                             break;
-                                        case UpdateTaskStatus.DownloadOnlySuccess:
-                                            resultItem.actionResult = Rendavan.Engine.UpateTaskListDataBase.GetStatusStringForResponse(UpdateTaskStatus.DownloadOnlySuccess.ToString());
+                                        case UpdateTaskStatus.downloaded:
+                                            resultItem.actionResult = Rendavan.Engine.UpateTaskListDataBase.GetStatusStringForResponse(UpdateTaskStatus.downloaded.ToString());
                                             break;
                                         default:
                                             LogUtil.Logger.Info("haven't found status:" + updateStatusItem.Status);

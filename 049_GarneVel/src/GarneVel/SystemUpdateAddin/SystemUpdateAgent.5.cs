@@ -422,8 +422,8 @@ namespace GarneVel.SystemUpdateAddin
             KeyProcessLogger.Instance.SetCurrentUpdateSubPhase(UpdateSubPhase.InstallPackages);
             List<string> needToInstallPackageList = forcedupdatelist.ToList<string>();
             // Any status other than Online removes reboot-delayed packages, including Unknown as
-            // well as Offline.
-            if (SystemInformation.PowerStatus.PowerLineStatus != PowerLineStatus.Online)
+            // well as Offline. An empty list asks for no power status (Mono's WinForms has none).
+            if (forcedupdatelist.Length > 0 && SystemInformation.PowerStatus.PowerLineStatus != PowerLineStatus.Online)
             {
                 List<string> ignoreUpdateList = new List<string>();
                 List<string> finalList = new List<string>();
