@@ -21,6 +21,9 @@ namespace GarneVel.SystemUpdateAddin.Entry
     {
         private static readonly Lazy<SystemUpdateAgent> _agent = new Lazy<SystemUpdateAgent>(() =>
         {
+            // A popup would leave WinForms' context on the calling thread, and the awaits after it
+            // would wait for a message loop that the service does not run.
+            System.Windows.Forms.WindowsFormsSynchronizationContext.AutoInstall = false;
             var agent = new SystemUpdateAgent();
             SystemUpdateAgent.DownloadAndInstallHandler.Agent = agent;
             return agent;
