@@ -57,7 +57,9 @@ namespace Rendavan.Util
         /// </summary>
         public string SerialNumber { get; private set; } = string.Empty;
 
-        // Read from the dock's firmware interface, which this engine does not reach: "".
+        /// <summary>
+        /// Firmware revision of the dock's hub (REV_xxxx of its hardware ids, as "xx.xx"), or "".
+        /// </summary>
         public string FWVersion { get; private set; } = string.Empty;
 
         public string MACAddress { get; private set; } = string.Empty;
@@ -81,6 +83,7 @@ namespace Rendavan.Util
                         MachineType = Convert.ToString(dock["machine_type"]);
                         ProductName = Convert.ToString(dock["product_name"]);
                         SerialNumber = found.DeviceID.Substring(found.DeviceID.LastIndexOf('\\') + 1);
+                        FWVersion = GetRevision(found.PnpDeviceID);
                         break;
                     }
                 }
@@ -98,6 +101,26 @@ namespace Rendavan.Util
             MachineType = string.Empty;
             ProductName = string.Empty;
             SerialNumber = string.Empty;
+            FWVersion = string.Empty;
+        }
+
+        private static string GetRevision(string pnpDeviceId)
+        {
+            using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("root\\CIMV2", "SELECT DeviceID, HardwareID FROM Win32_PnPEntity"))
+            {
+                foreach (ManagementBaseObject device in searcher.Get())
+                {
+                    if (!string.Equals(device["DeviceID"] as string, pnpDeviceId, StringComparison.OrdinalIgnoreCase))
+                        continue;
+                    foreach (string id in (device["HardwareID"] as string[]) ?? new string[0])
+                    {
+                        int at = id.IndexOf("&REV_", StringComparison.OrdinalIgnoreCase);
+                        if (at >= 0 && id.Length >= at + 9)
+                            return id.Substring(at + 5, 2) + "." + id.Substring(at + 7, 2);
+                    }
+                }
+            }
+            return string.Empty;
         }
 
         /// <summary>

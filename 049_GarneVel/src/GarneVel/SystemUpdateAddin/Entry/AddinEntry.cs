@@ -33,7 +33,9 @@ namespace GarneVel.SystemUpdateAddin.Entry
 
         public override Response HandleRequest(Request req, Action<Response> progressCallback)
         {
-            ContractAgent.RequestStarted();
+            // Do-UnloadPlugin asks whether other requests are running: it does not count itself.
+            bool counted = req?.Command != ContractConstants.Get.CommandNameDoUnloadPlugin;
+            if (counted) ContractAgent.RequestStarted();
             try
             {
                 object result = Dispatch(_agent.Value, req, progressCallback ?? (r => { }));
@@ -50,7 +52,7 @@ namespace GarneVel.SystemUpdateAddin.Entry
             }
             finally
             {
-                ContractAgent.RequestFinished();
+                if (counted) ContractAgent.RequestFinished();
             }
         }
 
