@@ -22,8 +22,15 @@ namespace GarneVel.SystemUpdateAddin.Entry
         private static readonly Lazy<SystemUpdateAgent> _agent = new Lazy<SystemUpdateAgent>(() =>
         {
             // A popup would leave WinForms' context on the calling thread, and the awaits after it
-            // would wait for a message loop that the service does not run.
-            System.Windows.Forms.WindowsFormsSynchronizationContext.AutoInstall = false;
+            // would wait for a message loop that the service does not run. Without a desktop
+            // WinForms can't start (and no popup shows).
+            try
+            {
+                System.Windows.Forms.WindowsFormsSynchronizationContext.AutoInstall = false;
+            }
+            catch (TypeInitializationException)
+            {
+            }
             var agent = new SystemUpdateAgent();
             SystemUpdateAgent.DownloadAndInstallHandler.Agent = agent;
             return agent;
