@@ -1,10 +1,17 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition.Hosting;
+using System.IO;
 using System.Linq;
+using System.Threading;
 using Evritra.VantageService.Utilities.Contract;
+using Evritra.VantageService.Utilities.EventHub.EventArgs;
 using GarneVel.Addin;
+using GarneVel.SystemUpdateAddin;
+using Microsoft.Win32;
 using Newtonsoft.Json.Linq;
+using Rendavan.Engine;
+using Rendavan.Environment;
 using Xunit;
 
 namespace Tests.GarneVel
@@ -20,32 +27,120 @@ namespace Tests.GarneVel
         private static Response Call(string command, string payload, List<Response> progress = null) =>
             Addin.HandleRequest(new Request { Contract = "SystemUpdate", Command = command, Payload = payload }, r => progress?.Add(r));
 
-        [Fact]
-        public void CheckForUpdatesFindsThePackageOfTheCatalog()
+        private static readonly string Installer = EnvironmentManager.GetAppDataFolder() + @"session\Repository\pkg1\pkg1.exe";
+
+        private static JObject Run(string command, string payload) => JObject.Parse(Call(command, payload).Payload);
+
+        private static string Value(JToken items, string name) => (string)items.Single(i => (string)i["name"] == name)["value"];
+
+        // The engine's own end-to-end setup (a one-package catalog on a local web server, no session
+        // under way), a search through the add-in, then the job. The search sets the engine's
+        // process-wide run type; the engine's own tests run as the plugin.
+        private static void AfterSearch(Action<JObject, List<Response>> job)
         {
-            // The engine's own end-to-end setup: a one-package catalog on a local web server.
-            // The search sets the engine's process-wide run type; the engine's own tests run as the plugin.
             using (new Tests.Rendavan.PipelineEndToEndTests())
             {
                 // Windows always holds the user's language here; the agent reads it.
-                using (var international = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"Control Panel\International"))
+                using (var international = Registry.CurrentUser.CreateSubKey(@"Control Panel\International"))
                     international.SetValue("sLanguage", "ENU");
+                UpateTaskListDataBase.Instance.SetUpdateTaskStage(UpdateTaskStage.idle);
                 var progress = new List<Response>();
-                Response response;
                 try
                 {
-                    response = Call("Get-AvailableUpdates", "{\"Language\":\"en\"}", progress);
+                    job(JObject.Parse(Call("Get-AvailableUpdates", "{\"Language\":\"en\"}", progress).Payload), progress);
                 }
                 finally
                 {
+                    Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\Evritra\Pkg1", false);
                     global::Telrevex.Util.EnvironmentUtilities.ExecuteType = global::Telrevex.Util.Enum.ExecuteType.PLUGIN;
                 }
-
-                JObject result = JObject.Parse(response.Payload);
-                Assert.Equal("0", (string)result["Status"]);
-                Assert.Equal("pkg1", (string)result["UpdateInfo"].Single()["PackageID"]);
-                Assert.NotEmpty(progress);
             }
+        }
+
+        // Installed by other means after the search (the registry value its installer would set):
+        // the install step's detection records it as installed.
+        private static void InstallByDetection()
+        {
+            using (RegistryKey k = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Evritra\Pkg1"))
+                k.SetValue("Installed", 1);
+            Run("Do-DownloadAndInstallUpdates", "{\"UpdateList\":[\"pkg1\"]}");
+        }
+
+        [Fact]
+        public void CheckForUpdatesFindsThePackageOfTheCatalog()
+        {
+            AfterSearch((found, progress) =>
+            {
+                Assert.Equal("0", (string)found["Status"]);
+                Assert.Equal("pkg1", (string)found["UpdateInfo"].Single()["PackageID"]);
+                Assert.NotEmpty(progress);
+            });
+        }
+
+        // Both request forms download the installer and answer, each in its words, the install's
+        // result: here the signature check refuses it.
+        [Theory]
+        [InlineData("{\"UpdateList\":[\"pkg1\"]}", "0", "install-failed")]
+        [InlineData("{\"UpdateItem\":[{\"PackageID\":\"pkg1\",\"action\":\"DownloadAndInstall\"}]}", "1", "InstallFailed")]
+        public void DownloadAndInstallFetchesAndAnswersTheResult(string request, string status, string result)
+        {
+            AfterSearch((found, progress) =>
+            {
+                JObject done = Run("Do-DownloadAndInstallUpdates", request);
+
+                Assert.Equal(status, (string)done["Status"]);
+                Assert.Equal(result, (string)done["UpdateResultItem"].Single()["actionResult"]);
+                Assert.True(File.Exists(Installer));
+            });
+        }
+
+        [Fact]
+        public void HistoryAndLastInstalledFollowACompletedInstall()
+        {
+            AfterSearch((found, progress) =>
+            {
+                InstallByDetection();
+
+                JToken item = Run("Get-UpdateHistory", "{}")["UpdateHistoryList"].Select(h => h["UpdateAttributeItemList"]).Single(l => Value(l, "PackageID") == "pkg1");
+                Assert.Equal("Installed", Value(item, "Status"));
+                Assert.NotEmpty(Value(Run("Get-MostRecentUpdateInfo", "{}")["MostRecentUpdateList"], "UpdatesLastInstalled"));
+            });
+        }
+
+        [Fact]
+        public void CriticalCountFollowsSearchAndInstall()
+        {
+            AfterSearch((found, progress) =>
+            {
+                Assert.Equal("1", (string)Run("Get-CriticalUpdateNumber", "{}")["CriticalUpdateNumber"]);
+                InstallByDetection();
+                Assert.Equal("0", (string)Run("Get-CriticalUpdateNumber", "{}")["CriticalUpdateNumber"]);
+            });
+        }
+
+        // Both runs pick the package and stop at the user's prompt, which needs a desktop (none here).
+        [Fact]
+        public void AutoUpdateRunsOnTheRequestedPackage()
+        {
+            AfterSearch((found, progress) =>
+            {
+                Assert.Equal("0", (string)Run("Do-AutoUpdate", "{\"Include\":[\"pkg1\"]}")["Status"]);
+                while (SystemUpdateAgent.DownloadAndInstallHandler.Agent.GetInstanceRunningValue())
+                    Thread.Sleep(100);
+
+                Assert.Equal("pkg1", Assert.Single(UpateTaskListDataBase.Instance.GetUpdateStatusList()).PackageID);
+            });
+        }
+
+        [Fact]
+        public void ScheduledRunPicksTheCriticalPackage()
+        {
+            AfterSearch((found, progress) =>
+            {
+                Addin.OnSchedulerEvent(new ScheduleEventArgs { TaskName = "ZenviDex_WeeklyTask" });
+
+                Assert.Equal("pkg1", Assert.Single(UpateTaskListDataBase.Instance.GetUpdateStatusList()).PackageID);
+            });
         }
 
         [Fact]
