@@ -118,10 +118,11 @@ namespace Tests.QuabeTec
             Assert.Contains("\"Command\":\"Quit\"", await host);
         }
 
+        // The widget host program sits beside the add-in (the tests' output, as the host's).
         [Fact]
-        public void EnableWithoutTheHostProgramFails()
+        public void EnableStartsTheHostProgram()
         {
-            Assert.Equal("Failed,Start process failed.", Send("Enable", "{\"Para\":\"--entry containerwidget\"}").ErrorDesc);
+            Assert.Equal("Succeed", Send("Enable", "{\"Para\":\"--entry containerwidget\"}").ErrorDesc);
         }
 
         [Fact]
