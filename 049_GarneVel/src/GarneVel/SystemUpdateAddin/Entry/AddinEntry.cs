@@ -21,6 +21,16 @@ namespace GarneVel.SystemUpdateAddin.Entry
     {
         private static readonly Lazy<SystemUpdateAgent> _agent = new Lazy<SystemUpdateAgent>(() =>
         {
+            // A popup would leave WinForms' context on the calling thread, and the awaits after it
+            // would wait for a message loop that the service does not run. Without a desktop
+            // WinForms can't start (and no popup shows).
+            try
+            {
+                System.Windows.Forms.WindowsFormsSynchronizationContext.AutoInstall = false;
+            }
+            catch (TypeInitializationException)
+            {
+            }
             var agent = new SystemUpdateAgent();
             SystemUpdateAgent.DownloadAndInstallHandler.Agent = agent;
             return agent;
@@ -30,7 +40,9 @@ namespace GarneVel.SystemUpdateAddin.Entry
 
         public override Response HandleRequest(Request req, Action<Response> progressCallback)
         {
-            ContractAgent.RequestStarted();
+            // Do-UnloadPlugin asks whether other requests are running: it does not count itself.
+            bool counted = req?.Command != ContractConstants.Get.CommandNameDoUnloadPlugin;
+            if (counted) ContractAgent.RequestStarted();
             try
             {
                 object result = Dispatch(_agent.Value, req, progressCallback ?? (r => { }));
@@ -47,7 +59,7 @@ namespace GarneVel.SystemUpdateAddin.Entry
             }
             finally
             {
-                ContractAgent.RequestFinished();
+                if (counted) ContractAgent.RequestFinished();
             }
         }
 
