@@ -209,7 +209,7 @@ namespace NormeVik.LdeApi.Mapper.Mappers.GetScanLog
 
                 // Once any group of any kept module fails, the flag stays true for the rest of the
                 // loop.
-                hasFailResult = hasFailResult || groupResults.Any(g => g.ResultDescription == RESULT_DESCRIPTION_FAIL);
+                hasFailResult = hasFailResult || groupResults.Any(g => g.ResultDescription == TEST_GROUP_RESULT_FAIL);
 
                 moduleResultList.Add(
                     new ScanLogStorableCategory()
