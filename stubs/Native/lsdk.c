@@ -23,7 +23,7 @@ typedef void (*ccb)(void *);
 enum { INIT, LOADED, LOADFIN, UNLOADED, UNLOADFIN, AVAIL, LOADERR, SCAN, SCANFIN, PROBE, PROBEFIN, DEVTESTS, MODTESTS,
        TESTSFIN, DEVTOOLS, MODTOOLS, TOOLSFIN, EST, PREPARED, SETFIN, EXSTART, EXFIN, DSTART, DFIN, TSTART, TFIN, TPROG,
        GSTART, GFIN, OSTART, OFIN, OMSG, OPROG, LOGS, IGNORED, SLOTS };
-typedef struct I { void *f[SLOTS], *c[SLOTS]; char *name, *version, *settings, *path, *set; struct I *log, *part[5];
+typedef struct I { void *f[SLOTS], *c[SLOTS]; char *name, *settings, *path, *set; struct I *log, *part[5];
                    int save, tool; volatile int abort; } I;
 #define X __attribute__((visibility("default")))
 #define CB(n, s) X void LSDK_##n(I **h, void *f, void *c) { (*h)->f[s] = f; (*h)->c[s] = c; }
@@ -65,14 +65,15 @@ static char *str(const char *v, char *out) {
 }
 
 /* --- the device: this machine --- */
-static char cpu[128], disk[64], disk_name[128], mem[32], cores[16], disk_size[32];
+static char version[64], cpu[128], disk[64], disk_name[128], mem[32], cores[16], disk_size[32];
 static const struct T { const char *mod, *id, *name, *flag; int quick, ms; } tests[] = {
     { "13", "1", "SSE2_INSTRUCTION_TEST", "sse2", 1, 500 },
     { "13", "2", "ASIMD_INSTRUCTION_TEST", "asimd", 1, 500 },
     { "0", "1", "QUICK_RANDOM_PATTERN_TEST", NULL, 1, 2000 },
     { "1", "1", "TARGETED_READ_TEST", NULL, 1, 1000 } };
-static const struct M { const char *key, *id, *name, *dev; } mods[] = {
-    { "processor", "13", "CPU", cpu }, { "memory", "0", "MEMORY", "Memory" }, { "storage", "1", "STORAGE", disk_name } };
+static const struct M { const char *key, *id, *name, *dev, *info, *value; } mods[] = {
+    { "processor", "13", "CPU", cpu, "CORES", cores }, { "memory", "0", "MEMORY", "Memory", "TOTAL", mem },
+    { "storage", "1", "STORAGE", disk_name, "SIZE", disk_size } };
 static char *field(const char *file, const char *key, char *out, int n) {
     char line[4096];
     FILE *f = fopen(file, "r");
@@ -112,9 +113,8 @@ static void probe(void) {
 static char *module_json(const struct M *m, char *o) {
     if (!*cores) probe();
     char *p = o + sprintf(o, "{\"Id\":\"%s\",\"Name\":\"%s\",\"Devices\":[{\"Id\":\"0\",\"Name\":\"%s\",\"Infos\":[{\"Key\":\"%s\",\"Value\":\"%s\"}],"
-                          "\"Resources\":[],\"Tools\":[%s],\"Tests\":[", m->id, m->name, m->dev, *m->id == '1' ? "SIZE" : *m->id == '0' ? "TOTAL" : "CORES",
-                          *m->id == '1' ? disk_size : *m->id == '0' ? mem : cores,
-                          *m->id == '1' ? "{\"Id\":\"50\",\"Name\":\"RECOVER_BAD_SECTORS\"}" : "");
+                          "\"Resources\":[],\"Tools\":[%s],\"Tests\":[", m->id, m->name, m->dev, m->info, m->value,
+                          m == mods + 2 ? "{\"Id\":\"50\",\"Name\":\"RECOVER_BAD_SECTORS\"}" : "");
     for (unsigned i = 0; i < sizeof tests / sizeof *tests; i++)
         if (!strcmp(tests[i].mod, m->id))
             p += sprintf(p, "%s{\"Id\":\"%s\",\"Name\":\"%s\",\"ShortName\":\"%s\",\"IsQuickTest\":true}", p[-1] == '[' ? "" : ",",
@@ -131,7 +131,7 @@ static const struct M *module(const char *key) {
 X I *LSDK_create_instance(void) { return calloc(1, sizeof(I)); }
 X void LSDK_destroy_instance(I **h) { free(*h); }
 NEW(Module) NEW(SystemInfo) NEW(Test) NEW(Device) NEW(Tool) NEW(ConfigIni) NEW(Execution) NEW(LogHistory)
-X void LSDK_initialize(I **h, const char *name, const char *version) { keep(&(*h)->name, name); keep(&(*h)->version, version); cc(*h, INIT); }
+X void LSDK_initialize(I **h, const char *name, const char *v) { keep(&(*h)->name, name); snprintf(version, sizeof version, "%s", v); cc(*h, INIT); }
 X void LSDK_uninitialize(I **h) { }
 X void LSDK_SetModuleLoader(I **h, I *m) { (*h)->part[0] = m; }
 X void LSDK_SetDeviceScanner(I **h, I *m) { (*h)->part[1] = m; }
@@ -203,25 +203,28 @@ static void ev(I *x, int s, const char *m, const char *d, const char *t, const c
              m, d, t, type, value);
     sc(x, s, buf);
 }
-/* Reads up to 16 MiB of the first disk in 1 MiB steps; returns the unreadable sectors, or -1 when it
- * cannot be opened. */
+/* Reads the first 16 MiB of the first disk in 1 MiB steps; the sectors of a step that cannot be read
+ * count as bad (all of them when the disk cannot be opened). */
 static long long read_disk(I *x, const char *m, int s, const char *t) {
     static char block[1 << 20];
     char path[96], pct[16];
     long long bad = 0;
     snprintf(path, sizeof path, "/dev/%s", disk);
     int fd = open(path, O_RDONLY);
-    for (int i = 0; fd >= 0 && i < 16 && !x->abort; i++) {
-        bad += read(fd, block, sizeof block) != sizeof block ? (long long)sizeof block / 512 : 0;
+    for (int i = 0; i < 16 && !x->abort; i++) {
+        bad += fd < 0 || read(fd, block, sizeof block) != sizeof block ? (long long)sizeof block / 512 : 0;
         ev(x, s, m, "0", t, s == OPROG ? "PercentageComplete" : "", (snprintf(pct, sizeof pct, "\"%d\"", (i + 1) * 100 / 16), pct));
     }
     if (fd >= 0) close(fd);
-    return fd < 0 ? -1 : bad;
+    return bad;
+}
+static const struct T *find(const char *m, const char *t) {
+    for (unsigned i = 0; i < sizeof tests / sizeof *tests; i++) if (!strcmp(tests[i].mod, m) && !strcmp(tests[i].id, t)) return &tests[i];
+    return NULL;
 }
 static int run_test(I *x, const char *m, const char *t) {
     char flags[8192], want[32];
-    const struct T *k = NULL;
-    for (unsigned i = 0; i < sizeof tests / sizeof *tests; i++) if (!strcmp(tests[i].mod, m) && !strcmp(tests[i].id, t)) k = &tests[i];
+    const struct T *k = find(m, t);
     if (!k) return 3;
     if (k->flag) {
         if (!*field("/proc/cpuinfo", "flags", flags, sizeof flags)) field("/proc/cpuinfo", "Features", flags, sizeof flags);
@@ -292,7 +295,7 @@ static void *execute(void *arg) {
                 ev(x, TFIN, id, dev, tid, "", (sprintf(code, "\"%d\"", r), code));
                 if (r > dres) dres = r;
                 n += sprintf(log + n, "%s{\"name\":\"%s\",\"result\":\"%s\",\"duration\":\"%lld\",\"messages\":[],\"start_time\":\"%s\",\"finish_time\":\"%s\"}",
-                             log[n - 1] == '[' ? "" : ",", str(get(t, "Name"), buf), name[r], ms() - t_ms,
+                             log[n - 1] == '[' ? "" : ",", find(id, tid) ? find(id, tid)->name : str(get(t, "Name"), buf), name[r], ms() - t_ms,
                              stamp(tstart, "%Y%m%dT%H%M%S", t0), stamp(time(NULL), "%Y%m%dT%H%M%S", t1));
             }
             n += sprintf(log + n, "],\"device_result\":\"%s\",\"result_code\":\"%s\"}", sum[dres], sum[dres]);
@@ -314,7 +317,7 @@ static void *execute(void *arg) {
             stamp(time(NULL), "%Y%m%dT%H%M%S", t1);
             fprintf(f, "{\"application_version\":\"%s\",\"start_time\":\"%s\",\"start_time_epoch\":%ld,\"finish_time\":\"%s\",\"finish_time_epoch\":%ld,"
                     "\"total_iterations\":1,\"iterations\":[{\"final_result_code\":\"%s\",\"overall_status\":\"%s\",\"start_time\":\"%s\",\"start_time_epoch\":%ld,"
-                    "\"finish_time\":\"%s\",\"finish_time_epoch\":%ld,\"modules\":[%s]}]}", x->log->version ? x->log->version : "", t0, (long)start,
+                    "\"finish_time\":\"%s\",\"finish_time_epoch\":%ld,\"modules\":[%s]}]}", version, t0, (long)start,
                     t1, (long)time(NULL), sum[all], sum[all], t0, (long)start, t1, (long)time(NULL), log);
             fclose(f);
         }
@@ -334,8 +337,7 @@ X void LSDK_Execution_getEstimatedTimes(I **h, const char *set) {
     for (const char *m = first(get(set, "modules")); m; m = next(m))
         for (const char *d = first(get(m, "Devices")); d; d = next(d))
             for (const char *t = first(get(d, "Tests")); t; t = next(t))
-                for (unsigned i = 0; i < sizeof tests / sizeof *tests; i++)
-                    sum += !strcmp(tests[i].mod, str(get(m, "Id"), id)) && !strcmp(tests[i].id, str(get(t, "Id"), tid)) ? tests[i].ms : 0;
+                sum += find(str(get(m, "Id"), id), str(get(t, "Id"), tid)) ? find(id, tid)->ms : 0;
     snprintf(total, sizeof total, "%d", sum);
     sc(*h, EST, total);
 }

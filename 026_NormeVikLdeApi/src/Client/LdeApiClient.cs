@@ -198,7 +198,7 @@ namespace Evritra.LdeApi.Client
 
         /// <summary>
         /// Prepares the execution set with the modules, runs it once it is prepared and passes every engine
-        /// event on as a Result (the engine's payload in Message). True when the set finished, false on a
+        /// event on as a Result (the payload's value in Message). True when the set finished, false on a
         /// start error.
         /// </summary>
         public async Task<bool> StartExecution(Action<Result> callback, List<Module> modulesForExecution,
@@ -375,6 +375,10 @@ namespace Evritra.LdeApi.Client
                     result.DeviceId = ids.Value<string>("device_id");
                     result.TestId = ids.Value<string>("test_id");
                     result.MessageType = ids.Value<string>("message_type");
+                    result.Message = ids["value"]?.ToString() ?? message;
+                    // A tool's message type names what it carries (DeviceTypes, Result, PercentageComplete...).
+                    if (Enum.TryParse(result.MessageType, out ExecutionTypes named))
+                        result.Execution = named;
                 }
             }
             catch (JsonException)
