@@ -6,7 +6,7 @@ namespace NormeVik.Services
 {
     /// <summary>
     /// The hypothesis key that turns the schedule scan feature on, per client segment. A client
-    /// id that names no segment is read as Any, the consumer app's.
+    /// id that names no segment is read as Any, the consumer app's; SegmentType's other names reach the same keys.
     /// </summary>
     public static class ScheduleScanKeyMaps
     {
@@ -15,11 +15,9 @@ namespace NormeVik.Services
             return new Dictionary<SegmentType, string>
             {
                 { SegmentType.Any, HypothesisConstants.ConsumerScheduleScanKey },
-                { SegmentType.Consumer, HypothesisConstants.ConsumerScheduleScanKey },
                 { SegmentType.GAMING, HypothesisConstants.ConsumerScheduleScanKey },
                 { SegmentType.Commercial, HypothesisConstants.CommercialScheduleScanKey },
-                { SegmentType.Baiying, HypothesisConstants.BaiYingScheduleScanKey },
-                { SegmentType.SMB, HypothesisConstants.BaiYingScheduleScanKey }
+                { SegmentType.Baiying, HypothesisConstants.BaiYingScheduleScanKey }
             };
         }
     }
