@@ -1,21 +1,25 @@
-using Evritra.VantageService.Utilities.LogUtil;
+using System.Collections.Generic;
+using Evritra.VantageService.Utilities.TelemetryClient;
 
 namespace SecurityCenter.Utilities
 {
     /// <summary>
-    /// Records McAfee usage metrics. The add-in has no metrics channel of its own here, so each
-    /// metric is written to the log as one "Metric" line with its name and fields.
+    /// Records McAfee usage metrics: each is sent by name with its fields through the service's
+    /// telemetry logger.
     /// </summary>
     public static class MetricCollection
     {
+        private static readonly TelemetryLogger _telemetryLogger = new TelemetryLogger("SecurityCenter",
+            typeof(MetricCollection).Assembly.GetName().Version.ToString(), "SecurityCenter");
+
         public static void McAfeeCallFailed(string callType, string status, string errorMessage)
         {
-            Logger.Log(Logger.Level.Info, $"Metric McAfeeCallFailed: CallType={callType}, Status={status}, ErrorMessage={errorMessage}");
+            _telemetryLogger.LogEvent("McAfeeCallFailed", new { CallType = callType, Status = status, ErrorMessage = errorMessage });
         }
 
         public static void McAfeeSubscriptionChange(string itemName, string status)
         {
-            Logger.Log(Logger.Level.Info, $"Metric McAfeeSubscriptionChange: {itemName}={status}");
+            _telemetryLogger.LogEvent("McAfeeSubscriptionChange", new Dictionary<string, string> { [itemName] = status });
         }
     }
 }
