@@ -62,6 +62,10 @@ namespace Tests.NormeVikEngine
             var service = new ProtocolService(settings);
 
             Assert.Equal("byo:hardware-scan-quick-schedule-scan", service.ScheduleScanProtocol());
+            settings.ClientId = "SMB";
+            Assert.Equal("byo:hardware-scan-quick-schedule-scan", service.ScheduleScanProtocol());
+            settings.ClientId = "COMMERCIAL";
+            Assert.Equal("evritra-vantage3:hardware-scan-quick-schedule-scan", service.ScheduleScanProtocol());
             settings.ClientId = "unknown";
             Assert.Equal("evritra-vantage3:hardware-scan-quick-schedule-scan", service.ScheduleScanProtocol());
         }

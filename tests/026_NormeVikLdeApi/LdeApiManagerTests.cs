@@ -15,27 +15,28 @@ using Xunit;
 namespace Tests.NormeVikLdeApi
 {
     /// <summary>
-    /// The manager as the engine services of the add-in call it, here without the native engine: its
-    /// own error handling gives the answers. The tests share the singleton, whose engine never loads here.
+    /// The manager as the engine services of the add-in call it, on the engine stand-in (lsdk.c) in
+    /// process. The tests share the singleton.
     /// </summary>
     public class LdeApiManagerTests
     {
         private static readonly LdeApiManager Manager = LdeApiManager.GetInstance();
 
         [Fact]
-        public async Task ItemsToScanWithoutTheEngineAreEmptyAndMarkedUacDenied()
+        public async Task ItemsToScanComeFromTheEngine()
         {
             var items = await Manager.LdeApiGetItemsToScan(new List<string> { "cpu", "memory" });
 
-            Assert.True(items.IsUacDenied);
-            Assert.Empty(items.CategoryInformation);
+            Assert.False(items.IsUacDenied);
+            Assert.Equal(new[] { "cpu", "memory" }, items.CategoryInformation.ConvertAll(c => c.Id));
             Assert.Empty((await Manager.LdeApiGetDevicesRecoverBadSectors()).CategoryInformation);
         }
 
-        /// <summary>A scan, a thermal-tool run and a recovery run over the loaded modules only; the estimate is empty while no load has succeeded (UAC-denied state).</summary>
+        /// <summary>A scan, a thermal-tool run, a recovery run and an estimate over the loaded modules only: a module the machine lacks loads none.</summary>
         [Fact]
         public async Task ScanNeedsLoadedModules()
         {
+            Assert.Empty((await Manager.LdeApiGetItemsToScan(new List<string> { "fan" })).CategoryInformation);
             var progress = new List<DoScanResponse>();
             var error = await Assert.ThrowsAsync<ArgumentException>(() => Manager.LdeApiDoScan(new DoScanRequest(), progress.Add));
 
@@ -44,17 +45,17 @@ namespace Tests.NormeVikLdeApi
             await Assert.ThrowsAsync<ArgumentException>(() => Manager.DoExecutionThermalTool(new DoThermalToolRequest()));
             await Assert.ThrowsAsync<ArgumentException>(() => Manager.LdeApiDoRecoverBadSectors(
                 new RecoverBadSectorsRequest { Devices = new List<string> { "1" } }, null));
-            Assert.Equal(0, (await Manager.GetEstimatedTimes(new DoScanRequest())).TotalMilliseconds);
+            await Assert.ThrowsAsync<ArgumentException>(() => Manager.GetEstimatedTimes(new DoScanRequest()));
             Manager.LdeApiCancelScan();
         }
 
-        /// <summary>The status poll and widget settings reach the engine: its absence is thrown to the caller.</summary>
+        /// <summary>The status poll and widget settings reach the engine: an idle engine is not busy.</summary>
         [Fact]
-        public async Task EngineCallsLetTheMissingEngineReachTheCaller()
+        public async Task StatusAndWidgetSettingsReachTheEngine()
         {
             await Manager.ChangeServerMode(ServerInitMode.SystemOrAdmin);
-            await Assert.ThrowsAsync<DllNotFoundException>(() => Manager.LdeApiGetStatus());
-            await Assert.ThrowsAsync<DllNotFoundException>(() => Manager.UpdateWidgetSettings("dark"));
+            Assert.False(await Manager.LdeApiGetStatus());
+            await Manager.UpdateWidgetSettings("dark");
         }
 
         /// <summary>After a switch to the user's server the next call starts LdeApiServer.exe, which is refused unsigned.</summary>

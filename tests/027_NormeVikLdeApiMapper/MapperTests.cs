@@ -87,7 +87,7 @@ namespace Tests.NormeVikLdeApiMapper
             Assert.Equal(new[] { TestResultType.PASS, TestResultType.Fail }, group.TestResults.Select(t => t.Result).ToArray());
             Assert.Equal("GROUP_RESULT_FAIL", group.ResultDescription);
             Assert.Equal((12000, "12.00"), (group.TestResults[0].EllappsedMilliseconds, group.TestResults[0].Duration));
-            Assert.Equal(OverallResultType.Fail, log.scanSummary.Result);
+            Assert.Equal((OverallResultType.Fail, "FINAL_RESULT_CODE_FAIL"), (log.scanSummary.Result, log.scanSummary.FinalResultCodeDescription));
             Assert.Equal("SN1", log.scanSummary.SummaryHeader.SerialNumber);
         }
 

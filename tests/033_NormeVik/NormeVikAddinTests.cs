@@ -18,8 +18,7 @@ namespace Tests.NormeVik
 {
     /// <summary>
     /// The hardware-scan add-in loaded through MEF as the host loads it, each request through its
-    /// HandleRequest. The native engine is not here: scan commands give the code's own answers
-    /// for a machine where no module loads. The service's device filter (hypothesis features) and
+    /// HandleRequest, the scan engine in process. The service's device filter (hypothesis features) and
     /// messaging add-in are played on the loopback address, on the port EVRITRA_RPC_PORT names.
     /// </summary>
     [Collection("EVRITRA_RPC_PORT")]
@@ -111,23 +110,28 @@ namespace Tests.NormeVik
             Addin.OnSchedulerEvent(fired);
             Assert.Equal("{'var':'HypothesisGroups.VAN_HardwareScanAvailableFeaturesScheduleScan'}", _requests[0].Payload);
             Assert.Equal("Queue-Message", _requests.Single(r => r.Contract == "SystemManagement.Messaging").Command);
+
+            // A client id of the segment set reaches its segment's feature key.
+            Addin.HandleRequest(new Request { Contract = "SystemManagement.HardwareScan.General", Command = "GetContractVersion", ClientId = "SegmentC" }, null);
+            Addin.OnSchedulerEvent(fired);
+            Addin.HandleRequest(new Request { Contract = "SystemManagement.HardwareScan.General", Command = "GetContractVersion", ClientId = "CONSUMER" }, null);
+            Assert.Equal("{'var':'HypothesisGroups.LE_HardwareScanAvailableFeaturesScheduleScan'}", _requests.Last(r => r.Contract == "Utilities.DeviceFilter").Payload);
         }
 
+        /// <summary>The scan commands on the in-process engine (the stand-in plays this machine).</summary>
         [Fact]
-        public void ScanCommandsWithoutTheEngine()
+        public void ScanCommandsOnTheInProcessEngine()
         {
+            Payload("ChangeServerMode", "{\"nextServerInitMode\":\"InitTypeStandard\"}");
             var items = Payload("Get-ItemsToScan", "{\"modules\":[\"cpu\",\"memory\"]}");
-            Assert.True((bool)items["isUacDenied"]);
-            Assert.Empty(items["categoryList"]);
+            Assert.False((bool)items["isUacDenied"]);
+            Assert.Equal(new[] { "cpu", "memory" }, items["categoryList"].Select(c => (string)c["id"]));
             Assert.Empty(Payload("GetDevicesRecoverBadSectors")["categoryList"]);
 
-            var scan = Send("Do-Scan", "{\"requests\":[]}");
-            Assert.Equal(-1, scan.ErrorCode);
-            Assert.Contains("Load the modules first", scan.ErrorDesc);
-            Assert.Equal(0, (int)Payload("Get-EstimatedTime", "{\"requests\":[]}")["totalMilliseconds"]);
+            const string Pattern = "{\"requests\":[{\"tests\":[{\"id\":\"TEST_QUICK_RANDOM_PATTERN_TEST:::0.1.1:::p:::1\",\"groupId\":\"0\",\"moduleName\":\"memory\"}]}]}";
+            Assert.Equal(2000, (int)Payload("Get-EstimatedTime", Pattern)["totalMilliseconds"]);
             Assert.Equal(0, (int)Payload("Cancel-Scan")["ErrorCode"]);
-            // The engine's status call fails here, which Get-Status reports as its unknown state.
-            Assert.Equal("UNKNOWN", (string)Payload("Get-Status")["Data"]);
+            Assert.Equal("READY", (string)Payload("Get-Status")["Data"]);
             Assert.Equal(16, Payload("Get-PreScanInformation")["Response"].Count());
         }
 
