@@ -22,7 +22,7 @@ typedef void (*scb)(const char *, void *);
 typedef void (*ccb)(void *);
 enum { INIT, LOADED, LOADFIN, UNLOADED, UNLOADFIN, AVAIL, LOADERR, SCAN, SCANFIN, PROBE, PROBEFIN, DEVTESTS, MODTESTS,
        TESTSFIN, DEVTOOLS, MODTOOLS, TOOLSFIN, EST, PREPARED, SETFIN, EXSTART, EXFIN, DSTART, DFIN, TSTART, TFIN, TPROG,
-       GSTART, GFIN, OSTART, OFIN, OMSG, OPROG, LOGS, IGNORED, SLOTS };
+       GSTART, GFIN, OSTART, OFIN, OMSG, OPROG, LOGS, IGNORED, NONE, SLOTS };
 typedef struct I { void *f[SLOTS], *c[SLOTS]; char *name, *settings, *path, *set; struct I *log, *part[5];
                    int save, tool; volatile int abort; } I;
 #define X __attribute__((visibility("default")))
@@ -157,16 +157,16 @@ CB(Module_OnModuleError, IGNORED) CB(Module_OnModuleNotResponsiveError, IGNORED)
 CB(Module_OnUpdateSettingsError, IGNORED) CB(Module_OnGetAvailableModules, AVAIL) CB(Module_OnLoadModule, LOADED)
 CB(Module_OnLoadModulesFinish, LOADFIN) CB(Module_OnUnloadModulesFinish, UNLOADFIN) CB(Module_OnUnloadedModule, UNLOADED)
 /* The scanner and verifiers take module ids ("13", "0", "1" or names) and answer with the same modules. */
-static void ids(I *x, const char *list, int per, int fin) {
+static void ids(I *x, const char *list, int per, int modfin, int fin) {
     char buf[4096], id[128];
     for (const char *e = first(list); e; e = next(e))
-        if (module(str(e, id))) sc(x, per, module_json(module(id), buf));
+        if (module(str(e, id))) { sc(x, per, module_json(module(id), buf)); sc(x, modfin, id); }
     cc(x, fin);
 }
-X void LSDK_Device_scanDevices(I **h, const char *list) { ids(*h, list, SCAN, SCANFIN); }
-X void LSDK_Device_probeDevices(I **h, const char *list) { ids(*h, list, PROBE, PROBEFIN); }
-X void LSDK_Test_getSupportedTests(I **h, const char *list) { ids(*h, list, DEVTESTS, TESTSFIN); }
-X void LSDK_Tool_getSupportedTools(I **h, const char *list) { ids(*h, list, DEVTOOLS, TOOLSFIN); }
+X void LSDK_Device_scanDevices(I **h, const char *list) { ids(*h, list, SCAN, NONE, SCANFIN); }
+X void LSDK_Device_probeDevices(I **h, const char *list) { ids(*h, list, PROBE, NONE, PROBEFIN); }
+X void LSDK_Test_getSupportedTests(I **h, const char *list) { ids(*h, list, DEVTESTS, MODTESTS, TESTSFIN); }
+X void LSDK_Tool_getSupportedTools(I **h, const char *list) { ids(*h, list, DEVTOOLS, MODTOOLS, TOOLSFIN); }
 CB(Device_OnModuleDeviceScan, SCAN) CB(Device_OnModuleDeviceProbeFinished, PROBE) CB(Device_OnProbeDevicesFinished, PROBEFIN)
 CB(Device_OnDevicesScanFinished, SCANFIN) CB(Test_OnGetSupportedTestsFinish, TESTSFIN) CB(Test_OnModuleSupportsFinish, MODTESTS)
 CB(Test_OnDeviceSupportedTests, DEVTESTS) CB(Test_OnDeviceSupportsError, IGNORED) CB(Tool_OnDeviceSupportedTools, DEVTOOLS)

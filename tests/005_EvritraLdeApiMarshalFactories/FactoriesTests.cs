@@ -8,12 +8,11 @@ namespace Tests.EvritraLdeApiMarshalFactories
     public class FactoriesTests
     {
         /// <summary>
-        /// Each factory builds its wrapper, which calls the native engine at once; without lsdk.dll
-        /// the DllNotFoundException reaches the factory's caller, and the half-built wrappers are
-        /// later finalized without a native destroy call (a throwing finalizer would end the process).
+        /// Each factory builds its wrapper, which holds a native engine instance at once; the
+        /// wrappers left to the finalizer release theirs there.
         /// </summary>
         [Fact]
-        public void EachFactoryLetsTheMissingEngineReachTheCaller()
+        public void EachFactoryBuildsAWrapperOnTheEngine()
         {
             Func<IApiHandler>[] creates =
             {
@@ -23,7 +22,7 @@ namespace Tests.EvritraLdeApiMarshalFactories
                 SystemInfoApiFactory.CreateSystemInfoApi, TestApiFactory.CreateTestApi, ToolApiFactory.CreateToolApi,
             };
             foreach (var create in creates)
-                Assert.Throws<DllNotFoundException>(() => create());
+                Assert.NotEqual(IntPtr.Zero, create().ApiHandler);
             GC.Collect();
             GC.WaitForPendingFinalizers();
         }

@@ -11,11 +11,11 @@ namespace Tests.EvritraLdeApiMarshal
     public class MarshalTests
     {
         /// <summary>
-        /// Without the native engine every wrapper fails at its native create call, and the
-        /// failure reaches the caller as DllNotFoundException.
+        /// Every wrapper holds the engine instance from its native create call until Dispose, which
+        /// releases it and leaves the handle at zero.
         /// </summary>
         [Fact]
-        public void EachWrapperFailsAtNativeCreateWithoutTheEngine()
+        public void EachWrapperHoldsItsNativeInstanceUntilDispose()
         {
             Func<IApiHandler>[] creates =
             {
@@ -24,7 +24,12 @@ namespace Tests.EvritraLdeApiMarshal
                 () => new ConfigIniApi(), () => new SystemInfoApi(),
             };
             foreach (var create in creates)
-                Assert.Throws<DllNotFoundException>(() => create());
+            {
+                var api = create();
+                Assert.NotEqual(IntPtr.Zero, api.ApiHandler);
+                ((IDisposable)api).Dispose();
+                Assert.Equal(IntPtr.Zero, api.ApiHandler);
+            }
         }
 
         /// <summary>The engine calls back with a UTF-8 JSON payload and the caller's context.</summary>

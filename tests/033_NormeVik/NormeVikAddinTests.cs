@@ -112,6 +112,7 @@ namespace Tests.NormeVik
             Assert.Equal("Queue-Message", _requests.Single(r => r.Contract == "SystemManagement.Messaging").Command);
 
             // A client id of the segment set reaches its segment's feature key.
+            _feature = "";
             Addin.HandleRequest(new Request { Contract = "SystemManagement.HardwareScan.General", Command = "GetContractVersion", ClientId = "SegmentC" }, null);
             Addin.OnSchedulerEvent(fired);
             Addin.HandleRequest(new Request { Contract = "SystemManagement.HardwareScan.General", Command = "GetContractVersion", ClientId = "CONSUMER" }, null);
