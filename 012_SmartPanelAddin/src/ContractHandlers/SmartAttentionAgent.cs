@@ -19,10 +19,11 @@ namespace SmartPanelAddin.ContractHandlers
 
         /// <summary>
         /// Cdecl must match the plugin's callback convention; a mismatch corrupts the stack when
-        /// native code calls back.
+        /// native code calls back. The reply buffer is repLen bytes long; Mono needs that size to
+        /// hand it to managed code.
         /// </summary>
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-        private unsafe delegate int _fnsecallback(byte* strmodule, byte* action, byte* data, byte[] response, int repLen);
+        private unsafe delegate int _fnsecallback(byte* strmodule, byte* action, byte* data, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 4)] byte[] response, int repLen);
         /// <summary>
         /// Held in a field so the delegate stays reachable while the plugin keeps the function
         /// pointer; a collected delegate would crash the next callback.
