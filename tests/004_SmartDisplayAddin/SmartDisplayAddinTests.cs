@@ -12,9 +12,10 @@ using Xunit;
 namespace Tests.SmartDisplayAddin
 {
     /// <summary>
-    /// The add-in loaded through MEF by its Name, as the host loads it. The display, antenna,
-    /// camera and wireless plug-ins are native Windows DLLs that are not here, so requests that
-    /// reach them come back with the dispatcher's error answer.
+    /// The add-in loaded through MEF by its Name, as the host loads it. The refresh-rate, camera,
+    /// antenna, super-resolution and keyboard-lighting plug-ins are played by stubs/Native/SEPlugin.c;
+    /// the wireless plug-in is not here, so requests that reach it come back with the dispatcher's
+    /// error answer.
     /// </summary>
     [Collection("SmartDisplayAddin")]
     public class SmartDisplayAddinTests
@@ -77,11 +78,41 @@ namespace Tests.SmartDisplayAddin
         }
 
         [Fact]
-        public void Camera_WithoutPlugin_AnswersWithTheException()
+        public void Camera_GlareState_IsSetAndReadBack()
         {
-            var response = Call("Vantage.SmartEngineCamera", "GetCameraAbility", "{}");
-            Assert.Equal(new DllNotFoundException().HResult, response.ErrorCode);
-            Assert.Contains("SECameraPlugin", response.ErrorDesc);
+            Assert.Equal(1, (int)JObject.Parse(Call("Vantage.SmartEngineCamera", "GetCameraAbility", "{}").Payload)["ability"]);
+            Call("Vantage.SmartEngineCamera", "SetGlareState", "{\"F2006\":{\"F20061\":1}}");
+            Assert.Equal(1, (int)JObject.Parse(Call("Vantage.SmartEngineCamera", "GetCameraState", "{}").Payload)["F20061"]);
+        }
+
+        [Fact]
+        public void AdaptiveRefreshRate_IsSetAndReadBack()
+        {
+            Call("Vantage.SmartEngineAdaptiveRefreshRate", "set_arr", "{\"F2004\":{\"F2004\":2}}");
+            Assert.Equal(2, (int)JObject.Parse(Call("Vantage.SmartEngineAdaptiveRefreshRate", "get_arr", "").Payload)["F2004"]);
+        }
+
+        [Fact]
+        public void SuperResolution_IsSetAndReadBack()
+        {
+            Call("Vantage.SmartEnginePerformance", "SetSRState", "2");
+            Assert.Equal("2", Call("Vantage.SmartEnginePerformance", "GetSRState", "").Payload);
+        }
+
+        [Fact]
+        public void SmartAntenna_HasAbility_AndKeepsItsSwitch()
+        {
+            Assert.Equal(1, (int)JObject.Parse(Call("Vantage.SmartEnginePerformance", "Get-SmartAntennaAbility", "{}").Payload)["ability"]);
+            Assert.Equal("true", Call("Vantage.SmartEnginePerformance", "Set-SmartAntennaStatus", "{\"status\":1}").Payload);
+            Assert.Equal(1, Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Evritra\VantageService\AddinData\SmartDisplayAddin\SmartAntenna", "SAStatus", 0));
+        }
+
+        [Fact]
+        public void KeyboardLighting_BrightnessIsSetAndReadBack()
+        {
+            Assert.Equal("1", Call("Vantage.SmartLuminousNB", "Get-GetAbility", "").Payload);
+            Call("Vantage.SmartLuminousNB", "Set-BrightnessLevel", "{\"level\":2}");
+            Assert.Equal(2, (int)JObject.Parse(Call("Vantage.SmartLuminousNB", "Get-BrightnessLevel", "").Payload)["level"]);
         }
 
         [Fact]

@@ -4,18 +4,17 @@ using System.Linq;
 using Evritra.VantageService.Utilities.Contract;
 using GarneVel.Addin;
 using Microsoft.Win32;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace Tests.SmartNoiseCancelledAddin
 {
     /// <summary>
-    /// The add-in loaded through MEF, as the host loads it. The noise-cancelling and earbud
-    /// plug-ins are vendor DLLs that are not here, so requests that reach them answer with the
-    /// dispatcher's error (DllNotFoundException's HResult).
+    /// The add-in loaded through MEF, as the host loads it. The noise-cancelling, recording and
+    /// earbud plug-ins are played by stubs/Native/SEPlugin.c.
     /// </summary>
     public class SmartNoiseCancelledAddinTests
     {
-        private const int DllNotFound = unchecked((int)0x80131524);
         private readonly IAddin _addin;
 
         public SmartNoiseCancelledAddinTests()
@@ -28,24 +27,27 @@ namespace Tests.SmartNoiseCancelledAddin
             _addin.HandleRequest(new Request { Contract = contract, Command = command, Payload = payload }, r => { });
 
         [Fact]
-        public void NoiseCancelled_OnListedFamily_ReachesPlugin()
+        public void NoiseCancelled_OnListedFamily_MicrophoneIsSetAndReadBack()
         {
             const string bios = @"HKEY_LOCAL_MACHINE\HARDWARE\DESCRIPTION\System\BIOS";
             object old = Registry.GetValue(bios, "SystemFamily", null);
             Registry.SetValue(bios, "SystemFamily", "IdeaPad Pro 5 14IMH9");
+            Response set = Call("Vantage.SmartNoiseCancelledAddin", "SetMicrophoneStatus", "2");
             Response r = Call("Vantage.SmartNoiseCancelledAddin", "GetNoiseCancelledStatus");
+            Response stop = Call("Vantage.SmartNoiseCancelledAddin", "StopRecordVoiceId");
             if (old != null) Registry.SetValue(bios, "SystemFamily", old);
             else using (var key = Registry.LocalMachine.OpenSubKey(@"HARDWARE\DESCRIPTION\System\BIOS", true)) key?.DeleteValue("SystemFamily", false);
-            Assert.Equal(DllNotFound, r.ErrorCode);
-            Assert.Contains("SENoiseCancellingPlugin64.dll", r.ErrorDesc);
+            Assert.Equal("true", set.Payload);
+            Assert.Equal(2, (int)JObject.Parse(r.Payload)["MicrophoneStatus"]);
+            Assert.Equal("true", stop.Payload); // the plug-in's F0006 callback ended the wait
         }
 
         [Fact]
-        public void EarphoneTws_GetStatus_ReachesPlugin()
+        public void EarphoneTws_GetBattery_AnswersFromPlugin()
         {
-            Response r = Call("Vantage.SmartEngine.EarphoneTWS", "GetStatus");
-            Assert.Equal(DllNotFound, r.ErrorCode);
-            Assert.Contains("EarphoneTWS.dll", r.ErrorDesc);
+            Response r = Call("Vantage.SmartEngine.EarphoneTWS", "GetBattery");
+            Assert.Equal(0, r.ErrorCode);
+            Assert.Equal(0, (int)JObject.Parse(r.Payload)["battery_case"]);
         }
 
         [Fact]

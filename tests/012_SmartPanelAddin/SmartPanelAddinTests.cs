@@ -1,6 +1,9 @@
 using System.ComponentModel.Composition.Hosting;
 using System.Linq;
+using System;
 using Evritra.VantageService.Utilities.Contract;
+using Evritra.VantageService.Utilities.EventHub;
+using Evritra.VantageService.Utilities.EventHub.EventArgs;
 using GarneVel.Addin;
 using Xunit;
 
@@ -8,13 +11,10 @@ namespace Tests.SmartPanelAddin
 {
     /// <summary>
     /// The add-in loaded through MEF. The panel's native DLLs (TconSDK.dll, ACM.dll, BiosOD.dll,
-    /// SEAttentionPlugin64.dll) are vendor DLLs that are not here, so requests that reach them
-    /// answer with the dispatcher's error.
+    /// SEAttentionPlugin64.dll) are played by the stand-ins in stubs/Native.
     /// </summary>
     public class SmartPanelAddinTests
     {
-        private const int DllNotFound = unchecked((int)0x80131524);
-        private const int TypeInitFailed = unchecked((int)0x80131534);
         private readonly IAddin _addin;
 
         public SmartPanelAddinTests()
@@ -27,17 +27,38 @@ namespace Tests.SmartPanelAddin
             _addin.HandleRequest(new Request { Contract = contract, Command = command, Payload = payload }, r => { });
 
         [Fact]
-        public void Tcon_GetAbility_ReachesPanelDlls()
+        public void Tcon_DynamicOD_IsSetAndReadBack()
         {
-            Assert.Equal(TypeInitFailed, Call("Vantage.SmartEngineTcon", "GetAbility").ErrorCode);
+            Assert.Contains("\"dynamicOD\":true", Call("Vantage.SmartEngineTcon", "GetAbility").Payload);
+            Call("Vantage.SmartEngineTcon", "SetDynamicOD", "1");
+            Assert.Equal("1", Call("Vantage.SmartEngineTcon", "GetDynamicOD").Payload);
         }
 
         [Fact]
-        public void Attention_Get_ReachesPlugin()
+        public void BiosOD_IsSetAndReadBack()
         {
-            Response r = Call("Vantage.SmartAttention", "Get-Attention");
-            Assert.Equal(DllNotFound, r.ErrorCode);
-            Assert.Contains("SEAttentionPlugin64.dll", r.ErrorDesc);
+            Call("Vantage.SmartEngineBiosOD", "SetODStatus", "1");
+            Assert.Equal("1", Call("Vantage.SmartEngineBiosOD", "GetODStatus").Payload);
+        }
+
+        [Fact]
+        public void TconColor_AutoColorTurnsAcmOn()
+        {
+            Assert.Equal("true", Call("Vantage.SmartEngineTconColor", "GetIs24H2OrLater").Payload);
+            Call("Vantage.SmartEngineTconColor", "SetColorManagerState", "5");
+            Assert.Equal("5", Call("Vantage.SmartEngineTconColor", "GetColorManagerState").Payload);
+        }
+
+        [Fact]
+        public void Attention_Status_IsSetReadBackAndFired()
+        {
+            Event fired = null;
+            Action<Event> handler = e => { if (e.Name == "AttentionEvent") fired = e; };
+            EventHelper.CustomEventFired += handler;
+            try { Assert.Equal("{\"status\":\"2\"}", Call("Vantage.SmartAttention", "Set-AttentionStatus", "2").Payload); }
+            finally { EventHelper.CustomEventFired -= handler; }
+            Assert.Contains("\"status\":2", fired?.EventArgs);
+            Assert.Contains("\"status\":\"2\"", Call("Vantage.SmartAttention", "Get-Attention").Payload);
         }
 
         [Theory]

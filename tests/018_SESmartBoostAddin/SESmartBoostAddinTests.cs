@@ -9,12 +9,11 @@ using Xunit;
 namespace Tests.SESmartBoostAddin
 {
     /// <summary>
-    /// The add-in loaded through MEF. Its plug-in SESmartBoostPlugin64.dll is a vendor DLL that is
-    /// not here, so what reaches it answers with DllNotFoundException.
+    /// The add-in loaded through MEF. Its plug-in SESmartBoostPlugin64.dll is played by
+    /// stubs/Native/SEPlugin.c.
     /// </summary>
     public class SESmartBoostAddinTests
     {
-        private const int DllNotFound = unchecked((int)0x80131524);
         private readonly IAddin _addin;
 
         public SESmartBoostAddinTests()
@@ -27,11 +26,10 @@ namespace Tests.SESmartBoostAddin
             _addin.HandleRequest(new Request { Contract = "Vantage.SESmartBoostAddin", Command = command, Payload = payload }, r => { });
 
         [Fact]
-        public void SetPerformanceState_ReachesPlugin()
+        public void PerformanceState_IsSetAndReadBack()
         {
-            Response r = Call("SetPerformanceState", "2");
-            Assert.Equal(DllNotFound, r.ErrorCode);
-            Assert.Contains("SESmartBoostPlugin64.dll", r.ErrorDesc);
+            Assert.Equal("true", Call("SetPerformanceState", "2").Payload);
+            Assert.Equal("2", Call("GetPerformanceState").Payload);
         }
 
         [Fact]
@@ -45,9 +43,11 @@ namespace Tests.SESmartBoostAddin
         [Fact]
         public void OnlyUninstall_ResetsThePlugin()
         {
+            Call("SetPerformanceState", "2");
             _addin.OnAppxDeploymentEvent(new AppxDeploymentEventArgs { Trigger = AppxDeploymentTrigger.Install });
-            Assert.Throws<DllNotFoundException>(() =>
-                _addin.OnAppxDeploymentEvent(new AppxDeploymentEventArgs { Trigger = AppxDeploymentTrigger.Uninstall }));
+            Assert.Equal("2", Call("GetPerformanceState").Payload);
+            _addin.OnAppxDeploymentEvent(new AppxDeploymentEventArgs { Trigger = AppxDeploymentTrigger.Uninstall });
+            Assert.Equal("0", Call("GetPerformanceState").Payload);
         }
     }
 }

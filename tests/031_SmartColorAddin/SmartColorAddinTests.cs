@@ -20,11 +20,12 @@ namespace Tests.SmartColorAddin
         }
 
         [Fact]
-        public void AutoColorNeedsAcmAbility()
+        public void AutoColorWithAcmAbility()
         {
-            // No ACM.dll here: ability 0, so Auto (5) is refused, like any state out of range.
-            Assert.Equal(0, (int)JObject.Parse(Call("Vantage.SmartEngineColorManager", "GetAbility").Payload)["ability"]);
-            Assert.Equal(3, Call("Vantage.SmartEngineColorManager", "SetColorManagerState", "5").ErrorCode);
+            // ACM.dll's stand-in has the ability, so Auto (5) is taken; a state out of range is refused.
+            Assert.Equal(1, (int)JObject.Parse(Call("Vantage.SmartEngineColorManager", "GetAbility").Payload)["ability"]);
+            Assert.Equal(0, Call("Vantage.SmartEngineColorManager", "SetColorManagerState", "5").ErrorCode);
+            Assert.Equal("5", Call("Vantage.SmartEngineColorManager", "GetColorManagerState").Payload);
             Assert.Equal(3, Call("Vantage.SmartEngineColorManager", "SetColorManagerState", "9").ErrorCode);
         }
 

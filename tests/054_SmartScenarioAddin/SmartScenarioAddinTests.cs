@@ -6,18 +6,18 @@ using Evritra.VantageService.Utilities.Contract;
 using Evritra.VantageService.Utilities.EventHub.EventArgs;
 using GarneVel.Addin;
 using Microsoft.Win32;
+using Newtonsoft.Json.Linq;
 using SmartScenarioAddin.ContractHandlers;
 using Xunit;
 
 namespace Tests.SmartScenarioAddin
 {
     /// <summary>
-    /// The add-in loaded through MEF. The scene plug-in SEScenePlugin64.dll is a vendor DLL that is
-    /// not here, so commands that reach it answer with DllNotFoundException.
+    /// The add-in loaded through MEF. The scene plug-in SEScenePlugin64.dll is played by
+    /// stubs/Native/SEPlugin.c.
     /// </summary>
     public class SmartScenarioAddinTests
     {
-        private const int DllNotFound = unchecked((int)0x80131524);
         private const string Module = @"SOFTWARE\EVRITRA\SMARTENGINE\MODULES\F0900";
         private readonly IAddin _addin;
 
@@ -31,11 +31,11 @@ namespace Tests.SmartScenarioAddin
             _addin.HandleRequest(new Request { Contract = "Vantage.SmartScenarioAddin", Command = command, Payload = payload }, r => { });
 
         [Fact]
-        public void GetSceneStatus_ReachesPlugin()
+        public void SetSceneMode_IsKeptAndAnsweredBySceneStatus()
         {
-            Response r = Call("GetSceneStatus");
-            Assert.Equal(DllNotFound, r.ErrorCode);
-            Assert.Contains("SEScenePlugin64.dll", r.ErrorDesc);
+            Assert.Equal("1", Call("GetAbility").Payload);
+            Call("SetSceneMode", "5");
+            Assert.Equal(5, (int)JObject.Parse(Call("GetSceneStatus").Payload)["scene_mode"]);
         }
 
         [Fact]
