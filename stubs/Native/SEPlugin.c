@@ -19,8 +19,8 @@ typedef int (*se_cb)(const char *module, const char *action, const char *data, c
 typedef void (*str_cb)(const char *s);
 
 #define MAX 128
-static char key[MAX][64], *val[MAX], mod[8][16];
-static se_cb cbs[8];
+static char key[MAX][64], *val[MAX], mod[16][16];
+static se_cb cbs[16];
 static int nkeys, nmods;
 static time_t rec_begin;
 static int changed;
@@ -104,7 +104,7 @@ static char *state(const char *head, const char *tail)
 
 int se_plugin_init(const char *module, se_cb cb)
 {
-    if (nmods < 8 && module) {
+    if (nmods < 16 && module) {
         snprintf(mod[nmods], sizeof mod[0], "%s", module);
         cbs[nmods++] = cb;
         seed(module);
