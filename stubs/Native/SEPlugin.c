@@ -10,10 +10,12 @@
  * engine's state and answers {"error_code":0,<state>}; a module starts with its features off
  * (below). An action that changes the state is told to each registered callback as module
  * "F0006", action <module or its event>, data {"cmd":<action>,"error_code":0,<state>}. */
+#define _GNU_SOURCE
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
 #include <time.h>
+#include <pthread.h>
 
 typedef int (*se_cb)(const char *module, const char *action, const char *data, char *resp, int len);
 typedef void (*str_cb)(const char *s);
@@ -24,6 +26,7 @@ static se_cb cbs[16];
 static int nkeys, nmods;
 static time_t rec_begin;
 static int changed;
+static pthread_mutex_t lock = PTHREAD_RECURSIVE_MUTEX_INITIALIZER_NP;
 
 /* Each module's features as a present device starts them (abilities on, states off), and the
  * action name its change notices carry. */
@@ -132,7 +135,7 @@ static char *act(const char *action, const char *data)
     if (!strcmp(action, "begin_record_voiceid")) rec_begin = time(0);
     if (!strcmp(action, "stop_record_voiceid")) {
         char secs[24];
-        put("seconds", 7, secs, snprintf(secs, sizeof secs, "%ld", (long)(time(0) - rec_begin)));
+        put("seconds", 7, secs, snprintf(secs, sizeof secs, "%ld", rec_begin ? (long)(time(0) - rec_begin) : 0L));
     }
     changed = merge(data) || !strcmp(action, "stop_record_voiceid");
     if (changed)
@@ -151,7 +154,9 @@ static char *act(const char *action, const char *data)
 
 int se_plugin_action(const char *action, const char *data, char **response)
 {
+    pthread_mutex_lock(&lock);
     char *r = act(action ? action : "", data);
+    pthread_mutex_unlock(&lock);
     if (response) *response = r; else free(r);
     return 0;
 }
@@ -200,7 +205,9 @@ int VTPluginUnInit(void) { vt_callback = 0; return 1; }
 void FreeBuffer(void *p) { free(p); }
 int VTPluginMethodCall(const char *method, const char *in, char **data, int *size)
 {
+    pthread_mutex_lock(&lock);
     *data = act(method ? method : "", in);
+    pthread_mutex_unlock(&lock);
     *size = (int)strlen(*data);
     if (changed && vt_callback) vt_callback(method, *data);
     return 0;
