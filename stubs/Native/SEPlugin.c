@@ -8,8 +8,9 @@
  * It plays an engine that is present: "ability" answers 1 with the features' state under "items";
  * every other action merges the members of its JSON data (nested objects flattened) into the
  * engine's state and answers {"error_code":0,<state>}; a module starts with its features off
- * (below). An action that changes the state is told to each registered callback as module
- * "F0006", action <module or its event>, data {"cmd":<action>,"error_code":0,<state>}. */
+ * (below). An action that changes the state is told to the callback of each module it concerns
+ * (named by the data, or owning a changed value) as module "F0006", action <module or its event>,
+ * data {"cmd":<action>,"error_code":0,<state>}. */
 #define _GNU_SOURCE
 #include <stdio.h>
 #include <stdlib.h>
@@ -25,7 +26,7 @@ static char key[MAX][64], *val[MAX], mod[16][16];
 static se_cb cbs[16];
 static int nkeys, nmods;
 static time_t rec_begin;
-static int changed;
+static int changed, touched[MAX], ntouched;
 static pthread_mutex_t lock = PTHREAD_RECURSIVE_MUTEX_INITIALIZER_NP;
 
 /* Each module's features as a present device starts them (abilities on, states off), and the
@@ -36,7 +37,7 @@ static const char *seeds[][3] = {
     {"F4006", "{\"microphone_mode\":0,\"speaker_mode\":0,\"mhraw_mode\":0,\"hearset_mode\":0,"
               "\"is_support_shared_mode\":1,\"issupport_spacial\":1,\"voiceid_mode\":0,\"voiceid_enabled\":1,"
               "\"vendorid\":0,\"vendor_id\":0,\"mic_page_enable\":true,\"is_mic_mode_voiceID\":false,"
-              "\"is_mic_set_voiceID\":false,\"tws_mic_voiceID_ui_status\":0}", 0},
+              "\"is_mic_set_voiceID\":false,\"tws_mic_voiceID_ui_status\":0,\"seconds\":0}", 0},
     {"F4010", "{\"status\":1,\"delay\":5,\"available\":1}", "AttentionEvent"},
     {"F5016", "{\"F501601\":0,\"performance_state\":0,\"batterylife_state\":0,"
               "\"performance_app_list\":[],\"batterylife_app_list\":[]}", 0},
@@ -67,6 +68,7 @@ static void put(const char *k, size_t kl, const char *v, size_t vl)
     while (i < nkeys && (strlen(key[i]) != kl || strncmp(key[i], k, kl))) i++;
     if (i == MAX) return;
     if (i == nkeys && ++nkeys) { memcpy(key[i], k, kl); key[i][kl] = 0; }
+    touched[ntouched++ % MAX] = i;
     free(val[i]);
     val[i] = strndup(v, vl);
 }
@@ -87,10 +89,27 @@ static int merge(const char *p)
     return n;
 }
 
-static void seed(const char *m)
+static const char **seed_of(const char *m)
 {
+    static const char *none[3] = {"", "", 0};
     for (size_t i = 0; i < sizeof seeds / sizeof seeds[0]; i++)
-        if (!strcmp(seeds[i][0], m)) merge(seeds[i][1]);
+        if (!strcmp(seeds[i][0], m)) return seeds[i];
+    return none;
+}
+
+static void seed(const char *m) { merge(seed_of(m)[1]); }
+
+/* Whether a change concerns module m: the data names it, or a key it changed is one of m's. */
+static int concerns(const char *m, const char *data)
+{
+    char q[72];
+    snprintf(q, sizeof q, "\"%s\"", m);
+    if (data && strstr(data, q)) return 1;
+    for (int i = 0; i < ntouched && i < MAX; i++) {
+        snprintf(q, sizeof q, "\"%s\":", key[touched[i]]);
+        if (strstr(seed_of(m)[1], q)) return 1;
+    }
+    return 0;
 }
 
 /* The state as JSON members, after the given head. */
@@ -107,11 +126,13 @@ static char *state(const char *head, const char *tail)
 
 int se_plugin_init(const char *module, se_cb cb)
 {
+    pthread_mutex_lock(&lock);
     if (nmods < 16 && module) {
         snprintf(mod[nmods], sizeof mod[0], "%s", module);
         cbs[nmods++] = cb;
         seed(module);
     }
+    pthread_mutex_unlock(&lock);
     return 0;
 }
 
@@ -132,18 +153,17 @@ static char *act(const char *action, const char *data)
         nkeys = 0;
         for (int i = 0; i < nmods; i++) seed(mod[i]);
     }
+    ntouched = 0;
     if (!strcmp(action, "begin_record_voiceid")) rec_begin = time(0);
     if (!strcmp(action, "stop_record_voiceid")) {
         char secs[24];
         put("seconds", 7, secs, snprintf(secs, sizeof secs, "%ld", rec_begin ? (long)(time(0) - rec_begin) : 0L));
     }
     changed = merge(data) || !strcmp(action, "stop_record_voiceid");
-    if (changed)
-        for (int i = 0; i < nmods; i++) {
-            const char *ev = mod[i];
+    for (int i = 0; changed && i < nmods; i++)
+        if (concerns(mod[i], data)) {
+            const char *ev = seed_of(mod[i])[2] ? seed_of(mod[i])[2] : mod[i];
             char resp[4096] = "";
-            for (size_t j = 0; j < sizeof seeds / sizeof seeds[0]; j++)
-                if (!strcmp(seeds[j][0], mod[i]) && seeds[j][2]) ev = seeds[j][2];
             snprintf(head, sizeof head, "{\"cmd\":\"%s\",\"error_code\":0", action);
             char *note = state(head, "}");
             if (cbs[i]) cbs[i]("F0006", ev, note, resp, sizeof resp);
