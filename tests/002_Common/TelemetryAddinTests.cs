@@ -1,6 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using Common;
 using Common.Utils;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -172,6 +175,17 @@ namespace Tests.Common
             Assert.True(new MetricsPolicy { UserToggle = false, GpToggle = true }.IsMetricsAllowed(context, false));
             Assert.True(new MetricsPolicy { UserToggle = false }.IsMetricsAllowed(context, true));
             Assert.False(new MetricsPolicy { UserToggle = true, GpToggle = false }.IsMetricsAllowed(context, true));
+        }
+
+        [Fact]
+        public void TheShippedCloudSettingsLoadAndSendUploadsToThisMachine()
+        {
+            var context = new AddinContext { CloudSettings = JsonConvert.DeserializeObject<Dictionary<string, string>>(
+                File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "cloudsettings", "GenericTelemetryAddin.json"))) };
+            context.LoadSettings();
+
+            Assert.Contains("k1-app1", context.AppWhiteList);
+            Assert.StartsWith("http://127.0.0.1:", context.LudpGeoMap["*"]);
         }
     }
 }

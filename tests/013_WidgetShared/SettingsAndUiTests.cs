@@ -68,6 +68,8 @@ namespace Tests.WidgetShared
         public void UiResourcesAreCompleteWhenEachListedPackageHasAVersionOnDisk()
         {
             var offline = Path.Combine(PathUtil.GetWidgetHostDir(), "offline");
+            // The UI package shipped beside the widget host is put back afterwards.
+            if (Directory.Exists(offline)) Directory.Move(offline, offline + ".shipped");
             var update = Path.Combine(Path.GetTempPath(), "webui-" + Guid.NewGuid().ToString("N"));
             Package(offline, "{\"container\":\"1.1.0\",\"bhmc\":\"1.0.0\",\"clock\":\"1.0\"}", "container", "bhmc", "clock");
             Package(update, "{\"containerwidget\":\"1.2.0\",\"bhmcwidget\":\"1.0.0\",\"gone\":\"9.0\"}", "container", "bhmc");
@@ -98,6 +100,7 @@ namespace Tests.WidgetShared
             finally
             {
                 Directory.Delete(offline, true);
+                if (Directory.Exists(offline + ".shipped")) Directory.Move(offline + ".shipped", offline);
                 Directory.Delete(update, true);
                 File.Delete(Path.Combine(cloudDir, "cloudsettings.json"));
             }

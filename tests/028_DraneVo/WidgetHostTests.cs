@@ -1,4 +1,6 @@
 using DraneVo.Utilities;
+using Evritra.VantageService.Utilities;
+using Evritra.VantageService.Utilities.Addin;
 using Evritra.VantageService.Utilities.Contract;
 using System;
 using System.IO;
@@ -79,6 +81,32 @@ namespace Tests.DraneVo
             Assert.Null(interceptor.ReadLocalFile("https://vantage.csw.evritra.com/v1/web/testwidget/default/missing.js", out _));
             Assert.Null(interceptor.ReadLocalFile("https://elsewhere.example/v1/web/testwidget/default/", out _));
             interceptor.ResetContent();
+        }
+
+        [Fact]
+        public void TheShippedUiConfigAndPackageLetTheContainerWidgetStart()
+        {
+            // As the service does, BatteryWidgetAddin's shipped cloud settings go to its data folder.
+            var bin = AppDomain.CurrentDomain.BaseDirectory;
+            var settings = Path.Combine(VantageConfigUtil.AddinConfigRoot, "BatteryWidgetAddin", "cloudsettings.json");
+            Directory.CreateDirectory(Path.GetDirectoryName(settings));
+            File.Copy(Path.Combine(bin, "cloudsettings", "BatteryWidgetAddin.json"), settings, true);
+            var offline = Path.Combine(PathUtil.GetWidgetHostDir(), "offline");
+            if (!Directory.Exists(offline))
+            {
+                // Run from a shadow copy: the shipped package goes beside it, as the build puts it beside DraneVo.
+                Directory.CreateDirectory(offline);
+                foreach (var file in Directory.GetFiles(Path.Combine(bin, "offline")))
+                    File.Copy(file, Path.Combine(offline, Path.GetFileName(file)));
+            }
+            AddinEnvironment.Setup("BatteryWidgetAddin");
+            WebView2RequestInterceptor.GetInstance().ResetContent();
+
+            Assert.True(WidgetHostUiHelper.GetInstance().IsUiResourceOk("containerwidget"));
+            using (var page = WebView2RequestInterceptor.GetInstance().ReadLocalFile("https://vantage.csw.evritra.com/v1/web/containerwidget/default/", out _))
+            {
+                Assert.Contains("<html>", new StreamReader(page).ReadToEnd());
+            }
         }
     }
 }

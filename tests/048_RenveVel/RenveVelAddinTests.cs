@@ -91,6 +91,25 @@ namespace Tests.RenveVel
         }
 
         [Fact]
+        public void GetWiFiHistory_GivesTheShippedLevelAndReasonTexts()
+        {
+            var history = global::RenveVel.Services.UserDataAgent.Instance.GetNetworkHistory();
+            history.Networks.Add(new global::RenveVel.Model.NetworkHistory.Network { Id = "t1", Ssid = "CafeNet", StartTime = DateTime.Now,
+                Assessment = Assessment.Suspicious, Explanations = new System.Collections.Generic.List<Explanation> { Explanation.EvilTwin } });
+            try
+            {
+                string payload = Call("SystemManagement.WiFiSecurity", "Get-WiFiHistory", "{\"SettingList\":[]}").Payload;
+
+                Assert.Contains("\"Caution\"", payload);
+                Assert.Contains("(evil twin)", payload);
+            }
+            finally
+            {
+                history.Networks.RemoveAll(n => n.Id == "t1");
+            }
+        }
+
+        [Fact]
         public void GetSecurityInformation_AnswersThroughTheSecurityCentre()
         {
             Response response = Call("SystemInformation.SecurityCenter", "Get-SecurityInformation");

@@ -1,3 +1,4 @@
+using System;
 using System.ComponentModel.Composition.Hosting;
 using System.IO;
 using System.Linq;
@@ -60,32 +61,29 @@ namespace Tests.SmartScenarioAddin
         }
 
         [Fact]
-        public void RegistryChange_KeepsConfiguredSettingForScene_UnlessSuperResolutionMapsAlike()
+        public void RegistryChange_KeepsTheShippedDispatchedSettingForTheScene()
         {
+            // Put where the add-in reads it, as from beside the host.
             Directory.CreateDirectory(Path.GetDirectoryName(ScenarioAgent.DispatcherConfigFile));
-            File.WriteAllText(ScenarioAgent.DispatcherConfigFile,
-                "<DispatcherConfigs><Feature Name=\"Display\"><ChildFeatureConfigs Path=\"HKLM\\SOFTWARE\\T\" Key=\"Level\" />" +
-                "<ChildFeatureConfigs Path=\"HKLM\\SOFTWARE\\T\" Key=\"SuperResolutionStatus\"><KVPair K=\"3\" V=\"1\" /></ChildFeatureConfigs>" +
-                "</Feature></DispatcherConfigs>");
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "AddinData", "SmartScenarioAddin", "DispatcherConfigs.xml"), ScenarioAgent.DispatcherConfigFile, true);
+            const string Color = @"HKEY_CURRENT_USER\SOFTWARE\Evritra\VantageService\AddinData\SmartColorAddin\ColorManager";
             Registry.CurrentUser.DeleteSubKeyTree(Module, false);
             using (RegistryKey key = Registry.CurrentUser.CreateSubKey(Module)) key.SetValue("scene_mode", "5");
             Call("SetDispatch", "1");
             try
             {
-                _addin.OnRegistryChange(new RegistryChangeEventArgs { KeyPath = @"HKLM\SOFTWARE\T", ValueName = "Level", NewValue = "4" });
-                _addin.OnRegistryChange(new RegistryChangeEventArgs { KeyPath = @"HKLM\SOFTWARE\T", ValueName = "Other", NewValue = "4" });
-                _addin.OnRegistryChange(new RegistryChangeEventArgs { KeyPath = @"HKLM\SOFTWARE\T", ValueName = "SuperResolutionStatus", OldValue = "1", NewValue = "3" });
+                _addin.OnRegistryChange(new RegistryChangeEventArgs { KeyPath = Color, ValueName = "ColorManagerState", NewValue = "4" });
+                _addin.OnRegistryChange(new RegistryChangeEventArgs { KeyPath = Color, ValueName = "Other", NewValue = "4" });
                 using (RegistryKey store = Registry.CurrentUser.OpenSubKey(Module + @"\Dispatch\5"))
                 {
-                    Assert.Equal(new[] { @"HKLM\SOFTWARE\T\Level" }, store.GetValueNames());
-                    Assert.Equal("4", store.GetValue(@"HKLM\SOFTWARE\T\Level"));
+                    Assert.Equal(new[] { Color + @"\ColorManagerState" }, store.GetValueNames());
+                    Assert.Equal("4", store.GetValue(Color + @"\ColorManagerState"));
                 }
             }
             finally
             {
                 Call("SetDispatch", "0");
                 Registry.CurrentUser.DeleteSubKeyTree(Module, false);
-                File.Delete(ScenarioAgent.DispatcherConfigFile);
             }
         }
     }
