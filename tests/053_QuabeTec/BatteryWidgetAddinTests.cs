@@ -21,7 +21,7 @@ namespace Tests.QuabeTec
     /// The battery widget add-in loaded through MEF by its Name, as the host loads it. A listener on
     /// a free port plays the running widget host where a test needs one.
     /// </summary>
-    public class BatteryWidgetAddinTests
+    public class BatteryWidgetAddinTests : IDisposable
     {
         private const string Key = "{\"Key\":\"WidgetHostTriggerRegisterSpecificEvent\"}";
 
@@ -37,6 +37,9 @@ namespace Tests.QuabeTec
             var container = new CompositionContainer(new AssemblyCatalog(typeof(ExceptionResponse).Assembly));
             _addin = container.GetExportedValues<IAddin>().Single(a => a.Name == "BatteryWidgetAddin");
         }
+
+        /// <summary>Drops the test's settings, so the service puts the shipped ones back.</summary>
+        public void Dispose() => File.Delete(Path.Combine(VantageConfigUtil.AddinConfigRoot, "BatteryWidgetAddin", "cloudsettings.json"));
 
         private Response Send(string command, string payload = null) =>
             _addin.HandleRequest(new Request { Contract = "BatteryWidget", Command = command, Payload = payload }, null);
