@@ -44,6 +44,13 @@ namespace GarneVel
         /// </summary>
         public string MakeRequest(string request, ProgressCallBack progressCallback, HeartBeatCallBack heartBeatCallback)
         {
+            // The service reads a request's payload as JSON text; one given as an object is sent as its text.
+            JObject parsed = JObject.Parse(request);
+            if (parsed["Payload"] is JContainer payload)
+            {
+                parsed["Payload"] = payload.ToString(Formatting.None);
+                request = parsed.ToString(Formatting.None);
+            }
             using (var tcp = new TcpClient("127.0.0.1", Port))
             using (var stream = tcp.GetStream())
             using (var reader = new StreamReader(stream, new UTF8Encoding(false)))

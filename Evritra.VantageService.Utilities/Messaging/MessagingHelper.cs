@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Evritra.VantageService.Utilities.Contract;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace Evritra.VantageService.Utilities.Messaging
 {
@@ -27,7 +28,8 @@ namespace Evritra.VantageService.Utilities.Messaging
             try
             {
                 Response answer = new RpcClientWrapper().SendRequest("SystemManagement.Messaging", "Queue-Message", JsonConvert.SerializeObject(payload));
-                return answer?.ErrorCode == 0;
+                // The add-in answers 0 also for a toast it refused; its payload's result tells which.
+                return answer?.ErrorCode == 0 && (string)JObject.Parse(answer.Payload)["result"] == "Success";
             }
             catch (Exception ex)
             {

@@ -1,6 +1,8 @@
-// Stand-in for the Windows Runtime class Windows.System.Launcher, which exists only on Windows.
-// No handler for Windows URIs such as "ms-settings:" is registered here, so a launch reports false.
+// Stand-in for the Windows Runtime class Windows.System.Launcher, which exists only on Windows: a URI is
+// handed to this machine's handler for it (xdg-open); where there is none, or it fails, a launch reports
+// false.
 using System;
+using System.Diagnostics;
 using System.Threading.Tasks;
 
 namespace Windows.System
@@ -9,13 +11,27 @@ namespace Windows.System
     {
         public static Task<bool> LaunchUriAsync(Uri uri)
         {
-            return Task.FromResult(false);
+            return Task.Run(() =>
+            {
+                try
+                {
+                    using (var process = Process.Start(new ProcessStartInfo("xdg-open", uri.OriginalString) { UseShellExecute = false }))
+                    {
+                        process.WaitForExit();
+                        return process.ExitCode == 0;
+                    }
+                }
+                catch (Exception)
+                {
+                    return false;
+                }
+            });
         }
 
-        // Added for 028_DraneVo's LauncherWrapper and MSStore: no app is registered here either.
+        // Added for 028_DraneVo's LauncherWrapper and MSStore: the options name no app here.
         public static Task<bool> LaunchUriAsync(Uri uri, LauncherOptions options)
         {
-            return Task.FromResult(false);
+            return LaunchUriAsync(uri);
         }
 
         public static Task<LaunchQuerySupportStatus> QueryUriSupportAsync(Uri uri, LaunchQuerySupportType launchQuerySupportType, string packageFamilyName)

@@ -4,6 +4,7 @@ using Evritra.VantageService.Utilities.Addin;
 using Evritra.VantageService.Utilities.Contract;
 using Evritra.VantageService.Utilities.EventHub.EventArgs;
 using Evritra.VantageService.Utilities.LogUtil;
+using Newtonsoft.Json.Linq;
 
 namespace Common.Entry
 {
@@ -42,6 +43,13 @@ namespace Common.Entry
 
         public override Response HandleRequest(Request req, Action<Response> progressCallback)
         {
+            // RPC callers name the app as {"Params":{"AppId":...,"State":"On"}}; the responders read the
+            // {"app":{"id":...,"metricCollectionState":"on"}} of the contract.
+            var app = req.Contract == "MetricPreferences" && req.Payload?.Contains("\"Params\"") == true ? JObject.Parse(req.Payload)["Params"] : null;
+            if (app != null)
+            {
+                req.Payload = new JObject { ["app"] = new JObject { ["id"] = app["AppId"], ["metricCollectionState"] = ((string)app["State"])?.ToLower() } }.ToString();
+            }
             return _dispatcher.HandleRequest(req, progressCallback);
         }
 

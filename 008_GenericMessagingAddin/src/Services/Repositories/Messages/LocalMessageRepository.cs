@@ -305,8 +305,8 @@ namespace GenericMessagingAddin.Services.Repositories.Messages
 
         private static string GetPathToTemp()
         {
-            // Expands %temp%, so the path depends on the current user's environment.
-            return Path.Combine(ExpandEnvironmentVariables("%temp%\\MessagingAddin\\"), "temp");
+            // The user's temp folder (%temp%), so the path depends on the current user's environment.
+            return Path.Combine(Path.GetTempPath(), "MessagingAddin", "temp");
         }
 
         private IEnumerable<Message> GetMessageCollection(List<string> digestNameList, AddinConfiguration config)
@@ -343,7 +343,7 @@ namespace GenericMessagingAddin.Services.Repositories.Messages
             {
                 try
                 {
-                    CmsMessageDigest cmsDigest = SerializeUtil.Serialization<CmsMessageDigest>.FromJson(File.ReadAllText(GetPathToDigestFiles() + "\\" + digestName));
+                    CmsMessageDigest cmsDigest = SerializeUtil.Serialization<CmsMessageDigest>.FromJson(File.ReadAllText(Path.Combine(GetPathToDigestFiles(), digestName)));
                     // Messages are used only if the token's signature checks against the
                     // configured public key, issuer and audience. An unsigned or mismatched digest
                     // adds nothing.
