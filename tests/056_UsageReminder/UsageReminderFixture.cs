@@ -1,11 +1,15 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.ComponentModel.Composition.Hosting;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using Evritra.VantageService.Utilities.Addin;
+using Evritra.VantageService.Utilities.Contract;
+using GarneVel.Addin;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -13,8 +17,9 @@ using Newtonsoft.Json.Linq;
 namespace Tests.UsageReminder
 {
     /// <summary>
-    /// One test's machine: the add-in service on a loopback port (it records each request and
-    /// answers ErrorCode 0, or Answer's payload), the add-in's cloud settings, a LocalAppData and
+    /// One test's machine: the add-in service on a loopback port (it records each request, sends
+    /// MetricPreferences to the real telemetry add-in and answers the messaging add-in's Queue-Message
+    /// with Answer's payload, as the service does with lower-case names), the add-in's cloud settings, a LocalAppData and
     /// ProgramData of its own (their Windows paths are single names here: LocalState + @"\AppState.xml"), and the AddinData registry key that the service creates. Dispose
     /// removes the registry keys the reminders write.
     /// </summary>
@@ -23,12 +28,17 @@ namespace Tests.UsageReminder
         public const string AddinData = @"SOFTWARE\Evritra\VantageService\AddinData";
         private readonly TcpListener _listener = new TcpListener(IPAddress.Loopback, 0);
         public ConcurrentQueue<JObject> Requests { get; } = new ConcurrentQueue<JObject>();
-        public Func<JObject, string> Answer { get; set; } = request => null;
+        public Func<JObject, string> Answer { get; set; } = request => "{\"result\":\"Success\"}";
+        private static readonly Lazy<IAddin> Telemetry = new Lazy<IAddin>(() => new CompositionContainer(new AssemblyCatalog(typeof(GenericTelemetryAddin.AddinEntry).Assembly))
+            .GetExportedValues<IAddin>().Single(a => a.Name == "GenericTelemetryAddin"));
         public string Root { get; } = Path.Combine(Path.GetTempPath(), "056-" + Guid.NewGuid().ToString("N"));
         public string LocalState => Path.Combine(Root, @"Packages\E046963F.EvritraCompanion_k1h2ywk1493x8\LocalState");
 
         public UsageReminderFixture(Dictionary<string, string> cloudSettings, bool companionInstalled = true)
         {
+            // Loaded first: its set-up reads its own cloud settings.
+            _ = Telemetry.Value;
+            Registry.CurrentUser.DeleteSubKeyTree(@"SOFTWARE\Evritra\Metrics", false);
             Directory.CreateDirectory(Path.Combine(Root, "Evritra", "ImController", "shared"));
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Root);
             Environment.SetEnvironmentVariable("PROGRAMDATA", Root);
@@ -56,8 +66,11 @@ namespace Tests.UsageReminder
                         reader.ReadLine();
                         var request = JObject.Parse(JsonConvert.DeserializeObject<string>(reader.ReadLine()));
                         Requests.Enqueue(request);
-                        var response = new JObject { ["ErrorCode"] = 0, ["Payload"] = Answer(request) };
-                        writer.WriteLine(new JObject { ["response"] = response.ToString(Formatting.None) }.ToString(Formatting.None));
+                        var response = (string)request["Contract"] == "MetricPreferences"
+                            ? Telemetry.Value.HandleRequest(Request.FromJson(request.ToString()), null)
+                            : new Response { Payload = Answer(request) };
+                        var wire = new JObject(JObject.FromObject(response).Properties().Select(p => new JProperty(p.Name.ToLowerInvariant(), p.Value)));
+                        writer.WriteLine(new JObject { ["response"] = wire.ToString(Formatting.None) }.ToString(Formatting.None));
                     }
                 }
             }

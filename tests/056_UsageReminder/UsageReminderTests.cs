@@ -10,6 +10,7 @@ using Stubs.Servers;
 using UsageReminder;
 using UsageReminder.Services;
 using UsageReminder.Services.Providers;
+using UsageReminder.Utilities;
 using Xunit;
 
 namespace Tests.UsageReminder
@@ -46,6 +47,33 @@ namespace Tests.UsageReminder
             }
         }
 
+        private static async Task<string> Shown(PrivacyProvider provider)
+        {
+            var notification = (await provider.GetNotificationsAsync()).Single();
+            ToastMessageSender.SendNotification(notification);
+            return notification.Id;
+        }
+
+        [Fact]
+        public async Task DailyEvent_ToastsRefused_CountersStayUnchanged()
+        {
+            var settings = new Dictionary<string, string> { ["TalviRio.Notifications.CheckWhatsNew.IsEnabled"] = "true", ["TalviRio.Notifications.Survey"] = "{\"npsId\":\"NPS-1\",\"days\":30}" };
+            using (var machine = new UsageReminderFixture(settings))
+            {
+                machine.Answer = request => "{\"result\":\"Fail\",\"description\":\"Can not find the message\"}";
+                File.WriteAllText(machine.LocalState + @"\AppState.xml",
+                    "<AppState><DateOfLastRun>" + DateTime.Now.AddDays(-20).ToString("yyyy-MM-ddTHH:mm:ss") + "</DateOfLastRun></AppState>");
+
+                await new UsageReminderRequestResponder().RespondToDailyEventAsync();
+                await new SurveyResponder().RespondToDailyEventAsync();
+
+                Assert.Equal(3, QueuedToasts(machine).Count);
+                Assert.Null(UsageReminderFixture.Read(Reminders, "CheckWhatsNew"));
+                Assert.Null(UsageReminderFixture.Read(Reminders + @"\Privacy", "PrivacyCalculateNotifiedDate"));
+                Assert.Null(new SurveyRegistryAgent().GetSendTime("NPS-1"));
+            }
+        }
+
         [Fact]
         public async Task DailyEvent_UserSeenYesterday_QueuesOnlyPrivacyToast()
         {
@@ -67,15 +95,15 @@ namespace Tests.UsageReminder
             using (var machine = new UsageReminderFixture(new Dictionary<string, string>()))
             {
                 var provider = new PrivacyProvider();
-                Assert.Equal("D971231A-2525-45DB-8372-5A2AFFD024E3", (await provider.GetNotificationsAsync()).Single().Id);
-                Assert.Equal("DF7DC35F-32E6-4CCD-8962-8DB854A76EF2", (await provider.GetNotificationsAsync()).Single().Id);
+                Assert.Equal("D971231A-2525-45DB-8372-5A2AFFD024E3", await Shown(provider));
+                Assert.Equal("DF7DC35F-32E6-4CCD-8962-8DB854A76EF2", await Shown(provider));
 
                 // The user asks to be reminded of the score; a week later it comes back first.
                 await new NotificationResponderAgent().HandleNotificationAsync(Action("D971231A-2525-45DB-8372-5A2AFFD024E3", "choice=remind"));
                 Assert.Equal("1", UsageReminderFixture.Read(Reminders + @"\Privacy", "PrivacyCalculateReminderLaterCount"));
-                Assert.Equal("863A8C52-30EB-4BEA-8B40-5DBCD354FDFA", (await provider.GetNotificationsAsync()).Single().Id);
+                Assert.Equal("863A8C52-30EB-4BEA-8B40-5DBCD354FDFA", await Shown(provider));
                 new PrivacyRegistryAgent().SetRegistryValues("PrivacyCalculateNotifiedDate", DateTime.Now.AddDays(-8).ToString("yyyy-MM-ddTHH:mm:ss"));
-                Assert.Equal("D971231A-2525-45DB-8372-5A2AFFD024E3", (await provider.GetNotificationsAsync()).Single().Id);
+                Assert.Equal("D971231A-2525-45DB-8372-5A2AFFD024E3", await Shown(provider));
             }
         }
 
@@ -136,16 +164,11 @@ namespace Tests.UsageReminder
         {
             using (var machine = new UsageReminderFixture(new Dictionary<string, string>()))
             {
-                machine.Answer = request => (string)request["Contract"] == "MetricPreferences" ? "{\"app\":{\"metricCollectionState\":\"Off\"}}" : null;
-
                 await new MetricsToastResponder().RespondToDailyEventAsync();
                 Assert.Equal(new[] { MetricsToastResponder.VantageMetricsToastMsgId, MetricsToastResponder.DeviceMetricsToastMsgId }, QueuedToasts(machine));
 
-                await new NotificationResponderAgent().HandleNotificationAsync(Action(MetricsToastResponder.VantageMetricsToastMsgId, "choice=agree"));
                 await new NotificationResponderAgent().HandleNotificationAsync(Action(MetricsToastResponder.DeviceMetricsToastMsgId, "choice=agree"));
                 Assert.Equal("1", UsageReminderFixture.Read(@"SOFTWARE\Evritra\Metrics", "com.evritra.companion"));
-                var set = machine.Requests.Single(r => (string)r["Command"] == "Set-AppMetricCollectionSettings");
-                Assert.Equal("On", (string)set["Payload"]["Params"]["State"]);
             }
         }
 

@@ -50,8 +50,8 @@ namespace UsageReminder.Services
         }
 
         /// <summary>
-        /// Records that the reminder is shown now and takes up its remind-later request. Null for
-        /// an id that is no privacy reminder.
+        /// Once its toast is queued, the reminder is recorded as shown now and its remind-later
+        /// request is taken up. Null for an id that is no privacy reminder.
         /// </summary>
         public Notification GetNotifications(string notificationId)
         {
@@ -66,13 +66,16 @@ namespace UsageReminder.Services
                 default: return null;
             }
 
-            _registryAgent.SetRegistryValues(dateKey, DateTime.Now.ToString(Constants.DateTimeFormat, CultureInfo.InvariantCulture));
-            if (countKey != null)
+            Action queued = () =>
             {
-                _registryAgent.SetRegistryValues(countKey, "0");
-            }
+                _registryAgent.SetRegistryValues(dateKey, DateTime.Now.ToString(Constants.DateTimeFormat, CultureInfo.InvariantCulture));
+                if (countKey != null)
+                {
+                    _registryAgent.SetRegistryValues(countKey, "0");
+                }
+            };
             _infoStack.Append("Privacy notification " + notificationId + " is shown");
-            return new Notification { Id = notificationId };
+            return new Notification { Id = notificationId, Queued = queued };
         }
 
         private bool IsDue(string dateKey, string countKey)

@@ -18,6 +18,10 @@ namespace UsageReminder.Utilities
         {
             bool queued = MessagingHelper.QueueMessage(notification.Id, notification.Resources, AssociatedApp);
             Logger.Log(Logger.Level.Info, $"ToastMessageSender: message {notification.Id} queued: {queued}");
+            if (queued)
+            {
+                notification.Queued?.Invoke();
+            }
             return queued;
         }
     }

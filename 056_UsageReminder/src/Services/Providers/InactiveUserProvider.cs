@@ -206,7 +206,7 @@ namespace UsageReminder.Services.Providers
                 return null;
             }
 
-            this.IncrementDisplayCount(notificationType);
+            notification.Queued = () => this.IncrementDisplayCount(notificationType);
 
             return notification;
         }
