@@ -7,6 +7,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using Common.Utils;
 using Evritra.VantageService.Utilities.Addin;
 using Evritra.VantageService.Utilities.Contract;
 using GarneVel.Addin;
@@ -29,8 +30,14 @@ namespace Tests.UsageReminder
         private readonly TcpListener _listener = new TcpListener(IPAddress.Loopback, 0);
         public ConcurrentQueue<JObject> Requests { get; } = new ConcurrentQueue<JObject>();
         public Func<JObject, string> Answer { get; set; } = request => "{\"result\":\"Success\"}";
-        private static readonly Lazy<IAddin> Telemetry = new Lazy<IAddin>(() => new CompositionContainer(new AssemblyCatalog(typeof(GenericTelemetryAddin.AddinEntry).Assembly))
-            .GetExportedValues<IAddin>().Single(a => a.Name == "GenericTelemetryAddin"));
+        private static readonly Lazy<IAddin> Telemetry = new Lazy<IAddin>(() =>
+        {
+            var addin = new CompositionContainer(new AssemblyCatalog(typeof(GenericTelemetryAddin.AddinEntry).Assembly))
+                .GetExportedValues<IAddin>().Single(a => a.Name == "GenericTelemetryAddin");
+            // Its upload address is kept from the first settings loaded; tests/002 loads its own.
+            Ioc.AddinContext.LudpGeoMap.Clear();
+            return addin;
+        });
         public string Root { get; } = Path.Combine(Path.GetTempPath(), "056-" + Guid.NewGuid().ToString("N"));
         public string LocalState => Path.Combine(Root, @"Packages\E046963F.EvritraCompanion_k1h2ywk1493x8\LocalState");
 
