@@ -2,7 +2,8 @@
 // Mono declares but does not implement: the members 008's JwtHelper calls to check CMS digests. The types
 // sit in JwtHelper's own namespace, which C# searches before the namespaces its usings bring, so JwtHelper
 // reaches them unchanged. A key is imported from an ECCPUBLICBLOB (magic, key length, X, Y); VerifyHash
-// checks an r|s signature on the NIST curve of that length with BouncyCastle.
+// checks an r|s signature on the NIST curve of that length with BouncyCastle; HashData and ExportParameters
+// serve the token library's hashing and key id.
 using System;
 using System.Security.Cryptography;
 using Org.BouncyCastle.Asn1.Nist;
