@@ -1,18 +1,21 @@
 using System;
+using System.Threading;
 using System.Threading.Tasks;
 using Evritra.VantageService.Utilities;
 using GenericMessagingAddin.Model;
 using GenericMessagingAddin.Services.Evaluation;
+using GenericMessagingAddin.Services.Notify;
 using GenericMessagingAddin.Shared.Utilities.Patterns.Ioc;
 using GenericMessagingAddin.Utilities;
+using GenericMessagingAddin.Visualization.Popup;
 using SLRecs;
 
 namespace GenericMessagingAddin.SLRecs
 {
     /// <summary>
     /// Answers the daily, logon, resume and unlock events for SLRecs: it takes the SLRecs message
-    /// from the resources, evaluates it, and marks an SLRecs popup as queued when it passes. The
-    /// popup itself is shown by the desktop message UI.
+    /// from the resources, evaluates it, and when it passes queues it to the SLRecs pop-up, which
+    /// stays queued until the pop-up ends.
     /// </summary>
     public class SLRecsRequestResponder
     {
@@ -76,6 +79,18 @@ namespace GenericMessagingAddin.SLRecs
                 var evalResult = await InstanceContainer.GetInstance().Resolve<IMessageEvaluationAgent>().EvaluateMessageAsync(message, false, EvaluteActionType.All);
                 LogUtil.Logger.Info($"SLRecs ({trigger}): message {message.Id} evaluated {evalResult}");
                 AddinLifetimeManager.HasSLRecsPopupInQueue = evalResult.OverallResult == EvaluationResult.Pass;
+                if (AddinLifetimeManager.HasSLRecsPopupInQueue)
+                {
+                    // The pop-up's buttons release the add-in's hold; any other end releases it here.
+                    _ = SLRecsPopupAgent.GetInstance().DisplayMessageAsync(message, CancellationToken.None).ContinueWith(t =>
+                    {
+                        AddinLifetimeManager.HasSLRecsPopupInQueue = false;
+                        if (t.Result != DisplayResult.DisplayedAndClicked)
+                        {
+                            AddinLifetimeManager.GetInstance().DecrementManual();
+                        }
+                    });
+                }
             }
             catch (Exception ex)
             {

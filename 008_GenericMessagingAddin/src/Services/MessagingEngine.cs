@@ -21,6 +21,7 @@ using GenericMessagingAddin.Services.Transform;
 using GenericMessagingAddin.Shared;
 using GenericMessagingAddin.Shared.Utilities.Patterns.Ioc;
 using GenericMessagingAddin.Utilities;
+using GenericMessagingAddin.Visualization.Popup;
 using GenericMessagingAddin.Visualization.WindowsNotifications;
 
 namespace GenericMessagingAddin.Services
@@ -318,7 +319,10 @@ namespace GenericMessagingAddin.Services
             try
             {
                 ToastTemplateDataHelper.EnhanceTemplateArguments(message);
-                var result = await WindowsNotificationAgent.GetInstance().DisplayMessageAsync(message, cancellationToken);
+                // Desktop and SLRecs messages are shown as desktop pop-ups, the others as toasts.
+                var agent = message.MessageType == "DesktopMessage" || message.MessageType == "SLRecsMessage"
+                    ? DesktopPopupAgent.GetInstance() : (INotificationDisplayAgent)WindowsNotificationAgent.GetInstance();
+                var result = await agent.DisplayMessageAsync(message, cancellationToken);
                 if (IsDisplayed(result))
                 {
                     Container.Resolve<IMessageTransactionAgent>().RecordTransaction(message.Id, TransactionType.Displayed, message.SessionId);
