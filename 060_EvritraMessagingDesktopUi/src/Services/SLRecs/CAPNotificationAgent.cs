@@ -2,13 +2,11 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using Evritra.Messaging.Desktop.Agent.Model;
-using Evritra.Modern.CoreTypes.Contracts.Messaging.v2;
-using Evritra.Modern.CoreTypes.Contracts.Messaging.v2.Commands;
-using Evritra.Modern.CoreTypes.Utilities;
-using Evritra.Modern.ImController.ImClient;
-using Evritra.Modern.ImController.ImClient.Models;
-using Evritra.Modern.ImController.ImClient.Services;
-using Evritra.Modern.Utilities.Services.Logging;
+using Evritra.VantageService.Utilities;
+using GenericMessagingAddin.PayloadTypes.Messaging;
+using GenericMessagingAddin.Shared.CoreTypes.Contracts.Messaging;
+using GenericMessagingAddin.Shared.Utilities;
+using GenericMessagingAddin.Shared.Utilities.Services;
 
 namespace Evritra.Messaging.Desktop.Ui.Services.SLRecs
 {
@@ -42,27 +40,11 @@ namespace Evritra.Messaging.Desktop.Ui.Services.SLRecs
             NotificationArguments = result.EventParamForPlugin
           });
 
-          var contractRequest = new ContractRequest
-          {
-            PluginName = result.EventPlugin,
-            Name = ContractConstants.Get.ContractName,
-            Command = new ContractCommandRequest
-            {
-              Name = ContractConstants.Get.CommandNameReceiveMessageAction,
-              Parameter = actionCommandParameter,
-              RequestType = string.Empty
-            }
-          };
+          // Sent through the add-in's plugin request agent (ImcRequestAgent).
+          await Task.Run(() => new ImcRequestAgent().MakeRequest(result.EventPlugin, ContractConstants.Get.ContractName,
+            ContractConstants.Get.CommandNameReceiveMessageAction, actionCommandParameter));
 
-          var requestAgent = new BrokerRequestAgent();
-
-          using (var cts = new CancellationTokenSource(TimeSpan.FromSeconds(10)))
-          {
-            // Waits at most ten seconds before cancelling. No response callback is passed.
-            await requestAgent.MakeRequestAsync(contractRequest, (Func<BrokerResponseTask, bool>)null, cts.Token);
-          }
-
-          // Reached only if the request completed without throwing. The broker's response is not
+          // Reached only if the request completed without throwing. The plugin's answer is not
           // inspected.
           wasSuccessful = true;
         }
@@ -71,7 +53,7 @@ namespace Evritra.Messaging.Desktop.Ui.Services.SLRecs
       {
         // Any exception can only come from inside the guarded block, where result is non-null, so
         // reading its fields here is fine. The failure is logged and false is returned.
-        Logger.Log(ex, $"InvokePlugin: error invoking plugin {result.EventPlugin} with param {result.EventParamForPlugin} for notification ID {notificationId}");
+        LogUtil.Logger.Error($"InvokePlugin: error invoking plugin {result.EventPlugin} with param {result.EventParamForPlugin} for notification ID {notificationId}. ErrMsg: {ex.Message}");
       }
 
       return wasSuccessful;
