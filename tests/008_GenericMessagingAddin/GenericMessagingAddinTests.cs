@@ -19,7 +19,7 @@ namespace Tests.GenericMessagingAddin
     public class GenericMessagingAddinTests
     {
         private const string AppId = "Tests.GenericMessagingAddin.App";
-        private readonly IAddin _addin;
+        internal readonly IAddin _addin;
 
         public GenericMessagingAddinTests()
         {
