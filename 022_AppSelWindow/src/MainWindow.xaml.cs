@@ -29,5 +29,12 @@ namespace AppSelWindow
             Loaded += (s, e) => { Activate(); };
             DataContext = new MainWindowViewModel(this);
         }
+
+        // The view's events go to the view model's commands of the same names.
+        private void SelectApplicationDlg_Loaded(object sender, RoutedEventArgs e) => (DataContext as MainWindowViewModel)?.SelectApplicationDlg_Loaded.Execute(e);
+
+        private void SelectApplicationDlg_Closing(object sender, System.ComponentModel.CancelEventArgs e) => (DataContext as MainWindowViewModel)?.SelectApplicationDlg_Closing.Execute(e);
+
+        private void AppSelTabControl_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e) => (DataContext as MainWindowViewModel)?.AppSelTabControl_SelectionChanged.Execute(e);
     }
 }

@@ -9,11 +9,13 @@ namespace AppSelWindow.View
     public partial class AppSelectTreeView : UserControl
     {
         /// <summary>
-        /// Layout comes from the XAML; this class adds no logic.
+        /// Layout comes from the XAML; the selection goes to the view model.
         /// </summary>
         public AppSelectTreeView()
         {
             InitializeComponent();
         }
+
+        private void TreeView_SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e) => (DataContext as ViewModel.AppSelectTreeViewModel)?.TreeView_SelectedItemChanged.Execute(e);
     }
 }

@@ -12,6 +12,8 @@ namespace AppSelWindow.View
         {
             InitializeComponent();
         }
+
+        private void TreeView_SelectedItemChanged(object sender, SelectionChangedEventArgs e) => (DataContext as ViewModel.StoreAppListViewModel)?.TreeView_SelectedItemChanged.Execute(e);
     }
 
     /// <summary>
