@@ -30,7 +30,9 @@ namespace Tests.GenericMessagingAddin
         public async Task Logon_ShowsTheSLRecsMessageOfTheResourcesInItsPopup()
         {
             // The host's cloud settings of the add-in: the OOBE quiet period that the evaluation reads.
-            typeof(AddinEnvironment).GetProperty("CloudSettings").SetValue(null, new Dictionary<string, string> { ["OOBEQuietPeriodMessageSettings"] = "{\"MessageIdsAllowed\":{},\"MaxOOBEQuietPeriodDays\":30,\"MaxAllowedNumber\":5}" });
+            var cloudSettings = AddinEnvironment.CloudSettings ?? new Dictionary<string, string>();
+            cloudSettings["OOBEQuietPeriodMessageSettings"] = "{\"MessageIdsAllowed\":{},\"MaxOOBEQuietPeriodDays\":30,\"MaxAllowedNumber\":5}";
+            typeof(AddinEnvironment).GetProperty("CloudSettings").SetValue(null, cloudSettings);
             OOBEQuietPeriodAgent.GetInstance();
 
             _host._addin.OnSessionChange(new SessionChangeEventArgs { Trigger = SessionChangeTrigger.SessionLogon });
