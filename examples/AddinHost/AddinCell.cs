@@ -130,17 +130,22 @@ namespace AddinHost
         }
 
         /// <summary>
-        /// The service hands each add-in its cloud settings: the ones shipped beside the host as
-        /// cloudsettings/{name}.json are put in the add-in's data folder where none are there yet.
+        /// The service hands each add-in its cloud settings and data: the ones shipped beside the host
+        /// (cloudsettings/{name}.json, AddinData/{name}/*) are put in the add-in's data folder where
+        /// none are there yet.
         /// </summary>
         private static void InstallCloudSettings(string name)
         {
-            string shipped = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "cloudsettings", name + ".json");
-            string target = Path.Combine(VantageConfigUtil.AddinConfigRoot, name, "cloudsettings.json");
-            if (File.Exists(shipped) && !File.Exists(target))
+            string folder = AppDomain.CurrentDomain.BaseDirectory;
+            string target = Path.Combine(VantageConfigUtil.AddinConfigRoot, name);
+            string data = Path.Combine(folder, "AddinData", name);
+            var shipped = (Directory.Exists(data) ? Directory.GetFiles(data) : new string[0])
+                .Select(file => new { From = file, To = Path.Combine(target, Path.GetFileName(file)) })
+                .Concat(new[] { new { From = Path.Combine(folder, "cloudsettings", name + ".json"), To = Path.Combine(target, "cloudsettings.json") } });
+            foreach (var file in shipped.Where(f => File.Exists(f.From) && !File.Exists(f.To)))
             {
-                Directory.CreateDirectory(Path.GetDirectoryName(target));
-                File.Copy(shipped, target);
+                Directory.CreateDirectory(target);
+                File.Copy(file.From, file.To);
             }
         }
     }
