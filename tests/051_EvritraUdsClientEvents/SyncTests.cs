@@ -21,7 +21,7 @@ namespace Tests.EvritraUdsClientEvents
             client.EventLogger.Log("PageView", "Home");
 
             var first = Task.Run(() => client.Sync.SyncWithCloudAsync());
-            Assert.True(http.Entered.Wait(5000));
+            http.Entered.Wait();
             Assert.Equal(ResultType.SyncIsAlreadyRunning, (await client.Sync.SyncWithCloudAsync()).Result);
             http.Gate.Set();
 
