@@ -33,9 +33,9 @@ namespace VPPWrapper
             var vppCnt = new VppFunctions();
             string[] query = { "manufacturer" };
             var ret = vppCnt.GetWin32Property(VppFunctions.Win32Table.ComputerSystem, query);
-            // An empty or failed (null) result counts as a match, so the check fails only when a
-            // manufacturer is read and lacks EVRITRA.
-            if (ret?.Any() == true && ret[0].ToUpper().IndexOf("EVRITRA") <= -1)
+            // An empty result counts as a match, so the check fails only when a manufacturer is
+            // read and lacks EVRITRA.
+            if (ret.Any() && ret[0].ToUpper().IndexOf("EVRITRA") <= -1)
             {
                 return false;
             }

@@ -7,7 +7,7 @@ namespace Evritra.VantageService.Utilities.RegistryUtil
 {
     /// <summary>
     /// Registry access by full key path. The flag picks the 32-bit view of the hive; failures are
-    /// logged and answered with null or false.
+    /// logged and answered with null or false, except a failed write, which is logged and thrown.
     /// </summary>
     public class RegistryHelper : IRegistryHelper
     {
@@ -47,7 +47,7 @@ namespace Evritra.VantageService.Utilities.RegistryUtil
             catch (Exception ex)
             {
                 LogUtil.Logger.Error($"WriteValue {keyPath}\\{valueName} failed: {ex.Message}");
-                return false;
+                throw;
             }
         }
 

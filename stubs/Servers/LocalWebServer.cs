@@ -1,7 +1,7 @@
 // Stand-in for the web servers outside this machine (the telemetry upload server, the update
 // catalog and package servers): an HTTP server on 127.0.0.1 that a setting points the code at.
-// GET and HEAD serve the files under a folder; any other request's body is kept and answered
-// with Status.
+// GET and HEAD serve the files under a folder (a folder's address, ending in /, its index.html);
+// any other request's body is kept and answered with Status.
 using System;
 using System.Collections.Concurrent;
 using System.IO;
@@ -68,6 +68,8 @@ namespace Stubs.Servers
             if (request.HttpMethod == "GET" || request.HttpMethod == "HEAD")
             {
                 string file = Root == null ? null : Path.Combine(Root, Uri.UnescapeDataString(request.Url.AbsolutePath).TrimStart('/'));
+                // A folder's address (ending in /) serves the folder's index.html.
+                file = file != null && file.EndsWith("/") ? file + "index.html" : file;
                 if (file == null || !File.Exists(file))
                 {
                     response.StatusCode = 404;

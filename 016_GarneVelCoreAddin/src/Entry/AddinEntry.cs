@@ -63,6 +63,7 @@ namespace GarneVel.CoreAddin.Entry
         {
             // Tracing runs on the thread pool so serializing the request does not delay dispatch.
             Task.Run(() => Logger.Trace($"Handle contract:{req.ToIntentedJson()}"));
+            BleDevicesManager.ClientId = req.ClientId;
             return RequestDispatcher.HandleRequest(req, progressCallback);
         }
 

@@ -10,7 +10,8 @@ namespace DeviceSettingsHeartbeatAddin
     using Newtonsoft.Json;
     using System;
     using System.Collections.Generic;
-    using VisionProtectionContract;
+    using SmartInteractAddin.PayloadTypes.EyeCareMode;
+    using VisionProtectionContract = SmartInteractAddin.PayloadTypes.EyeCareMode;
 
     /// <summary>
     /// Heartbeat class to get all necessary settings from different sub modules.
@@ -44,7 +45,7 @@ namespace DeviceSettingsHeartbeatAddin
                     {
                         List = new VisionProtectionContract.SettingList
                         {
-                            Items = new List<VisionProtectionContract.Setting>() { new VisionProtectionContract.Setting() { key = "Source", value = "5.X" } }
+                            Items = new List<VisionProtectionContract.Setting>() { new VisionProtectionContract.Setting() { Key = "Source", Value = "5.X" } }
                         }
                     };
 
@@ -92,10 +93,10 @@ namespace DeviceSettingsHeartbeatAddin
                                 // only when "APICapability" is present and its value is exactly
                                 // "True". A missing key, "true" or any other value ends the method
                                 // with nothing recorded.
-                                int index = responsePayload.List.Items.FindIndex(t => t.key == "APICapability");
+                                int index = responsePayload.List.Items.FindIndex(t => t.Key == "APICapability");
                                 if (index != -1)
                                 {
-                                    if (responsePayload.List.Items[index].value != "True")
+                                    if (responsePayload.List.Items[index].Value != "True")
                                     {
                                         LogUtil.Logger.Info("ECM: show link, don't send metrics");
                                         return;
@@ -111,30 +112,30 @@ namespace DeviceSettingsHeartbeatAddin
                                 // else-if. A key that matches none of them is simply ignored.
                                 foreach (VisionProtectionContract.Setting setting in responsePayload.List.Items)
                                 {
-                                    if (setting.key == CTempContractConstants.Get.VarECMSwitch)
+                                    if (setting.Key == CTempContractConstants.Get.VarECMSwitch)
                                     {
-                                        string strValue = GetStateValue(setting.value, setting.value, "On", "Off");
+                                        string strValue = GetStateValue(setting.Value, setting.Value, "On", "Off");
                                         _settingsDictionary.Add("Features.HardwareSettings.DisplayCameraAudio.EyeCareToggleButton", strValue);
                                     }
 
                                     // Only the codes 1 to 4 map to a label. Any other value,
                                     // including one TryToInt32 does not read as 1 to 4, records
                                     // nothing for color effects.
-                                    if (setting.key == CTempContractConstants.Get.VarColorEffects)
+                                    if (setting.Key == CTempContractConstants.Get.VarColorEffects)
                                     {
-                                        if (TryToInt32(setting.value) == 1)
+                                        if (TryToInt32(setting.Value) == 1)
                                         {
                                             _settingsDictionary.Add("Features.HardwareSettings.DisplayCameraAudio.EyeCareModeColorEffects", "Vivid View");
                                         }
-                                        else if (TryToInt32(setting.value) == 2)
+                                        else if (TryToInt32(setting.Value) == 2)
                                         {
                                             _settingsDictionary.Add("Features.HardwareSettings.DisplayCameraAudio.EyeCareModeColorEffects", "Vision Care");
                                         }
-                                        else if (TryToInt32(setting.value) == 3)
+                                        else if (TryToInt32(setting.Value) == 3)
                                         {
                                             _settingsDictionary.Add("Features.HardwareSettings.DisplayCameraAudio.EyeCareModeColorEffects", "Amber Glow");
                                         }
-                                        else if (TryToInt32(setting.value) == 4)
+                                        else if (TryToInt32(setting.Value) == 4)
                                         {
                                             _settingsDictionary.Add("Features.HardwareSettings.DisplayCameraAudio.EyeCareModeColorEffects", "Custom Mode");
                                         }
@@ -142,21 +143,21 @@ namespace DeviceSettingsHeartbeatAddin
 
                                     // The custom temperature is stored exactly as the service sent
                                     // it, with no parsing or range check.
-                                    if (setting.key == CTempContractConstants.Get.VarCustomModeCT)
+                                    if (setting.Key == CTempContractConstants.Get.VarCustomModeCT)
                                     {
-                                        _settingsDictionary.Add("Features.HardwareSettings.DisplayCameraAudio.EyeCareModeCustomModeTemperature", setting.value);
+                                        _settingsDictionary.Add("Features.HardwareSettings.DisplayCameraAudio.EyeCareModeCustomModeTemperature", setting.Value);
                                     }
 
                                     // Only 1 ("Always Mode") and 2 ("Nighttime Mode") are
                                     // recorded. Any other value leaves the schedule-mode entry
                                     // absent.
-                                    if (setting.key == CTempContractConstants.Get.VarScheduleMode)
+                                    if (setting.Key == CTempContractConstants.Get.VarScheduleMode)
                                     {
-                                        if (TryToInt32(setting.value) == 1)
+                                        if (TryToInt32(setting.Value) == 1)
                                         {
                                             _settingsDictionary.Add("Features.HardwareSettings.DisplayCameraAudio.EyeCareModeScheduleMode", "Always Mode");
                                         }
-                                        else if (TryToInt32(setting.value) == 2)
+                                        else if (TryToInt32(setting.Value) == 2)
                                         {
                                             _settingsDictionary.Add("Features.HardwareSettings.DisplayCameraAudio.EyeCareModeScheduleMode", "Nighttime Mode");
                                         }
@@ -182,8 +183,8 @@ namespace DeviceSettingsHeartbeatAddin
                         {
                             Items = new List<VisionProtectionContract.Setting>()
                             {
-                                new VisionProtectionContract.Setting() { key = CTempContractConstants.Get.VarOsVersion, value = "10.0.17134"},
-                                new VisionProtectionContract.Setting() { key = "ApiCapability", value = "False"}
+                                new VisionProtectionContract.Setting() { Key = CTempContractConstants.Get.VarOsVersion, Value = "10.0.17134"},
+                                new VisionProtectionContract.Setting() { Key = "ApiCapability", Value = "False"}
                             }
                         }
                     };
@@ -221,10 +222,10 @@ namespace DeviceSettingsHeartbeatAddin
                             {
                                 // Same gate as the 5.x path: without "APICapability" equal to
                                 // exactly "True", nothing from this response is recorded.
-                                int index = responsePayload.List.Items.FindIndex(t => t.key == "APICapability");
+                                int index = responsePayload.List.Items.FindIndex(t => t.Key == "APICapability");
                                 if (index != -1)
                                 {
-                                    if (responsePayload.List.Items[index].value != "True")
+                                    if (responsePayload.List.Items[index].Value != "True")
                                     {
                                         LogUtil.Logger.Info("ECM: show link, don't send metrics");
                                         return;
@@ -240,16 +241,16 @@ namespace DeviceSettingsHeartbeatAddin
                                 // most one entry.
                                 foreach (VisionProtectionContract.Setting setting in responsePayload.List.Items)
                                 {
-                                    if (setting.key == CTempContractConstants.Get.VarEyeModeState)
+                                    if (setting.Key == CTempContractConstants.Get.VarEyeModeState)
                                     {
-                                        string strValue = GetStateValue(setting.value, setting.value, "On", "Off");
+                                        string strValue = GetStateValue(setting.Value, setting.Value, "On", "Off");
                                         _settingsDictionary.Add("Features.HardwareSettings.DisplayCameraAudio.EyeCareToggleButton", strValue);
                                     }
-                                    else if (setting.key == CTempContractConstants.Get.VarColorTemperature)
+                                    else if (setting.Key == CTempContractConstants.Get.VarColorTemperature)
                                     {
                                         // The color temperature goes to the slider-bar entry as
                                         // raw text.
-                                        _settingsDictionary.Add("Features.HardwareSettings.DisplayCameraAudio.EyeCareSliderBar", setting.value);
+                                        _settingsDictionary.Add("Features.HardwareSettings.DisplayCameraAudio.EyeCareSliderBar", setting.Value);
                                     }
                                 }
 

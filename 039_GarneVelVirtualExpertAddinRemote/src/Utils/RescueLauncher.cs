@@ -5,6 +5,7 @@ using System.Net.Http;
 using System.Text.RegularExpressions;
 using System.Threading;
 using GarneVel.VirtualExpertAddin.Common;
+using Microsoft.Win32;
 using Evritra.VantageService.Utilities;
 
 namespace GarneVel.VirtualExpertAddin.RemoteDesktop.Utils
@@ -21,7 +22,9 @@ namespace GarneVel.VirtualExpertAddin.RemoteDesktop.Utils
         {
             // The PIN is put into the query as is, which relies on ValidatePin allowing only
             // digits.
-            string url = "https://secure.logmeinrescue.com/R?i=2&Code=" + pinCode;
+            // The add-in setting RescueUrl (HKCU) may point it at another server, e.g. one on this machine.
+            string url = (Registry.GetValue(@"HKEY_CURRENT_USER\SOFTWARE\Evritra\VantageService\AddinData\VirtualExpertAddin", "RescueUrl", null) as string
+                ?? "https://secure.logmeinrescue.com/R?i=2&Code=") + pinCode;
             // A GUID folder name lets ClearDownloadFiles find and delete these folders later.
             string tempFolder = Path.Combine(new[] { Path.GetTempPath() + Guid.NewGuid() });
             Directory.CreateDirectory(tempFolder);

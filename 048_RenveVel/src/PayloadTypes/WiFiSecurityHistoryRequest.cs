@@ -81,10 +81,8 @@ namespace RenveVel.PayloadTypes
                 {
                     foreach (var periodType in Enum.GetValues(typeof(PeriodType)))
                     {
-                        // Reads the attribute from the enum type, not from the field of each
-                        // value, so the value's own ToString() name is what is compared in
-                        // practice.
-                        var periodTypeName = typeof(PeriodType).GetCustomAttribute<XmlEnumAttribute>()?.Name ?? periodType.ToString();
+                        // The XmlEnum name of the value's field, as the add-in's serializer writes it.
+                        var periodTypeName = typeof(PeriodType).GetField(periodType.ToString()).GetCustomAttribute<XmlEnumAttribute>()?.Name ?? periodType.ToString();
                         // No break, so if two names matched, the last match in enum order would
                         // win.
                         if (periodTypeSetting.Value.Trim().Equals(periodTypeName))

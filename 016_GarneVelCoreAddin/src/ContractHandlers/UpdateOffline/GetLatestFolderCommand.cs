@@ -5,17 +5,17 @@ using Newtonsoft.Json.Linq;
 namespace GarneVel.CoreAddin.ContractHandlers.UpdateOffline
 {
     /// <summary>
-    /// "GetLatestFolder": the latest valid UI folder of the client named in the payload
-    /// ({"client": ...}) or, without one, of the calling client.
+    /// "GetLatestFolder": the path of the latest valid UI folder of the client named in the payload
+    /// ({"client": ...}) or, without one, of the calling client; the client's link now points at it.
     /// </summary>
     public static class GetLatestFolderCommand
     {
         public static Response Handle(Request req, Action<Response> progressCallback = null)
         {
-            var latest = WebAppValidator.GetLatestValidFolder(ClientOf(req));
+            var latest = Utilities.LinkFileHelper.UpdateLinkFile(ClientOf(req));
             return latest == null
                 ? new Response { ErrorCode = 404, ErrorDesc = "No valid UI folder" }
-                : new Response { ErrorCode = 0, Payload = new JObject { ["latestFolder"] = latest }.ToString(Newtonsoft.Json.Formatting.None) };
+                : new Response { ErrorCode = 0, Payload = latest };
         }
 
         internal static string ClientOf(Request req)

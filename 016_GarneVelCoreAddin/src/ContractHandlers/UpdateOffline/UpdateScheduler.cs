@@ -3,8 +3,8 @@ using GarneVel.CoreAddin.ContractHandlers.UpdateOffline.Utilities;
 namespace GarneVel.CoreAddin.ContractHandlers.UpdateOffline
 {
     /// <summary>
-    /// The weekly pass (and TriggerUpdate): checks the UI folders and points each client's link at
-    /// its latest valid folder.
+    /// The weekly pass: checks the UI folders and points each client's link at its latest valid
+    /// folder.
     /// </summary>
     public static class UpdateScheduler
     {

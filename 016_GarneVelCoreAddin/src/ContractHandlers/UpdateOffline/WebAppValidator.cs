@@ -8,14 +8,14 @@ namespace GarneVel.CoreAddin.ContractHandlers.UpdateOffline
     /// <summary>
     /// The UI web app of each client lies in version folders under
     /// %ProgramData%\Evritra\Vantage\UI\&lt;client&gt;\&lt;version&gt;; a folder is usable when it holds
-    /// index.html.
+    /// ui-Versions.json, which lists its packages (wui-&lt;name&gt;.zip).
     /// </summary>
     public static class WebAppValidator
     {
         public static string UiRoot { get; set; } = Path.Combine(
             Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Evritra", "Vantage", "UI");
 
-        public static bool IsValidFolder(string folder) => File.Exists(Path.Combine(folder, "index.html"));
+        public static bool IsValidFolder(string folder) => File.Exists(Path.Combine(folder, "ui-Versions.json"));
 
         public static string[] InstalledClients() =>
             Directory.Exists(UiRoot) ? Directory.GetDirectories(UiRoot).Select(Path.GetFileName).ToArray() : new string[0];
@@ -43,7 +43,7 @@ namespace GarneVel.CoreAddin.ContractHandlers.UpdateOffline
                 {
                     foreach (var folder in Directory.GetDirectories(Path.Combine(UiRoot, client)).Where(f => !IsValidFolder(f)))
                     {
-                        LogUtil.Logger.Warn($"UI folder without index.html is not used: {folder}");
+                        LogUtil.Logger.Warn($"UI folder without ui-Versions.json is not used: {folder}");
                     }
                 }
             }

@@ -17,7 +17,7 @@ namespace GarneVel.CoreAddin.CustomEvents.IdleEvent
         {
             if (_subscribed) return;
             _subscribed = true;
-            Idle += (s, clientId) => BleDevicesManager.Instance.StopAll();
+            Idle += (s, clientId) => BleDevicesManager.Instance.StopAll(clientId);
         }
 
         public static void NotifyIdle(string clientId) => Idle?.Invoke(null, clientId);

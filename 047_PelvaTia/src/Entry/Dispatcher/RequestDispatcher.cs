@@ -39,9 +39,8 @@ namespace PelvaTia.Entry.Dispatcher
                 }
                 if (req.Contract.Equals(OLEDContractConstants.Get.ContractName) && req.Command.Equals(OLEDContractConstants.Get.CommandNameGetDisplaySettingsOnSystemChange))
                 {
-                    // Runs synchronously on a worker thread, then falls through, so the caller
-                    // still receives the 404 response.
-                    System.Threading.Tasks.Task.Run(() => SpectrumGetDisplaySettingOnChangeCommand.Handle(req, progressCallback)).Wait();
+                    // Runs synchronously on a worker thread and answers with the handler's response.
+                    return System.Threading.Tasks.Task.Run(() => SpectrumGetDisplaySettingOnChangeCommand.Handle(req, progressCallback)).Result;
                 }
                 return new Response
                 {

@@ -5,6 +5,6 @@ namespace Evritra.Modern.Contracts.BatteryManagement
     public class BatteryMgmtResponse
     {
         [JsonProperty("BatteryNightChargeMode")]
-        public BatteryNightChargeModeType BatteryNightChargeMode { get; set; }
+        public BatteryNightChargeModeType? BatteryNightChargeMode { get; set; }
     }
 }

@@ -11,6 +11,6 @@ namespace Evritra.Modern.Contracts.Keyboard
         public string value { get; set; }
 
         [JsonProperty("errorCode")]
-        public int? errorCode { get; set; }
+        public ErrorCodeType? errorCode { get; set; }
     }
 }
