@@ -77,6 +77,7 @@ namespace Stubs.Servers
                     return;
                 }
                 byte[] content = File.ReadAllBytes(file);
+                response.ContentType = "application/octet-stream";
                 response.ContentLength64 = content.Length;
                 if (request.HttpMethod == "GET")
                 {

@@ -6,6 +6,8 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using Evritra.VantageService.Utilities.Contract;
+using GarneVel.CoreAddin.ContractHandlers.UpdateOffline;
+using GarneVel.CoreAddin.Entry;
 using Newtonsoft.Json;
 using WidgetShared;
 using WidgetShared.Utilities;
@@ -40,8 +42,9 @@ namespace Tests.WidgetShared
                             using (var reader = new StreamReader(client.GetStream(), new UTF8Encoding(false)))
                             using (var writer = new StreamWriter(client.GetStream(), new UTF8Encoding(false)) { AutoFlush = true })
                             {
-                                reader.ReadLine();
+                                var clientId = JsonConvert.DeserializeObject<string>(reader.ReadLine());
                                 var request = Request.FromJson(JsonConvert.DeserializeObject<string>(reader.ReadLine()));
+                                request.ClientId = request.ClientId ?? clientId;
                                 lock (Requests) Requests.Add(request);
                                 writer.WriteLine(JsonConvert.SerializeObject(new { response = JsonConvert.SerializeObject(answer(request)) }));
                             }
@@ -74,26 +77,28 @@ namespace Tests.WidgetShared
         }
 
         [Fact]
-        public void WebUiUpdateAnswersAreReadFromTheService()
+        public void WebUiUpdateAnswersOfTheCoreAddinAreRead()
         {
-            var answers = new Dictionary<string, Response>
+            string oldRoot = WebAppValidator.UiRoot, root = Path.Combine(Path.GetTempPath(), "webui-" + Guid.NewGuid().ToString("N"));
+            WebAppValidator.UiRoot = root;
+            try
             {
-                ["TriggerUpdate"] = new Response { ErrorCode = 0 },
-                ["NeedRefresh"] = new Response { ErrorCode = 0, Payload = "true" },
-                ["GetLatestFolder"] = new Response { ErrorCode = 0, Payload = "/data/webui/2" }
-            };
-            using (var service = new FakeService(r => answers[r.Command]))
+                using (new FakeService(r => RequestDispatcher.HandleRequest(r)))
+                {
+                    var helper = WebUIUpdateHelper.GetInstance();
+                    Assert.Equal(string.Empty, helper.GetLatestFolder());
+                    var latest = Path.Combine(root, "8EEFA2E8-D033-4A08-A484-139C0B09371D", "1.2.0");
+                    Directory.CreateDirectory(latest);
+                    File.WriteAllText(Path.Combine(latest, "ui-Versions.json"), "{}");
+                    Assert.True(helper.NeedRefresh());
+                    Assert.Equal(latest, helper.GetLatestFolder());
+                    Assert.False(helper.NeedRefresh());
+                }
+            }
+            finally
             {
-                var helper = WebUIUpdateHelper.GetInstance();
-                Assert.True(helper.TriggerUpdate());
-                Assert.True(helper.NeedRefresh());
-                Assert.Equal("/data/webui/2", helper.GetLatestFolder());
-
-                answers["NeedRefresh"] = new Response { ErrorCode = 0, Payload = "false" };
-                answers["GetLatestFolder"] = new Response { ErrorCode = 404, Payload = "/stale" };
-                Assert.False(helper.NeedRefresh());
-                Assert.Equal(string.Empty, helper.GetLatestFolder());
-                Assert.All(service.Requests, r => Assert.Equal("Vantage.UpdateUI", r.Contract));
+                WebAppValidator.UiRoot = oldRoot;
+                Directory.Delete(root, true);
             }
 
             // No service at all: nothing to update, no folder.

@@ -3,6 +3,7 @@ using System.ComponentModel.Composition.Hosting;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using Evritra.VantageService.Utilities;
 using Evritra.VantageService.Utilities.Addin;
 using Evritra.VantageService.Utilities.Contract;
 using Evritra.VantageService.Utilities.EventHub;
@@ -14,6 +15,7 @@ using GarneVel.CoreAddin.ContractHandlers.Vantage.Components;
 using GarneVel.CoreAddin.Entry;
 using Microsoft.Win32;
 using Newtonsoft.Json.Linq;
+using Stubs.Servers;
 using Xunit;
 
 namespace Tests.GarneVelCoreAddin
@@ -62,6 +64,13 @@ namespace Tests.GarneVelCoreAddin
             Assert.Null(Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Other")?.GetValue("b"));
             var got = Json(Call("SystemUtilities.Registry-Get-KeyChildren", "Get-KeyChildren", "{\"keyList\":[{\"location\":\"HKCU\\\\SOFTWARE\\\\Evritra\\\\CoreTest\"}]}"));
             Assert.Equal("1", (string)got["keyList"][0]["keyChildren"].Single(c => (string)c["name"] == "a")["value"]);
+        }
+
+        [Fact]
+        public void KeyChildren_AFailedWriteAnswers498()
+        {
+            var set = "{\"keyList\":[{\"location\":\"HKCU\\\\SOFTWARE\\\\Evritra\\\\CoreTest\",\"keyChildren\":[{\"name\":\"n\",\"value\":\"notanumber\",\"type\":\"DWord\"}]}]}";
+            Assert.Equal(498, Call("SystemUtilities.Registry-Get-KeyChildren", "Set-KeyChildren", set).ErrorCode);
         }
 
         [Fact]
@@ -130,12 +139,14 @@ namespace Tests.GarneVelCoreAddin
         }
 
         [Fact]
-        public void BleMonitor_StartStopAndIdleClears()
+        public void BleMonitor_StartStop_IdleClearsOnlyTheClientsDevices()
         {
-            Call("Vantage.BleDeviceMonitor", "Start", "{\"devices\":[\"d1\",\"d2\"]}");
-            Assert.Equal(new[] { "d2" }, Json(Call("Vantage.BleDeviceMonitor", "Stop", "{\"devices\":[\"d1\"]}"))["devices"].Select(d => (string)d));
-            Call("Vantage.BleDeviceMonitor", "NotifyIdle", "", "client");
-            Assert.Empty(Json(Call("Vantage.BleDeviceMonitor", "GetMonitorDevices"))["devices"]);
+            Call("Vantage.BleDeviceMonitor", "Start", "{\"devices\":[\"d1\",\"d2\"]}", "a");
+            Call("Vantage.BleDeviceMonitor", "Start", "{\"devices\":[\"d3\"]}", "b");
+            Assert.Equal(new[] { "d2", "d3" }, Json(Call("Vantage.BleDeviceMonitor", "Stop", "{\"devices\":[\"d1\"]}"))["devices"].Select(d => (string)d));
+            Call("Vantage.BleDeviceMonitor", "NotifyIdle", "", "a");
+            Assert.Equal(new[] { "d3" }, Json(Call("Vantage.BleDeviceMonitor", "GetMonitorDevices"))["devices"].Select(d => (string)d));
+            Call("Vantage.BleDeviceMonitor", "NotifyIdle", "", "b");
         }
 
         [Fact]
@@ -157,16 +168,34 @@ namespace Tests.GarneVelCoreAddin
         }
 
         [Fact]
-        public void UpdateUI_LatestValidFolderAndNeedRefresh()
+        public void UpdateUI_FetchesThePackage_NeedsRefreshUntilTheFolderIsRead()
         {
             Addin.Value.ToString();
-            foreach (var v in new[] { "2.0.0", "3.0.0" })
-                Directory.CreateDirectory(Path.Combine(WebAppValidator.UiRoot, "c1", v));
-            File.WriteAllText(Path.Combine(WebAppValidator.UiRoot, "c1", "2.0.0", "index.html"), "");
-            var latest = (string)Json(Call("Vantage.UpdateUI", "GetLatestFolder", "", "c1"))["latestFolder"];
-            Assert.EndsWith("2.0.0", latest);
-            Assert.False((bool)Json(Call("Vantage.UpdateUI", "NeedRefresh", new JObject { ["client"] = "c1", ["currentFolder"] = latest }.ToString()))["needRefresh"]);
-            Assert.True((bool)Json(Call("Vantage.UpdateUI", "NeedRefresh", "{\"client\":\"c1\",\"currentFolder\":\"/old\"}"))["needRefresh"]);
+            var root = Path.Combine(Temp, "server");
+            Directory.CreateDirectory(root);
+            File.WriteAllText(Path.Combine(root, "ui-Versions.json"), "{\"container\":\"1.2.0\",\"bhmcwidget\":\"1.0.0\"}");
+            File.WriteAllText(Path.Combine(root, "wui-containerwidget.zip"), "c");
+            File.WriteAllText(Path.Combine(root, "wui-bhmcwidget.zip"), "b");
+            var settings = Path.Combine(VantageConfigUtil.AddinConfigRoot, "VantageCoreAddin", "cloudsettings.json");
+            var old = File.Exists(settings) ? File.ReadAllText(settings) : null;
+            using (var server = new LocalWebServer(root))
+            try
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(settings));
+                File.WriteAllText(settings, new JObject { ["WebUIUpdateServer"] = server.BaseUrl }.ToString());
+                AddinEnvironment.Setup("VantageCoreAddin");
+                Assert.Equal(404, Call("Vantage.UpdateUI", "GetLatestFolder", "", "c1").ErrorCode);
+                var folder = Call("Vantage.UpdateUI", "TriggerUpdate", "", "c1").Payload;
+                Assert.Equal(Path.Combine(WebAppValidator.UiRoot, "c1", "1.2.0"), folder);
+                Assert.Equal("b", File.ReadAllText(Path.Combine(folder, "wui-bhmcwidget.zip")));
+                Assert.Equal("true", Call("Vantage.UpdateUI", "NeedRefresh", "", "c1").Payload);
+                Assert.Equal(folder, Call("Vantage.UpdateUI", "GetLatestFolder", "", "c1").Payload);
+                Assert.Equal("false", Call("Vantage.UpdateUI", "NeedRefresh", "", "c1").Payload);
+            }
+            finally
+            {
+                if (old == null) File.Delete(settings); else File.WriteAllText(settings, old);
+            }
         }
 
         [Fact]

@@ -1,8 +1,12 @@
+using System;
 using System.ComponentModel.Composition.Hosting;
+using System.IO;
+using System.Linq;
 using Evritra.VantageService.Utilities.Contract;
 using GarneVel.Addin;
 using IdeaNotebookAddin.Entry;
 using IdeaNotebookAddin.ToastUtils;
+using IdeaPowerAgent;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -22,11 +26,23 @@ namespace Tests.IdeaNotebookAddin
         }
 
         [Fact]
-        public void BatteryInformationWithoutDriverIsAnEmptyList()
+        public void BatteryInformationIsReadFromThePowerSupplies()
         {
-            var res = Call("SystemInformation.Battery", "Get-BatteryInformation");
-            Assert.Equal(0, res.ErrorCode);
-            Assert.Empty((JArray)JObject.Parse(res.Payload)["BatteryInformationList"]);
+            string root = Path.Combine(Path.GetTempPath(), "supplies-" + Guid.NewGuid().ToString("N")), battery = Path.Combine(root, "BAT0");
+            Directory.CreateDirectory(battery);
+            foreach (var value in new[] { "type=Battery", "status=Charging", "capacity=55", "energy_full=45", "energy_full_design=50" })
+                File.WriteAllText(Path.Combine(battery, value.Split('=')[0]), value.Split('=')[1] + "\n");
+            BatteryAgent.PowerSupplyRoot = root;
+            try
+            {
+                var info = JObject.Parse(Call("SystemInformation.Battery", "Get-BatteryInformation").Payload)["BatteryInformationList"].Single();
+                Assert.Equal(new[] { 1, 55, 90 }, new[] { (int)info["ChargeStatus"], (int)info["RemainingPercent"], (int)info["LifePercent"] });
+            }
+            finally
+            {
+                BatteryAgent.PowerSupplyRoot = "/sys/class/power_supply";
+                Directory.Delete(root, true);
+            }
         }
 
         [Fact]

@@ -5,6 +5,8 @@ using Evritra.VantageService.Utilities.Addin;
 using Evritra.VantageService.Utilities.Contract;
 using GarneVel.VirtualExpertAddin.Entry;
 using Meziantou.Framework.Win32;
+using Microsoft.Win32;
+using Stubs.Servers;
 using Xunit;
 
 namespace Tests.GarneVelVirtualExpertAddin
@@ -59,22 +61,31 @@ namespace Tests.GarneVelVirtualExpertAddin
             }
         }
 
-        // Under Mono WMI is not served, so the upload stops at the BIOS query after the token refresh.
+        // Under Mono WMI is not served: the maker query fails and so does the maker check, before any token is fetched.
         [Fact]
-        public void CollectData_RefreshesTheAccessTokenThenReadsTheDevice()
+        public void CollectData_AFailedMakerQueryFailsTheCheck()
         {
             CredentialManager.WriteCredential(Target, "VESessionToken", Jwt(1), CredentialPersistence.LocalMachine);
-            string posted = Serve("{\"accessToken\":\"a\",\"refreshToken\":\"r\"}", url =>
-            {
-                AddinSetting.LocalMachine.Write("veBffBaseUri", url);
-                AddinSetting.LocalMachine.Write("veClientId", "c1");
-                return Call("VPPContract", "CollectData");
-            }, out Response r);
+            AddinSetting.LocalMachine.Write("veBffBaseUri", "http://127.0.0.1:9/");
+            Response r = Call("VPPContract", "CollectData");
             CredentialManager.DeleteCredential(Target);
+            Assert.Equal(new ArgumentNullException().HResult, r.ErrorCode);
+        }
 
-            Assert.StartsWith("/auth/refresh-token {\"refreshToken\":\"", posted);
-            Assert.Equal(-1, r.ErrorCode);
-            Assert.Equal("{\"lastError\":-1,\"lastErrorMessage\":\"An unknown error occurred\"}", r.Payload);
+        // The applet comes from the server that the add-in setting RescueUrl names; an unsigned one is refused.
+        [Fact]
+        public void StartSession_FetchesTheAppletFromTheSetServer()
+        {
+            string root = Path.Combine(Path.GetTempPath(), "rescue-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(root);
+            File.WriteAllText(Path.Combine(root, "R"), "applet");
+            using (var server = new LocalWebServer(root))
+            using (var key = Registry.CurrentUser.CreateSubKey(@"SOFTWARE\Evritra\VantageService\AddinData\VirtualExpertAddin"))
+            {
+                key.SetValue("RescueUrl", server.BaseUrl + "R?Code=");
+                Assert.Equal(-7, Call("RemoteDesktopContract", "StartSession", "{\"pin\":\"123456789\"}").ErrorCode);
+                key.DeleteValue("RescueUrl");
+            }
         }
     }
 }

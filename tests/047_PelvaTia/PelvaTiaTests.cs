@@ -93,6 +93,14 @@ namespace Tests.PelvaTia
         }
 
         [Fact]
+        public void GetDisplaySettingsOnSystemChange_AnswersTheSettings()
+        {
+            Response r = Call("Get-DisplaySettingsOnSystemChange");
+            Assert.Equal(0, r.ErrorCode);
+            Assert.NotEmpty(JObject.Parse(r.Payload)["SettingList"]["Items"]);
+        }
+
+        [Fact]
         public void UnknownCommand_Answers404()
         {
             Assert.Equal(404, Call("Get-Brightness").ErrorCode);

@@ -91,6 +91,14 @@ namespace Tests.RenveVel
         }
 
         [Fact]
+        public void WiFiHistoryRequest_ReadsThePeriodTypeItWrites()
+        {
+            var request = new WiFiSecurityHistoryRequest();
+            request.HistoryFilter.PeriodType = PeriodType.Days;
+            Assert.Equal(PeriodType.Days, WiFiSecurityHistoryRequest.FromJson(request.ToJson()).HistoryFilter.PeriodType);
+        }
+
+        [Fact]
         public void GetSecurityInformation_AnswersThroughTheSecurityCentre()
         {
             Response response = Call("SystemInformation.SecurityCenter", "Get-SecurityInformation");
