@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel.Composition.Hosting;
 using System.IO;
 using System.Linq;
@@ -101,6 +102,44 @@ namespace Tests.GarneVelCoreAddin
         public void QuietPeriod_Answers()
         {
             Assert.NotNull(Json(Call("VantageService.OOBE", "Calc-QuietPeriod"))["isQuietPeriod"]);
+        }
+
+        /// <summary>
+        /// The add-in in an application domain of its own, as the host loads it, so that its OOBE counter
+        /// starts with these cloud settings: new Windows, a quiet period of one count of one minute.
+        /// </summary>
+        public class OobeDomain : MarshalByRefObject
+        {
+            public bool IsQuietPeriod()
+            {
+                if (AddinEnvironment.CloudSettings == null)
+                {
+                    typeof(AddinEnvironment).GetProperty("CloudSettings").SetValue(null, new Dictionary<string, string>
+                        { ["NewWindowsMinVersion"] = "0.0", ["QuietPeriodMinutes"] = "1", ["OobeTimeCountIntervalMinutes"] = "1" });
+                }
+                return (bool)Json(Call("VantageService.OOBE", "Calc-QuietPeriod"))["isQuietPeriod"];
+            }
+        }
+
+        [Fact]
+        public void QuietPeriod_EndsWhenTheOobeCountReachesIt()
+        {
+            const string key = @"SOFTWARE\WOW6432Node\Evritra\OOBE";
+            Registry.LocalMachine.DeleteSubKeyTree(key, false);
+            AppDomain domain = AppDomain.CreateDomain("oobe", null, AppDomain.CurrentDomain.SetupInformation);
+            try
+            {
+                var oobe = (OobeDomain)domain.CreateInstanceAndUnwrap(typeof(OobeDomain).Assembly.FullName, typeof(OobeDomain).FullName);
+                Assert.True(oobe.IsQuietPeriod());
+                // One count a minute, once setup is complete.
+                Thread.Sleep(65000);
+                Assert.False(oobe.IsQuietPeriod());
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+                Registry.LocalMachine.DeleteSubKeyTree(key, false);
+            }
         }
 
         [Fact]

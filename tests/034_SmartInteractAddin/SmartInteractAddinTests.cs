@@ -12,7 +12,7 @@ namespace Tests.SmartInteractAddin
     /// <summary>
     /// The add-in loaded through MEF as the host loads it, each contract through HandleRequest. The machine
     /// has no touchpad driver, human-presence sensor or graphics colour interface, so the answers are the
-    /// code's own for such a machine.
+    /// code's own for such a machine; the gesture engine is the native stand-in.
     /// </summary>
     public class SmartInteractAddinTests
     {
@@ -71,6 +71,20 @@ namespace Tests.SmartInteractAddin
 
             // A request without its settings list fails inside the try and answers an empty list.
             Assert.Empty(JObject.Parse(Send("SystemManagement.VisionProtection", "Get-CTempSettings", "{}").Payload)["ctempSettings"]["settings"]);
+        }
+
+        [Fact]
+        public void PrivacyProtectionAbilityComesFromTheFusionService()
+        {
+            try
+            {
+                var items = JObject.Parse(Send("SystemManagement.PrivacyProtection", "Get-AllSettings").Payload)["settingList"];
+                Assert.Equal(1, (int)items.Single(i => (string)i["Key"] == "PrivacyProtectionSupported")["Value"]);
+            }
+            finally
+            {
+                Registry.CurrentUser.DeleteSubKeyTree(@"Software\Evritra\VantageService\AddinData\SmartInteractAddin\PrivacyProtection", false);
+            }
         }
 
         [Fact]

@@ -13,8 +13,9 @@ using Xunit;
 namespace Tests.SelveZo
 {
     /// <summary>
-    /// The BIOS assistant add-in loaded through MEF by its Name, as the host loads it. Here there is
-    /// no BIOS utility library and no firmware WMI, so the answers are the code's own fallbacks.
+    /// The BIOS assistant add-in loaded through MEF by its Name, as the host loads it. The BIOS utility
+    /// and GPU libraries are the native stand-ins (a machine with the BIOS functions); there is no
+    /// firmware WMI, so those answers are the code's own fallbacks.
     /// </summary>
     public class SelveZoAddinTests
     {
@@ -34,12 +35,64 @@ namespace Tests.SelveZo
         }
 
         [Fact]
-        public void GetSupportFunction_WithoutFirmware_ReportsNothingSupported()
+        public void GetSupportFunction_LogoDIYFromTheInterfaceVersion()
         {
             var payload = JObject.Parse(Call("Get-SupportFunction").Payload);
 
-            Assert.False((bool)payload["biosAssistant"]);
-            Assert.False((bool)payload["logoDIY"]);
+            Assert.True((bool)payload["biosAssistant"]);
+            Assert.True((bool)payload["logoDIY"]);
+        }
+
+        [Fact]
+        public void GetDeviceSpec_ParsesTheProcessorMemoryAndDisk()
+        {
+            var payload = JObject.Parse(Call("Get-DeviceSpec").Payload);
+
+            Assert.Equal(new[] { "CPU", "Memory", "Storage" }, payload["currentSpecList"].Select(s => (string)s["type"]));
+            Assert.Equal(payload["currentSpecList"].ToString(), payload["orgSpecList"].ToString());
+        }
+
+        [Fact]
+        public void GetHardwareInfo_AnswersTheFirmwareVersions()
+        {
+            var payload = JObject.Parse(Call("Get-HardwareInfo").Payload);
+
+            Assert.Equal("", (string)payload["amdPspVersion"]);
+        }
+
+        [Fact]
+        public void SetSetupUtility_IsTakenByTheFirmware()
+        {
+            Assert.True((bool)JObject.Parse(Call("Set-SetupUtility").Payload)["result"]);
+        }
+
+        [Fact]
+        public void GetGPUProcessInfo_ListsTheProcessesOnTheGraphicsDevice()
+        {
+            var payload = JObject.Parse(Call("Get-GPUProcessInfo").Payload);
+
+            Assert.All(payload["processList"], p => Assert.True(int.TryParse((string)p["pid"], out _)));
+        }
+
+        [Fact]
+        public void SetKillProcess_EndsTheGivenProcesses()
+        {
+            var sleeper = System.Diagnostics.Process.Start("sleep", "30");
+            Call("Set-KillProcess", "{\"processList\":[{\"pid\":\"" + sleeper.Id + "\"}]}");
+
+            Assert.True(sleeper.WaitForExit(5000));
+        }
+
+        [Fact]
+        public void DoRecoveryLogo_TurnsTheLogoOffInTheFirmware()
+        {
+            Assert.True((bool)JObject.Parse(Call("Do-RecoveryLogo").Payload)["result"]);
+        }
+
+        [Fact]
+        public void SetShowDDS_IsShown()
+        {
+            Assert.True((bool)JObject.Parse(Call("Set-ShowDDS").Payload)["result"]);
         }
 
         [Fact]
