@@ -422,8 +422,8 @@ namespace GarneVel.SystemUpdateAddin
             KeyProcessLogger.Instance.SetCurrentUpdateSubPhase(UpdateSubPhase.InstallPackages);
             List<string> needToInstallPackageList = forcedupdatelist.ToList<string>();
             // Any status other than Online removes reboot-delayed packages, including Unknown as
-            // well as Offline.
-            if (SystemInformation.PowerStatus.PowerLineStatus != PowerLineStatus.Online)
+            // well as Offline. An empty list asks for no power status (Mono's WinForms has none).
+            if (forcedupdatelist.Length > 0 && SystemInformation.PowerStatus.PowerLineStatus != PowerLineStatus.Online)
             {
                 List<string> ignoreUpdateList = new List<string>();
                 List<string> finalList = new List<string>();
@@ -836,8 +836,11 @@ namespace GarneVel.SystemUpdateAddin
             var threadStatus = await handler.Handle(requestXml.UpdateList, requestXml.SubsetType, confirmOptions);
             var response = handler.CreateResponseFromStatus();
             // The returned status reads every instance in the WMI class, not only the requested
-            // packages. Size and install date are taken from WMI as strings.
-            response.CurrentSystemStatus = ((ManagementObjectCollection)(new ManagementClass("Evritra_SystemUpdate").GetInstances())).OfType<ManagementObject>()
+            // packages. Size and install date are taken from WMI as strings. Without WMI the
+            // response goes back without it.
+            try
+            {
+            response.CurrentSystemStatus = ((ManagementObjectCollection)(new ManagementClass(@"root\Evritra:Evritra_SystemUpdate").GetInstances())).OfType<ManagementObject>()
                  .Select(val => new Evritra.Modern.Contracts.SystemOptimization.SystemUpdate.UpdateInformation(
                      new UpdateDefinedInWMI(
                          (string)val["PackageId"],
@@ -856,6 +859,11 @@ namespace GarneVel.SystemUpdateAddin
                          0),
                      (string)val["DownloadSize"],
                      (string)val["InstalledDate"])).ToArray();
+            }
+            catch (Exception e)
+            {
+                LogUtil.Logger.Error("Reading the update status from WMI failed: " + e.Message);
+            }
             return new Tuple<DownloadAndInstallResponse, ThreadStatus>(response, threadStatus);
         }
 
