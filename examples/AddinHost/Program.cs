@@ -9,6 +9,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
 using Evritra.VantageService.Utilities.Contract;
@@ -69,7 +70,7 @@ namespace AddinHost
                 {
                     if (step.Count > 0 && !Run(step, clientId))
                     {
-                        Environment.Exit(1);
+                        Exit(1);
                     }
                     step.Clear();
                     if (i < args.Length - 1 && args[i] == "--wait")
@@ -87,8 +88,26 @@ namespace AddinHost
                     step.Add(args[i]);
                 }
             }
-            Environment.Exit(0);
+            Exit(0);
             return 0;
+        }
+
+        [DllImport("libc", EntryPoint = "_exit")]
+        private static extern void NativeExit(int code);
+
+        /// <summary>
+        /// Ends the process once the answers are printed. Under Mono, Environment.Exit unloads the
+        /// add-ins' domains while their threads still run, which can crash on the way out.
+        /// </summary>
+        private static void Exit(int code)
+        {
+            Console.Out.Flush();
+            Console.Error.Flush();
+            if (Environment.OSVersion.Platform == PlatformID.Unix)
+            {
+                NativeExit(code);
+            }
+            Environment.Exit(code);
         }
 
         /// <summary>
