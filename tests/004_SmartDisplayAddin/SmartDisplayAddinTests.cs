@@ -13,9 +13,9 @@ namespace Tests.SmartDisplayAddin
 {
     /// <summary>
     /// The add-in loaded through MEF by its Name, as the host loads it. The refresh-rate, camera,
-    /// antenna, super-resolution and keyboard-lighting plug-ins are played by stubs/Native/SEPlugin.c;
-    /// the wireless plug-in is not here, so requests that reach it come back with the dispatcher's
-    /// error answer.
+    /// antenna, super-resolution and keyboard-lighting plug-ins are played by stubs/Native/SEPlugin.c,
+    /// the wireless, frame-rate and adaptive-display ones by SESmartWireless.c, SmartFps.c and
+    /// SEAdaptiveDisplay.c.
     /// </summary>
     [Collection("SmartDisplayAddin")]
     public class SmartDisplayAddinTests
@@ -78,6 +78,32 @@ namespace Tests.SmartDisplayAddin
         }
 
         [Fact]
+        public void SmartWireless_RecoveryStatus_IsSetAndReadBack()
+        {
+            Assert.Equal("true", Call("Vantage.SmartWireless", "Set-RecoveryStatus", "1").Payload);
+            Assert.Equal("open", (string)JObject.Parse(Call("Vantage.SmartWireless", "Get-RecoveryStatus", "").Payload)["status"]);
+        }
+
+        [Fact]
+        public void SmartWireless_Switch_IsSetAndReadBack()
+        {
+            Assert.Equal("{\"status\":\"open\"}", Call("Vantage.SmartWireless", "Set-SwitchStatus", "1").Payload);
+            Assert.Equal("{\"status\":\"open\"}", Call("Vantage.SmartWireless", "Get-SwitchStatus", "").Payload);
+        }
+
+        [Fact]
+        public void AIChipStatusChange_IsPassedToSmartFps()
+        {
+            Assert.Null(Record.Exception(() => _addin.OnRegistryChange(new RegistryChangeEventArgs { ValueName = "AIChipStatusState", NewValue = "1" })));
+        }
+
+        [Fact]
+        public void GetAbility_PassesAdaptiveDisplay_AndStopsAtGpuPlugin()
+        {
+            Assert.StartsWith("GetProcAddress", Call("Vantage.SmartEnginePerformance", "GetAbility", "").ErrorDesc);
+        }
+
+        [Fact]
         public void Camera_GlareState_IsSetAndReadBack()
         {
             Assert.Equal(1, (int)JObject.Parse(Call("Vantage.SmartEngineCamera", "GetCameraAbility", "{}").Payload)["ability"]);
@@ -131,8 +157,7 @@ namespace Tests.SmartDisplayAddin
             EventHelper.CustomEventFired += handler;
             try
             {
-                try { _addin.OnProcMonEvent(new ProcessMonitorEventArgs { Trigger = ProcMonitorTrigger.Start }); }
-                catch (Exception) { } // the wireless plug-in that follows is not here
+                _addin.OnProcMonEvent(new ProcessMonitorEventArgs { Trigger = ProcMonitorTrigger.Start });
             }
             finally
             {

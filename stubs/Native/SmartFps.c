@@ -1,0 +1,27 @@
+/* Native stand-in for 004's frame-rate engine SmartFps.dll (x64 and x86): the two exports the
+ * add-in calls. LZPluginInit answers an engine that is present. se_plugin_action keeps the
+ * members of the JSON it is given (e.g. {"status":1} of "SetFpsStatus") as the engine's state
+ * and answers {"error_code":0,<state>} in the caller's reply buffer: the caller passes that
+ * buffer as a string by value, so the reply is cut to the length of the string it holds. */
+#include <string.h>
+
+static char state[1024];
+
+int LZPluginInit(void) { return 1; }
+
+int se_plugin_action(const char *method, const char *param, char *response)
+{
+    const char *b = param ? strchr(param, '{') : 0, *e = param ? strrchr(param, '}') : 0;
+    if (b && e > b + 1 && (size_t)(e - b) < sizeof state) {
+        memcpy(state, b + 1, e - b - 1);
+        state[e - b - 1] = 0;
+    }
+    if (response) {
+        size_t room = strlen(response);
+        char reply[sizeof state + 20];
+        strcpy(reply, *state ? "{\"error_code\":0," : "{\"error_code\":0");
+        strcat(strcat(reply, state), "}");
+        strncpy(response, reply, room);
+    }
+    return 0;
+}
