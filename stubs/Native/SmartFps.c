@@ -1,6 +1,7 @@
 /* Native stand-in for 004's frame-rate engine SmartFps.dll (x64 and x86): the two exports the
- * add-in calls. LZPluginInit answers an engine that is present. se_plugin_action keeps the
- * members of the JSON it is given (e.g. {"status":1} of "SetFpsStatus") as the engine's state
+ * add-in calls (its LZPluginMethodCall import is never called). LZPluginInit answers an engine
+ * that is present. se_plugin_action keeps the members of the JSON it was last given (the add-in
+ * sends {"status":<AIChipStatusState>} with "SetFpsStatus") as the engine's state
  * and answers {"error_code":0,<state>} in the caller's reply buffer: the caller passes that
  * buffer as a string by value, so the reply is cut to the length of the string it holds. */
 #include <string.h>
