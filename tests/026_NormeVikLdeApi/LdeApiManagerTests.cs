@@ -78,14 +78,15 @@ namespace Tests.NormeVikLdeApi
         [Fact]
         public async Task SavedLogGivesTheLastScanItsResultsAndItsLog()
         {
-            var file = Path.Combine(LogConstants.UserLogsDir, "lde_log_2024-1-31_15-45-0.json");
+            // Dated after any real scan of this machine, so that it is the last one.
+            var file = Path.Combine(LogConstants.UserLogsDir, "lde_log_2099-1-31_15-45-0.json");
             Directory.CreateDirectory(LogConstants.UserLogsDir);
-            File.WriteAllText(file, LdeApiServicesTests.Log);
+            File.WriteAllText(file, LdeApiServicesTests.Log.Replace("2024", "2099"));
             try
             {
-                Assert.Equal(new DateTime(2024, 1, 31, 15, 45, 0), await Manager.GetLastLogStartTime());
-                Assert.True((await Manager.LdeApiGetPreviousResults("20240131T154500;x")).hasPreviousResults);
-                Assert.NotNull((await Manager.LdeApiGetScanLog("20240131T154500")).scanSummary);
+                Assert.Equal(new DateTime(2099, 1, 31, 15, 45, 0), await Manager.GetLastLogStartTime());
+                Assert.True((await Manager.LdeApiGetPreviousResults("20990131T154500;x")).hasPreviousResults);
+                Assert.NotNull((await Manager.LdeApiGetScanLog("20990131T154500")).scanSummary);
             }
             finally
             {
