@@ -1,5 +1,9 @@
 using System;
+using System.Collections.Generic;
+using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
+using System.ComponentModel.Composition.Primitives;
+using System.ComponentModel.Composition.ReflectionModel;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -40,6 +44,51 @@ namespace AddinHost
         public override object InitializeLifetimeService() => null;
 
         /// <summary>
+        /// Finds every add-in and installer that the assemblies in the folder export: for each, its
+        /// name (an add-in's as it answers, read without running its constructor, or null where its
+        /// type can't be read here; an installer's type name), its assembly and its type. Run in a
+        /// domain that is dropped afterwards, since reading a name runs the type's static constructor.
+        /// </summary>
+        public List<string[]> Discover(string folder)
+        {
+            string addinContract = AttributedModelServices.GetContractName(typeof(IAddin));
+            string installerContract = AttributedModelServices.GetContractName(typeof(IAddinInstallation));
+            var found = new List<string[]>();
+            foreach (string dll in Directory.GetFiles(folder, "*.dll"))
+            {
+                try
+                {
+                    foreach (ComposablePartDefinition part in new AssemblyCatalog(Assembly.LoadFrom(dll)).Parts)
+                    {
+                        Type type = ReflectionModelServices.GetPartType(part).Value;
+                        if (part.ExportDefinitions.Any(e => e.ContractName == installerContract))
+                        {
+                            found.Add(new[] { type.Name, dll, type.FullName });
+                        }
+                        else if (part.ExportDefinitions.Any(e => e.ContractName == addinContract))
+                        {
+                            string name = null;
+                            try
+                            {
+                                name = ProbeName(dll, type.FullName);
+                            }
+                            catch (Exception)
+                            {
+                                // Its type can't be read here: the host asks it in a domain of its own.
+                            }
+                            found.Add(new[] { name, dll, type.FullName });
+                        }
+                    }
+                }
+                catch (Exception ex)
+                {
+                    Console.Error.WriteLine($"skipped {Path.GetFileName(dll)}: {ex.GetBaseException().Message}");
+                }
+            }
+            return found;
+        }
+
+        /// <summary>
         /// The name an add-in type answers to, read without running its constructor.
         /// </summary>
         public string ProbeName(string assemblyFile, string typeName)
@@ -49,7 +98,8 @@ namespace AddinHost
         }
 
         /// <summary>
-        /// Sets the add-in's environment up, then builds it with MEF from its type.
+        /// Sets the add-in's environment up, then builds it with MEF from its type. An installer is
+        /// given the environment of the add-in that it installs.
         /// </summary>
         public void Load(string assemblyFile, string typeName, string name, IHostCallbacks host)
         {
@@ -76,8 +126,17 @@ namespace AddinHost
         {
             AddinEnvironment.Setup(_name);
             var request = JsonConvert.DeserializeObject<Request>(requestJson);
-            Response response = _addin.HandleRequest(request, progress => progressSink.Write(JsonConvert.SerializeObject(progress)));
-            return JsonConvert.SerializeObject(response);
+            try
+            {
+                Response response = _addin.HandleRequest(request, progress => progressSink.Write(JsonConvert.SerializeObject(progress)));
+                return JsonConvert.SerializeObject(response);
+            }
+            catch (Exception ex)
+            {
+                // The add-in's failure reaches the host as its message: its own exception types
+                // are not loaded there.
+                throw new InvalidOperationException($"{ex.GetType().Name}: {ex.GetBaseException().Message}");
+            }
         }
 
         /// <summary>

@@ -34,6 +34,7 @@ namespace AddinHost
             "  a step: <addin name> <contract> <command> [payload json]\n" +
             "          <addin name> --event <event name> [args json]\n" +
             "          --install <installer type> [previous version] | --uninstall <installer type>\n" +
+            "          --send <contract> <command> [payload json]   (over RPC, to the host that serves)\n" +
             "       AddinHost --serve";
 
         private static readonly object ConsoleLock = new object();
@@ -41,6 +42,13 @@ namespace AddinHost
         private static readonly Dictionary<string, KeyValuePair<string, string>> Types = new Dictionary<string, KeyValuePair<string, string>>();
 
         private static readonly Dictionary<string, AddinCell> Loaded = new Dictionary<string, AddinCell>();
+
+        /// <summary>
+        /// The add-in that each installer installs, from addin-installers.json beside the host.
+        /// </summary>
+        private static Dictionary<string, string> Installs;
+
+        private static Dictionary<string, string> Routes;
 
         private static readonly Hub TheHub = new Hub();
 
@@ -55,6 +63,8 @@ namespace AddinHost
             }
             _folder = Path.GetDirectoryName(typeof(Program).Assembly.Location);
             MachineFacts.Fill();
+            Installs = ReadMap("addin-installers.json");
+            Routes = ReadMap("rpc-routes.json");
             Discover();
             Thread server = StartRpcServer(args[0] == "--serve");
             if (args[0] == "--serve")
@@ -126,6 +136,18 @@ namespace AddinHost
                     : failure == null ? $"{step[0].Substring(2)} hook of {Arg(1)} ran" : $"{step[0].Substring(2)} hook of {Arg(1)} failed: {failure}");
                 return installer != null;
             }
+            if (step[0] == "--send" && step.Count > 2)
+            {
+                // Over RPC, to the host that serves on the port (this one where no other does), as
+                // the UI sends it: a step reaches the add-ins of a running --serve host.
+                var sent = new Request { Contract = step[1], Command = step[2], Payload = Arg(3) };
+                Print(new GarneVel.RpcClient(clientId).MakeRequest(JsonConvert.SerializeObject(sent), progress =>
+                {
+                    Print(progress);
+                    return GarneVel.RpcCommon.RpcCallbackResult.Continue;
+                }, null));
+                return true;
+            }
             AddinCell addin = Find(step[0]);
             if (addin == null || step.Count < 3)
             {
@@ -140,62 +162,66 @@ namespace AddinHost
                 return true;
             }
             var request = new Request { Contract = step[1], Command = step[2], Payload = Arg(3), ClientId = clientId };
-            Print(addin.Handle(JsonConvert.SerializeObject(request), new ProgressSink(Print)));
+            try
+            {
+                Print(addin.Handle(JsonConvert.SerializeObject(request), new ProgressSink(Print)));
+            }
+            catch (Exception ex)
+            {
+                // As the service does, an add-in's failure in a request is reported, not fatal.
+                Print($"{step[2]} failed in {step[0]}: {ex.GetBaseException().Message}");
+            }
             return true;
         }
 
         /// <summary>
         /// Finds every add-in and installer that the assemblies beside the host export, and the name
-        /// each add-in answers to, without building any.
+        /// each add-in answers to, without building any: in a domain that is then dropped, so that
+        /// no add-in code stays behind in the host's.
         /// </summary>
         private static void Discover()
         {
-            string addinContract = AttributedModelServices.GetContractName(typeof(IAddin));
-            string installerContract = AttributedModelServices.GetContractName(typeof(IAddinInstallation));
-            foreach (string dll in Directory.GetFiles(_folder, "*.dll"))
+            foreach (string[] found in Probe("probe", cell => cell.Discover(_folder)) ?? new List<string[]>())
             {
-                try
+                // A type that can't be read beside the others is asked in a domain of its own.
+                string name = found[0] ?? Probe(found[2], cell => cell.ProbeName(found[1], found[2]));
+                if (name != null)
                 {
-                    foreach (ComposablePartDefinition part in new AssemblyCatalog(Assembly.LoadFrom(dll)).Parts)
-                    {
-                        Type type = ReflectionModelServices.GetPartType(part).Value;
-                        var where = new KeyValuePair<string, string>(dll, type.FullName);
-                        if (part.ExportDefinitions.Any(e => e.ContractName == installerContract))
-                        {
-                            Types[type.Name] = where;
-                        }
-                        else if (part.ExportDefinitions.Any(e => e.ContractName == addinContract))
-                        {
-                            string name;
-                            try
-                            {
-                                name = new AddinCell().ProbeName(dll, type.FullName);
-                            }
-                            catch (Exception)
-                            {
-                                // Its type can't be read here: it is asked in a domain of its own.
-                                AddinCell cell = NewCell(type.Name);
-                                name = cell.ProbeName(dll, type.FullName);
-                            }
-                            Types[name] = where;
-                        }
-                    }
-                }
-                catch (Exception ex)
-                {
-                    Console.Error.WriteLine($"skipped {Path.GetFileName(dll)}: {ex.GetBaseException().Message}");
+                    Types[name] = new KeyValuePair<string, string>(found[1], found[2]);
                 }
             }
         }
 
-        private static AddinCell NewCell(string name)
+        private static T Probe<T>(string what, Func<AddinCell, T> ask) where T : class
+        {
+            AppDomain domain = NewDomain("probe");
+            try
+            {
+                return ask(NewCell(domain));
+            }
+            catch (Exception ex)
+            {
+                Console.Error.WriteLine($"skipped {what}: {ex.GetBaseException().Message}");
+                return null;
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
+        }
+
+        private static AppDomain NewDomain(string name)
         {
             var setup = new AppDomainSetup
             {
                 ApplicationBase = _folder,
                 ConfigurationFile = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile
             };
-            AppDomain domain = AppDomain.CreateDomain(name, null, setup);
+            return AppDomain.CreateDomain(name, null, setup);
+        }
+
+        private static AddinCell NewCell(AppDomain domain)
+        {
             return (AddinCell)domain.CreateInstanceFromAndUnwrap(typeof(AddinCell).Assembly.Location, typeof(AddinCell).FullName);
         }
 
@@ -216,8 +242,9 @@ namespace AddinHost
                 }
                 try
                 {
-                    AddinCell cell = NewCell(name);
-                    cell.Load(where.Key, where.Value, name, TheHub);
+                    AddinCell cell = NewCell(NewDomain(name));
+                    // An installer runs in the environment of the add-in that it installs.
+                    cell.Load(where.Key, where.Value, Installs.TryGetValue(name, out string addin) ? addin : name, TheHub);
                     return Loaded[name] = cell;
                 }
                 catch (Exception ex)
@@ -241,10 +268,6 @@ namespace AddinHost
         /// </summary>
         private static Thread StartRpcServer(bool serving)
         {
-            string routesFile = Path.Combine(_folder, "rpc-routes.json");
-            var routes = File.Exists(routesFile)
-                ? JsonConvert.DeserializeObject<Dictionary<string, string>>(File.ReadAllText(routesFile))
-                : new Dictionary<string, string>();
             var listener = new TcpListener(IPAddress.Loopback, GarneVel.RpcClient.Port);
             try
             {
@@ -267,11 +290,22 @@ namespace AddinHost
                 while (true)
                 {
                     TcpClient client = listener.AcceptTcpClient();
-                    new Thread(() => Answer(client, routes)) { IsBackground = true }.Start();
+                    new Thread(() => Answer(client, Routes)) { IsBackground = true }.Start();
                 }
             }) { IsBackground = !serving };
             thread.Start();
             return thread;
+        }
+
+        /// <summary>
+        /// A JSON object of names beside the host, empty where the file is not there.
+        /// </summary>
+        private static Dictionary<string, string> ReadMap(string fileName)
+        {
+            string file = Path.Combine(_folder, fileName);
+            return File.Exists(file)
+                ? JsonConvert.DeserializeObject<Dictionary<string, string>>(File.ReadAllText(file))
+                : new Dictionary<string, string>();
         }
 
         /// <summary>
