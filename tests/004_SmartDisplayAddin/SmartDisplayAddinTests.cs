@@ -14,8 +14,8 @@ namespace Tests.SmartDisplayAddin
     /// <summary>
     /// The add-in loaded through MEF by its Name, as the host loads it. The refresh-rate, camera,
     /// antenna, super-resolution and keyboard-lighting plug-ins are played by stubs/Native/SEPlugin.c,
-    /// the wireless, frame-rate and adaptive-display ones by SESmartWireless.c, SmartFps.c and
-    /// SEAdaptiveDisplay.c.
+    /// the wireless, frame-rate, adaptive-display and light-mode ones by SESmartWireless.c, SmartFps.c,
+    /// SEAdaptiveDisplay.c and Luminous.c.
     /// </summary>
     [Collection("SmartDisplayAddin")]
     public class SmartDisplayAddinTests
@@ -139,6 +139,13 @@ namespace Tests.SmartDisplayAddin
             Assert.Equal("1", Call("Vantage.SmartLuminousNB", "Get-GetAbility", "").Payload);
             Call("Vantage.SmartLuminousNB", "Set-BrightnessLevel", "{\"level\":2}");
             Assert.Equal(2, (int)JObject.Parse(Call("Vantage.SmartLuminousNB", "Get-BrightnessLevel", "").Payload)["level"]);
+        }
+
+        [Fact]
+        public void LightMode_IsSetAndReadBack()
+        {
+            Assert.Equal("0", Call("Vantage.SmartEnginePerformance", "Luminous.Set-LightMode", "1").Payload);
+            Assert.Equal("1", Call("Vantage.SmartEnginePerformance", "Luminous.Get-LightMode", "").Payload);
         }
 
         [Fact]
