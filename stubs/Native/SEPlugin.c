@@ -4,13 +4,17 @@
  * SENoiseCancellingPlugin64, SERecordingPlugin, EarphoneTWS (011), SEAttentionPlugin64 (012),
  * SESmartBoostPlugin64 (018), SEScenePlugin64 (054); also for the other exports of those DLLs
  * (antenna and super resolution) and for 004's keyboard lighting engine LuminousNB.dll, which
- * speaks the same JSON through VTPluginMethodCall. One library per part, mapped from each name.
- * It plays an engine that is present: "ability" answers 1 with the features' state under "items";
- * every other action merges the members of its JSON data (nested objects flattened) into the
- * engine's state and answers {"error_code":0,<state>}; a module starts with its features off
- * (below). An action that changes the state is told to the callback of each module it concerns
- * (named by the data, or owning a changed value) as module "F0006", action <module or its event>,
- * data {"cmd":<action>,"error_code":0,<state>}. */
+ * speaks the same JSON through VTPluginMethodCall. It is built once per DLL, as lib<DLL name>.so,
+ * and each DLL's name is mapped to its own library, so each plug-in keeps its module's state apart.
+ * It plays an engine that is present: "ability" answers 1 with the module's state under "items"
+ * (the camera's as a JSON string under "item"); every other action merges the members of its JSON
+ * data (nested objects flattened, a value that the module names otherwise kept under its own name)
+ * into the state and answers {"error_code":0,<state>}; a module starts with its features off
+ * (below). The scene module's status follows its mode: chgtype 2 in smart mode (scene_mode 2),
+ * else 1; stype the scene in use, the predicted one in smart mode. An action that changes the
+ * state is told to the module's callback (when the data names the module, or a changed value is
+ * one of its own) as module "F0006", action <module or its event>, data
+ * {"cmd":<action>,"error_code":0,<state>}. */
 #define _GNU_SOURCE
 #include <stdio.h>
 #include <stdlib.h>
@@ -22,26 +26,39 @@ typedef int (*se_cb)(const char *module, const char *action, const char *data, c
 typedef void (*str_cb)(const char *s);
 
 #define MAX 128
-static char key[MAX][64], *val[MAX], mod[16][16];
-static se_cb cbs[16];
-static int nkeys, nmods;
+static char key[MAX][64], *val[MAX], mod[16];
+static se_cb cb;
+static int nkeys;
 static time_t rec_begin;
 static int changed, touched[MAX], ntouched;
 static pthread_mutex_t lock = PTHREAD_RECURSIVE_MUTEX_INITIALIZER_NP;
 
-/* Each module's features as a present device starts them (abilities on, states off), and the
- * action name its change notices carry. */
-static const char *seeds[][3] = {
-    {"F2004", "{\"F2004\":0}", 0},
-    {"F2006", "{\"F20061\":0}", 0},
+/* Each module's features as a present device starts them (abilities on, states off), the action
+ * name its change notices carry, the member that its ability answer nests the state under (else
+ * "items"; "item" holds it as a JSON string), and its own names for values that setters name
+ * otherwise (",setter's=own,"). */
+struct module { const char *id, *seed, *event, *item, *names; };
+static const struct module modules[] = {
+    {"F2004", "{\"F2004\":0}"},
+    {"F2006", "{\"F20061\":1}", 0, "item"},
     {"F4006", "{\"microphone_mode\":0,\"speaker_mode\":0,\"mhraw_mode\":0,\"hearset_mode\":0,"
               "\"is_support_shared_mode\":1,\"issupport_spacial\":1,\"voiceid_mode\":0,\"voiceid_enabled\":1,"
               "\"vendorid\":0,\"vendor_id\":0,\"mic_page_enable\":true,\"is_mic_mode_voiceID\":false,"
-              "\"is_mic_set_voiceID\":false,\"tws_mic_voiceID_ui_status\":0,\"seconds\":0}", 0},
+              "\"is_mic_set_voiceID\":false,\"tws_mic_voiceID_ui_status\":0,\"seconds\":0}", 0, 0,
+              ",speaker_status=speaker_mode,enhance=mhraw_mode,F40061=microphone_mode,F40062=speaker_mode,"},
     {"F4010", "{\"status\":1,\"delay\":5,\"available\":1}", "AttentionEvent"},
     {"F5016", "{\"F501601\":0,\"performance_state\":0,\"batterylife_state\":0,"
-              "\"performance_app_list\":[],\"batterylife_app_list\":[]}", 0},
+              "\"performance_app_list\":[],\"batterylife_app_list\":[]}"},
+    {"F0900", "{\"scene_mode\":3,\"scene_predict\":3}"},
 };
+
+static const struct module *module(void)
+{
+    static const struct module none = {"", "", 0, 0, ""};
+    for (size_t i = 0; i < sizeof modules / sizeof modules[0]; i++)
+        if (!strcmp(modules[i].id, mod)) return &modules[i];
+    return &none;
+}
 
 static const char *ws(const char *p) { while (*p == ' ' || *p == '\t' || *p == '\r' || *p == '\n') p++; return p; }
 
@@ -61,16 +78,28 @@ static const char *value_end(const char *p)
     return p;
 }
 
+/* Keeps v under the name k, or under the module's own name for it. */
 static void put(const char *k, size_t kl, const char *v, size_t vl)
 {
     int i = 0;
+    char q[72];
+    const char *own = module()->names;
     if (kl >= sizeof key[0]) return;
+    snprintf(q, sizeof q, ",%.*s=", (int)kl, k);
+    if (own && (own = strstr(own, q))) k = own + strlen(q), kl = strcspn(k, ",");
     while (i < nkeys && (strlen(key[i]) != kl || strncmp(key[i], k, kl))) i++;
     if (i == MAX) return;
     if (i == nkeys && ++nkeys) { memcpy(key[i], k, kl); key[i][kl] = 0; }
     touched[ntouched++ % MAX] = i;
     free(val[i]);
     val[i] = strndup(v, vl);
+}
+
+static const char *get(const char *k)
+{
+    for (int i = 0; i < nkeys; i++)
+        if (!strcmp(key[i], k)) return val[i];
+    return 0;
 }
 
 /* Merges the members of the JSON object at p into the state; returns how many. */
@@ -89,25 +118,28 @@ static int merge(const char *p)
     return n;
 }
 
-static const char **seed_of(const char *m)
+/* The scene module's status: chgtype 2 in smart mode (scene_mode 2), else 1; stype the scene in
+ * use, the predicted one in smart mode. */
+static void scene_status(void)
 {
-    static const char *none[3] = {"", "", 0};
-    for (size_t i = 0; i < sizeof seeds / sizeof seeds[0]; i++)
-        if (!strcmp(seeds[i][0], m)) return seeds[i];
-    return none;
+    const char *m = get("scene_mode"), *p = get("scene_predict");
+    if (strcmp(mod, "F0900") || !m || !p) return;
+    int smart = atoi(m + (*m == '"')) == 2;
+    put("chgtype", 7, smart ? "2" : "1", 1);
+    put("stype", 5, smart ? p : m, strlen(smart ? p : m));
 }
 
-static void seed(const char *m) { merge(seed_of(m)[1]); }
+static void seed(void) { merge(module()->seed); scene_status(); }
 
-/* Whether a change concerns module m: the data names it, or a key it changed is one of m's. */
-static int concerns(const char *m, const char *data)
+/* Whether a change concerns the module: the data names it, or a key it changed is one of its own. */
+static int concerns(const char *data)
 {
     char q[72];
-    snprintf(q, sizeof q, "\"%s\"", m);
+    snprintf(q, sizeof q, "\"%s\"", mod);
     if (data && strstr(data, q)) return 1;
     for (int i = 0; i < ntouched && i < MAX; i++) {
         snprintf(q, sizeof q, "\"%s\":", key[touched[i]]);
-        if (strstr(seed_of(m)[1], q)) return 1;
+        if (strstr(module()->seed, q)) return 1;
     }
     return 0;
 }
@@ -124,14 +156,24 @@ static char *state(const char *head, const char *tail)
     return s;
 }
 
-int se_plugin_init(const char *module, se_cb cb)
+/* Writes s at q as a JSON string (dropping the layout's control characters); returns its end. */
+static char *quote(char *q, const char *s)
+{
+    *q++ = '"';
+    for (; *s; s++)
+        if ((unsigned char)*s >= ' ') { if (*s == '"' || *s == '\\') *q++ = '\\'; *q++ = *s; }
+    strcpy(q, "\"");
+    return q + 1;
+}
+
+int se_plugin_init(const char *id, se_cb callback)
 {
     pthread_mutex_lock(&lock);
-    if (nmods < 16 && module) {
-        snprintf(mod[nmods], sizeof mod[0], "%s", module);
-        cbs[nmods++] = cb;
-        seed(module);
+    if (id && !*mod) {
+        snprintf(mod, sizeof mod, "%s", id);
+        seed();
     }
+    cb = callback;
     pthread_mutex_unlock(&lock);
     return 0;
 }
@@ -143,15 +185,18 @@ int se_plugin_delete(void *buff) { free(buff); return 0; }
 static char *act(const char *action, const char *data)
 {
     char head[128];
-    const char *m = nmods ? mod[nmods - 1] : "";
+    const struct module *m = module();
     if (!strcmp(action, "ability")) {
-        snprintf(head, sizeof head, "{\"ability\":1,\"error_code\":0,\"id\":\"%s\",\"items\":{", m);
-        return state(head, "}}");
+        char *items = state("{", "}"), *r = malloc(2 * strlen(items) + sizeof head), *q;
+        q = r + sprintf(r, "{\"ability\":1,\"error_code\":0,\"id\":\"%s\",\"%s\":", mod, m->item ? m->item : "items");
+        strcpy(m->item ? quote(q, items) : stpcpy(q, items), "}");
+        free(items);
+        return r;
     }
     if (!strcmp(action, "uninstall_resetsetting")) {
         for (int i = 0; i < nkeys; i++) free(val[i]), val[i] = 0;
         nkeys = 0;
-        for (int i = 0; i < nmods; i++) seed(mod[i]);
+        seed();
     }
     ntouched = 0;
     if (!strcmp(action, "begin_record_voiceid")) rec_begin = time(0);
@@ -160,15 +205,14 @@ static char *act(const char *action, const char *data)
         put("seconds", 7, secs, snprintf(secs, sizeof secs, "%ld", rec_begin ? (long)(time(0) - rec_begin) : 0L));
     }
     changed = merge(data) || !strcmp(action, "stop_record_voiceid");
-    for (int i = 0; changed && i < nmods; i++)
-        if (concerns(mod[i], data)) {
-            const char *ev = seed_of(mod[i])[2] ? seed_of(mod[i])[2] : mod[i];
-            char resp[4096] = "";
-            snprintf(head, sizeof head, "{\"cmd\":\"%s\",\"error_code\":0", action);
-            char *note = state(head, "}");
-            if (cbs[i]) cbs[i]("F0006", ev, note, resp, sizeof resp);
-            free(note);
-        }
+    scene_status();
+    if (changed && cb && concerns(data)) {
+        char resp[4096] = "";
+        snprintf(head, sizeof head, "{\"cmd\":\"%s\",\"error_code\":0", action);
+        char *note = state(head, "}");
+        cb("F0006", m->event ? m->event : mod, note, resp, sizeof resp);
+        free(note);
+    }
     return state("{\"error_code\":0", "}");
 }
 
