@@ -27,18 +27,25 @@ namespace Tests.SmartNoiseCancelledAddin
             _addin.HandleRequest(new Request { Contract = contract, Command = command, Payload = payload }, r => { });
 
         [Fact]
-        public void NoiseCancelled_OnListedFamily_MicrophoneIsSetAndReadBack()
+        public void NoiseCancelled_OnListedFamily_SettingsAreSetAndReadBack()
         {
-            const string bios = @"HKEY_LOCAL_MACHINE\HARDWARE\DESCRIPTION\System\BIOS";
+            const string bios = @"HKEY_LOCAL_MACHINE\HARDWARE\DESCRIPTION\System\BIOS", nc = "Vantage.SmartNoiseCancelledAddin";
             object old = Registry.GetValue(bios, "SystemFamily", null);
             Registry.SetValue(bios, "SystemFamily", "IdeaPad Pro 5 14IMH9");
-            Response set = Call("Vantage.SmartNoiseCancelledAddin", "SetMicrophoneStatus", "2");
-            Response r = Call("Vantage.SmartNoiseCancelledAddin", "GetNoiseCancelledStatus");
-            Response stop = Call("Vantage.SmartNoiseCancelledAddin", "StopRecordVoiceId");
+            Response set = Call(nc, "SetMicrophoneStatus", "2");
+            Response speaker = Call(nc, "SetSpeakerStatus", "1"), meeting = Call(nc, "SetMeetingStatus", "1");
+            JObject r = JObject.Parse(Call(nc, "GetNoiseCancelledStatus").Payload);
+            Response scene = Call(nc, "SceneEvent", "{\"set_microphone_status\":3,\"set_speaker_status\":0}");
+            JObject afterScene = JObject.Parse(Call(nc, "GetNoiseCancelledStatus").Payload);
+            Response stop = Call(nc, "StopRecordVoiceId");
             if (old != null) Registry.SetValue(bios, "SystemFamily", old);
             else using (var key = Registry.LocalMachine.OpenSubKey(@"HARDWARE\DESCRIPTION\System\BIOS", true)) key?.DeleteValue("SystemFamily", false);
-            Assert.Equal("true", set.Payload);
-            Assert.Equal(2, (int)JObject.Parse(r.Payload)["MicrophoneStatus"]);
+            Assert.Equal(new[] { "true", "true", "true", "true" }, new[] { set.Payload, speaker.Payload, meeting.Payload, scene.Payload });
+            Assert.Equal(2, (int)r["MicrophoneStatus"]);
+            Assert.True((bool)r["SpeakerStatus"]);
+            Assert.True((bool)r["MeetingStatus"]);
+            Assert.Equal(3, (int)afterScene["MicrophoneStatus"]);
+            Assert.False((bool)afterScene["SpeakerStatus"]);
             Assert.Equal("true", stop.Payload); // the plug-in's F0006 callback ended the wait
         }
 

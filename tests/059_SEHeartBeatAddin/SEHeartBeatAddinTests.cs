@@ -17,20 +17,21 @@ namespace Tests.SEHeartBeatAddin
 {
     /// <summary>
     /// The add-in loaded through MEF; the add-ins it asks over RPC are played by a listener on
-    /// 127.0.0.1 that answers the performance contract, gives the panel agent an answer it fails on, and 404 to the others.
+    /// 127.0.0.1 that hands the contracts given to it to those add-ins, answers the performance contract,
+    /// gives the panel agent an answer it fails on, and 404 to the others.
     /// </summary>
     public class SEHeartBeatAddinTests
     {
         private const string Baiying = @"SOFTWARE\WOW6432Node\Microsoft\Windows\CurrentVersion\Uninstall\{8465B8DC-186B-4A1E-BFE2-AECE1E9BB000}_is1";
 
-        private static Response Call(string command)
-        {
-            var catalog = new AssemblyCatalog(typeof(global::SEHeartBeatAddin.Entry.AddinEntry).Assembly);
-            IAddin addin = new CompositionContainer(catalog).GetExportedValues<IAddin>().Single(a => a.Name == "SEHeartBeatAddin");
-            return addin.HandleRequest(new Request { Contract = "SystemManagement.SEMetrics", Command = command }, r => { });
-        }
+        private static IAddin Load(Type type, string name) =>
+            new CompositionContainer(new AssemblyCatalog(type.Assembly)).GetExportedValues<IAddin>().Single(a => a.Name == name);
 
-        private static TcpListener Serve()
+        private static Response Call(string command) =>
+            Load(typeof(global::SEHeartBeatAddin.Entry.AddinEntry), "SEHeartBeatAddin")
+                .HandleRequest(new Request { Contract = "SystemManagement.SEMetrics", Command = command }, r => { });
+
+        private static TcpListener Serve(params (string Contract, IAddin Addin)[] routes)
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -46,9 +47,12 @@ namespace Tests.SEHeartBeatAddin
                         using (var writer = new StreamWriter(client.GetStream(), new UTF8Encoding(false)) { AutoFlush = true })
                         {
                             reader.ReadLine();
-                            var request = JObject.Parse(JsonConvert.DeserializeObject<string>(reader.ReadLine()));
-                            string contract = (string)request["Contract"];
-                            string answer = contract == "Vantage.SmartEnginePerformance"
+                            Request request = Request.FromJson(JsonConvert.DeserializeObject<string>(reader.ReadLine()));
+                            string contract = request.Contract;
+                            IAddin addin = routes.FirstOrDefault(r => r.Contract == contract).Addin;
+                            Response served = addin?.HandleRequest(request, r => { });
+                            string answer = served != null ? JsonConvert.SerializeObject(new { errorcode = served.ErrorCode, payload = served.Payload })
+                                : contract == "Vantage.SmartEnginePerformance"
                                 ? "{\"errorcode\":0,\"payload\":\"{\\\"F1003\\\":2,\\\"F2001\\\":0}\"}"
                                 : contract == "Vantage.SmartEngineTconColor" ? "{}" : "{\"errorcode\":404}";
                             writer.WriteLine(JsonConvert.SerializeObject(new { response = answer }));
@@ -77,6 +81,34 @@ namespace Tests.SEHeartBeatAddin
             finally
             {
                 Registry.LocalMachine.DeleteSubKeyTree(Baiying, false);
+                listener.Stop();
+            }
+        }
+
+        [Fact]
+        public void Metrics_CarryTheCameraAndScenarioStates_AndYesterdaysWifiCounters()
+        {
+            IAddin display = Load(typeof(global::SmartDisplayAddin.SmartAntennaScanOvertime), "SmartDisplayAddin");
+            IAddin scenario = Load(typeof(global::SmartScenarioAddin.Entry.AddinEntry), "SmartScenarioAddin");
+            display.HandleRequest(new Request { Contract = "Vantage.SmartEngineCamera", Command = "SetGlareState", Payload = "{\"F2006\":{\"F20061\":2}}" }, r => { });
+            scenario.HandleRequest(new Request { Contract = "Vantage.SmartScenarioAddin", Command = "SetSceneMode", Payload = "8" }, r => { });
+            TcpListener listener = Serve(("Vantage.SmartEngineCamera", display), ("Vantage.SmartScenarioAddin", scenario));
+            string wifi = global::SEHeartBeatAddin.DisplayAgent._wifiToastInfoPath + global::SEHeartBeatAddin.DisplayAgent.GetYesterdayDateString();
+            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(wifi)) { key.SetValue("toast_cnt", 3); key.SetValue("switch_cnt", 1); }
+            Registry.LocalMachine.CreateSubKey(Baiying).Dispose();
+            try
+            {
+                var map = JObject.Parse(Call("Get-SEHeartBeatMetrics").Payload)["settingList"].ToDictionary(i => (string)i["Key"], i => (string)i["Value"]);
+                Assert.Equal("On", map["Features.HardwareSettings.Display.GlareReduction"]);
+                Assert.Equal("3", map["Features.Utilities.Network.Wifi.WifiSmartSelectionPoptime"]);
+                Assert.Equal("1", map["Features.Utilities.Network.Wifi.WifiSmartSelectionSwitchbutton"]);
+                Assert.Equal("Off", map["Features.HardwareSettings.Modes.Automatic"]);
+                Assert.Equal("ManualMeeting", map["Features.HardwareSettings.Modes.CurrentMode"]);
+            }
+            finally
+            {
+                Registry.LocalMachine.DeleteSubKeyTree(Baiying, false);
+                Registry.LocalMachine.DeleteSubKeyTree(wifi, false);
                 listener.Stop();
             }
         }
