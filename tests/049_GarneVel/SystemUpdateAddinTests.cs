@@ -143,6 +143,22 @@ namespace Tests.GarneVel
             });
         }
 
+        // A scheduled check that finds nothing leaves the engine idle: the next auto update starts.
+        [Fact]
+        public void AutoUpdateStartsAfterAScheduledCheckThatFoundNothing()
+        {
+            AfterSearch((found, progress) =>
+            {
+                using (RegistryKey k = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Evritra\Pkg1"))
+                    k.SetValue("Installed", 1);
+                Addin.OnSchedulerEvent(new ScheduleEventArgs { TaskName = "ZenviDex_WeeklyTask" });
+
+                Assert.Equal("0", (string)Run("Do-AutoUpdate", "{\"Include\":[\"pkg1\"]}")["Status"]);
+                while (SystemUpdateAgent.DownloadAndInstallHandler.Agent.GetInstanceRunningValue())
+                    Thread.Sleep(100);
+            });
+        }
+
         [Fact]
         public void ScheduleSetIsTheScheduleRead()
         {

@@ -437,7 +437,7 @@ namespace GarneVel.SystemUpdateAddin
                         checkForUpdatesResult.Status = result.Status;
                         checkForUpdatesResult.UpdateInfo = result.UpdateInfo;
                         UpateTaskListDataBase.Instance.SetCheckForUpdatesResult(checkForUpdatesResult);
-                        UpateTaskListDataBase.Instance.SetUpdateTaskStage(UpdateTaskStage.Idle);
+                        UpateTaskListDataBase.Instance.SetUpdateTaskStage(UpdateTaskStage.idle);
                     }
                     else
                     {
@@ -510,7 +510,7 @@ namespace GarneVel.SystemUpdateAddin
                     checkForUpdatesResult.Status = result.Status;
                     checkForUpdatesResult.UpdateInfo = result.UpdateInfo;
                     UpateTaskListDataBase.Instance.SetCheckForUpdatesResult(checkForUpdatesResult);
-                    UpateTaskListDataBase.Instance.SetUpdateTaskStage(UpdateTaskStage.Idle);
+                    UpateTaskListDataBase.Instance.SetUpdateTaskStage(UpdateTaskStage.idle);
                 }
                 else
                 {
