@@ -57,7 +57,7 @@ namespace Tests.NormeVikLdeApiMapper
             Assert.Equal(100, (int)json["percentageComplete"]);
             Assert.Equal("FRC-1", (string)json["finalResultCode"]);
             Assert.Equal("FINAL_RESULT_CODE_FAIL", (string)json["resultDescription"]);
-            Assert.Equal(3000, aggregator.Responses[0].GroupResults[0].TestResults[0].ElapsedMilliseconds);
+            Assert.Equal(3000, (long)testJson["ellappsedMilliseconds"]);
             Assert.True(aggregator.TestExecutionStarted);
         }
 

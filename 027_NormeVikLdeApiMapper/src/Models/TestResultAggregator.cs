@@ -24,7 +24,7 @@ namespace NormeVik.LdeApi.Mapper.Models
         /// </summary>
         public DateTime TestStartTime { get; set; }
 
-        [JsonProperty("elapsedMilliseconds")]
+        [JsonProperty("ellappsedMilliseconds")]
         public long ElapsedMilliseconds { get; set; } = 0;
 
         [JsonProperty("result")]
