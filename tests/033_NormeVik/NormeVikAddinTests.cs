@@ -108,7 +108,7 @@ namespace Tests.NormeVik
 
             _feature = "true";
             Addin.OnSchedulerEvent(fired);
-            Assert.Equal("{'var':'HypothesisGroups.VAN_HardwareScanAvailableFeaturesScheduleScan'}", _requests[0].Payload);
+            Assert.Equal("{'var':'HypothesisGroups.VAN_HardwareScanAvailableFeaturesScheduleScan'}", _requests.First(r => r.Contract == "Utilities.DeviceFilter").Payload);
             Assert.Equal("Queue-Message", _requests.Single(r => r.Contract == "SystemManagement.Messaging").Command);
 
             // A client id of the segment set reaches its segment's feature key.
