@@ -3,6 +3,7 @@ using System.Linq;
 using Evritra.VantageService.Utilities.Contract;
 using GarneVel.Addin;
 using Microsoft.Win32;
+using Newtonsoft.Json;
 using Xunit;
 
 namespace Tests.DeviceSettingsHeartbeatAddin
@@ -51,6 +52,19 @@ namespace Tests.DeviceSettingsHeartbeatAddin
             var missing = Send(null, "Enable-FileAssistantTag");
             Assert.NotEqual(0, missing.ErrorCode);
             Assert.NotEqual(404, missing.ErrorCode);
+        }
+
+        [Fact]
+        public void WifiSecurityStateIsReadFromTheSettingListThatRenveVelAnswers()
+        {
+            // The payload exactly as 048 writes its Get-State answer; read as the heartbeat reads it.
+            string payload = new global::RenveVel.PayloadTypes.WiFiSecurityStateResponse { State = { UserPreference = true, IsEnabled = true, IsSupported = false } }.ToJson();
+            var state = JsonConvert.DeserializeObject<Evritra.Modern.Contracts.WiFiSecurity.WiFiSecurityStateResponse>(payload).State;
+
+            Assert.True(state.UserPreference);
+            Assert.True(state.IsEnabled);
+            Assert.False(state.IsSupported);
+            Assert.Null(state.SystemPolicy);
         }
     }
 }

@@ -84,9 +84,9 @@ namespace Tests.SelveZo
         }
 
         [Fact]
-        public void DoRecoveryLogo_TurnsTheLogoOffInTheFirmware()
+        public void DoRecoveryLogo_EFIPartitionNotMounted_ReportsTheFailure()
         {
-            Assert.True((bool)JObject.Parse(Call("Do-RecoveryLogo").Payload)["result"]);
+            Assert.False((bool)JObject.Parse(Call("Do-RecoveryLogo").Payload)["result"]);
         }
 
         [Fact]
@@ -111,6 +111,18 @@ namespace Tests.SelveZo
             var payload = JObject.Parse(Call("Set-LogoDIY", new JObject { ["logoFilePath"] = path, ["fileHash"] = "ABCD" }.ToString()).Payload);
 
             Assert.Equal((int)LogoSettingError.SelectedFileChanged, (int)payload["errorCode"]);
+        }
+
+        [Fact]
+        public void SetLogoDIY_EFIPartitionNotMounted_ReportsTheFailure()
+        {
+            // A real 1x1 PNG; there is no mountvol here, so the EFI partition is never mounted.
+            byte[] png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAAAAAA6fptVAAAACklEQVR4nGNgAAAAAgABSK+kcQAAAABJRU5ErkJggg==");
+            string hash = BitConverter.ToString(SHA256.Create().ComputeHash(png)).Replace("-", "");
+            var payload = JObject.Parse(Call("Set-LogoDIY", new JObject { ["logoFilePath"] = TempFile(png), ["defaultWidth"] = 1920, ["defaultHeight"] = 1080, ["fileHash"] = hash }.ToString()).Payload);
+
+            Assert.False((bool)payload["result"]);
+            Assert.Equal((int)LogoSettingError.OtherException, (int)payload["errorCode"]);
         }
 
         [Fact]

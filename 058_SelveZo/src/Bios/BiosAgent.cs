@@ -229,6 +229,7 @@ namespace SelveZo.Bios
                 // The partition is always unmounted in finally, even when the directory delete
                 // throws. In that case the firmware flag is left as it was.
                 string strEFIPartition = _biosAssistantProvider.ConfigEFIPartition(true);
+                if (string.IsNullOrEmpty(strEFIPartition)) throw new IOException("The EFI partition is not mounted.");
                 string dirPath = Path.Combine(strEFIPartition + @":\", @"EFI\Evritra\Logo");
                 if (Directory.Exists(dirPath))
                 {
@@ -282,6 +283,7 @@ namespace SelveZo.Bios
             try
             {
                 string strEFIPartition = _biosAssistantProvider.ConfigEFIPartition(true);
+                if (string.IsNullOrEmpty(strEFIPartition)) throw new IOException("The EFI partition is not mounted.");
                 string logoDir = Path.Combine(strEFIPartition + @":\", @"EFI\Evritra\Logo");
                 string[] logoFiles = Directory.GetFiles(logoDir, "mylogo_*");
                 if (logoFiles != null && logoFiles.Length > 0)
@@ -630,6 +632,7 @@ namespace SelveZo.Bios
                 // The partition is mounted before the checks so the finally block can always
                 // unmount it, on both success and failure.
                 string strEFIPartition = _biosAssistantProvider.ConfigEFIPartition(true);
+                if (string.IsNullOrEmpty(strEFIPartition)) throw new IOException("The EFI partition is not mounted.");
                 typ = CheckImage(imagePath, horizontalResolution, verticalResolution, ref realExt);
                 if (typ == LogoSettingError.None)
                 {
