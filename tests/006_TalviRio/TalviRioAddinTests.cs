@@ -100,6 +100,26 @@ namespace Tests.TalviRio
         }
 
         [Fact]
+        public async Task DailyRefreshPointsTheRunEntryAtTheLauncherWhenTheCompanionIsInstalled()
+        {
+            // The companion registered in the user's package repository, as the device filter reads it.
+            const string name = "E046963F.EvritraCompanion_10.2202.1.0_x64__k1h2ywk1493x8";
+            const string package = @"Software\Classes\Local Settings\Software\Microsoft\Windows\CurrentVersion\AppModel\Repository\Packages\" + name;
+            Registry.CurrentUser.CreateSubKey(package).SetValue("PackageID", name);
+            Registry.CurrentUser.CreateSubKey(Run).SetValue("GarneVel", "/old/GarneVel.exe");
+            try
+            {
+                await VantageAutoLaunchResponder.GetInstance().RespondToDailyEventAsync();
+            }
+            finally
+            {
+                Registry.CurrentUser.DeleteSubKeyTree(package, false);
+            }
+            string launcher = Path.Combine(Path.GetDirectoryName(typeof(AddinEntry).Assembly.Location), "GarneVel.exe");
+            Assert.Equal(launcher, Registry.CurrentUser.OpenSubKey(Run).GetValue("GarneVel"));
+        }
+
+        [Fact]
         public void ManualsAreListedInTheirGroupsInOrder()
         {
             NewFile("Evritra", "UserManuals", "fr", "manuals_Setup", "2_Safety.pdf");

@@ -6,7 +6,7 @@ namespace Tests.ZennoLin
 {
     public class AutoLaunchTests
     {
-        // The companion package can't be installed here, so the program launches nothing and ends.
+        // Without the companion package registered for the user, the program launches nothing and ends.
         [Fact]
         public void Launch_WithoutThePackage_DoesNotLaunch()
         {
