@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel.Composition.Hosting;
 using System.Linq;
+using System.Reflection;
 using Evritra.VantageService.Utilities.Contract;
 using GarneVel.Addin;
 using Microsoft.Win32;
@@ -40,6 +41,22 @@ namespace Tests.SmartNoiseCancelledAddin
             Assert.Equal("true", set.Payload);
             Assert.Equal(2, (int)JObject.Parse(r.Payload)["MicrophoneStatus"]);
             Assert.Equal("true", stop.Payload); // the plug-in's F0006 callback ended the wait
+        }
+
+        [Fact]
+        public void EarphoneTws_OnShippedFamily_HasTheAbility()
+        {
+            const string bios = @"HKEY_LOCAL_MACHINE\HARDWARE\DESCRIPTION\System\BIOS";
+            // The agent reads the family list (config.json beside the add-in) and the family once, when made.
+            FieldInfo instance = typeof(global::SmartNoiseCancelledAddin.ContractHandlers.EarphoneTwsAgent).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static);
+            object old = Registry.GetValue(bios, "SystemFamily", null);
+            Registry.SetValue(bios, "SystemFamily", "ThinkPad X9-14 Gen 1");
+            instance.SetValue(null, null);
+            Response r = Call("Vantage.SmartEngine.EarphoneTWS", "GetEarphoneTWSAbility");
+            instance.SetValue(null, null);
+            if (old != null) Registry.SetValue(bios, "SystemFamily", old);
+            else using (var key = Registry.LocalMachine.OpenSubKey(@"HARDWARE\DESCRIPTION\System\BIOS", true)) key?.DeleteValue("SystemFamily", false);
+            Assert.Equal("true", r.Payload);
         }
 
         [Fact]
