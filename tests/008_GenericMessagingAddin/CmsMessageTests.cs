@@ -118,6 +118,16 @@ namespace Tests.GenericMessagingAddin
         }
 
         [Fact]
+        public void AddCmsNotification_ShippedCategoryTable_AddsTheMessage()
+        {
+            string shipped = Path.Combine(Path.GetDirectoryName(typeof(AddinEntry).Assembly.Location), "cloudsettings", "GenericMessagingAddin.json");
+            AddinEnvironment.CloudSettings["CategoryConversionConfig"] = (string)JObject.Parse(File.ReadAllText(shipped))["CategoryConversionConfig"];
+            Response r = _addin.HandleRequest(new Request { Contract = "NotificationCenter", Command = "Add-CMSNotification",
+                Payload = "{\"version\":\"2\",\"data\":{\"Id\":\"" + First + "\",\"AssociatedApp\":\"E046963F.EvritraCompanion_k1h2ywk1493x8\"}}" }, _ => { });
+            Assert.Equal(0, r.ErrorCode);
+        }
+
+        [Fact]
         public void DigestSignature_OnlyTheConfiguredKeyPasses()
         {
             Assert.True(JwtHelper.IsJsonSigned(Token(_key.Private), "cms", "vantage", PublicBlob()));
