@@ -1,12 +1,14 @@
 /* Stand-in for lsdk.dll, the hardware-scan engine that 029 (Evritra.LdeApi.Marshal) imports: the 96
  * LSDK_* functions, all cdecl, each taking the address of the instance handle (OnFocusWindow: the handle)
  * and UTF-8 strings. It plays this machine's CPU (/proc/cpuinfo), memory (/proc/meminfo) and first disk
- * (/sys/block): modules with their devices, tests and the bad-sector tool as JSON for 041's models, runs
- * an execution set on a thread with the registered callbacks (each payload a JSON object with
- * module_id, device_id, test_id, message_type and value), and writes the log history (041's JsonObjects
- * LogHistory) into the folder given by UpdateLogPath. A test passes when the device serves it: an
+ * (/sys/block, its UDI the disk's WWID or serial, else its name): modules with their devices, tests and the
+ * bad-sector tool as JSON for 041's models, runs an execution set on a thread with the registered
+ * callbacks (each payload a JSON object with module_id, device_id, test_id, message_type and value), and
+ * writes the log history (041's JsonObjects LogHistory, its header from /sys/class/dmi/id and
+ * /sys/class/net) into the folder given by UpdateLogPath. A test passes when the device serves it: an
  * instruction test needs the CPU's flag, the memory test a written pattern read back, the read test and
- * the tool the disk's sectors; a test id the device does not list fails. */
+ * the tool the disk's sectors (a disk that can't be opened is not tested); a test id the device does not
+ * list fails. */
 #include <dirent.h>
 #include <fcntl.h>
 #include <pthread.h>
@@ -65,15 +67,15 @@ static char *str(const char *v, char *out) {
 }
 
 /* --- the device: this machine --- */
-static char version[64], cpu[128], disk[64], disk_name[128], mem[32], cores[16], disk_size[32];
+static char version[64], cpu[128], disk[64], disk_name[128], mem[32], cores[16], disk_size[32], disk_udi[128];
 static const struct T { const char *mod, *id, *name, *flag; int quick, ms; } tests[] = {
     { "13", "1", "SSE2_INSTRUCTION_TEST", "sse2", 1, 500 },
     { "13", "2", "ASIMD_INSTRUCTION_TEST", "asimd", 1, 500 },
     { "0", "1", "QUICK_RANDOM_PATTERN_TEST", NULL, 1, 2000 },
     { "1", "1", "TARGETED_READ_TEST", NULL, 1, 1000 } };
-static const struct M { const char *key, *id, *name, *dev, *info, *value; } mods[] = {
-    { "processor", "13", "CPU", cpu, "CORES", cores }, { "memory", "0", "MEMORY", "Memory", "TOTAL", mem },
-    { "storage", "1", "STORAGE", disk_name, "SIZE", disk_size } };
+static const struct M { const char *key, *id, *name, *dev, *info, *value, *udi; } mods[] = {
+    { "processor", "13", "CPU", cpu, "CORES", cores, "" }, { "memory", "0", "MEMORY", "Memory", "TOTAL", mem, "" },
+    { "storage", "1", "STORAGE", disk_name, "SIZE", disk_size, disk_udi } };
 static char *field(const char *file, const char *key, char *out, int n) {
     char line[4096];
     FILE *f = fopen(file, "r");
@@ -109,11 +111,47 @@ static void probe(void) {
     long long sectors = 0;
     if (f) { if (fscanf(f, "%lld", &sectors) != 1) sectors = 0; fclose(f); }
     snprintf(disk_size, sizeof disk_size, "%lld", sectors * 512);
+    const char *ids[] = { "wwid", "device/wwid", "serial", "device/serial" };
+    for (unsigned i = 0; i < 4 && !*disk_udi; i++) {
+        snprintf(line, sizeof line, "/sys/block/%s/%s", disk, ids[i]);
+        if ((f = fopen(line, "r"))) { if (!fgets(disk_udi, sizeof disk_udi, f)) *disk_udi = 0; fclose(f); }
+        disk_udi[strcspn(disk_udi, "\n")] = 0;
+    }
+    if (!*disk_udi) snprintf(disk_udi, sizeof disk_udi, "%s", disk);
+}
+/* The first line of a file under dir, "" where the machine lacks it. */
+static char *line_of(const char *dir, const char *name, const char *file, char *out, int n) {
+    char path[512];
+    snprintf(path, sizeof path, "%s/%s%s", dir, name, file);
+    FILE *f = fopen(path, "r");
+    if (!f || !fgets(out, n, f)) *out = 0;
+    if (f) fclose(f);
+    out[strcspn(out, "\n")] = 0;
+    return out;
+}
+static int has(const char *name, const char *file) {
+    char path[512];
+    snprintf(path, sizeof path, "/sys/class/net/%s%s", name, file);
+    return !access(path, F_OK);
+}
+/* The MAC of the first wired (an Ethernet device that is no radio) or wireless network device. */
+static char *mac(int wireless, char *out, int size) {
+    struct dirent **e;
+    char type[16];
+    int n = scandir("/sys/class/net", &e, NULL, alphasort);
+    *out = 0;
+    for (int i = 0; i < n; free(e[i++]))
+        if (!*out && has(e[i]->d_name, "/device") && !strcmp(line_of("/sys/class/net", e[i]->d_name, "/type", type, sizeof type), "1")
+            && wireless == (has(e[i]->d_name, "/wireless") || has(e[i]->d_name, "/phy80211")))
+            line_of("/sys/class/net", e[i]->d_name, "/address", out, size);
+    if (n >= 0) free(e);
+    return out;
 }
 static char *module_json(const struct M *m, char *o) {
     if (!*cores) probe();
-    char *p = o + sprintf(o, "{\"Id\":\"%s\",\"Name\":\"%s\",\"Devices\":[{\"Id\":\"0\",\"Name\":\"%s\",\"Infos\":[{\"Key\":\"%s\",\"Value\":\"%s\"}],"
+    char *p = o + sprintf(o, "{\"Id\":\"%s\",\"Name\":\"%s\",\"Devices\":[{\"Id\":\"0\",\"Name\":\"%s\",\"Infos\":[{\"Key\":\"%s\",\"Value\":\"%s\"}%s%s%s],"
                           "\"Resources\":[],\"Tools\":[%s],\"Tests\":[", m->id, m->name, m->dev, m->info, m->value,
+                          *m->udi ? ",{\"Key\":\"UDI\",\"Value\":\"" : "", m->udi, *m->udi ? "\"}" : "",
                           m == mods + 2 ? "{\"Id\":\"50\",\"Name\":\"RECOVER_BAD_SECTORS\"}" : "");
     for (unsigned i = 0; i < sizeof tests / sizeof *tests; i++)
         if (!strcmp(tests[i].mod, m->id))
@@ -204,18 +242,19 @@ static void ev(I *x, int s, const char *m, const char *d, const char *t, const c
     sc(x, s, buf);
 }
 /* Reads the first 16 MiB of the first disk in 1 MiB steps; the sectors of a step that cannot be read
- * count as bad (all of them when the disk cannot be opened). */
+ * count as bad. -1: the disk cannot be opened, nothing was read. */
 static long long read_disk(I *x, const char *m, int s, const char *t) {
     static char block[1 << 20];
     char path[96], pct[16];
     long long bad = 0;
     snprintf(path, sizeof path, "/dev/%s", disk);
     int fd = open(path, O_RDONLY);
+    if (fd < 0) return -1;
     for (int i = 0; i < 16 && !x->abort; i++) {
-        bad += fd < 0 || read(fd, block, sizeof block) != sizeof block ? (long long)sizeof block / 512 : 0;
+        bad += read(fd, block, sizeof block) != sizeof block ? (long long)sizeof block / 512 : 0;
         ev(x, s, m, "0", t, s == OPROG ? "PercentageComplete" : "", (snprintf(pct, sizeof pct, "\"%d\"", (i + 1) * 100 / 16), pct));
     }
-    if (fd >= 0) close(fd);
+    close(fd);
     return bad;
 }
 static const struct T *find(const char *m, const char *t) {
@@ -235,7 +274,7 @@ static int run_test(I *x, const char *m, const char *t) {
         ev(x, TPROG, m, "0", t, "", "\"100\"");
         return strstr(flags, want) ? 1 : 3;
     }
-    if (*m == '1') return read_disk(x, m, TPROG, t) == 0 ? 1 : 3;
+    if (*m == '1') { long long bad = read_disk(x, m, TPROG, t); return bad < 0 ? 7 : bad ? 3 : 1; }
     size_t n = 64 << 20, bad = 0;
     unsigned *block = malloc(n);
     for (int pass = 0; block && pass < 4 && !x->abort; pass++) {
@@ -248,22 +287,26 @@ static int run_test(I *x, const char *m, const char *t) {
     free(block);
     return block && !bad ? 1 : 3;
 }
+/* The more telling of two results: 7 (not executed) tells less than a pass. */
+static int worse(int a, int b) { return (a == 7 ? 0 : a) >= (b == 7 ? 0 : b) ? a : b; }
 static void *execute(void *arg) {
     static char log[1 << 16];
-    static const char *name[] = { "", "SUCCESS", "", "FAILURE", "", "ABORTED" }, *sum[] = { "", "PASSED", "", "FAILED", "", "CANCELED" };
+    static const char *name[] = { "", "SUCCESS", "", "FAILURE", "", "ABORTED", "", "NOT_EXECUTED" },
+                      *sum[] = { "", "PASSED", "", "FAILED", "", "CANCELED", "", "NOT_APPLICABLE" };
     I *x = arg;
-    char id[128], dev[128], tid[128], code[16], t0[64], t1[64], now[64], buf[256];
+    char id[128], dev[128], tid[128], code[16], t0[64], t1[64], now[64], buf[256], bios[128], model[128], mtm[128], serial[128],
+         wired[32], radio[32];
     time_t start = time(NULL);
-    int all = 1, n = 0;
+    int all = 7, n = 0;
     ev(x, EXSTART, "", "", "", "", "\"\"");
     for (const char *m = first(get(x->set, "modules")); m; m = next(m)) {
-        int mres = 1;
+        int mres = 7;
         str(get(m, "Id"), id);
         ev(x, x->tool ? GSTART : DSTART, id, "", "", "", "\"\"");
         n += sprintf(log + n, "%s{\"name\":\"%s\",\"diagnostics\":[", n ? "," : "", str(get(m, "Name"), buf));
         for (const char *d = first(get(m, "Devices")); d; d = next(d)) {
             time_t dstart = time(NULL);
-            int dres = 1;
+            int dres = 7;
             str(get(d, "Id"), dev);
             if (x->tool) {
                 for (const char *t = first(get(d, "Tools")); t; t = next(t)) {
@@ -271,20 +314,23 @@ static void *execute(void *arg) {
                     snprintf(buf, sizeof buf, "\"%s\"", str(get(d, "Name"), now));
                     ev(x, OSTART, id, dev, tid, "DeviceTypes", buf);
                     ev(x, OMSG, id, dev, tid, "StartupTimestamp", (sprintf(buf, "\"%s\"", stamp(time(NULL), "%a, %d %b %y %H:%M:%S UTC", now)), buf));
-                    long long bad = strcmp(id, "1") || strcmp(tid, "50") ? -1 : read_disk(x, id, OPROG, tid);
+                    long long bad = strcmp(id, "1") || strcmp(tid, "50") ? -2 : read_disk(x, id, OPROG, tid);
                     snprintf(log + n, 1024, "{\"type\":\"StoragePostFixMessage\",\"properties\":{\"RBS_NUMBER_OF_SECTORS_READ\":%lld,"
                              "\"RBS_NUMBER_OF_BAD_SECTORS\":%lld,\"RBS_NUMBER_OF_BAD_SECTORS_FIXED\":0,\"RBS_NUMBER_OF_BAD_SECTORS_NOT_FIXED\":%lld}}",
                              bad < 0 ? 0 : (16LL << 20) / 512, bad < 0 ? 0 : bad, bad < 0 ? 0 : bad);
                     ev(x, OMSG, id, dev, tid, "Result", log + n);
+                    int r = x->abort ? 5 : bad == -1 ? 7 : bad ? 3 : 1;
                     snprintf(log + n, 1024, "{\"timestamp\":\"%s\",\"result\":\"%s\"}", stamp(time(NULL), "%a, %d %b %y %H:%M:%S UTC", now),
-                             x->abort ? "CANCELED" : bad ? "FAILED" : "PASSED");
+                             r == 7 ? "NOT_EXECUTED" : sum[r]);
                     ev(x, OFIN, id, dev, tid, "CompleteMessageString", log + n);
-                    dres = mres = all = x->abort ? 5 : bad ? 3 : dres;
+                    all = worse(all, r);
                 }
                 continue;
             }
-            n += sprintf(log + n, "%s{\"display_name\":\"%s\",\"properties\":{},\"resources\":[],\"start_time\":\"%s\",\"start_time_epoch\":%ld,\"tests\":[",
-                         log[n - 1] == '[' ? "" : ",", str(get(d, "Name"), buf), stamp(dstart, "%Y%m%dT%H%M%S", t0), (long)dstart);
+            const char *udi = module(id) ? module(id)->udi : "";
+            n += sprintf(log + n, "%s{\"display_name\":\"%s\",\"has_udi\":%s%s%s,\"properties\":{},\"resources\":[],\"start_time\":\"%s\","
+                         "\"start_time_epoch\":%ld,\"tests\":[", log[n - 1] == '[' ? "" : ",", str(get(d, "Name"), buf),
+                         *udi ? "true,\"udi\":\"" : "false", udi, *udi ? "\"" : "", stamp(dstart, "%Y%m%dT%H%M%S", t0), (long)dstart);
             for (const char *t = first(get(d, "Tests")); t; t = next(t)) {
                 time_t tstart = time(NULL);
                 long long t_ms = ms();
@@ -293,16 +339,16 @@ static void *execute(void *arg) {
                 int r = x->abort ? 5 : run_test(x, id, tid);
                 if (x->abort) r = 5;
                 ev(x, TFIN, id, dev, tid, "", (sprintf(code, "\"%d\"", r), code));
-                if (r > dres) dres = r;
+                dres = worse(dres, r);
                 n += sprintf(log + n, "%s{\"name\":\"%s\",\"result\":\"%s\",\"duration\":\"%lld\",\"messages\":[],\"start_time\":\"%s\",\"finish_time\":\"%s\"}",
                              log[n - 1] == '[' ? "" : ",", find(id, tid) ? find(id, tid)->name : str(get(t, "Name"), buf), name[r], ms() - t_ms,
                              stamp(tstart, "%Y%m%dT%H%M%S", t0), stamp(time(NULL), "%Y%m%dT%H%M%S", t1));
             }
             n += sprintf(log + n, "],\"device_result\":\"%s\",\"result_code\":\"%s\"}", sum[dres], sum[dres]);
-            if (dres > mres) mres = dres;
+            mres = worse(mres, dres);
         }
         n += sprintf(log + n, "],\"summary_result\":\"%s\"}", sum[mres]);
-        if (mres > all) all = mres;
+        all = worse(all, mres);
         ev(x, x->tool ? GFIN : DFIN, id, "", "", "", "\"\"");
     }
     ev(x, EXFIN, "", "", "", "", (sprintf(buf, "\"%s\"", sum[all]), buf));
@@ -315,9 +361,14 @@ static void *execute(void *arg) {
         if (f) {
             stamp(start, "%Y%m%dT%H%M%S", t0);
             stamp(time(NULL), "%Y%m%dT%H%M%S", t1);
-            fprintf(f, "{\"application_version\":\"%s\",\"start_time\":\"%s\",\"start_time_epoch\":%ld,\"finish_time\":\"%s\",\"finish_time_epoch\":%ld,"
+            fprintf(f, "{\"application_version\":\"%s\",\"bios_version\":\"%s\",\"machine_model\":\"%s\",\"machine_type_model\":\"%s\","
+                    "\"machine_serial_number\":\"%s\",\"wired_ethernet_mac_address_1\":\"%s\",\"wireless_mac_address_1\":\"%s\","
+                    "\"start_time\":\"%s\",\"start_time_epoch\":%ld,\"finish_time\":\"%s\",\"finish_time_epoch\":%ld,"
                     "\"total_iterations\":1,\"iterations\":[{\"final_result_code\":\"%s\",\"overall_status\":\"%s\",\"start_time\":\"%s\",\"start_time_epoch\":%ld,"
-                    "\"finish_time\":\"%s\",\"finish_time_epoch\":%ld,\"modules\":[%s]}]}", version, t0, (long)start,
+                    "\"finish_time\":\"%s\",\"finish_time_epoch\":%ld,\"modules\":[%s]}]}", version,
+                    line_of("/sys/class/dmi/id", "bios_version", "", bios, sizeof bios), line_of("/sys/class/dmi/id", "product_version", "", model, sizeof model),
+                    line_of("/sys/class/dmi/id", "product_name", "", mtm, sizeof mtm), line_of("/sys/class/dmi/id", "product_serial", "", serial, sizeof serial),
+                    mac(0, wired, sizeof wired), mac(1, radio, sizeof radio), t0, (long)start,
                     t1, (long)time(NULL), sum[all], sum[all], t0, (long)start, t1, (long)time(NULL), log);
             fclose(f);
         }

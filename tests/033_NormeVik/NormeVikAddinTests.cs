@@ -12,6 +12,7 @@ using Evritra.VantageService.Utilities.EventHub.EventArgs;
 using GarneVel.Addin;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using NormeVik.Core.Services;
 using Xunit;
 
 namespace Tests.NormeVik
@@ -134,6 +135,12 @@ namespace Tests.NormeVik
             Assert.Equal(0, (int)Payload("Cancel-Scan")["ErrorCode"]);
             Assert.Equal("READY", (string)Payload("Get-Status")["Data"]);
             Assert.Equal(16, Payload("Get-PreScanInformation")["Response"].Count());
+
+            // The disk that can recover bad sectors is kept by its UDI, for the scan log's support check.
+            Payload("Get-ItemsToScan", "{\"modules\":[\"storage\"]}");
+            var udi = (string)Payload("GetDevicesRecoverBadSectors")["categoryList"].Single()["groupList"].Single()["udi"];
+            Assert.NotEmpty(udi);
+            Assert.Equal(udi, new VantageServiceSettingsUtils().GetRBSDevicesSupported());
         }
 
         [Fact]
