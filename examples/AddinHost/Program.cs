@@ -65,7 +65,6 @@ namespace AddinHost
             MachineFacts.Fill();
             Installs = ReadMap("addin-installers.json");
             Routes = ReadMap("rpc-routes.json");
-            Discover();
             Thread server = StartRpcServer(args[0] == "--serve");
             if (args[0] == "--serve")
             {
@@ -232,6 +231,11 @@ namespace AddinHost
         {
             lock (Loaded)
             {
+                if (Types.Count == 0)
+                {
+                    // On first use, so that a run that only sends over RPC starts at once.
+                    Discover();
+                }
                 if (name == null || Loaded.TryGetValue(name, out AddinCell found))
                 {
                     return name == null ? null : Loaded[name];

@@ -6,9 +6,9 @@
  * callbacks (each payload a JSON object with module_id, device_id, test_id, message_type and value), and
  * writes the log history (041's JsonObjects LogHistory, its header from /sys/class/dmi/id and
  * /sys/class/net) into the folder given by UpdateLogPath. A test passes when the device serves it: an
- * instruction test needs the CPU's flag, the memory test a written pattern read back, the read test and
- * the tool the disk's sectors (a disk that can't be opened is not tested); a test id the device does not
- * list fails. */
+ * instruction test needs the CPU's flag, the memory test a written pattern read back (its four passes spread
+ * over its estimated time), the read test and the tool the disk's sectors (a disk that can't be opened is
+ * not tested); a test id the device does not list fails. */
 #include <dirent.h>
 #include <fcntl.h>
 #include <pthread.h>
@@ -277,12 +277,15 @@ static int run_test(I *x, const char *m, const char *t) {
     if (*m == '1') { long long bad = read_disk(x, m, TPROG, t); return bad < 0 ? 7 : bad ? 3 : 1; }
     size_t n = 64 << 20, bad = 0;
     unsigned *block = malloc(n);
+    long long begun = ms();
     for (int pass = 0; block && pass < 4 && !x->abort; pass++) {
         unsigned seed = 2463534242u + pass;
         for (size_t i = 0; i < n / 4; i++) block[i] = seed = seed * 1664525u + 1013904223u;
         seed = 2463534242u + pass;
         for (size_t i = 0; i < n / 4; i++) bad += block[i] != (seed = seed * 1664525u + 1013904223u);
         ev(x, TPROG, m, "0", t, "", (sprintf(want, "\"%d\"", (pass + 1) * 25), want));
+        /* The passes take the test's estimated time, as the real test's do: a scan can be watched and cancelled. */
+        while (!x->abort && ms() - begun < k->ms * (pass + 1) / 4) usleep(10000);
     }
     free(block);
     return block && !bad ? 1 : 3;
