@@ -15,7 +15,10 @@ using Xunit;
 
 namespace Tests.NormeVikEngine
 {
-    public class ScheduleScanServiceTests
+    // The add-in's name is process-wide, and the NormeVik add-in's tests (033) read schedules under
+    // whichever is set: these run apart from them and leave no schedule behind.
+    [Collection("EVRITRA_RPC_PORT")]
+    public class ScheduleScanServiceTests : IDisposable
     {
         private class Windows : IWindowsInfo
         {
@@ -43,6 +46,11 @@ namespace Tests.NormeVikEngine
             // The add-in's name decides where the event hub keeps its subscriptions.
             // A name of its own, so that no other test's subscriptions are there.
             AddinEnvironment.Setup("NormeVik.Tests017." + Guid.NewGuid().ToString("N"));
+            Dispose();
+        }
+
+        public void Dispose()
+        {
             foreach (ScheduleType type in Enum.GetValues(typeof(ScheduleType)))
             {
                 EventHelper.UnRegisterScheduleEvent(type.ToTaskSchedulerName());
