@@ -1,19 +1,13 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel.Composition;
-using System.ComponentModel.Composition.Hosting;
-using System.ComponentModel.Composition.Primitives;
-using System.ComponentModel.Composition.ReflectionModel;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
 using Evritra.VantageService.Utilities.Contract;
-using GarneVel.Addin;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -294,7 +288,7 @@ namespace AddinHost
                 while (true)
                 {
                     TcpClient client = listener.AcceptTcpClient();
-                    new Thread(() => Answer(client, Routes)) { IsBackground = true }.Start();
+                    new Thread(() => Answer(client)) { IsBackground = true }.Start();
                 }
             }) { IsBackground = !serving };
             thread.Start();
@@ -322,7 +316,7 @@ namespace AddinHost
                 .Select(p => new JProperty(p.Name.ToLowerInvariant(), p.Value))).ToString(Formatting.None);
         }
 
-        private static void Answer(TcpClient client, Dictionary<string, string> routes)
+        private static void Answer(TcpClient client)
         {
             using (client)
             using (var stream = client.GetStream())
@@ -335,7 +329,7 @@ namespace AddinHost
                     string clientId = JsonConvert.DeserializeObject<string>(reader.ReadLine());
                     var request = JsonConvert.DeserializeObject<Request>(JsonConvert.DeserializeObject<string>(reader.ReadLine()));
                     request.ClientId = request.ClientId ?? clientId;
-                    AddinCell addin = routes.TryGetValue(request.Contract ?? string.Empty, out string name) ? Find(name) : null;
+                    AddinCell addin = Routes.TryGetValue(request.Contract ?? string.Empty, out string name) ? Find(name) : null;
                     response = ServiceContracts.Answer(request, _folder)
                         ?? (addin == null ? null : addin.Handle(JsonConvert.SerializeObject(request), new ProgressSink(progress =>
                             writer.WriteLine(JsonConvert.SerializeObject(new { progress = ToWire(progress) })))))

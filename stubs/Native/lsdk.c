@@ -87,6 +87,16 @@ static char *field(const char *file, const char *key, char *out, int n) {
     if (f) fclose(f);
     return out;
 }
+/* The first line of a file under dir, "" where the machine lacks it. */
+static char *line_of(const char *dir, const char *name, const char *file, char *out, int n) {
+    char path[512];
+    snprintf(path, sizeof path, "%s/%s%s", dir, name, file);
+    FILE *f = fopen(path, "r");
+    if (!f || !fgets(out, n, f)) *out = 0;
+    if (f) fclose(f);
+    out[strcspn(out, "\n")] = 0;
+    return out;
+}
 static void probe(void) {
     char line[256];
     int n = 0;
@@ -111,23 +121,9 @@ static void probe(void) {
     long long sectors = 0;
     if (f) { if (fscanf(f, "%lld", &sectors) != 1) sectors = 0; fclose(f); }
     snprintf(disk_size, sizeof disk_size, "%lld", sectors * 512);
-    const char *ids[] = { "wwid", "device/wwid", "serial", "device/serial" };
-    for (unsigned i = 0; i < 4 && !*disk_udi; i++) {
-        snprintf(line, sizeof line, "/sys/block/%s/%s", disk, ids[i]);
-        if ((f = fopen(line, "r"))) { if (!fgets(disk_udi, sizeof disk_udi, f)) *disk_udi = 0; fclose(f); }
-        disk_udi[strcspn(disk_udi, "\n")] = 0;
-    }
+    const char *ids[] = { "/wwid", "/device/wwid", "/serial", "/device/serial" };
+    for (unsigned i = 0; i < 4 && !*disk_udi; i++) line_of("/sys/block", disk, ids[i], disk_udi, sizeof disk_udi);
     if (!*disk_udi) snprintf(disk_udi, sizeof disk_udi, "%s", disk);
-}
-/* The first line of a file under dir, "" where the machine lacks it. */
-static char *line_of(const char *dir, const char *name, const char *file, char *out, int n) {
-    char path[512];
-    snprintf(path, sizeof path, "%s/%s%s", dir, name, file);
-    FILE *f = fopen(path, "r");
-    if (!f || !fgets(out, n, f)) *out = 0;
-    if (f) fclose(f);
-    out[strcspn(out, "\n")] = 0;
-    return out;
 }
 static int has(const char *name, const char *file) {
     char path[512];

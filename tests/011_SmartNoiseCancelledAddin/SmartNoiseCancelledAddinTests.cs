@@ -27,20 +27,39 @@ namespace Tests.SmartNoiseCancelledAddin
         private Response Call(string contract, string command, string payload = "{}") =>
             _addin.HandleRequest(new Request { Contract = contract, Command = command, Payload = payload }, r => { });
 
+        /// <summary>Runs the calls on a machine of that family (SystemFamily in the BIOS values), then puts the family back.</summary>
+        private static void OnFamily(string family, Action run)
+        {
+            const string bios = @"HKEY_LOCAL_MACHINE\HARDWARE\DESCRIPTION\System\BIOS";
+            object old = Registry.GetValue(bios, "SystemFamily", null);
+            Registry.SetValue(bios, "SystemFamily", family);
+            try
+            {
+                run();
+            }
+            finally
+            {
+                if (old != null) Registry.SetValue(bios, "SystemFamily", old);
+                else using (var key = Registry.LocalMachine.OpenSubKey(@"HARDWARE\DESCRIPTION\System\BIOS", true)) key?.DeleteValue("SystemFamily", false);
+            }
+        }
+
         [Fact]
         public void NoiseCancelled_OnListedFamily_SettingsAreSetAndReadBack()
         {
-            const string bios = @"HKEY_LOCAL_MACHINE\HARDWARE\DESCRIPTION\System\BIOS", nc = "Vantage.SmartNoiseCancelledAddin";
-            object old = Registry.GetValue(bios, "SystemFamily", null);
-            Registry.SetValue(bios, "SystemFamily", "IdeaPad Pro 5 14IMH9");
-            Response set = Call(nc, "SetMicrophoneStatus", "2");
-            Response speaker = Call(nc, "SetSpeakerStatus", "1"), meeting = Call(nc, "SetMeetingStatus", "1");
-            JObject r = JObject.Parse(Call(nc, "GetNoiseCancelledStatus").Payload);
-            Response scene = Call(nc, "SceneEvent", "{\"set_microphone_status\":3,\"set_speaker_status\":0}");
-            JObject afterScene = JObject.Parse(Call(nc, "GetNoiseCancelledStatus").Payload);
-            Response stop = Call(nc, "StopRecordVoiceId");
-            if (old != null) Registry.SetValue(bios, "SystemFamily", old);
-            else using (var key = Registry.LocalMachine.OpenSubKey(@"HARDWARE\DESCRIPTION\System\BIOS", true)) key?.DeleteValue("SystemFamily", false);
+            const string nc = "Vantage.SmartNoiseCancelledAddin";
+            Response set = null, speaker = null, meeting = null, scene = null, stop = null;
+            JObject r = null, afterScene = null;
+            OnFamily("IdeaPad Pro 5 14IMH9", () =>
+            {
+                set = Call(nc, "SetMicrophoneStatus", "2");
+                speaker = Call(nc, "SetSpeakerStatus", "1");
+                meeting = Call(nc, "SetMeetingStatus", "1");
+                r = JObject.Parse(Call(nc, "GetNoiseCancelledStatus").Payload);
+                scene = Call(nc, "SceneEvent", "{\"set_microphone_status\":3,\"set_speaker_status\":0}");
+                afterScene = JObject.Parse(Call(nc, "GetNoiseCancelledStatus").Payload);
+                stop = Call(nc, "StopRecordVoiceId");
+            });
             Assert.Equal(new[] { "true", "true", "true", "true" }, new[] { set.Payload, speaker.Payload, meeting.Payload, scene.Payload });
             Assert.Equal(2, (int)r["MicrophoneStatus"]);
             Assert.True((bool)r["SpeakerStatus"]);
@@ -53,16 +72,15 @@ namespace Tests.SmartNoiseCancelledAddin
         [Fact]
         public void EarphoneTws_OnShippedFamily_HasTheAbility()
         {
-            const string bios = @"HKEY_LOCAL_MACHINE\HARDWARE\DESCRIPTION\System\BIOS";
             // The agent reads the family list (config.json beside the add-in) and the family once, when made.
             FieldInfo instance = typeof(global::SmartNoiseCancelledAddin.ContractHandlers.EarphoneTwsAgent).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static);
-            object old = Registry.GetValue(bios, "SystemFamily", null);
-            Registry.SetValue(bios, "SystemFamily", "ThinkPad X9-14 Gen 1");
-            instance.SetValue(null, null);
-            Response r = Call("Vantage.SmartEngine.EarphoneTWS", "GetEarphoneTWSAbility");
-            instance.SetValue(null, null);
-            if (old != null) Registry.SetValue(bios, "SystemFamily", old);
-            else using (var key = Registry.LocalMachine.OpenSubKey(@"HARDWARE\DESCRIPTION\System\BIOS", true)) key?.DeleteValue("SystemFamily", false);
+            Response r = null;
+            OnFamily("ThinkPad X9-14 Gen 1", () =>
+            {
+                instance.SetValue(null, null);
+                r = Call("Vantage.SmartEngine.EarphoneTWS", "GetEarphoneTWSAbility");
+                instance.SetValue(null, null);
+            });
             Assert.Equal("true", r.Payload);
         }
 
