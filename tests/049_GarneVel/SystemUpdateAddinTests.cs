@@ -78,7 +78,7 @@ namespace Tests.GarneVel
         }
 
         // Both request forms download the installer and answer, each in its words, the install's
-        // result: here the signature check refuses it.
+        // result (here the signature check refuses it) and a date as its install date.
         [Theory]
         [InlineData("{\"UpdateList\":[\"pkg1\"]}", "0", "install-failed")]
         [InlineData("{\"UpdateItem\":[{\"PackageID\":\"pkg1\",\"action\":\"DownloadAndInstall\"}]}", "1", "InstallFailed")]
@@ -90,6 +90,7 @@ namespace Tests.GarneVel
 
                 Assert.Equal(status, (string)done["Status"]);
                 Assert.Equal(result, (string)done["UpdateResultItem"].Single()["actionResult"]);
+                Assert.True(DateTime.TryParse((string)done["UpdateResultItem"].Single()["InstallDate"], out _));
                 Assert.True(File.Exists(Installer));
             });
         }

@@ -126,6 +126,7 @@ namespace GarneVel.SystemUpdateAddin
             public DownloadAndInstallResponse CreateResponseFromStatus()
             {
                 UpdateStatusItem[] items = UpateTaskListDataBase.Instance.GetUpdateStatusList() ?? new UpdateStatusItem[0];
+                Update[] details = PluginController.Instance.UpdateDetails() ?? new Update[0];
                 bool canceled = _threadStatus == ProgressThread.ThreadStatus.Canceled || _threadStatus == ProgressThread.ThreadStatus.CancelSuccessful;
                 return new DownloadAndInstallResponse
                 {
@@ -135,7 +136,7 @@ namespace GarneVel.SystemUpdateAddin
                     {
                         PackageID = i.PackageID,
                         actionResult = UpateTaskListDataBase.GetStatusStringForResponse(i.Status),
-                        InstallDate = i.InstallTime
+                        InstallDate = new DateTime(details.Where(u => u.Id == i.PackageID && u.InstallDate > 0).Select(u => u.InstallDate).DefaultIfEmpty(DateTime.Now.Ticks).First()).ToString("s")
                     }).ToArray()
                 };
             }
