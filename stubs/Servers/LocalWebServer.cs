@@ -15,10 +15,11 @@ namespace Stubs.Servers
     {
         private readonly HttpListener _listener = new HttpListener();
 
-        public LocalWebServer(string root = null)
+        // Port 0: a free port of its choosing.
+        public LocalWebServer(string root = null, int port = 0)
         {
             Root = root;
-            var probe = new TcpListener(IPAddress.Loopback, 0);
+            var probe = new TcpListener(IPAddress.Loopback, port);
             probe.Start();
             Port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();

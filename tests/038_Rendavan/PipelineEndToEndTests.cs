@@ -14,8 +14,8 @@ using Xunit;
 namespace Tests.Rendavan
 {
     // Search, download and install through the SDK, as the engine's ProgressThread calls it,
-    // against the local web server serving a catalog of one package (Data/pkg1). Run with
-    // MONO_IOMAP=all, as .ci/run does: the engine writes its paths with '\'.
+    // against the local web server serving a catalog of one package (Data/pkg1). Runs with
+    // MONO_IOMAP=all (tests/Tests.runsettings): the engine writes its paths with '\'.
     [Collection("Rendavan engine")]
     public class PipelineEndToEndTests : IDisposable
     {
