@@ -11,10 +11,19 @@ namespace Evritra.VantageService.Utilities.RegistryUtil
     /// </summary>
     public class RegistryHelper : IRegistryHelper
     {
+        /// <summary>
+        /// Held from a key's opening to its closing. Mono's registry keeps one entry for the equal keys
+        /// that several threads hold open, and the first of them to close drops it: the others then read
+        /// no value where there is one. The update engine's search reads the SMBIOS key on two threads at
+        /// once (its e-gather's and its catalog's), so each key is opened here under this lock.
+        /// </summary>
+        private static readonly object KeyAccess = new object();
+
         public string QueryValue(string keyPath, string valueName, bool isWow6432 = false)
         {
             try
             {
+                lock (KeyAccess)
                 using (RegistryKey key = OpenKey(keyPath, isWow6432, false))
                 {
                     return key?.GetValue(valueName)?.ToString();
@@ -31,6 +40,7 @@ namespace Evritra.VantageService.Utilities.RegistryUtil
         {
             try
             {
+                lock (KeyAccess)
                 using (RegistryKey key = OpenKey(keyPath, isWow6432, true))
                 {
                     if (type == RegistryValueType.DWord)
@@ -58,6 +68,7 @@ namespace Evritra.VantageService.Utilities.RegistryUtil
         {
             try
             {
+                lock (KeyAccess)
                 using (RegistryKey key = OpenKey(keyPath, isWow6432, false, true))
                 {
                     if (key?.GetValue(valueName) == null)
@@ -83,6 +94,7 @@ namespace Evritra.VantageService.Utilities.RegistryUtil
             int split = keyPath.LastIndexOf('\\');
             try
             {
+                lock (KeyAccess)
                 using (RegistryKey parent = OpenKey(keyPath.Substring(0, split), isWow6432, false, true))
                 {
                     if (parent?.OpenSubKey(keyPath.Substring(split + 1)) == null)
@@ -107,6 +119,7 @@ namespace Evritra.VantageService.Utilities.RegistryUtil
         {
             try
             {
+                lock (KeyAccess)
                 using (RegistryKey key = OpenKey(keyPath, isWow6432, false))
                 {
                     return key?.GetSubKeyNames();
@@ -126,6 +139,7 @@ namespace Evritra.VantageService.Utilities.RegistryUtil
         {
             try
             {
+                lock (KeyAccess)
                 using (RegistryKey key = OpenKey(keyPath, isWow6432, false))
                 {
                     return key?.GetValueNames().ToDictionary(name => name, name => key.GetValue(name)?.ToString());

@@ -9,7 +9,7 @@ using System.IO;
 using System.Linq;
 using System.Management;
 using System.Xml;
-using Microsoft.Win32;
+using Evritra.VantageService.Utilities.RegistryUtil;
 
 namespace Evritra.TELREVEX.IA.IA
 {
@@ -143,34 +143,17 @@ namespace Evritra.TELREVEX.IA.IA
             return e;
         }
 
+        // Through the service's registry helper: the engine reads the same keys on another thread
+        // while this runs, and Mono's registry answers one of two threads that hold a key open no value
+        // unless their reads take turns (RegistryHelper).
         private static string ReadRegistry(string key, string name)
         {
-            try
-            {
-                using (RegistryKey k = Registry.LocalMachine.OpenSubKey(key))
-                {
-                    return k?.GetValue(name)?.ToString();
-                }
-            }
-            catch (Exception)
-            {
-                return null;
-            }
+            return new RegistryHelper().QueryValue(@"HKEY_LOCAL_MACHINE\" + key, name);
         }
 
         private static string[] ReadSubKeyNames(string key)
         {
-            try
-            {
-                using (RegistryKey k = Registry.LocalMachine.OpenSubKey(key))
-                {
-                    return k?.GetSubKeyNames() ?? new string[0];
-                }
-            }
-            catch (Exception)
-            {
-                return new string[0];
-            }
+            return new RegistryHelper().QuerySubKeys(@"HKEY_LOCAL_MACHINE\" + key) ?? new string[0];
         }
 
         private static List<ManagementBaseObject> Query(string wql)
