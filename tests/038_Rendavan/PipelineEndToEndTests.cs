@@ -24,6 +24,7 @@ namespace Tests.Rendavan
         private const string Os = @"SOFTWARE\Microsoft\Windows NT\CurrentVersion";
         private readonly string root = Path.Combine(Path.GetTempPath(), "038srv-" + Guid.NewGuid().ToString("N"));
         private readonly LocalWebServer server;
+        private readonly FoundRegistryValues found = new FoundRegistryValues();
         private static bool settingsRead;
 
         public PipelineEndToEndTests()
@@ -36,20 +37,13 @@ namespace Tests.Rendavan
             Write("catalog/catalog.xml", "<packages count=\"1\"><package><location>/pkg1/pkg1_2_.xml</location><category>Driver</category><oslangs/><checksum>" + Sha("pkg1/pkg1_2_.xml") + "</checksum></package></packages>");
             Write("catalog/20XW_Win10_DESC.xml", "<descriptor><location>catalog.xml</location><checksum>" + Sha("catalog/catalog.xml") + "</checksum></descriptor>");
             server = new LocalWebServer(root);
-            using (RegistryKey k = Registry.LocalMachine.CreateSubKey(Prefs))
-            {
-                k.SetValue("SelectionServer", server.BaseUrl + "catalog");
-                k.SetValue("HTTPSPackageServerName", server.BaseUrl.TrimEnd('/'));
-                k.SetValue("OfficialServer", server.BaseUrl);
-                k.SetValue("PackageSignature", "NO");
-            }
-            using (RegistryKey k = Registry.LocalMachine.CreateSubKey(Bios))
-            {
-                k.SetValue("SystemManufacturer", "Evritra");
-                k.SetValue("SystemProductName", "20XW0001");
-            }
-            using (RegistryKey k = Registry.LocalMachine.CreateSubKey(Os))
-                k.SetValue("ProductName", "Windows 10 Pro");
+            found.Set(Registry.LocalMachine, Prefs, "SelectionServer", server.BaseUrl + "catalog");
+            found.Set(Registry.LocalMachine, Prefs, "HTTPSPackageServerName", server.BaseUrl.TrimEnd('/'));
+            found.Set(Registry.LocalMachine, Prefs, "OfficialServer", server.BaseUrl);
+            found.Set(Registry.LocalMachine, Prefs, "PackageSignature", "NO");
+            found.Set(Registry.LocalMachine, Bios, "SystemManufacturer", "Evritra");
+            found.Set(Registry.LocalMachine, Bios, "SystemProductName", "20XW0001");
+            found.Set(Registry.LocalMachine, Os, "ProductName", "Windows 10 Pro");
             // The engine reads its settings once a process (HelloProcess keeps that instance):
             // read them again once, then point the live instance at each test's server.
             if (!settingsRead)
@@ -73,14 +67,7 @@ namespace Tests.Rendavan
         public void Dispose()
         {
             server.Dispose();
-            Registry.LocalMachine.DeleteSubKeyTree(Prefs, false);
-            using (RegistryKey k = Registry.LocalMachine.CreateSubKey(Os))
-                k.DeleteValue("ProductName", false);
-            using (RegistryKey k = Registry.LocalMachine.CreateSubKey(Bios))
-            {
-                k.DeleteValue("SystemManufacturer", false);
-                k.DeleteValue("SystemProductName", false);
-            }
+            found.Dispose();
             Directory.Delete(root, true);
             global::Rendavan.Egather.EgatherManager.InvalidateEgather();
         }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition.Hosting;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -39,10 +40,10 @@ namespace Tests.GarneVel
         private static void AfterSearch(Action<JObject, List<Response>> job)
         {
             using (new Tests.Rendavan.PipelineEndToEndTests())
+            using (var language = new Tests.Rendavan.FoundRegistryValues())
             {
                 // Windows always holds the user's language here; the agent reads it.
-                using (var international = Registry.CurrentUser.CreateSubKey(@"Control Panel\International"))
-                    international.SetValue("sLanguage", "ENU");
+                language.Set(Registry.CurrentUser, @"Control Panel\International", "sLanguage", "ENU");
                 UpateTaskListDataBase.Instance.SetUpdateTaskStage(UpdateTaskStage.idle);
                 var progress = new List<Response>();
                 try
@@ -54,6 +55,18 @@ namespace Tests.GarneVel
                     Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\Evritra\Pkg1", false);
                     global::Telrevex.Util.EnvironmentUtilities.ExecuteType = global::Telrevex.Util.Enum.ExecuteType.PLUGIN;
                 }
+            }
+        }
+
+        // The auto update runs on a task of its own: the agent's running flag is set before that task
+        // starts and cleared at its end. A run that has not ended in two minutes fails the test.
+        private static void WaitForTheAutoUpdate()
+        {
+            Stopwatch running = Stopwatch.StartNew();
+            while (SystemUpdateAgent.DownloadAndInstallHandler.Agent.GetInstanceRunningValue())
+            {
+                Assert.True(running.Elapsed < TimeSpan.FromMinutes(2), "the auto update has not ended");
+                Thread.Sleep(100);
             }
         }
 
@@ -126,8 +139,7 @@ namespace Tests.GarneVel
             AfterSearch((found, progress) =>
             {
                 Assert.Equal("0", (string)Run("Do-AutoUpdate", "{\"Include\":[\"pkg1\"]}")["Status"]);
-                while (SystemUpdateAgent.DownloadAndInstallHandler.Agent.GetInstanceRunningValue())
-                    Thread.Sleep(100);
+                WaitForTheAutoUpdate();
 
                 Assert.Equal("pkg1", Assert.Single(UpateTaskListDataBase.Instance.GetUpdateStatusList()).PackageID);
             });
@@ -155,8 +167,7 @@ namespace Tests.GarneVel
                 Addin.OnSchedulerEvent(new ScheduleEventArgs { TaskName = "ZenviDex_WeeklyTask" });
 
                 Assert.Equal("0", (string)Run("Do-AutoUpdate", "{\"Include\":[\"pkg1\"]}")["Status"]);
-                while (SystemUpdateAgent.DownloadAndInstallHandler.Agent.GetInstanceRunningValue())
-                    Thread.Sleep(100);
+                WaitForTheAutoUpdate();
             });
         }
 
