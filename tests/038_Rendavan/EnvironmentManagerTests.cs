@@ -13,12 +13,10 @@ namespace Tests.Rendavan
         [Fact]
         public void SettingsAreReadFromThePreferencesKey()
         {
-            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(Preferences))
-            {
-                key.SetValue("SelectionServer", "http://127.0.0.1:1/catalog");
-                key.SetValue("HTTPSPackageRetryLimit", "7");
-                key.SetValue("OptionalDriver", "YES");
-            }
+            FoundRegistryValues found = new FoundRegistryValues();
+            found.Set(Registry.LocalMachine, Preferences, "SelectionServer", "http://127.0.0.1:1/catalog");
+            found.Set(Registry.LocalMachine, Preferences, "HTTPSPackageRetryLimit", "7");
+            found.Set(Registry.LocalMachine, Preferences, "OptionalDriver", "YES");
             try
             {
                 EnvironmentManager.Instance.closeEM();
@@ -33,7 +31,7 @@ namespace Tests.Rendavan
             }
             finally
             {
-                Registry.LocalMachine.DeleteSubKeyTree(Preferences, false);
+                found.Dispose();
                 EnvironmentManager.Instance.closeEM();
             }
         }
