@@ -5,7 +5,6 @@ using Evritra.VantageService.Utilities.Contract;
 using Evritra.VantageService.Utilities.EventHub;
 using Evritra.VantageService.Utilities.EventHub.EventArgs;
 using GarneVel.Addin;
-using Microsoft.Win32;
 using Xunit;
 
 namespace Tests.SmartPanelAddin
@@ -20,10 +19,6 @@ namespace Tests.SmartPanelAddin
 
         public SmartPanelAddinTests()
         {
-            // As the host does (MachineFacts): Windows always has these SMBIOS values, here empty.
-            using (RegistryKey bios = Registry.LocalMachine.CreateSubKey(@"HARDWARE\DESCRIPTION\System\BIOS"))
-                foreach (string name in new[] { "SystemFamily", "SystemProductName" })
-                    if (bios.GetValue(name) == null) bios.SetValue(name, "");
             var catalog = new AssemblyCatalog(typeof(global::SmartPanelAddin.Entry.AddinEntry).Assembly);
             _addin = new CompositionContainer(catalog).GetExportedValues<IAddin>().Single(a => a.Name == "SmartPanelAddin");
         }
