@@ -119,16 +119,29 @@ namespace Tests.WidgetShared
         [Fact]
         public void HostStatusAndKillGoByNameAndPath()
         {
-            using (var sleep = Process.Start(new ProcessStartInfo("/usr/bin/sleep", "30") { UseShellExecute = false }))
+            // A copy of sleep in a folder of its own: the machine's other sleep processes run from
+            // /usr/bin, so they neither count as the host nor are killed with it.
+            var folder = Path.Combine(Path.GetTempPath(), "013-" + Guid.NewGuid().ToString("N"));
+            var exe = Path.Combine(folder, "sleep");
+            Directory.CreateDirectory(folder);
+            File.Copy("/usr/bin/sleep", exe);
+            try
             {
-                Assert.Equal(0, ProcessUtil.GetProcessStatusByName("sleep", "/usr/bin/sleep"));
-                Assert.NotEqual(0, ProcessUtil.GetProcessStatusByName("sleep", "/opt/other/sleep"));
+                using (var sleep = Process.Start(new ProcessStartInfo(exe, "30") { UseShellExecute = false }))
+                {
+                    Assert.Equal(0, ProcessUtil.GetProcessStatusByName("sleep", exe));
+                    Assert.NotEqual(0, ProcessUtil.GetProcessStatusByName("sleep", "/opt/other/sleep"));
 
-                ProcessUtil.KillProcessByName("sleep", "/opt/other/sleep");
-                Assert.False(sleep.HasExited);
-                ProcessUtil.KillProcessByName("sleep", "/usr/bin/sleep");
-                Assert.True(sleep.WaitForExit(5000));
-                Assert.NotEqual(0, ProcessUtil.GetProcessStatusByName("sleep", "/usr/bin/sleep"));
+                    ProcessUtil.KillProcessByName("sleep", "/opt/other/sleep");
+                    Assert.False(sleep.HasExited);
+                    ProcessUtil.KillProcessByName("sleep", exe);
+                    Assert.True(sleep.WaitForExit(5000));
+                    Assert.NotEqual(0, ProcessUtil.GetProcessStatusByName("sleep", exe));
+                }
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
             }
         }
     }
