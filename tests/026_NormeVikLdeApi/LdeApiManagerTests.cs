@@ -22,6 +22,12 @@ namespace Tests.NormeVikLdeApi
     {
         private static readonly LdeApiManager Manager = LdeApiManager.GetInstance();
 
+        public LdeApiManagerTests()
+        {
+            // The engine in process, as the manager starts: the NormeVik add-in (033) switches the mode of this one manager.
+            Manager.ChangeServerMode(ServerInitMode.SystemOrAdmin).Wait();
+        }
+
         [Fact]
         public async Task ItemsToScanComeFromTheEngine()
         {

@@ -13,6 +13,7 @@ using GarneVel.Addin;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using NormeVik.Core.Services;
+using NormeVik.LdeApi.LdeApiManager;
 using Xunit;
 
 namespace Tests.NormeVik
@@ -27,6 +28,9 @@ namespace Tests.NormeVik
     {
         private readonly TcpListener _service = new TcpListener(IPAddress.Loopback, 0);
         private readonly string _oldPort = Environment.GetEnvironmentVariable("EVRITRA_RPC_PORT");
+        // The scan engine's manager is one for the process (026's tests use it too), and the add-in
+        // switches its mode: put back as found.
+        private readonly Evritra.LdeApi.Core.Enums.ServerInitMode _oldMode = LdeApiManager.ServerInitMode;
         private readonly List<Request> _requests = new List<Request>();
         private string _feature = "";
 
@@ -58,6 +62,7 @@ namespace Tests.NormeVik
         {
             _service.Stop();
             Environment.SetEnvironmentVariable("EVRITRA_RPC_PORT", _oldPort);
+            LdeApiManager.GetInstance().ChangeServerMode(_oldMode).Wait();
         }
 
         private static readonly IAddin Addin =
