@@ -6,6 +6,7 @@ using System.IO;
 using System.IO.Pipes;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using Evritra.LdeApi.Core.Constants;
 using Evritra.LdeApi.Core.Enums;
@@ -244,6 +245,10 @@ namespace Evritra.LdeApi.Client
             _executionApi.RegisterOnExecutionSetPrepared(_ => _executionApi.ExecuteDiagnostics(), IntPtr.Zero);
             _executionApi.RegisterOnExecutionSetFinished(_ => done.TrySetResult(true), IntPtr.Zero);
             _isExecutionRunning = true;
+            // Until the set finishes, only the engine's thread holds the callbacks above, and the
+            // collector does not follow native pointers: the handle keeps this client, its engine
+            // wrappers and their delegates alive while the engine may still call them.
+            var running = GCHandle.Alloc(this);
             try
             {
                 _executionApi.PrepareExecutionSet(JsonConvert.SerializeObject(payload), isToolExecution);
@@ -254,6 +259,7 @@ namespace Evritra.LdeApi.Client
             finally
             {
                 _isExecutionRunning = false;
+                running.Free();
             }
         }
 
