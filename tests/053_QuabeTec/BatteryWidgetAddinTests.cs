@@ -26,6 +26,8 @@ namespace Tests.QuabeTec
         private const string Key = "{\"Key\":\"WidgetHostTriggerRegisterSpecificEvent\"}";
 
         private readonly IAddin _addin;
+        // The fake hosts point EVRITRA_WIDGET_HOST_RPC_PORT at their listeners: put back as found.
+        private readonly string _oldHostPort = Environment.GetEnvironmentVariable("EVRITRA_WIDGET_HOST_RPC_PORT");
 
         public BatteryWidgetAddinTests()
         {
@@ -39,7 +41,11 @@ namespace Tests.QuabeTec
         }
 
         /// <summary>Drops the test's settings, so the service puts the shipped ones back.</summary>
-        public void Dispose() => File.Delete(Path.Combine(VantageConfigUtil.AddinConfigRoot, "BatteryWidgetAddin", "cloudsettings.json"));
+        public void Dispose()
+        {
+            File.Delete(Path.Combine(VantageConfigUtil.AddinConfigRoot, "BatteryWidgetAddin", "cloudsettings.json"));
+            Environment.SetEnvironmentVariable("EVRITRA_WIDGET_HOST_RPC_PORT", _oldHostPort);
+        }
 
         private Response Send(string command, string payload = null) =>
             _addin.HandleRequest(new Request { Contract = "BatteryWidget", Command = command, Payload = payload }, null);

@@ -22,7 +22,7 @@ namespace Tests.UsageReminder
     /// MetricPreferences to the real telemetry add-in and answers the messaging add-in's Queue-Message
     /// with Answer's payload, as the service does with lower-case names), the add-in's cloud settings, a LocalAppData and
     /// ProgramData of its own (their Windows paths are single names here: LocalState + @"\AppState.xml"), and the AddinData registry key that the service creates. Dispose
-    /// removes the registry keys the reminders write.
+    /// removes the registry keys the reminders write and puts the environment and cloud settings back as found.
     /// </summary>
     internal sealed class UsageReminderFixture : IDisposable
     {
@@ -39,6 +39,10 @@ namespace Tests.UsageReminder
             return addin;
         });
         public string Root { get; } = Path.Combine(Path.GetTempPath(), "056-" + Guid.NewGuid().ToString("N"));
+        private readonly string _oldDataHome = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
+        private readonly string _oldProgramData = Environment.GetEnvironmentVariable("PROGRAMDATA");
+        private readonly string _oldPort = Environment.GetEnvironmentVariable("EVRITRA_RPC_PORT");
+        private readonly Dictionary<string, string> _oldCloudSettings = AddinEnvironment.CloudSettings;
         public string LocalState => Path.Combine(Root, @"Packages\E046963F.EvritraCompanion_k1h2ywk1493x8\LocalState");
 
         public UsageReminderFixture(Dictionary<string, string> cloudSettings, bool companionInstalled = true)
@@ -97,6 +101,10 @@ namespace Tests.UsageReminder
         public void Dispose()
         {
             _listener.Stop();
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", _oldDataHome);
+            Environment.SetEnvironmentVariable("PROGRAMDATA", _oldProgramData);
+            Environment.SetEnvironmentVariable("EVRITRA_RPC_PORT", _oldPort);
+            typeof(AddinEnvironment).GetProperty("CloudSettings").SetValue(null, _oldCloudSettings);
             Registry.CurrentUser.DeleteSubKeyTree(AddinData + @"\TalviRio", false);
             Registry.CurrentUser.DeleteSubKeyTree(@"SOFTWARE\Evritra\ImController\PluginData\EvritraCompanionAppPlugin", false);
             Registry.CurrentUser.DeleteSubKeyTree(@"Software\Evritra\BatteryGaugeToast", false);

@@ -20,8 +20,13 @@ namespace Tests.SEHeartBeatAddin
     /// 127.0.0.1 that hands the contracts given to it to those add-ins, answers the performance contract,
     /// gives the panel agent an answer it fails on, and 404 to the others.
     /// </summary>
-    public class SEHeartBeatAddinTests
+    public class SEHeartBeatAddinTests : IDisposable
     {
+        // Serve points EVRITRA_RPC_PORT at its listener: put back as found after each test.
+        private readonly string _oldPort = Environment.GetEnvironmentVariable("EVRITRA_RPC_PORT");
+
+        public void Dispose() => Environment.SetEnvironmentVariable("EVRITRA_RPC_PORT", _oldPort);
+
         private const string Baiying = @"SOFTWARE\WOW6432Node\Microsoft\Windows\CurrentVersion\Uninstall\{8465B8DC-186B-4A1E-BFE2-AECE1E9BB000}_is1";
 
         private static IAddin Load(Type type, string name) =>
