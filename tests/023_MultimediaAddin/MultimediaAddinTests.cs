@@ -57,7 +57,8 @@ namespace Tests.MultimediaAddin
             Assert.Contains("true", Call("SystemManagement.AppScenario", "Set-FeatureStatus", "{\"FeatureName\":\"Meeting\",\"Status\":true}").Payload);
             _addin.OnCustomEvents(new Event { Name = "UnloadBaiyingEvent", EventArgs = "{}" });
             Assert.Contains("false", Call("SystemManagement.AppScenario", "Get-FeatureStatus", "{\"FeatureName\":\"Meeting\"}").Payload);
-            System.Threading.Thread.Sleep(500);
+            // The camera is put back on a task of its own: waited for (up to 10 s), not slept on.
+            System.Threading.SpinWait.SpinUntil(() => Call("SystemManagement.Camera", "Get-Camera-Privacy").Payload == "False", 10000);
             Assert.Equal("False", Call("SystemManagement.Camera", "Get-Camera-Privacy").Payload);
         }
 
