@@ -25,6 +25,7 @@ namespace GarneVel.CoreAddin.ContractHandlers.RegEventContract.Service
         private Vanara.PInvoke.HKEY _registryHive;
         private string _registrySubName;
         private Vanara.PInvoke.Win32Error _regNotifyChangeResult;
+        private readonly object _registerLocker = new object();
 
 
         public AsyncRegistryMonitor(string name, AutoResetEvent notifyEvent, bool is32BitView = true)
@@ -60,7 +61,20 @@ namespace GarneVel.CoreAddin.ContractHandlers.RegEventContract.Service
 
         public bool WatchSubTree { get; set; }
 
+        /// <summary>
+        /// The first Subscribe arms the watch on the request's thread while the manager thread,
+        /// woken by the new monitor, may be rearming it in EnsureMonitoring: one arms at a time, so
+        /// that neither closes or replaces the key handle that the other is arming.
+        /// </summary>
         public void RegisterMonitor()
+        {
+            lock (_registerLocker)
+            {
+                Register();
+            }
+        }
+
+        private void Register()
         {
             if (MonitorEnabled)
             {
