@@ -128,6 +128,18 @@ namespace Tests.GarneVelCoreAddin
                 }
                 return (bool)Json(Call("VantageService.OOBE", "Calc-QuietPeriod"))["isQuietPeriod"];
             }
+
+            /// <summary>
+            /// The count that the add-in's counter thread keeps in the registry, as this domain's
+            /// registry sees it.
+            /// </summary>
+            public string OobeTimeCount()
+            {
+                using (var key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\WOW6432Node\Evritra\OOBE"))
+                {
+                    return key?.GetValue("OobeTimeCount") as string;
+                }
+            }
         }
 
         [Fact]
@@ -140,8 +152,11 @@ namespace Tests.GarneVelCoreAddin
             {
                 var oobe = (OobeDomain)domain.CreateInstanceAndUnwrap(typeof(OobeDomain).Assembly.FullName, typeof(OobeDomain).FullName);
                 Assert.True(oobe.IsQuietPeriod());
-                // One count a minute, once setup is complete.
-                Thread.Sleep(65000);
+                // One count a minute, once setup is complete: the counter thread writes it when its
+                // minute is over, and the test waits for that write, three minutes at most.
+                var deadline = DateTime.UtcNow.AddMinutes(3);
+                while (oobe.OobeTimeCount() != "1" && DateTime.UtcNow < deadline)
+                    Thread.Sleep(500);
                 Assert.False(oobe.IsQuietPeriod());
             }
             finally
