@@ -57,8 +57,12 @@ namespace Tests.MultimediaAddin
             Assert.Contains("true", Call("SystemManagement.AppScenario", "Set-FeatureStatus", "{\"FeatureName\":\"Meeting\",\"Status\":true}").Payload);
             _addin.OnCustomEvents(new Event { Name = "UnloadBaiyingEvent", EventArgs = "{}" });
             Assert.Contains("false", Call("SystemManagement.AppScenario", "Get-FeatureStatus", "{\"FeatureName\":\"Meeting\"}").Payload);
-            System.Threading.Thread.Sleep(500);
-            Assert.Equal("False", Call("SystemManagement.Camera", "Get-Camera-Privacy").Payload);
+            // The camera is restored on a task of its own: the test waits for it, thirty seconds at most.
+            var deadline = System.DateTime.UtcNow.AddSeconds(30);
+            string privacy;
+            while ((privacy = Call("SystemManagement.Camera", "Get-Camera-Privacy").Payload) != "False" && System.DateTime.UtcNow < deadline)
+                System.Threading.Thread.Sleep(50);
+            Assert.Equal("False", privacy);
         }
 
         [Fact]
