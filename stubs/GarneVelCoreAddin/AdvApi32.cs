@@ -3,7 +3,10 @@
 // opened for real in the registry that Mono keeps (Microsoft.Win32.Registry); a handle given out
 // is a number that this class maps back to its key. RegNotifyChangeKeyValue watches the key by
 // comparing snapshots of its values (and subkeys) and signals the event once on a change, as the
-// one-shot Windows notification does.
+// one-shot Windows notification does. Mono's registry fails a read (NullReferenceException, or an
+// IOException "marked for deletion") while another thread opens or closes the same key, so the
+// watches read one at a time and make a read that failed so again: a Windows watch does not end
+// because someone else read the key.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -32,6 +35,7 @@ namespace Vanara.PInvoke
         public enum RegNotifyChangeFilter : uint { REG_NOTIFY_CHANGE_NAME = 1, REG_NOTIFY_CHANGE_ATTRIBUTES = 2, REG_NOTIFY_CHANGE_LAST_SET = 4, REG_NOTIFY_CHANGE_SECURITY = 8, REG_NOTIFY_THREAD_AGNOSTIC = 0x10000000 }
 
         private static readonly ConcurrentDictionary<IntPtr, string> OpenKeys = new ConcurrentDictionary<IntPtr, string>();
+        private static readonly object SnapshotLock = new object();
         private static long _nextHandle = 0x1000;
 
         public static Win32Error RegOpenKeyEx(HKEY hKey, string lpSubKey, RegOpenOptions ulOptions, REGSAM samDesired, out SafeRegistryHandle phkResult)
@@ -74,14 +78,14 @@ namespace Vanara.PInvoke
         {
             var path = PathOf(hKey);
             if (path == null || hEvent.IsNull) return Win32Error.ERROR_INVALID_HANDLE;
-            var first = Snapshot(path, bWatchSubtree);
+            var first = WatchedSnapshot(path, bWatchSubtree);
             var waitHandle = new EventWaitHandle(false, EventResetMode.AutoReset) { SafeWaitHandle = new SafeWaitHandle((IntPtr)hEvent, false) };
             Task.Run(() =>
             {
                 while (OpenKeys.ContainsKey((IntPtr)hKey))
                 {
                     Thread.Sleep(200);
-                    if (Snapshot(path, bWatchSubtree) != first)
+                    if (WatchedSnapshot(path, bWatchSubtree) != first)
                     {
                         try { waitHandle.Set(); } catch (ObjectDisposedException) { }
                         return;
@@ -117,6 +121,24 @@ namespace Vanara.PInvoke
                 default: return null;
             }
             return pos < 0 ? root : root.OpenSubKey(path.Substring(pos + 1));
+        }
+
+        private static string WatchedSnapshot(string path, bool subtree)
+        {
+            for (int attempt = 1; ; attempt++)
+            {
+                try
+                {
+                    lock (SnapshotLock)
+                    {
+                        return Snapshot(path, subtree);
+                    }
+                }
+                catch (Exception e) when (attempt < 10 && (e is NullReferenceException || e is System.IO.IOException))
+                {
+                    Thread.Sleep(1);
+                }
+            }
         }
 
         private static string Snapshot(string path, bool subtree)
