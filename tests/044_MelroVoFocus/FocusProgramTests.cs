@@ -28,7 +28,7 @@ namespace Tests.MelroVoFocus
                 Assert.False(run.Wait(500));
                 pipe.WriteByte(1);
                 pipe.Flush();
-                Assert.True(run.Wait(5000));
+                Assert.True(run.Wait(30000)); // the pipe is read on a pool thread, which a loaded machine may start late
                 Assert.Equal(0, run.Result);
             }
         }
@@ -40,7 +40,7 @@ namespace Tests.MelroVoFocus
             var run = Task.Factory.StartNew(() => RunMain("resume", pipe.GetClientHandleAsString()), TaskCreationOptions.LongRunning);
             Assert.False(run.Wait(500));
             pipe.Dispose();
-            Assert.True(run.Wait(5000));
+            Assert.True(run.Wait(30000)); // the pipe is read on a pool thread, which a loaded machine may start late
             Assert.Equal(0, run.Result);
         }
 
