@@ -20,7 +20,7 @@ namespace Tests.SmartDisplayAddin
     [Collection("SmartDisplayAddin")]
     public class SmartDisplayAddinTests
     {
-        private const string BiosKey = @"HKEY_LOCAL_MACHINE\HARDWARE\DESCRIPTION\System\BIOS";
+        private const string BiosKey = @"HARDWARE\DESCRIPTION\System\BIOS";
 
         private readonly IAddin _addin;
 
@@ -36,18 +36,12 @@ namespace Tests.SmartDisplayAddin
         [Fact]
         public void AdaptiveRefreshRate_GetAbility_OnGamingFamily_AnswersWithoutPlugin()
         {
-            object old = Registry.GetValue(BiosKey, "SystemFamily", null);
-            Registry.SetValue(BiosKey, "SystemFamily", "Legion 5 Pro");
-            try
+            using (var found = new FoundRegistryValues())
             {
+                found.Set(Registry.LocalMachine, BiosKey, "SystemFamily", "Legion 5 Pro");
                 var reply = JObject.Parse(Call("Vantage.SmartEngineAdaptiveRefreshRate", "GetAbility", "").Payload);
                 Assert.Equal("F2004", (string)reply["id"]);
                 Assert.Equal(0, (int)reply["items"]["F2004"]);
-            }
-            finally
-            {
-                if (old != null) Registry.SetValue(BiosKey, "SystemFamily", old);
-                else using (var key = Registry.LocalMachine.OpenSubKey(@"HARDWARE\DESCRIPTION\System\BIOS", true)) key?.DeleteValue("SystemFamily", false);
             }
         }
 

@@ -30,17 +30,10 @@ namespace Tests.SmartNoiseCancelledAddin
         /// <summary>Runs the calls on a machine of that family (SystemFamily in the BIOS values), then puts the family back.</summary>
         private static void OnFamily(string family, Action run)
         {
-            const string bios = @"HKEY_LOCAL_MACHINE\HARDWARE\DESCRIPTION\System\BIOS";
-            object old = Registry.GetValue(bios, "SystemFamily", null);
-            Registry.SetValue(bios, "SystemFamily", family);
-            try
+            using (var found = new FoundRegistryValues())
             {
+                found.Set(Registry.LocalMachine, @"HARDWARE\DESCRIPTION\System\BIOS", "SystemFamily", family);
                 run();
-            }
-            finally
-            {
-                if (old != null) Registry.SetValue(bios, "SystemFamily", old);
-                else using (var key = Registry.LocalMachine.OpenSubKey(@"HARDWARE\DESCRIPTION\System\BIOS", true)) key?.DeleteValue("SystemFamily", false);
             }
         }
 

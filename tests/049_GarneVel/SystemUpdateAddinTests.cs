@@ -40,7 +40,7 @@ namespace Tests.GarneVel
         private static void AfterSearch(Action<JObject, List<Response>> job)
         {
             using (new Tests.Rendavan.PipelineEndToEndTests())
-            using (var language = new Tests.Rendavan.FoundRegistryValues())
+            using (var language = new FoundRegistryValues())
             {
                 // Windows always holds the user's language here; the agent reads it.
                 language.Set(Registry.CurrentUser, @"Control Panel\International", "sLanguage", "ENU");

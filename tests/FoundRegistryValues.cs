@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Microsoft.Win32;
 
-namespace Tests.Rendavan
+namespace Tests
 {
     // Registry values that a test sets and that other tests read too (the SMBIOS values the host
     // fills, the engine's preferences, the user's language): Dispose puts each back as the test
