@@ -180,7 +180,7 @@ namespace Common.ContractHandlers
                     // The helper is started through cmd.exe with the app id and "1"/"0"; its path
                     // is quoted inside /c.
                     using (var process =
-                        launcher.LaunchUserProcess(sudo, "/c \"" + execFilePath + " " + LDIId + " " + settingValue + "\""))
+                        launcher.LaunchUserProcess(sudo, "/c \"\"" + execFilePath + "\" " + LDIId + " " + settingValue + "\""))
                     {
                         // Waits at most 128 seconds; a timeout or a null process falls through to
                         // the registry check.
