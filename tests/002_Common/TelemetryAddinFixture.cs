@@ -79,7 +79,7 @@ namespace Tests.Common
 
         /// <summary>
         /// The rows of the add-in's database table with that event name: sent_time, fail_count,
-        /// user_id, extension.
+        /// user_id, extension, event_date.
         /// </summary>
         public List<string[]> Rows(string table, string eventName)
         {
@@ -88,13 +88,13 @@ namespace Tests.Common
             {
                 connection.Open();
                 using (var command = new SQLiteCommand(
-                    $"select sent_time, fail_count, user_id, extension from {table} where event_name = @name", connection))
+                    $"select sent_time, fail_count, user_id, extension, event_date from {table} where event_name = @name", connection))
                 {
                     command.Parameters.AddWithValue("@name", eventName);
                     var rows = new List<string[]>();
                     using (var reader = command.ExecuteReader())
                         while (reader.Read())
-                            rows.Add(Enumerable.Range(0, 4).Select(i => reader[i] is DBNull ? null : reader[i].ToString()).ToArray());
+                            rows.Add(Enumerable.Range(0, 5).Select(i => reader[i] is DBNull ? null : reader[i].ToString()).ToArray());
                     return rows;
                 }
             }

@@ -34,6 +34,15 @@ namespace Tests.Common
         }
 
         [Fact]
+        public void AnEventDateInUtcIsStoredAsSent()
+        {
+            var name = NewName();
+            _f.Send(Telemetry, "LogEvent", TelemetryAddinFixture.Event(name, TelemetryAddinFixture.OptedInSid, ",\"EventDate\":\"2024-05-01T13:45:00.000Z\""));
+
+            Assert.Equal("2024-05-01T13:45:00+00:00", Assert.Single(_f.Rows(Normal, name))[4]);
+        }
+
+        [Fact]
         public void AnEventWithoutNameIsDeniedWithMissingEventName()
         {
             var response = _f.Send(Telemetry, "LogEvent", TelemetryAddinFixture.Event(null, TelemetryAddinFixture.OptedInSid));

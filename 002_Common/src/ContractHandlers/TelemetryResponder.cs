@@ -754,7 +754,7 @@ namespace Common.ContractHandlers
                 EventDate = request.EventDate,
                 EventData = request.EData,
                 FailCount = 0,
-                CreateTime = System.DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ssZ", System.Globalization.CultureInfo.InvariantCulture),
+                CreateTime = System.DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ", System.Globalization.CultureInfo.InvariantCulture),
                 Extension = Helper.PickExtension(request),
             };
         }
@@ -799,7 +799,12 @@ namespace Common.ContractHandlers
                     return eTime.Insert(eTime.Length - 2, ":");
                 }
             }
-            // Anything else, including null, empty or "Z"-suffixed values, is replaced by the
+            if (eTime.EndsWith("Z", StringComparison.OrdinalIgnoreCase) &&
+                DateTimeOffset.TryParse(eTime, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out DateTimeOffset utcTime))
+            {
+                return utcTime.ToString("yyyy-MM-ddTHH:mm:sszzz", System.Globalization.CultureInfo.InvariantCulture);
+            }
+            // Anything else, including null, empty or unparsable values, is replaced by the
             // current local time.
             return System.DateTimeOffset.Now.ToString("yyyy-MM-ddTHH:mm:sszzz",System.Globalization.CultureInfo.InvariantCulture);
         }
