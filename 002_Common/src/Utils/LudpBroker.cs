@@ -143,9 +143,9 @@ namespace Common.Utils
                 Logger.Info($"Start to send metrics: event count: 1");
                 var status = _httpBroker.MakePostRequestAsync(new Uri(uri), payload, System.Threading.CancellationToken.None).Result;
                 Logger.Info($"Send metrics complete:{status}");
-                // Unlike SendAsGroup, this line has no null guard, so a null SkipError throws here
-                // when the status is not 200.
-                return status == System.Net.HttpStatusCode.OK || _addinContext.SkipError.Contains((int)status);
+                // As in SendAsGroup, a null SkipError counts as "no extra success codes", so only
+                // 200 succeeds.
+                return status == System.Net.HttpStatusCode.OK || (_addinContext.SkipError?.Contains((int)status) ?? false);
             }
         }
 
