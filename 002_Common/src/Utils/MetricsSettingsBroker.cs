@@ -191,7 +191,11 @@ namespace Common.Utils
             try
             {
                 var bytes = Encoding.UTF8.GetBytes(data);
-                var hash = SHA256.Create().ComputeHash(bytes);
+                byte[] hash;
+                using (var sha256 = SHA256.Create())
+                {
+                    hash = sha256.ComputeHash(bytes);
+                }
 
                 var builder = new StringBuilder();
                 foreach (var b in hash)
