@@ -222,6 +222,7 @@ namespace Common.Utils
             catch (Exception e)
             {
                 Logger.Error("create connection failed:$" + e.Message);
+                connection.Dispose();
             }
 
             return null;
