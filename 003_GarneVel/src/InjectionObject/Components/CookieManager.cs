@@ -105,7 +105,7 @@ namespace GarneVel.InjectionObject.Components
                 if (strict)
                 {
                     string host = url.Substring(url.IndexOf("//", StringComparison.Ordinal) + 2);
-                    int pathIndex = host.IndexOf('/');
+                    int pathIndex = host.IndexOfAny(new[] { '/', '?', '#', ':' });
                     if (pathIndex >= 0)
                     {
                         host = host.Substring(0, pathIndex);
