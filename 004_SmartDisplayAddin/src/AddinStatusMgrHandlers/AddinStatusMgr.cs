@@ -50,13 +50,15 @@ namespace SmartDisplayAddin.AddinStatusMgrHandlers
         {
             get
             {                
-                // The null check is outside the lock and there is no second check inside, so two
-                // threads racing here can each build an instance.
+                // The null check is repeated inside the lock so that only one instance is built.
                 if (_instance == null)
                 {
                     lock (_lock)
                     {
-                        _instance = new AddinStatusMgr();
+                        if (_instance == null)
+                        {
+                            _instance = new AddinStatusMgr();
+                        }
                     }
                 }
                 return _instance;
