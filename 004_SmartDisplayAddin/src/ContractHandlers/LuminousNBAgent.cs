@@ -119,6 +119,10 @@ namespace SmartDisplayAddin.ContractHandlers
 
             // copy unmanaged memory to byte array
             IntPtr pBuffer = new IntPtr(in_param);
+            if (pBuffer == IntPtr.Zero)
+            {
+                return string.Empty;
+            }
             // With param_size 0 the stream is empty and an empty string is returned, but
             // FreeBuffer is still called with whatever address came back.
             System.IO.UnmanagedMemoryStream ms = new System.IO.UnmanagedMemoryStream(
