@@ -102,7 +102,7 @@ namespace SmartDisplayAddin.ContractHandlers
             // A first ability query right after init; its result is read and the buffer freed but
             // the string is not kept.
             se_plugin_action("ability", "", &pa_addr);
-            var abilitystring = readString(pa_addr);
+            var abilitystring = (pa_addr != null) ? readString(pa_addr) : string.Empty;
             // Buffers returned by the plugin are released through se_plugin_delete, never by the
             // managed side.
             if (pa_addr != null)
@@ -249,7 +249,7 @@ namespace SmartDisplayAddin.ContractHandlers
                 // Example: data 1 gives {"F2004":{"F2004":1}}, the payload shape noted in
                 // SEARRResponder.set_arr.
                 string json = "{\"F2004\":{\"F2004\":" + sdata + "}}";
-                sRepVal = SyncSendMsg("get_arr", json);
+                sRepVal = SyncSendMsg("set_arr", json);
             }
             else if (action == "uninstall_resetting")
             {
