@@ -105,7 +105,8 @@ namespace SmartDisplayAddin.ContractHandlers
             var buf = (byte*)null;
             // The ability reply is read and not kept, but its buffer must still be freed.
             se_plugin_action("ability", string.Empty, &buf);
-            readString(buf);
+            if ((long)buf != 0)
+                readString(buf);
 
             if ((long)buf != 0)
             {
@@ -122,8 +123,8 @@ namespace SmartDisplayAddin.ContractHandlers
         {
             var buf = (byte*)null;
             se_plugin_action(action, data, &buf);
-            var ret = readString(buf);
-            if (ret != null)
+            var ret = (long)buf != 0 ? readString(buf) : string.Empty;
+            if ((long)buf != 0)
             {
                 se_plugin_delete((IntPtr)buf);
             }
