@@ -98,9 +98,9 @@ namespace SmartDisplayAddin.ContractHandlers
             // A first ability query after init; the reply is read, then its buffer freed, and the
             // string is not kept.
             se_plugin_action("ability", "", &pa_addr);
-            var abilitystring = readString(pa_addr);
             if (pa_addr != null)
             {
+                var abilitystring = readString(pa_addr);
                 se_plugin_delete((nint)pa_addr);
             }
         }
@@ -246,7 +246,7 @@ namespace SmartDisplayAddin.ContractHandlers
                 string sdata = data.ToString();
                 // Example: data 1 gives {"F2006":{"F20061":1}}.
                 string json = "{\"F2006\":{\"F20061\":" + sdata + "}}";
-                sRepVal = SyncSendMsg("get_camera_state", json);
+                sRepVal = SyncSendMsg("set_glare_state", json);
             }
             else if (action == "set_avatar_state")
             {
