@@ -195,6 +195,7 @@ namespace SmartDisplayAddin.ContractHandlers
 
             // The static field keeps the log delegate reachable.
             deleLogCallbackHand = DeleLogCallback_IMP;
+            SWRegisterLogCallback(deleLogCallbackHand);
             GC.KeepAlive(deleLogCallbackHand);  
             int ret = SAGetAbility();
             // This requires exactly 1, while GetSmartAntennaAbility accepts any nonzero value.
