@@ -161,16 +161,16 @@ namespace SmartDisplayAddin.ContractHandlers
                     LogUtil.Logger.Info("status disable, can't get status.");
                     smartAntennaInfoRes.Connecttype = -1;
                     smartAntennaInfoRes.Status = "close";
-                    // With the UI switch off, intstatus is forced to 4, so the corner switch below
-                    // still runs the case 4 path, sets Orientation and boosts signal4 from 0 to
-                    // 20.
-                    intstatus = 4;
+                    // With the UI switch off, intstatus is set to 0, so the corner switch below
+                    // leaves Orientation empty and all signals at 0.
+                    intstatus = 0;
                 }
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                LogUtil.Logger.Info("GetSmartAntennaStatus error.");
+                LogUtil.Logger.Info("GetSmartAntennaStatus error. " + ex);
+                response.ErrorDesc = ex.Message;
             }
              
             strMode = string.Empty;
@@ -456,11 +456,21 @@ namespace SmartDisplayAddin.ContractHandlers
                 string currentOrientation = string.Empty;
 
                 // 6min timeout exit monitoring
-                if ((DateTime.Now - lastCallTime).TotalMinutes > 6)
+                if ((DateTime.Now - lastCallTime).TotalMinutes > 6 && Monitor.TryEnter(Lock))
                 {
-                    monitoring = false;
-                    LogUtil.Logger.Info("overtime ,stop monitor.");
-                    return;
+                    try
+                    {
+                        if ((DateTime.Now - lastCallTime).TotalMinutes > 6)
+                        {
+                            monitoring = false;
+                            LogUtil.Logger.Info("overtime ,stop monitor.");
+                            return;
+                        }
+                    }
+                    finally
+                    {
+                        Monitor.Exit(Lock);
+                    }
                 }
                 //get current status
                 MonitorSmartAntennaStatus(ref currentConnectType, ref currentStatus, ref currentOrientation, ref currentSignal1, ref currentSignal2, ref currentSignal3, ref currentSignal4);
@@ -494,7 +504,7 @@ namespace SmartDisplayAddin.ContractHandlers
                     Event eventMessage = new Event
                     {
                         Name = "SmartAntennaStatusChange",
-                        EventArgs = new SmartAntennaEventArgs() { Status = _status, SAConnectType = currentConnectType, Orientation=currentOrientation, Topleft = currentSignal1.ToString(), Topright = currentSignal2.ToString(), Bottomleft = currentSignal3.ToString(),Bottomright=currentSignal4.ToString()}.ToJson()
+                        EventArgs = new SmartAntennaEventArgs() { Status = _status, SAConnectType = currentConnectType, Orientation=currentOrientation, Topleft = currentSignal1.ToString(), Topright = currentSignal2.ToString(), Bottomleft = currentSignal4.ToString(),Bottomright=currentSignal3.ToString()}.ToJson()
                     };
                     LogUtil.Logger.Info(" " + eventMessage.EventArgs + " ");
                     EventHelper.FireCustomEvent(eventMessage);
@@ -581,8 +591,9 @@ namespace SmartDisplayAddin.ContractHandlers
             int nWifi = 0;
             int nNet = 0;
             int ret = 0;
-            ManagementClass mc = new ManagementClass("Win32_NetworkAdapterConfiguration");
-            ManagementObjectCollection moc = mc.GetInstances();
+            using (ManagementClass mc = new ManagementClass("Win32_NetworkAdapterConfiguration"))
+            using (ManagementObjectCollection moc = mc.GetInstances())
+            {
             foreach (ManagementObject mo in moc)
             {
                 // IPEnabled is unboxed directly, so a null value here would throw. Callers catch
@@ -604,6 +615,7 @@ namespace SmartDisplayAddin.ContractHandlers
                 }
 
                 mo.Dispose();
+            }
             }
             if (nNet == 1)
             {
