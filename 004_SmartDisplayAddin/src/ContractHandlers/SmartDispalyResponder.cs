@@ -99,11 +99,18 @@ namespace SmartDisplayAddin.ContractHandlers
                 ability = 1;
             }
             int isPower = 0;
-            // Runs on every architecture and forces SmartOCAgent creation, which throws on non-X64
-            // if its library was not loaded.
-            if(SmartOCAgent.GetInstance().IsXPowerMachine())
+            // A non-X64 process loads the arm64 plug-in; a plug-in that did not load leaves
+            // isPower 0 instead of failing the whole query.
+            try
             {
-                isPower = 1;
+                if(SmartOCAgent.GetInstance().IsXPowerMachine())
+                {
+                    isPower = 1;
+                }
+            }
+            catch (System.Exception ex)
+            {
+                LogUtil.Logger.Info("IsXPowerMachine Exception " + ex.Message);
             }
             if (F2001status == 2)
             {
