@@ -465,7 +465,7 @@ namespace SmartWirelessAddin.ContractHandlers
             {
                 Contract = "SystemManagement.WiFiSecurity",
                 Command = "Get-State",
-                Payload = "\"SettingList\":[" +
+                Payload = "{\"SettingList\":[" +
                 "{\"key\":\"AppPfn\",\"value\":\"E046963F.EvritraCompanion_k1h2ywk1493x8\"},"
                 + "{\"key\": \"ResponseDuration\",\"value\": \"00:00:00\"}" + "]}"
 
@@ -896,9 +896,9 @@ namespace SmartWirelessAddin.ContractHandlers
             int result = 0;
             try
             {
-                ManagementObjectSearcher finder = new ManagementObjectSearcher(@"root\WMI", @"SELECT * FROM EVRITRA_CAPABILITY_DATA_00");
-
-                foreach (ManagementObject wmiResult in finder.Get())
+                using (ManagementObjectSearcher finder = new ManagementObjectSearcher(@"root\WMI", @"SELECT * FROM EVRITRA_CAPABILITY_DATA_00"))
+                using (ManagementObjectCollection results = finder.Get())
+                foreach (ManagementObject wmiResult in results)
                 {
                     int cap = int.Parse(wmiResult["IDs"].ToString());
                     if ((cap == Convert.ToInt32("00140000", 16)) || (cap == (Convert.ToInt32("00130000", 16))))
