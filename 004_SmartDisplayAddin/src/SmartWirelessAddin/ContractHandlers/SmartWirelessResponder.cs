@@ -137,9 +137,10 @@ namespace SmartWirelessAddin.ContractHandlers
             // ErrorCode at 0 and returns Payload "false".
             if (payload == "1" || payload == "true")
             {
-                // If enabling fails, the feature status is reported OFF, yet the payload still
-                // says "true".
-                if (SmartWirelessAgent.GetInstance().SetAutoRepair(1))
+                // If enabling fails, the feature status is reported OFF and the payload says
+                // "false".
+                bool autoRepairSet = SmartWirelessAgent.GetInstance().SetAutoRepair(1);
+                if (autoRepairSet)
                 {
                     AddinStatusMgr.Instance.StatusChangeEffectOnAddin(FeatureCode.Wireless, AddinRequest.ON); 
                 }
@@ -148,7 +149,7 @@ namespace SmartWirelessAddin.ContractHandlers
                     AddinStatusMgr.Instance.StatusChangeEffectOnAddin(FeatureCode.Wireless, AddinRequest.OFF); 
                 }
                 
-                res.Payload = "true";
+                res.Payload = autoRepairSet ? "true" : "false";
             }
             else if (payload == "0" || payload == "false")
             {
