@@ -185,7 +185,12 @@ namespace TalviRio.AppLauncher
                 {
                     if (targetAppState.Singleton)
                     {
+                        targetAppState.Process?.Dispose();
                         targetAppState.Process = process;
+                    }
+                    else
+                    {
+                        process.Dispose();
                     }
 
                     launchResponse.Result.Success = "true";
