@@ -18,23 +18,27 @@ namespace TalviRio.AutoLaunch.Service
         /// </summary>
         private RegistryKey GetRegistry()
         {
-            var key = Registry.CurrentUser.OpenSubKey("SOFTWARE", true);
-            var create = key?.OpenSubKey(AutoLaunchRegKey, true);
-            if (create == null)
+            using (var key = Registry.CurrentUser.OpenSubKey("SOFTWARE", true))
             {
-                create = key?.CreateSubKey(AutoLaunchRegKey);
-                var legacyKey = key?.OpenSubKey(AutoLaunchRegKeyLegacy, true);
-                if (legacyKey != null)
+                var create = key?.OpenSubKey(AutoLaunchRegKey, true);
+                if (create == null)
                 {
-                    var valueNames = legacyKey.GetValueNames();
-                    foreach (var valueName in valueNames)
+                    create = key?.CreateSubKey(AutoLaunchRegKey);
+                    using (var legacyKey = key?.OpenSubKey(AutoLaunchRegKeyLegacy, true))
                     {
-                        create?.SetValue(valueName, legacyKey.GetValue(valueName));
+                        if (legacyKey != null)
+                        {
+                            var valueNames = legacyKey.GetValueNames();
+                            foreach (var valueName in valueNames)
+                            {
+                                create?.SetValue(valueName, legacyKey.GetValue(valueName));
+                            }
+                        }
                     }
                 }
-            }
 
-            return create;
+                return create;
+            }
         }
 
         public object GetValue(string name)
