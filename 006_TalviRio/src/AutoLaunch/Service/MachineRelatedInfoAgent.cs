@@ -183,7 +183,10 @@ namespace TalviRio.AutoLaunch.Service
                     using (var localRegKey = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.CurrentUser, Microsoft.Win32.RegistryView.Default))
                     {
                         // Software\Evritra\UserProfile
-                        value = localRegKey.OpenSubKey(EvritraRegistryPath)?.GetValue(UserProfileRegistryKey)?.ToString();
+                        using (var subKey = localRegKey.OpenSubKey(EvritraRegistryPath))
+                        {
+                            value = subKey?.GetValue(UserProfileRegistryKey)?.ToString();
+                        }
                     }
                 }
             }
