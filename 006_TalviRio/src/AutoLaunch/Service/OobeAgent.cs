@@ -19,12 +19,14 @@ namespace TalviRio.AutoLaunch.Service
         public bool? ReadIsQuietTimeRegistry()
         {
             bool? isQuietTime = null;
+            RegistryKey rootKey = null;
+            RegistryKey oobeKey = null;
             try
             {
                 // The 32-bit view is used, so on 64-bit Windows this reads the redirected
                 // WOW6432Node location.
-                RegistryKey rootKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
-                RegistryKey oobeKey = rootKey.OpenSubKey(@"SOFTWARE\Evritra\OOBE", false);
+                rootKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
+                oobeKey = rootKey.OpenSubKey(@"SOFTWARE\Evritra\OOBE", false);
                 // Checks only the number of values, not their names. A missing named value gives a
                 // NullReferenceException, which is caught and yields null.
                 if (oobeKey != null && oobeKey.GetValueNames().Length >= 3)
@@ -45,6 +47,11 @@ namespace TalviRio.AutoLaunch.Service
             catch (Exception ex)
             {
                 LogUtil.Logger.Log(LogUtil.Logger.Level.Error, "OobeAgent.ReadIsQuietTimeFromRegistry error: " + ex.Message);
+            }
+            finally
+            {
+                oobeKey?.Dispose();
+                rootKey?.Dispose();
             }
 
             return isQuietTime;
