@@ -313,9 +313,9 @@ namespace TalviRio.AutoLaunch
 
             // An unparsable value leaves percentage at 0, which never passes.
             Int32.TryParse(chancePercentage, out int percentage);
-            // Next(1, 100) returns 1 to 99, so 100 always passes and 99 does too; seeding from a
+            // Next(1, 101) returns 1 to 100, so 100 always passes; seeding from a
             // new Guid avoids equal seeds when Random instances are created close together.
-            int randInt = new System.Random(Guid.NewGuid().GetHashCode()).Next(1, 100);
+            int randInt = new System.Random(Guid.NewGuid().GetHashCode()).Next(1, 101);
             bool chancePercentageMet = randInt <= percentage;
             if (!chancePercentageMet)
             {
@@ -369,15 +369,15 @@ namespace TalviRio.AutoLaunch
         }
 
         /// <summary>
-        /// These entries are parsed as regular expressions, not wildcards: "e*" means zero or more
-        /// 'e', and matching is case-sensitive and unanchored.
+        /// These entries are wildcards: "*" means any text, and matching is case-insensitive and
+        /// covers the whole family name.
         /// </summary>
         private bool IsSmbFamily(string family)
         {
             var isSmb = false;
             foreach (var item in this.SmbFamilyPattern)
             {
-                var regex = new System.Text.RegularExpressions.Regex(item);
+                var regex = new System.Text.RegularExpressions.Regex("^" + System.Text.RegularExpressions.Regex.Escape(item).Replace(@"\*", ".*") + "$", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
                 if (regex.IsMatch(family))
                 {
                     isSmb = true;
