@@ -52,9 +52,11 @@ namespace TalviRio.Entry.Dispatcher
                     {
                         if (eventArgs.Trigger == AppxDeploymentTrigger.Uninstalled)
                         {
-                            // This call is not awaited, so its failures are not caught by this try
-                            // block.
-                            appStatusAgent.ReactToAppStatusChangeAsync(AppStatusAgent.AppStatus.Uninstalled);
+                            // This call is not awaited, so its failures are logged by a continuation
+                            // rather than caught by this try block.
+                            appStatusAgent.ReactToAppStatusChangeAsync(AppStatusAgent.AppStatus.Uninstalled).ContinueWith(
+                                t => Logger.Log(Logger.Level.Error, "Error from AppMonitorEventReaction" + t.Exception.GetBaseException().Message),
+                                TaskContinuationOptions.OnlyOnFaulted);
                             VantageAutoLaunchResponder.GetInstance().ResponseVantageUninstall();
                         }
                     }
