@@ -45,9 +45,9 @@ namespace TalviRio.SupportDocs.Services.ManualAgents
                     if (!string.IsNullOrWhiteSpace(supportXml))
                     {
                         var documents = new List<Document>();
-                        // Every "&p" becomes "&amp;" before parsing; without this a bare ampersand
-                        // in the menu text would make XmlReader throw.
-                        supportXml = supportXml.Replace("&p", "&amp;");
+                        // Every "&" that does not start an entity reference becomes "&amp;" before
+                        // parsing; without this a bare ampersand in the menu text would make XmlReader throw.
+                        supportXml = System.Text.RegularExpressions.Regex.Replace(supportXml, @"&(?!(?:amp|lt|gt|quot|apos|#[0-9]+|#x[0-9A-Fa-f]+);)", "&amp;");
                         using (XmlReader reader = XmlReader.Create(new StringReader(supportXml)))
                         {
                             var parentNodeName = string.Empty;
