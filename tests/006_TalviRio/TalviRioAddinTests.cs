@@ -135,6 +135,14 @@ namespace Tests.TalviRio
         }
 
         [Fact]
+        public void AManualWithACapitalExtensionIsListed()
+        {
+            string guide = NewFile("Evritra", "UserManuals", "fr", "Guide.PDF");
+            JObject payload = JObject.Parse(Call("SystemInformation.SupportDocuments", "Get-SupportDocuments", "{\"requestType\":\"manuals\",\"uiLang\":\"fr-FR\"}").Payload);
+            Assert.Equal(guide, (string)payload["groutList"][0]["documentList"][0]["fileList"][0]["launchFile"]);
+        }
+
+        [Fact]
         public void WarrantyTermsFallBackToEnglish()
         {
             // The code's Windows path "en\\WarrantyTerms.pdf" is a single file name here.

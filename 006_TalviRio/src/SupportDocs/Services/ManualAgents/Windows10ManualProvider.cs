@@ -127,7 +127,7 @@ namespace TalviRio.SupportDocs.Services.ManualAgents
 
                                                     foreach (FileInfo html_fnusr in localSystemFolder.GetFiles())
                                                     {
-                                                        if (html_fnusr.Extension == ".pdf")
+                                                        if (html_fnusr.Extension.Equals(".pdf", StringComparison.OrdinalIgnoreCase))
                                                         {
                                                             var protectedFlag = false;
                                                             if (DocumentSecurityAgent.IsFileSecure(html_fnusr.FullName) == SecurityStatus.Secure)
@@ -145,7 +145,7 @@ namespace TalviRio.SupportDocs.Services.ManualAgents
                                                             document.DisplayName = GetUserGuideName(html_fnusr);
 
                                                         }
-                                                        else if (html_fnusr.Extension == ".html")
+                                                        else if (html_fnusr.Extension.Equals(".html", StringComparison.OrdinalIgnoreCase))
                                                         {
                                                             var protectedFlag = false;
                                                             if (DocumentSecurityAgent.IsFileSecure(html_fnusr.FullName) == SecurityStatus.Secure)
@@ -303,7 +303,7 @@ namespace TalviRio.SupportDocs.Services.ManualAgents
                                                 {
                                                     foreach (FileInfo html_fnusr in systemLocal.GetFiles())
                                                     {
-                                                        if (html_fnusr.Extension == ".pdf")
+                                                        if (html_fnusr.Extension.Equals(".pdf", StringComparison.OrdinalIgnoreCase))
                                                         {
                                                             var protectedFlag = false;
                                                             if (DocumentSecurityAgent.IsFileSecure(html_fnusr.FullName) == SecurityStatus.Secure)
