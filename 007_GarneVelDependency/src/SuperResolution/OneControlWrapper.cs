@@ -37,9 +37,9 @@ namespace GarneVel.Dependency.SuperResolution
         /// </summary>
         public static Int32 GetSuperRStatus(ref Int32 errorcode, ref Int32 current)
         {
-            // The choice follows the OS, so a 32-bit process on a 64-bit OS still loads the x64
+            // The choice follows the process, so a 32-bit process on a 64-bit OS loads the x86
             // copy.
-            if (Environment.Is64BitOperatingSystem)
+            if (Environment.Is64BitProcess)
             {
                 return GetSuperRStatus_x64(ref errorcode, ref current);
             }
@@ -50,7 +50,7 @@ namespace GarneVel.Dependency.SuperResolution
         }
         public static Int32 SetSuperRStatus(Int32 enable, ref Int32 errorcode, ref Int32 current)
         {
-            if (Environment.Is64BitOperatingSystem)
+            if (Environment.Is64BitProcess)
             {
                 return SetSuperRStatus_x64(enable, ref errorcode, ref current);
             }
