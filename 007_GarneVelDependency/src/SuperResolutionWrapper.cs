@@ -34,9 +34,9 @@ namespace GarneVel.Dependency
 
         public static Int32 GetSuperRStatus(ref Int32 errorcode)
         {
-            // The copy is chosen by operating system bitness, not process bitness, so the process
-            // must run with the same bitness as the OS.
-            if (Environment.Is64BitOperatingSystem)
+            // The copy is chosen by process bitness, so the loaded library always matches the
+            // process.
+            if (Environment.Is64BitProcess)
             {
                 return GetSuperRStatus_x64(ref errorcode);
             }
@@ -51,7 +51,7 @@ namespace GarneVel.Dependency
         /// </summary>
         public static Int32 SetSuperRStatus(Int32 enable, ref Int32 errorcode)
         {
-            if (Environment.Is64BitOperatingSystem)
+            if (Environment.Is64BitProcess)
             {
                 return SetSuperRStatus_x64(enable, ref errorcode);
             }
