@@ -180,9 +180,9 @@ namespace GenericMessagingAddin.Services.Evaluation
                     if (scheduledMessage.MessageId != msgId)
                     {
                         var tmpMsg = allMessages.FirstOrDefault(m => m.Id == scheduledMessage.MessageId);
-                        // This category match is case-sensitive, unlike the matches in Evaluate,
-                        // so a schedule entry whose category differs only in case is not counted.
-                        if (tmpMsg != null && tmpMsg.Category?.Equals(categoryId) == true)
+                        // This category match is case-insensitive, like the matches in Evaluate,
+                        // so a schedule entry whose category differs only in case is counted.
+                        if (tmpMsg != null && tmpMsg.Category?.Equals(categoryId, StringComparison.OrdinalIgnoreCase) == true)
                         {
                             countInQueue++;
                         }
