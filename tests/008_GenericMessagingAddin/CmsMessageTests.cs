@@ -35,7 +35,7 @@ namespace Tests.GenericMessagingAddin
     [Collection("GenericMessagingAddin")]
     public class CmsMessageTests : IDisposable
     {
-        private const string First = "11111111-1111-1111-1111-111111111111", Second = "22222222-2222-2222-2222-222222222222";
+        private const string First = "11111111-1111-1111-1111-111111111111", Second = "22222222-2222-2222-2222-222222222222", LastDay = "33333333-3333-3333-3333-333333333333";
         private const string Aumid = @"AppUserModelId\E046963F.EvritraCompanion_k1h2ywk1493x8!App";
         private static readonly ECDomainParameters Curve = new ECDomainParameters(NistNamedCurves.GetByName("P-384"));
         private readonly AsymmetricCipherKeyPair _key = NewKey();
@@ -79,14 +79,15 @@ namespace Tests.GenericMessagingAddin
                 .Concat(BigIntegers.AsUnsignedByteArray(48, q.AffineXCoord.ToBigInteger())).Concat(BigIntegers.AsUnsignedByteArray(48, q.AffineYCoord.ToBigInteger())).ToArray());
         }
 
-        private static string Message(string id) => "{\"id\":\"" + id + "\",\"title\":\"T\",\"category\":\"Marketing\",\"formatVersion\":\"1.2.1\",\"requestRequired\":\"true\",\"ignoreCategoryThrottleControl\":true," +
+        private static string Message(string id, string end = "01/01/2100") => "{\"id\":\"" + id + "\",\"title\":\"T\",\"category\":\"Marketing\",\"formatVersion\":\"1.2.1\",\"requestRequired\":\"true\",\"ignoreCategoryThrottleControl\":true," +
             "\"appUserModelId\":\"E046963F.EvritraCompanion_k1h2ywk1493x8!App\",\"packageFamilyName\":\"E046963F.EvritraCompanion_k1h2ywk1493x8\"," +
-            "\"displayStartDate\":\"01/01/2020\",\"displayEndDate\":\"01/01/2100\",\"templateData\":\"<toast><visual><binding template='ToastGeneric'><text>Hi</text></binding></visual></toast>\"}";
+            "\"displayStartDate\":\"01/01/2020\",\"displayEndDate\":\"" + end + "\",\"templateData\":\"<toast><visual><binding template='ToastGeneric'><text>Hi</text></binding></visual></toast>\"}";
 
         private static string Token(AsymmetricKeyParameter key)
         {
             string input = Base64Url(Encoding.UTF8.GetBytes("{\"alg\":\"ES384\"}")) + "." + Base64Url(Encoding.UTF8.GetBytes(
-                "{\"iss\":\"cms\",\"aud\":\"vantage\",\"exp\":4102444800,\"messages\":[" + Message(First) + "," + Message(Second) + "]}"));
+                "{\"iss\":\"cms\",\"aud\":\"vantage\",\"exp\":4102444800,\"messages\":[" + Message(First) + "," + Message(Second) + "," +
+                Message(LastDay, DateTime.Today.ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture)) + "]}"));
             var signer = new ECDsaSigner();
             signer.Init(true, key);
             var rs = signer.GenerateSignature(DigestUtilities.CalculateDigest("SHA-384", Encoding.ASCII.GetBytes(input)));
@@ -104,6 +105,14 @@ namespace Tests.GenericMessagingAddin
             var result = Messaging("Queue-Message", "{\"Id\":\"" + First + "\",\"AssociatedApp\":\"E046963F.EvritraCompanion_k1h2ywk1493x8\"}");
 
             Assert.Equal("Success", (string)result["result"]);
+            Assert.Equal("Displayed", (string)result["description"]);
+        }
+
+        [Fact]
+        public void QueueMessage_OnItsLastDisplayDay_IsShown()
+        {
+            var result = Messaging("Queue-Message", "{\"Id\":\"" + LastDay + "\",\"AssociatedApp\":\"E046963F.EvritraCompanion_k1h2ywk1493x8\"}");
+
             Assert.Equal("Displayed", (string)result["description"]);
         }
 

@@ -37,9 +37,9 @@ namespace GenericMessagingAddin.Services.Evaluation
                 var parsedStartDate = DateTime.ParseExact(displayStartDate, "MM/dd/yyyy", CultureInfo.InvariantCulture);
                 var parsedEndDate = DateTime.ParseExact(displayEndDate, "MM/dd/yyyy", CultureInfo.InvariantCulture);
 
-                // Dates parse to midnight, so the end day itself is excluded. Example: end
-                // "05/10/2024" passes only until 05/10/2024 00:00:00 local time.
-                if (currentTime >= parsedStartDate && currentTime <= parsedEndDate)
+                // Dates parse to midnight, so the end day is included up to the next midnight. Example: end
+                // "05/10/2024" passes until 05/11/2024 00:00:00 local time.
+                if (currentTime >= parsedStartDate && currentTime < parsedEndDate.AddDays(1))
                 {
                     return new DisplayDateResult(EvaluationResult.Pass, ReasonType.TimeInDisplayRange);
                 }
