@@ -184,7 +184,7 @@ namespace GenericMessagingAddin.Services.Evaluation
                     // SmartShare's single external toast shares the same budget as displayed
                     // messages, so it is added to the count here and at every other recount.
                     int count = GetDisplayMessageCountExcludingWhitelist(associationAppId) + GetSmartShareMessageNumber();
-                    RecordFullBookedFlag(associationAppId, count >= _oobeQuietPeriodMessageSettings.MaxAllowedNumber ? 1 : 0);
+                    RecordFullBookedFlag(associationAppId, _oobeQuietPeriodMessageSettings != null && count >= _oobeQuietPeriodMessageSettings.MaxAllowedNumber ? 1 : 0);
                 }
                 else
                 {
