@@ -81,14 +81,13 @@ namespace GenericMessagingAddin.Services.Evaluation
         {
             try
             {
-                // DIGCF_PRESENT limits enumeration to devices currently present.
-                var deviceInfoSet = SetupDiGetClassDevs(guid, null, IntPtr.Zero, DIGCF.DIGCF_PRESENT);
+                // No DIGCF_PRESENT flag, so devices that are not present (phantoms) are enumerated too.
+                var deviceInfoSet = SetupDiGetClassDevs(guid, null, IntPtr.Zero, 0);
                 // The dispose action runs even when the loop returns early, so the device info
                 // list is released on every path.
                 using (new DisposeAction(() =>
                     {
                         deviceInfoSet.Close();
-                        SetupDiDestroyDeviceInfoList(deviceInfoSet.DangerousGetHandle());
                     }))
                 {
                     if (deviceInfoSet != IntPtr.Zero)
