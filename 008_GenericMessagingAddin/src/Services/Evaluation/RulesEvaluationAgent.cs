@@ -100,6 +100,7 @@ namespace GenericMessagingAddin.Services.Evaluation
                         MessageCreateDate = message.DateCreated,
                         TransactionAgent = transactionAgent
                     };
+                    ErrorDescription.TryRemove(message.Id, out _);
 
                     if (!new LogicProcessor().Evaluate(message.SmartMessageRules, dataSource).IsTruthy())
                     {
