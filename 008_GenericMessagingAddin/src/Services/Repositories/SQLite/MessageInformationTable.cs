@@ -209,10 +209,9 @@ namespace GenericMessagingAddin.Services.Repositories.SQLite
             {
                 if (messageId != Guid.Empty && !string.IsNullOrEmpty(association))
                 {
-                    // This delete compares message id and association with case, unlike the
-                    // lookups, so a row whose stored value differs in case is not removed, yet
-                    // true is still returned.
-                    using (var delete = new SQLiteCommand("DELETE FROM MessageInformation WHERE Association= @association AND MessageID= @messageId"))
+                    // This delete compares message id and association ignoring case, like the
+                    // lookups.
+                    using (var delete = new SQLiteCommand("DELETE FROM MessageInformation WHERE Association COLLATE nocase = @association AND MessageID COLLATE nocase = @messageId"))
                     {
                         delete.Parameters.Add(new SQLiteParameter("@association", association));
                         delete.Parameters.Add(new SQLiteParameter("@messageId", messageId.ToString()));
@@ -279,9 +278,8 @@ namespace GenericMessagingAddin.Services.Repositories.SQLite
                 if (!String.IsNullOrEmpty(item.Association))
                 {
                     string priority = item.Priority;
-                    // Also compares with case; when the existence check matched only by ignoring
-                    // case, no row changes and true is still returned.
-                    using (var insert = new SQLiteCommand("UPDATE MessageInformation SET PreferenceType=@prefType,Priority=@priority,DisplayStartDate=@displayStartDate,DateLastUpdated=@dateLastUpdated WHERE MessageID=@messageId AND Association=@association"))
+                    // Also compares ignoring case, matching the existence check.
+                    using (var insert = new SQLiteCommand("UPDATE MessageInformation SET PreferenceType=@prefType,Priority=@priority,DisplayStartDate=@displayStartDate,DateLastUpdated=@dateLastUpdated WHERE MessageID COLLATE nocase = @messageId AND Association COLLATE nocase = @association"))
                     {
                         insert.Parameters.Add(new SQLiteParameter("@prefType", item.PreferenceType));
                         insert.Parameters.Add(new SQLiteParameter("@priority", priority));
