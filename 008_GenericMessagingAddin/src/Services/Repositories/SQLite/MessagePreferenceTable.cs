@@ -76,7 +76,10 @@ namespace GenericMessagingAddin.Services.Repositories.SQLite
                     // changed, so repeated calls do not add duplicate rows.
                     if (IsPreferenceExists(item.AppID, item.Type))
                     {
-                        UpdatePreference(item);
+                        if (!UpdatePreference(item))
+                        {
+                            return false;
+                        }
                     }
                     else
                     {
@@ -232,7 +235,7 @@ namespace GenericMessagingAddin.Services.Repositories.SQLite
             {
                 if (!string.IsNullOrEmpty(item.AppID))
                 {
-                    using (var cmd = new SQLiteCommand("UPDATE MessagePreference SET IsEnabled= @isEnabled WHERE AppID= @appId AND PreferenceType = @prefType"))
+                    using (var cmd = new SQLiteCommand("UPDATE MessagePreference SET IsEnabled= @isEnabled WHERE AppID COLLATE nocase = @appId AND PreferenceType COLLATE nocase = @prefType"))
                     {
                         cmd.Parameters.Add(new SQLiteParameter("@isEnabled", item.IsEnabled));
                         cmd.Parameters.Add(new SQLiteParameter("@appId", item.AppID));
@@ -263,7 +266,7 @@ namespace GenericMessagingAddin.Services.Repositories.SQLite
             {
                 foreach (DataRow prefRow in messagePreferences.Rows)
                 {
-                    int id = Convert.ToInt16(prefRow["ID"]);
+                    int id = Convert.ToInt32(prefRow["ID"]);
                     string prefType = Convert.ToString(prefRow["PreferenceType"]);
                     string appID = Convert.ToString(prefRow["AppID"]);
                     // IsEnabled is stored as an integer column and is passed on as an int.
