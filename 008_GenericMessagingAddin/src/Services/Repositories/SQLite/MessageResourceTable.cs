@@ -59,7 +59,7 @@ namespace GenericMessagingAddin.Services.Repositories.SQLite
                 {
                     if (IsResourceExists(item.MessageId, item.Key))
                     {
-                        UpdateResouce(item);
+                        return UpdateResouce(item);
                     }
                     else
                     {
