@@ -57,7 +57,7 @@ namespace GenericMessagingAddin.Services.Repositories.SQLite
                 {
                     if (IsScheduleExists(messageId))
                     {
-                        UpdateSchedule(messageId, scheduledDateTime);
+                        return UpdateSchedule(messageId, scheduledDateTime);
                     }
                     else
                     {  
@@ -207,7 +207,7 @@ namespace GenericMessagingAddin.Services.Repositories.SQLite
             {
                 foreach (DataRow row in messageSchedule.Rows)
                 {
-                    int id = Convert.ToInt16(row["ID"]);
+                    int id = Convert.ToInt32(row["ID"]);
                     Guid messageId = new Guid(Convert.ToString(row["MessageID"]));
 
                     // The stored text carries no zone, so the values come back as the same local
