@@ -55,9 +55,9 @@ namespace GenericMessagingAddin.Services.Repositories.SQLite
                         if (count == 0)
                         {
                             Logger.Info("MessageTransactionTable : SessionId column not found.");
-                            // CreateSessionIdColumn logs and swallows its own errors, so
-                            // CreateTable still returns true if the ALTER fails.
-                            CreateSessionIdColumn();
+                            // CreateSessionIdColumn logs its own errors and returns false, so
+                            // CreateTable does not report success if the ALTER fails.
+                            return CreateSessionIdColumn();
                         }
                     }
                 }
@@ -294,9 +294,9 @@ namespace GenericMessagingAddin.Services.Repositories.SQLite
         }
 
         /// <summary>
-        /// Failures are only logged, so a caller cannot tell whether the column now exists.
+        /// Failures are logged and return false, so a caller knows when the column was not added.
         /// </summary>
-        private void CreateSessionIdColumn()
+        private bool CreateSessionIdColumn()
         {
             try
             {
@@ -304,11 +304,13 @@ namespace GenericMessagingAddin.Services.Repositories.SQLite
                 {
                     MessagingDatabase.GetInstance().ExecuteNonQuery(cmd);
                     Logger.Info("MessageTransactionTable : Successfully add SessionId column.");
+                    return true;
                 }
             }
             catch (Exception ex)
             {
                 Logger.Error($"{nameof(MessageTransactionTable)} : Exception while adding a new SessionId column. ErrMsg:" + ex.Message);
+                return false;
             }
         }
 
