@@ -63,7 +63,7 @@ namespace GenericMessagingAddin.Services.Repositories.SQLite
                     // stored SessionId and ignores sessionIdText.
                     if (IsScheduleExists(messageId))
                     {
-                        UpdateSchedule(messageId, scheduledDateTime);
+                        return UpdateSchedule(messageId, scheduledDateTime);
                     }
                     else
                     {
@@ -85,7 +85,7 @@ namespace GenericMessagingAddin.Services.Repositories.SQLite
                     }
                 }
 
-                // Also reached when the update path ran, so a successful reschedule returns false.
+                // Reached when the message ID is empty.
                 return false;
             }
             catch (Exception ex)
@@ -225,9 +225,8 @@ namespace GenericMessagingAddin.Services.Repositories.SQLite
             {
                 foreach (DataRow row in messageSchedule.Rows)
                 {
-                    // Convert.ToInt16 throws OverflowException once an ID passes 32767, which
-                    // makes every read of the table fail.
-                    var key = Convert.ToInt16(row["ID"]);
+                    // Row IDs are read as 32-bit integers, matching RemoveFromSchedule(Int32).
+                    var key = Convert.ToInt32(row["ID"]);
                     Guid messageId = new Guid(Convert.ToString(row["MessageID"]));
                     // Convert.ToDateTime parses with the current culture; the stored ISO-style
                     // text parses under common cultures.
