@@ -135,15 +135,15 @@ namespace GenericMessagingAddin.Services.Repositories.SQLite
                     cmd.Parameters.Add(new SQLiteParameter("@appID", appID));
                     cmd.Parameters.Add(new SQLiteParameter("@key", key));
                     DataTable dt = MessagingDatabase.GetInstance().ExecuteQuery(cmd);
-                    // If the query fails, the catch returns false and AddSetting goes on to
-                    // insert. A duplicate row can appear even when the pair already exists.
+                    // If the query fails, the exception is rethrown and AddSetting returns
+                    // false without inserting.
                     return dt != null && dt.Rows.Count > 0;
                 }
             }
             catch (Exception ex)
             {
                 LogUtil.Logger.Error("SettingsTable : Exception while checking setting existence. ErrMsg:" + ex.Message);
-                return false;
+                throw;
             }
         }
 
