@@ -79,14 +79,14 @@ namespace Tests.GenericMessagingAddin
                 .Concat(BigIntegers.AsUnsignedByteArray(48, q.AffineXCoord.ToBigInteger())).Concat(BigIntegers.AsUnsignedByteArray(48, q.AffineYCoord.ToBigInteger())).ToArray());
         }
 
-        private static string Message(string id, string end = "01/01/2100") => "{\"id\":\"" + id + "\",\"title\":\"T\",\"category\":\"Marketing\",\"formatVersion\":\"1.2.1\",\"requestRequired\":\"true\",\"ignoreCategoryThrottleControl\":true," +
+        private static string Message(string id, string end = "01/01/2100", string text = "Hi") => "{\"id\":\"" + id + "\",\"title\":\"T\",\"category\":\"Marketing\",\"formatVersion\":\"1.2.1\",\"requestRequired\":\"true\",\"ignoreCategoryThrottleControl\":true," +
             "\"appUserModelId\":\"E046963F.EvritraCompanion_k1h2ywk1493x8!App\",\"packageFamilyName\":\"E046963F.EvritraCompanion_k1h2ywk1493x8\"," +
-            "\"displayStartDate\":\"01/01/2020\",\"displayEndDate\":\"" + end + "\",\"templateData\":\"<toast><visual><binding template='ToastGeneric'><text>Hi</text></binding></visual></toast>\"}";
+            "\"displayStartDate\":\"01/01/2020\",\"displayEndDate\":\"" + end + "\",\"templateData\":\"<toast><visual><binding template='ToastGeneric'><text>" + text + "</text></binding></visual></toast>\"}";
 
         private static string Token(AsymmetricKeyParameter key)
         {
             string input = Base64Url(Encoding.UTF8.GetBytes("{\"alg\":\"ES384\"}")) + "." + Base64Url(Encoding.UTF8.GetBytes(
-                "{\"iss\":\"cms\",\"aud\":\"vantage\",\"exp\":4102444800,\"messages\":[" + Message(First) + "," + Message(Second) + "," +
+                "{\"iss\":\"cms\",\"aud\":\"vantage\",\"exp\":4102444800,\"messages\":[" + Message(First) + "," + Message(Second, text: "Hi %Price%") + "," +
                 Message(LastDay, DateTime.Today.ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture)) + "]}"));
             var signer = new ECDsaSigner();
             signer.Init(true, key);
@@ -124,6 +124,15 @@ namespace Tests.GenericMessagingAddin
             Assert.True(SpinWait.SpinUntil(() => ModernToast.Shown.Any(), 5000));
 
             Assert.Equal("Success", (string)Messaging("Dismiss-Message", "{\"ToastDialogId\":\"" + result["toastDialogId"] + "\"}")["result"]);
+        }
+
+        [Fact]
+        public void TriggerMessage_PriceSubstitution_IsShownAsGiven()
+        {
+            var result = Messaging("Trigger-Message", "{\"Id\":\"" + Second + "\",\"AssociatedApp\":\"E046963F.EvritraCompanion_k1h2ywk1493x8\",\"resources\":[{\"key\":\"Price\",\"value\":\"$0.99\"}]}");
+
+            Assert.True(SpinWait.SpinUntil(() => ModernToast.Shown.Values.Any(x => x.Contains("Hi $0.99")), 5000));
+            Messaging("Dismiss-Message", "{\"ToastDialogId\":\"" + result["toastDialogId"] + "\"}");
         }
 
         [Fact]

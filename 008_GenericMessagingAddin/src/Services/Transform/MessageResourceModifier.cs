@@ -67,7 +67,7 @@ namespace GenericMessagingAddin.Services.Transform
         static string ReplaceString(string sourceString, string matchString, string replaceWith)
         {
             string encodedReplaceWith = HttpUtility.HtmlEncode(replaceWith);
-            return Regex.Replace(sourceString, Regex.Escape(matchString), encodedReplaceWith, RegexOptions.IgnoreCase);
+            return Regex.Replace(sourceString, Regex.Escape(matchString), m => encodedReplaceWith, RegexOptions.IgnoreCase);
         }
     }
 }
