@@ -23,9 +23,8 @@ namespace GenericMessagingAddin.Utilities
                 AppDomain.CurrentDomain.AssemblyResolve += (object _, ResolveEventArgs args) =>
                 {
                     var name = new AssemblyName(args.Name);
-                    // Prefix match on the file name, so a request for "A" can load "A.B.dll"; the
-                    // first match in directory order wins and the requested version is ignored.
-                    var key = workingDirFiles.Where(x => x.Key.StartsWith(name.Name));
+                    // Exact match on the file name without extension; the requested version is ignored.
+                    var key = workingDirFiles.Where(x => string.Equals(Path.GetFileNameWithoutExtension(x.Key), name.Name, StringComparison.OrdinalIgnoreCase));
                     foreach (var item in key)
                     {
                         return Assembly.Load(AssemblyName.GetAssemblyName(item.Value));
