@@ -23,7 +23,7 @@ namespace GenericMessagingAddin.Utilities
         public static CngAlgorithm ECDsaP384 { get; } = new CngAlgorithm();
     }
 
-    public sealed class CngKey
+    public sealed class CngKey : IDisposable
     {
         internal ECPublicKeyParameters PublicKey;
         internal int Length;
@@ -38,6 +38,11 @@ namespace GenericMessagingAddin.Utilities
             var curve = NistNamedCurves.GetByName(length == 66 ? "P-521" : "P-" + length * 8);
             var point = curve.Curve.CreatePoint(new BigInteger(1, keyBlob, 8, length), new BigInteger(1, keyBlob, 8 + length, length));
             return new CngKey { PublicKey = new ECPublicKeyParameters(point, new ECDomainParameters(curve)), Length = length };
+        }
+
+        /// <summary>The key lives in managed memory here: nothing to release.</summary>
+        public void Dispose()
+        {
         }
     }
 

@@ -16,9 +16,10 @@ namespace GenericMessagingAddin.Utilities
         /// </summary>
         public static bool IsJsonSigned(string jsonContent, string issuer, string audience, string publicKey)
         {
+            ECDsa eCDsa = null;
             try
             {
-                ECDsa eCDsa = GetPublicKey(publicKey);
+                eCDsa = GetPublicKey(publicKey);
                 if (eCDsa == null)
                 {
                     throw new Exception("public key is null.");
@@ -33,7 +34,8 @@ namespace GenericMessagingAddin.Utilities
                     ValidateIssuer = true,
                     ValidIssuer = issuer,
                     ValidAudience = audience,
-                    IssuerSigningKey = new ECDsaSecurityKey(eCDsa),
+                    // The key is disposed below, so the library must not cache a provider that holds it.
+                    IssuerSigningKey = new ECDsaSecurityKey(eCDsa) { CryptoProviderFactory = new CryptoProviderFactory { CacheSignatureProviders = false } },
                 };
 
                 // Validate
@@ -45,6 +47,10 @@ namespace GenericMessagingAddin.Utilities
             catch (Exception ex)
             {
                 LogUtil.Logger.Error("Exception while IsJsonSigned. ErrMsg:" + ex.Message);
+            }
+            finally
+            {
+                eCDsa?.Dispose();
             }
 
             return false;
@@ -99,11 +105,14 @@ namespace GenericMessagingAddin.Utilities
             {
                 // The key must be a base64 ECC public blob. The P-384 hash setting must match the
                 // signing curve.
-                var ecDsa = new ECDsaCng(CngKey.Import(Convert.FromBase64String(publicKey), CngKeyBlobFormat.EccPublicBlob))
+                using (CngKey cngKey = CngKey.Import(Convert.FromBase64String(publicKey), CngKeyBlobFormat.EccPublicBlob))
                 {
-                    HashAlgorithm = CngAlgorithm.ECDsaP384,
-                };
-                return ecDsa;
+                    var ecDsa = new ECDsaCng(cngKey)
+                    {
+                        HashAlgorithm = CngAlgorithm.ECDsaP384,
+                    };
+                    return ecDsa;
+                }
             }
             catch (Exception ex)
             {
