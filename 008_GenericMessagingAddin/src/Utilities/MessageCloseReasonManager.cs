@@ -65,10 +65,7 @@ namespace GenericMessagingAddin.Utilities
                     }
 
                     // verify all the buttons are closed.
-                    if (msgItem.ButtonClicked.Contains("*"))
-                    {
-                        return false;
-                    }
+                    bool anyButtonCloses = msgItem.ButtonClicked.Contains("*");
 
                     // Only Click reasons are considered, so timeouts and DND closures never abort
                     // repetition.
@@ -81,7 +78,7 @@ namespace GenericMessagingAddin.Utilities
                     // verify the reason whether contains any close button.
                     foreach (var reason in reasons)
                     {
-                        if (msgItem.ButtonClicked.Any(x => x.Equals(reason.Argument, StringComparison.InvariantCultureIgnoreCase)))
+                        if (anyButtonCloses || msgItem.ButtonClicked.Any(x => x.Equals(reason.Argument, StringComparison.InvariantCultureIgnoreCase)))
                         {
                             description = $"click {reason.Argument}";
                             return true;
