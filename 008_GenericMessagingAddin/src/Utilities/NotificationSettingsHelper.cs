@@ -86,6 +86,7 @@ namespace GenericMessagingAddin.Utilities
 
 		private static bool EnableNotificationForUser()
 		{
+			ServiceController[] services = null;
 			try
 			{
 				bool writeResult = new RegistryHelper().WriteValue(UserNotificationSettingsKeyPath, "ToastEnabled", 1, true, RegistryValueType.DWord);
@@ -97,7 +98,8 @@ namespace GenericMessagingAddin.Utilities
 
 				// Only the first service whose name starts with "wpnuserservice_" is restarted; if
 				// none exists the method returns false even though the registry write succeeded.
-				foreach (var service in ServiceController.GetServices())
+				services = ServiceController.GetServices();
+				foreach (var service in services)
 				{
 					if (service.ServiceName.ToLowerInvariant().StartsWith("wpnuserservice_"))
 					{
@@ -111,6 +113,16 @@ namespace GenericMessagingAddin.Utilities
 			catch (Exception ex)
 			{
 				LogUtil.Logger.Error($@"Exception while EnableNotificationForUser, ErrMsg: {ex.Message}");
+			}
+			finally
+			{
+				if (services != null)
+				{
+					foreach (var service in services)
+					{
+						service.Dispose();
+					}
+				}
 			}
 
 			return false;
