@@ -445,9 +445,16 @@ namespace GenericMessagingAddin.Utilities
         /// </summary>
         private async void UploadClickMetrics(Model.Message message, string option, string clickArea, string showLocation)
         {
-            LogUtil.Logger.Info("Message " + message.Id.ToString() + " has " + option + " clicked, ClickArea " + clickArea +",ShowLocation "+ showLocation + " and send click metrics.");
-            var msgEvent = EventFactory.CreateMessageClickedEvent(message.Association, message.Id.ToString(), message.Title, message.SessionId, option, clickArea, showLocation);
-            await EventLogger.GetInstance().Log(msgEvent);            
+            try
+            {
+                LogUtil.Logger.Info("Message " + message.Id.ToString() + " has " + option + " clicked, ClickArea " + clickArea +",ShowLocation "+ showLocation + " and send click metrics.");
+                var msgEvent = EventFactory.CreateMessageClickedEvent(message.Association, message.Id.ToString(), message.Title, message.SessionId, option, clickArea, showLocation);
+                await EventLogger.GetInstance().Log(msgEvent);
+            }
+            catch (Exception ex)
+            {
+                LogUtil.Logger.Error($"UploadClickMetrics failed for message Id: {message.Id}, Error: {ex.Message}");
+            }
         }
 
         private void InitializeMetricsOptimizationConfig()
