@@ -66,7 +66,7 @@ namespace SmartNoiseCancelledAddin.ContractHandlers
 
         /// <summary>
         /// Auto-reset event, so one Set releases exactly one waiter in Connect. A Set that arrives
-        /// with no waiter stays signalled and satisfies the next Connect call immediately.
+        /// with no waiter stays signalled until the next Connect call clears it.
         /// </summary>
         private AutoResetEvent _connectEndEvent = new AutoResetEvent(false);
         public AutoResetEvent ConnectEndEventSignal
@@ -793,10 +793,10 @@ namespace SmartNoiseCancelledAddin.ContractHandlers
             string hexFormattedBleAddr = string.Empty;
             if (!string.IsNullOrEmpty(bleAddr))
             {
-                // Pairs are grouped from the left of the unpadded hex. For example, 10009420294678
-                // is hex 22244FFF716 (11 digits), giving "22-24-4F-FF-71-6". Convert.ToInt64
+                // The hex is padded to 12 digits, then grouped in pairs. For example, 10009420294678
+                // is hex 91A7FF0EA16, padded to 091A7FF0EA16, giving "09-1A-7F-F0-EA-16". Convert.ToInt64
                 // throws on input that is not numeric.
-                hexFormattedBleAddr = Regex.Replace(Convert.ToInt64(bleAddr).ToString("X"), "(.{2})", "$0-").TrimEnd('-');  //test: 10009420294678  -->   0-22-44-FF-F7-16
+                hexFormattedBleAddr = Regex.Replace(Convert.ToInt64(bleAddr).ToString("X12"), "(.{2})", "$0-").TrimEnd('-');  //test: 10009420294678  -->   09-1A-7F-F0-EA-16
 
                 hexFormattedBleAddr = hexFormattedBleAddr.ToUpper();
             }
@@ -1301,6 +1301,7 @@ namespace SmartNoiseCancelledAddin.ContractHandlers
         /// </summary>
         internal string Connect(string payload)
         {
+            ConnectEndEventSignal.Reset();
             EarphoneTwsWrap.Instance.SyncSendMsg("connect", payload);
 
             JObject sendData = new JObject();
