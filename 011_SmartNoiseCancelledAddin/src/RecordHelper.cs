@@ -32,12 +32,12 @@ namespace SmartNoiseCancelledAddin
             _vendor = (Vendor)vendorId;
             _savefilepath = savefilepath;
             InitializeCapture();
-            GetMicrophoneMuteStatus();
+            MicrophoneMute = GetMicrophoneMuteStatus();
         }
 
         public void BeginRecord()
         {
-            MicrophoneMute = true;
+            MicrophoneMute = GetMicrophoneMuteStatus();
             _capture?.Dispose();
             _capture = new WaveInEvent();
             if (_vendor == Vendor.AISpeech)
@@ -70,6 +70,7 @@ namespace SmartNoiseCancelledAddin
         {
             try
             {
+                _manualResetEvent.Reset();
                 _capture?.StopRecording();
                 if (_capture != null)
                 {
@@ -143,7 +144,6 @@ namespace SmartNoiseCancelledAddin
                 _writer?.Dispose();
                 _writer = null;
                 _manualResetEvent.Set();
-                _manualResetEvent.Reset();
             }
             catch (Exception ex)
             {
