@@ -54,7 +54,15 @@ namespace SmartNoiseCancelledAddin
             }
             else if(moduleId == "F0006") 
             {
-                var json = Newtonsoft.Json.Linq.JObject.Parse(data);
+                Newtonsoft.Json.Linq.JObject json = null;
+                try
+                {
+                    json = Newtonsoft.Json.Linq.JObject.Parse(data);
+                }
+                catch (System.Exception ex)
+                {
+                    LogUtil.Logger.Error(ex.Message);
+                }
                 if(json != null && json.ContainsKey("cmd") && json.ContainsKey("error_code"))
                 {
                     var cmd = json["cmd"].Value<string>();
