@@ -20,11 +20,22 @@ namespace SmartPanelAddin.ContractHandlers
         public static extern bool GetWhiteListStatus();
 
         /// <summary>
-        /// The delegate passed here must be kept referenced by the caller, or the garbage collector
-        /// can collect it while native code still calls it.
+        /// The delegate registered last is kept referenced here, so the garbage collector can't
+        /// collect it while native code still calls it.
         /// </summary>
+        public static bool RegisterACMEventCallback(Action<bool> cb)
+        {
+            ACMEventCallback callback = cb == null ? null : new ACMEventCallback(cb.Invoke);
+            registeredCallback = callback;
+            return RegisterACMEventCallbackNative(callback);
+        }
+
+        private delegate void ACMEventCallback(bool state);
+
+        private static ACMEventCallback registeredCallback;
+
         [DllImport(NativeDllName, EntryPoint = "RegisterACMEventCallback")]
-        public static extern bool RegisterACMEventCallback(Action<bool> cb);
+        private static extern bool RegisterACMEventCallbackNative(ACMEventCallback cb);
 
         [DllImport(NativeDllName, EntryPoint = "GetACMStatus")]
         public static extern bool GetACMStatus();
