@@ -43,20 +43,20 @@ namespace SmartPanelAddin.ContractHandlers
         private const string RegistryPath = @"SOFTWARE\Evritra\VantageService\AddinData";
 
         private static bool isInit = false;
+        private static readonly object InitLockObject = new object();
         private static SmartAttentionAgent _instance = null;
 
         private const string ATTENTIONEVENTNAME = "AttentionEvent";
         private static Func<string, string, string, string> _asyncMsgHandle = null;
 
         /// <summary>
-        /// Reads a NUL-terminated UTF-8 string from native memory; an empty string comes back as
-        /// string.Empty without copying. The pointer must not be null, because ReadByte
-        /// dereferences it.
+        /// Reads a NUL-terminated UTF-8 string from native memory; a null pointer or an empty
+        /// string comes back as string.Empty without copying.
         /// </summary>
         private static unsafe string readString(byte* bp)
         {
             var p = (IntPtr)bp;
-            if (Marshal.ReadByte(p) == 0)
+            if (p == IntPtr.Zero || Marshal.ReadByte(p) == 0)
                 return string.Empty;
 
             // Counts bytes up to the terminator, so the length is in bytes, not characters; "é"
@@ -86,7 +86,7 @@ namespace SmartPanelAddin.ContractHandlers
 
                 // Reply fields arrive as strings, so Convert.ToInt16 turns "10" into 10; a null
                 // field gives 0, and non-numeric text throws FormatException.
-                Root root = JsonConvert.DeserializeObject<Root>(instanceSendMsg);
+                Root root = JsonConvert.DeserializeObject<Root>(instanceSendMsg) ?? new Root();
                 resp.Status = root.status;
                 resp.Delay = Convert.ToInt16(root.delay);
                 resp.Available =  Convert.ToInt16(root.available);
@@ -105,7 +105,7 @@ namespace SmartPanelAddin.ContractHandlers
             string requestData = cmd.ToJson();
             
             string instanceSendMsg = Instance.SendMsg(ADDINID, "SetStatus", requestData);
-            Root root_ = JsonConvert.DeserializeObject<Root>(instanceSendMsg);
+            Root root_ = JsonConvert.DeserializeObject<Root>(instanceSendMsg) ?? new Root();
             response.Status = root_.status;
             return response.ToJson();
 
@@ -121,7 +121,7 @@ namespace SmartPanelAddin.ContractHandlers
             string requestData = cmd.ToJson();
 
             string instanceSendMsg = Instance.SendMsg(ADDINID, "SetDelay", requestData);
-            Root root_ = JsonConvert.DeserializeObject<Root>(instanceSendMsg);
+            Root root_ = JsonConvert.DeserializeObject<Root>(instanceSendMsg) ?? new Root();
             response.Delay = root_.delay;
             return response.ToJson();
 
@@ -130,15 +130,18 @@ namespace SmartPanelAddin.ContractHandlers
         #region SmartAttention Plugin(SEAttentionPlugin64.dll) Calling Methods
 
         /// <summary>
-        /// Lazy creation without a lock, so two first callers at once can each build an instance.
+        /// Lazy creation under a lock, so only one instance is ever built.
         /// </summary>
         public static SmartAttentionAgent Instance
         {
             get
             {
-                if (_instance == null)
-                    _instance = new SmartAttentionAgent();
-                return _instance;
+                lock (InitLockObject)
+                {
+                    if (_instance == null)
+                        _instance = new SmartAttentionAgent();
+                    return _instance;
+                }
             }
         }
 
@@ -155,9 +158,9 @@ namespace SmartPanelAddin.ContractHandlers
             byte* response = null;
             // The reply to "init" is read only so it can be freed afterwards.
             se_plugin_action("init", "init", &response);
-            readString(response);
             if (response != null)
             {
+                readString(response);
                 se_plugin_delete((IntPtr)response);
             }
         }
@@ -170,11 +173,14 @@ namespace SmartPanelAddin.ContractHandlers
 
             // Initialisation happens on the first message of any kind. The flag is set after
             // Initialize returns, so a throw there leads to another attempt on the next call.
-            if (!isInit)
+            lock (InitLockObject)
             {
-                //for first time call
-                Initialize();
-                isInit = true;
+                if (!isInit)
+                {
+                    //for first time call
+                    Initialize();
+                    isInit = true;
+                }
             }
 
             // Maps service action names to plugin action names; SetStatus and SetDelay become
@@ -213,9 +219,8 @@ namespace SmartPanelAddin.ContractHandlers
             {
                 LogUtil.Logger.Info("no valid action");
             }
-            // The buffer is freed only when the reply text is non-empty, so an empty reply buffer
-            // is not released.
-            if (ret != string.Empty)
+            // The buffer is freed whenever the plugin returned one, including an empty reply.
+            if (response != null)
             {
                 se_plugin_delete((IntPtr)response);
             }
