@@ -64,12 +64,14 @@ namespace SmartPanelAddin.ContractHandlers
                 {
                     LogUtil.Logger.Info(@"TconColorResponder Init, Start Receovery From Registry");
                     RecoveryFromRegistry();
-                    RegistryKey key = Registry.LocalMachine.CreateSubKey(regPath, true);
+                    using (RegistryKey key = Registry.LocalMachine.CreateSubKey(regPath, true))
+                    {
                     // Written only when missing, so the value is the ACM state seen on the very
                     // first run, not the latest one.
                     if (key.GetValue(@"ACMInitialState") == null)
                     {
                         key.SetValue(@"ACMInitialState", ACMAgent.GetACMStatus());
+                    }
                     }
                 }               
             }
@@ -238,7 +240,8 @@ namespace SmartPanelAddin.ContractHandlers
             try
             {
                 
-                RegistryKey key = Registry.LocalMachine.OpenSubKey(regPath);
+                using (RegistryKey key = Registry.LocalMachine.OpenSubKey(regPath))
+                {
                 if (key == null)
                 {
                     return;
@@ -254,6 +257,7 @@ namespace SmartPanelAddin.ContractHandlers
                 LogUtil.Logger.Info("TconAgent.SetGamutType:" + ulong.Parse(str).ToString());
                 TconAgent.SetGamutType(ulong.Parse(str));
                 key.Close();
+                }
             }
             catch (Exception e)
             {
@@ -283,8 +287,12 @@ namespace SmartPanelAddin.ContractHandlers
                         return;
                     }
 
-                    // A missing ACMInitialState throws here, so the key is then not deleted.
-                    ACMAgent.SetACMStatus(bool.Parse(key.GetValue(@"ACMInitialState").ToString()));
+                    // A missing ACMInitialState leaves the ACM state as it is; the key is still deleted.
+                    object initState = key.GetValue(@"ACMInitialState");
+                    if (initState != null)
+                    {
+                        ACMAgent.SetACMStatus(bool.Parse(initState.ToString()));
+                    }
                     Registry.LocalMachine.DeleteSubKey(regPath, false);
                 }
             }
