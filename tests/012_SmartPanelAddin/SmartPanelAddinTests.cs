@@ -5,6 +5,7 @@ using Evritra.VantageService.Utilities.Contract;
 using Evritra.VantageService.Utilities.EventHub;
 using Evritra.VantageService.Utilities.EventHub.EventArgs;
 using GarneVel.Addin;
+using Microsoft.Win32;
 using Xunit;
 
 namespace Tests.SmartPanelAddin
@@ -32,6 +33,17 @@ namespace Tests.SmartPanelAddin
             Assert.Contains("\"dynamicOD\":true", Call("Vantage.SmartEngineTcon", "GetAbility").Payload);
             Call("Vantage.SmartEngineTcon", "SetDynamicOD", "1");
             Assert.Equal("1", Call("Vantage.SmartEngineTcon", "GetDynamicOD").Payload);
+        }
+
+        [Fact]
+        public void Tcon_Reset_IsWhatTheNextRestoreApplies()
+        {
+            Call("Vantage.SmartEngineTcon", "SetDynamicOD", "1");
+            Assert.Equal(0, Call("Vantage.SmartEngineTcon", "Reset").ErrorCode);
+            using (RegistryKey key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Evritra\VantageService\AddinData\SmartPanelAddin"))
+            {
+                Assert.Equal("0", key.GetValue("TconSettings_DynamicOD"));
+            }
         }
 
         [Fact]

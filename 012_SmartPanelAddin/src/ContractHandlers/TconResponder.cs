@@ -121,7 +121,7 @@ namespace SmartPanelAddin.ContractHandlers
             var ret = TconAgent.Uninit();
             var result = new Response
             {
-                ErrorCode = Convert.ToInt32(ret),
+                ErrorCode = ret ? 0 : 1,
                 ErrorDesc = (ret ? "Succeed" : "Failed"),
                 Type = ResponseType.Final
             };
@@ -328,21 +328,22 @@ namespace SmartPanelAddin.ContractHandlers
         */
         public static Response Reset(string payload, Action<Response> reportProgress)
         {
-            // Return codes are ignored and the registry is left alone, so the saved values come
-            // back at the next restore unless Uninstall deletes the key.
+            // Return codes are combined, and the reset values are saved to the registry so the
+            // next restore applies them.
             LogUtil.Logger.Info($"Tcon---Reset called!");
 
-            TconAgent.SetDynamicOD(0);
+            UInt64 ret = TconAgent.SetDynamicOD(0);
             LogUtil.Logger.Info("TconAgent.SetGamutType 0");
-            TconAgent.SetGamutType(0);
-            TconAgent.SetShadowBoost(0);
-            TconAgent.SetBeyondVision(false);
-            TconAgent.SetDisplayMode(0);
+            ret |= TconAgent.SetGamutType(0);
+            ret |= TconAgent.SetShadowBoost(0);
+            ret |= TconAgent.SetBeyondVision(false);
+            ret |= TconAgent.SetDisplayMode(0);
+            SaveToRegistry();
 
             return new Response
             {
-                ErrorCode = 0,
-                ErrorDesc = "Succeed",
+                ErrorCode = Convert.ToInt32((ret)),
+                ErrorDesc = (ret == 0 ? "Succeed" : "Failed"),
                 Type = ResponseType.Final
             };
         }
@@ -438,26 +439,34 @@ namespace SmartPanelAddin.ContractHandlers
                 // exception is only printed to the console.
                 RegistryKey hkey = Registry.LocalMachine.CreateSubKey(TconResponder.regPath, true);
 
-                // One variable is reused for every read, so a failed get writes the previous
-                // feature's value under the next name.
+                // One variable is reused for every read; a value is written only when its get
+                // succeeds.
                 UInt64 level = 0;
                 bool bEnable = false;
                 String key = string.Empty;
-                TconAgent.GetDisplayMode(ref level);
-                key = level.ToString();
-                hkey.SetValue("TconSettings_DisplayMode", key);
+                if (TconAgent.GetDisplayMode(ref level) == 0)
+                {
+                    key = level.ToString();
+                    hkey.SetValue("TconSettings_DisplayMode", key);
+                }
 
-                TconAgent.GetDynamicOD(ref level);
-                key = level.ToString();
-                hkey.SetValue("TconSettings_DynamicOD", key);
+                if (TconAgent.GetDynamicOD(ref level) == 0)
+                {
+                    key = level.ToString();
+                    hkey.SetValue("TconSettings_DynamicOD", key);
+                }
 
-                TconAgent.GetGamutType(ref level);
-                key = level.ToString();
-                hkey.SetValue("TconSettings_GamutType", key);
+                if (TconAgent.GetGamutType(ref level) == 0)
+                {
+                    key = level.ToString();
+                    hkey.SetValue("TconSettings_GamutType", key);
+                }
 
-                TconAgent.GetShadowBoost(ref level);
-                key = level.ToString();
-                hkey.SetValue("TconSettings_ShadowBoost", key);
+                if (TconAgent.GetShadowBoost(ref level) == 0)
+                {
+                    key = level.ToString();
+                    hkey.SetValue("TconSettings_ShadowBoost", key);
+                }
 
                 TconAgent.GetBeyondVision(ref bEnable);
                 key = bEnable == true ? "1" : "0";
