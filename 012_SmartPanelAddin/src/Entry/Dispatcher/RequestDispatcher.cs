@@ -36,7 +36,8 @@ namespace SmartPanelAddin.Entry.Dispatcher
                 res = new Evritra.VantageService.Utilities.Contract.Response()
                 {
                     ErrorCode = e.HResult,
-                    ErrorDesc = e.Message
+                    ErrorDesc = e.Message,
+                    Type = Evritra.VantageService.Utilities.Contract.ResponseType.Error
                 };
             }
             return res;
