@@ -35,6 +35,7 @@ namespace WidgetShared.Utilities
         /// Returns the HRESULT instead of throwing, so callers must check it.
         /// </summary>
         [SecurityCritical]
+        [PreserveSig]
         int Invoke(int dispIdMember, ref Guid riid, int lcid, System.Runtime.InteropServices.ComTypes.INVOKEKIND flags, ref System.Runtime.InteropServices.ComTypes.DISPPARAMS dispParams,
                    IntPtr varResult, IntPtr exceptionInfo, IntPtr argErr);
     }
