@@ -21,7 +21,11 @@ namespace BrivoRix.Common
                 }
                 ImageConverter converter = new ImageConverter();
                 // The clone is converted, so the caller's bitmap is not handed to the converter.
-                byte[] array = (byte[])converter.ConvertTo(imageIcon.Clone(), typeof(byte[]));
+                byte[] array;
+                using (Bitmap clone = (Bitmap)imageIcon.Clone())
+                {
+                    array = (byte[])converter.ConvertTo(clone, typeof(byte[]));
+                }
                 if (array == null)
                 {
                     return string.Empty;
