@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Runtime.ExceptionServices;
 using System.Threading.Tasks;
 
 namespace BrivoRix.Common
@@ -15,6 +16,7 @@ namespace BrivoRix.Common
         private readonly Action<T> _limitFunction;
         private readonly Func<T> _currentFunction;
         private Task _task;
+        private bool _isRunning;
         private readonly object _lock = new object();
         private readonly IList<T> _parameters = new List<T>();
 
@@ -88,14 +90,16 @@ namespace BrivoRix.Common
         private void ExecuteTask()
         {
             // Only one worker runs at a time; a new task starts once the previous one has
-            // finished.
-            if (_task != null && _task.Status != TaskStatus.RanToCompletion)
+            // found the queue empty.
+            if (_isRunning)
             {
                 return;
             }
 
+            _isRunning = true;
             _task = new Task(() =>
             {
+                ExceptionDispatchInfo error = null;
                 while (true)
                 {
                     var item = GetCurrentParam(out bool hasValue);
@@ -104,11 +108,20 @@ namespace BrivoRix.Common
                         break;
                     }
 
-                    _limitFunction.Invoke(item);
+                    try
+                    {
+                        _limitFunction.Invoke(item);
+                    }
+                    catch (Exception e)
+                    {
+                        error = ExceptionDispatchInfo.Capture(e);
+                    }
                     // The value stays at the head while running, so Enqueue compares against it
                     // and cannot queue a duplicate.
                     RemoveFirstParam();
                 }
+
+                error?.Throw();
             });
             _task.Start();
         }
@@ -131,6 +144,7 @@ namespace BrivoRix.Common
                 hasValue = _parameters.Count > 0;
                 if (!hasValue)
                 {
+                    _isRunning = false;
                     return default;
                 }
 
