@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.CompilerServices;
+using System.Threading.Tasks;
 
 namespace BrivoRix.Common
 {
@@ -21,9 +22,10 @@ namespace BrivoRix.Common
                 if (Storage.GetState("IsNetworkSafety",false)!= value)
                 { 
                     Storage.SetState("IsNetworkSafety", value);
-                    // BeginInvoke runs the handlers asynchronously, so the setter does not wait
+                    // Task.Run runs the handlers asynchronously, so the setter does not wait
                     // for features to refresh.
-                    OnCurrentNetworkSafeChanged?.BeginInvoke(null, null);
+                    var handler = OnCurrentNetworkSafeChanged;
+                    if (handler != null) Task.Run(handler);
                 }
             }
         }
