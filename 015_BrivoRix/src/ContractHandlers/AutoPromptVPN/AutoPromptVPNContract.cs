@@ -262,7 +262,6 @@ namespace BrivoRix.ContractHandlers.AutoPromptVPN
             if (vpnToUpdate == null)
             {
                 LogUtil.Logger.Info($" VPN Client to update count :{vpnToUpdate} ");
-                hasUpdate = true;
                 return;
             }
             var findApp = false;
