@@ -164,9 +164,8 @@ namespace BrivoRix.ContractHandlers
             }
             if (ExtendSettings(current, out var last) || doSave)
             {
-                // Note that the value stored is current, while the value returned is last from
-                // ExtendSettings.
-                Storage.SetConfig(Name, current);
+                // Note that the value stored and returned is last from ExtendSettings.
+                Storage.SetConfig(Name, last);
             }
 
             return last;
