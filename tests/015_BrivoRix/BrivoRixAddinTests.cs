@@ -92,6 +92,14 @@ namespace Tests.BrivoRix
         }
 
         [Fact]
+        public void DistractingDomains_StoresNoEntryWithoutUrl()
+        {
+            var kept = Payload(Call("SmartModes.DistractingDomains", "Set-Config", "{\"blockedDomains\":[{\"is_blockable\":true}]}"));
+            Assert.Equal(4, kept["blockedDomains"].Count());
+            Assert.All(kept["blockedDomains"], d => Assert.NotNull((string)d["url"]));
+        }
+
+        [Fact]
         public void Focus_SetConfigKeepsTimer()
         {
             Assert.Equal(30, (int)Payload(Call("SmartModes.Focus", "Get-Config"))["turnOffTimer"]);

@@ -163,9 +163,8 @@ namespace BrivoRix.ContractHandlers.DistractingDomains
             var newDomain = value.FirstOrDefault(d => !d.Id.HasValue);
             if (newDomain != null)
             {
-                // A null Url skips the format and length checks, so a null address can still be
-                // added if no stored entry has a null Url.
-                if (newDomain.Url != null && (!DomainUtil.ValidateUrlWithRegex(newDomain.Url) || newDomain.Url.Length > 2048))
+                // An entry with a null Url is not added.
+                if (newDomain.Url == null || !DomainUtil.ValidateUrlWithRegex(newDomain.Url) || newDomain.Url.Length > 2048)
                 {
                     return;
                 }
