@@ -5,7 +5,7 @@ using System.Collections.Generic;
 
 namespace Microsoft.WindowsAPICodePack.Shell
 {
-    public interface IKnownFolder : IEnumerable<ShellObject>
+    public interface IKnownFolder : IEnumerable<ShellObject>, IDisposable
     {
         Guid FolderId { get; }
     }

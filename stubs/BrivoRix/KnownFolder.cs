@@ -20,5 +20,9 @@ namespace Microsoft.WindowsAPICodePack.Shell
         public IEnumerator<ShellObject> GetEnumerator() => _items.GetEnumerator();
 
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+
+        public void Dispose()
+        {
+        }
     }
 }

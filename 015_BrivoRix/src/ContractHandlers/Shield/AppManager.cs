@@ -53,7 +53,7 @@ namespace BrivoRix.ContractHandlers.Shield
                 {
                     // Non-Windows VPN clients open through explorer using the shell app ID held in
                     // vpnClient.Id.
-                    Process.Start(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Windows), "explorer.exe"), " shell:appsFolder\\" + vpnClient.Id);
+                    Process.Start(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Windows), "explorer.exe"), " shell:appsFolder\\" + vpnClient.Id)?.Dispose();
                 }
             });
         }
@@ -64,19 +64,24 @@ namespace BrivoRix.ContractHandlers.Shield
             try
             {
                 // Items are processed in parallel, so the result order is not stable.
-                Parallel.ForEach(KnownFolderHelper.FromKnownFolderId(new Guid("{1e87508d-89c2-42f0-8a7e-645a0f50ca58}")), app =>
+                using (var appsFolder = KnownFolderHelper.FromKnownFolderId(new Guid("{1e87508d-89c2-42f0-8a7e-645a0f50ca58}")))
+                Parallel.ForEach(appsFolder, app =>
                 {
-                    var appInfo = new AppInfo()
+                    using (app)
+                    using (var thumbnail = app.Thumbnail.Bitmap)
                     {
-                        Name = app.Name,
-                        Id = app.ParsingName,
-                        Icon = AppLibraryHelpers.ImageToBase64(app.Thumbnail.Bitmap)
-                    };
-                    // List<T> is not thread-safe; the lock serializes Add calls from the parallel
-                    // workers.
-                    lock (apps)
-                    {
-                        apps.Add(appInfo);
+                        var appInfo = new AppInfo()
+                        {
+                            Name = app.Name,
+                            Id = app.ParsingName,
+                            Icon = AppLibraryHelpers.ImageToBase64(thumbnail)
+                        };
+                        // List<T> is not thread-safe; the lock serializes Add calls from the parallel
+                        // workers.
+                        lock (apps)
+                        {
+                            apps.Add(appInfo);
+                        }
                     }
                 });
             }
