@@ -90,9 +90,9 @@ namespace BrivoRix.ContractHandlers.Shield
                 StartNetworkProcess();
                 Logger.Debug("wlanstate - " + _wlanState);
                 Logger.Debug("lanstate - " + _lanState);
-                // Counts as Wi-Fi only while the Ethernet adapter is disconnected; with both up,
-                // this returns false.
-                return !_wlanState.ToLower().Contains("disconnected") && _lanState.ToLower().Contains("disconnected");
+                // Counts as Wi-Fi whenever the Wi-Fi adapter is not disconnected, whatever the
+                // Ethernet state.
+                return !_wlanState.ToLower().Contains("disconnected");
             }
             catch (Exception ex)
             {
@@ -164,17 +164,17 @@ namespace BrivoRix.ContractHandlers.Shield
         {
             try
             {
-                var wLanProcessResult = StartWLanProcess()?.StandardOutput.ReadToEnd().Split(new string[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
-                var lanProcessResult = StartLanProcess()?.StandardOutput.ReadToEnd().Split(new string[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
+                var wLanProcessResult = ReadOutputLines(StartWLanProcess());
+                var lanProcessResult = ReadOutputLines(StartLanProcess());
                 // A missing state line defaults to "disconnected", so a netsh failure reads as no
                 // connection.
                 _lanState = lanProcessResult?.FirstOrDefault(l => l.ToLower().Contains("connect state")) ?? "disconnected";
                 // Any line containing "state" matches, so the first such line wins.
                 _wlanState = wLanProcessResult?.FirstOrDefault(l => l.ToLower().Contains("state")) ?? "disconnected";
                 var wlanProfile = wLanProcessResult?.FirstOrDefault(l => l.ToLower().Contains("ssid") && !l.ToLower().Contains("bssid"));
-                // The value after the first colon is taken, so an SSID that contains a colon is
-                // cut short.
-                _wlanProfile = wlanProfile == null ? string.Empty : wlanProfile.Split(new string[] { ":" }, StringSplitOptions.RemoveEmptyEntries)[1].TrimStart();
+                // Everything after the first colon is taken, so an SSID that contains a colon is
+                // kept whole.
+                _wlanProfile = wlanProfile == null ? string.Empty : wlanProfile.Split(new string[] { ":" }, 2, StringSplitOptions.RemoveEmptyEntries)[1].TrimStart();
                 var lanProfile = lanProcessResult?.FirstOrDefault(l => l.ToLower().Contains("ssid") && !l.ToLower().Contains("bssid"));
                 _lanProfile = lanProfile == null ? string.Empty : lanProfile.Split(new string[] { ":" }, StringSplitOptions.RemoveEmptyEntries)[1].TrimStart();
             }
@@ -182,6 +182,14 @@ namespace BrivoRix.ContractHandlers.Shield
             {
                 // When parsing fails, the previous cached values stay in use.
                 Logger.Error("exception at StartNetworkProcess method - " + ex.Message);
+            }
+        }
+
+        private static string[] ReadOutputLines(Process process)
+        {
+            using (process)
+            {
+                return process?.StandardOutput.ReadToEnd().Split(new string[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
             }
         }
 
