@@ -153,16 +153,22 @@ namespace BrivoRix.ContractHandlers.SsidFencing
             var deltedSsid = Serialization<DeleteSsid>.FromJson(payload);
             // Removes every profile with that name; an unknown name still saves and returns the
             // current list.
-            Settings.SsidProfiles.RemoveAll(p => p.Name == deltedSsid.Name);
-            SaveConfig();
-            return new Response { Type = ResponseType.Success, Payload = Settings.SsidProfiles.ToJson() };
+            lock (_lock)
+            {
+                Settings.SsidProfiles.RemoveAll(p => p.Name == deltedSsid.Name);
+                SaveConfig();
+                return new Response { Type = ResponseType.Success, Payload = Settings.SsidProfiles.ToJson() };
+            }
         }
 
         private Response DeleteAll(string payload, string clientId, Action<Response> progressCallback, ref bool stopDefaultScan)
         {
-            Settings.SsidProfiles.Clear();
-            SaveConfig();
-            return new Response { Type = ResponseType.Success, Payload = Settings.SsidProfiles.ToJson() };
+            lock (_lock)
+            {
+                Settings.SsidProfiles.Clear();
+                SaveConfig();
+                return new Response { Type = ResponseType.Success, Payload = Settings.SsidProfiles.ToJson() };
+            }
         }
 
         private Response SetSafe(string payload, string clientId, Action<Response> progressCallback, ref bool stopDefaultScan)
@@ -170,25 +176,28 @@ namespace BrivoRix.ContractHandlers.SsidFencing
             var ssidProfile = Serialization<SafeSsid>.FromJson(payload);
             // LastOrDefault matches the lookup in AddNewNetwork, so both act on the same entry
             // when names repeat.
-            var ssid = Settings.SsidProfiles.LastOrDefault(p => p.Name == ssidProfile.Name);
-            if (ssid != null)
+            lock (_lock)
             {
-                ssid.IsSafe = ssidProfile.IsSafe;
-                SaveConfig();
-
-                if (Enabled)
+                var ssid = Settings.SsidProfiles.LastOrDefault(p => p.Name == ssidProfile.Name);
+                if (ssid != null)
                 {
-                    // The global flag changes only if the edited profile is the network currently
-                    // connected.
-                    if (_networkManager.GetConnectedNetwork() == ssidProfile.Name)
+                    ssid.IsSafe = ssidProfile.IsSafe;
+                    SaveConfig();
+
+                    if (Enabled)
                     {
-                        NetworkIsSafeManager.IsNetworkSafety = ssidProfile.IsSafe;
+                        // The global flag changes only if the edited profile is the network currently
+                        // connected.
+                        if (_networkManager.GetConnectedNetwork() == ssidProfile.Name)
+                        {
+                            NetworkIsSafeManager.IsNetworkSafety = ssidProfile.IsSafe;
+                        }
                     }
                 }
-            }
 
-            // An unknown name gives a Success response with a null payload.
-            return new Response { Type = ResponseType.Success, Payload = ssid?.ToJson() };
+                // An unknown name gives a Success response with a null payload.
+                return new Response { Type = ResponseType.Success, Payload = ssid?.ToJson() };
+            }
         }
 
         private void OnSsidKeepSafe()
@@ -196,16 +205,19 @@ namespace BrivoRix.ContractHandlers.SsidFencing
             if (Enabled)
             {
                 var ssid = _networkManager.GetConnectedNetwork();
-                var network = Settings.SsidProfiles.LastOrDefault(p => p.Name == ssid);
-                // When the connected network has no profile, the keep-safe action does nothing.
-                if (network != null)
+                lock (_lock)
                 {
-                    network.IsSafe = true;
-                    SaveConfig();
+                    var network = Settings.SsidProfiles.LastOrDefault(p => p.Name == ssid);
+                    // When the connected network has no profile, the keep-safe action does nothing.
+                    if (network != null)
+                    {
+                        network.IsSafe = true;
+                        SaveConfig();
 
-                    CustomEventUtil.UpdateSsidProfileEvent(new SafeSsid { Name = ssid, IsSafe = true });
+                        CustomEventUtil.UpdateSsidProfileEvent(new SafeSsid { Name = ssid, IsSafe = true });
 
-                    NetworkIsSafeManager.IsNetworkSafety = network.IsSafe;
+                        NetworkIsSafeManager.IsNetworkSafety = network.IsSafe;
+                    }
                 }
             }
         }
