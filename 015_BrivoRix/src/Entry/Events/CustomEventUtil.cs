@@ -124,9 +124,24 @@ namespace BrivoRix.Entry.Events
         /// </summary>
         private static bool CheckWidgetIsRunning()
         {
-            int sessionId = Process.GetCurrentProcess().SessionId;
-            return Process.GetProcessesByName("BatteryWidgetHost").Any((Process p) => p.SessionId == sessionId) ||
-                Process.GetProcessesByName("EvritraVelvitorWidgetHost").Any((Process p) => p.SessionId == sessionId);
+            int sessionId;
+            using (Process current = Process.GetCurrentProcess())
+            {
+                sessionId = current.SessionId;
+            }
+            Process[] hosts = Process.GetProcessesByName("BatteryWidgetHost")
+                .Concat(Process.GetProcessesByName("EvritraVelvitorWidgetHost")).ToArray();
+            try
+            {
+                return hosts.Any((Process p) => p.SessionId == sessionId);
+            }
+            finally
+            {
+                foreach (Process p in hosts)
+                {
+                    p.Dispose();
+                }
+            }
         }
     }
 }
