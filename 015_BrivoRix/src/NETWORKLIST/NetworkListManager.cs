@@ -31,8 +31,9 @@ namespace NETWORKLIST
     }
 
     /// <summary>
-    /// Only the members that are used are declared, and the DispId attributes fix which COM members
-    /// they are bound to.
+    /// Only the members that are used are declared with their signatures; the ten members between
+    /// them hold their vtable slots, so that each one used stays on its native slot, matching its
+    /// DispId.
     /// </summary>
     [ComImport]
     [Guid("DCB00002-570F-4A9B-8D69-199FDBA5723B")]
@@ -42,6 +43,17 @@ namespace NETWORKLIST
         [DispId(0x00000001)]
         [return: MarshalAs(UnmanagedType.BStr)]
         string GetName();
+
+        void SetName();
+        void GetDescription();
+        void SetDescription();
+        void GetNetworkId();
+        void GetDomainType();
+        void GetNetworkConnections();
+        void GetTimeCreatedAndConnected();
+        void get_IsConnectedToInternet();
+        void get_IsConnected();
+        void GetConnectivity();
 
         [DispId(0x0000000c)]
         NLM_NETWORK_CATEGORY GetCategory();
