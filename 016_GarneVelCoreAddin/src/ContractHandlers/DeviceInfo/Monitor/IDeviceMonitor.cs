@@ -83,7 +83,7 @@ namespace GarneVel.CoreAddin.ContractHandlers.DeviceInfo.Monitor
             {
                 // Each processor's record starts at its own offset within the same buffer, taken
                 // from the header.
-                var s = new StateDistribution(array.Skip(dis.OffSets[i]).Take(StateDistribution.Size).ToArray());
+                var s = new StateDistribution(array.Skip(dis.OffSets[i]).ToArray());
                 yield return s;
             }
         }
@@ -162,7 +162,7 @@ namespace GarneVel.CoreAddin.ContractHandlers.DeviceInfo.Monitor
             public HitCount(byte[] array)
             {
                 var qArray = new UInt64[1];
-                Buffer.BlockCopy(array, 0, qArray, 0, 4);
+                Buffer.BlockCopy(array, 0, qArray, 0, 8);
                 Hits = qArray[0];
                 PercentFrequency = array[8];
             }
@@ -218,6 +218,7 @@ namespace GarneVel.CoreAddin.ContractHandlers.DeviceInfo.Monitor
             foreach (var device in factory.Adapters1)
             {
                 _gpus.Add(new GpuInfo(device.Description1.Description, device.Description1.Luid));
+                device.Dispose();
             }
         }
 
@@ -235,7 +236,8 @@ namespace GarneVel.CoreAddin.ContractHandlers.DeviceInfo.Monitor
             {
                 // The raw is instance name like "pid_8864_luid_0x00000000_0x00011F74_phys_0_eng_0_engtype_3D"
                 // we just want got the luid "luid_0x00000000_0x00011F74"
-                var luidId = rawInstanceName.Substring(rawInstanceName.IndexOf("luid_", StringComparison.Ordinal));
+                var luidStart = rawInstanceName.IndexOf("luid_", StringComparison.Ordinal);
+                var luidId = rawInstanceName.Substring(luidStart, rawInstanceName.IndexOf("_phys", luidStart, StringComparison.Ordinal) - luidStart);
 
                 // while one GPU contains one or more luids (one or more instances)
                 // we need to get utilization by luid
