@@ -49,7 +49,8 @@ namespace GarneVel.CoreAddin.ContractHandlers.RegContract
                         // A link anywhere in the path aborts the whole request at once. Keys
                         // already written earlier in the list stay written, and no read-back
                         // payload is returned.
-                        if (SymLinkKeyHelper.IsSymlinkRegistryKey(key.Location))
+                        var prefix = WhiteList.First(f => key.Location.StartsWith(f, StringComparison.OrdinalIgnoreCase));
+                        if (SymLinkKeyHelper.IsSymlinkRegistryKey(prefix + key.Location.Substring(prefix.Length)))
                         {
                             res = new Response
                             {
