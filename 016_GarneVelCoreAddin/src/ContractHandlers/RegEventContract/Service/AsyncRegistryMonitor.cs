@@ -85,6 +85,7 @@ namespace GarneVel.CoreAddin.ContractHandlers.RegEventContract.Service
                 if (NeedRefreshRegPath)
                 {
                     this.InitRegistryKey(this.Name);
+                    NeedRefreshRegPath = false;
                     // Forcing a failed open result makes the block below reopen the key under the
                     // newly resolved path.
                     _openKeyResult = Vanara.PInvoke.Win32Error.ERROR_INVALID_HANDLE;
@@ -135,6 +136,7 @@ namespace GarneVel.CoreAddin.ContractHandlers.RegEventContract.Service
         /// </summary>
         public void Dispose()
         {
+            AddinEntry.SessionLogonUnlockEvent -= OnRefreshNeeded;
             this._notifyEvent?.Dispose();
             this._monitorKey?.Dispose();
         }
