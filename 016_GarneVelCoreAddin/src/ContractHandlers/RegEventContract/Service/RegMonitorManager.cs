@@ -100,21 +100,33 @@ namespace GarneVel.CoreAddin.ContractHandlers.RegEventContract.Service
                 }
 
                 waitHandles.Clear();
-                waitHandles.Add(RegMonitorManager.StopEvent);
                 waitHandles.AddRange(RegistryMonitorEventMap.Keys);
-                // WaitAny accepts at most 64 handles, so more than 63 monitors makes this throw
-                // and ends the thread.
-                var index = WaitHandle.WaitAny(waitHandles.ToArray(), TimeSpan.FromSeconds(10));
-                // 258 is WaitTimeout, and index 0 is StopEvent, which only triggers a rebuild of
-                // the list.
-                if (index != 258 && index != 0)
+                // WaitAny accepts at most 64 handles, so the monitors are waited on in groups of
+                // at most 63, each group together with StopEvent, sharing the overall timeout.
+                const int batchSize = 63;
+                int batchCount = Math.Max(1, (waitHandles.Count + batchSize - 1) / batchSize);
+                var timeout = TimeSpan.FromMilliseconds(10000.0 / batchCount);
+                for (int start = 0; start < waitHandles.Count || start == 0; start += batchSize)
                 {
-                    var key = waitHandles[index];
-                    RegMonitor regMonitor;
-                    if (RegistryMonitorEventMap.TryGetValue(key, out regMonitor))
+                    var batch = new List<WaitHandle> { RegMonitorManager.StopEvent };
+                    batch.AddRange(waitHandles.Skip(start).Take(batchSize));
+                    var index = WaitHandle.WaitAny(batch.ToArray(), timeout);
+                    // 258 is WaitTimeout, and index 0 is StopEvent, which only triggers a rebuild of
+                    // the list.
+                    if (index == 0)
                     {
-                        LogUtil.Logger.Info("Registry: " + regMonitor.RegPath + " changed!");
-                        regMonitor.RefreshAndNotify();
+                        break;
+                    }
+
+                    if (index != 258)
+                    {
+                        var key = batch[index];
+                        RegMonitor regMonitor;
+                        if (RegistryMonitorEventMap.TryGetValue(key, out regMonitor))
+                        {
+                            LogUtil.Logger.Info("Registry: " + regMonitor.RegPath + " changed!");
+                            regMonitor.RefreshAndNotify();
+                        }
                     }
                 }
             }
