@@ -39,30 +39,31 @@ namespace GarneVel.CoreAddin.ContractHandlers.WlanInfoContract
         /// </summary>
         public static void Start()
         {
+            _isMonitorEnabled = false;
             InitializeWlanClientHandle();
 
             UpdateAvailableNetworkList();
             if (_wlanList?.Any(it => it?.ConnectionInfo != null) == true)
             {
-                RegisterWlanNotification();
-                _isMonitorEnabled = true;
+                _isMonitorEnabled = RegisterWlanNotification();
             }
         }
 
         /// <summary>
-        /// Clearing the callback field before closing the handle means no notification is still
-        /// tied to this delegate once the handle is gone.
+        /// Clearing the callback field only after closing the handle means no notification is
+        /// still tied to this delegate once it becomes collectable.
         /// </summary>
         public static void Stop()
         {
             _isMonitorEnabled = false;
-            _wlanNotificationCallback = null;
 
             if (_clientHandle != null)
             {
                 _clientHandle.Close();
                 _clientHandle = null;
             }
+
+            _wlanNotificationCallback = null;
         }
 
         /// <summary>
@@ -128,14 +129,14 @@ namespace GarneVel.CoreAddin.ContractHandlers.WlanInfoContract
                 }
 
                 // Client version 2 is requested; the negotiated version is discarded.
-                if (WlanOpenHandle(2u, IntPtr.Zero, out _, out SafeHWLANSESSION wlanClientHandle)
-                    .Succeeded)
+                var openResult = WlanOpenHandle(2u, IntPtr.Zero, out _, out SafeHWLANSESSION wlanClientHandle);
+                if (openResult.Succeeded)
                 {
                     _clientHandle = wlanClientHandle;
                 }
                 else
                 {
-                    LogUtil.Logger.Warn($"Failed to open WLAN client handle. ErrorCode: {Marshal.GetLastWin32Error()}");
+                    LogUtil.Logger.Warn($"Failed to open WLAN client handle. ErrorCode: {openResult}");
                 }
             }
             catch (Exception e)
@@ -325,7 +326,7 @@ namespace GarneVel.CoreAddin.ContractHandlers.WlanInfoContract
                 UNumberOfBssids = network.uNumberOfBssids,
                 Dot11DefaultCipherAlgorithm = (uint)network.dot11DefaultCipherAlgorithm,
                 BssEntries = UpdateWlanBssEntry(wlanInterfaceGuid, network),
-                Dot11PhyTypes = network.dot11PhyTypes.Select(t => (uint)t).ToArray(),
+                Dot11PhyTypes = network.dot11PhyTypes.Take((int)network.uNumberOfPhyTypes).Select(t => (uint)t).ToArray(),
             };
 
             return wlanAvailableNetwork;
