@@ -152,7 +152,7 @@ namespace NormeVik.Engine.Services
                         {
                             LoggerFactory.Trace<ExecutionToolService>("No thresholds found for module: " + module.ModuleName + ", device: " + device.DeviceId, nameof(SetThermalToolAlert));
                         }
-                        else if (device.TemperatureCelsius > th.Critical)
+                        else if (th.Critical > 0 && device.TemperatureCelsius > th.Critical)
                         {
                             device.AlertType = AlertTypesEnums.Critical;
                         }
