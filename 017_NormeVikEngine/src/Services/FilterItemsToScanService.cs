@@ -174,16 +174,19 @@ namespace NormeVik.Engine.Services
                     return new Dictionary<string, HashSet<string>>();
                 }
 
-                // ToDictionary throws when two modules lowercase to the same id; the catch then
-                // returns null, and the "requested" criteria will throw on its Count.
+                // Modules that lowercase to the same id are merged, and a module with no test
+                // list is left out of the map.
                 result = itemToScanRequestV3.Modules
+                                          .Where(module => module.Tests != null)
+                                          .GroupBy(module => module.Module.ToLower())
                                           .ToDictionary(
-                                                        module => module.Module.ToLower(),
-                                                        module => module.Tests.Select(test => test.Name.ToLower()).ToHashSet());
+                                                        group => group.Key,
+                                                        group => group.SelectMany(module => module.Tests).Select(test => test.Name.ToLower()).ToHashSet());
             }
             catch (Exception e)
             {
                 LoggerFactory.Error<LastScanService>($"{nameof(Exception)}", e, nameof(GetTestsFromRequest));
+                result = new Dictionary<string, HashSet<string>>();
             }
 
             LoggerFactory.Info<FilterItemsToScanService>("End", nameof(GetTestsFromRequest));
