@@ -184,9 +184,9 @@ namespace NormeVik.Engine.Services
             }
             catch (Exception e)
             {
-                // The exception is logged and swallowed; whatever previousResults held at that
-                // point is returned.
+                // The exception is logged and rethrown so the caller returns its fallback result.
                 LoggerFactory.Error<GetPreviousResultsService>("Exception", e, "BuildPreviousResults");
+                throw;
             }
             finally
             {
