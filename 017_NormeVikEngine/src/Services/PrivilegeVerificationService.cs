@@ -70,15 +70,26 @@ namespace NormeVik.Engine.Services
                 {
                     // Only WinNT children whose schema class is Group are compared, and the name
                     // is matched ignoring case.
-                    var adminGroup = root.Children.OfType<DirectoryEntry>()
-                        .Where(group => group.SchemaClassName == groupSchemaClassName)
-                        .FirstOrDefault(group => group.Name.Equals(adminGroupName, StringComparison.OrdinalIgnoreCase));
-                    var isAdmin = adminGroup != null && CheckMember(adminGroup, currentUser);
+                    var children = root.Children.OfType<DirectoryEntry>().ToList();
+                    try
+                    {
+                        var adminGroup = children
+                            .Where(group => group.SchemaClassName == groupSchemaClassName)
+                            .FirstOrDefault(group => group.Name.Equals(adminGroupName, StringComparison.OrdinalIgnoreCase));
+                        var isAdmin = adminGroup != null && CheckMember(adminGroup, currentUser);
 
-                    LoggerFactory.Trace<PrivilegeVerificationService>($"{nameof(isAdmin)}:{isAdmin}");
+                        LoggerFactory.Trace<PrivilegeVerificationService>($"{nameof(isAdmin)}:{isAdmin}");
 
-                    LoggerFactory.Info<PrivilegeVerificationService>("End");
-                    return isAdmin;
+                        LoggerFactory.Info<PrivilegeVerificationService>("End");
+                        return isAdmin;
+                    }
+                    finally
+                    {
+                        foreach (var child in children)
+                        {
+                            child.Dispose();
+                        }
+                    }
                 }
             }
             catch (Exception e)
@@ -105,7 +116,7 @@ namespace NormeVik.Engine.Services
         }
 
         /// <summary>
-        /// A member counts as a match when its WinNT name equals either the user name or the SID
+        /// A member counts as a match when its objectSid or its WinNT name equals the user's SID
         /// string. Enumeration stops at the first match.
         /// </summary>
         private static bool CheckMember(DirectoryEntry group, (string userName, string userSid) currentUser)
@@ -121,7 +132,9 @@ namespace NormeVik.Engine.Services
                 using (var adsMember = new DirectoryEntry(member))
                 {
                     var memberName = adsMember.Name;
-                    var isMemberUserName = !string.IsNullOrEmpty(memberName) && memberName.Equals(currentUser.userName, StringComparison.OrdinalIgnoreCase);
+                    var memberSidBytes = adsMember.Properties["objectSid"].Value as byte[];
+                    var memberSid = memberSidBytes != null ? new SecurityIdentifier(memberSidBytes, 0).Value : null;
+                    var isMemberUserName = !string.IsNullOrEmpty(memberSid) && memberSid.Equals(currentUser.userSid, StringComparison.OrdinalIgnoreCase);
                     var isMemberSid = !string.IsNullOrEmpty(memberName) && memberName.Equals(currentUser.userSid, StringComparison.OrdinalIgnoreCase);
 
                     if (isMemberUserName || isMemberSid)
