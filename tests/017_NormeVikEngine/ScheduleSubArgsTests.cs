@@ -62,6 +62,23 @@ namespace Tests.NormeVikEngine
         }
 
         [Fact]
+        public void QuarterlyScheduleOnThe31stStartsOnTheLastDayOfAShorterMonth()
+        {
+            // November has 30 days: the first run is on the 30th, not a failure to parse 31 November.
+            var trigger = Generate(new DateTime(2025, 3, 7), new ScheduleScanMonthRequest
+            {
+                ScheduleType = ScheduleType.Basic,
+                IntervalFrequency = ScheduleScanIntervalFrequency.Quarterly,
+                DayOfMonth = 31,
+                MonthOfYear = ScheduleScanMonthsOfYear.November,
+                PeriodOfDay = ScheduleScanTimeOfDay.AM,
+                ExecutionTime = "08:00"
+            });
+
+            Assert.Equal(new DateTime(2025, 11, 30, 8, 0, 0), trigger.TriggerTime);
+        }
+
+        [Fact]
         public void MonthlyScheduleOnThe31stFallsBackToEachShorterMonthsLastDay()
         {
             var trigger = Generate(new DateTime(2025, 1, 10), new ScheduleScanMonthRequest

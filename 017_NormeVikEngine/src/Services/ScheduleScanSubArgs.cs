@@ -17,8 +17,8 @@ namespace NormeVik.Engine.Services
 
     /// <summary>
     /// Builds task-scheduler subscriptions for scan schedules. The request and collaborators are
-    /// held in static fields, so the last constructor call and the last GenerateScheduleEvent call
-    /// decide what every instance uses.
+    /// held in static fields, so the last constructor call decides the collaborators every instance
+    /// uses; the request is kept per thread for the duration of a GenerateScheduleEvent call.
     /// </summary>
     public class ScheduleScanSubArgs : IScheduleScanSubArgs
     {
@@ -26,6 +26,7 @@ namespace NormeVik.Engine.Services
 
         private static IDateTimeWrapper _dateTimeWrapper;
 
+        [ThreadStatic]
         private static CreateScheduleScanRequest _createScheduleScanRequest;
 
         public ScheduleScanSubArgs()
@@ -212,7 +213,7 @@ namespace NormeVik.Engine.Services
             // The format takes a one- or two-digit month and day, and a two-digit 12-hour time
             // with AM or PM. Any other ExecutionTime shape makes ParseExact throw FormatException.
             var executionTime = DateTime.ParseExact(
-                $"{_dateTimeWrapper.Now.Year}-{parsedMonth}-{scheduleScanQuarterlyRequest.DayOfMonth} {parsedTime}",
+                $"{_dateTimeWrapper.Now.Year}-{parsedMonth}-{Math.Min(scheduleScanQuarterlyRequest.DayOfMonth, DateTime.DaysInMonth(_dateTimeWrapper.Now.Year, monthNumber))} {parsedTime}",
                 "yyyy-M-d hh:mm tt",
                 System.Globalization.CultureInfo.InvariantCulture);
 
