@@ -85,9 +85,15 @@ namespace NormeVik.Engine.Services
         /// <returns>The created trigger in XML format.</returns>
         public XElement CreateWeeklyTrigger(DateTime triggerTime, short? weeksIntervals = 1, DaysOfWeek days = DaysOfWeek.Everyday)
         {
-            // A single flag value names its own element; a combination of several days other than
-            // Everyday stringifies as a comma list, which is not a valid element name.
-            List<XElement> enabledDays = new List<XElement>() { new XElement(days.ToString()) };
+            // The day mask is split bit by bit, so a single day or any combination of days gives
+            // one element per selected weekday.
+            List<XElement> enabledDays = Enum
+                .GetValues(typeof(DaysOfWeek))
+                .Cast<DaysOfWeek>()
+                .Where(day => day != DaysOfWeek.Everyday)
+                .Where(day => (days & day) == day)
+                .Select(day => new XElement(day.ToString()))
+                .ToList();
 
             // Everyday is expanded into one element per weekday, since the scheduler schema has no
             // Everyday element.
@@ -126,7 +132,7 @@ namespace NormeVik.Engine.Services
             // Each entry becomes its own Day element; values are written as given, with no range
             // or duplicate check, and an empty array gives an empty DaysOfMonth.
             List<XElement> monthDays = days.Select(day => new XElement("Day", day.ToString())).ToList();
-            // Unlike the weekly case, the month mask is split bit by bit, so any combination
+            // As in the weekly case, the month mask is split bit by bit, so any combination
             // works; the combined values Everymonth and AllMonthsExceptFeb are skipped so they are
             // never emitted as elements.
             List<XElement> monthNames = Enum
