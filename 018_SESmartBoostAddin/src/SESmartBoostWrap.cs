@@ -26,7 +26,7 @@ namespace SESmartBoostAddin
         [DllImport(PLUGINNAME, EntryPoint = "se_plugin_action", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.Cdecl)]
         [DefaultDllImportSearchPaths(DllImportSearchPath.AssemblyDirectory)]
 #endif
-        private extern static unsafe int se_plugin_action([MarshalAs(UnmanagedType.LPStr)] string action, [MarshalAs(UnmanagedType.LPStr)] string data, byte** response);
+        private extern static unsafe int se_plugin_action([MarshalAs(UnmanagedType.LPUTF8Str)] string action, [MarshalAs(UnmanagedType.LPUTF8Str)] string data, byte** response);
 
 #if !DEV_BINARY_IN_PLACE
         [DllImport(PLUGINNAME, EntryPoint = "se_plugin_delete", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.Cdecl)]
