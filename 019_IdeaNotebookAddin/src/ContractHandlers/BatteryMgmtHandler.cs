@@ -111,6 +111,8 @@ namespace IdeaNotebookAddin.ContractHandlers
                             // must use the same string as the handle.
                             lnvVpcEventMonitor.RegisterSelnotraVpcEvent(SelnotraVpcEventMonitorType.BatteryChargingMode,
                                 eventHandleId.ToString());
+                            try
+                            {
                             using (var cancellationToken = new CancellationTokenSource(duration))
                             {
                                 // Index 0 is a charge-mode event and index 1 is the timeout; this
@@ -154,11 +156,14 @@ namespace IdeaNotebookAddin.ContractHandlers
                                 response.ErrorCode = (int)ErrorCodeType.Success;
                                 response.ErrorDesc = ErrorCodeType.Success.ToString();
                             }
-
+                            }
+                            finally
+                            {
                             // Unregister before the handle is disposed, so the monitor never
                             // signals a closed handle.
                             lnvVpcEventMonitor.UnregisterSelnotraVpcEvent(SelnotraVpcEventMonitorType.BatteryChargingMode,
                                 eventHandleId.ToString());
+                            }
                         }
                     }
                     // async mode
