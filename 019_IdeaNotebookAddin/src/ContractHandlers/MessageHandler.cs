@@ -32,7 +32,10 @@ namespace IdeaNotebookAddin.ContractHandlers
                     HandleNightChargeToast(notification);
                 }
             }
-            catch (Exception){}
+            catch (Exception ex)
+            {
+                Logger.Info($"Notification handling failed: {ex}");
+            }
         }
 
         public static void HandleNightChargeToast(NotificationAction notification)
