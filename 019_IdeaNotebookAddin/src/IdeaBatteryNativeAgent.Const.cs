@@ -55,9 +55,9 @@ namespace IdeaNotebookAddin
         /// <summary>
         /// https://docs.microsoft.com/en-us/windows/win32/api/winioctl/ni-winioctl-ioctl_batt_query_tag
         /// </summary>
-        public const uint IoctlBatteryQueryTag = 0x290040;
-        public const uint IoctlBatteryQueryInformation = 0x290044;
-        public const uint IoctlBatteryQueryStatus = 0x29004c;
+        public const uint IoctlBatteryQueryTag = 0x294040;
+        public const uint IoctlBatteryQueryInformation = 0x294044;
+        public const uint IoctlBatteryQueryStatus = 0x29404c;
 
         /*BIOS energy driver common interface control codes*/
         public const uint IoctlEnergydrvControl = 0x831020C0;
