@@ -353,10 +353,10 @@ namespace IdeaNotebookAddin
                 {
                     // The count is a reference count of callers. Only the call that moves it from
                     // 0 to 1 starts the thread.
-                    this.eventMonitorRequestCount++;
+                    int requestCount = Interlocked.Increment(ref this.eventMonitorRequestCount);
 
                     // Make sure the VPC event monitor thread could be created only at first time.
-                    if (this.eventMonitorRequestCount == 1 && KeyboardHandler.CheckHandle())
+                    if (requestCount == 1 && KeyboardHandler.CheckHandle())
                     {
                         ManualResetEvent eventManualResetEvent = null;
                         EventWaitHandle eventTerminalEvent = null;
@@ -483,12 +483,12 @@ namespace IdeaNotebookAddin
                 }
                 else
                 {
-                    this.eventMonitorRequestCount--;
+                    int requestCount = Interlocked.Decrement(ref this.eventMonitorRequestCount);
                     // The count is clamped at zero, so extra stop calls cannot push it negative
                     // and block the next start.
-                    if (this.eventMonitorRequestCount <= 0)
+                    if (requestCount <= 0)
                     {
-                        this.eventMonitorRequestCount = 0;
+                        Interlocked.CompareExchange(ref this.eventMonitorRequestCount, 0, requestCount);
                         // The terminal event need to be created previously to monitor thread so can be opened normally.
                         // The terminal thread wait for terminal event to terminate monitor thread and it can make thread quit placidly.
                         using (EventWaitHandle eventTerminalEvent = new EventWaitHandle(false, EventResetMode.ManualReset, acpiVpcDriverTerminalEventName))
@@ -1950,6 +1950,8 @@ namespace IdeaNotebookAddin
                                             break;
                                         }
                                     }
+
+                                    hSource.Dispose();
 
                                     // Unregistering happens before the handle is disposed. Any
                                     // stale entry left behind would be removed later anyway, once
@@ -3440,6 +3442,7 @@ namespace IdeaNotebookAddin
                 return;
             }
             kblNativeOverlapped.EventHandle = eventHandle;
+            kblEventMonitorLabel = true;
 
             // Run monitoring in a separate task
             kblMonitoringTask = Task.Run(() =>
