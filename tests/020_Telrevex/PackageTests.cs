@@ -139,6 +139,31 @@ namespace Tests.Telrevex
             Assert.True(BitsStateManager.IsBitsAvailable);
         }
 
+        [Fact]
+        public void BitsTimeoutFailsButKeepsBitsAvailable()
+        {
+            BitsStateManager.ResetForTests();
+            var silent = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            silent.Start();
+            try
+            {
+                // A server that takes the connection and never answers: the job makes no progress.
+                int port = ((System.Net.IPEndPoint)silent.LocalEndpoint).Port;
+                BITSDownloader bits = new BITSDownloader(new ConnectionSettingsBean { ConnectionType = CONNECTION_TYPE.DIRECT })
+                {
+                    fileToDownloadBean = new FileToDownloadBean { ServerPath = "http://127.0.0.1:" + port + "/pkg1/pkg1.exe", LocalPath = Path.Combine(dir, "bits", "slow.exe"), Size = 15 },
+                    MilliSecondTimeout = 1000
+                };
+                bits.StartDownload();
+                Assert.Equal(DownloadStatus.Failed, bits.ResponseStatus);
+                Assert.True(BitsStateManager.IsBitsAvailable);
+            }
+            finally
+            {
+                silent.Stop();
+            }
+        }
+
         public void Dispose()
         {
             server.Dispose();

@@ -69,6 +69,7 @@ namespace Common.telrevex_filedownloader
             public TaskCompletionSource<bool> ProgressSource { get; private set; } = new TaskCompletionSource<bool>();
             private readonly object _progressLock = new object();
             private downloadingDelegate downloadProgressChanged;
+            private long _lastBytesTransferred;
 
             public BitsCallback(downloadingDelegate downloadProgressChanged)
             {
@@ -94,7 +95,9 @@ namespace Common.telrevex_filedownloader
                 var state = pJob.GetState();
                 JobState = state;
                 var progress = pJob.GetProgress();
-                downloadProgressChanged((long)progress.BytesTransferred);
+                var transferred = (long)progress.BytesTransferred;
+                downloadProgressChanged(transferred - _lastBytesTransferred);
+                _lastBytesTransferred = transferred;
                 lock (_progressLock)
                 {
                     ProgressSource.TrySetResult(true);
@@ -155,7 +158,6 @@ namespace Common.telrevex_filedownloader
         {
             this.downDelegate = (long bytes) =>
             {
-                _downloadedBytes += bytes;
                 downDelegate?.Invoke(bytes);
             };
         }
@@ -312,6 +314,7 @@ namespace Common.telrevex_filedownloader
             {
                 LogUtil.Logger.Warn("Exception occurred while cancelling BITS job: " + ex.Message);
             }
+            bitsCallback?.Cancel();
         }
 
         public static void ClearAllJobs()
