@@ -197,6 +197,7 @@ namespace Telrevex.ConnectionSettings
             }
             catch (WebException we)
             {
+                response = we.Response as HttpWebResponse;
                 // Stays 0 unless an inner WebException carries an HTTP response.
                 int requestStatus = 0;
                 if (we.StackTrace != null)
