@@ -24,16 +24,16 @@ namespace Telrevex.ConnectionSettings
             Connection connection = new Connection();
             connection.ConnectionType = CONNECTION_TYPE.PROXY;
             int colon = 0;
-            // The prefix is cut by length from the start, so these checks assume the scheme text
-            // begins the string.
-            if (hostIP.IndexOf("https=") >= 0)
+            // The prefix is cut by length from the start, so these checks require the scheme text
+            // to begin the string.
+            if (hostIP.StartsWith("https="))
             {
                 hostIP = hostIP.Substring(6);
-            } else if (hostIP.IndexOf("https") >= 0 || hostIP.IndexOf("http=") >= 0)
+            } else if (hostIP.StartsWith("https") || hostIP.StartsWith("http="))
             {
                 hostIP = hostIP.Substring(5);
             }
-            else if (hostIP.IndexOf("http") >= 0)
+            else if (hostIP.StartsWith("http"))
             {
                 hostIP = hostIP.Substring(4);
             }
@@ -77,10 +77,10 @@ namespace Telrevex.ConnectionSettings
             Connection connection = new Connection();
             connection.ConnectionType = CONNECTION_TYPE.SOCK;
             int colon = 0;
-            if (hostIP.IndexOf("socks=") >= 0)
+            if (hostIP.StartsWith("socks="))
             {
                 hostIP = hostIP.Substring(6);
-            } else if (hostIP.IndexOf("socks") >= 0)
+            } else if (hostIP.StartsWith("socks"))
             {
                 hostIP = hostIP.Substring(5);
             }
