@@ -92,12 +92,10 @@ namespace Telrevex.ConnectionSettings
         }
 
         /// <summary>
-        /// Each instance's finalizer disposes the shared static password, so it can clear a value
-        /// that other instances still use.
+        /// The shared static password is not disposed here, since other instances still use it.
         /// </summary>
         ~ProxyAuthenticator()
         {
-            proxy_password?.Dispose();
         }
 
         public static string Proxy_user
@@ -216,6 +214,8 @@ namespace Telrevex.ConnectionSettings
                 {
                     LogUtil.Logger.Info("Could not authenticate to the server, e:" + ex.Message);
                 }
+                (ex.InnerException as WebException)?.Response?.Close();
+                (ex as WebException)?.Response?.Close();
             }
             finally
             {
