@@ -73,6 +73,19 @@ namespace Tests.Telrevex
         }
 
         [Fact]
+        public void SecondDownloadFromServerIgnoringRangeGivesTheFileOnce()
+        {
+            // The server answers every request with the whole file (200), whatever range is asked.
+            string local = Path.Combine(dir, "d.exe");
+            var d = Downloader(prefix + "pkg/d.exe", local);
+            d.StartDownload();
+            d.StartDownload();
+
+            Assert.Equal(200, d.ResponseStatus);
+            Assert.Equal("package /pkg/d.exe", File.ReadAllText(local));
+        }
+
+        [Fact]
         public void MissingFileOnServerGives404AndNoFile()
         {
             string local = Path.Combine(dir, "b.exe");

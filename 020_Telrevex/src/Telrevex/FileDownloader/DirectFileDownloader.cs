@@ -153,18 +153,23 @@ namespace Telrevex.FileDownloader
 							return;
 						}
 						Stream stWebStream = webRequest.GetRequestStream();
-						if(stWebStream != null && stWebStream.CanWrite){
-							byte[] byteData = Encoding.UTF8.GetBytes(Request);
-							stWebStream.Write(byteData, 0, byteData.Length);
+						try{
+							if(stWebStream != null && stWebStream.CanWrite){
+								byte[] byteData = Encoding.UTF8.GetBytes(Request);
+								stWebStream.Write(byteData, 0, byteData.Length);
+							}
+							else
+							{
+								LogUtil.Logger.Error("Was not possible to write in the stream for the current request.");
+								throw new DownloadException("Was not possible to write in the stream for the current request.");
+							}
 						}
-						else
+						finally
 						{
-							LogUtil.Logger.Error("Was not possible to write in the stream for the current request.");
-							throw new DownloadException("Was not possible to write in the stream for the current request.");
-						}
-						if(stWebStream != null)
-						{
-							stWebStream.Close();
+							if(stWebStream != null)
+							{
+								stWebStream.Close();
+							}
 						}
 					}
 					catch(IOException e)
@@ -179,9 +184,10 @@ namespace Telrevex.FileDownloader
 					}
 					catch(Exception e)
 					{
-						// A DownloadException raised inside this block is rethrown as is, so it is
-						// not wrapped a second time.
-						if(e is DownloadException){
+						// A DownloadException or WebException raised inside this block is rethrown
+						// as is, so it is not wrapped and a certificate failure reaches the
+						// WebException handler below.
+						if(e is DownloadException || e is WebException){
 							throw e;
 						}
 						LogUtil.Logger.Error("Unexpected exception setting the request-> "+request+", e:"+e.Message);
@@ -194,10 +200,14 @@ namespace Telrevex.FileDownloader
 					return;
 				}
 				//requests the content starting at the bytes already downloaded
-				webRequest.AddRange((int)DownloadedBytes);
+				webRequest.AddRange(DownloadedBytes);
 
 				//getting the response
 				webResponse = (HttpWebResponse) webRequest.GetResponse();
+				//a server that ignores the range sends the whole body again
+				if(downloadedBytes > 0 && webResponse.StatusCode != HttpStatusCode.PartialContent){
+					downloadedBytes = 0;
+				}
 				if(cancel){
 					return;
 				}
@@ -275,6 +285,9 @@ namespace Telrevex.FileDownloader
 					if(e.Response != null)
 					{
 						responseStatus = (int)((HttpWebResponse) e.Response).StatusCode;
+						if(!writeErrorStream){
+							e.Response.Close();
+						}
 					
 						//if the connection was fine but the server returned an error code
 						if(writeErrorStream){
