@@ -164,6 +164,15 @@ namespace Tests.Telrevex
             }
         }
 
+        [Fact]
+        public void DownloadWithEmptyShaIsKept()
+        {
+            var exe = new FileToDownloadBean { ServerPath = server.BaseUrl + "pkg1/pkg1.exe", LocalPath = Path.Combine(dir, "pkg1.exe"), CRC = "" };
+            Https().GeneralDownload(exe);
+            Assert.Equal(DownloadStatus.Downloaded, exe.Status);
+            Assert.Equal(File.ReadAllBytes(Path.Combine(data, "pkg1", "pkg1.exe")), File.ReadAllBytes(exe.LocalPath));
+        }
+
         public void Dispose()
         {
             server.Dispose();

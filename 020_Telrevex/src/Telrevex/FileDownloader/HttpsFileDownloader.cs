@@ -295,6 +295,7 @@ namespace Telrevex.FileDownloader
 
                             int attempt = 0;
                             bool downloaded = false;
+                            bool switchedToHttps = false;
                             do
                             {
                                 if (finished)
@@ -370,6 +371,7 @@ namespace Telrevex.FileDownloader
                                         {
                                             LogUtil.Logger.Warn("Switch from BITS to https download.");
                                             i--;
+                                            switchedToHttps = true;
                                             // The status is set to Downloaded rather than Failed
                                             // so that the skip check at the top of the outer loop
                                             // does not drop the bean on its revisit.
@@ -384,7 +386,7 @@ namespace Telrevex.FileDownloader
                                     if (finished)
                                         return;
 
-                                    if (fBean.CRC != null)
+                                    if (!string.IsNullOrEmpty(fBean.CRC))
                                     {
                                         // CacheFile deletes a mismatching file and returns false,
                                         // so a downloaded file with a bad CRC is removed from disk
@@ -409,8 +411,10 @@ namespace Telrevex.FileDownloader
                             lock (this)
                             {
                                 // The size is added whether or not the download succeeded, so
-                                // progress counts files handled rather than bytes fetched.
-                                this.downloadedBytes += fBean.Size;
+                                // progress counts files handled rather than bytes fetched; a bean
+                                // switched from BITS to HTTPS adds it on its revisit instead.
+                                if (!switchedToHttps)
+                                    this.downloadedBytes += fBean.Size;
                                 currentDownloader = null;
                             }
                         }
@@ -662,9 +666,16 @@ namespace Telrevex.FileDownloader
         {
             var xmlFile = new XmlDocument();
             xmlFile.PreserveWhitespace = true;
-            // Loads the downloaded file as XML, so a file that is not XML throws here and the
-            // delete in CacheFile is never reached.
-            xmlFile.Load(fileLocation);
+            // Loads the downloaded file as XML; a file that is not XML is recorded under its
+            // file name.
+            try
+            {
+                xmlFile.Load(fileLocation);
+            }
+            catch (XmlException)
+            {
+                return Path.GetFileName(fileLocation);
+            }
 
             if (!ValidadeXML(xmlFile))
             {
