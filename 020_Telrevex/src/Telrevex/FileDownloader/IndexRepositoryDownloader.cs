@@ -277,9 +277,9 @@ namespace Telrevex.FileDownloader
         public void Cancel()
         {
             this.finished = true;
-            // Throws NullReferenceException if called before StartDownLoader has created the
+            // Only the flag is set if called before StartDownLoader has created the
             // downloader.
-            this.fileDownloader.CancelDownload();
+            this.fileDownloader?.CancelDownload();
             LogUtil.Logger.Info("the downloader process was cancelled for the user");
         }
 
@@ -317,6 +317,8 @@ namespace Telrevex.FileDownloader
         private void Reset()
         {
             finished = false;
+            totalbytes = 0;
+            downloadedbytes = 0;
         }
 
         /// <summary>
@@ -329,7 +331,7 @@ namespace Telrevex.FileDownloader
             {
                 SortList();
                 // Throws NotEnoughDiskSpace before any file is fetched. TotalBytes keeps growing
-                // across repeated runs because it is never reset.
+                // across repeated direct runs because only GeneralDownload resets it.
                 SetTotalSize();
                 if (Finished)
                     return;
