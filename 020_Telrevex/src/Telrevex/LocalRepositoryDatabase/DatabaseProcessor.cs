@@ -76,7 +76,8 @@ namespace Telrevex.LocalRepositoryDatabase
                 {
                     if (iter.Current.HasAttributes)
                     {
-                        if (Int32.Parse(iter.Current.GetAttribute("version", "")) >= 301)
+                        int version;
+                        if (Int32.TryParse(iter.Current.GetAttribute("version", ""), out version) && version >= 301)
                         {
                             backwardCompatible = false;
                         }
