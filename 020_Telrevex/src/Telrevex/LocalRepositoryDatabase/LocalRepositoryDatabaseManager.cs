@@ -440,6 +440,7 @@ namespace Telrevex.LocalRepositoryDatabase
 
 					if( !bValidateLocalRepository )
 					{
+						DatabaseProcessor.DataEvent -= new DatabaseEvent(_Progress);
 						DatabaseProcessor.DataEvent += new DatabaseEvent(_Progress);
 						R = DatabaseProcessor.getDescriptors(databaseProcessedFile, mtm, os, oslang, agent, isNeedCmdFilter);
 					}
