@@ -16,12 +16,12 @@ namespace Telrevex.XmlPackageProcessor
         }
 
 		/// <summary>
-		/// Every comparison returns false, even when an instance is compared with itself, so
-		/// collections never find an AppIconElement by value.
+		/// Two elements compare equal when their AppIcon values are equal; Object.Equals handles null.
 		/// </summary>
 		public override bool Equals(object obj)
 		{
-			return false;
+			AppIconElement o = obj as AppIconElement;
+			return (o != null && System.Object.Equals(AppIcon, o.AppIcon));
 		}
         
 		#region IElement Members
@@ -36,12 +36,11 @@ namespace Telrevex.XmlPackageProcessor
 		}
 
 		/// <summary>
-		/// The hash is the reference hash, so two elements that Equals reports equal can still hash
-		/// differently and land in different hash buckets.
+		/// Hash based on the AppIcon value, consistent with Equals.
 		/// </summary>
 		public override int GetHashCode()
 		{
-			return base.GetHashCode ();
+			return (AppIcon != null) ? AppIcon.GetHashCode() : 0;
 		}
 
 		public string ElementName
@@ -254,9 +253,8 @@ namespace Telrevex.XmlPackageProcessor
 			if (o == null)
 				return false;
 
-            // Desc.Equals is called on this instance's text, so a null Desc throws
-            // NullReferenceException rather than returning false.
-            return (Desc.Equals(o.Desc) && Id == o.Id);
+            // Object.Equals lets a null Desc compare without throwing.
+            return (System.Object.Equals(Desc, o.Desc) && Id == o.Id);
 		}
 
 		#region IElement Members
@@ -315,9 +313,9 @@ namespace Telrevex.XmlPackageProcessor
 			if (o == null)
 				return false;
 
-			// A null Commad throws here; the other side's UserContext is read through its field,
-			// which holds the same value as the property.
-			return (Commad.Equals(o.Commad) && Id == o.Id && UserContext == o.userContext);
+			// Object.Equals lets a null Commad compare without throwing; the other side's UserContext
+			// is read through its field, which holds the same value as the property.
+			return (System.Object.Equals(Commad, o.Commad) && Id == o.Id && UserContext == o.userContext);
 		}
 
 		#region IElement Members
