@@ -45,11 +45,11 @@ namespace Telrevex.XmlPackageProcessor
         }
 
 		/// <summary>
-		/// Reference-based hash, unlike Equals.
+		/// Hash based on the default language, consistent with Equals.
 		/// </summary>
 		public override int GetHashCode()
 		{
-			return base.GetHashCode();
+			return this.Default.GetHashCode();
 		}
 
 		#region IElement Members
@@ -109,7 +109,7 @@ namespace Telrevex.XmlPackageProcessor
 
       public override int GetHashCode()
 		{
-			return base.GetHashCode();
+			return this.Default.GetHashCode() ^ this.Order;
 		}
 #region IElement Members
 		public string ElementName
