@@ -87,7 +87,7 @@ namespace Telrevex.XmlPackageProcessor
                             }
                             else
                             {
-                                pcd.PCDDescriptorVersion = descriptorVersion.Substring(10, descriptorVersion.Length - 1 - 10).ToUpper();
+                                pcd.PCDDescriptorVersion = (descriptorVersion.Length > 10 ? descriptorVersion.Substring(10, descriptorVersion.Length - 1 - 10) : descriptorVersion).ToUpper();
 
                                 Logger.Error("version = " +
                                     pcd.PCDDescriptorVersion
