@@ -292,9 +292,8 @@ namespace Telrevex.XmlPackageProcessor
 						break;
 
 					case DetectVersionType.ServiceName:
-						// The loop bound comes from DetectInfVersion, while each element is read
-						// from DetectServiceVersion, so the two arrays are used together.
-						for(int index = 0;index < detectVersion.DetectInfVersion.Length;index++)
+						// The loop bound and each element both come from DetectServiceVersion.
+						for(int index = 0;index < detectVersion.DetectServiceVersion.Length;index++)
 						{
 							//Write the ServiceName element.
 							writer.WriteStartElement("ServiceName");
