@@ -26,9 +26,10 @@ namespace GarneVel.VirtualExpertAddin.ContractHandlers.UserSessionContract
             int lastError = StoreVEBaseUri(userInfo.VeBffBaseUri);
 
             var clientLastError = StoreClientId(userInfo.ClientId);
+            if (ErrorUtils.IsSuccess(lastError))
+                lastError = clientLastError;
 
-            // A failed client id write only blocks the exchange; lastError keeps the URI result,
-            // so this case can still return success.
+            // A failed client id write blocks the exchange, and its error becomes the result.
             if (ErrorUtils.IsSuccess(lastError) && ErrorUtils.IsSuccess(clientLastError))
             {
                 var tokenManager = new TokenManager(userInfo.VeBffBaseUri);
