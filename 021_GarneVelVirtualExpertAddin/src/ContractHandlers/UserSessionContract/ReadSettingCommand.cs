@@ -20,9 +20,8 @@ namespace GarneVel.VirtualExpertAddin.ContractHandlers.UserSessionContract
             ReadSettingRequest request = Serialization<ReadSettingRequest>.FromJson(payload);
             ReadSettingResponse response = new ReadSettingResponse();
 
-            // A null key from the request payload would make this lookup fail before any response
-            // is built.
-            if (AddinEnvironment.CloudSettings.ContainsKey(request.Key))
+            // A null key from the request payload is treated as a missing key.
+            if (request.Key != null && AddinEnvironment.CloudSettings.ContainsKey(request.Key))
             {
                 response.Value = AddinEnvironment.CloudSettings[request.Key];
             }
