@@ -52,12 +52,17 @@ namespace GarneVel.VirtualExpertAddin.RemoteDesktopContract
 
                 keepLive.StartKeepLive();
 
-                var request = Serialization<StartSessionRequest>.FromJson(payload);
-                var rescue = new Rescue();
-                pid = rescue.StartSession(request.Pin, token);
-
-                // Stopped inside the using block so no tick can call Cancel on a disposed source.
-                keepLive.StopKeepLive();
+                try
+                {
+                    var request = Serialization<StartSessionRequest>.FromJson(payload);
+                    var rescue = new Rescue();
+                    pid = rescue.StartSession(request.Pin, token);
+                }
+                finally
+                {
+                    // Stopped inside the using block so no tick can call Cancel on a disposed source.
+                    keepLive.StopKeepLive();
+                }
             }
 
             // The value returned by StartSession is both a pid and an error code: a success check
