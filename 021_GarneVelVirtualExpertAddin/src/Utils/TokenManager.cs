@@ -108,10 +108,9 @@ namespace GarneVel.VirtualExpertAddin.Utils
         {
             try
             {
-                // Helper.Delete catches its own exceptions and returns false, so this method
-                // returns true even when the deletion fails.
-                CredentialManagerHelper.Delete(VESchedulerAppName);
-                return true;
+                // Helper.Delete catches its own exceptions and returns false, also when no token
+                // is stored; the token counts as removed when none is left to read.
+                return CredentialManagerHelper.Delete(VESchedulerAppName) || FetchRefreshToken() == null;
             }
             catch (Exception ex)
             {
