@@ -39,7 +39,14 @@ namespace AppSelWindow
 
             // The mutex is only created by the first instance, so OnExit releases it only when it
             // exists.
-            newInstanceMutex= new Mutex(true, AppName);
+            newInstanceMutex= new Mutex(true, AppName, out bool createdNew);
+            if (!createdNew)
+            {
+                newInstanceMutex.Dispose();
+                newInstanceMutex = null;
+                Current.Shutdown();
+                return;
+            }
             base.OnStartup(e);
         }
         protected override void OnExit(ExitEventArgs e)
