@@ -50,6 +50,11 @@ namespace AppSelWindow.Model.Item
         [DefaultDllImportSearchPaths(DllImportSearchPath.System32)]
         private static extern uint GetLastError();
 
+        [DllImport("gdi32.dll", EntryPoint = "DeleteObject")]
+        [DefaultDllImportSearchPaths(DllImportSearchPath.System32)]
+        [return: MarshalAs(UnmanagedType.Bool)]
+        private static extern bool DeleteObject(IntPtr hObject);
+
         /// <summary>
         /// The constructor puts a placeholder root in place so the tree has something to bind
         /// before LoadApps finishes; the large folder icon becomes entry 0 of the image list.
@@ -142,7 +147,7 @@ namespace AppSelWindow.Model.Item
         {
             if (source != null)
             {
-                // GetHbitmap creates a GDI bitmap handle that this method does not release.
+                // GetHbitmap creates a GDI bitmap handle that is released once converted.
                 IntPtr ip = source.GetHbitmap();
                 System.Windows.Media.Imaging.BitmapSource bs = null;
                 try
@@ -152,6 +157,7 @@ namespace AppSelWindow.Model.Item
                           System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
                 }
                 catch (Exception) { return null; }
+                finally { DeleteObject(ip); }
 
                 return bs;
             }
@@ -312,8 +318,13 @@ namespace AppSelWindow.Model.Item
                     {
                         ret = false;
                     }
+                    finally
+                    {
+                        Marshal.FreeCoTaskMem(pIdl);
+                    }
                 }
 
+                Marshal.Release(ptrdesktop);
             }
             catch (Exception)
             {
@@ -477,6 +488,7 @@ namespace AppSelWindow.Model.Item
                                 StringBuilder pszTextTargetPath = new StringBuilder(260);
                                 shellFolder.GetDisplayNameOf(rgelt[0], ShellDll.ShellAPI.SHGNO.FORPARSING, pStrRetTargetPath);
                                 ShellDll.ShellAPI.StrRetToBuf(pStrRetTargetPath, rgelt[0], pszTextTargetPath, 260);
+                                Marshal.FreeCoTaskMem(pStrRetTargetPath);
                                 string targetName = string.Empty;
                                 string args = string.Empty;
                                 // A shortcut whose target cannot be read is skipped; a
@@ -582,8 +594,18 @@ namespace AppSelWindow.Model.Item
                         catch
                         {
                         }
+                        finally
+                        {
+                            Marshal.FreeCoTaskMem(rgelt[0]);
+                        }
+                    }
+                    else
+                    {
+                        Marshal.FreeCoTaskMem(rgelt[0]);
                     }
                 }
+
+                Marshal.FreeCoTaskMem(pStrRet);
             }
             finally
             {
@@ -695,16 +717,25 @@ namespace AppSelWindow.Model.Item
         /// <returns></returns>
         private static System.Windows.Media.ImageSource GetImageSourceFromBitmap(Bitmap img)
         {
-            // GetHbitmap creates a GDI handle on each call that this method does not release.
+            // GetHbitmap creates a GDI handle on each call that is released once converted.
             try
             {
                 if (img != null)
                 {
-                    var bitmapSource = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
-                         img.GetHbitmap(),
-                         IntPtr.Zero,
-                         Int32Rect.Empty,
-                         System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+                    IntPtr hBitmap = img.GetHbitmap();
+                    System.Windows.Media.Imaging.BitmapSource bitmapSource;
+                    try
+                    {
+                        bitmapSource = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
+                             hBitmap,
+                             IntPtr.Zero,
+                             Int32Rect.Empty,
+                             System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+                    }
+                    finally
+                    {
+                        DeleteObject(hBitmap);
+                    }
 
                     // Freezing lets the image built on the loading task be shown on the UI thread.
                     bitmapSource.Freeze();
