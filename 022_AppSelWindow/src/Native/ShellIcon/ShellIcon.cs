@@ -85,7 +85,10 @@ namespace Native.ShellIcon
             {
                 // When the shell returns no info, the icon stored in or associated with the file
                 // itself is used; this path needs fileName to be a real file path.
-                return Icon.ExtractAssociatedIcon(fileName).ToBitmap();//在找不到关联图标时取图标路径下的图标文件
+                using (Icon assocIcon = Icon.ExtractAssociatedIcon(fileName))
+                {
+                    return assocIcon.ToBitmap();//在找不到关联图标时取图标路径下的图标文件
+                }
             }
         }
 
