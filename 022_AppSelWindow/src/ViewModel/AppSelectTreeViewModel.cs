@@ -97,9 +97,8 @@ namespace AppSelWindow.ViewModel
                      InitStandAloneApps();
                 }
                 DesktopAppSelectorModel.Instance.LoadApps();
-                // If the list was filled earlier it keeps the old root, not the one LoadApps just
-                // built.
-                InitStandAloneApps();
+                // The list is always rebuilt here so it shows the root that LoadApps just built.
+                Items = new List<DirectoryItem> { DesktopAppSelectorModel.Instance.DesktopDirectoryItem };
             });
         }
     }
