@@ -536,6 +536,13 @@ namespace AppSelWindow.ViewModel
                     {
                         return false;
                     }
+                    finally
+                    {
+                        foreach (Process p in processes)
+                        {
+                            p.Dispose();
+                        }
+                    }
                     return true;
                 }
                 return false;
