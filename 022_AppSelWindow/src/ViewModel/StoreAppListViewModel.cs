@@ -28,6 +28,10 @@ namespace AppSelWindow.ViewModel
         {
             get => new RelayCommand<SelectionChangedEventArgs>((param) =>
             {
+                if (param.AddedItems.Count == 0)
+                {
+                    return;
+                }
                 SelectedItem = param.AddedItems[0];
                 parentViewModel.OkBtnIsEnabled = true;
                 param.Handled = true;
