@@ -63,10 +63,9 @@ namespace MultimediaAddin.ContractHandlers.Support
                     response.BatteryList[i - 1].RemainingCapacity = thinkClient.GetRemainingCapacity(i);
                     response.BatteryList[i - 1].FullChargeCapacity = thinkClient.GetFullChargeCapacity(i);
                     response.BatteryList[i - 1].Voltage = batteryVoltage;
-                    // The current is divided by 1000 in integer arithmetic before the multiply, so
-                    // a current of 1500 and a voltage of 12000 give 12000 * 1 = 12000, and any
-                    // current whose magnitude is under 1000 gives 0.
-                    response.BatteryList[i - 1].Wattage = (batteryCurrent == 0 || batteryVoltage == 0) ? 0 : batteryVoltage * Math.Abs(batteryCurrent / 1000);
+                    // The voltage is multiplied by the current magnitude before dividing by 1000,
+                    // so a current of 1500 and a voltage of 12000 give 12000 * 1500 / 1000 = 18000.
+                    response.BatteryList[i - 1].Wattage = (batteryCurrent == 0 || batteryVoltage == 0) ? 0 : batteryVoltage * Math.Abs(batteryCurrent) / 1000;
                     response.BatteryList[i - 1].Temperature = thinkClient.GetTemperature(i);
                     response.BatteryList[i - 1].CycleCount = thinkClient.GetCycleCount(i);
                     response.BatteryList[i - 1].ManufactureName = thinkClient.GetManufactureName(i);
