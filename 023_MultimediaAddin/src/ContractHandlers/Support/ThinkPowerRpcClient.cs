@@ -599,15 +599,16 @@ namespace MultimediaAddin.ContractHandlers.Support
                 {
                     adaptertempstate.Add("PermanentError");
                 }
-                // 0x80, or else 0x20 or 0x2, adds "UnsupportedBattery". With 0x2 this can add the
-                // same entry twice, since 0x2 already added it above.
+                // 0x80, or else 0x20 or 0x2, adds "UnsupportedBattery", unless 0x2 already added it
+                // above.
                 if (tempadapterstate.Contains(0x80))
                 {
-                    adaptertempstate.Add("UnsupportedBattery");
+                    if (!adaptertempstate.Contains("UnsupportedBattery"))
+                        adaptertempstate.Add("UnsupportedBattery");
                 }
                 else
                 {
-                    if (tempadapterstate.Contains(0x20) || tempadapterstate.Contains(0x2))
+                    if ((tempadapterstate.Contains(0x20) || tempadapterstate.Contains(0x2)) && !adaptertempstate.Contains("UnsupportedBattery"))
                     {
                         adaptertempstate.Add("UnsupportedBattery");
                     }
