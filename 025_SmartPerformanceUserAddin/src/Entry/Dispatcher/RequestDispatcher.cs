@@ -102,7 +102,8 @@ namespace SmartPerformanceUserAddin.Entry.Dispatcher
                 return new Response
                 {
                     ErrorCode = e.HResult,
-                    ErrorDesc = e.Message
+                    ErrorDesc = e.Message,
+                    Type = ResponseType.Last
                 };
             }
         }
