@@ -96,9 +96,9 @@ namespace SmartPerformanceUserAddin.Service
                             {
                             Name = disk["DeviceID"].ToString().Trim().Substring(0, 1),
                             //Compatible with Win7
-                            Label = string.IsNullOrEmpty(disk["VolumeName"].ToString()) ? (drirveType.Equals("2") ? "USB Drive" : "Local Disk") : disk["VolumeName"].ToString(),
-                            AvailableSize = Round((double.Parse(disk["FreeSpace"].ToString()) / 1024), 2),
-                            TotalSize = Round((double.Parse(disk["Size"].ToString()) / 1024), 2)
+                            Label = string.IsNullOrEmpty(disk["VolumeName"]?.ToString()) ? (drirveType.Equals("2") ? "USB Drive" : "Local Disk") : disk["VolumeName"].ToString(),
+                            AvailableSize = Round((Convert.ToDouble(disk["FreeSpace"]) / 1024), 2),
+                            TotalSize = Round((Convert.ToDouble(disk["Size"]) / 1024), 2)
                             };
                         driverInfos.Add(driverInfo);
                         }
