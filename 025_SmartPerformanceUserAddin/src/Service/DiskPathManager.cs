@@ -33,9 +33,9 @@ namespace SmartPerformanceUserAddin.Service
             try
             {
                 // Callers pass a drive letter, or a full folder path in this add-in. Example: "C"
-                // gives "C:\\". A full path gives a string the shell may not parse, and that error
-                // is logged and returns an empty string.
-                return GetDriveLabel(folder + ":\\");
+                // gives "C:\\". A full path is cut to the text before ':' first, so it gives the
+                // root of its drive.
+                return GetDriveLabel(folder.Split(':')[0] + ":\\");
             }
             catch (Exception e)
             {
