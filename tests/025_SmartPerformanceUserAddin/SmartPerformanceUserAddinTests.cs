@@ -95,6 +95,7 @@ namespace Tests.SmartPerformanceUserAddin
             Call("SmartUtility.DuplicateFileFinder", "Scan", new { folder = _root, categories = new[] { "Videos" } });
             Assert.True((bool)Call("SmartUtility.DuplicateFileFinder", "Reset", new { }));
             Assert.Equal("Expired", (string)Call("SmartUtility.DuplicateFileFinder", "GetScanResult", new { })["resultCode"]);
+            Assert.Empty(Call("SmartUtility.DuplicateFileFinder", "GetFiles", new { category = "Videos", pageNumber = 1, pageSize = 10 })["fileItems"]);
         }
 
         [Fact]

@@ -165,7 +165,7 @@ namespace SmartPerformanceUserAddin.Service
 
                 // An unknown category, a missing result or an expired or failed result gives an
                 // empty list rather than an error.
-                List<DuplicateFileItem> files = scanTaskResult?.CategoryInfos?.FirstOrDefault(p => p.Category == request.Category)?.FileList ?? new List<DuplicateFileItem>();
+                List<DuplicateFileItem> files = (scanTaskResult?.ResultCode == AnalyzeResultCode.Success.ToString() ? scanTaskResult.CategoryInfos?.FirstOrDefault(p => p.Category == request.Category)?.FileList : null) ?? new List<DuplicateFileItem>();
                 List<DuplicateFileItem> list = files;
                 // FilterBy holds file types split by '|'. Only the filtered path is sorted by
                 // name; with no filter the SDK order is kept. An empty FilterBy splits to one
