@@ -166,8 +166,9 @@ namespace SmartPerformanceUserAddin
                 // This is only reached once the task has finished, because WhenAny did not pick
                 // the cancel task. The call therefore returns right away, or rethrows an SDK
                 // exception.
-                result = task.GetAwaiter().GetResult();
+                try
                 {
+                    result = task.GetAwaiter().GetResult();
                     var jObject = JObject.Parse(result);
                     if (CheckDiskAnalyzeStatus(FeatureStatus.Cancelled))
                     {
@@ -177,6 +178,11 @@ namespace SmartPerformanceUserAddin
                     }
                     var status = jObject["code"].ToString().ToLower() == "stopped" ? FeatureStatus.Cancelled : FeatureStatus.Completed;
                     SetStatus(FeatureNames.DiskAnalyzer, status);
+                }
+                catch
+                {
+                    SetStatus(FeatureNames.DiskAnalyzer, FeatureStatus.Init);
+                    throw;
                 }
             }
             return ConvertToAnalyzeResult(result);
