@@ -113,7 +113,7 @@ namespace NormeVik.LdeApi.Manager.Services
         {
             LoggerFactory.Info<LogHistoryService>("Start");
             LoggerFactory.Info<LogHistoryService>($"fileName: [{Path.GetFileName(fileName)}]");
-            var match = _fileNameRegex.Match(fileName);
+            var match = _fileNameRegex.Match(_fileSystem.Path.GetFileName(fileName));
             if (!match.Success)
             {
                 LoggerFactory.Info<LogHistoryService>("The log file name does not follow the expected format!");
