@@ -171,10 +171,9 @@ namespace NormeVik.LdeApi.Mapper.Mappers.GetPreviousResults
                 return new List<GroupResult>();
             }
 
-            // Group ids are positions in the unfiltered diagnostics list, while CreateGroups
-            // numbers only the non-null entries. If the list holds a null, the two id sequences
-            // stop lining up, and this selector also dereferences the null diagnostic.
-            var groups = module.Diagnostics.Select((diagnostic, index) =>
+            // Null diagnostics are removed before indexing, as in CreateGroups, so both id
+            // sequences number the same non-null entries.
+            var groups = module.Diagnostics.Where(d => d != null).Select((diagnostic, index) =>
                 new GroupResult
                 {
                     Id = $"{index}",
