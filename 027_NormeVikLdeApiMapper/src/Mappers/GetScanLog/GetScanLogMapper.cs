@@ -248,9 +248,10 @@ namespace NormeVik.LdeApi.Mapper.Mappers.GetScanLog
                 return new List<ScanLogGroupResult>();
             }
             
-            // Group ids here are positions in the full Diagnostics list, and a group fails when
-            // any of its tests reports a failure result.
+            // Group ids here are positions in the Diagnostics list with null items removed, and a
+            // group fails when any of its tests reports a failure result.
             List<ScanLogGroupResult> moduleDiagnostics = module.Diagnostics
+                .Where(d => d != null) // remove null items.
                 .Select((LogHistoryDiagnostic diagnostic, int index) =>
                 new ScanLogGroupResult()
                      {
