@@ -272,15 +272,15 @@ namespace NormeVik.LdeApi.Mapper.Mappers.ItemsToScan
              * Since tools can be executed only by Storage-based devices
              */
             var extractedModule = modules.Where(
-                    module => module.Id == STORAGE_MODULE_ID && module.Devices.Any()
+                    module => module.Id == STORAGE_MODULE_ID && module.Devices?.Any() == true
                 ).Select(
                     (module) => new Module(
                         module.Id,
                         module.Name,
                         module.Devices
                             .Where(
-                                device => device.Tools
-                                    .Any(tool => tool.Id == TOOL_RECOVER_BAD_SECTOR_ID)
+                                device => device?.Tools?
+                                    .Any(tool => tool.Id == TOOL_RECOVER_BAD_SECTOR_ID) == true
                             ).ToList())
                 ).ToList();
 
