@@ -351,21 +351,28 @@ namespace NormeVik.LdeApi.Mapper.Mappers.ThermalTool
             DeviceThermalToolAggregator deviceAggregator = FindDeviceAggregator(aggregator, ldeApiResult);
             if(deviceAggregator == null) { return; }
 
-            // Any failure here, including a FormatException from ParseTimestamp when the timestamp
-            // is missing or unparsable, is logged and swallowed, so Status and ElapsedTime keep
-            // their previous values.
+            // A missing or unparsable timestamp gives a zero elapsed time. Any other failure here
+            // is logged and swallowed, so Status and ElapsedTime keep their previous values.
             try
             {
                 var parsedMessage = JsonConvert.DeserializeObject<Dictionary<string, object>>(ldeApiResult.Message);
 
                 // A missing timestamp is passed on as null, which makes ParseTimestamp throw. That
-                // exception is caught below.
-                string timestampStr = parsedMessage.ContainsKey(_timestampConst) ? parsedMessage[_timestampConst].ToString() : null;
+                // exception is caught where the timestamp is parsed.
+                string timestampStr = parsedMessage.ContainsKey(_timestampConst) ? parsedMessage[_timestampConst]?.ToString() : null;
                 // A missing description becomes an empty string, which does not parse as a
                 // ToolResultsType and so ends up as FAILED.
                 string description = parsedMessage.ContainsKey(_descriptionConst) ? parsedMessage[_descriptionConst].ToString() : string.Empty;
 
-                DateTime dateTimestamp = ParseTimestamp(timestampStr, ldeApiResult);
+                DateTime dateTimestamp = DateTime.MinValue;
+                try
+                {
+                    dateTimestamp = ParseTimestamp(timestampStr, ldeApiResult);
+                }
+                catch (FormatException e)
+                {
+                    LoggerFactory.Warn<ThermalToolMapper>(e.Message, MethodBase.GetCurrentMethod().Name);
+                }
 
                 // Matching is case-insensitive, so "success" and "SUCCESS" give the same value.
                 // Any text that is not a member name falls back to FAILED.
