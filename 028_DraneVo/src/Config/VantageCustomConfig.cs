@@ -117,8 +117,8 @@ namespace DraneVo.Config
                     return _cacheConfig;
                 }
 
-                // The cache is assigned before parsing. If parsing throws, the entries added so
-                // far stay cached and are never retried.
+                // The cache is assigned before parsing and never rebuilt. A filter that throws
+                // leaves only its own setting at the Default; later settings are still read.
                 _cacheConfig = new Dictionary<string, string>();
                 var setting = GetCustomData();
                 if (setting?.Settings != null)
@@ -129,11 +129,18 @@ namespace DraneVo.Config
                     {
                         _cacheConfig[s.Key] = s.DefaultValue.Trim();
                         // The first matching If wins, in file order, and later matches are
-                        // ignored. With no match, the trimmed Default stays.
-                        var p = s.Filters?.FirstOrDefault(filter => filter.Process() != null);
-                        if (p != null)
+                        // ignored. With no match, or when a filter throws, the trimmed Default stays.
+                        try
                         {
-                            _cacheConfig[s.Key] = p.Value.Trim();
+                            var p = s.Filters?.FirstOrDefault(filter => filter.Process() != null);
+                            if (p != null)
+                            {
+                                _cacheConfig[s.Key] = p.Value.Trim();
+                            }
+                        }
+                        catch (Exception e)
+                        {
+                            Logger.Error("GetAllConfigs filter failed for " + s.Key + ":" + e.Message);
                         }
                     }
                 }
