@@ -64,7 +64,7 @@ namespace DraneVo.Config.VantageCustomSetting
                 ProcessAttr(filter.IsSMode, _deviceInfo.IsSMode)
                 )) return null;
 
-            return filter.Value.Trim();
+            return filter.Value?.Trim();
         }
 
         /// <summary>
