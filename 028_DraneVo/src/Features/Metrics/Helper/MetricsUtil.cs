@@ -303,13 +303,12 @@ namespace DraneVo.Features.Metrics.Helper
 
         internal static string GetUtcTimeString()
         {
-            // "O" format gives "yyyy-MM-ddTHH:mm:ss.fffffffZ"; the first 19 characters drop the
-            // fraction and the "Z". The local offset is then appended, e.g. "2024-03-05T10:20:30"
-            // + "08:00:00" gives "2024-03-05T10:20:3008:00:00" with no sign separator; negative
-            // offsets keep their "-".
-            var timeStr = DateTime.UtcNow.ToString("O").Substring(0, 19);
-            // The clock time is UTC but the appended offset is the local one.
-            var zoneoffiset = TimeZoneInfo.Local.GetUtcOffset(DateTime.Now).ToString();
+            // The local clock time is followed by its signed local offset, e.g.
+            // "2024-03-05T18:20:30" + "+08:00" gives "2024-03-05T18:20:30+08:00".
+            var now = DateTimeOffset.Now;
+            var timeStr = now.ToString("yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture);
+            // The clock time and the appended offset are both local.
+            var zoneoffiset = now.ToString("zzz", CultureInfo.InvariantCulture);
 
             return timeStr + zoneoffiset;
         }
@@ -442,12 +441,9 @@ namespace DraneVo.Features.Metrics.Helper
         private static void SendStartEvent(SvcInstallationStatus status)
         {
             JsonObject installPayload = CreateInstallationPayload(status);
-            // Only the first start record is kept, so a repeated start or a cancel keeps the
-            // original StartTime and OriginVersion.
-            if (SettingsAgent.GetValue(MetricsUtil.MetricsStorage, StartInstallationKey) == null)
-            {
-                SettingsAgent.SetValue(MetricsUtil.MetricsStorage, StartInstallationKey, installPayload.Stringify());
-            }
+            // A new start always replaces the stored record, so one left by a cancelled attempt
+            // that no finish event removed is not carried into the next finish event.
+            SettingsAgent.SetValue(MetricsUtil.MetricsStorage, StartInstallationKey, installPayload.Stringify());
 
             if (MetricsUtil.MetricEnabled)
             {
