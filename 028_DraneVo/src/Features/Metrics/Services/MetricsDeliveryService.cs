@@ -82,8 +82,16 @@ namespace DraneVo.Features.Metrics.Services
                         _cancellationTokenSource = new CancellationTokenSource();
                         SetEndPoint(ludpServerUrl);
                         _networkMonitorService.NetworkChanged += OnNetworkStateChange;
+                        _isNetworkAvailible = _networkMonitorService.LastNetworkAvailable;
                         _isInit = true;
                     }
+                }
+            }
+            else
+            {
+                lock (this)
+                {
+                    SetEndPoint(ludpServerUrl);
                 }
             }
         }
@@ -92,8 +100,8 @@ namespace DraneVo.Features.Metrics.Services
         {
             Task.Run(() =>
             {
-                // _isNetworkAvailible is never set in the shown code, so this branch depends on
-                // its default.
+                // _isNetworkAvailible is taken from the network monitor at Init and on each
+                // network state change.
                 if (_isInit && _isNetworkAvailible)
                 {
                     // Blocks a thread-pool thread on .Result; it runs inside Task.Run, so the
@@ -197,6 +205,7 @@ namespace DraneVo.Features.Metrics.Services
 
         private void OnNetworkStateChange(object sender, string available)
         {
+            _isNetworkAvailible = available == "available";
             LogUtil.Logger.Info("Active metric delivery signal since network state change");
         }
 
