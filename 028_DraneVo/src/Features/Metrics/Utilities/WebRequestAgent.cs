@@ -36,9 +36,9 @@ namespace DraneVo.Features.Metrics.Utilities
                             statusCode = (int)response.StatusCode;
                             if (response.IsSuccessStatusCode)
                             {
-                                // The result carries the reason phrase, not the body; non-success
+                                // The result carries the response body; non-success
                                 // statuses return an empty string.
-                                responseText = response.ReasonPhrase;
+                                responseText = await response.Content.ReadAsStringAsync();
                             }
                         }
                     }
