@@ -36,7 +36,7 @@ namespace DraneVo.Features.Storage
         public bool CreateSubContainer(string containerName)
         {
             var returnValue = false;
-            var subContainer = GetContainerFromPath(Path.Combine(_relativeContainerPath, containerName), true);
+            var subContainer = GetContainerFromPath(_relativeContainerPath + "/" + containerName, true);
 
             if (subContainer != null)
             {
@@ -49,14 +49,13 @@ namespace DraneVo.Features.Storage
         public bool DeleteSubContainer(string containerName)
         {
             var returnValue = false;
-            // The name is resolved from the root, not from this container's path, and is only
-            // deleted when it has at least one child container.
-            var settingsContainer = GetContainerFromPath(containerName, false);
+            // The name is resolved as a child of this container's path.
+            var settingsContainer = GetCurrentContainer();
 
             if (settingsContainer != null && settingsContainer.Containers != null
-                && settingsContainer.Containers.Any())
+                && settingsContainer.Containers.ContainsKey(containerName))
             {
-                _rootContainer.DeleteContainer(containerName);
+                settingsContainer.DeleteContainer(containerName);
                 returnValue = true;
             }
 
@@ -67,25 +66,23 @@ namespace DraneVo.Features.Storage
         {
             SettingsContainer returnValue = null;
 
-            // Where never returns null, so this is non-null whenever Containers is non-null, and a
-            // wrapper is returned even when no key matches.
-            var subContainer = _rootContainer.Containers?.Where(x => x.Key == containerName);
-            if (subContainer != null)
+            // A wrapper is returned only when a key of this container's children matches.
+            var subContainer = GetCurrentContainer()?.Containers?.Where(x => x.Key == containerName);
+            if (subContainer != null && subContainer.Any())
             {
-                returnValue = new SettingsContainer(Path.Combine(_relativeContainerPath, containerName));
+                returnValue = new SettingsContainer(_relativeContainerPath + "/" + containerName);
             }
 
             return returnValue;
         }
 
         /// <summary>
-        /// Lists the child containers of the root container, not of the container at this
-        /// instance's path.
+        /// Lists the child containers of the container at this instance's path.
         /// </summary>
         public IEnumerable<string> GetSubContainerNames()
         {
             var returnValue = new List<string>();
-            var subContainerKeys = _rootContainer.Containers?.Keys;
+            var subContainerKeys = GetCurrentContainer()?.Containers?.Keys;
 
             if (subContainerKeys != null)
             {
@@ -222,6 +219,13 @@ namespace DraneVo.Features.Storage
             }
 
             return returnValue;
+        }
+
+        private ApplicationDataContainer GetCurrentContainer()
+        {
+            return string.IsNullOrWhiteSpace(_relativeContainerPath)
+                ? _rootContainer
+                : GetContainerFromPath(_relativeContainerPath);
         }
 
         #endregion Helper Methods
