@@ -108,8 +108,16 @@ namespace GarneVel.InjectionObject.Components
             Task.Run(
                 async () =>
                 {
-                    IStorageItem item = await ApplicationData.Current.LocalFolder.TryGetItemAsync(name);
-                    new COMHelper(this.uiDispatcher).InvokeJsCallBack(callback, item == null ? null : new StorageItemWrapper(item, this.uiDispatcher));
+                    try
+                    {
+                        IStorageItem item = await ApplicationData.Current.LocalFolder.TryGetItemAsync(name);
+                        new COMHelper(this.uiDispatcher).InvokeJsCallBack(callback, item == null ? null : new StorageItemWrapper(item, this.uiDispatcher));
+                    }
+                    catch (Exception ex)
+                    {
+                        LogUtil.Logger.Error("VantageAPI::TryGetItemAsync() exception: " + ex.Message);
+                        new COMHelper(this.uiDispatcher).InvokeJsCallBack(callback, new object[] { null });
+                    }
                 });
         }
 
