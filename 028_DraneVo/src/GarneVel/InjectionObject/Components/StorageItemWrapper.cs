@@ -58,7 +58,15 @@ namespace GarneVel.InjectionObject.Components
             Task.Run(
                 async () =>
                 {
-                    await this.storageItem.RenameAsync(desiredName);
+                    try
+                    {
+                        await this.storageItem.RenameAsync(desiredName);
+                    }
+                    catch (Exception ex)
+                    {
+                        LogUtil.Logger.Error("VantageAPI::RenameAsync() exception: " + ex.Message);
+                    }
+
                     new COMHelper(this.uiDispatcher).InvokeJsCallBack(callback);
                 });
         }
@@ -68,7 +76,15 @@ namespace GarneVel.InjectionObject.Components
             Task.Run(
                 async () =>
                 {
-                    await this.storageItem.RenameAsync(desiredName, (Windows.Storage.NameCollisionOption)option);
+                    try
+                    {
+                        await this.storageItem.RenameAsync(desiredName, (Windows.Storage.NameCollisionOption)option);
+                    }
+                    catch (Exception ex)
+                    {
+                        LogUtil.Logger.Error("VantageAPI::RenameAsync2() exception: " + ex.Message);
+                    }
+
                     new COMHelper(this.uiDispatcher).InvokeJsCallBack(callback);
                 });
         }
@@ -78,7 +94,15 @@ namespace GarneVel.InjectionObject.Components
             Task.Run(
                 async () =>
                 {
-                    await this.storageItem.DeleteAsync();
+                    try
+                    {
+                        await this.storageItem.DeleteAsync();
+                    }
+                    catch (Exception ex)
+                    {
+                        LogUtil.Logger.Error("VantageAPI::DeleteAsync() exception: " + ex.Message);
+                    }
+
                     new COMHelper(this.uiDispatcher).InvokeJsCallBack(callback);
                 });
         }
@@ -88,7 +112,15 @@ namespace GarneVel.InjectionObject.Components
             Task.Run(
                 async () =>
                 {
-                    await this.storageItem.DeleteAsync((Windows.Storage.StorageDeleteOption)option);
+                    try
+                    {
+                        await this.storageItem.DeleteAsync((Windows.Storage.StorageDeleteOption)option);
+                    }
+                    catch (Exception ex)
+                    {
+                        LogUtil.Logger.Error("VantageAPI::DeleteAsync2() exception: " + ex.Message);
+                    }
+
                     new COMHelper(this.uiDispatcher).InvokeJsCallBack(callback);
                 });
         }
