@@ -61,28 +61,44 @@ namespace DraneVo.InjectionObject.Components
         }
 
         /// <summary>
-        /// Runs on a pool thread, and nothing awaits it, so an exception is lost and the callback
-        /// never fires. An unknown id yields a null report, which is serialized as is.
+        /// Runs on a pool thread, and nothing awaits it, so a failure is sent to the callback as a
+        /// null report. An unknown id yields a null report, which is serialized as is.
         /// </summary>
         public void BatteryFromIdAsync(string id, object resultCallback)
         {
             Task.Run(async () =>
             {
-                var report = (await Windows.Devices.Power.Battery.FromIdAsync(id))?.GetReport();
+                Windows.Devices.Power.BatteryReport report = null;
+                try
+                {
+                    report = (await Windows.Devices.Power.Battery.FromIdAsync(id))?.GetReport();
+                }
+                catch (Exception)
+                {
+                    report = null;
+                }
                 new COMHelper(uiDispatcher).InvokeJsCallBack(resultCallback, Evritra.VantageService.Utilities.SerializeUtil.SerializeUtil.ToJson(report));
             });
         }
 
         /// <summary>
-        /// requestedProperties must be JSON list text. Failures here are also unobserved and leave
-        /// the page without a callback.
+        /// requestedProperties must be JSON list text. Failures here are sent to the callback as a
+        /// null object.
         /// </summary>
         public void CreatePnpObjectFromIdAsync(int type, string id, string requestedProperties, object resultCallback)
         {
             Task.Run(async () =>
             {
-                var properties = JsonConvert.DeserializeObject<List<string>>(requestedProperties);
-                var pnpObject = await PnpObject.CreateFromIdAsync((PnpObjectType)type, id, properties);
+                PnpObject pnpObject = null;
+                try
+                {
+                    var properties = JsonConvert.DeserializeObject<List<string>>(requestedProperties);
+                    pnpObject = await PnpObject.CreateFromIdAsync((PnpObjectType)type, id, properties);
+                }
+                catch (Exception)
+                {
+                    pnpObject = null;
+                }
                 new COMHelper(uiDispatcher).InvokeJsCallBack(resultCallback, Evritra.VantageService.Utilities.SerializeUtil.SerializeUtil.ToJson(pnpObject));
             });
         }
