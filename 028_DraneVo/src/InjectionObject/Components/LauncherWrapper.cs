@@ -21,6 +21,14 @@ namespace DraneVo.InjectionObject.Components
         {
             Task.Run(async () =>
             {
+                Uri parsedUri;
+                if (!Uri.TryCreate(uri, UriKind.Absolute, out parsedUri))
+                {
+                    COMHelper errorHelper = new COMHelper(this.uiDispatcher);
+                    errorHelper.InvokeJsCallBack(resultCallback, new object[] { false });
+                    return;
+                }
+
                 if (!string.IsNullOrEmpty(targetApplicationPackageFamilyName))
                 {
                     LauncherOptions launcherOptions = new LauncherOptions()
@@ -50,7 +58,15 @@ namespace DraneVo.InjectionObject.Components
         {
             Task.Run(async () =>
             {
-                var result = await Launcher.QueryUriSupportAsync(new Uri(uri), (LaunchQuerySupportType)queryType, packageFamilyName);
+                Uri parsedUri;
+                if (!Uri.TryCreate(uri, UriKind.Absolute, out parsedUri))
+                {
+                    COMHelper errorHelper = new COMHelper(this.uiDispatcher);
+                    errorHelper.InvokeJsCallBack(resultCallback, new object[] { LaunchQuerySupportStatus.Unknown });
+                    return;
+                }
+
+                var result = await Launcher.QueryUriSupportAsync(parsedUri, (LaunchQuerySupportType)queryType, packageFamilyName);
                 COMHelper comHelper = new COMHelper(this.uiDispatcher);
                 comHelper.InvokeJsCallBack(resultCallback, new object[] { result });
             });
