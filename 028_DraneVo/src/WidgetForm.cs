@@ -457,11 +457,17 @@ namespace DraneVo
 
         private void FreeWidgetMemory()
         {
-            Win32.EmptyWorkingSet(Process.GetCurrentProcess().Handle);
+            using (var currentProcess = Process.GetCurrentProcess())
+            {
+                Win32.EmptyWorkingSet(currentProcess.Handle);
+            }
 
             foreach (var item in ProcessUtil.GetWidgetWebView2Processes())
             {
-                Win32.EmptyWorkingSet(item.Handle);
+                using (item)
+                {
+                    Win32.EmptyWorkingSet(item.Handle);
+                }
             }
         }
 
