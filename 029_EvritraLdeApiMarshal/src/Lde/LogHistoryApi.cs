@@ -65,10 +65,25 @@ namespace Evritra.LdeApi.Marshal.Lde
         public void UpdateLogPath(string newPath) => ExternUpdateLogPath(in _logHistoryHandler, newPath);
 
         /// <summary>
-        /// Reads the returned pointer as ANSI, although the path is sent in as UTF-8. A zero
+        /// Reads the returned pointer as UTF-8, matching how the path is sent in. A zero
         /// pointer yields null.
         /// </summary>
-        public string GetLogPath() => System.Runtime.InteropServices.Marshal.PtrToStringAnsi(ExternGetLogPath(in _logHistoryHandler));
+        public string GetLogPath()
+        {
+            IntPtr path = ExternGetLogPath(in _logHistoryHandler);
+            if (path == IntPtr.Zero)
+            {
+                return null;
+            }
+            int length = 0;
+            while (System.Runtime.InteropServices.Marshal.ReadByte(path, length) != 0)
+            {
+                length++;
+            }
+            byte[] bytes = new byte[length];
+            System.Runtime.InteropServices.Marshal.Copy(path, bytes, 0, length);
+            return System.Text.Encoding.UTF8.GetString(bytes);
+        }
 
         /// <summary>
         /// Results arrive through the callback registered by RegisterOnGetLogHistory, not through a
