@@ -74,9 +74,9 @@ namespace GetConfig
             {
                 try
                 {
-                    // This uses the backing field, not Name, so the key lacks the folder-name
-                    // fallback until Name has been read once.
-                    string read = AddinSetting.CurrentUser.Read(AddSettingPrefix + _appName + RateNumeratorString);
+                    // This uses Name, so the key falls back to the folder name when no name is
+                    // set.
+                    string read = AddinSetting.CurrentUser.Read(AddSettingPrefix + Name + RateNumeratorString);
                     if (!string.IsNullOrEmpty(read))
                     {
                         // A stored value that fails to parse keeps the last good value instead of
@@ -106,7 +106,7 @@ namespace GetConfig
             {
                 try
                 {
-                    string read = AddinSetting.CurrentUser.Read(AddSettingPrefix + _appName + RateDenominatorString);
+                    string read = AddinSetting.CurrentUser.Read(AddSettingPrefix + Name + RateDenominatorString);
                     if (!string.IsNullOrEmpty(read))
                     {
                         // Same rule as the numerator: an unparsable stored value leaves the
