@@ -33,8 +33,8 @@ namespace IdeaKBDManagerAddin_WriteRegConsoleApp
 
         public static void Main(string[] args)
         {
-            // Any exception, even in one attempt, stops all remaining retries, and only its
-            // message is logged.
+            // An exception from a request counts as a failed attempt; any other exception stops
+            // all remaining retries, and only its message is logged.
             try
             {
                 LogUtil.Logger.Setup("IdeaKBDManagerAddin_WriteRegConsoleApp");
@@ -67,11 +67,19 @@ namespace IdeaKBDManagerAddin_WriteRegConsoleApp
                     }.ToJson();
                     Console.WriteLine(reqStr);
                     LogUtil.Logger.Info("Write Reg Request:" + reqStr);
-                    var response = defaultClient.MakeRequest(reqStr, (RpcClient.ProgressCallBack)null, (RpcClient.HeartBeatCallBack)null);
-                    LogUtil.Logger.Info("Write Reg Response:" + response.ToString());
-                    // A response without an errorcode field deserializes to 0 and ends the loop as
-                    // a success.
-                    errcode = Response.FromJson(response).ErrorCode;
+                    try
+                    {
+                        var response = defaultClient.MakeRequest(reqStr, (RpcClient.ProgressCallBack)null, (RpcClient.HeartBeatCallBack)null);
+                        LogUtil.Logger.Info("Write Reg Response:" + response.ToString());
+                        // A response without an errorcode field deserializes to 0 and ends the loop as
+                        // a success.
+                        errcode = Response.FromJson(response).ErrorCode;
+                    }
+                    catch (Exception reqEx)
+                    {
+                        errcode = -1;
+                        LogUtil.Logger.Info("Exception: " + reqEx.Message);
+                    }
                     LogUtil.Logger.Info("Write Reg: " + errcode.ToString());
                 }
                 while (errcode != 0 && TryCount != 0);

@@ -64,5 +64,52 @@ namespace Tests.IdeaKBDManagerAddinWriteRegConso
             Assert.Equal(@"SOFTWARE\Evritra\HotkeyWidget", (string)settings[1]["value"]);
             Assert.Equal(Path.GetDirectoryName(typeof(WriteRegConsoleApp).Assembly.Location), (string)settings[3]["value"]);
         }
+
+        /// <summary>
+        /// A service that is not listening yet at the first try (20 s) is asked again at the
+        /// second (40 s), which it answers.
+        /// </summary>
+        [Fact]
+        public void MainTriesAgainWhenTheServiceIsNotThereYet()
+        {
+            var free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            int port = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            string oldPort = Environment.GetEnvironmentVariable("EVRITRA_RPC_PORT");
+            Environment.SetEnvironmentVariable("EVRITRA_RPC_PORT", port.ToString());
+            int answered = 0;
+            var listener = new TcpListener(IPAddress.Loopback, port);
+            var server = new Thread(() =>
+            {
+                try
+                {
+                    Thread.Sleep(30000);
+                    listener.Start();
+                    using (var client = listener.AcceptTcpClient())
+                    using (var reader = new StreamReader(client.GetStream(), new UTF8Encoding(false)))
+                    using (var writer = new StreamWriter(client.GetStream(), new UTF8Encoding(false)) { AutoFlush = true })
+                    {
+                        reader.ReadLine();
+                        reader.ReadLine();
+                        answered++;
+                        writer.WriteLine(JsonConvert.SerializeObject(new { response = "{\"errorcode\":0}" }));
+                    }
+                }
+                catch (Exception) { }
+            }) { IsBackground = true };
+            server.Start();
+            try
+            {
+                WriteRegConsoleApp.Main(new string[0]);
+            }
+            finally
+            {
+                listener.Stop();
+                Environment.SetEnvironmentVariable("EVRITRA_RPC_PORT", oldPort);
+            }
+
+            Assert.Equal(1, answered);
+        }
     }
 }
