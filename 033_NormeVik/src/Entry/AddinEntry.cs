@@ -140,9 +140,8 @@ namespace NormeVik.Entry
             }
 
             // if the last caller pid is not known, set it and exit the method. 
-            if (isLastCallerPidUnset)
+            if (isLastCallerPidUnset && Interlocked.CompareExchange(ref _lastCallerPid, callerPid, -1) == -1)
             {
-                _lastCallerPid = callerPid;
                 LoggerFactory.Trace<AddinEntry>($"LastCallerPid is unset. Setting lastCallerPid to {callerPid}. Exiting method.", nameof(WaitForOldProcessToFinish));
                 return;
             }
