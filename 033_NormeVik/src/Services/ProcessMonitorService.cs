@@ -44,6 +44,12 @@ namespace NormeVik.Services
                 // earlier watcher that finishes later calls the newest callback.
                 _terminateApplicationCallback = terminateApplicationCallback;
                 _processId = processId;
+                // The source is created under the lock and the previous watcher's source is
+                // completed so that watcher ends. Continuations run asynchronously so that
+                // TrySetResult does not run the rest of a watcher task inline.
+                _garneVelTaskControl?.TrySetResult(true);
+                var taskControl = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+                _garneVelTaskControl = taskControl;
                 _ = Task.Run(async () =>
                  {
                      LoggerFactory.Info<ProcessMonitorService>("Start", nameof(GarneVelProcessWatcher));
@@ -51,11 +57,6 @@ namespace NormeVik.Services
                      Process garneVelProcess = null;
                      try
                      {
-                         // Created inside the task, not under the lock, so the field is briefly
-                         // unset or still holds the previous watcher's source. Continuations run
-                         // asynchronously so that TrySetResult does not run the rest of this task
-                         // inline.
-                         _garneVelTaskControl = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
                          try
                          {
                              garneVelProcess = GetProcessById(processId);
@@ -79,13 +80,13 @@ namespace NormeVik.Services
                          RegisterProcessExitCallback(garneVelProcess);
 
                          // When the task is completed, finish the thread's execution
-                         await _garneVelTaskControl.Task;
+                         await taskControl.Task;
                          return;
                      }
                      catch (Exception ex)
                      {
                          _processId = 0;
-                         _garneVelTaskControl.TrySetResult(false);
+                         taskControl.TrySetResult(false);
                          LoggerFactory.Error<ProcessMonitorService>("Exception", ex, nameof(GarneVelProcessWatcher));
                      }
                      finally
@@ -154,8 +155,8 @@ namespace NormeVik.Services
             try
             {
                 // The steps run in order and any failure skips the rest, but the finally block
-                // still notifies the caller. The source is completed only on success; otherwise
-                // the watcher task keeps waiting.
+                // still notifies the caller. The source is completed with true on success and
+                // with false on failure.
                 var response = BaseContract.Instance.CancelScan(true);
                 LoggerFactory.Trace<ProcessMonitorService>($"Canceled Scan With Response: {response}", nameof(TerminateApplicationWorkflowAsync));
                 ServerInitModeService.GetInstance().ClearInitServerMode();
@@ -165,12 +166,13 @@ namespace NormeVik.Services
 
                 ConfigureAddinService.GetInstance().Reset();
 
-                _garneVelTaskControl.TrySetResult(true);
+                CompleteGarneVelTask(callerPid, true);
                 AddinLifeCycleManager.CancelKeepAlive();
             }
             catch (Exception ex)
             {
                 LoggerFactory.Error<ProcessMonitorService>("Exception", ex, nameof(TerminateApplicationWorkflowAsync));
+                CompleteGarneVelTask(callerPid, false);
                 throw;
             }
             finally
@@ -178,6 +180,22 @@ namespace NormeVik.Services
                 // Always runs, so AddinEntry's wait is released even when cleanup throws.
                 _terminateApplicationCallback.Invoke(callerPid);
                 LoggerFactory.Info<ProcessMonitorService>("End", nameof(TerminateApplicationWorkflowAsync));
+            }
+        }
+
+        private void CompleteGarneVelTask(int callerPid, bool succeeded)
+        {
+            lock (_controlAccess)
+            {
+                if (callerPid != _processId)
+                {
+                    return;
+                }
+                if (!succeeded)
+                {
+                    _processId = 0;
+                }
+                _garneVelTaskControl?.TrySetResult(succeeded);
             }
         }
 
