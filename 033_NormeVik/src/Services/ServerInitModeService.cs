@@ -17,7 +17,7 @@ namespace NormeVik.Services
 
         /// <summary>
         /// Used for the current mode when a request's ClientId parses to a segment. A segment
-        /// parsed but missing here would throw KeyNotFoundException.
+        /// parsed but missing here falls back to Support.
         /// </summary>
         private static readonly Dictionary<SegmentType, ModelServerInitMode> _serverInitModeBySegment = 
             new Dictionary<SegmentType, ModelServerInitMode>
@@ -69,7 +69,7 @@ namespace NormeVik.Services
             // Support is the default when ClientId is null, empty or not a segment name. The parse
             // ignores case, so "gaming" maps to GAMING.
             var serverInitMode = ModelServerInitMode.Support;
-            if (Enum.TryParse(clientId, true, out SegmentType segment))
+            if (Enum.TryParse(clientId, true, out SegmentType segment) && _serverInitModeBySegment.ContainsKey(segment))
             {
                 LoggerFactory.Trace<ServerInitModeService>($"Segement found: {segment}", nameof(InitServerMode));
                 serverInitMode = _serverInitModeBySegment[segment];
@@ -121,7 +121,7 @@ namespace NormeVik.Services
                 LoggerFactory.Info<ServerInitModeService>("End", nameof(NextServerInitMode));
                 return nextServerInitMode.Value.ToServerInitMode();
             }
-            if (Enum.TryParse(segmentString, true, out SegmentType segment))
+            if (Enum.TryParse(segmentString, true, out SegmentType segment) && _nextServerInitModeBySegment.ContainsKey(segment))
             {
                 var nextServerInitModeForSegment = _nextServerInitModeBySegment[segment];
                 LoggerFactory.Debug<ServerInitModeService>($"Using next server init mode from segment: {nextServerInitModeForSegment}", nameof(NextServerInitMode));
@@ -129,7 +129,7 @@ namespace NormeVik.Services
                 return nextServerInitModeForSegment;
             }
 
-            // Reached when no mode was given and the segment string did not parse.
+            // Reached when no mode was given and the segment string did not parse to a mapped segment.
             LoggerFactory.Debug<ServerInitModeService>($"Using default next server init mode: {ModelServerInitMode.Support}", nameof(NextServerInitMode));
             LoggerFactory.Info<ServerInitModeService>("End", nameof(NextServerInitMode));
             return ModelServerInitMode.Support;
