@@ -425,7 +425,7 @@ namespace SmartInteractAddin.ContractHandlers.EyeCareMode.Utils
                     DeleteDC(info.DeviceDC);
                 }
 
-                if (bUpdateTemp)
+                if (bUpdateTemp && ret != 0)
                 {
                     //Check UVT 6500
                     bool bDef = true;
