@@ -86,19 +86,18 @@ namespace LocationPermissionCheck
         private static string GetCompanionPackageSSID()
         {
             string strPackgeSSID = string.Empty;
-            // This opens the default registry view, while the permission reads use the 64-bit
-            // view.
-            RegistryKey hklmCaps = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Default);
+            // This opens the 64-bit registry view, as the permission reads do.
+            RegistryKey hklmCaps = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
             if (hklmCaps != null)
             {
                 RegistryKey appx = hklmCaps.OpenSubKey(REGKEY_PRE_FOR_PACKAGE_SSID);
                 if (appx != null)
                 {
-                    // The first subkey name that starts with the companion prefix and ends with
-                    // the publisher suffix is used. The beta package name shares the prefix, so
-                    // whichever of the two is listed first supplies the SID.
+                    // The first subkey name that starts with the companion name followed by an
+                    // underscore and ends with the publisher suffix is used, so the beta package
+                    // name does not match.
                     string appxkey = appx.GetSubKeyNames()
-                                         .FirstOrDefault(x => x.StartsWith("E046963F.EvritraCompanion") &&
+                                         .FirstOrDefault(x => x.StartsWith("E046963F.EvritraCompanion_") &&
                                                          x.EndsWith("k1h2ywk1493x8"));
                     if (!string.IsNullOrEmpty(appxkey))
                     {
