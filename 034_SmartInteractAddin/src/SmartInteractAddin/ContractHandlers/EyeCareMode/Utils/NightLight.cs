@@ -2,6 +2,7 @@ using System.Threading.Tasks;
 using PlatformInterface;
 using System;
 using Microsoft.Win32;
+using Microsoft.Win32.SafeHandles;
 using System.Runtime.InteropServices;
 using static LocationPermissionCheck.LocationPermissionCheck;
 using System.Threading;
@@ -39,6 +40,7 @@ namespace SmartInteractAddin.ContractHandlers.EyeCareMode.Utils
         private Thread[] locationMonitorThreads = new Thread[LocationMonitorThreadNum];
         private List<LocationMonitorRegInfo> locationRegInfoList = new();
         private Thread timeChangeThread = null;
+        private EventWaitHandle _locationMonitorStop = null;
         private static readonly int DEFAULTMINIMUN = 3400;
         private static readonly int DEFAULTOOBE = 6500;
         private static readonly int DEFAULTECMVALUE = 4500;
@@ -748,8 +750,11 @@ namespace SmartInteractAddin.ContractHandlers.EyeCareMode.Utils
                 //if request source is ECM 5.X
                 if (sourceArgs.ToUpper().CompareTo("5.X") == 0)
                 {
-                    SettingList taskResponse = ECM5XSetCurrentSettings(req);
-                    return taskResponse;
+                    lock (UpdateLock)
+                    {
+                        SettingList taskResponse = ECM5XSetCurrentSettings(req);
+                        return taskResponse;
+                    }
                 }
                 else
                 {
@@ -1950,7 +1955,6 @@ namespace SmartInteractAddin.ContractHandlers.EyeCareMode.Utils
                     UpdateBGRegisterFromPlugin();
                     SetECMUpgradeLabel();
                     GetRegSettings();
-                    FillLocationRegInfo();
                     CommonRequest.RequestKeepAlive();
 
                     // Creates the BG key so later reads and toggles of regFromBG find it.
@@ -2029,8 +2033,11 @@ namespace SmartInteractAddin.ContractHandlers.EyeCareMode.Utils
         private void UpdateSunRiseSunSetTimerEvent(Object source, ElapsedEventArgs e)
         {
             LogUtil.Logger.Info("UpdateSunRiseSunSetTimerEvent Work");
-            LogUtil.Logger.Info("UpdateSunsetSunRise Scenario4");
-            UpdateSunsetSunRise();
+            lock (UpdateLock)
+            {
+                LogUtil.Logger.Info("UpdateSunsetSunRise Scenario4");
+                UpdateSunsetSunRise();
+            }
         }
 
         private Setting GetSingleSetting(string key, string value) => new()
@@ -2238,6 +2245,7 @@ namespace SmartInteractAddin.ContractHandlers.EyeCareMode.Utils
         private void CreateAndStartLocationRegMonitor()
         {
             UpdateLocationPermissionInformation();
+            FillLocationRegInfo();
             CreateLocationRegMonitorThreads();
             StartLocationRegMonitorThreads();
         }
@@ -2251,6 +2259,8 @@ namespace SmartInteractAddin.ContractHandlers.EyeCareMode.Utils
         {
             try
             {
+                _locationMonitorStop?.Set();
+                EventWaitHandle locationMonitorStop = _locationMonitorStop = new EventWaitHandle(false, EventResetMode.ManualReset);
                 for (int i = 0; i < LocationMonitorThreadNum; i++)
                 {
                     int threadID = i;
@@ -2275,8 +2285,9 @@ namespace SmartInteractAddin.ContractHandlers.EyeCareMode.Utils
                             {
                                 try
                                 {
-                                    AutoResetEvent autoResetEvent = new AutoResetEvent(false);
-                                    WaitHandle[] waitHandles = new[] { autoResetEvent, _hTerminate };
+                                    using SafeRegistryHandle keyHandle = new SafeRegistryHandle(nativeHandle, true);
+                                    using AutoResetEvent autoResetEvent = new AutoResetEvent(false);
+                                    WaitHandle[] waitHandles = new[] { autoResetEvent, _hTerminate, locationMonitorStop };
                                     // The notification is one-shot, so it is re-armed after each
                                     // signal. Subtree watching catches changes in child keys too.
                                     PInvokeHelper.RegNotifyChangeKeyValue(nativeHandle, true, nNotifyFilter, autoResetEvent.SafeWaitHandle.DangerousGetHandle(), true);
@@ -2288,7 +2299,7 @@ namespace SmartInteractAddin.ContractHandlers.EyeCareMode.Utils
                                             UpdateLocationMonitor();
                                             PInvokeHelper.RegNotifyChangeKeyValue(nativeHandle, true, nNotifyFilter, autoResetEvent.SafeWaitHandle.DangerousGetHandle(), true);
                                         }
-                                        else if (1 == index)
+                                        else if (1 == index || 2 == index)
                                             break;
                                     }
                                 }
@@ -2334,6 +2345,7 @@ namespace SmartInteractAddin.ContractHandlers.EyeCareMode.Utils
         {
             try
             {
+                _locationMonitorStop?.Set();
                 if (locationMonitorThreads != null)
                 {
                     for (int i = 0; i < LocationMonitorThreadNum; i++)
@@ -2352,6 +2364,7 @@ namespace SmartInteractAddin.ContractHandlers.EyeCareMode.Utils
         {
             try
             {
+                locationRegInfoList.Clear();
                 // The device-level key is read from the 64-bit view in HKLM. The per-user sources
                 // use the 32-bit view of HKCU.
                 locationRegInfoList.Add(new LocationMonitorRegInfo {Hive = HKEY_LOCAL_MACHINE, Dirt = LocationPermissionCheck.LocationPermissionCheck.strDeviceRS, RegSam = PInvokeHelper.RegSAM.WOW64_64Key });
@@ -2780,6 +2793,10 @@ namespace SmartInteractAddin.ContractHandlers.EyeCareMode.Utils
                         writeKey.Close();
                         readKey.Close();
                     }
+                }
+                if (null != writeKey)
+                {
+                    writeKey.Close();
                 }
             }
         }
