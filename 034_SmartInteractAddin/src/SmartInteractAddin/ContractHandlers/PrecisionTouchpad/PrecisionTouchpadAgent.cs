@@ -119,10 +119,12 @@ namespace SmartInteractAddin.ContractHandlers.PrecisionTouchpad
                         catch (OperationCanceledException)
                         {
                             Logger.Debug("OperationCanceledException request has been canceled");
+                            break;
                         }
                         catch (Exception)
                         {
                             Logger.Debug("Exception request has been canceled");
+                            break;
                         }
                     }
 
