@@ -88,6 +88,27 @@ namespace Tests.SmartInteractAddin
         }
 
         [Fact]
+        public void PrivacyStatusIsReadFromTheSensorServiceKey()
+        {
+            const string hpd = @"SYSTEM\CurrentControlSet\Services\SmartSense\Parameters\HPD";
+            using (var k = Registry.LocalMachine.CreateSubKey(hpd)) k.SetValue("PrivacyAlert", 0);
+            try
+            {
+                var items = JObject.Parse(Send("SystemManagement.PrivacyProtection", "Get-AllSettings").Payload)["settingList"];
+                // Off in the sensor service's key; the add-in's own default is on.
+                Assert.Equal(0, (int)items.Single(i => (string)i["Key"] == "PrivacyAlertStatus")["Value"]);
+            }
+            finally
+            {
+                // The add-in keeps the status it read: read the default back before the key goes.
+                using (var k = Registry.LocalMachine.CreateSubKey(hpd)) k.SetValue("PrivacyAlert", 1);
+                Send("SystemManagement.PrivacyProtection", "Get-AllSettings");
+                Registry.LocalMachine.DeleteSubKeyTree(hpd, false);
+                Registry.CurrentUser.DeleteSubKeyTree(@"Software\Evritra\VantageService\AddinData\SmartInteractAddin\PrivacyProtection", false);
+            }
+        }
+
+        [Fact]
         public void UnknownCommandAndMalformedPayload()
         {
             var unknown = Send("SystemManagement.ZeroTouch", "Nope");

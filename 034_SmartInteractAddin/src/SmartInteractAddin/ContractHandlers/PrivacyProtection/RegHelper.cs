@@ -60,7 +60,7 @@ namespace SmartInteractAddin.ContractHandlers.PrivacyProtection
 
         public static void GetFeatureCapabilityAndStatusFromReg(ref int privacyProtectionStatus, ref int antiPeepingStatus, ref int privacyAlertStatus, ref int privacyAlertSnooze, ref int screenBlurStatus, ref int privateLoginStatus)
         {
-            using (RegistryKey rkHPD = Registry.CurrentUser.OpenSubKey(@"SYSTEM\CurrentControlSet\Services\SmartSense\Parameters\HPD"))
+            using (RegistryKey rkHPD = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Services\SmartSense\Parameters\HPD"))
             {
                 if (rkHPD != null)
                 {
