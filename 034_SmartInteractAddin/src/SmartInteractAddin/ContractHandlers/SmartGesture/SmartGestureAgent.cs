@@ -182,13 +182,18 @@ namespace SmartInteractAddin.ContractHandlers.SmartGesture
                 ErrorDescription = "Vantage is not installed or the version is smaller than 3.11";
                 return;
             }
+            if (_metricsSendDelegate == null)
+            {
+                _metricsSendDelegate = new SmartGestureWrapper.metricsSendDelegate(SendMetricsData);
+                SmartGestureWrapper.MetricsSendRegister(_metricsSendDelegate);
+            }
             UpdateStatus();
             ErrorDescription = "Succeed";
         }
 
         /// <summary>
         /// Persists all features as off, so the next UpdateStatus reads 0 from the registry. The
-        /// monitor is stopped outside the lock.
+        /// monitor is stopped under the lock.
         /// </summary>
         public void Reset()
         {
@@ -201,9 +206,9 @@ namespace SmartInteractAddin.ContractHandlers.SmartGesture
                 _panelStatus = 0;
                 _tofStatus = 0;
                 UpdateReg();
+                SmartGestureWrapper.StopGestureMonitor();
+                Logger.Info("Stop monitor");
             }
-            SmartGestureWrapper.StopGestureMonitor();
-            Logger.Info("Stop monitor");
             CommonRequest.RequestKeepAlive();
         }
 
