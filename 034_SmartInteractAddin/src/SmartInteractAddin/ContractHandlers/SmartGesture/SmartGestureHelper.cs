@@ -215,10 +215,10 @@ namespace SmartInteractAddin.ContractHandlers.SmartGesture
             try
             {
                 string family = Device.Smbios.Family;
-                // String.Contains does a substring test on one comma-joined string, so an empty
-                // family or a fragment of a listed name also matches.
+                // Splits the comma-joined string and requires an exact, case-sensitive match with
+                // one of the listed family names.
                 string duetList = "IdeaPad Duet 3 11IAN8,IdeaPad Duet 5 12IRU8";
-                return duetList.Contains(family);
+                return duetList.Split(',').Contains(family);
             }
             catch
             {
