@@ -87,14 +87,34 @@ namespace SmartInteractAddin.ContractHandlers.SmartGesture
         private static SGSettingsResponse SetSettings(string payload)
         {
             SGSettingsResponse sGSettingsResponse = new SGSettingsResponse();
-            // A null or malformed payload makes deserialization throw or return null, and nothing
-            // here catches it, so the exception reaches the caller of HandleCommand.
-            SGSettingsRequest sGSettingsRequest = Newtonsoft.Json.JsonConvert.DeserializeObject<SGSettingsRequest>(payload);
+            // A null or malformed payload yields a reply without the ErrorCode setting, since the
+            // request could not be parsed.
+            SGSettingsRequest sGSettingsRequest = null;
+            try
+            {
+                sGSettingsRequest = Newtonsoft.Json.JsonConvert.DeserializeObject<SGSettingsRequest>(payload);
+            }
+            catch (ArgumentNullException)
+            {
+            }
+            catch (Newtonsoft.Json.JsonException)
+            {
+            }
+
+            if (sGSettingsRequest == null || sGSettingsRequest.SettingList == null)
+            {
+                LogUtil.Logger.Info("SG settings payload could not be parsed");
+                return sGSettingsResponse;
+            }
 
             // Settings are applied in request order. A repeated key is applied again, so the last
             // value for that key wins.
             for (int i = 0; i < sGSettingsRequest.SettingList.Count; i++)
             {
+                if (sGSettingsRequest.SettingList[i] == null)
+                {
+                    continue;
+                }
                 switch (sGSettingsRequest.SettingList[i].Key)
                 {
                     case "Touchpad":
