@@ -495,11 +495,13 @@ namespace SmartInteractAddin.ContractHandlers.ZeroTouch
             {
                 this.UnRegisterCallback();
             }
+            _rpcClient?.Dispose();
+            _rpcClient = null;
             Init();
         }
 
         /// <summary>
-        /// Any earlier client is replaced without being disposed.
+        /// ReConnect disposes any earlier client before this replaces it.
         /// </summary>
         private void Init()
         {
@@ -528,6 +530,8 @@ namespace SmartInteractAddin.ContractHandlers.ZeroTouch
                 // Formatting and raising StatusUpdated run on a task so the driver's callback
                 // returns immediately; exceptions inside are logged by the inner catch, because
                 // the outer catch only sees failures to queue the task.
+                var client = _rpcClient;
+                int capability = client == null ? 0 : (int)client.Capability;
                 Task.Run(() =>
                 {
                     // Placeholder numbering differs from GetAllSetting: there is no
@@ -536,7 +540,7 @@ namespace SmartInteractAddin.ContractHandlers.ZeroTouch
                     string result = "{{\"capacity\": {0},\"capability\": {1},\"sensorType\":{2},\"approachEnabled\":{3},\"approachDistance\":{4},\"approachDistanceAutoAdjust\":{5},\"presenceLeaveEnabled\":{6}, \"presenceLeaveWaitTime\":{7},\"presenceLeaveCameraAssist\":{8},\"presenceLeaveDistance\":{9}, \"presenceLeaveDistanceAutoAdjust\":{10}, \"videoAutoPauseResumeEnabled\":{11}, \"faceIdRegistered\":{12}, \"enabledYogaMode\":{13}, \"errorCode\":{14}}}";
                     result = string.Format(result,
                         e.Capacity ? "true" : "false",
-                        (int)_rpcClient.Capability,
+                        capability,
                         e.SensorType == null ? "null" : ((int)e.SensorType).ToString(),
                         e.ApproachEnabled == null ? "null" : e.ApproachEnabled.Value ? "true" : "false",
                         e.ApproachDistance == null ? "null" : ((int)e.ApproachDistance).ToString(),
