@@ -197,16 +197,27 @@ namespace SmartInteractAddin.ContractHandlers.ZeroTouch
             }
             string result = ZeroTouchAgent.GetInstance().HandleRequest(InternalReq.ToJson());
             LogUtil.Logger.Info("ZeroTouch CommandGet_ExtendCapabilities " + InternalReq.ToJson() + " " + result);
-            // The wrapper returns "failed" instead of null when the call fails, so that text
-            // reaches FromJson and can throw; a null Payload or a key repeated across the two
-            // responses also throws.
-            if (result != null)
+            // The wrapper returns "failed" instead of null when the call fails; text that does not
+            // parse, or a null Payload, is logged and skipped. A key repeated across the two
+            // responses still throws.
+            if (!string.IsNullOrEmpty(result))
             {
-                var internalReqResult = Evritra.VantageService.Utilities.SerializeUtil.Serialization<PayloadTypes.ZeroTouch.InternalResponse>.FromJson(result);
-                Dictionary<string, string> dict = JsonConvert.DeserializeObject<Dictionary<string, string>>(internalReqResult.Payload);
-                foreach (KeyValuePair<string, string> item in dict)
+                Dictionary<string, string> dict = null;
+                try
                 {
-                    capabilitiesAndStatus.Add(item.Key + "_Supported", item.Value);
+                    var internalReqResult = Evritra.VantageService.Utilities.SerializeUtil.Serialization<PayloadTypes.ZeroTouch.InternalResponse>.FromJson(result);
+                    dict = JsonConvert.DeserializeObject<Dictionary<string, string>>(internalReqResult.Payload);
+                }
+                catch (Exception ex)
+                {
+                    LogUtil.Logger.Info("ZeroTouch CommandGet_ExtendCapabilities parse error: " + ex.Message);
+                }
+                if (dict != null)
+                {
+                    foreach (KeyValuePair<string, string> item in dict)
+                    {
+                        capabilitiesAndStatus.Add(item.Key + "_Supported", item.Value);
+                    }
                 }
             }
             PayloadTypes.ZeroTouch.InternalRequest InternalReqTwo = new PayloadTypes.ZeroTouch.InternalRequest
@@ -216,13 +227,24 @@ namespace SmartInteractAddin.ContractHandlers.ZeroTouch
             };
             var result2 = ZeroTouchAgent.GetInstance().HandleRequest(InternalReqTwo.ToJson());
             LogUtil.Logger.Info("ZeroTouch CommandGet_HPDStatus " + InternalReqTwo.ToJson() + " " + result2);
-            if (result2 != null)
+            if (!string.IsNullOrEmpty(result2))
             {
-                var internalReqResult = Evritra.VantageService.Utilities.SerializeUtil.Serialization<PayloadTypes.ZeroTouch.InternalResponse>.FromJson(result2);
-                Dictionary<string, string> dict = JsonConvert.DeserializeObject<Dictionary<string, string>>(internalReqResult.Payload);
-                foreach (KeyValuePair<string, string> item in dict)
+                Dictionary<string, string> dict = null;
+                try
                 {
-                    capabilitiesAndStatus.Add(item.Key, item.Value);
+                    var internalReqResult = Evritra.VantageService.Utilities.SerializeUtil.Serialization<PayloadTypes.ZeroTouch.InternalResponse>.FromJson(result2);
+                    dict = JsonConvert.DeserializeObject<Dictionary<string, string>>(internalReqResult.Payload);
+                }
+                catch (Exception ex)
+                {
+                    LogUtil.Logger.Info("ZeroTouch CommandGet_HPDStatus parse error: " + ex.Message);
+                }
+                if (dict != null)
+                {
+                    foreach (KeyValuePair<string, string> item in dict)
+                    {
+                        capabilitiesAndStatus.Add(item.Key, item.Value);
+                    }
                 }
             }
 
