@@ -115,10 +115,13 @@ namespace SmartInteractAddin.ContractHandlers.ZeroTouch
                         var levMinMaxResp = Evritra.VantageService.Utilities.SerializeUtil.Serialization<InternalResponse>.FromJson(levMinMaxRet);
                         if (levMinMaxResp.ErrorCode == 0)
                             approachMinMax.leave = JsonConvert.DeserializeObject<Dictionary<string, string>>(levMinMaxResp.Payload);
-                        // The "Leave" result overwrites the "Approach" error fields, so a failed
-                        // approach call followed by a successful leave call reports success.
-                        resp.ErrorCode = levMinMaxResp.ErrorCode;
-                        resp.ErrorDesc = levMinMaxResp.ErrorDesc;
+                        // The "Leave" result fills the error fields only when the "Approach" call
+                        // succeeded, so an approach error is kept.
+                        if (resp.ErrorCode == 0)
+                        {
+                            resp.ErrorCode = levMinMaxResp.ErrorCode;
+                            resp.ErrorDesc = levMinMaxResp.ErrorDesc;
+                        }
                     }
                     resp.Payload = JsonConvert.SerializeObject(approachMinMax);
                     break;
