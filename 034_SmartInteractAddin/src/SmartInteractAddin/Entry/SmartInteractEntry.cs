@@ -324,7 +324,7 @@ namespace SmartInteractAddin.Entry
             }
             catch (Exception e)
             {
-                return new Response { ErrorCode = e.HResult, ErrorDesc = e.Message };
+                return new Response { ErrorCode = e.HResult, ErrorDesc = e.Message, Type = ResponseType.Error };
             }
         }
     }
