@@ -346,7 +346,7 @@ namespace SmartInteractAddin.Toast
                 if (string.IsNullOrWhiteSpace(geoID))
                 {
                     System.Collections.Generic.IEnumerable<System.Globalization.RegionInfo> isoCountries = from x in CultureInfo.GetCultures(CultureTypes.SpecificCultures)
-                                                                                                           select new RegionInfo(x.LCID);
+                                                                                                           select new RegionInfo(x.Name);
                     string currentRegion = RegionInfo.CurrentRegion.EnglishName;
                     RegionInfo isoCountry = isoCountries.FirstOrDefault((RegionInfo region) => region.EnglishName.Contains(currentRegion));
                     geoID = isoCountry.TwoLetterISORegionName;
