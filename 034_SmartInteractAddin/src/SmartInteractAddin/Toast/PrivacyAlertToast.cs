@@ -268,14 +268,15 @@ namespace SmartInteractAddin.Toast
             string msgId = gMessageInfo.MsgId;
             string offlineImage = GetOfflineImagePath();
             string notificationParams = "plugin=SmartInteractAddin&amp;notificationId=" + msgId + "&amp;src=COMPANIONMESSAGE";
-            string template = "<toast duration=\"short\" scenario=\"default\" activationType=\"protocol\" launch=\"" + protocol + "?choice=content&amp;" + notificationParams + "&amp;activationType=protocol&amp;buttonClicked=content\">" +
+            string querySeparator = protocol.Contains("?") ? "&amp;" : "?";
+            string template = "<toast duration=\"short\" scenario=\"default\" activationType=\"protocol\" launch=\"" + protocol + querySeparator + "choice=content&amp;" + notificationParams + "&amp;activationType=protocol&amp;buttonClicked=content\">" +
                               "<visual><binding template=\"ToastGeneric\">" +
                               "<text>" + title + "</text>" +
                               "<text>" + description + "</text>" +
                               "<image src=\"" + offlineImage + "\"/>" +
                               "</binding></visual>" +
                               "<actions>" +
-                              "<action activationType=\"protocol\" content=\"" + learnMore + "\" arguments=\"" + protocol + "?choice=learnMore&amp;" + notificationParams + "&amp;activationType=protocol&amp;buttonClicked=LearnMore\"/>" +
+                              "<action activationType=\"protocol\" content=\"" + learnMore + "\" arguments=\"" + protocol + querySeparator + "choice=learnMore&amp;" + notificationParams + "&amp;activationType=protocol&amp;buttonClicked=LearnMore\"/>" +
                               "<action activationType=\"background\" content=\"" + dismiss + "\" arguments=\"PARAM?choice=dismiss&amp;" + notificationParams + "&amp;activationType=background&amp;buttonClicked=Dismiss\"/>" +
                               "</actions></toast>";
             return template;
