@@ -146,6 +146,7 @@ namespace GestureMuteAlert
                         // Clearing the result means the hide request answers with the default
                         // dismiss reply.
                         _result = null;
+                        _resetEvent.Set();
                     }
                     else
                     {
@@ -172,8 +173,8 @@ namespace GestureMuteAlert
             {
                 if (interaction)
                 {
-                    // This waits on a pool thread until a button calls SendMessageAsync; with no
-                    // click the RPC reply is held indefinitely.
+                    // This waits on a pool thread until a button calls SendMessageAsync or a hide
+                    // request sets the handle.
                     _resetEvent.WaitOne();
                 }
                 if (_result == null)
