@@ -76,6 +76,31 @@ namespace Tests.GestureMuteAlert
             }
         }
 
+        // A window handler that fails or gives no reply still counts, so the raw request is answered.
+        [Fact]
+        public void Hub_AnswersARawRequestWhenAHandlerThrowsOrGivesNull()
+        {
+            Func<byte[], Guid, Task<string>> failing = (d, id) => { throw new InvalidOperationException(); };
+            Func<byte[], Guid, Task<string>> none = (d, id) => Task.FromResult<string>(null);
+            Func<byte[], Guid, Task<string>> other = (d, id) => Task.FromResult("");
+            SignalHub.PipeDataArrivedAsync += failing;
+            SignalHub.PipeDataArrivedAsync += none;
+            SignalHub.PipeDataArrivedAsync += other;
+            try
+            {
+                int port = StartHub();
+                var reply = Task.Run(() => Send(port, new JObject { ["raw"] = Convert.ToBase64String(new byte[] { 2 }) }));
+                Assert.True(reply.Wait(10000));
+                Assert.Equal(new byte[] { 8, 4 }, Convert.FromBase64String((string)reply.Result));
+            }
+            finally
+            {
+                SignalHub.PipeDataArrivedAsync -= failing;
+                SignalHub.PipeDataArrivedAsync -= none;
+                SignalHub.PipeDataArrivedAsync -= other;
+            }
+        }
+
         private static int StartHub()
         {
             var free = new TcpListener(IPAddress.Loopback, 0);

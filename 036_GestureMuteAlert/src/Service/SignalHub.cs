@@ -95,8 +95,8 @@ namespace GestureMuteAlert.Service
         private bool RawRequestHandler(byte[] request, out byte[] response, uint clientPid)
         {
             var id = Guid.NewGuid();
-            // request[0] is read before any length check. An empty array throws here.
-            LogUtil.Logger.Info($"Receive raw request from pid({clientPid}): {Enum.GetName(typeof(PipeInData), request[0])}");
+            // request[0] is read only when the array is not empty.
+            LogUtil.Logger.Info($"Receive raw request from pid({clientPid}): {(request.Length > 0 ? Enum.GetName(typeof(PipeInData), request[0]) : "empty")}");
             if (!ProcTrustedStatusHelper.IsTrusted(clientPid))
             {
                 LogUtil.Logger.Error($"UnTrusted caller {clientPid}, return error response");
@@ -134,9 +134,8 @@ namespace GestureMuteAlert.Service
                     try
                     {
                         var r = await handler(request, id);
-                        // A null reply does not add to the count. If any handler returns null or
-                        // throws, the count never reaches ExpectedCount and the wait below does
-                        // not end.
+                        // A null reply or a thrown exception adds a null entry, so the count still
+                        // reaches ExpectedCount; null entries are skipped when merging.
                         if (r != null)
                         {
                             LogUtil.Logger.Info($"add task {id} response: {r}");
@@ -145,11 +144,13 @@ namespace GestureMuteAlert.Service
                         else
                         {
                             LogUtil.Logger.Warn("return null, need confirm");
+                            pending.Responses.Add(null);
                         }
                     }
                     catch (Exception ex)
                     {
                         LogUtil.Logger.Error($"Handler error: {ex}");
+                        pending.Responses.Add(null);
                     }
                     finally
                     {
