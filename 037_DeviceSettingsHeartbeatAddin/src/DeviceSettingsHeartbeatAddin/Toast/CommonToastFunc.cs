@@ -162,7 +162,7 @@ namespace DeviceSettingsHeartbeatAddin.Toast
 
                     if (string.IsNullOrWhiteSpace(reginCode))
                     {
-                        var regionList = CultureInfo.GetCultures(System.Globalization.CultureTypes.SpecificCultures).Select(x => new System.Globalization.RegionInfo(x.LCID));
+                        var regionList = CultureInfo.GetCultures(System.Globalization.CultureTypes.SpecificCultures).Select(x => new System.Globalization.RegionInfo(x.Name));
                         string currentRegion = RegionInfo.CurrentRegion.EnglishName;
                         var regionInfo = regionList.FirstOrDefault(region => region.EnglishName.Contains(currentRegion));
                         // Throws when no culture matches; the catch then returns the previous
