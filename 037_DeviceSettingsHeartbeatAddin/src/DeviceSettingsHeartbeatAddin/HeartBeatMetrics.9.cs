@@ -267,7 +267,7 @@ namespace DeviceSettingsHeartbeatAddin
             // Builds a RegionInfo for every specific culture and takes the first whose English
             // name contains the current region's name. This can match a longer name, and
             // FirstOrDefault returning null makes the next line throw.
-            var regionList = System.Globalization.CultureInfo.GetCultures(System.Globalization.CultureTypes.SpecificCultures).Select(x => new System.Globalization.RegionInfo(x.LCID));
+            var regionList = System.Globalization.CultureInfo.GetCultures(System.Globalization.CultureTypes.SpecificCultures).Select(x => new System.Globalization.RegionInfo(x.Name));
             string currentRegion = System.Globalization.RegionInfo.CurrentRegion.EnglishName;
             var regionInfo = regionList.FirstOrDefault(region => region.EnglishName.Contains(currentRegion));
             var regionCode = regionInfo.TwoLetterISORegionName;
