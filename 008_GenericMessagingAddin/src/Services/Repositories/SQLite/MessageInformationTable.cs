@@ -43,6 +43,7 @@ namespace GenericMessagingAddin.Services.Repositories.SQLite
         {
             try
             {
+                bool columnsAdded = true;
                 if (!MessagingDatabase.GetInstance().IsTableExists(TABLENAME))
                 {
                     using (var command = new SQLiteCommand("CREATE TABLE MessageInformation(ID Integer PRIMARY KEY AUTOINCREMENT,MessageID TEXT,Association TEXT,FriendlyName TEXT,PreferenceType TEXT,Priority VARCHAR(20),DisplayStartDate TEXT,DateLastUpdated TEXT)"))
@@ -59,9 +60,9 @@ namespace GenericMessagingAddin.Services.Repositories.SQLite
                         if (columnExists == 0)
                         {
                             Logger.Info("MessageInformationTable : DisplayStartDate column not found.");
-                            // Failures while adding a column are logged inside the helper and not
-                            // rethrown, so CreateTable still returns true.
-                            CreateDisplayStartDateColumn();
+                            // Failures while adding a column are logged inside the helper, which
+                            // returns false, so CreateTable then returns false.
+                            columnsAdded &= CreateDisplayStartDateColumn();
                         }
                     }
 
@@ -71,12 +72,12 @@ namespace GenericMessagingAddin.Services.Repositories.SQLite
                         if (columnExists == 0)
                         {
                             Logger.Info("MessageInformationTable : DateLastUpdated column not found.");
-                            CreateDateLastUpdatedColumn();
+                            columnsAdded &= CreateDateLastUpdatedColumn();
                         }
                     }
                 }
 
-                return true;
+                return columnsAdded;
             }
             catch (Exception ex)
             {
@@ -230,7 +231,7 @@ namespace GenericMessagingAddin.Services.Repositories.SQLite
         }
     
 
-        private void CreateDisplayStartDateColumn()
+        private bool CreateDisplayStartDateColumn()
         {
             try
             {
@@ -238,17 +239,17 @@ namespace GenericMessagingAddin.Services.Repositories.SQLite
                 {
                     MessagingDatabase.GetInstance().ExecuteNonQuery(command);
                     Logger.Info("MessageInformationTable : Successfully add DisplayStartDate column.");
-                    return;
+                    return true;
                 }
             }
             catch (Exception ex)
             {
                 Logger.Error("MessageInformationTable : Exception while adding a new DisplayStartDate column. ErrMsg:" + ex.Message);
-                return;
+                return false;
             }
         }
 
-        private void CreateDateLastUpdatedColumn()
+        private bool CreateDateLastUpdatedColumn()
         {
             try
             {
@@ -256,13 +257,13 @@ namespace GenericMessagingAddin.Services.Repositories.SQLite
                 {
                     MessagingDatabase.GetInstance().ExecuteNonQuery(command);
                     Logger.Info("MessageInformationTable : Successfully add DateLastUpdated column.");
-                    return;
+                    return true;
                 }
             }
             catch (Exception ex)
             {
                 Logger.Error("MessageInformationTable : Exception while adding a new DateLastUpdated column. ErrMsg:" + ex.Message);
-                return;
+                return false;
             }
         }
 
