@@ -37,6 +37,7 @@ namespace GenericMessagingAddin.Services.Repositories.SQLite
         {
             try
             {
+                bool columnsAdded = true;
                 if (!MessagingDatabase.GetInstance().IsTableExists(TABLENAME))
                 {
                     // Fresh databases get every column at once. Older databases take the else
@@ -54,10 +55,10 @@ namespace GenericMessagingAddin.Services.Repositories.SQLite
                         if (MessagingDatabase.GetInstance().GetCount(cmd) == 0)
                         {
                             LogUtil.Logger.Info($"WebAppNotificationTable : Launch column not found.");
-                            // The Create*Column helpers log and swallow their own errors. A failed
-                            // ALTER does not stop the other checks, and CreateTable still returns
-                            // true.
-                            CreateLaunchColumn();
+                            // The Create*Column helpers log their own errors and return false. A
+                            // failed ALTER does not stop the other checks, and CreateTable then
+                            // returns false.
+                            columnsAdded &= CreateLaunchColumn();
                         }
                     }
 
@@ -66,7 +67,7 @@ namespace GenericMessagingAddin.Services.Repositories.SQLite
                         if (MessagingDatabase.GetInstance().GetCount(cmd) == 0)
                         {
                             LogUtil.Logger.Info($"WebAppNotificationTable : Image column not found.");
-                            CreateImageColumn();
+                            columnsAdded &= CreateImageColumn();
                         }
                     }
 
@@ -75,7 +76,7 @@ namespace GenericMessagingAddin.Services.Repositories.SQLite
                         if (MessagingDatabase.GetInstance().GetCount(cmd) == 0)
                         {
                             LogUtil.Logger.Info($"WebAppNotificationTable : MessageType column not found.");
-                            CreateMessageTypeColumn();
+                            columnsAdded &= CreateMessageTypeColumn();
                         }
                     }
 
@@ -84,7 +85,7 @@ namespace GenericMessagingAddin.Services.Repositories.SQLite
                         if (MessagingDatabase.GetInstance().GetCount(cmd) == 0)
                         {
                             LogUtil.Logger.Info($"WebAppNotificationTable : Category column not found.");
-                            CreateCategoryColumn();
+                            columnsAdded &= CreateCategoryColumn();
                         }
                     }
 
@@ -93,11 +94,11 @@ namespace GenericMessagingAddin.Services.Repositories.SQLite
                         if (MessagingDatabase.GetInstance().GetCount(cmd) == 0)
                         {
                             LogUtil.Logger.Info($"WebAppNotificationTable : LastUpdateTime column not found.");
-                            CreateLastUpdateTimeColumn();
+                            columnsAdded &= CreateLastUpdateTimeColumn();
                         }
                     }
                 }
-                return true;
+                return columnsAdded;
             }
             catch (Exception ex)
             {
@@ -435,7 +436,7 @@ namespace GenericMessagingAddin.Services.Repositories.SQLite
         /// <summary>
         /// Adds a new column LastUpdateTime to the WebAppNotification table.
         /// </summary>
-        private void CreateLastUpdateTimeColumn()
+        private bool CreateLastUpdateTimeColumn()
         {
             try
             {
@@ -443,11 +444,13 @@ namespace GenericMessagingAddin.Services.Repositories.SQLite
                 {
                     MessagingDatabase.GetInstance().ExecuteNonQuery(cmd);
                     LogUtil.Logger.Info($"WebAppNotificationTable : Successfully add LastUpdateTime column.");
+                    return true;
                 }
             }
             catch (Exception ex)
             {
                 LogUtil.Logger.Error("WebAppNotificationTable : Exception while adding a new LastUpdateTime column. ErrMsg:" + ex.Message);
+                return false;
             }
         }
 
@@ -455,7 +458,7 @@ namespace GenericMessagingAddin.Services.Repositories.SQLite
         /// <summary>
         /// Adds a new column Launch to the WebAppNotification table.
         /// </summary>
-        private void CreateLaunchColumn()
+        private bool CreateLaunchColumn()
         {
             try
             {
@@ -463,18 +466,20 @@ namespace GenericMessagingAddin.Services.Repositories.SQLite
                 {
                     MessagingDatabase.GetInstance().ExecuteNonQuery(cmd);
                     LogUtil.Logger.Info($"WebAppNotificationTable : Successfully add Launch column.");
+                    return true;
                 }
             }
             catch (Exception ex)
             {
                 LogUtil.Logger.Error("WebAppNotificationTable : Exception while adding a new Launch column. ErrMsg:" + ex.Message);
+                return false;
             }
         }
 
         /// <summary>
         /// Adds a new column Image to the WebAppNotification table.
         /// </summary>
-        private void CreateImageColumn()
+        private bool CreateImageColumn()
         {
             try
             {
@@ -482,18 +487,20 @@ namespace GenericMessagingAddin.Services.Repositories.SQLite
                 {
                     MessagingDatabase.GetInstance().ExecuteNonQuery(cmd);
                     LogUtil.Logger.Info($"WebAppNotificationTable : Successfully add Image column.");
+                    return true;
                 }
             }
             catch (Exception ex)
             {
                 LogUtil.Logger.Error("WebAppNotificationTable : Exception while adding a new Image column. ErrMsg:" + ex.Message);
+                return false;
             }
         }
 
         /// <summary>
         /// Adds a new column MessageType to the WebAppNotification table.
         /// </summary>
-        private void CreateMessageTypeColumn()
+        private bool CreateMessageTypeColumn()
         {
             try
             {
@@ -501,18 +508,20 @@ namespace GenericMessagingAddin.Services.Repositories.SQLite
                 {
                     MessagingDatabase.GetInstance().ExecuteNonQuery(cmd);
                     LogUtil.Logger.Info($"WebAppNotificationTable : Successfully add MessageType column.");
+                    return true;
                 }
             }
             catch (Exception ex)
             {
                 LogUtil.Logger.Error("WebAppNotificationTable : Exception while adding a new MessageType column. ErrMsg:" + ex.Message);
+                return false;
             }
         }
 
         /// <summary>
         /// Adds a new column Category to the WebAppNotification table.
         /// </summary>
-        private void CreateCategoryColumn()
+        private bool CreateCategoryColumn()
         {
             try
             {
@@ -520,11 +529,13 @@ namespace GenericMessagingAddin.Services.Repositories.SQLite
                 {
                     MessagingDatabase.GetInstance().ExecuteNonQuery(cmd);
                     LogUtil.Logger.Info($"WebAppNotificationTable : Successfully add Category column.");
+                    return true;
                 }
             }
             catch (Exception ex)
             {
                 LogUtil.Logger.Error("WebAppNotificationTable : Exception while adding a new Category column. ErrMsg:" + ex.Message);
+                return false;
             }
         }
 
