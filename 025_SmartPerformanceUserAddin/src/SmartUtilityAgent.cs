@@ -451,23 +451,31 @@ namespace SmartPerformanceUserAddin
             string retStr;
             // Unlike disk analysis, this runs synchronously under _apiLocker, and DriveChanged
             // never cancels it.
-            lock (_apiLocker)
+            try
             {
-                LogUtil.Logger.Debug($"call sdk API to AnalyzeDuplicateFiles {folder}, {categoryFilters}");
-                retStr = this._objDuplicateFileFinder.AnalyzeDuplicateFiles(folder, categoryFilters);
-                LogUtil.Logger.Debug("result from sdk (AnalyzeDuplicateFiles): " + retStr);
-            }
-            lock (_cancelLock)
-            {
-                var jObject = JObject.Parse(retStr);
-                if (CheckDuplicateFileFinderStatus(FeatureStatus.Cancelled))
+                lock (_apiLocker)
                 {
-                    LogUtil.Logger.Debug("Already cancelled, update the code to stopped");
-                    jObject["code"] = "stopped";
-                    return ConvertToScanResult(jObject.ToString());
+                    LogUtil.Logger.Debug($"call sdk API to AnalyzeDuplicateFiles {folder}, {categoryFilters}");
+                    retStr = this._objDuplicateFileFinder.AnalyzeDuplicateFiles(folder, categoryFilters);
+                    LogUtil.Logger.Debug("result from sdk (AnalyzeDuplicateFiles): " + retStr);
                 }
-                var status = jObject["code"].ToString().ToLower() == "stopped" ? FeatureStatus.Cancelled : FeatureStatus.Completed;
-                SetStatus(FeatureNames.DuplicateFileFinder, status);
+                lock (_cancelLock)
+                {
+                    var jObject = JObject.Parse(retStr);
+                    if (CheckDuplicateFileFinderStatus(FeatureStatus.Cancelled))
+                    {
+                        LogUtil.Logger.Debug("Already cancelled, update the code to stopped");
+                        jObject["code"] = "stopped";
+                        return ConvertToScanResult(jObject.ToString());
+                    }
+                    var status = jObject["code"].ToString().ToLower() == "stopped" ? FeatureStatus.Cancelled : FeatureStatus.Completed;
+                    SetStatus(FeatureNames.DuplicateFileFinder, status);
+                }
+            }
+            catch
+            {
+                SetStatus(FeatureNames.DuplicateFileFinder, FeatureStatus.Init);
+                throw;
             }
             return ConvertToScanResult(retStr);
         }
@@ -641,8 +649,9 @@ namespace SmartPerformanceUserAddin
             string result;
             lock (_cancelLock)
             {
-                result = task.GetAwaiter().GetResult();
+                try
                 {
+                    result = task.GetAwaiter().GetResult();
                     var jObject = JObject.Parse(result);
                     if (CheckLargeFileFinderStatus(FeatureStatus.Cancelled))
                     {
@@ -654,6 +663,11 @@ namespace SmartPerformanceUserAddin
                     // ConvertToBGFFScanResult still throws if "code" is absent.
                     var status = jObject["code"]?.ToString().ToLower() == "stopped" ? FeatureStatus.Cancelled : FeatureStatus.Completed;
                     SetStatus(FeatureNames.LargeFileFinder, status);
+                }
+                catch
+                {
+                    SetStatus(FeatureNames.LargeFileFinder, FeatureStatus.Init);
+                    throw;
                 }
             }
             return ConvertToBGFFScanResult(result);
