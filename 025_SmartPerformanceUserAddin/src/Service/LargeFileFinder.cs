@@ -295,8 +295,7 @@ namespace SmartPerformanceUserAddin.Service
             {
                 if (scanTask == null)
                 {
-                    // Loads the last result so filesCache is filled; the returned status is
-                    // ignored, so expired files are still paged.
+                    // Loads the last result so filesCache is filled.
                     GetScanResult();
                 }
                 else if (!scanTask.IsCompleted)
@@ -314,7 +313,9 @@ namespace SmartPerformanceUserAddin.Service
                 // Example: 25 files, size 10 gives 3 pages; page 7 becomes 3 and returns items 20
                 // to 24.
                 int pageSize = request.PageSize > 0 ? request.PageSize : 1;
-                var totalCount = filesCache.Count;
+                // An expired result pages no files.
+                var cache = scanTask.Result.ResultCode == AnalyzeResultCode.Expired.ToString() ? new List<LargeFileItem>() : filesCache;
+                var totalCount = cache.Count;
                 int totalPages = (int)Math.Ceiling((totalCount *1.0) / pageSize);
                 var pageNumber = request.PageNumber > totalPages ? totalPages : request.PageNumber;
                 pageNumber = pageNumber < 1 ? 1 : pageNumber;
@@ -325,7 +326,7 @@ namespace SmartPerformanceUserAddin.Service
                     int skip = (pageNumber - 1) * pageSize;
                     // The last page takes only the remainder so GetRange stays inside the list.
                     int take = pageNumber == totalPages ? totalCount - skip : pageSize;
-                    files = filesCache.GetRange(skip, take);
+                    files = cache.GetRange(skip, take);
                 }
 
                 var getFilesResponse = new LffGetFilesResponse
