@@ -234,12 +234,13 @@ namespace IdeaNotebookAddin.Entry
             }
             catch (Exception ex)
             {
-                // Exceptions carry their HResult as the error code, and Type is left at its
-                // default.
+                // Exceptions carry their HResult as the error code, and are COMPLETED like the
+                // 404 so the caller stops waiting.
                 return new Response
                 {
                     ErrorCode = ex.HResult,
-                    ErrorDesc = ex.Message
+                    ErrorDesc = ex.Message,
+                    Type = ResponseType.COMPLETED
                 };
             }
         }
@@ -253,7 +254,8 @@ namespace IdeaNotebookAddin.Entry
             return new Response
             {
                 ErrorCode = ex.HResult,
-                ErrorDesc = ex.Message
+                ErrorDesc = ex.Message,
+                Type = ResponseType.COMPLETED
             };
         }
     }
