@@ -45,7 +45,7 @@ namespace GarneVel.VirtualExpertAddin.Entry
             {
                 // Any exception thrown by a handler, including a null request, comes back as a
                 // response carrying its HResult and message.
-                return new Response() { ErrorCode = e.HResult, ErrorDesc = e.Message};
+                return new Response() { ErrorCode = e.HResult, ErrorDesc = e.Message, Type = ResponseType.Notification };
             }
         }
 
