@@ -126,7 +126,7 @@ namespace MultimediaAddin.Entry
 
         /// <summary>
         /// An unknown contract or command returns ErrorCode 404 with Type Result; the exception
-        /// path below leaves Type at its default.
+        /// path below answers with Type Result too.
         /// </summary>
         public static Response HandleRequest(Request req, Action<Response> progressCallback = null)
         {
@@ -155,7 +155,8 @@ namespace MultimediaAddin.Entry
                 return new Response
                 {
                     ErrorCode = e.HResult,
-                    ErrorDesc = e.Message
+                    ErrorDesc = e.Message,
+                    Type = ResponseType.Result
                 };
             }
         }
