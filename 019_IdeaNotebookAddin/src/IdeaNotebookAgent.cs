@@ -2307,6 +2307,8 @@ namespace IdeaNotebookAddin
                                          }
                                      }
 
+                                     hSource.Dispose();
+
                                      this.UnregisterSelnotraVpcEvent(SelnotraVpcEventMonitorType.KeyboardBacklightStatus, guid.ToString());
                                  }
                              }
@@ -3026,6 +3028,8 @@ namespace IdeaNotebookAddin
                                               break;
                                           }
                                       }
+
+                                      hSource.Dispose();
 
                                       this.UnregisterSelnotraVpcEvent(SelnotraVpcEventMonitorType.KeyboardFnLockStatus, guid.ToString());
                                   }
