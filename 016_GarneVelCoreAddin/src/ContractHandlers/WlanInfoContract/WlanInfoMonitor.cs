@@ -156,20 +156,20 @@ namespace GarneVel.CoreAddin.ContractHandlers.WlanInfoContract
             }
 
             _wlanNotificationCallback = OnNetworkChanged;
-            if (WlanRegisterNotification(
+            var registerResult = WlanRegisterNotification(
                     _clientHandle,
                     WLAN_NOTIFICATION_SOURCE.WLAN_NOTIFICATION_SOURCE_ACM,
                     true,
                     _wlanNotificationCallback,
                     IntPtr.Zero,
                     IntPtr.Zero,
-                    out var _)
-                .Succeeded)
+                    out var _);
+            if (registerResult.Succeeded)
             {
                 return true;
             }
 
-            LogUtil.Logger.Warn($"Failed to register WLAN notification. ErrorCode: {Marshal.GetLastWin32Error()}");
+            LogUtil.Logger.Warn($"Failed to register WLAN notification. ErrorCode: {registerResult}");
             return false;
         }
 
