@@ -100,6 +100,15 @@ namespace Tests.BrivoRix
         }
 
         [Fact]
+        public void DistractingDomains_EditWithoutUrlKeepsTheUrl()
+        {
+            const string edit = "{\"blockedDomains\":[{\"rank\":1,\"delete\":false,\"is_blockable\":true}]}";
+            Call("SmartModes.DistractingDomains", "Set-Config", edit);
+            var edited = Payload(Call("SmartModes.DistractingDomains", "Set-Config", edit));
+            Assert.NotNull((string)edited["blockedDomains"].First(d => (int)d["rank"] == 1)["url"]);
+        }
+
+        [Fact]
         public void Focus_SetConfigKeepsTimer()
         {
             Assert.Equal(30, (int)Payload(Call("SmartModes.Focus", "Get-Config"))["turnOffTimer"]);

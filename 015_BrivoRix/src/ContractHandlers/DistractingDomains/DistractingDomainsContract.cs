@@ -220,8 +220,8 @@ namespace BrivoRix.ContractHandlers.DistractingDomains
                             }
 
                             // A Url that another Id already uses is rejected, so Urls stay unique
-                            // across Ids.
-                            if (settings.Domains?.SingleOrDefault(x => x.Id != domain.Id && x.Url == domain.Url) != null)
+                            // across Ids; a null Url is not stored.
+                            if (domain.Url == null || settings.Domains?.SingleOrDefault(x => x.Id != domain.Id && x.Url == domain.Url) != null)
                             {
                                 return;
                             }
