@@ -353,7 +353,15 @@ namespace SmartNoiseCancelledAddin.ContractHandlers
                 s = readString(strmodule);
                 a = readString(action);
                 d = readString(data);
-                rsp = _asyncMsgHandle(s, a, d);
+                try
+                {
+                    rsp = _asyncMsgHandle(s, a, d);
+                }
+                catch (Exception ex)
+                {
+                    LogUtil.Logger.Error(ex.Message);
+                    rsp = null;
+                }
                 rsp = rsp ?? string.Empty;
                 writeString(response, repLen, rsp);
             }

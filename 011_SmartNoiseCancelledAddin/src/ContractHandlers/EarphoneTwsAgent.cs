@@ -342,7 +342,7 @@ namespace SmartNoiseCancelledAddin.ContractHandlers
 
         /// <summary>
         /// Expects JSON with "status" as "1" (start) or "0" (stop). A missing status falls through
-        /// to the unknown branch. Malformed JSON throws out of the plugin callback.
+        /// to the unknown branch. Malformed JSON throws; the plugin callback logs it.
         /// </summary>
         private void ToggleBleScan(string data)
         {
