@@ -72,10 +72,10 @@ namespace TalviRio.SupportDocs.Services.ManualAgents
                                             {
                                                 var xmlPath = reader.Value;
                                                 // The path is cut just after ".pdf", so anything
-                                                // following it is dropped. The ".pdf" match is
-                                                // case-sensitive, and a path that starts with ".pdf"
+                                                // following it is dropped. The ".pdf" match
+                                                // ignores case, and a path that starts with ".pdf"
                                                 // (i == 0) is ignored.
-                                                int i = xmlPath.IndexOf(".pdf");
+                                                int i = xmlPath.IndexOf(".pdf", StringComparison.OrdinalIgnoreCase);
                                                 if (i > 0)
                                                 {
                                                     FileInfo file = new FileInfo(Path.Combine(
