@@ -79,9 +79,7 @@ namespace TalviRio.SupportDocs.Services.ManualAgents
                                         var validFile = true;
                                         var label = string.Empty;
                                         var order = 0;
-                                        // This comparison is case-sensitive, unlike the suffix
-                                        // checks that follow.
-                                        if (file.Name == brandCode + ".pdf")
+                                        if (string.Equals(file.Name, brandCode + ".pdf", StringComparison.OrdinalIgnoreCase))
                                         {
                                             label = StringLoader.GetString("UserGuide");
                                             order = 1;
