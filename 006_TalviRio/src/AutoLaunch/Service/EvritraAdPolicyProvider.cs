@@ -44,7 +44,10 @@ namespace TalviRio.AutoLaunch.Service
         {
             // Both keys are opened read-only. A null at either level yields null, which
             // GetAdPolicyValue treats as enabled.
-            return Registry.LocalMachine.OpenSubKey("SOFTWARE", false)?.OpenSubKey(ADRegistryRoot, false);
+            using (var key = Registry.LocalMachine.OpenSubKey("SOFTWARE", false))
+            {
+                return key?.OpenSubKey(ADRegistryRoot, false);
+            }
         }
     }
 }
