@@ -381,7 +381,8 @@ namespace SmartPanelAddin.ContractHandlers
 
             try
             {
-                var hkeys = Registry.LocalMachine.OpenSubKey(TconResponder.regPath);
+                using (var hkeys = Registry.LocalMachine.OpenSubKey(TconResponder.regPath))
+                {
                 if (hkeys == null)
                 {
                     return;
@@ -422,6 +423,7 @@ namespace SmartPanelAddin.ContractHandlers
                 }
 
                 hkeys.Close();
+                }
 
             }
             catch (Exception e)
