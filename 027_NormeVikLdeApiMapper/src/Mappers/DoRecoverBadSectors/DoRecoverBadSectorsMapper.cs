@@ -105,7 +105,7 @@ namespace NormeVik.LdeApi.Mapper.Mappers.DoRecoverBadSectors
                     // Devices the request did not name are dropped. A storage module with no
                     // requested devices is still returned, with an empty device list.
                     var devices = module.Devices
-                        .Where(device => recoverBadSectorsRequest.Devices.Contains(device.Id));
+                        .Where(device => device != null && recoverBadSectorsRequest.Devices.Contains(device.Id));
                     var mappedDevice = devices
                         .Select(device =>
                         {
