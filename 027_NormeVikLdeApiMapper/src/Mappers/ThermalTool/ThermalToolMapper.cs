@@ -109,10 +109,9 @@ namespace NormeVik.LdeApi.Mapper.Mappers.ThermalTool
                 .Select(module => 
                 {
                     // Only devices offering the thermal tool are kept, and each copy carries only
-                    // that tool. module.Devices and device.Tools must not be null, or the query
-                    // throws.
+                    // that tool. A null device entry is skipped.
                     List<Device> devicesWithThermalTool = module.Devices
-                        .Where(device => device.Tools.Any(tool => tool.Id == MapperConstants.THERMAL_TOOL_ID))
+                        .Where(device => device?.Tools.Any(tool => tool.Id == MapperConstants.THERMAL_TOOL_ID) == true)
                         .Select(device => new Device(device.Id, device.Name, device.Tests.ToList(), device.Tools.Where(tool => tool.Id == MapperConstants.THERMAL_TOOL_ID).ToList(), null, null))
                         .ToList();
 
