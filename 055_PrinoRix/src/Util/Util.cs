@@ -251,7 +251,11 @@ namespace PrinoRix.Util
             {
                 // Lowercase hex of SHA-256 over UTF-8 bytes, always 64 characters. A null input
                 // throws and yields an empty string.
-                var hash = SHA256.Create().ComputeHash(Encoding.UTF8.GetBytes(input));
+                byte[] hash;
+                using (var sha256 = SHA256.Create())
+                {
+                    hash = sha256.ComputeHash(Encoding.UTF8.GetBytes(input));
+                }
                 StringBuilder sb = new StringBuilder();
                 for (int i = 0; i < hash.Length; i++)
                 {
