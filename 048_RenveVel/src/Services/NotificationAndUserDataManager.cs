@@ -379,7 +379,7 @@ namespace RenveVel.Services
                         LogUtil.Logger.Info($"Add netowrk history item for {id}:{ssid} startTime{DateTime.Now}");
                         // HashedSsid is the SHA-256 of the UTF-16 SSID as lowercase hex without
                         // dashes (64 chars); trimming and promote matching rely on it.
-                        networkHistory.Networks.Add(new Network() { Id = id, Ssid = ssid, HashedSsid = BitConverter.ToString(SHA256.Create().ComputeHash(Encoding.Unicode.GetBytes(ssid))).Replace("-", string.Empty).ToLowerInvariant(), StartTime = DateTime.Now, Assessment = assess });
+                        networkHistory.Networks.Add(new Network() { Id = id, Ssid = ssid, HashedSsid = HashSsid(ssid), StartTime = DateTime.Now, Assessment = assess });
                         TrimNetworkHistory(networkHistory);
                         _userDataAgent.SaveNetworkHistory(networkHistory);
                     }
@@ -392,7 +392,7 @@ namespace RenveVel.Services
                 {
                     id = Guid.NewGuid().ToString("N").Substring(0, 8);
                     LogUtil.Logger.Info($"Add netowrk history item for {id}:{ssid} startTime{DateTime.Now}");
-                    networkHistory.Networks.Add(new Network() { Id = id, Ssid = ssid, HashedSsid = BitConverter.ToString(SHA256.Create().ComputeHash(Encoding.Unicode.GetBytes(ssid))).Replace("-", string.Empty).ToLowerInvariant(), StartTime = DateTime.Now, Assessment = assess });
+                    networkHistory.Networks.Add(new Network() { Id = id, Ssid = ssid, HashedSsid = HashSsid(ssid), StartTime = DateTime.Now, Assessment = assess });
                     TrimNetworkHistory(networkHistory);
                     _userDataAgent.SaveNetworkHistory(networkHistory);
                 }
@@ -1088,6 +1088,14 @@ namespace RenveVel.Services
                 LogUtil.Logger.Info(id + ":" + ssid + " internet capability checking exception, msm: " + e.Message);
             }
             LogUtil.Logger.Info(id + ":" + ssid + " internet capability checking complete");
+        }
+
+        private static string HashSsid(string ssid)
+        {
+            using (var sha256 = SHA256.Create())
+            {
+                return BitConverter.ToString(sha256.ComputeHash(Encoding.Unicode.GetBytes(ssid))).Replace("-", string.Empty).ToLowerInvariant();
+            }
         }
 
         private bool IsNetworkPromoted(string id)
