@@ -156,9 +156,9 @@ namespace Rendavan.Engine.Process
 						// Drive types 2, 3 and 5 are removable, local fixed and optical drives.
 						// Fixed drives are searched too, because a USB or 1394 hard disk reports
 						// itself as a fixed drive.
-						ManagementObjectSearcher searcher = new ManagementObjectSearcher(new SelectQuery("SELECT * FROM Win32_LogicalDisk WHERE DriveType = 2 OR DriveType=3 OR DriveType=5"));
-
-						foreach (ManagementBaseObject data in searcher.Get())
+						using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(new SelectQuery("SELECT * FROM Win32_LogicalDisk WHERE DriveType = 2 OR DriveType=3 OR DriveType=5")))
+						using (ManagementObjectCollection drives = searcher.Get())
+						foreach (ManagementBaseObject data in drives)
 						{
 							string driveLetter = data["DeviceID"].ToString().Trim();
 
@@ -170,13 +170,15 @@ namespace Rendavan.Engine.Process
 								// is not fixed counts as removable at once.
 								if(data["DriveType"].ToString() == "3")
 								{
-									ManagementObjectSearcher diskPartitionSearcher = new ManagementObjectSearcher(
-										string.Format("ASSOCIATORS OF {{Win32_LogicalDisk.DeviceID='{0}'}} WHERE AssocClass = Win32_LogicalDiskToPartition", data["DeviceID"]));
-									foreach (ManagementObject local in diskPartitionSearcher.Get())
+									using (ManagementObjectSearcher diskPartitionSearcher = new ManagementObjectSearcher(
+										string.Format("ASSOCIATORS OF {{Win32_LogicalDisk.DeviceID='{0}'}} WHERE AssocClass = Win32_LogicalDiskToPartition", data["DeviceID"])))
+									using (ManagementObjectCollection partitions = diskPartitionSearcher.Get())
+									foreach (ManagementObject local in partitions)
 									{
-										ManagementObjectSearcher physicalDiSearcher = new ManagementObjectSearcher(
-											string.Format("ASSOCIATORS OF {{Win32_DiskPartition.DeviceID='{0}'}} WHERE AssocClass = Win32_DiskDriveToDiskPartition",local["DeviceID"]));
-										foreach (ManagementObject physicalDiskProp in physicalDiSearcher.Get())
+										using (ManagementObjectSearcher physicalDiSearcher = new ManagementObjectSearcher(
+											string.Format("ASSOCIATORS OF {{Win32_DiskPartition.DeviceID='{0}'}} WHERE AssocClass = Win32_DiskDriveToDiskPartition",local["DeviceID"])))
+										using (ManagementObjectCollection physicalDisks = physicalDiSearcher.Get())
+										foreach (ManagementObject physicalDiskProp in physicalDisks)
 										{
 											if(physicalDiskProp["InterfaceType"].ToString().ToUpper() == "USB" || physicalDiskProp["InterfaceType"].ToString().ToUpper() == "1394")
 											{
