@@ -616,14 +616,17 @@ namespace Rendavan.Gur
             {
                 try
                 {
-                    ManagementObjectSearcher searcher = new ManagementObjectSearcher("select * from Win32_DiskDrive");
-                    foreach (ManagementObject physicalmedia in searcher.Get())
+                    using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("select * from Win32_DiskDrive"))
+                    using (ManagementObjectCollection drives = searcher.Get())
+                    foreach (ManagementObject physicalmedia in drives)
                     {
-                        ManagementObjectSearcher partitionsearcher = new ManagementObjectSearcher(String.Format("ASSOCIATORS OF {{Win32_DiskDrive.DeviceID='{0}'}} WHERE AssocClass = Win32_DiskDriveToDiskPartition", physicalmedia["DeviceID"]));
-                        foreach (ManagementObject partition in partitionsearcher.Get())
+                        using (ManagementObjectSearcher partitionsearcher = new ManagementObjectSearcher(String.Format("ASSOCIATORS OF {{Win32_DiskDrive.DeviceID='{0}'}} WHERE AssocClass = Win32_DiskDriveToDiskPartition", physicalmedia["DeviceID"])))
+                        using (ManagementObjectCollection partitions = partitionsearcher.Get())
+                        foreach (ManagementObject partition in partitions)
                         {
-                            ManagementObjectSearcher diskssearcher = new ManagementObjectSearcher(String.Format("ASSOCIATORS OF {{Win32_DiskPartition.DeviceID='{0}'}} WHERE AssocClass = Win32_LogicalDiskToPartition", partition["DeviceID"]));
-                            foreach (ManagementObject disk in diskssearcher.Get())
+                            using (ManagementObjectSearcher diskssearcher = new ManagementObjectSearcher(String.Format("ASSOCIATORS OF {{Win32_DiskPartition.DeviceID='{0}'}} WHERE AssocClass = Win32_LogicalDiskToPartition", partition["DeviceID"])))
+                            using (ManagementObjectCollection disks = diskssearcher.Get())
+                            foreach (ManagementObject disk in disks)
                             {
                                 // Only partitions WMI marks as primary count. Logical disks on any
                                 // other partition are passed over.
@@ -743,8 +746,9 @@ namespace Rendavan.Gur
             try
             {
 
-                ManagementObjectSearcher searcher = new ManagementObjectSearcher("Select * from Win32_PhysicalMemory");
-                foreach (ManagementObject mo in searcher.Get())
+                using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("Select * from Win32_PhysicalMemory"))
+                using (ManagementObjectCollection modules = searcher.Get())
+                foreach (ManagementObject mo in modules)
                 {
                     if (true == ((mo["Capacity"] != null)))
                     {
