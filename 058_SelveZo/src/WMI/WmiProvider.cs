@@ -54,8 +54,9 @@ namespace SelveZo.WMI
         {
             List<string> result = new List<string>();
             LogUtil.Logger.Info("WMI QueryData " + wmiNS + " | " + query + " | " + poropty);
-            ManagementObjectSearcher searcher = new ManagementObjectSearcher(wmiNS, query);
-            foreach (ManagementObject mobj in searcher.Get())
+            using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(wmiNS, query))
+            using (ManagementObjectCollection results = searcher.Get())
+            foreach (ManagementObject mobj in results)
             {
                 var setting = mobj[poropty]?.ToString();
                 LogUtil.Logger.Info("WMI QueryData result: " + setting);
