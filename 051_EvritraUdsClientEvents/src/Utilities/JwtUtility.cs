@@ -45,20 +45,20 @@ namespace Evritra.Uds.ClientEvents.Utilities
 
                 // Grab us our public key
                 // https://stackoverflow.com/questions/51166803/verifying-ecdsa-with-systems-security-cryptography-in-c-sharp-only-gives-keyve
-                CngKey xCng = ConvertX509DerPublicKeyToCng(base64EncodedPublicKey);
-
+                using (CngKey xCng = ConvertX509DerPublicKeyToCng(base64EncodedPublicKey))
                 // Create our key for verification
-                var ecd = new ECDsaCng(xCng);
+                using (var ecd = new ECDsaCng(xCng))
+                {
+                    // Validate
+                    var sha384Result = ecd.VerifyData(payloadBytes, signatureBytes, HashAlgorithmName.SHA384);
+                    // Both hashes are tried, so the signature may be made with either SHA-384 or
+                    // SHA-256.
+                    var sha256Result = ecd.VerifyData(payloadBytes, signatureBytes, HashAlgorithmName.SHA256);
 
-                // Validate
-                var sha384Result = ecd.VerifyData(payloadBytes, signatureBytes, HashAlgorithmName.SHA384);
-                // Both hashes are tried, so the signature may be made with either SHA-384 or
-                // SHA-256.
-                var sha256Result = ecd.VerifyData(payloadBytes, signatureBytes, HashAlgorithmName.SHA256);
-
-                // Every error, from a malformed token to a bad key, ends as false and nothing is
-                // thrown.
-                return sha384Result || sha256Result;
+                    // Every error, from a malformed token to a bad key, ends as false and nothing is
+                    // thrown.
+                    return sha384Result || sha256Result;
+                }
             }
 #pragma warning disable CA1031 // Do not catch general exception types
             catch
