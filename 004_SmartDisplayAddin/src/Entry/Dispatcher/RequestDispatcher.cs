@@ -166,11 +166,12 @@ namespace SmartDisplayAddin.Entry.Dispatcher
             catch (Exception exception)
             {
                 // Any exception, from lookup or from the handler, becomes a response carrying its
-                // HResult and message. Type is left at its default here, unlike the 404 case.
+                // HResult and message, with Type SDK_ERROR as in the 404 case.
                 response2 = new Response
                 {
                     ErrorCode = exception.HResult,
-                    ErrorDesc = exception.Message
+                    ErrorDesc = exception.Message,
+                    Type = ResponseType.SDK_ERROR
                 };
             }
             return response2;
