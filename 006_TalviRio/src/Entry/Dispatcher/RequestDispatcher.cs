@@ -62,12 +62,13 @@ namespace TalviRio.Entry.Dispatcher
             }
             catch (Exception e)
             {
-                // Any handler exception becomes a response carrying its HResult and message, with
-                // no Type set.
+                // Any handler exception becomes a terminal response carrying its HResult and
+                // message, as the 404 is.
                 return new Response
                 {
                     ErrorCode = e.HResult,
-                    ErrorDesc = e.Message
+                    ErrorDesc = e.Message,
+                    Type = ResponseType.Terminal
                 };
             }
         }
