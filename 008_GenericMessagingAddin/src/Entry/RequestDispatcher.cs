@@ -111,7 +111,8 @@ namespace GenericMessagingAddin.Entry
                 return new Response
                 {
                     ErrorCode = ex.HResult,
-                    ErrorDesc = ex.Message
+                    ErrorDesc = ex.Message,
+                    Type = ResponseType.Json,
                 };
             }
         }
