@@ -84,12 +84,13 @@ namespace SmartNoiseCancelledAddin.Entry.Dispatcher
                 // so the caller always receives a response instead of an exception.
                 LogUtil.Logger.Error(ex.ToString());
                 // The error code is the exception's HResult, so callers see a negative number
-                // here, distinct from the 404 used for unknown commands. Type is left at its
-                // default.
+                // here, distinct from the 404 used for unknown commands. Type is SingleResponse,
+                // as for the 404.
                 return new Response
                 {
                     ErrorCode = ex.HResult,
-                    ErrorDesc = ex.Message
+                    ErrorDesc = ex.Message,
+                    Type = ResponseType.SingleResponse
                 };
             }
         }
