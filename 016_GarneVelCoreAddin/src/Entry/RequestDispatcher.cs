@@ -205,8 +205,8 @@ namespace GarneVel.CoreAddin.Entry
             catch (Exception e)
             {
                 // Every handler exception becomes a response whose code is the exception's
-                // HResult; the response type is not set here.
-                return new Response { ErrorCode = e.HResult, ErrorDesc = e.Message };
+                // HResult; the response type is Response, as for the 404.
+                return new Response { ErrorCode = e.HResult, ErrorDesc = e.Message, Type = ResponseType.Response };
             }
         }
 
