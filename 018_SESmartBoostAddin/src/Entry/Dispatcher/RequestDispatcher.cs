@@ -66,7 +66,7 @@ namespace SESmartBoostAddin.Entry.Dispatcher
             catch (Exception e)
             {
                 LogUtil.Logger.Error(e.ToString());
-                return new Response {ErrorCode = e.HResult, ErrorDesc = e.Message};
+                return new Response {ErrorCode = e.HResult, ErrorDesc = e.Message, Type = ResponseType.Async};
             }
         }
     }
