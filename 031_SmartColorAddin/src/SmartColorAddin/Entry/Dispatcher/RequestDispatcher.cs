@@ -55,7 +55,7 @@ namespace SmartColorAddin.Entry.Dispatcher
             }
             catch (Exception ex)
             {
-                return new Response { ErrorCode = ex.HResult, ErrorDesc = ex.Message };
+                return new Response { ErrorCode = ex.HResult, ErrorDesc = ex.Message, Type = ResponseType.Synchronous };
             }
         }
     }
