@@ -214,11 +214,12 @@ namespace NormeVik.Entry
             catch (Exception ex)
             {
                 // Any handler exception becomes a response carrying its HResult and message; Type
-                // is left at its default.
+                // is Success, as for the 404.
                 return new Response
                 {
                     ErrorCode = ex.HResult,
-                    ErrorDesc = ex.Message
+                    ErrorDesc = ex.Message,
+                    Type = ResponseType.Success
                 };
             }
         }
