@@ -48,11 +48,12 @@ namespace DeviceSettingsHeartbeatAddin
             }
             catch (Exception ex)
             {
-                // An exception response leaves Type at its default, Result.
+                // An exception response has Type Result, as the 404 has.
                 return new Response
                 {
                     ErrorCode = ex.HResult,
-                    ErrorDesc = ex.Message
+                    ErrorDesc = ex.Message,
+                    Type = ResponseType.Result
                 };
             }
         }
