@@ -142,7 +142,7 @@ namespace ThinkKBDAddin.Entry
             catch (Exception ex)
             {
                 Logger.Info(req.Command + "ExceptionEndTime:" + DateTime.Now.ToString());
-                return new Response { ErrorCode = ex.HResult, ErrorDesc = ex.Message };
+                return new Response { ErrorCode = ex.HResult, ErrorDesc = ex.Message, Type = ResponseType.Invalid };
             }
             finally
             {
