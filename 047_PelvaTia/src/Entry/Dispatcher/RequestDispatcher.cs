@@ -55,7 +55,8 @@ namespace PelvaTia.Entry.Dispatcher
                 return new Response
                 {
                     ErrorCode = e.HResult,
-                    ErrorDesc = e.Message
+                    ErrorDesc = e.Message,
+                    Type = ResponseType.Single
                 };
             }
         }
