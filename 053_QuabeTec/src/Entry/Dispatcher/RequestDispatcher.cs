@@ -52,8 +52,8 @@ namespace QuabeTec.Entry.Dispatcher
             }
             catch (Exception e)
             {
-                // Exceptions from handlers come back as their HResult with no Type set.
-                return new Response() { ErrorCode = e.HResult, ErrorDesc = e.Message };
+                // Exceptions from handlers come back as their HResult, with Type UNARY as the 404.
+                return new Response() { ErrorCode = e.HResult, ErrorDesc = e.Message, Type = ResponseType.UNARY };
             }
         }
     }
