@@ -60,11 +60,12 @@ namespace SmartScenarioAddin.Entry.Dispatcher
             }
             catch (Exception e)
             {
-                // Type is not set here, unlike the 404 response, so it keeps the Response default.
+                // Type is Error, as for the 404 response.
                 return new Response()
                 {
                     ErrorCode = e.HResult,
-                    ErrorDesc = e.Message
+                    ErrorDesc = e.Message,
+                    Type = ResponseType.Error
                 };
             }
         }
