@@ -64,7 +64,7 @@ namespace SelveZo.Entry.Dispatcher
             }
             catch (Exception ex)
             {
-                return new Response() { ErrorCode = ex.HResult, ErrorDesc = ex.Message };
+                return new Response() { ErrorCode = ex.HResult, ErrorDesc = ex.Message, Type = ResponseType.Regular };
             }
         }
     }
