@@ -52,7 +52,8 @@ namespace SEHeartBeatAddin.Entry.Dispatcher
                 return new Response
                 {
                     ErrorCode = e.HResult,
-                    ErrorDesc = e.Message
+                    ErrorDesc = e.Message,
+                    Type = ResponseType.JSON
                 };
             }
         }
