@@ -381,8 +381,9 @@ namespace AppSelWindow.ViewModel
         /// </summary>
         private void SelectionChanged(SelectionChangedEventArgs e)
         {
-            // Assumes AddedItems has at least one element; if it is empty, the index throws.
-            if (e.AddedItems[0] is TabItem tabItem)
+            // An empty AddedItems (an item deselected in the store list, whose event bubbles up
+            // here) takes the else branch.
+            if (e.AddedItems.Count > 0 && e.AddedItems[0] is TabItem tabItem)
             {
                 if ("item1".Equals(tabItem.Name))
                 {
