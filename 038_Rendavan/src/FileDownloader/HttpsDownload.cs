@@ -301,7 +301,7 @@ namespace Rendavan.FileDownloader
 					}
 					// Asks for the bytes from the current resume offset; with 0 bytes already
 					// downloaded this still sends a range header from the start.
-					webRequest.AddRange((int)fileInfo.DownloadSize);
+					webRequest.AddRange(fileInfo.DownloadSize);
 					webResponse = (HttpWebResponse)webRequest.GetResponse();
 					// A 200 reply to a ranged request means the server ignored the range and is
 					// sending the whole file, so the offset goes back to 0, the listener gets -999
