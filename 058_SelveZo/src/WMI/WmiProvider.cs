@@ -20,7 +20,9 @@ namespace SelveZo.WMI
                 // would break the path.
                 path = className + ".InstanceName='" + instanceName + "'";
             }
-            ManagementObject ctrlMng = new ManagementObject(wmiNS, path, null);
+            string strResult = string.Empty;
+            using (ManagementObject ctrlMng = new ManagementObject(wmiNS, path, null))
+            {
             ManagementBaseObject setupParams = null;
             // Methods with no input arguments are called with null parameters, so the parameter
             // object is fetched only when there is something to set.
@@ -33,14 +35,14 @@ namespace SelveZo.WMI
                     setupParams[item.Key] = item.Value;
                 }
             }
-            var actionRes = ctrlMng.InvokeMethod(method, setupParams, null);
-
-            string strResult = string.Empty;
+            using (setupParams)
+            using (var actionRes = ctrlMng.InvokeMethod(method, setupParams, null))
             if (actionRes != null)
             {
                 // Returns null when the output property is missing, and an empty string when no
                 // output object is returned.
                 strResult = actionRes.GetPropertyValue(propKey)?.ToString();
+            }
             }
             LogUtil.Logger.Info("WMI CallMethod result: " + strResult);
             return strResult;
