@@ -65,7 +65,7 @@ namespace Rendavan.WMI
             // never applied to an existing class.
             if (!ExistClass())
             {
-                ManagementClass classes = new ManagementClass(@"root\Evritra", string.Empty, null);
+                using (ManagementClass classes = new ManagementClass(@"root\Evritra", string.Empty, null))
                 try
                 {
                     classes["__CLASS"] = typeof(T).Name;
@@ -127,7 +127,7 @@ namespace Rendavan.WMI
         {
             // Instances are removed before the class itself is deleted.
             DeleteAll();
-            ManagementClass classes = new ManagementClass(_path);
+            using (ManagementClass classes = new ManagementClass(_path))
             try
             {
                 classes.Delete();
@@ -145,9 +145,9 @@ namespace Rendavan.WMI
         {
             try
             {
-                ManagementClass classes = new ManagementClass(_path);
                 // A new instance is built from the class each time; Put overwrites any instance
                 // with the same key value, so Save serves both insert and update.
+                using (ManagementClass classes = new ManagementClass(_path))
                 this.ConvertEntityToWMIObject(t, classes).Put();
             }
             catch (Exception e)
@@ -166,9 +166,9 @@ namespace Rendavan.WMI
         {
             try
             {
-                ManagementClass classes = new ManagementClass(_path);
                 // Stops at the first failing item; earlier items stay written and false is
                 // returned.
+                using (ManagementClass classes = new ManagementClass(_path))
                 list.ForEach(t => { this.ConvertEntityToWMIObject(t, classes).Put(); });
             }
             catch (Exception e)
@@ -337,7 +337,7 @@ namespace Rendavan.WMI
         /// </summary>
         private bool ExistClass()
         {
-            ManagementClass classes = new ManagementClass(_path);
+            using (ManagementClass classes = new ManagementClass(_path))
             try
             {
                 classes.Get();
@@ -521,8 +521,8 @@ namespace Rendavan.WMI
                     var converter = Activator.CreateInstance(genericType);//Create a wmi converter object of the array type
                     // Makes sure the element class exists before its instances are created.
                     genericType.GetMethod("CreateClass").Invoke(converter,null);
-                    ManagementClass subClasses = new ManagementClass(@"root\Evritra:" + type.Name);
                     List<ManagementObject> managementObjects = new List<ManagementObject>();
+                    using (ManagementClass subClasses = new ManagementClass(@"root\Evritra:" + type.Name))
                     foreach (var item in (Array)value)
                     {
                         object[] parameters = { item, subClasses };
