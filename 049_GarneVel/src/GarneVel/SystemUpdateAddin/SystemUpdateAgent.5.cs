@@ -840,7 +840,9 @@ namespace GarneVel.SystemUpdateAddin
             // response goes back without it.
             try
             {
-            response.CurrentSystemStatus = ((ManagementObjectCollection)(new ManagementClass(@"root\Evritra:Evritra_SystemUpdate").GetInstances())).OfType<ManagementObject>()
+            using (ManagementClass mc = new ManagementClass(@"root\Evritra:Evritra_SystemUpdate"))
+            using (ManagementObjectCollection moc = mc.GetInstances())
+            response.CurrentSystemStatus = moc.OfType<ManagementObject>()
                  .Select(val => new Evritra.Modern.Contracts.SystemOptimization.SystemUpdate.UpdateInformation(
                      new UpdateDefinedInWMI(
                          (string)val["PackageId"],
