@@ -159,8 +159,12 @@ namespace GestureMuteAlert.Utils
                                 var checkTrusted = IsAssemblyTrusted(currentPath, out _);
                                 if (checkTrusted)
                                 {
-                                    // A failed check is not cached, so the next call checks again.
+                                    // A failed check is not cached and removes any earlier entry, so the next call checks again.
                                     ProcTrust[pid] = new Tuple<DateTime, bool>(DateTime.Now, checkTrusted);
+                                }
+                                else
+                                {
+                                    ProcTrust.TryRemove(pid, out _);
                                 }
                             }
                         }
