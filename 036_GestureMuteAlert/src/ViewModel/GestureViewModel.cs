@@ -2,6 +2,7 @@ using GestureMuteAlert.Utils;
 
 using Evritra.VantageService.Utilities;
 
+using System;
 using System.Globalization;
 using System.Windows;
 
@@ -16,10 +17,26 @@ namespace GestureMuteAlert.ViewModel
 
         public GestureViewModel()
         {
-            // Static events keep this instance reachable until the finalizer removes the handlers.
-            Helper.LanguageChanged += LanguageChanged;
-            Helper.HighContrastChanged += HighContrastChanged;
-            Helper.DarkLightModeChanged += DarkLightModeChanged;
+            // Static events hold only a weak reference to this instance; stale handlers remove themselves.
+            var weak = new WeakReference<GestureViewModel>(this);
+            void OnLanguageChanged(string language)
+            {
+                if (weak.TryGetTarget(out var vm)) vm.LanguageChanged(language);
+                else Helper.LanguageChanged -= OnLanguageChanged;
+            }
+            void OnHighContrastChanged(bool ishighContrast)
+            {
+                if (weak.TryGetTarget(out var vm)) vm.HighContrastChanged(ishighContrast);
+                else Helper.HighContrastChanged -= OnHighContrastChanged;
+            }
+            void OnDarkLightModeChanged(bool isDarkMode)
+            {
+                if (weak.TryGetTarget(out var vm)) vm.DarkLightModeChanged(isDarkMode);
+                else Helper.DarkLightModeChanged -= OnDarkLightModeChanged;
+            }
+            Helper.LanguageChanged += OnLanguageChanged;
+            Helper.HighContrastChanged += OnHighContrastChanged;
+            Helper.DarkLightModeChanged += OnDarkLightModeChanged;
             Init();
         }
 
