@@ -218,6 +218,7 @@ namespace GestureMuteAlert.ViewModel
         private void DarkLightModeChanged(bool mode)
         {
             IsDarkMode = mode;
+            NotifyPropertyChanged(nameof(IconColor));
         }
 
         private void Init()
