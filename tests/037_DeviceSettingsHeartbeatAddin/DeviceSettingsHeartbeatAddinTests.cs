@@ -12,6 +12,7 @@ namespace Tests.DeviceSettingsHeartbeatAddin
     /// The heartbeat add-in loaded through MEF as the host loads it; the FileAssistant tag contract
     /// through its HandleRequest, checked in the add-in's own registry key.
     /// </summary>
+    [Collection("EVRITRA_RPC_PORT")]
     public class DeviceSettingsHeartbeatAddinTests
     {
         private const string Contract = "DeviceSettingsHeartbeat.FileAssistantTag";
@@ -52,6 +53,61 @@ namespace Tests.DeviceSettingsHeartbeatAddin
             var missing = Send(null, "Enable-FileAssistantTag");
             Assert.NotEqual(0, missing.ErrorCode);
             Assert.NotEqual(404, missing.ErrorCode);
+        }
+
+        // A run after one whose device info the service could not answer, here with an empty device
+        // info payload, still probes and writes every page.
+        [Fact]
+        public void MenuPagesAreWrittenAgainAfterARunTheServiceCouldNotAnswer()
+        {
+            const string Pages = @"Software\Evritra\VantageService\Routes\Capability\rainbow";
+            string oldPort = System.Environment.GetEnvironmentVariable("EVRITRA_RPC_PORT");
+            string deviceInfo = "{\"errorcode\":1800}";
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            System.Environment.SetEnvironmentVariable("EVRITRA_RPC_PORT", ((System.Net.IPEndPoint)listener.LocalEndpoint).Port.ToString());
+            new System.Threading.Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        using (var client = listener.AcceptTcpClient())
+                        using (var reader = new System.IO.StreamReader(client.GetStream()))
+                        using (var writer = new System.IO.StreamWriter(client.GetStream()) { AutoFlush = true })
+                        {
+                            reader.ReadLine();
+                            var request = Request.FromJson(JsonConvert.DeserializeObject<string>(reader.ReadLine()));
+                            writer.WriteLine(JsonConvert.SerializeObject(new { response = request.Contract == "VantageService.DeviceInfo" ? deviceInfo : "{\"errorcode\":404}" }));
+                        }
+                    }
+                }
+                catch (System.Exception) { }
+            }) { IsBackground = true }.Start();
+            var check = typeof(global::DeviceSettingsHeartbeatAddin.Entry.MenuUpdate).GetMethod("CheckMenuStatus", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            try
+            {
+                Registry.CurrentUser.DeleteSubKeyTree(Pages, false);
+                check.Invoke(null, null);
+                Assert.Null(Registry.CurrentUser.OpenSubKey(Pages));
+
+                deviceInfo = "{\"errorcode\":0,\"payload\":\"\"}";
+                check.Invoke(null, null);
+                using (var key = Registry.CurrentUser.OpenSubKey(Pages))
+                {
+                    Assert.Equal("1", key?.GetValue("DisplayCamera"));
+                }
+            }
+            finally
+            {
+                listener.Stop();
+                System.Environment.SetEnvironmentVariable("EVRITRA_RPC_PORT", oldPort);
+                Registry.CurrentUser.DeleteSubKeyTree(Pages, false);
+                using (var key = Registry.CurrentUser.OpenSubKey(Key, true))
+                {
+                    key?.DeleteValue("LastMenuUpdateTime", false);
+                }
+            }
         }
 
         [Fact]

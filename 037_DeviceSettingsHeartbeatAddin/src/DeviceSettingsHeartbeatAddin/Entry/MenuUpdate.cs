@@ -54,6 +54,7 @@ namespace DeviceSettingsHeartbeatAddin.Entry
         /// </summary>
         static Dictionary<MenuPage, List<string>> menuList = new Dictionary<MenuPage, List<string>>();
         private static int _cancelMenuUpdateTaskLabel = 0;
+        private static readonly object _menuListLock = new object();
         const string strPowerPage = "Power";
         const string strAudioPage = "Audio";
         const string strDisplayCameraPage = "DisplayCamera";
@@ -192,6 +193,14 @@ namespace DeviceSettingsHeartbeatAddin.Entry
 
         #endregion
 
+        private static void AddMenuItem(MenuPage page, string item)
+        {
+            lock (_menuListLock)
+            {
+                menuList[page].Add(item);
+            }
+        }
+
         private static bool EqualCultureIgnoreCase(string a, string b)
         {
             return String.Equals(a, b, System.StringComparison.InvariantCultureIgnoreCase);
@@ -221,9 +230,8 @@ namespace DeviceSettingsHeartbeatAddin.Entry
         {
             LogUtil.Logger.Info($"UpdateMenuCancelLabel -> Function Name: {functionName}, errorcode: {errorcode}");
             // This moves the label from 0 to 1 only if it is still 0, so concurrent callers all
-            // end up with the value 1. Nothing in this class ever sets it back to 0, so one
-            // unavailable response affects every later call to CheckMenuStatus in the same
-            // process.
+            // end up with the value 1. CheckMenuStatus sets it back to 0 at the start of each
+            // run, so one unavailable response affects only the current run.
             Interlocked.CompareExchange(ref _cancelMenuUpdateTaskLabel, 1, 0);
         }
 
@@ -340,11 +348,19 @@ namespace DeviceSettingsHeartbeatAddin.Entry
         internal static void CheckMenuStatus()
         {
             InitMenuList();
+            Interlocked.Exchange(ref _cancelMenuUpdateTaskLabel, 0);
             _CancelMenuUpdateTokenSrc = new CancellationTokenSource(TimeSpan.FromSeconds(300));
 
             using (_CancelMenuUpdateTokenSrc)
             {
-                GetDeviceInfoAndFilter();
+                try
+                {
+                    GetDeviceInfoAndFilter();
+                }
+                catch (Exception ex)
+                {
+                    LogUtil.Logger.Info("GetDeviceInfoAndFilter Exception: " + ex.Message);
+                }
 
                 // Each batch runs only while no probe has reported the service as unavailable.
                 // Once any probe sets the cancel label, every later batch is skipped. Whatever the
@@ -880,7 +896,7 @@ namespace DeviceSettingsHeartbeatAddin.Entry
                                 supportCheckValue = (myFlipSetting[i].Value == 1) ? true : false;
                                 if (supportCheckValue)
                                 {
-                                    menuList[MenuPage.Power].Add("FlipToBoot");
+                                    AddMenuItem(MenuPage.Power, "FlipToBoot");
                                 }
                             }
                         }
@@ -923,6 +939,7 @@ namespace DeviceSettingsHeartbeatAddin.Entry
             try
             {
                 int foundCount = 0;
+                var foundIndices = new List<int>();
                 var batteryCount = GetBatteryCount();
                 LogUtil.Logger.Info($"PowerMenuUpdateThinkBatteryInformation think battery {batteryCount}");
                 var rpcClient = new ThinkPowerClient.RpcClient();
@@ -940,6 +957,7 @@ namespace DeviceSettingsHeartbeatAddin.Entry
                         if (iret == 0)
                         {
                             foundCount++;
+                            foundIndices.Add(i);
                         }
                     }
 
@@ -953,10 +971,10 @@ namespace DeviceSettingsHeartbeatAddin.Entry
                     int max_battery = 0;
                     int min_battery = 0;
 
-                    // The loop bound is the number of batteries that answered, not their indices.
+                    // The loop covers the indices of the batteries that answered.
                     // Each battery that reports rapid charge adds another BatteryChargingThreshold
                     // entry. Repeated entries still only count as "page non-empty".
-                    for (int i = 1; i <= foundCount; i++)
+                    foreach (int i in foundIndices)
                     {
                         rpcClient.ClientGetChargeThreshold(i, ref support_rapid, ref support_conservation, ref max_battery, ref min_battery);
                         if (support_rapid)
@@ -1043,7 +1061,7 @@ namespace DeviceSettingsHeartbeatAddin.Entry
 
                         if ((F1003 != 0) || (isPower == 1))
                         {
-                            menuList[MenuPage.Power].Add("XPower");
+                            AddMenuItem(MenuPage.Power, "XPower");
                         }
                     }
                 }
@@ -1381,7 +1399,7 @@ namespace DeviceSettingsHeartbeatAddin.Entry
                             // level also leaves out KeyboardBacklight.
                             if (enumValue != 0)
                             {
-                                menuList[MenuPage.Input].Add("KeyboardBacklight");
+                                AddMenuItem(MenuPage.Input, "KeyboardBacklight");
 
                                 // smart sense check
                                 var smartsenseRequest = new Request()
@@ -1421,7 +1439,10 @@ namespace DeviceSettingsHeartbeatAddin.Entry
                                                 // just added is removed again. The Input page can
                                                 // then end up empty, and later Input probes still
                                                 // run.
-                                                menuList[MenuPage.Input].Remove("KeyboardBacklight");
+                                                lock (_menuListLock)
+                                                {
+                                                    menuList[MenuPage.Input].Remove("KeyboardBacklight");
+                                                }
                                             }
 
                                             LogUtil.Logger.Info("InputMenuUpdateKeyboardBacklight smartsense: Deserialize success");
@@ -1487,7 +1508,7 @@ namespace DeviceSettingsHeartbeatAddin.Entry
                                 // unsupported, the same as any non-zero value.
                                 if (null != KeyboardTopRowItem.errorCode && (KeyboardTopRowItem.errorCode == 0))
                                 {
-                                    menuList[MenuPage.Input].Add("TopRow");
+                                    AddMenuItem(MenuPage.Input, "TopRow");
                                 }
                             }
 
@@ -1540,7 +1561,7 @@ namespace DeviceSettingsHeartbeatAddin.Entry
                         var userDefinedKeyDS = JsonConvert.DeserializeObject<UserDefinedKeyResponse>(userDefinedKeyResponsePayload);
                         if ((userDefinedKeyDS != null) && (userDefinedKeyDS.Support == "1"))
                         {
-                            menuList[MenuPage.Input].Add("UserDefinedKey");
+                            AddMenuItem(MenuPage.Input, "UserDefinedKey");
                         }
                     }
                 }
@@ -1611,11 +1632,11 @@ namespace DeviceSettingsHeartbeatAddin.Entry
                                     switch (osdItem.Type)
                                     {
                                         case OSDType.CapsLk:
-                                            menuList[MenuPage.Input].Add("CapsLkOSD");
+                                            AddMenuItem(MenuPage.Input, "CapsLkOSD");
                                             break;
 
                                         case OSDType.NumLk:
-                                            menuList[MenuPage.Input].Add("NumLkOSD");
+                                            AddMenuItem(MenuPage.Input, "NumLkOSD");
                                             break;
                                     }
                                 }
@@ -1675,7 +1696,7 @@ namespace DeviceSettingsHeartbeatAddin.Entry
                     {
                         return;
                     }
-                    menuList[MenuPage.Input].Add("PrecisionTouchPad");
+                    AddMenuItem(MenuPage.Input, "PrecisionTouchPad");
                 }
             }
             catch (Exception ex)
@@ -1723,7 +1744,7 @@ namespace DeviceSettingsHeartbeatAddin.Entry
                         {
                             return;
                         }
-                        menuList[MenuPage.Input].Add("IdeaFnCtrlSwap");
+                        AddMenuItem(MenuPage.Input, "IdeaFnCtrlSwap");
 
                         LogUtil.Logger.Info("InputMenuUpdateIdeaFnCtrlSwap IdeaFnCtrlSwap: Deserialize success");
                     }
@@ -1791,21 +1812,21 @@ namespace DeviceSettingsHeartbeatAddin.Entry
                         // add KeyboardTopRow, so the list can hold it twice.
                         if (supportUserDefinedKey)
                         {
-                            menuList[MenuPage.Input].Add("UserDefinedKey");
+                            AddMenuItem(MenuPage.Input, "UserDefinedKey");
                         }
                         if (supportFnCtrlSwap)
                         {
-                            menuList[MenuPage.Input].Add("FnCtrlSwap");
+                            AddMenuItem(MenuPage.Input, "FnCtrlSwap");
                         }
 
                         if (supportPrimaryFunction)
                         {
-                            menuList[MenuPage.Input].Add("KeyboardTopRow");
+                            AddMenuItem(MenuPage.Input, "KeyboardTopRow");
                         }
 
                         if (supportFnStick)
                         {
-                            menuList[MenuPage.Input].Add("KeyboardTopRow");
+                            AddMenuItem(MenuPage.Input, "KeyboardTopRow");
                         }
                     }
                 }
