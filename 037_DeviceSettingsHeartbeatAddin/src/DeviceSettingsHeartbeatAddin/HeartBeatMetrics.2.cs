@@ -300,9 +300,13 @@ namespace DeviceSettingsHeartbeatAddin
             // count is zero.
             using (var searcher = new ManagementObjectSearcher("Select * from Win32_Battery"))
             {
-                foreach (var wmiObject in searcher.Get())
+                using (var collection = searcher.Get())
                 {
-                    count++;
+                    foreach (var wmiObject in collection)
+                    {
+                        count++;
+                        wmiObject.Dispose();
+                    }
                 }
             }
 
@@ -624,14 +628,14 @@ namespace DeviceSettingsHeartbeatAddin
                 if (result != null)
                 {
                     int rst = Serialization<Response>.FromJson(result).ErrorCode;
-                    // Capability is recorded from the error code before the availability check, so
-                    // it is reported as "no" even when the request is cancelled just after.
-                    _settingsDictionary.Add("Features.HardwareSettings.IdeaKBDManager.DeviceInfoHotKey.Capability", rst == 0 ? "yes" : "no");
                     if (IsServiceRPCNotAavailable(rst))
                     {
                         UpdateCancelLabel(rst, "IdeaDeviceInfoHotKey");
                         return;
                     }
+
+                    // Capability is recorded from the error code only after the availability check.
+                    _settingsDictionary.Add("Features.HardwareSettings.IdeaKBDManager.DeviceInfoHotKey.Capability", rst == 0 ? "yes" : "no");
 
                     string jsonValue = Serialization<Response>.FromJson(result).Payload;
                     // The version is added only for a non-empty payload.
