@@ -18,6 +18,7 @@ namespace DeviceSettingsHeartbeatAddin
         /// </summary>
         private static void IntelligentCoolingEx()
         {
+            RegistryKey keyModule = null;
             try
             {
                 if (IsNewWindowsOS())
@@ -26,7 +27,7 @@ namespace DeviceSettingsHeartbeatAddin
                 }
 
                 RegistryKey CUKeyLoc = Registry.CurrentUser;
-                RegistryKey keyModule = CUKeyLoc.OpenSubKey(@"Software\Evritra\BatteryGauge");
+                keyModule = CUKeyLoc.OpenSubKey(@"Software\Evritra\BatteryGauge");
 
                 if (keyModule != null)
                 {
@@ -101,8 +102,8 @@ namespace DeviceSettingsHeartbeatAddin
                         }
 
                     }
-                    // keyModule is closed only on the success path. An exception thrown before
-                    // this line skips Close, and the catch does not close it.
+                    // keyModule is closed here on the success path. An exception thrown before
+                    // this line skips Close, and the finally block closes it instead.
                     keyModule.Close();
                 }
 
@@ -112,6 +113,13 @@ namespace DeviceSettingsHeartbeatAddin
             catch (Exception e)
             {
                 LogUtil.Logger.Info("IntelligentCoolingEx Exception: " + e.Message);
+            }
+            finally
+            {
+                if (keyModule != null)
+                {
+                    keyModule.Close();
+                }
             }
         }
 
