@@ -532,7 +532,7 @@ namespace DeviceSettingsHeartbeatAddin
                 {
                     batteryCapabilityList.CapabilityList.AddRange(machineInfoMetrics);
                 }
-                var ideaNotebookCapabilityMetrics = GetIdeaNotebookCapabilityMetrics();
+                var ideaNotebookCapabilityMetrics = GetMetricsSafely(GetIdeaNotebookCapabilityMetrics, "GetIdeaNotebookCapabilityMetrics");
                 if (ideaNotebookCapabilityMetrics != null)
                 {
                     batteryCapabilityList.CapabilityList.AddRange(ideaNotebookCapabilityMetrics);
@@ -547,7 +547,7 @@ namespace DeviceSettingsHeartbeatAddin
                 {
                     batteryCapabilityList.CapabilityList.AddRange(batteryWidgetInfoMetrics);
                 }
-                var dolbyCapabilityMetrics = GetDolbyCapabilityMetrics();
+                var dolbyCapabilityMetrics = GetMetricsSafely(GetDolbyCapabilityMetrics, "GetDolbyCapabilityMetrics");
                 if (dolbyCapabilityMetrics != null)
                 {
                     batteryCapabilityList.CapabilityList.AddRange(dolbyCapabilityMetrics);
@@ -557,17 +557,17 @@ namespace DeviceSettingsHeartbeatAddin
                 {
                     batteryCapabilityList.CapabilityList.AddRange(AddinsVersionMetrics);
                 }
-                var ecmMetrics = GetECMMetrics();
+                var ecmMetrics = GetMetricsSafely(GetECMMetrics, "GetECMMetrics");
                 if (ecmMetrics != null)
                 {
                     batteryCapabilityList.CapabilityList.AddRange(ecmMetrics);
                 }
-                var privacyProtectionMetrics = GetPrivacyProtectionMetrics();
+                var privacyProtectionMetrics = GetMetricsSafely(GetPrivacyProtectionMetrics, "GetPrivacyProtectionMetrics");
                 if (privacyProtectionMetrics != null)
                 {
                     batteryCapabilityList.CapabilityList.AddRange(privacyProtectionMetrics);
                 }
-                var cvdSpZeroTouchMetrics = GetCVDSPZeroTouchMetrics();
+                var cvdSpZeroTouchMetrics = GetMetricsSafely(GetCVDSPZeroTouchMetrics, "GetCVDSPZeroTouchMetrics");
                 if (cvdSpZeroTouchMetrics != null)
                 {
                     batteryCapabilityList.CapabilityList.AddRange(cvdSpZeroTouchMetrics);
@@ -577,6 +577,19 @@ namespace DeviceSettingsHeartbeatAddin
             catch (Exception ex)
             {
                 LogUtil.Logger.Info("GetCapabilityMetrics Exception: " + ex.Message);
+            }
+        }
+
+        private static List<HeartbeatCapability> GetMetricsSafely(Func<List<HeartbeatCapability>> getter, string name)
+        {
+            try
+            {
+                return getter();
+            }
+            catch (Exception ex)
+            {
+                LogUtil.Logger.Info(name + " Exception: " + ex.Message);
+                return null;
             }
         }
 
