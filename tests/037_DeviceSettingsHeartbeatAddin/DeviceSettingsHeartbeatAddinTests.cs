@@ -110,6 +110,33 @@ namespace Tests.DeviceSettingsHeartbeatAddin
             }
         }
 
+        // A folder beside the version folders that is no version is passed over, and every version folder counts.
+        [Fact]
+        public void ToolbarFoldersAreReadPastAFolderThatIsNoVersion()
+        {
+            string root = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData), "Evritra", "Vantage", "Addins", "EvritraBatteryGaugeAddin");
+            bool existed = System.IO.Directory.Exists(root);
+            foreach (string name in new[] { "1.2.0.5", "1.0.0.1", "Logs" })
+            {
+                System.IO.Directory.CreateDirectory(System.IO.Path.Combine(root, name));
+            }
+            try
+            {
+                var args = new object[] { null, null, 0 };
+                var read = typeof(global::DeviceSettingsHeartbeatAddin.HeartBeatMetrics).GetMethod("GetToolbarDirInfo", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+                Assert.True((bool)read.Invoke(null, args));
+                Assert.Equal("1.2.0.5", args[1]);
+                Assert.Equal(2, args[2]);
+            }
+            finally
+            {
+                if (!existed)
+                {
+                    System.IO.Directory.Delete(root, true);
+                }
+            }
+        }
+
         [Fact]
         public void WifiSecurityStateIsReadFromTheSettingListThatRenveVelAnswers()
         {

@@ -167,6 +167,7 @@ namespace DeviceSettingsHeartbeatAddin
             try
             {
                 int validBatteryCnt = 0;
+                var validBatteries = new List<int>();
                 int batCount = GetBatteryCount();
                 LogUtil.Logger.Info(string.Format("think battery {0}", batCount));
 
@@ -182,6 +183,7 @@ namespace DeviceSettingsHeartbeatAddin
                         if (ret == 0)
                         {
                             validBatteryCnt++;
+                            validBatteries.Add(battIndex);
                         }
                     }
 
@@ -190,10 +192,8 @@ namespace DeviceSettingsHeartbeatAddin
                     int startChargeThreshold = 0;
                     int endChargeThreshold = 0;
 
-                    // Reads thresholds for indexes 1..validBatteryCnt, not for the indexes that
-                    // actually succeeded; with 2 batteries where only battery 2 updated, index 1
-                    // is read.
-                    for (int battIndex = 1; battIndex <= validBatteryCnt; battIndex++)
+                    // Reads thresholds only for the indexes whose status update succeeded.
+                    foreach (int battIndex in validBatteries)
                     {
                         thinkPowerClient.ClientGetChargeThreshold(battIndex, ref isValid, ref isStatusEnabled, ref startChargeThreshold, ref endChargeThreshold);
                         // The same isValid and threshold variables are reused on every pass and
@@ -447,20 +447,20 @@ namespace DeviceSettingsHeartbeatAddin
                         {
                             string pathDir = curDir.Name;
                             // Directory names must parse as System.Version; a name such as "temp"
-                            // throws, and the catch turns that into a false return.
+                            // is skipped.
                             if (string.IsNullOrWhiteSpace(pathDir)
                                 || pathDir == "." || pathDir == "..")
                                 continue;
                             firstDir = curDir.FullName;
-                            Version ver = new Version(pathDir);
+                            Version ver;
+                            if (!Version.TryParse(pathDir, out ver))
+                                continue;
+                            // Counts every version folder, whatever the enumeration order.
+                            nVersionFolderCount++;
                             if (maxVersion == null || maxVersion < ver)
                             {
                                 maxVersion = ver;
                                 strDirDest = firstDir;
-                                // Counts only folders that raised the running maximum, not every
-                                // folder; ascending 1.0, 1.1, 1.2 gives 3, but 1.2 first then 1.0
-                                // gives 1.
-                                nVersionFolderCount++;
                             }
                         }
                     }
