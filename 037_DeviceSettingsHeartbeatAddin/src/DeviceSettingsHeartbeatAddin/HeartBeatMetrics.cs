@@ -55,9 +55,10 @@ namespace DeviceSettingsHeartbeatAddin
         /// <summary>
         /// Fills _settingsDictionary and _baiyingSettingsDic from the feature tasks in three
         /// groups. After each group it checks the cancel flag, so an unavailable-RPC error stops
-        /// the groups that follow. Tasks inside a group run in parallel.
+        /// the groups that follow. Tasks inside a group run one after another, because they all
+        /// write the same dictionaries.
         /// </summary>
-        private static async void MetricsCollection(bool bSendVanMetrics, bool bSendBaiyingMetrics, bool bCheckCap)
+        private static void MetricsCollection(bool bSendVanMetrics, bool bSendBaiyingMetrics, bool bCheckCap)
         {
             try
             {
@@ -83,31 +84,24 @@ namespace DeviceSettingsHeartbeatAddin
                     // 1, the remaining groups are skipped.
                     if (0 == _cancelCollectionTaskLabel)
                     {
-                        Task.WaitAll(
-                            Task.Factory.StartNew(IdeaNotebookAddinTask),
-                            Task.Factory.StartNew(SmartInteractAddinTask)
-                        );
+                        IdeaNotebookAddinTask();
+                        SmartInteractAddinTask();
                     }
 
                     if (0 == _cancelCollectionTaskLabel)
                     {
-                        Task.WaitAll(
-                            Task.Factory.StartNew(PowerPageFeatureTask),
-                            Task.Factory.StartNew(AudioFeatureTask),
-                            Task.Factory.StartNew(DisplayFeatureTask)
-
-                        );
+                        PowerPageFeatureTask();
+                        AudioFeatureTask();
+                        DisplayFeatureTask();
                     }
 
                     if (0 == _cancelCollectionTaskLabel)
                     {
-                        Task.WaitAll(
-                            Task.Factory.StartNew(InputFeatureTask),
-                            Task.Factory.StartNew(GestureFeatureTask),
-                            Task.Factory.StartNew(WidgetFeatureTask),
-                            Task.Factory.StartNew(PrivacyProtectionFeatureTask),
-                            Task.Factory.StartNew(OthersFeatureTask)
-                        );
+                        InputFeatureTask();
+                        GestureFeatureTask();
+                        WidgetFeatureTask();
+                        PrivacyProtectionFeatureTask();
+                        OthersFeatureTask();
                     }
 
 
@@ -118,12 +112,10 @@ namespace DeviceSettingsHeartbeatAddin
                     }
                     else
                     {
-                        // MetricsCollection is async void. At this await it returns to
-                        // CheckMetricsStatus, which goes on to the SE, smart-feature and battery
-                        // collection and then releases the lock. The code after the await can
-                        // therefore run while those are in progress and after the lock is
-                        // released.
-                        bool isSupport = await Task.Run(Productivity_GetAdvancesettingsHYP);
+                        // The advanced-settings query runs on this thread, so the rest of the
+                        // collection finishes before CheckMetricsStatus goes on and releases the
+                        // lock.
+                        bool isSupport = Productivity_GetAdvancesettingsHYP();
 
                         if (isSupport)
                         {
@@ -159,7 +151,7 @@ namespace DeviceSettingsHeartbeatAddin
         }
 
         /// <summary>
-        /// Called in parallel with SmartInteractAddinTask, so these calls must not depend on that
+        /// Runs in the same group as SmartInteractAddinTask, so these calls must not depend on that
         /// task's results.
         /// </summary>
         private static void IdeaNotebookAddinTask()
@@ -613,13 +605,13 @@ namespace DeviceSettingsHeartbeatAddin
                                         // Zero, negative or empty readings are left out instead of
                                         // being reported.
                                         if (!string.IsNullOrEmpty(information.ManufactureName)) {
-                                            _batteryBigDataDictionary.Add("Features.HardwareSettings.BatteryBigData.BatteryInformation.BatteryBrand", information.ManufactureName); }
+                                            _batteryBigDataDictionary["Features.HardwareSettings.BatteryBigData.BatteryInformation.BatteryBrand"] = information.ManufactureName; }
                                         if (information.DesignCapacity > 0) {
-                                            _batteryBigDataDictionary.Add("Features.HardwareSettings.BatteryBigData.BatteryInformation.BatteryDesignedCapacity", information.DesignCapacity.ToString()); }
+                                            _batteryBigDataDictionary["Features.HardwareSettings.BatteryBigData.BatteryInformation.BatteryDesignedCapacity"] = information.DesignCapacity.ToString(); }
                                         if (information.FullChargeCapacity > 0) {
-                                            _batteryBigDataDictionary.Add("Features.HardwareSettings.BatteryBigData.BatteryInformation.BatteryRealCapacity", information.FullChargeCapacity.ToString()); }
+                                            _batteryBigDataDictionary["Features.HardwareSettings.BatteryBigData.BatteryInformation.BatteryRealCapacity"] = information.FullChargeCapacity.ToString(); }
                                         if (information.CycleCount > 0) {
-                                            _batteryBigDataDictionary.Add("Features.HardwareSettings.BatteryBigData.BatteryInformation.CycleCount", information.CycleCount.ToString()); }
+                                            _batteryBigDataDictionary["Features.HardwareSettings.BatteryBigData.BatteryInformation.CycleCount"] = information.CycleCount.ToString(); }
                                     }
                                 }
                             }
