@@ -142,7 +142,7 @@ namespace DeviceSettingsHeartbeatAddin.Toast
                 // Update Label in registry to prevent pop toast often
                 UpdateDiscoveryToastTriggerLabel();
                 // Send metrics for popup
-                SendDiscoveryPageMetrics(Constants.DiscoveryPageMessageId, DiscoveryPageMetricsType.Popup);
+                SendDiscoveryPageMetrics(gMessageInfo.MsgId, DiscoveryPageMetricsType.Popup);
             }
             else
             {
