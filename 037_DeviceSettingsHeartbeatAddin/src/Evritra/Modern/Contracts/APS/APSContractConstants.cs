@@ -4,6 +4,7 @@ namespace Evritra.Modern.Contracts.APS
     public class APSContractConstants
     {
         private static APSContractConstants _contractConstants = null;
+        private static readonly object _contractConstantsLock = new object();
         public string ContractName { get; private set; }
         public string ContractVersion { get; private set; }
         public string CommandNameGetCapabilities { get; private set; }
@@ -41,6 +42,8 @@ namespace Evritra.Modern.Contracts.APS
         {
             get
             {
+                lock (_contractConstantsLock)
+                {
                 if (_contractConstants == null)
                 {
                     _contractConstants = new APSContractConstants();
@@ -81,6 +84,7 @@ namespace Evritra.Modern.Contracts.APS
                 }
 
                 return _contractConstants;
+                }
             }
         }
     }
