@@ -41,7 +41,6 @@ namespace Evritra.Modern.Contracts.APS
     {
         [JsonProperty("ErrorCode")]
         [XmlAttribute("ErrorCode")]
-        [XmlText]
         public string Value { get; set; }
     }
 }
