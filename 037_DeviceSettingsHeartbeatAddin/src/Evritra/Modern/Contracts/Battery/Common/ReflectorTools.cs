@@ -14,7 +14,7 @@ namespace Evritra.Modern.Contracts.Battery.Common
             {
                 // Initialize fields of type string
                 if (field.IsStatic == false && field.IsLiteral == false && field.FieldType == typeof(string))
-                    field.SetValue(obj, null);
+                    field.SetValue(obj, string.Empty);
             }
         }
 
