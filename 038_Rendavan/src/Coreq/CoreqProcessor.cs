@@ -260,9 +260,9 @@ namespace Rendavan.Coreq
                     }
                 }
             }
-            catch
+            catch (Exception ex)
             {
-                LogUtil.Logger.Error("Exception happened in DependPackageCheck");
+                LogUtil.Logger.Error("Exception happened in DependPackageCheck e:" + ex.Message);
             }
 
             return updates;
