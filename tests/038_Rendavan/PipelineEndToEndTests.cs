@@ -126,6 +126,28 @@ namespace Tests.Rendavan
             Assert.Contains("pkg1", EnvironmentManager.UpdatesSignatureFailed);
         }
 
+        // A stored update whose info xml fails the signature check leaves the database along
+        // with its deleted folder.
+        [Fact]
+        public void StoredUpdateWithUnsignedInfoXmlLeavesTheDatabase()
+        {
+            Update[] found = Search();
+            SuSdk.Instance.InstallUpdates(found, new Update[0], n => { });
+            Assert.NotNull(global::Rendavan.Engine.DataBase.Instance.GetUpdate(found[0]));
+
+            EnvironmentManager.Instance.PackageSignature = true;
+            try
+            {
+                SuSdk.Instance.ReloadUpdateData();
+            }
+            finally
+            {
+                EnvironmentManager.Instance.PackageSignature = false;
+            }
+
+            Assert.Throws<global::Rendavan.Engine.DataBaseExceptions.UpdateNotFoundException>(() => global::Rendavan.Engine.DataBase.Instance.GetUpdate(found[0]));
+        }
+
         [Fact]
         public void MissingCatalogDescriptorFailsTheSearch()
         {

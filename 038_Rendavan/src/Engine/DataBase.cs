@@ -672,11 +672,13 @@ namespace Rendavan.Engine
                             {
                                 LogUtil.Logger.Info(string.Format("Fail to validate {0}. Cannot process package because the xml file digital signature is invalid", xmlFile));
                                 Directory.Delete(update.LocalPath, true);
+                                updatesInvalid.Add(pair);
                                 continue;
                             }
-                            FileStream fs = new FileStream(xmlFile, FileMode.Open, FileAccess.Read, FileShare.Read);
-                            outL1Processor.LoadFromFile(fs);
-                            fs.Close();
+                            using (FileStream fs = new FileStream(xmlFile, FileMode.Open, FileAccess.Read, FileShare.Read))
+                            {
+                                outL1Processor.LoadFromFile(fs);
+                            }
 
                             // Update the package
                             update.Package = outL1Processor.Package;
