@@ -120,6 +120,8 @@ namespace Rendavan.Engine
             catch (Exception e)
             {
                 LogUtil.Logger.Error("An error ocurred while loading the plugin data base, e:" + e.Message);
+                availableupdateList?.Clear();
+                availableupdateListBackup?.Clear();
                 if (file != null)
                 {
                     file.Close();
