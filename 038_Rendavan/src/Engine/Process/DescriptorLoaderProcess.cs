@@ -286,6 +286,7 @@ namespace Rendavan.Engine.Process
 							else
 							{
 								InstallCommands getInstallCommands = update.GetInstallCommands;
+								empty = string.Empty;
 								if (getInstallCommands != null)
 								{
 									// A DIRECT_INF install is checked by its INF file. Other
