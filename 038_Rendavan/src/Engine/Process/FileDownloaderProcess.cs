@@ -252,6 +252,7 @@ namespace Rendavan.Engine.Process
                                     LogUtil.Logger.Info("****************************** Pause: ");
 
                                     doingdownload = false;
+                                    returnEvent.Set();
                                     waitEvent.WaitOne();
                                     doingdownload = true;
 
@@ -318,6 +319,7 @@ namespace Rendavan.Engine.Process
                                 {
                                     LogUtil.Logger.Info("***************************** Pause: ");
                                     doingdownload = false;
+                                    returnEvent.Set();
                                     waitEvent.WaitOne();
                                     doingdownload = true;
                                     LogUtil.Logger.Info("***************************** Continue: ");
@@ -484,7 +486,10 @@ namespace Rendavan.Engine.Process
 					// Stops the file in progress, then waits for the loop to reach a pause point
 					// before returning.
 					Downloader.Stop();
-					returnEvent.WaitOne();
+					while (doingdownload && !cancelled)
+					{
+						returnEvent.WaitOne();
+					}
 					result = true;
 				}
 			}
