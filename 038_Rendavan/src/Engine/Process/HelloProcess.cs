@@ -182,6 +182,7 @@ namespace Rendavan.Engine.Process
 			//if we have a test.properties file lets return immediately.
 			if(exitHello) 
 			{
+                this.milestones = TOTAL_MILESTONES;
                 return;
 			}
 
@@ -286,6 +287,10 @@ namespace Rendavan.Engine.Process
 			}
 			catch (Exception e)
 			{
+				if (e is UserCancelException)
+				{
+					throw;
+				}
 				LogUtil.Logger.Error(e.Message.ToString());
 				string egatherOSInfo = string.Empty;
 				if (egather != null)
