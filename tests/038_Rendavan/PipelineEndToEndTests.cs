@@ -148,6 +148,21 @@ namespace Tests.Rendavan
             Assert.Throws<global::Rendavan.Engine.DataBaseExceptions.UpdateNotFoundException>(() => global::Rendavan.Engine.DataBase.Instance.GetUpdate(found[0]));
         }
 
+        // A package given with the file scheme is taken from the same path on the package server.
+        [Fact]
+        public void FileSchemeLocationIsFoundOnThePackageServer()
+        {
+            Directory.CreateDirectory(Path.Combine(root, "files"));
+            Directory.Move(Path.Combine(root, "pkg1"), Path.Combine(root, "files", "pkg1"));
+            Write("catalog/catalog.xml", "<packages count=\"1\"><package><location>file://files/pkg1/pkg1_2_.xml</location><category>Driver</category><oslangs/><checksum>" + Sha("files/pkg1/pkg1_2_.xml") + "</checksum></package></packages>");
+            Write("catalog/20XW_Win10_DESC.xml", "<descriptor><location>catalog.xml</location><checksum>" + Sha("catalog/catalog.xml") + "</checksum></descriptor>");
+
+            Update update = Assert.Single(Search());
+
+            Assert.Equal("pkg1", update.Id);
+            Assert.Equal(server.BaseUrl + "files/pkg1/", update.ServerURL);
+        }
+
         [Fact]
         public void MissingCatalogDescriptorFailsTheSearch()
         {

@@ -597,6 +597,7 @@ namespace Rendavan.Engine.Process
                                 needTryAgain = true;
                                 break;
                         }
+                        response.Close();
                     }
 
                     LogUtil.Logger.Error("failed to download catalog descriptor file");                    
@@ -898,7 +899,7 @@ namespace Rendavan.Engine.Process
                     if (uri.Scheme == Uri.UriSchemeFile)
                     {
 
-                        string tempFileName = catalogFileString.TrimStart("file://".ToCharArray());
+                        string tempFileName = StripFileScheme(catalogFileString);
                         // The local name uses only the last path segment, with '/' converted to
                         // '\' first.
                         string strFileName = Path.GetFileName(tempFileName.Replace(@"/", @"\"));
@@ -1110,6 +1111,15 @@ namespace Rendavan.Engine.Process
             LogUtil.Logger.Info("Finish Processing the catalog file.");
         }
 
+        private static string StripFileScheme(string url)
+        {
+            if (url.StartsWith("file:", StringComparison.OrdinalIgnoreCase))
+            {
+                url = url.Substring("file:".Length);
+            }
+            return url.TrimStart('/');
+        }
+
         private void SetUpdates(List<Descriptor> list)
         {
             
@@ -1132,7 +1142,7 @@ namespace Rendavan.Engine.Process
                         Uri uri = new Uri(d.Url);
                         if (uri.Scheme == Uri.UriSchemeFile)
                         {
-                            urlpath = sessionTemp + d.Url.TrimStart("file://".ToCharArray()).Replace(@"/", @"\");
+                            urlpath = sessionTemp + StripFileScheme(d.Url).Replace(@"/", @"\");
                             update.FileName = urlpath.Substring(urlpath.LastIndexOf(@"\") + 1);
                             //It is required to remove the _2_ which gets added at the end of folder name i.e.
                             //DRIVER1_2_ will be changed to DRIVER1
@@ -1145,7 +1155,7 @@ namespace Rendavan.Engine.Process
                             // produce.
                             savelocation = savelocation.Replace(@"\\", @"\");//involved _2_
                             update.LocalPath = savelocation;
-                            string combinedPath = new Uri(new Uri(serverURL + @"/"), d.Url.TrimStart("file://".ToCharArray())).ToString();
+                            string combinedPath = new Uri(new Uri(serverURL + @"/"), StripFileScheme(d.Url)).ToString();
                             // ServerURL keeps only the folder, up to and including the last '/'.
                             update.ServerURL = combinedPath.Substring(0, combinedPath.LastIndexOf(@"/") + 1);
                         }
