@@ -119,7 +119,7 @@ namespace Rendavan.Engine.Process
 
             // In APPLICABILITY files are split by location: UNC paths starting with two
             // backslashes, HTTP URLs, and everything else as local.
-            if (session.SessionState == Session.State.APPLICABILITY)
+            if (session.SessionState == Session.State.APPLICABILITY && downloader.FileToDownloadBeanList != null)
             {
                 foreach (FileToDownloadBean f in downloader.FileToDownloadBeanList)
                 {
