@@ -163,6 +163,35 @@ namespace Tests.Rendavan
             Assert.Equal(server.BaseUrl + "files/pkg1/", update.ServerURL);
         }
 
+        // Both packages declined; pkg2 was declined while another server held it, so it matches
+        // by Id only and must stay declined.
+        [Fact]
+        public void DeclinedUpdateStaysDeclinedAfterItsServerChanged()
+        {
+            Directory.CreateDirectory(Path.Combine(root, "pkg2"));
+            File.Copy(Path.Combine(root, "pkg1", "pkg1.exe"), Path.Combine(root, "pkg2", "pkg2.exe"));
+            Write("pkg2/pkg2_2_.xml", File.ReadAllText(Path.Combine(root, "pkg1", "pkg1_2_.xml")).Replace("pkg1", "pkg2").Replace("PKG1", "PKG2"));
+            Write("catalog/catalog.xml", "<packages count=\"2\"><package><location>/pkg1/pkg1_2_.xml</location><category>Driver</category><oslangs/><checksum>" + Sha("pkg1/pkg1_2_.xml") + "</checksum></package>"
+                + "<package><location>/pkg2/pkg2_2_.xml</location><category>Driver</category><oslangs/><checksum>" + Sha("pkg2/pkg2_2_.xml") + "</checksum></package></packages>");
+            Write("catalog/20XW_Win10_DESC.xml", "<descriptor><location>catalog.xml</location><checksum>" + Sha("catalog/catalog.xml") + "</checksum></descriptor>");
+            Update[] found = Search();
+            found[1].ServerURL = "https://old.example/" + found[1].Id + "/";
+            try
+            {
+                foreach (Update u in found)
+                    SuSdk.Instance.DeclineUpdate(u);
+
+                Update[] again = Search();
+
+                Assert.Equal(2, again.Length);
+                Assert.All(again, u => Assert.Equal(UpdateStatus.DECLINED, u.Status));
+            }
+            finally
+            {
+                SuSdk.Instance.RestoreDeclinedUpdates(found);
+            }
+        }
+
         [Fact]
         public void MissingCatalogDescriptorFailsTheSearch()
         {

@@ -26,8 +26,7 @@ namespace Rendavan.Engine.Process
         }
 
         /// <summary>
-        /// Runs on a worker thread; any error is only logged, so progress stays below 100 and uds
-        /// stays null.
+        /// Runs on a worker thread; any error is logged and recorded so that PostProcess raises it.
         /// </summary>
         private void LaunchPackageDescriminatorProcess()
         {
@@ -45,6 +44,8 @@ namespace Rendavan.Engine.Process
             catch (Exception e)
             {
                 LogUtil.Logger.Error("There is an error en the process, e: " + e.Message);
+                this.ex = e;
+                this.exception = true;
             }
         }
 
@@ -62,9 +63,9 @@ namespace Rendavan.Engine.Process
             }
 
             ArrayList UdList = new ArrayList();
-            // Progress is split into equal steps with one extra slot, e.g. 4 updates gives 100 / 5
-            // = 20 per step; with no updates a single step of 100 is used.
-            int porcent = (updates.Length != 0 ? 100 / (updates.Length + 1) : 100);
+            // Progress is split into equal steps with one extra slot, e.g. 4 deferred updates gives
+            // 100 / 5 = 20 per step; with no deferred updates a single step of 100 is used.
+            int porcent = (deferedPackages.Length != 0 ? 100 / (deferedPackages.Length + 1) : 100);
             progressPorcent = progressPorcent + porcent;
             for (int i = 0; i < updates.Length; i++)
             {
@@ -126,8 +127,7 @@ namespace Rendavan.Engine.Process
                         LogUtil.Logger.Error("The update " + deferedPackages[i].Id + " was not found in the database " + e.Message);
                     }
                 }
-                // Progress grows per deferred update, not per request entry, so with many deferred
-                // updates the total can pass 100.
+                // Progress grows per deferred update, so the total stays at or below 100.
                 this.progressPorcent = this.progressPorcent + porcent;
             }
             Update[] result = new Update[UdList.Count];
@@ -289,8 +289,9 @@ namespace Rendavan.Engine.Process
 
 
             bool found = false;
-            // found becomes true on any Id plus ServerURL match, after which the Id-only pass is
-            // skipped for all declined updates, not just the matched one.
+            bool[] matched = new bool[declinedUpdates.Count];
+            // Declined updates matched on Id plus ServerURL are skipped in the Id-only pass; the
+            // others still get the Id-only pass.
             for (int i = 0; i < declinedUpdates.Count; i++)
             {
                 for (int j = 0; j < upds.Length; j++)
@@ -300,16 +301,21 @@ namespace Rendavan.Engine.Process
                     {
                         upds[j].Status = UpdateStatus.DECLINED;
                         found = true;
+                        matched[i] = true;
                         break;
                     }
                 }
             }
-            if (!found)
+            if (Array.IndexOf(matched, false) > -1)
             {
 
 
                 for (int i = 0; i < declinedUpdates.Count; i++)
                 {
+                    if (matched[i])
+                    {
+                        continue;
+                    }
                     for (int j = 0; j < upds.Length; j++)
                     {
                         if (String.Compare(((Update)declinedUpdates[i]).Id, upds[j].Id, true, System.Globalization.CultureInfo.InvariantCulture) == 0)
