@@ -187,10 +187,17 @@ namespace Rendavan.Engine.Process
         public void _Start()
         {
 
-            if (candidatesAndDeferred != null)
+            try
             {
-                coreqs = new CoreqProcessor();
-                pickList = coreqs.ProcessUpdates(candidatesAndDeferred.ToArray(typeof (Update)) as Update[]);
+                if (candidatesAndDeferred != null)
+                {
+                    coreqs = new CoreqProcessor();
+                    pickList = coreqs.ProcessUpdates(candidatesAndDeferred.ToArray(typeof (Update)) as Update[]);
+                }
+            }
+            catch (Exception e)
+            {
+                LogUtil.Logger.Info("The PackageRecognizer worker thread ended with an exception: " + e);
             }
         }
 
