@@ -193,6 +193,18 @@ namespace Tests.Rendavan
         }
 
         [Fact]
+        public void TaskCancelledBeforeItStartsEndsQuietly()
+        {
+            global::Rendavan.Engine.Task.HelloTask task = new global::Rendavan.Engine.Task.HelloTask();
+            task.Cancel();
+
+            task.StartExecution();
+
+            Assert.False(task.Running);
+            Assert.Empty(task.Response);
+        }
+
+        [Fact]
         public void MissingCatalogDescriptorFailsTheSearch()
         {
             File.Delete(Path.Combine(root, "catalog", "20XW_Win10_DESC.xml"));

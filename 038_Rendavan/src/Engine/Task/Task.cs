@@ -321,6 +321,7 @@ namespace Rendavan.Engine.Task
                 {
                     LogUtil.Logger.Error("An error occurred while the task: " + this.Name + " executed the process: " + this.CurrentProcess.processName + " the message from exception is " + exception.Message);
                 }
+                this.running = false;
                 // "throw exception" resets the stack trace to this line, so the original throw
                 // site is lost from the trace.
                 throw exception;
@@ -529,8 +530,13 @@ namespace Rendavan.Engine.Task
                     }
                 }
             }
-            // Throws if ProcessList was empty or if the loop was cancelled before the first
-            // process, because CurrentProcess would then be null.
+            // If ProcessList was empty or the loop was cancelled before the first process,
+            // CurrentProcess is null and the task's own session response is used.
+            if (this.CurrentProcess == null)
+            {
+                this.Response = new ArrayList(this.Session.UpdateResponse);
+                return;
+            }
             this.Response = new ArrayList(this.CurrentProcess.session.UpdateResponse);
         }
 
