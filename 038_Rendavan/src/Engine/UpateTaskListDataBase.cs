@@ -435,11 +435,10 @@ namespace Rendavan.Engine
 
                                 // update percentage for detect plugin installation: (8.....36-8=28)
                                 count++;
-                                // Integer division: count / pluginArrToDetectInst.Count is 0 until
-                                // the last plugin, where it is 1, so progress stays put and then
-                                // jumps by 28. For example, with 4 plugins the steps are 0, 0, 0,
-                                // 28.
-                                detectInstallDelegate(percent += count / pluginArrToDetectInst.Count * 28, isReportDetectInstallProgress);
+                                // Each plugin adds its share of 28, so progress rises step by step
+                                // and the loop adds 28 in total. For example, with 4 plugins the
+                                // steps are 7, 7, 7, 7.
+                                detectInstallDelegate(percent += count * 28 / pluginArrToDetectInst.Count - (count - 1) * 28 / pluginArrToDetectInst.Count, isReportDetectInstallProgress);
 
                             }
                             // record install result to registry
