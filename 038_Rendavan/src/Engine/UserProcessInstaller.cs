@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.CompilerServices;
+using System.Text.RegularExpressions;
 using Evritra.VantageService.Utilities;
 using Rendavan.Environment;
 using Rendavan.Util;
@@ -78,10 +79,10 @@ namespace Rendavan.Engine
                     // command, not only at the end.
                     if (command.ToUpper().IndexOf(".MSU") > -1 || command.ToUpper().IndexOf(".MSI") > -1)
                     {
-                        // The replace is case-sensitive, so "ForceRestart" is left unchanged and "
-                        // /norestart " is appended as well.
-                        if (arguments != null && arguments.IndexOf("forcerestart") > -1)
-                            arguments = arguments.Replace("forcerestart", "norestart");
+                        // The replace is not case-sensitive, so "ForceRestart" is also turned into
+                        // norestart.
+                        if (arguments != null && arguments.IndexOf("forcerestart", StringComparison.OrdinalIgnoreCase) > -1)
+                            arguments = Regex.Replace(arguments, "forcerestart", "norestart", RegexOptions.IgnoreCase);
                         else
                             arguments += " /norestart ";
                         ExitWindows.BNeedReboot = true;
