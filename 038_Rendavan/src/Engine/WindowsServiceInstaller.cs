@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.CompilerServices;
+using System.Text.RegularExpressions;
 using Evritra.VantageService.Utilities;
 using Rendavan.Environment;
 using Rendavan.Util;
@@ -71,13 +72,13 @@ namespace Rendavan.Engine
                 
                 // For MSU and MSI packages under a forced restart, the package's own restart is
                 // turned into norestart and the reboot is flagged through ExitWindows.BNeedReboot
-                // instead; the "forcerestart" match is case-sensitive.
+                // instead; the "forcerestart" match is case-insensitive.
                 if (reboot == RebootType.FORCERESTART)
                 {
                     if (command.ToUpper().IndexOf(".MSU") > -1 || command.ToUpper().IndexOf(".MSI") > -1)
                     {
-                        if (arguments != null && arguments.IndexOf("forcerestart") > -1)
-                            arguments = arguments.Replace("forcerestart", "norestart");
+                        if (arguments != null && arguments.IndexOf("forcerestart", StringComparison.OrdinalIgnoreCase) > -1)
+                            arguments = Regex.Replace(arguments, "forcerestart", "norestart", RegexOptions.IgnoreCase);
                         else
                             arguments += " /norestart ";
                         ExitWindows.BNeedReboot = true;
