@@ -70,9 +70,14 @@ namespace Rendavan.FileDownloader
 
 		public void Stop()
 		{
-			if (curFileDownloader != null)
+			IFileDownloadBase downloader;
+			lock (this)
 			{
-				curFileDownloader.Cancel();
+				downloader = curFileDownloader;
+			}
+			if (downloader != null)
+			{
+				downloader.Cancel();
 			}
 		}
 
@@ -131,14 +136,18 @@ namespace Rendavan.FileDownloader
 				curFileDownloader.StartDownload(fileDownloadInfo, downDelegate);
 				// If BITS fails because the service is gone, GetDownloader now returns an HTTPS
 				// downloader, so the same info is tried once more.
-				if (fileDownloadInfo.DlStatus == FileDownloadStatus.Failed && curFileDownloader is BitsDownload && !BitsStateManager.IsBitsAvailable)
+				if (fileDownloadInfo.DlStatus == FileDownloadStatus.Failed && downloader is BitsDownload && !BitsStateManager.IsBitsAvailable)
 				{
-					curFileDownloader = GetDownloader(fileDownloadInfo);
+					downloader = GetDownloader(fileDownloadInfo);
+					lock (this)
+					{
+						curFileDownloader = downloader;
+					}
 					LogUtil.Logger.Info("Switch from BITS to Https download due to bits is not available.");
-					curFileDownloader.StartDownload(fileDownloadInfo, downDelegate);
+					downloader.StartDownload(fileDownloadInfo, downDelegate);
 				}
-				// Checks the first downloader, not the fallback, so after a switch from BITS the
-				// DNS flag and the message come from the BITS object.
+				// Checks the downloader that ran last, so after a switch from BITS the DNS flag
+				// and the message come from the HTTPS object.
 				if (downloader is NetWorkDownloadBase)
 				{
 					NetWorkDownloadBase networkDownloadBase = downloader as NetWorkDownloadBase;
