@@ -49,6 +49,32 @@ namespace Tests.Rendavan
             }
         }
 
+        private class MsiProbe : CmdInstaller
+        {
+            public MsiProbe(Update update) : base(update) { }
+            public string Arguments { get { return args; } }
+        }
+
+        // An msiexec command is run from system32; its properties keep their case.
+        [Fact]
+        public void MsiexecCommandKeepsItsPropertiesCase()
+        {
+            string windir = System.Environment.GetEnvironmentVariable("WINDIR");
+            System.Environment.SetEnvironmentVariable("WINDIR", @"C:\Windows");
+            try
+            {
+                MsiProbe installer = new MsiProbe(Package("h8msi", "CMD", "msiexec /i App.msi ADDLOCAL=Core /qn"));
+                int rc = 0;
+
+                Assert.False(installer.InstallUpdate(ref rc));
+                Assert.Contains("ADDLOCAL=Core", installer.Arguments);
+            }
+            finally
+            {
+                System.Environment.SetEnvironmentVariable("WINDIR", windir);
+            }
+        }
+
         [Fact]
         public void FactoryFollowsTheInstallType()
         {

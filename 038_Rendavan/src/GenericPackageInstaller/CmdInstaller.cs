@@ -76,7 +76,7 @@ namespace Rendavan.GenericPackageInstaller
 				else
 				{
 					string command;
-					if (!update.Package.ExtractCommand.Command.Contains("%PACKAGEPATH%"))
+					if (!update.Package.ExtractCommand.Command.Contains("%PACKAGEPATH%") && update.Package.ExtractCommand.Command.Contains("/DIR"))
 					{
 						command = update.Package.ExtractCommand.Command;
 						command = command.Substring(command.IndexOf("/DIR") + 5);
@@ -158,6 +158,7 @@ namespace Rendavan.GenericPackageInstaller
 			catch (Exception e)
 			{
 				LogUtil.Logger.Warn(String.Format("An error ocurred trying to install {0} update", update.Title));
+				return false;
 			}
 			finally
 			{
@@ -308,13 +309,13 @@ namespace Rendavan.GenericPackageInstaller
             if (tempStr.Contains("msiexec.exe"))
             {
                 int index = tempStr.IndexOf("msiexec.exe");
-                string cmdPara = tempStr.Substring(index + 11);
+                string cmdPara = command.Substring(index + 11);
                 cmd = PathExpander.substitute("%WINDOWS%").ToLower() + "system32\\msiexec.exe" + cmdPara;
             }
             else if (tempStr.Contains("msiexec"))
             {
                 int index = tempStr.IndexOf("msiexec");
-                string cmdPara = tempStr.Substring(index+7);
+                string cmdPara = command.Substring(index+7);
                 cmd = PathExpander.substitute("%WINDOWS%").ToLower() + "system32\\msiexec.exe" + cmdPara;
             }
             else if (tempStr.Contains(".msi"))
@@ -322,7 +323,7 @@ namespace Rendavan.GenericPackageInstaller
                 int index = tempStr.IndexOf(PathExpander.substitute("%PACKAGEPATH%").ToLower());
                 if (index >= 0)
                 {
-                    string cmdPara = tempStr.Substring(index);
+                    string cmdPara = command.Substring(index);
                     cmd = PathExpander.substitute("%WINDOWS%").ToLower() + "system32\\msiexec.exe /i " + cmdPara;
                 }
             }
