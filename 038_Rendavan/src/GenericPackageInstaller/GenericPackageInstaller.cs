@@ -78,6 +78,7 @@ namespace Rendavan.GenericPackageInstaller
             catch (Exception)
             {
                 LogUtil.Logger.Error(String.Format("An error ocurred extracting {0} command", extractCommand));
+                throw;
             }
         }
 
