@@ -300,7 +300,8 @@ namespace Rendavan.GenericPackageInstaller
 			}
 			catch(IOException)
 			{
-				LogUtil.Logger.Info(String.Format("Cannot find file: "+infFile));
+				LogUtil.Logger.Error(String.Format("Cannot find file: "+infFile));
+				throw;
 			}
 			finally
 			{
@@ -327,7 +328,8 @@ namespace Rendavan.GenericPackageInstaller
 				
 				if(index > 0)
 				{
-					toReturn	= toReturn + s.Substring(index+1).Trim()+",";
+					foreach(string id in s.Substring(index+1).Split(commaDelimiter))
+						toReturn	= toReturn + id.Trim()+",";
 				}
 			}
 			
@@ -491,6 +493,10 @@ namespace Rendavan.GenericPackageInstaller
 			else if(temp.MajorVersion > current.MajorVersion)
 			{
 				return true;
+			}
+			else if(temp.MajorVersion < current.MajorVersion)
+			{
+				return false;
 			}
 				
 			if(temp.MinorVersion == -1 && current.MinorVersion != -1)
