@@ -43,12 +43,12 @@ namespace Rendavan.GenericPackageInstaller
 				#region cupdate 3.1 fix for upper level directory problem
 				// Rewrites the /DIR target of the extract command to %PACKAGEPATH% so extraction
 				// and the later install paths resolve to the same package folder.
-				if(!update.Package.ExtractCommand.Command.Contains(PACKAGEPATH))
+				if(!update.Package.ExtractCommand.Command.Contains(PACKAGEPATH) && update.Package.ExtractCommand.Command.IndexOf("/DIR", StringComparison.OrdinalIgnoreCase) >= 0)
 				{
 					string subPath = update.Package.ExtractCommand.Command;
 					// Takes the text after "/DIR" plus one separator character; the Substring
 					// offset assumes "/DIR" is present in the command.
-					subPath = subPath.Substring(subPath.IndexOf("/DIR")+5);
+					subPath = subPath.Substring(subPath.IndexOf("/DIR", StringComparison.OrdinalIgnoreCase)+5);
 					if(subPath.Contains(" "))
 					{
 						subPath = subPath.Substring(0, subPath.IndexOf(" "));
@@ -187,9 +187,9 @@ namespace Rendavan.GenericPackageInstaller
 					}
 				}
 			}
-			catch(Exception)
+			catch(Exception ex)
 			{
-				LogUtil.Logger.Warn(string.Format("An error ocurred trying to install {0} update", update.Title));
+				LogUtil.Logger.Warn(string.Format("An error ocurred trying to install {0} update: {1}", update.Title, ex));
 			}
 			finally
 			{
