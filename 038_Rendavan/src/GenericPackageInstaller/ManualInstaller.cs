@@ -62,7 +62,7 @@ namespace Rendavan.GenericPackageInstaller
 					{
 						// Applies the same %PACKAGEPATH% rewrite as InfInstaller so the extract
 						// folder and command paths agree.
-						if(!update.Package.ExtractCommand.Command.Contains("%PACKAGEPATH%"))
+						if(!update.Package.ExtractCommand.Command.Contains("%PACKAGEPATH%") && update.Package.ExtractCommand.Command.Contains("/DIR"))
 						{
 							string subPath = update.Package.ExtractCommand.Command;
 							subPath = subPath.Substring(subPath.IndexOf("/DIR")+5);
@@ -92,8 +92,9 @@ namespace Rendavan.GenericPackageInstaller
 						}
 						GetCmdArgs(PathExpander.getExpandedPath(manualICmds.ManualInstallCommand, true), ref cmd, ref args);
 						// With an extract command, the file checked is the extractor up to its
-						// first ".exe", not the manual-install command.
-						string commandPath = manualICmds.ExtractCommand.Substring(0, manualICmds.ExtractCommand.ToLower().IndexOf(".exe")+4);
+						// first ".exe" (or the whole command when it has none), not the manual-install command.
+						int exeEnd = manualICmds.ExtractCommand.ToLower().IndexOf(".exe");
+						string commandPath = exeEnd >= 0 ? manualICmds.ExtractCommand.Substring(0, exeEnd+4) : manualICmds.ExtractCommand;
 						TrustStatus trustStatus = FileValidator.GetTrustStatus(Path.Combine(update.LocalPath, commandPath));
 						if (trustStatus != TrustStatus.Trusted)
 						{
@@ -158,8 +159,8 @@ namespace Rendavan.GenericPackageInstaller
 				LogUtil.Logger.Warn(string.Format("An error ocurred trying to install {0} update", update.Title));
 			}
 
-			// An exception after the checks is logged and the method still returns true.
-			return true;
+			// An exception after the checks is logged and the method returns false.
+			return false;
 		}
 	}
 }
