@@ -33,8 +33,7 @@ namespace Rendavan.GenericPackageInstaller
 		/// <summary>
 		/// Returns true only when the process return code matches the RC list or passes the
 		/// RCFAILURE mask check. A failed signature check sets iReturnCode to 1000 and returns
-		/// false. Other exceptions are logged, and the code is then judged with output still at
-		/// int.MinValue.
+		/// false. Other exceptions are logged and make it return false.
 		/// </summary>
 		public override bool InstallUpdate(ref int iReturnCode)
 		{
@@ -98,7 +97,7 @@ namespace Rendavan.GenericPackageInstaller
 					// for %PACKAGEPATH% in the extract, install, INF and manual-install commands.
 					// The install commands are then reloaded. Example: "x.exe /DIR C:\p /s" gives
 					// the path "C:\p".
-					if (!this.update.Package.ExtractCommand.Command.Contains("%PACKAGEPATH%"))
+					if (!this.update.Package.ExtractCommand.Command.Contains("%PACKAGEPATH%") && this.update.Package.ExtractCommand.Command.Contains("/DIR"))
 					{
 						string path = this.update.Package.ExtractCommand.Command;
 						path = path.Substring(path.IndexOf("/DIR") + 5);
@@ -126,6 +125,7 @@ namespace Rendavan.GenericPackageInstaller
 						}
 
 						installCommand = this.update.GetInstallCommands;
+						result = CheckIsMsiOrMsu(installCommand.InstallCommand);
 					}
                     // if Msi or Msu is invalid, will throw exception to stop installation
                     if (result != null)
@@ -193,6 +193,7 @@ namespace Rendavan.GenericPackageInstaller
 			catch(Exception)
 			{
 				LogUtil.Logger.Warn(string.Format("An error ocurred trying to install {0} update",update.Title));
+				return false;
 			}
 			finally
 			{
