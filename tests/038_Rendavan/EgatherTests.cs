@@ -1,5 +1,6 @@
 using System.IO;
 using Rendavan.Egather;
+using Rendavan.Gur;
 using Xunit;
 
 namespace Tests.Rendavan
@@ -39,6 +40,25 @@ namespace Tests.Rendavan
                 Assert.Equal("3.4", parser.DeviceInformationList[0].DriverVersion);
                 Assert.Equal("F1", parser.DiskModelFirmware["SSD1"]);
                 Assert.Equal(string.Empty, parser.MTM);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        // A driver dated after the rule's date passes; the time after the date part is ignored.
+        [Fact]
+        public void DriverServiceDateWithShortMonthAndDay()
+        {
+            string file = Path.GetTempFileName();
+            File.WriteAllText(file,
+                "<SystemInfo><Drivers><Driver ServiceName='audio' ServiceVersion='1.2' ServiceDate='3/5/2019 10:00:00' DriverPath='a.sys'/></Drivers></SystemInfo>");
+            try
+            {
+                EgatherDetectionMethods methods = new EgatherDetectionMethods(new EgatherParser(file));
+
+                Assert.True(methods.EvalDriverByServiceNameByVersion("audio", "1.2", "2019-03-01"));
             }
             finally
             {

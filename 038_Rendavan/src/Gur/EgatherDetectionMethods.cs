@@ -258,9 +258,9 @@ namespace Rendavan.Gur
                 if (string.Compare(serviceName, info[i].ServiceName, true, CultureInfo.InvariantCulture) == 0)
                 {
 
-                    // ServiceDate must have at least 10 characters, or Substring throws; the first
-                    // 10 are taken as the M/d/yyyy or MM/dd/yyyy date part.
-                    String ff = FormatDate((info[i].ServiceDate).Substring(0, 10)); //filters only first 10 digits. Rest is timestamp
+                    // The text before the first space is taken as the M/d/yyyy or MM/dd/yyyy date
+                    // part.
+                    String ff = FormatDate((info[i].ServiceDate).Trim().Split(' ')[0]); //filters only the date part. Rest is timestamp
                     result = CompareInfoByVersion(versionPattern, date, info[i].ServiceVersion, ff);
                     LogUtil.Logger.Info("(Service Name: " + serviceName + " version pattern: " + versionPattern + " date: " + date + ") match (Service Name: " + info[i].ServiceName + " version: " + info[i].ServiceVersion + " date: " + info[i].ServiceDate + ")");
 
@@ -285,7 +285,7 @@ namespace Rendavan.Gur
                 if (string.Compare(serviceName, info[i].ServiceName, true, CultureInfo.InvariantCulture) == 0)
                 {
 
-                    String ff = FormatDate((info[i].ServiceDate).Substring(0, 10)); //filters only first 10 digits. Rest is timestamp
+                    String ff = FormatDate((info[i].ServiceDate).Trim().Split(' ')[0]); //filters only the date part. Rest is timestamp
                     result = CompareInfoByLevel(levelPattern, date, info[i].ServiceVersion, ff);
                     LogUtil.Logger.Info("(Service Name: " + serviceName + " version pattern: " + levelPattern + " date: " + date + ") match (Service Name: " + info[i].ServiceName + " version: " + info[i].ServiceVersion + " date: " + info[i].ServiceDate + ")");
 
@@ -319,7 +319,7 @@ namespace Rendavan.Gur
                         Telrevex.Util.StringUtilities.Compare(file.Trim(), info[i].DriverPath.Trim().Substring(index + 1), true))
                     {
                         match = true;
-                        String ff = FormatDate((info[i].ServiceDate).Substring(0, 10)); //filters only first 10 digits. Rest is timestamp
+                        String ff = FormatDate((info[i].ServiceDate).Trim().Split(' ')[0]); //filters only the date part. Rest is timestamp
                         result = CompareInfoByVersion(versionPattern, date, info[i].ServiceVersion, ff);
                         LogUtil.Logger.Info("(File: " + file + " version pattern: " + versionPattern + " date: " + date + ") match (File: " + info[i].DriverPath + " version: " + info[i].ServiceVersion + " date: " + info[i].ServiceDate + ")");
 
@@ -378,7 +378,7 @@ namespace Rendavan.Gur
                             if (Telrevex.Util.StringUtilities.Compare(convertedFile.Trim(), info[i].DriverPath.Trim(), true) ||
                                 Telrevex.Util.StringUtilities.Compare(convertedFile.Trim(), info[i].DriverPath.Trim().Substring(index + 1), true))
                             {
-                                String ff = FormatDate((info[i].ServiceDate).Substring(0, 10)); //filters only first 10 digits. Rest is timestamp
+                                String ff = FormatDate((info[i].ServiceDate).Trim().Split(' ')[0]); //filters only the date part. Rest is timestamp
                                 result = CompareInfoByVersion(versionPattern, date, info[i].ServiceVersion, ff);
                                 LogUtil.Logger.Info("(File: " + convertedFile + " version pattern: " + versionPattern + " date: " + date + ") match (File: " + info[i].DriverPath + " version: " + info[i].ServiceVersion + " date: " + info[i].ServiceDate + ")");
 
@@ -406,7 +406,7 @@ namespace Rendavan.Gur
                 if ((Telrevex.Util.StringUtilities.Compare(file.Trim(), info[i].DriverPath.Trim(), true)))
                 {
                     match = true;
-                    String ff = FormatDate((info[i].ServiceDate).Substring(0, 10)); //filters only first 10 digits. Rest is timestamp
+                    String ff = FormatDate((info[i].ServiceDate).Trim().Split(' ')[0]); //filters only the date part. Rest is timestamp
                     result = CompareInfoByLevel(levelPattern, date, info[i].ServiceVersion, ff);
                     LogUtil.Logger.Info("(File: " + file + " version pattern: " + levelPattern + " date: " + date + ") match (File: " + info[i].DriverPath + " version: " + info[i].ServiceVersion + " date: " + info[i].ServiceDate + ")");
 
@@ -451,7 +451,7 @@ namespace Rendavan.Gur
                     {
                         if ((Telrevex.Util.StringUtilities.Compare(convertedFile.Trim(), info[i].DriverPath.Trim(), true)))
                         {
-                            String ff = FormatDate((info[i].ServiceDate).Substring(0, 10)); //filters only first 10 digits. Rest is timestamp
+                            String ff = FormatDate((info[i].ServiceDate).Trim().Split(' ')[0]); //filters only the date part. Rest is timestamp
                             result = CompareInfoByLevel(levelPattern, date, info[i].ServiceVersion, ff);
                             LogUtil.Logger.Info("(File: " + convertedFile + " version pattern: " + levelPattern + " date: " + date + ") match (File: " + info[i].DriverPath + " version: " + info[i].ServiceVersion + " date: " + info[i].ServiceDate + ")");
 
@@ -593,7 +593,7 @@ namespace Rendavan.Gur
                     }
                 }
             }
-            LogUtil.Logger.Info("HardwareId Value to Evaluate: " + hardwareId + ", Validation xmlversion: " + pattern + ", getVersion: " + version + ", Validation xmldate: " + date + ", getdate: " + dateVersion + ", Result: " + result);
+            LogUtil.Logger.Info("HardwareId Value to Evaluate: " + String.Join(", ", hardwareId) + ", Validation xmlversion: " + pattern + ", getVersion: " + version + ", Validation xmldate: " + date + ", getdate: " + dateVersion + ", Result: " + result);
 
             return result;
         }
@@ -1060,11 +1060,11 @@ namespace Rendavan.Gur
 
         public bool EvalOsNLangs(string[] osLangs)
         {
-            // Trim runs before the null check, so a null language throws here instead of becoming
-            // "null".
-            string oslang = Environment.EnvironmentManager.Instance.NLSOSNLang.Trim();
+            // A null language becomes "null"; otherwise the value is trimmed.
+            string oslang = Environment.EnvironmentManager.Instance.NLSOSNLang;
             if (oslang == null)
                 oslang = "null";
+            oslang = oslang.Trim();
             bool result = false;
 
             for (int i = 0; i < osLangs.Length; i++)
