@@ -137,7 +137,7 @@ namespace Rendavan.Gur
 			package = ud.Package;
 			if (em.DebugEnable.Equals("YES"))
 			{
-				gD.Start(ud.FileName);
+				gD.Start(System.IO.Path.Combine(ud.LocalPath, ud.FileName));
 			}
 		}
 
