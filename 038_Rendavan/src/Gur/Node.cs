@@ -28,8 +28,8 @@ namespace Rendavan.Gur
         private string nodePath;
 
         /// <summary>
-        /// Children are stored under their insertion count as a string key. SortedList orders those
-        /// keys as strings, so after ten children "10" comes before "2".
+        /// Children are stored under their insertion count as an integer key. SortedList orders those
+        /// keys numerically, so children keep their insertion order.
         /// </summary>
         private SortedList sons;
 
@@ -89,7 +89,7 @@ namespace Rendavan.Gur
         public void AddSon(Node n)
         {
             int c = sons.Count;
-            sons.Add(c.ToString(), n);
+            sons.Add(c, n);
         }
 
         public int CountSons()
