@@ -121,7 +121,7 @@ namespace Rendavan.Gur
 			string pfpath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ProgramFiles).ToLower();
 			if (path.IndexOf(system32path) >= 0)
 				returnPath = path.Replace(SYSTEM32, SYSWOW64);
-			else if (path.IndexOf(pfpath) >= 0)
+			else if (path.IndexOf(pfpath) >= 0 && path.IndexOf(PROGRAMFILESX86) < 0)
 				returnPath = path.Replace(PROGRAMFILES, PROGRAMFILESX86);
 
 			return returnPath;
@@ -132,8 +132,9 @@ namespace Rendavan.Gur
 		public static void Main()
 		{
             string str = Console.ReadLine();
-            GetSystemWow64Directory(str, 500);
-			Console.WriteLine(str);
+            string dir = new string('\0', 500);
+            UInt32 len = GetSystemWow64Directory(dir, 500);
+			Console.WriteLine(dir.Substring(0, (int)Math.Min(len, (UInt32)500)));
 			Console.ReadLine();
 		}
 
