@@ -242,6 +242,15 @@ namespace Rendavan.Gur
 					else
 					{
 						tvalue = null;
+						if (valueLength > regValue.Length)
+						{
+							regValue = new byte[valueLength];
+							if (RegQueryValueExA(ptrDummy, valueName, 0, ref valueType, regValue, ref valueLength) == 0)
+							{
+								tvalue = new Byte[valueLength];
+								Array.Copy(regValue, 0, tvalue, 0, valueLength);
+							}
+						}
 					}
 					return tvalue;
 				}
