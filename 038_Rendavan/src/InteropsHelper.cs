@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Runtime.InteropServices;
 using System.Security.Principal;
 
@@ -27,6 +28,7 @@ public class InteropsHelper
         public Int32 dwX;
         public Int32 dwY;
         public Int32 dwXSize;
+        public Int32 dwYSize;
         public Int32 dwXCountChars;
         public Int32 dwYCountChars;
         public Int32 dwFillAttribute;
@@ -101,6 +103,10 @@ public class InteropsHelper
     [DefaultDllImportSearchPaths(DllImportSearchPath.System32)]
     private static extern bool CreateEnvironmentBlock(out IntPtr lpEnvironment, IntPtr hToken, bool bInherit);
 
+    [DllImport("userenv.dll", SetLastError = true)]
+    [DefaultDllImportSearchPaths(DllImportSearchPath.System32)]
+    private static extern bool DestroyEnvironmentBlock(IntPtr lpEnvironment);
+
 
     /// <summary>
     /// Launches an external application
@@ -125,27 +131,36 @@ public class InteropsHelper
             var info = new STARTUPINFO();
             info.cb = Marshal.SizeOf(info);
             // Get the token of the user logged on to the active console session
-            WTSQueryUserToken(WTSGetActiveConsoleSessionId(), out hUserToken);
+            if (!WTSQueryUserToken(WTSGetActiveConsoleSessionId(), out hUserToken))
+                throw new Win32Exception(Marshal.GetLastWin32Error());
 
             //Duplicate the active open/logged on user token
-            DuplicateTokenEx(hUserToken, InteropsHelper.GENERIC_ALL_ACCESS, ref secAttributes, (int)SECURITY_IMPERSONATION_LEVEL.SecurityIdentification, (int)TOKEN_TYPE.TokenPrimary, ref hUserTokenDup);
+            bool duplicated = DuplicateTokenEx(hUserToken, InteropsHelper.GENERIC_ALL_ACCESS, ref secAttributes, (int)SECURITY_IMPERSONATION_LEVEL.SecurityIdentification, (int)TOKEN_TYPE.TokenPrimary, ref hUserTokenDup);
+            int dupError = Marshal.GetLastWin32Error();
+            CloseHandle(hUserToken);
+            if (!duplicated)
+                throw new Win32Exception(dupError);
 
             IntPtr environment = IntPtr.Zero;
             CreateEnvironmentBlock(out environment, hUserTokenDup, false);
 
             // The command line begins with a space so that the parameters follow an empty first
             // token, since the executable is already given through lpApplicationName.
-            CreateProcessAsUser(hUserTokenDup,    // client's access token
+            bool created = CreateProcessAsUser(hUserTokenDup,    // client's access token
                 app,
                 " " + a_strParam,
                 ref secAttributes,
                 ref secAttributes,
                 false,
-                0,           // dwCreationFlags
-                IntPtr.Zero,        // default environment
+                0x00000400,           // dwCreationFlags: CREATE_UNICODE_ENVIRONMENT
+                environment,        // user's environment block
                 path,    // path where your program resides.
                 ref info,        // STARTUPINFO pointer
                 ref procInfo);      // receives information about new process
+            int createError = Marshal.GetLastWin32Error();
+            if (environment != IntPtr.Zero) DestroyEnvironmentBlock(environment);
+            if (!created)
+                throw new Win32Exception(createError);
         }
         catch (Exception)
         {
