@@ -363,11 +363,11 @@ namespace Rendavan.Logic
         /// </summary>
         private async Task ReportHelloProgress(CancellationToken cancellationToken)
         {
-            await Task.Run(() => {
+            await Task.Run(async () => {
                 try
                 {
                     // Hello scaling: current 0..100 times 0.15 maps to 0..15.
-                    ReportProgress(0, 0.15f, cancellationToken);
+                    await ReportProgress(0, 0.15f, cancellationToken);
                 }
                 catch { }
             });
@@ -378,12 +378,12 @@ namespace Rendavan.Logic
         /// </summary>
         private async Task ReportSearchProgress(CancellationToken cancellationToken)
         {
-            await Task.Run(() => {
+            await Task.Run(async () => {
                 try
                 {
                     // List scaling starts at 15. Current 40 gives 15 + ceil(34) = 49. Current 100
                     // gives 100, which the loop then caps at 98.
-                    ReportProgress(hellomax, 0.85f, cancellationToken);
+                    await ReportProgress(hellomax, 0.85f, cancellationToken);
                 }
                 catch { }
             });
@@ -523,9 +523,13 @@ namespace Rendavan.Logic
                 }
                 SetInstallAndDownloadStepsToDone();
             }
-            catch (System.Exception)
+            catch (System.Exception exp)
             {
                 TerminateCurrentThread();
+                if (!this.threadstatus.Equals(ThreadStatus.CancelSuccessful))
+                {
+                    HandleResultStatus(exp);
+                }
             }
         }
 
@@ -619,11 +623,11 @@ namespace Rendavan.Logic
         /// </summary>
         private async Task ReportInstallProgress(CancellationToken cancellationToken)
         {
-            await Task.Run(() => {
+            await Task.Run(async () => {
                 try
                 {
                     // Install progress is not scaled: initial 0, factor 1.
-                    ReportInstallationProgress(0, 1, cancellationToken);
+                    await ReportInstallationProgress(0, 1, cancellationToken);
                 }
                 catch { }
             });
