@@ -110,14 +110,16 @@ namespace Rendavan.Sdk
         {
             get
             {
-                // Lazy creation without taking lockInstance, so two threads reaching this at once
-                // could each build and start an instance.
-                if (instance == null)
+                // Lazy creation under lockInstance, so only one instance is built and started.
+                lock (lockInstance)
                 {
-                    instance = new SuSdk();
-                    instance.StartApplication();
+                    if (instance == null)
+                    {
+                        instance = new SuSdk();
+                        instance.StartApplication();
+                    }
+                    return instance;
                 }
-                return instance;
             }
             
         }
@@ -182,7 +184,10 @@ namespace Rendavan.Sdk
         {
             try
             {
-                this.db.ShutDownDataBase();
+                if (this.db != null)
+                {
+                    this.db.ShutDownDataBase();
+                }
                 this.env.closeEM();
                 LogUtil.Logger.Info("Shut Down the Application");
             }
@@ -972,9 +977,9 @@ namespace Rendavan.Sdk
             }
             catch (Exception e)
             {
-                // Errors are logged and swallowed, so the success message below is logged even
-                // when the change failed.
+                // Errors are logged and passed on to the caller.
                 LogUtil.Logger.Error("Unable to decline the update, e:" + e.Message);
+                throw;
             }
             LogUtil.Logger.Info("Decline update success");
         }
@@ -988,8 +993,8 @@ namespace Rendavan.Sdk
             LogUtil.Logger.Info("Restore Declined updates");
             try
             {
-                // A null array throws inside the try and is swallowed. One failure stops the
-                // remaining updates from being restored.
+                // A null array throws inside the try and is passed on. One failure stops the
+                // remaining updates from being restored and is passed on to the caller.
                 foreach (Update update in updates)
                 {
                     this.db.ChangeStatus(update, UpdateStatus.PICK_LIST);
@@ -998,6 +1003,7 @@ namespace Rendavan.Sdk
             catch (Exception e)
             {
                 LogUtil.Logger.Error("Unable to restore the declined update, e:" + e.Message);
+                throw;
             }
             LogUtil.Logger.Info("Restore Declined updates success");
         }
