@@ -53,7 +53,7 @@ namespace Rendavan.WMI
         {
             // Built from the type name alone, so two entity types with the same name in different
             // namespaces map to the same management class.
-            _path = @"\\root\Evritra:" + typeof(T).Name;
+            _path = @"root\Evritra:" + typeof(T).Name;
         }
 
         /// <summary>
@@ -505,11 +505,11 @@ namespace Rendavan.WMI
                     continue;
                 }
                 object value = propertyInfo.GetValue(t, null);
-                // Nulls are written as empty strings, matching the empty-to-null read of bool?;
-                // string properties read back as "" rather than null.
+                // Nulls are written as empty strings (null arrays stay null), matching the
+                // empty-to-null read of bool?; string properties read back as "" rather than null.
                 if (value == null)
                 {
-                    managementObject.SetPropertyValue(propertyInfo.Name, string.Empty);
+                    managementObject.SetPropertyValue(propertyInfo.Name, propertyInfo.PropertyType.BaseType == typeof(Array) ? null : (object)string.Empty);
                     continue;
                 }
                 if (Type.GetTypeCode(propertyInfo.PropertyType) == TypeCode.Object
