@@ -99,7 +99,7 @@ namespace Rendavan.WMI.Dock
                         list[0].MACAddress = dockDevice.MACAddress;
                         list[0].MachineType = dockDevice.MachineType;
                         list[0].SerialNumber = dockDevice.SerialNumber;
-                        list[0].AvailableFWVersion = dockDevice.AvailableFWVersion;
+                        list[0].AvailableFWVersion = string.IsNullOrEmpty(dockDevice.AvailableFWVersion) ? list[0].AvailableFWVersion : dockDevice.AvailableFWVersion;
                         bool result = repository.Save(list);
                         LogUtil.Logger.Info($"Add DockDevice WMI Info result: {result}, DockId {dockDevice.DockId}");
 
