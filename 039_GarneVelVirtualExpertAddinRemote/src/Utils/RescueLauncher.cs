@@ -45,6 +45,7 @@ namespace GarneVel.VirtualExpertAddin.RemoteDesktop.Utils
                     if(!string.Equals(contentType, "application/octet-stream", StringComparison.OrdinalIgnoreCase))
                     {
                         LogUtil.Logger.Error("Download Rescue failed");
+                        DeleteEmptyFolder(tempFolder);
                         return ErrorCode.RemoteDownloadRescueFailed;
                     }
                                 
@@ -76,8 +77,27 @@ namespace GarneVel.VirtualExpertAddin.RemoteDesktop.Utils
                 catch (Exception ex)
                 {
                     LogUtil.Logger.Error("An error occurred while downloading the file: " + ex.Message);
+                    DeleteEmptyFolder(tempFolder);
                     return ErrorCode.FailedDownloadRescue;
                 }
+            }
+        }
+
+        /// <summary>
+        /// Removes the temp folder only if it is empty; a folder holding the applet is left for
+        /// ClearDownloadFiles.
+        /// </summary>
+        private static void DeleteEmptyFolder(string folder)
+        {
+            try
+            {
+                Directory.Delete(folder, false);
+            }
+            catch (IOException)
+            {
+            }
+            catch (UnauthorizedAccessException)
+            {
             }
         }
         
