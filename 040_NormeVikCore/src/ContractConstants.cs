@@ -83,7 +83,7 @@ namespace NormeVik.Core
                         CpuKey = "TEST_CPU_BT_INSTRUCTION_TEST",
                         MemoryKey = "TEST_QUICK_RANDOM_PATTERN_TEST",
                         StorageKey = "TEST_TARGETED_READ_TEST",
-                        MotherboardKey = "TEST_MOTHERBOARD_CHIPSET_TEST:",
+                        MotherboardKey = "TEST_MOTHERBOARD_CHIPSET_TEST",
                         WirelessKey = "TEST_RADIO_ENABLED_TEST",
                         AudioControllerKey = "TEST_OUTPUT_STREAM_TEST",
                         BatteryKey = "TEST_BATTERY_HEALTH_TEST",
