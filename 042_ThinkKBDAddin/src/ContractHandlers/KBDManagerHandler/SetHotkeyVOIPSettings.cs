@@ -31,9 +31,8 @@ namespace ThinkKBDAddin.ContractHandlers.KBDManagerHandler
                 Logger.Warn($"SetHotkeyVOIPSettings error {ex.Message}");
             }
 
-            // Only the first item is looked at. An empty Items list makes this indexer throw
-            // rather than yield null.
-            var item = req?.Items?[0];
+            // Only the first item is looked at. An empty Items list yields null.
+            var item = req?.Items?.FirstOrDefault();
             Logger.Info(string.Format("SetHotkeyVOIPSettings  req: {0}, AppName: {1}", req?.Items?.Count(), item?.AppName));
             if (null == item)
             {
