@@ -12,7 +12,7 @@ namespace ThinkKBDAddin.ContractHandlers.KBDManagerHandler
     {
         /// <summary>
         /// Applies each known Fn setting in list order and ignores unknown keys. The reboot flag is
-        /// whatever the last setter left it at, so a later Fn sticky or Fn lock setting clears a
+        /// whatever the last setter left it at, and a later Fn sticky or Fn lock setting keeps a
         /// reboot request from an earlier one.
         /// </summary>
         public static Response Handle(string payload, Action<Response> progressCallback = null)
@@ -85,8 +85,7 @@ namespace ThinkKBDAddin.ContractHandlers.KBDManagerHandler
 
             agent.EnableFnSticky(bFnStick);
 
-            // This setting never needs a reboot, so it overwrites any earlier flag.
-            bRebootRequired = false;
+            // This setting never needs a reboot, so it leaves any earlier flag as it is.
         }
 
         private static void SetFnLock(string setValue, ref bool bRebootRequired)
@@ -96,8 +95,7 @@ namespace ThinkKBDAddin.ContractHandlers.KBDManagerHandler
 
             agent.LockFnLock(bFnLock);
 
-            // This also clears the reboot flag, like Fn sticky does.
-            bRebootRequired = false;
+            // This also leaves the reboot flag as it is, like Fn sticky does.
         }
 
         private static void SetFnKeyLocation(string setValue, ref bool bRebootRequired)
