@@ -90,13 +90,17 @@ namespace SecurityCenter.Services
             // The expectation of volumeName is like "D:'. '\\' will break SHCreateItemFromParsingName.
             volumeName = volumeName.Substring(0, 2);
             bool? result = null;
+            bool comInitialized = false;
+            IntPtr pPropertyKey = IntPtr.Zero;
+            IntPtr pPropertyValue = IntPtr.Zero;
+            IShellItem2 shellItem = null;
             try
             {
                 // Initializes COM as single-threaded on the calling thread before using Shell
                 // items; the result is not checked, so a thread already in another apartment still
                 // goes on.
                 HRESULT coInit = (HRESULT)NativeMethods.CoInitializeEx(IntPtr.Zero, COINIT.COINIT_APARTMENTTHREADED | COINIT.COINIT_DISABLE_OLE1DDE);
-                IShellItem2 shellItem;
+                comInitialized = coInit.Success;
                 HRESULT hr = NativeMethods.SHCreateItemFromParsingName(
                     volumeName,
                     IntPtr.Zero,
@@ -107,7 +111,7 @@ namespace SecurityCenter.Services
                 {
                     // PSGetPropertyKeyFromName writes the key into caller-owned memory, so a
                     // PROPERTYKEY-sized block is allocated here and freed below.
-                    IntPtr pPropertyKey = Marshal.AllocCoTaskMem(Marshal.SizeOf(typeof(PROPERTYKEY)));
+                    pPropertyKey = Marshal.AllocCoTaskMem(Marshal.SizeOf(typeof(PROPERTYKEY)));
                     hr = NativeMethods.PSGetPropertyKeyFromName(
                         "System.Volume.BitLockerProtection",
                         pPropertyKey);
@@ -115,7 +119,7 @@ namespace SecurityCenter.Services
                     if (hr.Success)
                     {
                         PROPERTYKEY structPropertyKey = (PROPERTYKEY)Marshal.PtrToStructure(pPropertyKey, typeof(PROPERTYKEY));
-                        IntPtr pPropertyValue = Marshal.AllocCoTaskMem(Marshal.SizeOf(typeof(PROPVARIANT)));
+                        pPropertyValue = Marshal.AllocCoTaskMem(Marshal.SizeOf(typeof(PROPVARIANT)));
                         hr = shellItem.GetProperty(pPropertyKey, pPropertyValue);
                         if (hr.Success)
                         {
@@ -143,10 +147,12 @@ namespace SecurityCenter.Services
                             Logger.Log(Logger.Level.Error, $"GetDriveEncryptionStatus drive GetProperty failed. {hr.ToString()}");
                         }
 
-                        // These frees only run when GetProperty was reached; an exception from
-                        // GetProperty skips them.
+                        // These frees run when GetProperty returns; otherwise the finally block
+                        // below frees the memory.
                         Marshal.FreeCoTaskMem(pPropertyValue);
                         Marshal.FreeCoTaskMem(pPropertyKey);
+                        pPropertyValue = IntPtr.Zero;
+                        pPropertyKey = IntPtr.Zero;
                     }
                     else
                     {
@@ -162,8 +168,23 @@ namespace SecurityCenter.Services
             {
                 Logger.Log(Logger.Level.Error, "GetDriveEncryptionStatus exception: " + e.Message);
             }
+            finally
+            {
+                if (pPropertyValue != IntPtr.Zero)
+                    Marshal.FreeCoTaskMem(pPropertyValue);
+                if (pPropertyKey != IntPtr.Zero)
+                    Marshal.FreeCoTaskMem(pPropertyKey);
+                // The shell item belongs to this apartment, so it is released before COM is.
+                if (shellItem != null)
+                    Marshal.ReleaseComObject(shellItem);
+                if (comInitialized)
+                    CoUninitialize();
+            }
             return result;
         }
+
+        [DllImport("ole32.dll")]
+        private static extern void CoUninitialize();
 
         /// <summary>
         /// Prefix test on the Windows folder, e.g. "C:\\Windows" starts with "C:\\" so drive C is
