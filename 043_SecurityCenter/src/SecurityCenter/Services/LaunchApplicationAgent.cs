@@ -71,14 +71,16 @@ namespace SecurityCenter.Services
                 // The exe is always resolved from the system folder so only the file name is
                 // configured by subclasses.
                 string exePath = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.System), exeFileName);
-                System.Diagnostics.Process exeProcess = new System.Diagnostics.Process();
-                exeProcess.StartInfo.FileName = exePath;
-                if (!string.IsNullOrEmpty(param))
+                using (System.Diagnostics.Process exeProcess = new System.Diagnostics.Process())
                 {
-                    exeProcess.StartInfo.Arguments = param;
+                    exeProcess.StartInfo.FileName = exePath;
+                    if (!string.IsNullOrEmpty(param))
+                    {
+                        exeProcess.StartInfo.Arguments = param;
+                    }
+                    exeProcess.Start();
+                    result = true;
                 }
-                exeProcess.Start();
-                result = true;
             }
             catch (System.Exception e)
             {
@@ -103,8 +105,10 @@ namespace SecurityCenter.Services
                     {
                         if (Utilities.CVHelper.CheckIfTrusted(exePath))
                         {
-                            System.Diagnostics.Process exeProcess = new System.Diagnostics.Process() { StartInfo = { FileName = exePath } };
-                            exeProcess.Start();
+                            using (System.Diagnostics.Process exeProcess = new System.Diagnostics.Process() { StartInfo = { FileName = exePath } })
+                            {
+                                exeProcess.Start();
+                            }
                             result = true;
                         }
                         else
