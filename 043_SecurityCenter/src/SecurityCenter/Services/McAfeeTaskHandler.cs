@@ -26,6 +26,9 @@ namespace SecurityCenter.Services
         static ManualResetEvent manualResetEvent = new ManualResetEvent(false);
         public static EventDrivenQueue<McAfeeRequest> Queue = new EventDrivenQueue<McAfeeRequest>();
         private static Thread McAfeeThread;
+        private static ThreadStart workerBody;
+        private static readonly object workerLock = new object();
+        private static bool workerRunning = false;
         // Track the current process message.
         private static McAfeeRequest currentProcessMessage = null;
         private static List<string> ServiceStatusHistory = new List<string>();
@@ -51,7 +54,7 @@ namespace SecurityCenter.Services
             sdkTrusted = McAfeeSdkNative.CheckIfSdkHashCorrect();
             initiallized = InitializeService();
 
-            McAfeeThread = new Thread(() =>
+            workerBody = () =>
             {
                 // The worker waits for requests and exits when the queue stays empty past the
                 // wait, then unregisters the service.
@@ -65,7 +68,18 @@ namespace SecurityCenter.Services
                 }
 
                 CallMcAfeeApi(McAfeeCallType.UnregisterMcAfeeService);
-            });
+                lock (workerLock)
+                {
+                    workerRunning = false;
+                    // A request queued while this worker was stopping gets a new worker.
+                    if (Queue.GetQueue().ToArray().Length > 0)
+                    {
+                        RestartWorker();
+                    }
+                }
+            };
+            McAfeeThread = new Thread(workerBody);
+            workerRunning = true;
             McAfeeThread.Start();
         }
 
@@ -94,7 +108,7 @@ namespace SecurityCenter.Services
                             ret = McAfeeSdkNative.GetMcAfeeProtectionStatusPhase2(ref result);
                             if (!string.IsNullOrEmpty(result))
                             {
-                                if (result.Contains("SVCRunning =\"1\""))
+                                if (!result.Contains("SVCRunning =\"1\""))
                                 {
                                     // It's observed that no-reinitialization will cause some phase 2 calls fail with no SVCRunning set or reset.
                                     initiallized = InitializeService();
@@ -153,7 +167,11 @@ namespace SecurityCenter.Services
 
             // Status history is logged on every call and used as the error text when a call fails
             // without its own message.
-            var statusString = string.Join(", ", ServiceStatusHistory);
+            string statusString;
+            lock (ServiceStatusHistory)
+            {
+                statusString = string.Join(", ", ServiceStatusHistory);
+            }
 
             // Always report service status on McAfee API call failure.
             if (ret != HRESULT.S_OK && string.IsNullOrEmpty(errorMessage))
@@ -234,6 +252,13 @@ namespace SecurityCenter.Services
                 param = parameter,
                 CallAction = tcs
             });
+            lock (workerLock)
+            {
+                if (!workerRunning)
+                {
+                    RestartWorker();
+                }
+            }
             return tcs.Task;
         }
 
@@ -258,37 +283,60 @@ namespace SecurityCenter.Services
 
                     if (registered)
                     {
-                        ServiceStatusHistory.Add(McAfeeServiceStatusEnum.RegisterSuccess.ToString());
+                        AddServiceStatus(McAfeeServiceStatusEnum.RegisterSuccess.ToString());
                         ret = McAfeeSdkNative.InitializeService();
                         bRet = ret == HRESULT.S_OK ? true : false;
 
                         if (ret == HRESULT.S_OK)
                         {
                             bRet = true;
-                            ServiceStatusHistory.Add(McAfeeServiceStatusEnum.InitializeSuccess.ToString());
+                            AddServiceStatus(McAfeeServiceStatusEnum.InitializeSuccess.ToString());
                         }
                         else
                         {
-                            ServiceStatusHistory.Add(McAfeeServiceStatusEnum.InitFailForInternalError.ToString() + $"-{ret}");
+                            AddServiceStatus(McAfeeServiceStatusEnum.InitFailForInternalError.ToString() + $"-{ret}");
                         }
                     }
                     else
                     {
-                        ServiceStatusHistory.Add(McAfeeServiceStatusEnum.RegisterFailForInternalError.ToString() + $"-{ret}");
+                        AddServiceStatus(McAfeeServiceStatusEnum.RegisterFailForInternalError.ToString() + $"-{ret}");
                     }
                 }
                 else
                 {
-                    ServiceStatusHistory.Add(McAfeeServiceStatusEnum.InitializeSuccess.ToString());
+                    AddServiceStatus(McAfeeServiceStatusEnum.InitializeSuccess.ToString());
                     Logger.Log(Logger.Level.Info, "McAfeeSdkNative.InitializeService succeed, don't need call register API.");
                 }
             }
             else
             {
-                ServiceStatusHistory.Add(McAfeeServiceStatusEnum.InitFailForSdkNotTrusted.ToString());
+                AddServiceStatus(McAfeeServiceStatusEnum.InitFailForSdkNotTrusted.ToString());
             }
 
             return bRet;
+        }
+
+        private static void AddServiceStatus(string status)
+        {
+            lock (ServiceStatusHistory)
+            {
+                ServiceStatusHistory.Add(status);
+            }
+        }
+
+        /// <summary>
+        /// Starts a new worker that initializes the service again before taking requests.
+        /// Called under workerLock.
+        /// </summary>
+        private static void RestartWorker()
+        {
+            McAfeeThread = new Thread(() =>
+            {
+                initiallized = InitializeService();
+                workerBody();
+            });
+            workerRunning = true;
+            McAfeeThread.Start();
         }
 
         private static bool IsMcAfeeDashboardServiceInstalled()
