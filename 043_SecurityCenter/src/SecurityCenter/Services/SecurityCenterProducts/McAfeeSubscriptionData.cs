@@ -75,6 +75,7 @@ namespace SecurityCenter.Services.SecurityCenterProducts
             // original stays where it was.
             if (!File.Exists(savedFile) && File.Exists(legacyDatafolder))
             {
+                Directory.CreateDirectory(dataFolder);
                 File.Copy(legacyDatafolder, savedFile);
             }
             if (File.Exists(savedFile))
