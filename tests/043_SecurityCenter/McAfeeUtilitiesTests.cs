@@ -30,9 +30,9 @@ namespace Tests.SecurityCenter
         }
 
         [Fact]
-        public void MissingRemediationPathIsNoMatch()
+        public void MissingRemediationPathStillMatchesByName()
         {
-            Assert.False(IsMcAfee("McAfee LiveSafe", null));
+            Assert.True(IsMcAfee("McAfee LiveSafe", null));
         }
     }
 }

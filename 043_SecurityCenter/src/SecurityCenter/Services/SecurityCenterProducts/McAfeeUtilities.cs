@@ -25,12 +25,12 @@ namespace SecurityCenter.Services.SecurityCenterProducts
 
             try
             {
-                // Contains throws on a null path or name. The catch turns that into false and logs
-                // it.
+                // A null path is skipped; Contains throws on a null name. The catch turns that into
+                // false and logs it.
                 if (item != null)
                 {
                     // The check is case-sensitive, so "mcafee" in lowercase does not match.
-                    isMcafeeProduct = item.RemediationPath.Contains("McAfee") || item.RemediationPath.Contains("mcupdate") || item.ProductName.Contains("McAfee");
+                    isMcafeeProduct = (item.RemediationPath != null && (item.RemediationPath.Contains("McAfee") || item.RemediationPath.Contains("mcupdate"))) || item.ProductName.Contains("McAfee");
                 }
 
             }
