@@ -57,7 +57,10 @@ namespace MelroVo.Focus {
                     }
                 } catch 
                 { 
-                    // nothing to do
+                    // Without a usable focus manager only this listener can release the main wait.
+                    if (manager == null || !FocusSessionManager.IsSupported) {
+                        _are.Set();
+                    }
                 }
             });
         }

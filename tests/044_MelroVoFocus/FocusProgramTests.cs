@@ -44,6 +44,14 @@ namespace Tests.MelroVoFocus
             Assert.Equal(0, run.Result);
         }
 
+        [Fact]
+        public void Start_WithAnUnusablePipeHandle_EndsAtOnce()
+        {
+            var run = Task.Factory.StartNew(() => RunMain("start", "nopipe", "25"), TaskCreationOptions.LongRunning);
+            Assert.True(run.Wait(30000));
+            Assert.Equal(0, run.Result);
+        }
+
         [Theory]
         [InlineData("stop", "3")]
         [InlineData("start", "3")]
