@@ -243,11 +243,13 @@ namespace DeviceSettingsSystemAddin.ContractHandlers.WMIHandler.Generic
             {
                 string query = $"SELECT * FROM {BatteryDataCapabilityWmiClass}";
                 using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(WmiNamespace, query))
+                using (ManagementObjectCollection results = searcher.Get())
                 {
                     // Returns on the first instance that matches. If no instance matches, or none
                     // exists, the result is false.
-                    foreach (ManagementObject obj in searcher.Get())
+                    foreach (ManagementObject obj in results)
                     {
+                        using ManagementObject instance = obj;
                         // A direct unboxing cast. If the property is null or is not a uint, it
                         // throws, and the catch then reports the feature as unsupported.
                         uint batteryCapabilityId = (uint)obj["IDs"];
@@ -284,13 +286,15 @@ namespace DeviceSettingsSystemAddin.ContractHandlers.WMIHandler.Generic
             {
                 string query = $"SELECT * FROM {BatteryDataWmiClass}";
                 using (ManagementObjectSearcher batteryDataSearcher = new ManagementObjectSearcher(WmiNamespace, query))
+                using (ManagementObjectCollection results = batteryDataSearcher.Get())
                 {
-                    foreach (ManagementObject obj in batteryDataSearcher.Get())
+                    foreach (ManagementObject obj in results)
                     {
-                        ManagementBaseObject inParams = obj.GetMethodParameters(WmiMethodName);
+                        using ManagementObject instance = obj;
+                        using ManagementBaseObject inParams = obj.GetMethodParameters(WmiMethodName);
                         inParams["IDs"] = BatteryDataID;
                         inParams["Command"] = command;
-                        ManagementBaseObject outParams = obj.InvokeMethod(WmiMethodName, inParams, null);
+                        using ManagementBaseObject outParams = obj.InvokeMethod(WmiMethodName, inParams, null);
                         if (outParams != null)
                         {
                             uint dataSize = 0;
