@@ -45,16 +45,16 @@ namespace GarneVel.Installer
                 {
                     try
                     {
-                        // MainModule can throw for an inaccessible process. The inner catch logs
-                        // the error and moves on to the next process.
-                        LogUtil.Logger.Info("A running widget found. Path: " + process.MainModule?.FileName);
+                        // MainModule can throw for an inaccessible process, so the path is read
+                        // through a helper that falls back to the process name.
+                        LogUtil.Logger.Info("A running widget found. Path: " + GetModulePath(process));
 
                         if (!process.HasExited)
                         {
                             // This is set before Kill, so a process that exits or throws during
                             // Kill still counts as running and triggers a restart.
                             processKilled = true;
-                            LogUtil.Logger.Info("Widget will be killed. Path: " + process.MainModule?.FileName);
+                            LogUtil.Logger.Info("Widget will be killed. Path: " + GetModulePath(process));
                             process.Kill();
                             // Waiting for exit keeps the relaunch from overlapping the process
                             // being killed.
@@ -77,6 +77,18 @@ namespace GarneVel.Installer
             }
 
             return processKilled;
+        }
+
+        private static string GetModulePath(Process process)
+        {
+            try
+            {
+                return process.MainModule?.FileName;
+            }
+            catch (Exception)
+            {
+                return process.ProcessName;
+            }
         }
 
         private void TryToLaunchWidget(bool bOldWidgetRunning)
