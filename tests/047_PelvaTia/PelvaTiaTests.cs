@@ -132,5 +132,19 @@ namespace Tests.PelvaTia
                 AddinEnvironment.Setup("PelvaTia");
             }
         }
+
+        [Fact]
+        public void CloudWhiteList_JsonNull_IsNotCapable()
+        {
+            typeof(AddinEnvironment).GetProperty("CloudSettings").SetValue(null, new Dictionary<string, string> { ["Spectrum"] = "null" });
+            try
+            {
+                Assert.False((bool)typeof(SpectrumSettingsAgent).GetMethod("GetCapabilityFromCloudSettings", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null));
+            }
+            finally
+            {
+                AddinEnvironment.Setup("PelvaTia");
+            }
+        }
     }
 }

@@ -36,13 +36,14 @@ namespace PelvaTia.ContractHandlers.Spectrum.Agents
         private static object _lock = new object();
         private static bool bInit = false;
         private static bool bCapability = false;
+        private static bool bUninstallWaiterStarted = false;
         private const string KeyCapableSetting = "OLEDSettings-Capable";
         private const string ValueEnabled = "1";
         private const string ValueNotEnabled = "0";
 
         /// <summary>
         /// Runs once per process; a failed run leaves bInit false, so the next call retries every
-        /// step, including starting another uninstall waiter.
+        /// step except the uninstall waiter, which is started only once.
         /// </summary>
         public static void Init()
         {
@@ -60,14 +61,18 @@ namespace PelvaTia.ContractHandlers.Spectrum.Agents
                     LogUtil.Logger.Info($"Init ...");
 
                     // Uninstall Event
-                    Task.Factory.StartNew(() =>
+                    if (!bUninstallWaiterStarted)
                     {
-                        // Blocks a pool thread until another process signals the named event; the
-                        // event is auto-reset, so one signal wakes only one waiter.
-                        evt.WaitOne();
-                        LogUtil.Logger.Info($"Uninstall Event WaitOne Done.");
-                        PelvaTia.Entry.Dispatcher.Uninstaller.PerformUninstall();
-                    });
+                        Task.Factory.StartNew(() =>
+                        {
+                            // Blocks a pool thread until another process signals the named event; the
+                            // event is auto-reset, so one signal wakes only one waiter.
+                            evt.WaitOne();
+                            LogUtil.Logger.Info($"Uninstall Event WaitOne Done.");
+                            PelvaTia.Entry.Dispatcher.Uninstaller.PerformUninstall();
+                        });
+                        bUninstallWaiterStarted = true;
+                    }
 
                     // Capability
                     bCapability = IsOLEDTagExisted();
@@ -365,9 +370,8 @@ namespace PelvaTia.ContractHandlers.Spectrum.Agents
                 return false;
             }
 
-            // A null whitelist object after deserialisation, such as JSON "null", would throw here
-            // instead of returning false.
-            if (whitelist.WhiteList == null)
+            // A null whitelist object after deserialisation, such as JSON "null", returns false.
+            if (whitelist == null || whitelist.WhiteList == null)
             {
                 LogUtil.Logger.Info($"WhiteList null.");
                 return false;
