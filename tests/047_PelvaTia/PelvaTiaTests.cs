@@ -101,6 +101,16 @@ namespace Tests.PelvaTia
         }
 
         [Fact]
+        public void GetDisplaySettingsOnSystemChange_WithDuration_AnswersTheSettingsAfterIt()
+        {
+            using (new System.Threading.EventWaitHandle(false, System.Threading.EventResetMode.AutoReset, "Spectrum_StatusChanged_Event"))
+            {
+                Response r = Call("Get-DisplaySettingsOnSystemChange", "{\"SettingList\":{\"Items\":[{\"key\":\"IntermediateResponseDuration\",\"value\":\"00:00:01\"}]}}");
+                Assert.NotEmpty(JObject.Parse(r.Payload)["SettingList"]["Items"]);
+            }
+        }
+
+        [Fact]
         public void UnknownCommand_Answers404()
         {
             Assert.Equal(404, Call("Get-Brightness").ErrorCode);

@@ -43,11 +43,17 @@ namespace PelvaTia.ContractHandlers.Spectrum
                         }
                         // OpenExisting throws when the named event is absent rather than returning
                         // null; either way the catch runs.
-                        if (EventWaitHandle.OpenExisting(EVENTNOTIFYTOUI) == null)
+                        using (var settingsChangeHandle = EventWaitHandle.OpenExisting(EVENTNOTIFYTOUI))
                         {
-                            throw new Exception();
+                            if (settingsChangeHandle == null)
+                            {
+                                throw new Exception();
+                            }
+                            using (var timeoutSource = new CancellationTokenSource(duration))
+                            {
+                                WaitForSettingsChange(progressCallback, request.CancelEventHandle, settingsChangeHandle, timeoutSource.Token.WaitHandle, ref res);
+                            }
                         }
-                        _ = new CancellationTokenSource(duration);
                     }
                     else
                     {
