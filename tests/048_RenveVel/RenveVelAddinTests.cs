@@ -118,6 +118,20 @@ namespace Tests.RenveVel
         }
 
         [Fact]
+        public void WiFiAssessmentResponse_KeepsEachReasonTextWithItsCode()
+        {
+            var response = new WiFiSecurityAssessmentResponse();
+            var network = new NetworkAssessment { WiFiName = "CafeNet" };
+            network.AssessmentReasons.Add(Tuple.Create(Explanation.ArpSpoofing, ""));
+            network.AssessmentReasons.Add(Tuple.Create(Explanation.IpSpoofing, "ip"));
+            response.NetworkAssessmentList.Add(network);
+
+            var reasons = WiFiSecurityAssessmentResponse.FromJson(response.ToJson()).NetworkAssessmentList.Single().AssessmentReasons;
+
+            Assert.Equal(new[] { Tuple.Create(Explanation.ArpSpoofing, ""), Tuple.Create(Explanation.IpSpoofing, "ip") }, reasons);
+        }
+
+        [Fact]
         public void GetSecurityInformation_AnswersThroughTheSecurityCentre()
         {
             Response response = Call("SystemInformation.SecurityCenter", "Get-SecurityInformation");

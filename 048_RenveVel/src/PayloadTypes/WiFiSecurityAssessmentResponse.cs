@@ -78,8 +78,8 @@ namespace RenveVel.PayloadTypes
 
                     foreach (var item in networkAssessment.AssessmentReasons)
                     {
-                        // An empty Value marks the first item, so no leading comma; a reason text
-                        // that is itself empty would be dropped in front of the next comma.
+                        // An empty Value marks the first item, so no leading comma; reason texts
+                        // follow the code count, so an empty text still keeps its place.
                         if (string.IsNullOrEmpty(settingReasonCode.Value))
                         {
                             settingReasonCode.Value = Convert.ToInt32(item.Item1).ToString();
@@ -89,7 +89,7 @@ namespace RenveVel.PayloadTypes
                             settingReasonCode.Value = settingReasonCode.Value + "," + Convert.ToInt32(item.Item1).ToString();
                         }
 
-                        if (string.IsNullOrEmpty(settingReason.Value))
+                        if (!settingReasonCode.Value.Contains(","))
                         {
                             settingReason.Value = item.Item2;
                         }
