@@ -118,7 +118,7 @@ namespace RenveVel
                         var passedTime = DateTime.Now - dtNow;
                         var remainingMinutes = Math.Ceiling((stateRequest.ResponseDuration - passedTime).TotalMinutes);
                         var response = new Response { ErrorCode = 0, ErrorDesc = "Succeed", Payload = result.ToJson(), Type = ResponseType.ASYNC_FINISHED };
-                        progressCallback.Invoke(response);
+                        progressCallback?.Invoke(response);
 
 
                         return true;

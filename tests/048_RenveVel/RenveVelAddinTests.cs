@@ -117,6 +117,24 @@ namespace Tests.RenveVel
             Assert.Equal(PeriodType.Days, WiFiSecurityHistoryRequest.FromJson(request.ToJson()).HistoryFilter.PeriodType);
         }
 
+        // A waiting Get-State from a caller that passes no progress callback still answers the
+        // state once the wait ends (here the caller has already cancelled it).
+        [Fact]
+        public void GetState_WithADurationAndNoProgressCallbackAnswersTheState()
+        {
+            var request = new Request
+            {
+                Contract = "SystemManagement.WiFiSecurity", Command = "Get-State",
+                Payload = "{\"SettingList\":[{\"key\":\"ResponseDuration\",\"value\":\"00:00:05\"}]}",
+                CancelEventHandle = new System.Threading.ManualResetEvent(true)
+            };
+
+            Response response = _addin.HandleRequest(request, null);
+
+            Assert.Equal(0, response.ErrorCode);
+            Assert.Equal("true", Setting(response, "SystemPolicy"));
+        }
+
         [Fact]
         public void WiFiAssessmentResponse_KeepsEachReasonTextWithItsCode()
         {
