@@ -21,9 +21,12 @@ namespace RenveVel.Services
         {
             // The return value is ignored. If the call fails, nativeMachine stays 0 and the method
             // reports false.
-            IsWow64Process2(Process.GetCurrentProcess().Handle, out _, out var nativeMachine);
+            using (var process = Process.GetCurrentProcess())
+            {
+                IsWow64Process2(process.Handle, out _, out var nativeMachine);
 
-            return nativeMachine == ImageFileMachineArm64;
+                return nativeMachine == ImageFileMachineArm64;
+            }
         }
     }
 }
