@@ -92,10 +92,9 @@ namespace RenveVel.Services
 
             public static string TaskResultDescFormatForGetState = "state: [{0},{1},{2},{3},{4}]";
             /// <summary>
-            /// The closing bracket is missing from this format string; callers pass twelve
-            /// arguments.
+            /// Callers pass twelve arguments to this format string.
             /// </summary>
-            public static string TaskResultDescFormatForSetState = "old state: [{0},{1},{2},{3},{4},{5}] new state: [{6},{7},{8},{9},{10},{11}";
+            public static string TaskResultDescFormatForSetState = "old state: [{0},{1},{2},{3},{4},{5}] new state: [{6},{7},{8},{9},{10},{11}]";
             public static string TaskResultDescFormatForGetNetworkAssessmentList = "connected: {0}, assessment: {1}, total scanned: {2}";
             public static string TaskResultDescFormatForGetNetworkHistoryList = "required: [{0},{1},{2}], response: [{3}]";
             public static string TaskResultDescFormatForGetDeviceConfig = "scanned: {0}, vulnerable: {1}, invulnerable: {2}, unknown: {3}";
