@@ -44,6 +44,10 @@ namespace RenveVel.Services
                 _data = null;
                 LogUtil.Logger.Warn($"Exception:{ex.Message}. Exception throwed while parsing embedded mappings resource");
             }
+            finally
+            {
+                stream?.Dispose();
+            }
         }
 
         /// <summary>
