@@ -45,6 +45,7 @@ namespace RenveVel.Services
 
         private static StateAgent gStateAgent = null;
         private static object gLockObj = new object();
+        private readonly object _locationStateLock = new object();
 
         private RegistryHelper registryHelper = new RegistryHelper();
 
@@ -200,6 +201,7 @@ namespace RenveVel.Services
                         }
                         // Nothing is written when the add-in key does not exist. The key is not
                         // created here.
+                        hKeyAddInDataKey.Close();
                         hKeyAddInDataKey = hKeyAddInData.OpenSubKey(REGKEY_ADDIN_DATA, true);
                     }
                     else
@@ -560,6 +562,8 @@ namespace RenveVel.Services
                         {
                             PInvokeHelperNativeMethods.RegCloseKey(hKey);
                         }
+
+                        changeEvent.Dispose();
                     }
                 }
 
@@ -616,15 +620,18 @@ namespace RenveVel.Services
 
         private void NotifyIfLocationServiceStateChanged()
         {
-            LocationServiceState newLocationServiceState = GetLocationServiceState();
-            // This relies on LocationServiceState.Equals comparing the four flags.
-            if (!_oldLocationServiceState.Equals(newLocationServiceState))
+            lock (_locationStateLock)
             {
-                LocationServiceState oldLocationServiceState = _oldLocationServiceState;
-                _oldLocationServiceState = newLocationServiceState;
-                LogUtil.Logger.Info($"Location service state changed, oldState:{oldLocationServiceState} ; newState:{newLocationServiceState}");
-                LocationServiceStateChanged?.Invoke(this,
-                    new LocationServiceStateChangedEventArgs(oldLocationServiceState, newLocationServiceState));
+                LocationServiceState newLocationServiceState = GetLocationServiceState();
+                // This relies on LocationServiceState.Equals comparing the four flags.
+                if (!_oldLocationServiceState.Equals(newLocationServiceState))
+                {
+                    LocationServiceState oldLocationServiceState = _oldLocationServiceState;
+                    _oldLocationServiceState = newLocationServiceState;
+                    LogUtil.Logger.Info($"Location service state changed, oldState:{oldLocationServiceState} ; newState:{newLocationServiceState}");
+                    LocationServiceStateChanged?.Invoke(this,
+                        new LocationServiceStateChangedEventArgs(oldLocationServiceState, newLocationServiceState));
+                }
             }
         }
         #endregion
