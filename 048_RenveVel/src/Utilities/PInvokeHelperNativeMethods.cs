@@ -368,7 +368,7 @@ namespace RenveVel.Utilities {
         /// Memory returned through ppInterfaceList belongs to wlanapi and must be released with
         /// WlanFreeMemory.
         /// </summary>
-        [DllImport("wlanapi.dll", CallingConvention = CallingConvention.Cdecl,
+        [DllImport("wlanapi.dll", CallingConvention = CallingConvention.StdCall,
             CharSet = CharSet.Unicode, EntryPoint = "WlanEnumInterfaces")]
         [DefaultDllImportSearchPaths(DllImportSearchPath.System32)]
         public static extern int WlanEnumInterfaces
@@ -379,12 +379,12 @@ namespace RenveVel.Utilities {
         // the NIC driver.
         // Full reference here:
         // http://msdn.microsoft.com/en-us/library/ms706753(v=vs.85).aspx
-        [DllImport("wlanapi.dll", CallingConvention = CallingConvention.Cdecl,
+        [DllImport("wlanapi.dll", CallingConvention = CallingConvention.StdCall,
             CharSet = CharSet.Unicode, EntryPoint = "WlanQueryInterface")]
         [DefaultDllImportSearchPaths(DllImportSearchPath.System32)]
         public static extern int WlanQueryInterface
             ([System.Runtime.InteropServices.In] IntPtr clientHandle,
-            [System.Runtime.InteropServices.In, MarshalAs(UnmanagedType.LPStruct)] ref Guid interfaceGuid,
+            [System.Runtime.InteropServices.In] ref Guid interfaceGuid,
             [System.Runtime.InteropServices.In] WLAN_INTF_OPCODE opCode,
             [System.Runtime.InteropServices.In, System.Runtime.InteropServices.Out] IntPtr pReserved,
             out int dataSize,
@@ -394,25 +394,25 @@ namespace RenveVel.Utilities {
         /// <summary>
         /// The returned handle must be closed with WlanCloseHandle once it is no longer needed.
         /// </summary>
-        [DllImport("wlanapi.dll", CallingConvention = CallingConvention.Cdecl,
+        [DllImport("wlanapi.dll", CallingConvention = CallingConvention.StdCall,
             CharSet = CharSet.Unicode, EntryPoint = "WlanOpenHandle")]
         [DefaultDllImportSearchPaths(DllImportSearchPath.System32)]
         public static extern int WlanOpenHandle
             ([System.Runtime.InteropServices.In] uint clientVersion, [System.Runtime.InteropServices.In,  System.Runtime.InteropServices.Out] IntPtr pReserved,
             out uint negotiatedVersion, out IntPtr clientHandle);
 
-        [DllImport("wlanapi.dll", CallingConvention = CallingConvention.Cdecl,
+        [DllImport("wlanapi.dll", CallingConvention = CallingConvention.StdCall,
             CharSet = CharSet.Unicode, EntryPoint = "WlanCloseHandle")]
         [DefaultDllImportSearchPaths(DllImportSearchPath.System32)]
         public static extern int WlanCloseHandle
             ([System.Runtime.InteropServices.In] IntPtr clientHandle, [System.Runtime.InteropServices.In, Out] IntPtr pReserved);
 
-        [DllImport("wlanapi.dll", CallingConvention = CallingConvention.Cdecl,
+        [DllImport("wlanapi.dll", CallingConvention = CallingConvention.StdCall,
             CharSet = CharSet.Unicode, EntryPoint = "WlanFreeMemory")]
         [DefaultDllImportSearchPaths(DllImportSearchPath.System32)]
         public static extern void WlanFreeMemory(IntPtr pMemory);
 
-        [DllImport("advapi32.dll", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+        [DllImport("advapi32.dll", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Unicode)]
         [DefaultDllImportSearchPaths(DllImportSearchPath.System32)]
         public static extern int RegNotifyChangeKeyValue(
           IntPtr hKey,
@@ -422,7 +422,7 @@ namespace RenveVel.Utilities {
           bool asynchronous);
 
         // Function : RegOpenKeyEx (MSDN : https://msdn.microsoft.com/en-us/library/windows/desktop/ms724897(v=vs.85).aspx)
-        [DllImport("advapi32.dll", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+        [DllImport("advapi32.dll", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Unicode)]
         [DefaultDllImportSearchPaths(DllImportSearchPath.System32)]
         public static extern int RegOpenKeyEx(
           IntPtr hKey,
@@ -432,13 +432,13 @@ namespace RenveVel.Utilities {
           out IntPtr phkResult);
 
         // Function : RegCloseKey (MSDN : https://msdn.microsoft.com/en-us/library/windows/desktop/ms724837(v=vs.85).aspx)
-        [DllImport("advapi32.dll", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+        [DllImport("advapi32.dll", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Unicode)]
         [DefaultDllImportSearchPaths(DllImportSearchPath.System32)]
         public static extern int RegCloseKey(
           IntPtr hKey);
 
         // Function : PowerRegisterSuspendResumeNotification (MSDN : https://msdn.microsoft.com/en-us/library/windows/desktop/aa372700(v=vs.85).aspx )
-        [DllImport("powrprof.dll", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+        [DllImport("powrprof.dll", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Unicode)]
         [DefaultDllImportSearchPaths(DllImportSearchPath.System32)]
         public static extern uint PowerRegisterSuspendResumeNotification(
           uint flags,
