@@ -274,9 +274,9 @@ namespace RenveVel
             {
             }
 
-            // Every Windows connection profile not yet saved is added with an unknown
+            // Every Windows Wi-Fi connection profile not yet saved is added with an unknown
             // last-connected time, so networks joined outside this add-in are remembered too.
-            NetworkInformation.GetConnectionProfiles().ToList().ForEach(profile =>
+            NetworkInformation.GetConnectionProfiles().Where(profile => profile.IsWlanConnectionProfile && profile.NetworkSecuritySettings != null).ToList().ForEach(profile =>
             {
                 // Profile names are matched case-sensitively here, unlike the case-insensitive
                 // SSID matching used for scan results.

@@ -15,6 +15,7 @@ namespace Windows.Networking.Connectivity
         }
 
         public string ProfileName => _networkInterface.Name;
+        public bool IsWlanConnectionProfile => _networkInterface.NetworkInterfaceType == NetworkInterfaceType.Wireless80211;
 
         public NetworkSecuritySettings NetworkSecuritySettings => new NetworkSecuritySettings(NetworkAuthenticationType.None, NetworkEncryptionType.None);
 
