@@ -121,6 +121,7 @@ namespace RenveVel
         private object _lockObj_oldWiFiSecurityState;
         private object _lockObj_operationCoronetSDK;
         private object _lockObj_handleWlanResult;
+        private object _lockObj_currentNetworkSsid = new object();
         private string _currentNetworkSsid = string.Empty;
         private string _currentNetworkBssid = string.Empty;
         private NetworkAssessment _lastConnectedNetwork;
@@ -169,11 +170,6 @@ namespace RenveVel
 
             try
             {
-                if (!Directory.Exists(PluginConstants.Get.DataFolder))
-                {
-                    Directory.CreateDirectory(PluginConstants.Get.DataFolder);
-                }
-
                 _userDataAgent = userDataAgent;
                 _notificationAndUserDataManager = notificationAndUserDataManager;
                 _notificationAgent = notificationAgent;
@@ -191,6 +187,12 @@ namespace RenveVel
                    string.Empty);
                 _lastConnectedNetworkUpdateTime = DateTime.MinValue;
                 _lastUnconnectedUpdateTime = DateTime.MinValue;
+                // The folder is made only after the fields are set, so a failure here leaves no
+                // field unset.
+                if (!Directory.Exists(PluginConstants.Get.DataFolder))
+                {
+                    Directory.CreateDirectory(PluginConstants.Get.DataFolder);
+                }
                 _stateAgent.UserPreferenceChanged += StateAgent_StateChanged;
                 _stateAgent.EnabledChanged += StateAgent_StateChanged;
                 _stateAgent.PolicyChanged += StateAgent_StateChanged;
@@ -200,11 +202,14 @@ namespace RenveVel
                 // to compare against. It must come after the state-agent handlers are attached and
                 // the fields are set, because the getters read _stateAgent.
                 _oldWiFiSecurityState = GetWiFiSecurityStateAsync().Result;
-                // OpenSubKey returns null when the key is missing. The handle it returns is not
-                // disposed.
-                if (Registry.CurrentUser.OpenSubKey(PluginConstants.Get.WiFiSecurityRegistryKey) == null)
+                // OpenSubKey returns null when the key is missing. The handles it and
+                // CreateSubKey return are disposed.
+                using (RegistryKey wifiSecurityKey = Registry.CurrentUser.OpenSubKey(PluginConstants.Get.WiFiSecurityRegistryKey))
                 {
-                    Registry.CurrentUser.CreateSubKey(PluginConstants.Get.WiFiSecurityRegistryKey);
+                    if (wifiSecurityKey == null)
+                    {
+                        Registry.CurrentUser.CreateSubKey(PluginConstants.Get.WiFiSecurityRegistryKey)?.Dispose();
+                    }
                 }
 
                 LogUtil.Logger.Info($"Start register of Power Event notification");
@@ -349,9 +354,9 @@ namespace RenveVel
                                 if (yellowrecord != null)
                                 {
                                     // Records without a number sort first and numbered records
-                                    // sort ascending, so Last() picks the highest-numbered yellow
-                                    // record. Last() throws when no yellow record exists, because
-                                    // FindAll returns an empty list, never null.
+                                    // sort ascending, so LastOrDefault() picks the highest-numbered
+                                    // yellow record. It gives null when no yellow record exists,
+                                    // because FindAll returns an empty list, never null.
                                     yellowrecord.Sort(delegate (MessageRecord x, MessageRecord y)
                                     {
                                         if (!x.No.HasValue && !y.No.HasValue)
@@ -371,7 +376,7 @@ namespace RenveVel
                                             return x.No.Value.CompareTo(y.No.Value);
                                         }
                                     });
-                                    var lastrecord = yellowrecord.Last();
+                                    var lastrecord = yellowrecord.LastOrDefault();
                                     if (lastrecord != null)
                                     {
                                         // Only the newest yellow record is marked Ignore, and the
@@ -432,8 +437,8 @@ namespace RenveVel
                                 var redrecord = messageHistory.Records.FindAll(x => x.Level.Value == AssessmentLevel.Red);
                                 if (redrecord != null)
                                 {
-                                    // The ordering is the same as for yellow. Last() is the
-                                    // highest-numbered red record, and it throws on an empty list.
+                                    // The ordering is the same as for yellow. LastOrDefault() is
+                                    // the highest-numbered red record, or null on an empty list.
                                     redrecord.Sort(delegate (MessageRecord x, MessageRecord y)
                                     {
                                         if (!x.No.HasValue && !y.No.HasValue)
@@ -453,7 +458,7 @@ namespace RenveVel
                                             return x.No.Value.CompareTo(y.No.Value);
                                         }
                                     });
-                                    var lastrecord = redrecord.Last();
+                                    var lastrecord = redrecord.LastOrDefault();
                                     if (lastrecord != null)
                                     {
                                         // Trust is recorded only against the newest red record for
@@ -631,7 +636,7 @@ namespace RenveVel
         public Task<WiFiSecurityState> SetWiFiSecurityStateAsync(WiFiSecurityState state, string pfn = "")
         {
             DateTime op_start = DateTime.Now;
-            WiFiSecurityState oldState = _oldWiFiSecurityState;
+            WiFiSecurityState oldState = _oldWiFiSecurityState ?? new WiFiSecurityState();
             if (state.UserPreference != null)
             {
                 // The preference is written through the state agent, which may raise
@@ -728,9 +733,8 @@ namespace RenveVel
                 wlanResult = WiFiManager.GetWlanResultAsync().Result;
                 LogUtil.Logger.Info($"GetNetworkAssessmentListAsync: Get current connected WiFi is " + wlanResult?.Network?.Ssid);
 
-                // If the WLAN result is null, the ?. gives null and foreach throws
-                // NullReferenceException.
-                foreach (var network in wlanResult?.ScanNetworks)
+                // If the WLAN result or its scan list is null, an empty sequence is used.
+                foreach (var network in wlanResult?.ScanNetworks ?? Enumerable.Empty<Network>())
                 {
                     bool isConnected = wlanResult?.Network?.Ssid == network.Ssid;
                     networkAssessments.Add(Network2NetworkAssessment(network, isConnected));
@@ -779,9 +783,8 @@ namespace RenveVel
 
                 // A connection is recorded only when the SSID differs from the current one, so
                 // repeated calls for the same network do not add duplicate history entries.
-                if (SystemPolicy && currentWifi != null && _currentNetworkSsid != currentWifi.Ssid)
+                if (SystemPolicy && currentWifi != null && TrySetCurrentNetworkSsid(currentWifi.Ssid))
                 {
-                    _currentNetworkSsid = currentWifi.Ssid;
                     Assessment? assessment = null;
                     try
                     {
@@ -814,6 +817,15 @@ namespace RenveVel
                     filter.PeriodNumber,
                     filter.RemoveDuplicate,
                     networkHistories.Count);
+            UserEvent e = EventFactory.CreateTaskActionEvent(
+                    "Get-WiFiHistory",
+                    "request",
+                    string.Empty,
+                    string.Empty,
+                    0.ToString(),
+                    taskresulttext,
+                    (DateTime.Now - op_start).TotalSeconds.ToString());
+            EventLogger.Instance.Log(e);
 
             return Task.FromResult(networkHistories);
         }
@@ -827,10 +839,9 @@ namespace RenveVel
 
                 // The SSID is updated before GetWlanResult is queued, because HandleWlanResult
                 // only acts on results whose SSID matches _currentNetworkSsid.
-                if (SystemPolicy && currentWifi != null && _currentNetworkSsid != currentWifi.Ssid)
+                if (SystemPolicy && currentWifi != null && TrySetCurrentNetworkSsid(currentWifi.Ssid))
                 {
                     WiFiAssessmentChanged?.Invoke(this, null);
-                    _currentNetworkSsid = currentWifi.Ssid;
                     Assessment? assessment = null;
                     try
                     {
@@ -1113,6 +1124,20 @@ namespace RenveVel
             return Encoding.UTF8.GetString(ssid.UcSSID, 0, (int)ssid.USSIDLength);
         }
 
+        private bool TrySetCurrentNetworkSsid(string ssid)
+        {
+            lock (_lockObj_currentNetworkSsid)
+            {
+                if (_currentNetworkSsid == ssid)
+                {
+                    return false;
+                }
+
+                _currentNetworkSsid = ssid;
+                return true;
+            }
+        }
+
         private void CheckWiFiConnectionAndRecord()
         {
             try
@@ -1244,7 +1269,7 @@ namespace RenveVel
                         NetworkAssessment networkAssessment = Network2NetworkAssessment(wlanResult.Network, true);
                         LogUtil.Logger.Info("Api_WlanResultUpdated: wifi: " + networkAssessment.WiFiName + " updated");
 
-                        switch (networkAssessment.AssessmentLevel.Item1)
+                        switch (wlanResult.Network.Assessment != null ? networkAssessment.AssessmentLevel.Item1 : (AssessmentLevel?)null)
                         {
                             case AssessmentLevel.Green:
                                 _notificationAndUserDataManager.GreenNetworkConnected(networkAssessment.WiFiName);
@@ -1287,9 +1312,9 @@ namespace RenveVel
                 }
 
                 string networkSsid = wlanResult.Network != null ? wlanResult.Network.Ssid : "N/A";
-                // Assessment2AssessmentLevel throws for a null or unknown assessment, and nothing
-                // in this method catches it.
-                string assessmentLevel = wlanResult.Network != null ? _stringResourceAgent.GetString(Assessment2AssessmentLevel(wlanResult.Network.Assessment).ToString()).ToUpper() : "N/A";
+                // Assessment2AssessmentLevel throws for a null or unknown assessment, so a null
+                // assessment is reported as "N/A".
+                string assessmentLevel = wlanResult.Network?.Assessment != null ? _stringResourceAgent.GetString(Assessment2AssessmentLevel(wlanResult.Network.Assessment).ToString()).ToUpper() : "N/A";
                 string assessment = wlanResult.Network != null ? wlanResult.Network.Assessment.ToString() : "N/A";
                 string explaintation = wlanResult.Network != null ? securityused : "N/A";
                 LogUtil.Logger.Info($"AssessmentUpdated: Network={networkSsid} Level={assessmentLevel} Assessment={assessment} Explaintation={explaintation}, ScanNetwork count={wlanResult.ScanNetworks.Count}");
@@ -1447,10 +1472,13 @@ namespace RenveVel
                 networkAssessment.ConnectedTime = string.Empty;
             }
 
-            AssessmentLevel assessmentLevel = Assessment2AssessmentLevel(network.Assessment);
-            networkAssessment.AssessmentLevel = new Tuple<AssessmentLevel, string>(
-                    assessmentLevel,
-                    _stringResourceAgent.GetString(assessmentLevel.ToString()));
+            if (network.Assessment != null)
+            {
+                AssessmentLevel assessmentLevel = Assessment2AssessmentLevel(network.Assessment);
+                networkAssessment.AssessmentLevel = new Tuple<AssessmentLevel, string>(
+                        assessmentLevel,
+                        _stringResourceAgent.GetString(assessmentLevel.ToString()));
+            }
             // Only the explanations listed below are turned into reasons with localized text. Any
             // other value is skipped silently.
             foreach (Explanation explanation in network.Explanations)
@@ -1561,7 +1589,7 @@ namespace RenveVel
                 ConnectedTime = network.StartTime
             };
             // A network with no assessment keeps the default level and an empty reason list.
-            // Unlike the assessment path, this method never throws on a null assessment.
+            // This method never throws on a null assessment.
             if (network.Assessment != null)
             {
                 AssessmentLevel assessmentLevel = Assessment2AssessmentLevel(network.Assessment.Value);
