@@ -97,7 +97,7 @@ namespace GarneVel.SystemUpdateAddin
                         {
                             forceReboot = true;
                         }
-                        else if (update.Package.Reboot.Type == RebootType.Suspend && resultItem.actionResult == UpateTaskListDataBase.GetStatusStringForResponse(UpdateTaskStatus.Success.ToString()))
+                        else if (update.Package.Reboot.Type == RebootType.Suspend && resultItem.actionResult == successStatusString)
                         {
                             suspendReboot = true;
                         }
@@ -213,7 +213,7 @@ namespace GarneVel.SystemUpdateAddin
                     List<string> updatelistList = new List<string>();
                     foreach (string update in updatelist)
                     {
-                        if (!hasNormalUpdates_Failed.Contains(update))
+                        if (hasNormalUpdates_Failed == null || !hasNormalUpdates_Failed.Contains(update))
                         {
                             updatelistList.Add(update);
                         }
