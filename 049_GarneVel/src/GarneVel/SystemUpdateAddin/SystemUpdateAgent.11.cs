@@ -95,9 +95,9 @@ namespace GarneVel.SystemUpdateAddin
                 {
                     ConfigScheduleTaskSubscription.Execute(new string[] { "DELETE_PENDING_ONCE" });
                 }
-                // Case-sensitive compare here, unlike the case-insensitive checks on the other
-                // task names; the first-time flag is only set when the name matches exactly.
-                if (string.Compare(scheduleEventName, ConfigScheduleTaskSubscription.OnceTaskName) == 0)
+                // Case-insensitive compare, like the checks on the other task names; the
+                // first-time flag is set when the name matches the run-once task.
+                if (scheduleEventName.ToLowerInvariant() == ConfigScheduleTaskSubscription.OnceTaskName.ToLowerInvariant())
                 {
                     EnvironmentManager.IsFirstTimeScheduler = true;
                 }
