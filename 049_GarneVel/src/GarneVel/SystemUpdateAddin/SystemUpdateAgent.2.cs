@@ -508,7 +508,7 @@ namespace GarneVel.SystemUpdateAddin
                                     new Modern.Contracts.SystemOptimization.SystemUpdate.UpdateAttributeItem() { name = "Status", value = ParseStatus(result.Status) },
                                     new Modern.Contracts.SystemOptimization.SystemUpdate.UpdateAttributeItem() { name = "PackageSize", value = result.DownloadSize.ToString() },
                                     new Modern.Contracts.SystemOptimization.SystemUpdate.UpdateAttributeItem() { name = "PackageReleaseDate", value = packageReleaseDate },
-                                    new Modern.Contracts.SystemOptimization.SystemUpdate.UpdateAttributeItem() { name = "RebootType", value = result.Package.Reboot.Type.ToString()}
+                                    new Modern.Contracts.SystemOptimization.SystemUpdate.UpdateAttributeItem() { name = "RebootType", value = result.Package.Reboot?.Type.ToString()}
                                 }
                         };
                         updateHistoryItems.Add(updatesItem);
