@@ -135,9 +135,9 @@ namespace GarneVel.SystemUpdateAddin
             }
             catch (Exception ex)
             {
-                // On an exception the status keeps whatever value it had, so a failure after the
-                // merge can still report no status and nothing is saved.
+                // On an exception the status is set to Failure, so nothing is saved.
                 LogUtil.Logger.Warn("SystemUpdate_SetUpdateSchedule - Error: " + ex.Message);
+                response.Status = Result.Failure.ToString();
             }
 
             LogUtil.Logger.Info($"SystemUpdate_SetUpdateSchedule - status result: {response.Status}");                   
@@ -414,7 +414,7 @@ namespace GarneVel.SystemUpdateAddin
                             LogUtil.Logger.Info("start to download and install updates");
                             // The fourth argument is true only for scheduled runs here, while
                             // DownloadAndInstallByParam passes true only for manual checks.
-                            await DownloadAndInstallAction(packages, supportDefer, executeType == ExecuteType.Scheduler, systemUpdateOptions, supportLater, TriggerType.Unknown, autoClose, downloadBeforeConfirm);
+                            await DownloadAndInstallAction(packages, supportDefer, executeType == ExecuteType.Scheduler, systemUpdateOptions, supportLater, triggerType, autoClose, downloadBeforeConfirm);
                         }
                     }
                     else
