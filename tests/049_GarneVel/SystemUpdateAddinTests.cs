@@ -13,6 +13,8 @@ using Microsoft.Win32;
 using Newtonsoft.Json.Linq;
 using Rendavan.Engine;
 using Rendavan.Environment;
+using Telrevex.XmlPackageProcessor;
+using Update = Rendavan.Beans.Update;
 using Xunit;
 
 namespace Tests.GarneVel
@@ -169,6 +171,37 @@ namespace Tests.GarneVel
                 Assert.Equal("0", (string)Run("Do-AutoUpdate", "{\"Include\":[\"pkg1\"]}")["Status"]);
                 WaitForTheAutoUpdate();
             });
+        }
+
+        // A required reboot among the pending updates is found after a forced one too.
+        [Fact]
+        public void RequiredRebootIsFoundAfterAForcedOne()
+        {
+            string db = EnvironmentManager.GetAppDataFolder() + @"session\available_updates.json";
+            string kept = File.Exists(db) ? File.ReadAllText(db) : null;
+            var updates = new Dictionary<string, Update>
+            {
+                ["pkgF"] = new Update { Package = new PackageElement { Id = "pkgF", Files = new FilesElement(), Reboot = new RebootElement { Type = RebootType.FORCE_REBOOT } } },
+                ["pkgR"] = new Update { Package = new PackageElement { Id = "pkgR", Files = new FilesElement(), Reboot = new RebootElement { Type = RebootType.REBOOT_REQUIRED } } },
+            };
+            PluginDataBase.Instance.SavePluginDatabase(updates, null);
+            try
+            {
+                string[] normal = null;
+                bool delayed = false, force = false, restart = false;
+                Call("Get-IgnoredUpdates", "{}"); // the add-in makes its agent at its first request
+                SystemUpdateAgent.DownloadAndInstallHandler.Agent.SeparateListByRebootType(new[] { "pkgF", "pkgR" }, ref normal, ref delayed, ref force, ref restart);
+
+                Assert.True(force);
+                Assert.True(restart);
+            }
+            finally
+            {
+                if (kept == null)
+                    File.Delete(db);
+                else
+                    File.WriteAllText(db, kept);
+            }
         }
 
         [Fact]

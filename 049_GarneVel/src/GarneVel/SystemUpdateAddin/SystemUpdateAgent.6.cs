@@ -166,6 +166,7 @@ namespace GarneVel.SystemUpdateAddin
                     IntPtr h = proc.Handle; // make sure "proc" obtains handle of the started process
                     proc.WaitForExit();
                     int exitCode = proc.ExitCode;
+                    proc.Dispose();
 
                     // Any exit code outside the known dialog results is treated as a crash of the
                     // popup. The whole host process is terminated, so the return below never runs.
@@ -198,6 +199,7 @@ namespace GarneVel.SystemUpdateAddin
                             h = proc.Handle; // make sure "proc" obtains handle of the started process
                             proc.WaitForExit();
                             LogUtil.Logger.Info(String.Format("ClearBadges request sent by {0}, exit code:{1}", _triggerType, proc.ExitCode));
+                            proc.Dispose();
                         }
                     }
                     else if (_triggerType == TriggerType.AutoUpdate && request.Title == CURRENT_UAP_NAME)
@@ -620,10 +622,9 @@ namespace GarneVel.SystemUpdateAddin
                             || RebootType.FORCE_REBOOT == upd.Package.Reboot.Type))
                         {
                             hasForceReboot = true;
-                            // hasRestartUpdate is set only when the first reboot-type update found
-                            // is REBOOT_REQUIRED. If a FORCE_REBOOT entry comes first, it stays
-                            // unset.
-                            if (RebootType.REBOOT_REQUIRED == upd.Package.Reboot.Type && !hasREBOOT_REQUIRED)
+                            // hasRestartUpdate is set when any reboot-type update found is
+                            // REBOOT_REQUIRED, whatever order the entries come in.
+                            if (RebootType.REBOOT_REQUIRED == upd.Package.Reboot.Type)
                             {
                                 hasRestartUpdate = true;
                             }
