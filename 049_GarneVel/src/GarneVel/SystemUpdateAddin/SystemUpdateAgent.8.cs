@@ -393,6 +393,10 @@ namespace GarneVel.SystemUpdateAddin
                                 // is recorded per package in the key process log.
                                 foreach (Update update in updates)
                                 {
+                                    if (update.Package.Reboot == null)
+                                    {
+                                        continue;
+                                    }
                                     KeyProcessLogger.Instance.SetCurrentInstallingPackageInfo(update.Id, update.Source, update.Package.Reboot.Type, update.Package.Version, update.Title);
                                     KeyProcessLogger.Instance.LogFailInfo("The update was canceled because the OS is in Do Not Disturb mode.", null);
                                 }
