@@ -107,7 +107,7 @@ namespace GarneVel.SystemUpdateAddin
         {
             // This counts overlapping GetStatus calls. Shared state (the progress flag and the
             // delegate) is reset only when the last concurrent call leaves in the finally block.
-            _callGetStatusCount++;
+            System.Threading.Interlocked.Increment(ref _callGetStatusCount);
 
             SystemUpdateStatusResponse statusresponse = new SystemUpdateStatusResponse();
             try
@@ -222,8 +222,7 @@ namespace GarneVel.SystemUpdateAddin
             }
             finally
             {
-                _callGetStatusCount--;
-                if (_callGetStatusCount <= 0)
+                if (System.Threading.Interlocked.Decrement(ref _callGetStatusCount) <= 0)
                 {
                     _callGetStatusCount = 0;
                     _IsReportProgress = false;
@@ -654,6 +653,7 @@ namespace GarneVel.SystemUpdateAddin
                         // back one at a time in list order.
                         process.WaitForExit();
                         int exitCode = process.ExitCode;
+                        process.Dispose();
 
                         switch (exitCode)
                         {
