@@ -216,6 +216,11 @@ namespace Evritra.Uds.ClientEvents
             /// <returns>Instance of current builder for chaining.</returns>
             public Builder UsingStorage(string directory)
             {
+                if (ProductContext == null)
+                {
+                    throw new InvalidOperationException("Product context must be set before storage.");
+                }
+
                 // Use the product ID as the database name
                 return UsingStorage(directory, ProductContext.ProductId);
             }
