@@ -99,6 +99,17 @@ namespace Tests.EvritraUdsClientEvents
         }
 
         [Fact]
+        public async Task EventTooBigForOnePostIsSentWithoutAnEmptyPost()
+        {
+            var huge = "\"" + new string('x', 2700000) + "\"";
+            var http = new FakeHttp();
+            var one = new[] { new BundledEventRecord(Ctx, new[] { Rec(1, "PageView", "Home", DateTime.UtcNow, huge) }) };
+
+            Assert.Equal(SendResult.Success, await new UdsSyncAgent(http, NullLogger.Instance).SendAsync(one, new Uri("https://uds.example.invalid/events")));
+            Assert.All(http.Posts, p => Assert.Contains("\"interaction\"", p));
+        }
+
+        [Fact]
         public void StoredDatesComeBackAsUtc()
         {
             var repo = new SyncHistoryRepository(new EventDatabase(System.IO.Path.Combine(Temp.Dir(), "t.db"), NullLogger.Instance));

@@ -68,9 +68,9 @@ internal static class UdsBundleTransformer
         // current batch is closed and a new one started, so batch order follows input order.
         var addItemToCurrentBatch = new Action<UdsBundle, int>((itemToAdd, itemToAddSize) =>
         {
-            // An empty first batch can be closed here when the very first item alone exceeds the
-            // limit, which yields an empty batch in the output.
-            if (currentBatchSizeBytes + itemToAddSize > PaddedMaxBundleSizeBytes)
+            // An empty batch is never closed here, so an item that alone exceeds the limit
+            // starts its own batch.
+            if (currentBatch.Count > 0 && currentBatchSizeBytes + itemToAddSize > PaddedMaxBundleSizeBytes)
             {
                 sizedBundleBatches.Add(currentBatch);
                 currentBatch = new List<UdsBundle>();
@@ -168,9 +168,8 @@ internal static class UdsBundleTransformer
             var evt = bundle.Events.ElementAt(i);
             var eventSizebytes = GetSizeOfEventInBytes(evt);
 
-            // When the very first event does not fit beside the context, an empty-event piece is
-            // emitted before it.
-            if (currentBatchSize + eventSizebytes > PaddedMaxBundleSizeBytes)
+            // A piece is only closed when it already holds at least one event.
+            if (currentEventList.Count > 0 && currentBatchSize + eventSizebytes > PaddedMaxBundleSizeBytes)
             {
                 // adding this event would exceed the max. Finish the bundle and start a new one.
                 sizedBundleBatches.Add(new UdsBundle()
