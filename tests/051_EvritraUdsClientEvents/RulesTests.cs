@@ -34,6 +34,13 @@ namespace Tests.EvritraUdsClientEvents
         }
 
         [Fact]
+        public void VersionWithoutDigitsFailsTheCheck()
+        {
+            Assert.False(FilterLogic.IsRequiredVersionSufficient("1.0", null));
+            Assert.False(FilterLogic.IsRequiredVersionSufficient("1.0", "beta"));
+        }
+
+        [Fact]
         public void PolicyListsFilterEventsAndStripData()
         {
             var t = DateTime.UtcNow;
