@@ -20,7 +20,7 @@ namespace Evritra.Uds.ClientEvents.Services.Repositories
             // Fails fast if the parent directory is missing, because creating the file would
             // otherwise fail later with a less clear error.
             var filePathDir = Path.GetDirectoryName(filePath);
-            if (!Directory.Exists(filePathDir))
+            if (!string.IsNullOrEmpty(filePathDir) && !Directory.Exists(filePathDir))
                 throw new DirectoryNotFoundException($"The directory '{filePathDir}' does not exist.");
 
             _databasePath = filePath ?? throw new ArgumentNullException(nameof(filePath));
@@ -149,8 +149,8 @@ namespace Evritra.Uds.ClientEvents.Services.Repositories
             _logger.LogDebug("Closing database connection...");
             // Finalizers run and pools are cleared so that no pooled handle keeps the file locked,
             // which lets it be deleted or replaced afterwards.
-            GC.WaitForPendingFinalizers();
             GC.Collect();
+            GC.WaitForPendingFinalizers();
             SQLiteConnection.ClearAllPools();
 
         }
