@@ -85,6 +85,16 @@ namespace Tests.EvritraUdsClientEvents
         }
 
         [Fact]
+        public void ContextsWhoseFieldsJoinAlikeAreBundledApart()
+        {
+            var t = DateTime.UtcNow;
+            var a = new EventRecord { InternalId = 1, Event = new ClientEvent("PageView", "Home") { Timestamp = t }, Context = new Context { Product = new ProductContext("app1", "2.0") } };
+            var b = new EventRecord { InternalId = 2, Event = new ClientEvent("PageView", "Home") { Timestamp = t }, Context = new Context { Product = new ProductContext("app", "12.0") } };
+
+            Assert.Equal(2, EventAggregator.BundleByContext(new[] { a, b }).Count());
+        }
+
+        [Fact]
         public async Task OversizedPostIsSplitAndFailuresAreClassified()
         {
             var big = "\"" + new string('x', 20000) + "\"";

@@ -57,9 +57,13 @@ public class SortableEventRecord : EventRecord
         // hash differently.
         var result = new StringBuilder();
         GetFingerprint(result, context.Device);
+        result.Append('|');
         GetFingerprint(result, context.Environment);
+        result.Append('|');
         GetFingerprint(result, context.Product);
+        result.Append('|');
         GetFingerprint(result, context.User);
+        result.Append('|');
 
         return StringUtility.GetSha256hash(result.ToString());
     }
@@ -76,10 +80,10 @@ public class SortableEventRecord : EventRecord
             return;
         }
         // Model is left out, so devices differing only in model share a fingerprint.
-        sb.Append(context.DeviceType);
-        sb.Append(context.AnonymousDeviceIdv1);
-        sb.Append(context.Manufacturer);
-        sb.Append(context.ProductName);
+        AppendField(sb, context.DeviceType);
+        AppendField(sb, context.AnonymousDeviceIdv1);
+        AppendField(sb, context.Manufacturer);
+        AppendField(sb, context.ProductName);
     }
 
     /// <summary>
@@ -93,12 +97,12 @@ public class SortableEventRecord : EventRecord
         {
             return;
         }
-        sb.Append(context.Os);
-        sb.Append(context.OsVersion);
-        sb.Append(context.Geo);
-        sb.Append(context.Locale);
+        AppendField(sb, context.Os);
+        AppendField(sb, context.OsVersion);
+        AppendField(sb, context.Geo);
+        AppendField(sb, context.Locale);
         // Including SessionID makes each session its own bundle.
-        sb.Append(context.SessionID);
+        AppendField(sb, context.SessionID);
     }
 
     /// <summary>
@@ -112,10 +116,10 @@ public class SortableEventRecord : EventRecord
         {
             return;
         }
-        sb.Append(context.ProductId);
-        sb.Append(context.ProductVersion);
-        sb.Append(context.ComponentId);
-        sb.Append(context.ComponentVersion);
+        AppendField(sb, context.ProductId);
+        AppendField(sb, context.ProductVersion);
+        AppendField(sb, context.ComponentId);
+        AppendField(sb, context.ComponentVersion);
     }
 
     /// <summary>
@@ -130,7 +134,18 @@ public class SortableEventRecord : EventRecord
             return;
         }
         // Only the hashed account id counts; GeneratedAnonymousUserId does not split bundles.
-        sb.Append(context.UserAccountIdHashed);
+        AppendField(sb, context.UserAccountIdHashed);
+    }
+
+    /// <summary>
+    /// Appends a value prefixed by its length so adjacent fields stay distinct
+    /// </summary>
+    /// <param name="sb">StringBuilder to append to</param>
+    /// <param name="value">Value to append</param>
+    private static void AppendField(StringBuilder sb, object value)
+    {
+        var text = System.Convert.ToString(value) ?? string.Empty;
+        sb.Append(text.Length).Append(':').Append(text);
     }
 
     /// <summary>
