@@ -152,7 +152,7 @@ namespace Evritra.Uds.ClientEvents.Utilities
 
             // Abs keeps the age positive even when the creation time is in the future because of
             // clock skew.
-            return (int)Math.Abs((DateTime.UtcNow - docsDir).TotalDays);
+            return (int)Math.Abs((DateTime.UtcNow - docsDir.ToUniversalTime()).TotalDays);
         }
 
         /// <summary>
@@ -184,7 +184,11 @@ namespace Evritra.Uds.ClientEvents.Utilities
 
             try
             {
-                ret = Directory.GetCreationTime(GetDefaultUserDocumentsPath());
+                string documentsPath = GetDefaultUserDocumentsPath();
+                if (Path.IsPathRooted(documentsPath) && Directory.Exists(documentsPath))
+                {
+                    ret = Directory.GetCreationTime(documentsPath);
+                }
             }
 #pragma warning disable CA1031 // Do not catch general exception types
             catch (Exception)
