@@ -76,45 +76,47 @@ namespace Evritra.Uds.ClientEvents.Utilities
         {
             _logger.LogDebug($"Making GET request to {uri} with ETag: {eTag}...");
 
-            HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Get, uri);
-
-            if (!string.IsNullOrEmpty(eTag))
+            using (HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Get, uri))
             {
-                request.Headers.IfNoneMatch.Add(new EntityTagHeaderValue(eTag));
-            }
-
-            HttpResponseMessage response = await _httpClient.SendAsync(request);
-
-            // check for 304 unmodified status if supplied etag
-            if (!string.IsNullOrEmpty(eTag) && response.StatusCode == HttpStatusCode.NotModified)
-            {
-                _logger.LogInformation($"Response from to {uri} was 304 not modified, using etag {eTag}");
-                // Content is null on 304, so callers must keep their cached copy.
-                return new HttpResult((int)response.StatusCode, null);
-            }
-
-            if (!response.IsSuccessStatusCode)
-            {
-                // Check for rate limit
-                if (response.StatusCode == (HttpStatusCode)429)
+                if (!string.IsNullOrEmpty(eTag))
                 {
-                    _logger.LogWarning("Server responded with 429, indicating request to self rate limit.");
+                    request.Headers.IfNoneMatch.Add(new EntityTagHeaderValue(eTag));
                 }
 
-                _logger.LogError($"Request to {uri} was not success with status code {(int)response.StatusCode}");
-                // Failures return null content and do not throw, but network exceptions from
-                // SendAsync still reach the caller.
-                return new HttpResult((int)response.StatusCode, null);
+                using (HttpResponseMessage response = await _httpClient.SendAsync(request))
+                {
+                    // check for 304 unmodified status if supplied etag
+                    if (!string.IsNullOrEmpty(eTag) && response.StatusCode == HttpStatusCode.NotModified)
+                    {
+                        _logger.LogInformation($"Response from to {uri} was 304 not modified, using etag {eTag}");
+                        // Content is null on 304, so callers must keep their cached copy.
+                        return new HttpResult((int)response.StatusCode, null);
+                    }
+
+                    if (!response.IsSuccessStatusCode)
+                    {
+                        // Check for rate limit
+                        if (response.StatusCode == (HttpStatusCode)429)
+                        {
+                            _logger.LogWarning("Server responded with 429, indicating request to self rate limit.");
+                        }
+
+                        _logger.LogError($"Request to {uri} was not success with status code {(int)response.StatusCode}");
+                        // Failures return null content and do not throw, but network exceptions from
+                        // SendAsync still reach the caller.
+                        return new HttpResult((int)response.StatusCode, null);
+                    }
+
+                    var responseContent = await response.Content.ReadAsStringAsync();
+                    _logger.LogInformation($"Code {response.StatusCode} from {uri}: Length: {responseContent.Length}");
+
+                    // Return http result with etag value if present
+                    return new HttpResult((int)response.StatusCode, responseContent)
+                    {
+                        HeaderEtag = response.Headers.ETag?.Tag
+                    };
+                }
             }
-
-            var responseContent = await response.Content.ReadAsStringAsync();
-            _logger.LogInformation($"Code {response.StatusCode} from {uri}: Length: {responseContent.Length}");
-
-            // Return http result with etag value if present
-            return new HttpResult((int)response.StatusCode, responseContent)
-            {
-                HeaderEtag = response.Headers.ETag?.Tag
-            };
         }
 
         /// <summary>
@@ -127,36 +129,35 @@ namespace Evritra.Uds.ClientEvents.Utilities
         {
             _logger.LogDebug($"Making POST request to {uri} with content length {content?.Length}");
 
-            HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, uri);
-            // A null content makes the StringContent constructor throw.
-            request.Content = new StringContent(content, Encoding.UTF8, "application/json");
-
-            HttpResponseMessage response = await _httpClient.SendAsync(request);
-
-            if (response.IsSuccessStatusCode)
+            using (HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, uri))
             {
-                _logger.LogInformation($"POST request to {uri} succeeded with status code {(int)response.StatusCode}");
-            }
-            else
-            {
-                // Check for rate limit
-                if (response.StatusCode == (HttpStatusCode)429)
+                // A null content makes the StringContent constructor throw.
+                request.Content = new StringContent(content, Encoding.UTF8, "application/json");
+
+                using (HttpResponseMessage response = await _httpClient.SendAsync(request))
                 {
-                    _logger.LogWarning("Server responded with 429, indicating request to self rate limit.");
-                }
-                else
-                {
-                    _logger.LogError($"POST request to {uri} FAILED with status code {(int)response.StatusCode}");
-                }
+                    if (response.IsSuccessStatusCode)
+                    {
+                        _logger.LogInformation($"POST request to {uri} succeeded with status code {(int)response.StatusCode}");
+                    }
+                    else
+                    {
+                        // Check for rate limit
+                        if (response.StatusCode == (HttpStatusCode)429)
+                        {
+                            _logger.LogWarning("Server responded with 429, indicating request to self rate limit.");
+                        }
 
-                _logger.LogError($"POST request to {uri} FAILED with status code {(int)response.StatusCode}");
+                        _logger.LogError($"POST request to {uri} FAILED with status code {(int)response.StatusCode}");
+                    }
+
+                    var responseContent = await response.Content.ReadAsStringAsync();
+
+                    // The response body is returned on failure too, so callers must check IsSuccess before
+                    // using it.
+                    return new HttpResult((int)response.StatusCode, responseContent);
+                }
             }
-
-            var responseContent = await response.Content.ReadAsStringAsync();
-
-            // The response body is returned on failure too, so callers must check IsSuccess before
-            // using it.
-            return new HttpResult((int)response.StatusCode, responseContent);
         }
 
         /// <summary>
