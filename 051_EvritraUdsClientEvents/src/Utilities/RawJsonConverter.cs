@@ -18,9 +18,17 @@ namespace Evritra.Uds.ClientEvents.Utilities
         /// <returns>The string at this location. Might be another serialied JSONformat string.</returns>
         public override string Read(ref Utf8JsonReader reader, Type typeToConvert, JsonSerializerOptions options)
         {
-            // Tokens that are not strings, such as objects or numbers, make GetString throw; this
-            // converter only reads back values stored as JSON strings.
-            return reader.GetString();
+            // String and null tokens are read as strings; other tokens, such as objects or numbers,
+            // are read back as their raw json text.
+            if (reader.TokenType == JsonTokenType.String || reader.TokenType == JsonTokenType.Null)
+            {
+                return reader.GetString();
+            }
+
+            using (JsonDocument document = JsonDocument.ParseValue(ref reader))
+            {
+                return document.RootElement.GetRawText();
+            }
         }
 
         /// <summary>
