@@ -51,6 +51,7 @@ namespace QuabeTec.ContractHandlers
 				LogUtil.Logger.Error($"Set the local storage failed. Caused by {ex.Message}");
 				return new Response
 				{
+					ErrorCode = -1,
 					ErrorDesc = "Set the local storage failed"
 				};
 			}
@@ -83,6 +84,7 @@ namespace QuabeTec.ContractHandlers
 				LogUtil.Logger.Error($"Set the local storage failed. Caused by {ex.Message}");
 				return new Response
 				{
+					ErrorCode = -1,
 					ErrorDesc = "Set the local storage failed"
 				};
 			}
