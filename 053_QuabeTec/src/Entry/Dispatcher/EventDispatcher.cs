@@ -139,7 +139,7 @@ namespace QuabeTec.Entry.Dispatcher
                     MessagingNotification messagingNotification = Serialization<MessagingNotification>.FromJson(payload);
                     // A "PARAM?" prefix is matched case-insensitively and stripped, which is its 6
                     // characters; for example "PARAM?x=1" becomes "x=1".
-                    if (messagingNotification?.NotificationArguments.StartsWith("PARAM?", StringComparison.InvariantCultureIgnoreCase) == true)
+                    if (messagingNotification?.NotificationArguments?.StartsWith("PARAM?", StringComparison.InvariantCultureIgnoreCase) == true)
                     {
                         messagingNotification.NotificationArguments = messagingNotification.NotificationArguments.Remove(0, 6);
                     }
