@@ -93,7 +93,8 @@ namespace QuabeTec.Util
 			}
 			else
 			{
-				// The returned handle is not closed here.
+				// The returned handle is closed before returning.
+				new Microsoft.Win32.SafeHandles.SafeFileHandle(pHandle, true).Dispose();
 				return true;
 			}
 		}
