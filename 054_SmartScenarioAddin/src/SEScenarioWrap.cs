@@ -97,7 +97,7 @@ namespace SmartScenarioAddin
             // The plugin allocates the response buffer, and it is handed back to the plugin to
             // free once it has been copied.
             se_plugin_action(action, data, &response);
-            string repRst = readString(response);
+            string repRst = response == null ? null : readString(response);
             if(repRst != null)
             {
                 se_plugin_delete((IntPtr)response);
@@ -117,12 +117,14 @@ namespace SmartScenarioAddin
                 string handleResult = _asyncMsgHandle(resString, actionString, dataString);
                 handleResult = handleResult ?? string.Empty;
 
-                if (response != IntPtr.Zero)
+                if (response != IntPtr.Zero && repLen > 0)
                 {
-                    // Copies a number of bytes equal to the string's character count, so text that
-                    // needs more than one UTF-8 byte per character is cut short, and no
-                    // terminating zero is written.
-                    Marshal.Copy(Encoding.UTF8.GetBytes(handleResult), 0, response, handleResult.Length);
+                    // Copies as many UTF-8 bytes as fit in repLen, leaving room for a
+                    // terminating zero.
+                    byte[] resultBytes = Encoding.UTF8.GetBytes(handleResult);
+                    int count = Math.Min(resultBytes.Length, repLen - 1);
+                    Marshal.Copy(resultBytes, 0, response, count);
+                    Marshal.WriteByte(response, count, 0);
                 }
                 // repLen is a by-value parameter, so this assignment never reaches the native
                 // caller.
