@@ -76,26 +76,26 @@ namespace PrinoRix
 
                         stream.Position = 0;
 
-                        // Bitmap needs its stream to stay open while it is alive, but the using
-                        // block disposes it. Later pixel access can fail because of that.
-                        return new Bitmap(stream);
+                        // Bitmap needs its stream to stay open while it is alive, so it is built on
+                        // a copy that the using block does not dispose.
+                        return new Bitmap(new MemoryStream(stream.ToArray()));
                     }
                 }
                 else if (firstFormat == DataFormats.Bitmap || iData.GetFormats().Contains("text/_moz_htmlinfo", StringComparer.OrdinalIgnoreCase))
                 {
                     LogUtil.Logger.Info("GetImage format First == Bitmap");
-                    // When only the first format is Bitmap, this stream is usually absent and null
-                    // is returned, without trying the later fallbacks.
+                    // When only the first format is Bitmap, this stream is usually absent, and the
+                    // later fallbacks are tried instead.
                     using (MemoryStream stream = (MemoryStream)iData.GetData("text/_moz_htmlinfo"))
                     {
                         if (stream == null)
                         {
-                            return null;
+                            return (iData.GetData("System.Drawing.Bitmap") as Bitmap) ?? (Clipboard.GetImage() as Bitmap);
                         }
 
                         stream.Position = 0;
 
-                        return new Bitmap(stream);
+                        return new Bitmap(new MemoryStream(stream.ToArray()));
                     }
                 }
                 else if (iData.GetFormats(true).Contains("System.Drawing.Bitmap", StringComparer.OrdinalIgnoreCase))
@@ -156,8 +156,8 @@ namespace PrinoRix
         }
 
         /// <summary>
-        /// This override does not call base.Dispose, so it only unregisters the listener and leaves
-        /// form resources to the finalizer.
+        /// This override unregisters the listener and then releases form resources through
+        /// base.Dispose.
         /// </summary>
         protected override void Dispose(bool disposing)
         {
@@ -165,6 +165,8 @@ namespace PrinoRix
             {
                 NativeMethod.RemoveClipboardFormatListener(mInstance.Handle);
             }
+
+            base.Dispose(disposing);
         }
 
         /// <summary>
@@ -418,6 +420,7 @@ namespace PrinoRix
                 else if(type == ContentType.Image && lastImage != null && fSimilar== 1.0f)
                 {
                     bNeedSave = false;
+                    image.Dispose();
                 }
                 else
                 {
@@ -432,6 +435,10 @@ namespace PrinoRix
                     // The last-seen state is updated only for saved entries, so dropped duplicates
                     // do not move the 200 ms window.
                     lastContent = content;
+                    if (lastImage != null && lastImage != image)
+                    {
+                        lastImage.Dispose();
+                    }
                     lastImage = image;
                     lastNotifyTime = currentTime;
                     ClipboardItem newItem = new ClipboardItem
