@@ -122,8 +122,8 @@ namespace PrinoRix.Handlers
         {
             if (clipboardList.Count > 1)
             {
-                // The comparer never returns 0, so entries with equal times have no stable order.
-                clipboardList.Sort((a, b) => a.Time <= b.Time ? -1 : 1);
+                // Entries with equal times compare as equal and have no stable order.
+                clipboardList.Sort((a, b) => a.Time.CompareTo(b.Time));
             }
         }
 
@@ -135,7 +135,7 @@ namespace PrinoRix.Handlers
             if (clipboardList.Count > 1)
             {
                 // int.Parse throws on a non-numeric Id, and the exception reaches the caller.
-                clipboardList.Sort((a, b) => int.Parse(a.Id) <= int.Parse(b.Id) ? -1 : 1);
+                clipboardList.Sort((a, b) => int.Parse(a.Id).CompareTo(int.Parse(b.Id)));
             }
         }
 
