@@ -37,9 +37,9 @@ namespace PrinoRix.Util
 
             char[] ss = sourceString.ToCharArray();
             char[] ds = str.ToCharArray();
-            // Intersect yields distinct characters, so "aab" against "ab" gives same = 2, s1 = 1,
-            // s2 = 0, value 4/5 = 0.8.
-            int same = ss.Intersect(ds).Count();
+            // Shared characters are counted with multiplicity, so "aab" against "ab" gives same = 2,
+            // s1 = 1, s2 = 0, value 4/5 = 0.8.
+            int same = ss.GroupBy(c => c).Sum(g => Math.Min(g.Count(), ds.Count(c => c == g.Key)));
             int s1 = ss.Length - same;
             int s2 = ds.Length - same;
             decimal value = (n * same) / (n * same + n1 * s2 + n2 * s1);
@@ -67,10 +67,9 @@ namespace PrinoRix.Util
                     else
                     {
                         DirectoryInfo d1 = new DirectoryInfo(d);
-                        // Recursion runs only when the subfolder has files directly in it. A
-                        // subfolder holding only folders goes straight to Directory.Delete, which
-                        // throws if it is not empty.
-                        if (d1.GetFiles().Length != 0)
+                        // Recursion runs whenever the subfolder has any entries, so it is empty
+                        // before Directory.Delete.
+                        if (d1.GetFileSystemInfos().Length != 0)
                         {
                             ClearFolder(d1.FullName);
                         }
@@ -102,24 +101,24 @@ namespace PrinoRix.Util
                 int height = (map1.Height < map2.Height) ? (map1.Height) : (map2.Height);
                 float proportion = ((float)height) / ((float)width);
                 // Height is capped first at 95 with the aspect ratio kept. Example: 190x380 gives
-                // proportion 2, so height 95 and width (int)(95*2) = 190.
+                // proportion 2, so height 95 and width (int)(95/2) = 47.
                 if (height > THUMB_HEIGHT)
                 {
                     height = THUMB_HEIGHT;
-                    width = (int)(THUMB_HEIGHT * proportion);
+                    width = (int)(THUMB_HEIGHT / proportion);
                 }
                 else if (width > THUMB_WIDTH)
                 {
                     width = THUMB_WIDTH;
-                    height = (int)(THUMB_WIDTH / proportion);
+                    height = (int)(THUMB_WIDTH * proportion);
                 }
 
                 //缩小图片
                 using (Image thumb1 = map1.GetThumbnailImage(width, height, () => false, IntPtr.Zero))
                 using (Image thumb2 = map2.GetThumbnailImage(width, height, () => false, IntPtr.Zero))
+                using (Bitmap b_map1 = new Bitmap(thumb1))
+                using (Bitmap b_map2 = new Bitmap(thumb2))
                 {
-                    Bitmap b_map1 = new Bitmap(thumb1);
-                    Bitmap b_map2 = new Bitmap(thumb2);
                     long count = 0;
                     //创建临时图片
                     using (Bitmap temp = new Bitmap(width, height))
@@ -132,9 +131,8 @@ namespace PrinoRix.Util
                                 //取得像素点
                                 Color map1_color = b_map1.GetPixel(x, y);
                                 Color map2_color = b_map2.GetPixel(x, y);
-                                // Only the blue channel is compared, so pixels that differ in red
-                                // or green alone count as equal.
-                                if (map1_color.B == map2_color.B)
+                                // Pixels count as equal only when red, green and blue all match.
+                                if (map1_color.R == map2_color.R && map1_color.G == map2_color.G && map1_color.B == map2_color.B)
                                 {
                                     temp.SetPixel(x, y, Color.FromArgb(0, 0, 0));//用黑色表示相同点
                                 }
@@ -173,7 +171,7 @@ namespace PrinoRix.Util
             {
                 // Only http and https with a host of alphanumeric labels joined by dots and single
                 // hyphens are accepted, optionally followed by port, path, query and fragment.
-                String pattern = "^(https?:\\/\\/(([a-zA-Z0-9]+-?)+[a-zA-Z0-9]+\\.?)+[a-zA-Z0-9]?)(:\\d+)?(\\/.*)?(\\?.*)?(#.*)?$";
+                String pattern = "^(https?:\\/\\/[a-zA-Z0-9](-?[a-zA-Z0-9])+(\\.[a-zA-Z0-9](-?[a-zA-Z0-9])+)*\\.?[a-zA-Z0-9]?)(:\\d+)?(\\/.*)?(\\?.*)?(#.*)?$";
                 // Inner spaces reject the input. Leading and trailing spaces are trimmed before
                 // matching.
                 if (String.IsNullOrEmpty(str) || str.Trim().Contains(" "))
@@ -225,9 +223,9 @@ namespace PrinoRix.Util
             {
                 // Convert Base64 String to byte[] 
                 byte[] imageBytes = Convert.FromBase64String(base64String);
-                // The stream is disposed when the method returns, while GDI+ expects the stream of
-                // an image from FromStream to stay open for the image's lifetime.
-                using (MemoryStream ms = new MemoryStream(imageBytes, 0, imageBytes.Length))
+                // The stream is left open, as GDI+ expects the stream of an image from FromStream
+                // to stay open for the image's lifetime.
+                MemoryStream ms = new MemoryStream(imageBytes, 0, imageBytes.Length);
                 {
                     // Convert byte[] to Image 
                     ms.Write(imageBytes, 0, imageBytes.Length);
@@ -303,7 +301,7 @@ namespace PrinoRix.Util
             {
                 // On timeout the worker thread is aborted and TimeoutException is thrown.
                 // threadToKill is null if the delegate has not started yet.
-                threadToKill.Abort();
+                threadToKill?.Abort();
                 throw new TimeoutException();
             }
         }
