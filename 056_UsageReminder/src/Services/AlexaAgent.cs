@@ -202,7 +202,7 @@ namespace UsageReminder.Services
                     else
                     {
                         // This branch runs only when familyName is empty, so MachineName ends up
-                        // empty. That empty value then matches every manifest entry.
+                        // empty. That empty value then matches no manifest entry.
                         MachineName = Regex.Replace(familyName.Replace(" ", "").ToLowerInvariant(), "[^a-z0-9]", "", RegexOptions.IgnoreCase); // Regex to remove non alphanumeric values
                     }
                 }
@@ -220,9 +220,9 @@ namespace UsageReminder.Services
                 {
                     // Matching is a substring test after both sides are lowercased and stripped to
                     // a-z and 0-9. A manifest "ThinkPad X1 Carbon" matches the machine family
-                    // "ThinkPad X1". An empty MachineName matches every system.
+                    // "ThinkPad X1". An empty MachineName matches no system.
                     _lstTargetedSystems = targetSytemCollection.Systems
-                        .Where(x => Regex.Replace(x.FamilyName.Replace(" ", "").ToLowerInvariant(), "[^a-z0-9]", "", RegexOptions.IgnoreCase)
+                        .Where(x => !string.IsNullOrEmpty(MachineName) && Regex.Replace(x.FamilyName.Replace(" ", "").ToLowerInvariant(), "[^a-z0-9]", "", RegexOptions.IgnoreCase)
                         .Contains(MachineName)).ToList();
 
                     if (_lstTargetedSystems != null && _lstTargetedSystems.Count() > 0)
@@ -271,10 +271,9 @@ namespace UsageReminder.Services
                         {
                             SystemInfo systemInfo = this._lstTargetedSystems[machineCount];
 
-                            // Language entries are not trimmed, so "en-us, fr-fr" stores " fr-fr"
-                            // with a leading space, and that entry never matches. Countries are
-                            // trimmed below.
-                            List<string> supportedLanguages = systemInfo?.Languages?.Split(',').ToList();
+                            // Language entries are trimmed, so "en-us, fr-fr" stores "fr-fr".
+                            // Countries are trimmed below.
+                            List<string> supportedLanguages = systemInfo?.Languages?.Split(',').Select(x => x.Trim()).ToList();
                             // A system with no language list is kept and not filtered on language.
                             if (supportedLanguages != null && supportedLanguages.Count() > 0)
                             {
@@ -779,7 +778,7 @@ namespace UsageReminder.Services
         public string Countrys { get; set; }
 
         /// <summary>
-        /// This is a comma-separated list of locales, compared without regard to case and without
+        /// This is a comma-separated list of locales, compared without regard to case after
         /// trimming.
         /// </summary>
         [DataMember(Name = "supportLauguages")]
