@@ -165,9 +165,9 @@ namespace UsageReminder.Services
                 Evritra.Modern.Utilities.Services.Wrappers.Settings.IContainer container = deviceRefreshRegistryAgent.GetADRegistry();
                 if (container != null)
                 {
-                    // A null value list is read as "no policy set" and allows the notification.
+                    // A null or empty value list is read as "no policy set" and allows the notification.
                     IEnumerable<Evritra.Modern.Utilities.Services.Wrappers.Settings.IContainerValue> list = container.GetValues(false);
-                    if (list == null) 
+                    if (list == null || !list.Any()) 
                     {
                         deviceRefreshPolicyValue = true;
                     }
