@@ -265,8 +265,8 @@ namespace UsageReminder.Services
                     }
                     else if (policyValues != null && policyValues.Any())
                     {
-                        // Only the first policy value is examined before the loop breaks. A
-                        // blocking policy that is not listed first is not seen here.
+                        // Every policy value is examined until a blocking policy is found, and
+                        // the loop stops there.
                         foreach (IContainerValue item in policyValues)
                         {
                             bool valueNotFound = false;
@@ -279,7 +279,7 @@ namespace UsageReminder.Services
 
                             }
                             shouldRun = !valueNotFound;
-                            break;
+                            if (valueNotFound) break;
                         }
                     }
 
@@ -409,7 +409,7 @@ namespace UsageReminder.Services
                     {
                         // Version.Parse throws on a malformed version string, and that exception
                         // leaves ShouldRun.
-                        if (Version.Parse(companionApp.Version).CompareTo(minVersion) > 0)
+                        if (Version.Parse(companionApp.Version).CompareTo(minVersion) >= 0)
                         {
                             shouldRun = true;
                         }
