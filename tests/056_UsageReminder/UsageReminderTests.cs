@@ -131,6 +131,28 @@ namespace Tests.UsageReminder
         }
 
         [Fact]
+        public async Task Warranty_LastShownAt90_MachineOffThrough60To30_ToastsAt20DaysAndStores30()
+        {
+            var settings = new Dictionary<string, string> { ["TalviRio.Notifications.Warranty.Intervals"] = "90,60,30" };
+            using (var machine = new UsageReminderFixture(settings))
+            using (var server = new LocalWebServer(Path.Combine(machine.Root, "web")))
+            {
+                settings["TalviRio.Notifications.Warranty.ServiceUrl"] = server.BaseUrl;
+                File.WriteAllText(Path.Combine(machine.Root, @"Evritra\ImController\shared\MachineInformation.xml"),
+                    "<MachineInformation><SerialNumber>PF3</SerialNumber></MachineInformation>");
+                Directory.CreateDirectory(Path.Combine(server.Root, "warranty"));
+                File.WriteAllText(Path.Combine(server.Root, "warranty", "PF3"), JsonConvert.SerializeObject(new
+                {
+                    warranties = new[] { new { type = "Base", start = DateTime.Now.AddYears(-1), end = DateTime.Now.AddDays(20.2) } }
+                }));
+                new WarrantyRegistryAgent().SetRegistryValues("LastDisplayInterval", "90");
+
+                Assert.Equal("20", (await new WarrantyProvider().GetNotificationsAsync()).Single().Resources["%days%"]);
+                Assert.Equal("30", UsageReminderFixture.Read(Reminders + @"\Warranty", "LastDisplayInterval"));
+            }
+        }
+
+        [Fact]
         public async Task Warranty_UnknownSerial_MarksCheckNotSupported_ExtendedWarranty_NoToast()
         {
             var settings = new Dictionary<string, string> { ["TalviRio.Notifications.Warranty.Intervals"] = "90,60,30" };

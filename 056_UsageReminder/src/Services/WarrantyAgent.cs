@@ -184,6 +184,11 @@ namespace UsageReminder.Services
                     // reminder is due.
                     if (nextVal != 0)
                     {
+                        while (nextIndexForCurrentVal != 0 && nextIndexForCurrentVal < nextVal && daysDiff < nextIndexForCurrentVal)
+                        {
+                            nextVal = nextIndexForCurrentVal;
+                            nextIndexForCurrentVal = intervals.NextOf(nextVal);
+                        }
                         if (daysDiff <= nextVal && daysDiff >= nextIndexForCurrentVal)
                         {
                             doesWarrantyExpiresSoon = true;
@@ -261,7 +266,7 @@ namespace UsageReminder.Services
             catch (Exception exe)
             {
                 Logger.Log(Logger.Level.Error, "Warranty Information: Exception caught while Incrementing DispalyCount, error message: " + exe.Message);
-                _infoStack.Append(string.Format("Exception caught while Incrementing DispalyCount", exe.Message));
+                _infoStack.Append(string.Format("Exception caught while Incrementing DispalyCount, error message: {0}", exe.Message));
             }
         }
 
@@ -281,7 +286,7 @@ namespace UsageReminder.Services
             catch (Exception exe)
             {
                 Logger.Log(Logger.Level.Error, "Warranty Information : Exception caught while getting DisplayCount read time, error message: " + exe.Message);
-                _infoStack.Append(string.Format("Exception caught while getting DisplayCount read time", exe));
+                _infoStack.Append(string.Format("Exception caught while getting DisplayCount read time, error message: {0}", exe.Message));
             }
             return displayCount;
         }
