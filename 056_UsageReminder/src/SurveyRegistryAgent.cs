@@ -32,9 +32,9 @@ namespace UsageReminder
 
                 if (!string.IsNullOrEmpty(registryValue))
                 {
-                    // DateTime.Parse uses the current culture. This matches the sortable "s"
+                    // DateTime.Parse uses the invariant culture. This matches the sortable "s"
                     // format that SetSendTime writes.
-                    return DateTime.Parse(registryValue);
+                    return DateTime.Parse(registryValue, CultureInfo.InvariantCulture);
                 }
             }
             catch (Exception ex)
