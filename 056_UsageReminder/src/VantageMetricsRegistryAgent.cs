@@ -19,9 +19,11 @@ namespace UsageReminder
             {
                 // A missing key gives null, so nothing is deleted and the method still returns
                 // true.
-                RegistryKey subKey = hklm?.OpenSubKey(MetricsRelativePath, RegistryKeyPermissionCheck.ReadWriteSubTree);
-                // The value must exist, because DeleteValue with true throws when it is missing.
-                subKey?.DeleteValue(MetricsKey, true);
+                using (RegistryKey subKey = hklm?.OpenSubKey(MetricsRelativePath, RegistryKeyPermissionCheck.ReadWriteSubTree))
+                {
+                    // The value must exist, because DeleteValue with true throws when it is missing.
+                    subKey?.DeleteValue(MetricsKey, true);
+                }
                 retVal = true;
             }
             return retVal;
@@ -34,13 +36,20 @@ namespace UsageReminder
                 using (var hklm = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Default))
                 {
                     RegistryKey subKey = hklm?.OpenSubKey(MetricsRelativePath, RegistryKeyPermissionCheck.ReadWriteSubTree);
-                    // Creates the key when it is absent. Any failure is logged and not rethrown.
-                    if (subKey == null)
+                    try
                     {
-                        subKey = hklm.CreateSubKey(MetricsRelativePath, RegistryKeyPermissionCheck.ReadWriteSubTree);
-                    }
+                        // Creates the key when it is absent. Any failure is logged and not rethrown.
+                        if (subKey == null)
+                        {
+                            subKey = hklm.CreateSubKey(MetricsRelativePath, RegistryKeyPermissionCheck.ReadWriteSubTree);
+                        }
 
-                    subKey?.SetValue(MetricsKey, value);
+                        subKey?.SetValue(MetricsKey, value);
+                    }
+                    finally
+                    {
+                        subKey?.Dispose();
+                    }
                 }
             }
             catch (Exception ex)
