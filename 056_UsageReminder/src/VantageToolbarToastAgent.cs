@@ -223,10 +223,11 @@ namespace UsageReminder
         /// </summary>
         private void UpdateRegDisplayInfo(bool bNeverShow)
         {
+            RegistryKey toastKey = null;
             try
             {
                 var rootKey = Registry.CurrentUser;
-                var toastKey = rootKey.OpenSubKey("Software\\Evritra\\BatteryGaugeToast", true);
+                toastKey = rootKey.OpenSubKey("Software\\Evritra\\BatteryGaugeToast", true);
                 if (toastKey == null)
                 {
                     toastKey = rootKey.CreateSubKey("Software\\Evritra\\BatteryGaugeToast");
@@ -253,6 +254,11 @@ namespace UsageReminder
             catch (Exception ex)
             {
                 Logger.Log(Logger.Level.Warn, "VTT - Exception occured in UpdateRegDisplayInfo, error message: " + ex.Message);
+            }
+            finally
+            {
+                if (toastKey != null)
+                    toastKey.Close();
             }
         }
 
