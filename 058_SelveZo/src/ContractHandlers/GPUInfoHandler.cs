@@ -30,13 +30,13 @@ namespace SelveZo.ContractHandlers
             bool hasExternalDisplay = false;
             int renderingModeId = -1;
 
-            DDSCapbility(ref isSupported, ref usingDGpu, ref hasExternalDisplay, ref renderingModeId);
+            bool result = DDSCapbility(ref isSupported, ref usingDGpu, ref hasExternalDisplay, ref renderingModeId);
             data.IsSupported = isSupported;
             data.UsingDGpu = usingDGpu;
             data.HasExternalDisplay = hasExternalDisplay;
             data.RenderingModeId = renderingModeId;
             Evritra.VantageService.Utilities.LogUtil.Logger.Info(data.ToJson());
-            return true;
+            return result;
         }
 
         public static bool SetShowDDS(string payload)
