@@ -67,8 +67,8 @@ namespace SEHeartBeatAddin
                 String responseString = _client.MakeRequest(request.ToJson());
                 Logger.Info("Xrite: Response: " + responseString);
                 JObject stateJs = JObject.Parse(responseString);
-                // A response without "errorcode" makes this throw, and only FormatException is
-                // caught here, so other exceptions reach the caller.
+                // A response without "errorcode" makes this throw; the catch below logs it and
+                // returns with the map untouched.
                 int errorCode = stateJs["errorcode"].ToObject<int>();
 
                 if (errorCode != 0)
@@ -115,8 +115,8 @@ namespace SEHeartBeatAddin
 				
                 payloadJs = JObject.Parse(payload);
                 // ColorTypeDetail is read as a string of '0'/'1' characters; the code needs at
-                // least three characters, or indexing throws IndexOutOfRangeException, which is
-                // not caught here.
+                // least three characters, or indexing throws IndexOutOfRangeException, which the
+                // catch below logs.
                 String multiscreen_ability_str = payloadJs["ColorTypeDetail"].ToObject<String>();
                 //string -> binary -> int: "101" is binary of 5
                 if (multiscreen_ability_str[2] == '1')
@@ -206,7 +206,7 @@ namespace SEHeartBeatAddin
                     Logger.Info("Xrite state Error! Not in range");
                 }
             }
-            catch (FormatException e)
+            catch (Exception e)
             {
                 Logger.Info("Warning!!! Message: " + e.Message);
                 return;
