@@ -182,8 +182,8 @@ namespace SEHeartBeatAddin
             RpcClient _client = new RpcClient("8EEFA2E8-D033-4A08-A484-139C0B09371D");
             //get ability
             Request request = new Request { Contract = "Vantage.SmartWireless", Command = "Get-RecoveryStatus" };
-            // Only FormatException is caught; other exceptions from the RPC call or JSON parsing
-            // propagate and stop the later features in GetFeatureMap.
+            // Exceptions from the RPC call or JSON parsing are caught here, so the later features
+            // in GetFeatureMap still run.
             try
             {
                 String responseString = _client.MakeRequest(request.ToJson());
@@ -225,6 +225,11 @@ namespace SEHeartBeatAddin
             catch (FormatException e)
             {
                 Logger.Info("Warning!!!, Message: " + e.Message);
+                return;
+            }
+            catch
+            {
+                Logger.Info("Warning!!!");
                 return;
             }
         }
@@ -279,6 +284,11 @@ namespace SEHeartBeatAddin
             catch (FormatException e)
             {
                 Logger.Info("Warning!!!, Message: " + e.Message);
+                return;
+            }
+            catch
+            {
+                Logger.Info("Warning!!!");
                 return;
             }
         }
@@ -339,6 +349,11 @@ namespace SEHeartBeatAddin
             catch (FormatException e)
             {
                 Logger.Info("Warning!!! Message: " + e.Message);
+                return;
+            }
+            catch
+            {
+                Logger.Info("Warning!!!");
                 return;
             }
         }
@@ -409,6 +424,11 @@ namespace SEHeartBeatAddin
             catch (FormatException e)
             {
                 Logger.Info("Warning!!!, Message: " + e.Message);
+                return;
+            }
+            catch
+            {
+                Logger.Info("Warning!!!");
                 return;
             }
         }

@@ -90,6 +90,32 @@ namespace Tests.SEHeartBeatAddin
             }
         }
 
+        private sealed class Answers : Evritra.VantageService.Utilities.Addin.AddinBase
+        {
+            private readonly string _payload;
+            public Answers(string payload) { _payload = payload; }
+            public override string Name => "Answers";
+            public override Response HandleRequest(Request req, Action<Response> progressCallback) => new Response { Payload = _payload };
+        }
+
+        [Fact]
+        public void Metrics_WifiStatusWithoutStatusField_KeepsTheOtherDisplayStates()
+        {
+            TcpListener listener = Serve(("Vantage.SmartWireless", new Answers("{}")));
+            Registry.LocalMachine.CreateSubKey(Baiying).Dispose();
+            try
+            {
+                var item = JObject.Parse(Call("Get-SEHeartBeatMetrics").Payload)["settingList"].Single();
+                Assert.Equal("Features.HardwareSettings.Power.GPUOC", (string)item["Key"]);
+                Assert.Equal("On", (string)item["Value"]);
+            }
+            finally
+            {
+                Registry.LocalMachine.DeleteSubKeyTree(Baiying, false);
+                listener.Stop();
+            }
+        }
+
         [Fact]
         public void Metrics_CarryTheCameraAndScenarioStates_AndYesterdaysWifiCounters()
         {
