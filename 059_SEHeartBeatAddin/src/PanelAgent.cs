@@ -191,7 +191,7 @@ namespace SEHeartBeatAddin
                     LogUtil.Logger.Info($"Tcon state Error! Not in Range");
                 }
             }
-            catch (System.FormatException err)
+            catch (System.Exception err)
             {
                 LogUtil.Logger.Info($"Warning !!! Message: {err.Message}");
             }
@@ -256,7 +256,7 @@ namespace SEHeartBeatAddin
                     LogUtil.Logger.Info($"Attention Error! Not in range");
                 }
             }
-            catch (FormatException err)
+            catch (Exception err)
             {
                 LogUtil.Logger.Info($"Warning!!! Message: {err.Message}");
             }
