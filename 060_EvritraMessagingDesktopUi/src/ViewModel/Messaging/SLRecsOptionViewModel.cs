@@ -113,7 +113,7 @@ namespace Evritra.Messaging.Desktop.Ui.ViewModel.Messaging
 
                 }
 
-                var buttonClickedArg = GetButtonClickParam(SiftEventParam) ?? Content;
+                var buttonClickedArg = (SiftEventParam == null ? null : GetButtonClickParam(SiftEventParam)) ?? Content;
                 var popupClickTelemetry = EventFactory.CreateCriticalPopupClickedEvent(AppId, Convert.ToString(MessageId), MassageName, MassageSessionId, buttonClickedArg);
                 EventLogger.GetInstance().Log(popupClickTelemetry);
 
