@@ -1190,7 +1190,7 @@ namespace Evritra.Messaging.Desktop.Ui.ViewModel
                         // the start of "{1}".
                         if (checkBoxAccompanyingText.Length >= (checkBoxcount2 + 3) && checkBoxcount2 >= 0)
                         {
-                            this.CheckBoxMiddleText = checkBoxcount3 > 0 ? checkBoxAccompanyingText.Substring(checkBoxcount1 + 3, checkBoxcount3) : checkBoxAccompanyingText.Substring(checkBoxcount1 + 3, checkBoxcount2 - (checkBoxcount1 + 3));
+                            this.CheckBoxMiddleText = checkBoxcount3 > 0 ? checkBoxAccompanyingText.Substring(checkBoxcount1 + 3, checkBoxcount3 - (checkBoxcount1 + 3)) : checkBoxAccompanyingText.Substring(checkBoxcount1 + 3, checkBoxcount2 - (checkBoxcount1 + 3));
                             this.CheckBoxMiddleText = this.CheckBoxMiddleText.Trim();
                         }
 
@@ -1260,9 +1260,9 @@ namespace Evritra.Messaging.Desktop.Ui.ViewModel
                     // The default packaged image is used when page one has no address, so the
                     // preview image is always set for the one-page variants.
                     this.PreviewImageURL = !string.IsNullOrEmpty(pageone?.HyperlinkDescriptionAddress) ? pageone?.HyperlinkDescriptionAddress : DefaultBingUri;
-                    // Unlike the surrounding lines, this reads PageOne without a null check, so a
-                    // missing page one throws here.
-                    this.ImageCaption = sLRecsMessage.PageOne.HyperlinkDescriptionText;
+                    // Like the surrounding lines, this reads page one with a null check, so a
+                    // missing page one leaves the caption null.
+                    this.ImageCaption = pageone?.HyperlinkDescriptionText;
                     string checkBoxAccompanyingText = pagetwo?.CheckBoxAccompanyingText;
                     if (!string.IsNullOrEmpty(checkBoxAccompanyingText))
                     {
@@ -1278,7 +1278,7 @@ namespace Evritra.Messaging.Desktop.Ui.ViewModel
 
                         if (checkBoxAccompanyingText.Length >= (checkBoxcount2 + 3) && checkBoxcount2 >= 0)
                         {
-                            this.CheckBoxMiddleText = checkBoxcount3 > 0 ? checkBoxAccompanyingText.Substring(checkBoxcount1 + 3, checkBoxcount3) : checkBoxAccompanyingText.Substring(checkBoxcount1 + 3, checkBoxcount2 - (checkBoxcount1 + 3));
+                            this.CheckBoxMiddleText = checkBoxcount3 > 0 ? checkBoxAccompanyingText.Substring(checkBoxcount1 + 3, checkBoxcount3 - (checkBoxcount1 + 3)) : checkBoxAccompanyingText.Substring(checkBoxcount1 + 3, checkBoxcount2 - (checkBoxcount1 + 3));
                             this.CheckBoxMiddleText = this.CheckBoxMiddleText.Trim();
                         }
 
