@@ -329,20 +329,20 @@ namespace Rendavan.GenericPackageInstaller
 		{
 			// Matches "msiexec.exe" before the bare "msiexec" so the ".exe" is not copied again. A
 			// bare .msi is wrapped in "msiexec /i" only if the %PACKAGEPATH% expansion appears in
-			// it. The returned command is lower-cased except when nothing matched.
+			// it. The arguments keep their case.
 			string result = command;
 			string source = command.ToLower();
 			if (source.Contains("msiexec.exe"))
 			{
 				int index = source.IndexOf("msiexec.exe");
-				string data = source.Substring(index + 11);
+				string data = command.Substring(index + 11);
 
 				result = PathExpander.substitute("%WINDOWS%").ToLower() + "system32\\msiexec.exe" + data;
 			}
 			else if(source.Contains("msiexec"))
 			{
 				int index = source.IndexOf("msiexec");
-				string data = source.Substring(index + 7);
+				string data = command.Substring(index + 7);
 
 				result = PathExpander.substitute("%WINDOWS%").ToLower() + "system32\\msiexec.exe" + data;
 			}
@@ -351,7 +351,7 @@ namespace Rendavan.GenericPackageInstaller
 				int index = source.IndexOf(PathExpander.substitute("%PACKAGEPATH%").ToLower());
 				if (index >= 0)
 				{
-					string data = source.Substring(index);
+					string data = command.Substring(index);
 					result = PathExpander.substitute("%WINDOWS%").ToLower() + "system32\\msiexec.exe /i " + data;
 				}
 			}
