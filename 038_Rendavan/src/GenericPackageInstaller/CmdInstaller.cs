@@ -94,6 +94,7 @@ namespace Rendavan.GenericPackageInstaller
 							update.Package.ManualInstall.Cmdline[0].Commad = update.Package.ManualInstall.Cmdline[0].Commad.Replace(command, "%PACKAGEPATH%");
 						}
 						downloadInstallCommands = update.GetInstallCommands;
+						msiOrMsuCmd = CheckIsMsiOrMsu(downloadInstallCommands.InstallCommand);
 					}
 
                     if (msiOrMsuCmd != null)
