@@ -101,7 +101,8 @@ namespace Rendavan.GenericPackageInstaller
                     {
                         GetCmdArgs(PathExpander.getExpandedPath(msiOrMsuCmd, true), ref cmd, ref args);
                     }
-                    string exe = downloadInstallCommands.ExtractCommand.Substring(0, downloadInstallCommands.ExtractCommand.ToLower().IndexOf(".exe") + 4);
+                    int exeEnd = downloadInstallCommands.ExtractCommand.ToLower().IndexOf(".exe");
+                    string exe = exeEnd >= 0 ? downloadInstallCommands.ExtractCommand.Substring(0, exeEnd + 4) : downloadInstallCommands.ExtractCommand;
 					TrustStatus trustStatus = FileValidator.GetTrustStatus(Path.Combine(update.LocalPath, exe));
 					if (trustStatus != TrustStatus.Trusted)
 					{
