@@ -134,7 +134,8 @@ namespace Rendavan.GenericPackageInstaller
                     }
 
                     //extract file sigining check
-                    string extractFile = installCommand.ExtractCommand.Substring(0, installCommand.ExtractCommand.ToLower().IndexOf(".exe") + 4);
+                    int exeEnd = installCommand.ExtractCommand.ToLower().IndexOf(".exe");
+                    string extractFile = exeEnd >= 0 ? installCommand.ExtractCommand.Substring(0, exeEnd + 4) : installCommand.ExtractCommand;
 
                     TrustStatus trustStatus = FileValidator.GetTrustStatus(Path.Combine(update.LocalPath, extractFile));
 
