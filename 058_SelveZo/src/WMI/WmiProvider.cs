@@ -59,6 +59,7 @@ namespace SelveZo.WMI
             using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(wmiNS, query))
             using (ManagementObjectCollection results = searcher.Get())
             foreach (ManagementObject mobj in results)
+            using (mobj)
             {
                 var setting = mobj[poropty]?.ToString();
                 LogUtil.Logger.Info("WMI QueryData result: " + setting);
