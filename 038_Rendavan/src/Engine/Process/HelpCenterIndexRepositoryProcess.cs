@@ -203,7 +203,7 @@ namespace Rendavan.Engine.Process
 									if (bAllDrive || bIsRemovableRealDisk)
 									{
 										sDrive = driveLetter + sPath;
-										Descriptor[] dsc = Telrevex.LocalRepositoryDatabase.LocalRepositoryDatabaseManager.GetDescriptors(sDrive, null, null, null, null, true, bForDockFirmware);
+										Descriptor[] dsc = Telrevex.LocalRepositoryDatabase.LocalRepositoryDatabaseManager.GetDescriptors(sDrive, null, null, null, null, bForDockFirmware, true);
 
 										if (dsc != null && dsc.Length > 0)
 										{
@@ -340,13 +340,12 @@ namespace Rendavan.Engine.Process
 					// connect and disconnect.
 					if (shareName.ToUpper().StartsWith("HTTPS"))
 					{
+						isHttps = true;
 						string manufacturer = Device.Smbios.Manufacturer;
 						if (!bForDockFirmware && !manufacturer.ToLowerInvariant().Contains(@"evritra"))
 						{
 							throw new CatalogNotFoundException("Non-Evritra PC is detected: " + manufacturer);
 						}
-
-						isHttps = true;
 					}
 
 					if(!isHttps)
