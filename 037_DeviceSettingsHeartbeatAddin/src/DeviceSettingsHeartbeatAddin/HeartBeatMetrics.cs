@@ -48,8 +48,8 @@ namespace DeviceSettingsHeartbeatAddin
         private static void UpdateCancelLabel(int errorcode, [System.Runtime.CompilerServices.CallerMemberName] string functionName = "")
         {
             LogUtil.Logger.Info(string.Format("UpdateCancelLabel -> Function Name: {0}, errorcode: {1}", functionName, errorcode));
-            // Moves the flag from 0 to 1 only. Nothing in this file sets it back to 0, so once it
-            // is set, every later check for 0 fails.
+            // Moves the flag from 0 to 1 only. MetricsCollection sets it back to 0 at the start
+            // of each run, so it holds for the current run only.
             Interlocked.CompareExchange(ref _cancelCollectionTaskLabel, 1, 0);
         }
         /// <summary>
@@ -70,6 +70,7 @@ namespace DeviceSettingsHeartbeatAddin
                 // heartbeat are carried over.
                 _settingsDictionary.Clear();
                 _baiyingSettingsDic.Clear();
+                Interlocked.Exchange(ref _cancelCollectionTaskLabel, 0);
 
                 _settingsDictionary.Add("HeartBeatAddin", "Enable");
                 // The 300-second source is disposed when the using block ends. The send below runs
@@ -78,7 +79,14 @@ namespace DeviceSettingsHeartbeatAddin
 
                 using (_CancelTokenSrc)
                 {
-                    GetDeviceInfoAndFilter();
+                    try
+                    {
+                        GetDeviceInfoAndFilter();
+                    }
+                    catch (Exception ex)
+                    {
+                        LogUtil.Logger.Info("GetDeviceInfoAndFilter Exception: " + ex.Message);
+                    }
 
                     // Holds the same check as the next two groups. Once any call sets the flag to
                     // 1, the remaining groups are skipped.
