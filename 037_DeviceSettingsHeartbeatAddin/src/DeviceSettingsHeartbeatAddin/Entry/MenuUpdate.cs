@@ -917,9 +917,13 @@ namespace DeviceSettingsHeartbeatAddin.Entry
             // battery status is queried.
             using (ManagementObjectSearcher MOS = new ManagementObjectSearcher(WMIPath))
             {
-                foreach (ManagementObject mo in MOS.Get())
+                using (ManagementObjectCollection moc = MOS.Get())
                 {
-                    iCount += 1;
+                    foreach (ManagementObject mo in moc)
+                    {
+                        iCount += 1;
+                        mo.Dispose();
+                    }
                 }
             }
             return iCount;
