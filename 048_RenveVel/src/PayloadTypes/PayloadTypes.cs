@@ -64,7 +64,7 @@ namespace RenveVel.PayloadTypes {
                             else {
                                 reasonCodeSetting.Value = reasonCodeSetting.Value + "," + Convert.ToInt32(reasonTuple.Item1).ToString();
                             }
-                            if(String.IsNullOrEmpty(reasonStringSetting.Value)) {
+                            if(!reasonCodeSetting.Value.Contains(",")) {
                                 reasonStringSetting.Value = reasonTuple.Item2;
                             }
                             else {
