@@ -707,6 +707,7 @@ namespace GarneVel.SystemUpdateAddin
                     var handle = process.Handle;
                     process.WaitForExit();
                     int exitCode = process.ExitCode;
+                    process.Dispose();
                     // Only the UnExpected exit code counts as consent to reboot. Every other code
                     // is logged and reboot is refused.
                     if (!exitCode.Equals((int)Win32DialogResult.UnExpected))
@@ -730,6 +731,7 @@ namespace GarneVel.SystemUpdateAddin
                                     handle = process.Handle;
                                     process.WaitForExit();
                                     LogUtil.Logger.Info(string.Format("ClearBadges request sent by {0}, exit code:{1}", triggerType, process.ExitCode));
+                                    process.Dispose();
                                     break;
                                 }
                         }
