@@ -249,7 +249,6 @@ namespace UsageReminder
                 }
 
                 toastKey.SetValue("DisplayTimes", displayTimes, RegistryValueKind.DWord);
-                toastKey.Close();
             }
             catch (Exception ex)
             {

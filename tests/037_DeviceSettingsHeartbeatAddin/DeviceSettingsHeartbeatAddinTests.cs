@@ -61,29 +61,8 @@ namespace Tests.DeviceSettingsHeartbeatAddin
         public void MenuPagesAreWrittenAgainAfterARunTheServiceCouldNotAnswer()
         {
             const string Pages = @"Software\Evritra\VantageService\Routes\Capability\rainbow";
-            string oldPort = System.Environment.GetEnvironmentVariable("EVRITRA_RPC_PORT");
-            string deviceInfo = "{\"errorcode\":1800}";
-            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-            listener.Start();
-            System.Environment.SetEnvironmentVariable("EVRITRA_RPC_PORT", ((System.Net.IPEndPoint)listener.LocalEndpoint).Port.ToString());
-            new System.Threading.Thread(() =>
-            {
-                try
-                {
-                    while (true)
-                    {
-                        using (var client = listener.AcceptTcpClient())
-                        using (var reader = new System.IO.StreamReader(client.GetStream()))
-                        using (var writer = new System.IO.StreamWriter(client.GetStream()) { AutoFlush = true })
-                        {
-                            reader.ReadLine();
-                            var request = Request.FromJson(JsonConvert.DeserializeObject<string>(reader.ReadLine()));
-                            writer.WriteLine(JsonConvert.SerializeObject(new { response = request.Contract == "VantageService.DeviceInfo" ? deviceInfo : "{\"errorcode\":404}" }));
-                        }
-                    }
-                }
-                catch (System.Exception) { }
-            }) { IsBackground = true }.Start();
+            var deviceInfo = new Response { ErrorCode = 1800 };
+            var service = new global::Tests.WidgetShared.ServiceRequestTests.FakeService(r => r.Contract == "VantageService.DeviceInfo" ? deviceInfo : new Response { ErrorCode = 404 });
             var check = typeof(global::DeviceSettingsHeartbeatAddin.Entry.MenuUpdate).GetMethod("CheckMenuStatus", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
             try
             {
@@ -91,7 +70,7 @@ namespace Tests.DeviceSettingsHeartbeatAddin
                 check.Invoke(null, null);
                 Assert.Null(Registry.CurrentUser.OpenSubKey(Pages));
 
-                deviceInfo = "{\"errorcode\":0,\"payload\":\"\"}";
+                deviceInfo = new Response { ErrorCode = 0, Payload = "" };
                 check.Invoke(null, null);
                 using (var key = Registry.CurrentUser.OpenSubKey(Pages))
                 {
@@ -100,8 +79,7 @@ namespace Tests.DeviceSettingsHeartbeatAddin
             }
             finally
             {
-                listener.Stop();
-                System.Environment.SetEnvironmentVariable("EVRITRA_RPC_PORT", oldPort);
+                service.Dispose();
                 Registry.CurrentUser.DeleteSubKeyTree(Pages, false);
                 using (var key = Registry.CurrentUser.OpenSubKey(Key, true))
                 {

@@ -102,9 +102,6 @@ namespace DeviceSettingsHeartbeatAddin
                         }
 
                     }
-                    // keyModule is closed here on the success path. An exception thrown before
-                    // this line skips Close, and the finally block closes it instead.
-                    keyModule.Close();
                 }
 
                 CUKeyLoc.Close();

@@ -166,7 +166,6 @@ namespace DeviceSettingsHeartbeatAddin
         {
             try
             {
-                int validBatteryCnt = 0;
                 var validBatteries = new List<int>();
                 int batCount = GetBatteryCount();
                 LogUtil.Logger.Info(string.Format("think battery {0}", batCount));
@@ -182,7 +181,6 @@ namespace DeviceSettingsHeartbeatAddin
                         LogUtil.Logger.Info(string.Format("power update smart battery status {0}", ret));
                         if (ret == 0)
                         {
-                            validBatteryCnt++;
                             validBatteries.Add(battIndex);
                         }
                     }

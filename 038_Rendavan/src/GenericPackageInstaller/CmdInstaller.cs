@@ -101,8 +101,7 @@ namespace Rendavan.GenericPackageInstaller
                     {
                         GetCmdArgs(PathExpander.getExpandedPath(msiOrMsuCmd, true), ref cmd, ref args);
                     }
-                    int exeEnd = downloadInstallCommands.ExtractCommand.ToLower().IndexOf(".exe");
-                    string exe = exeEnd >= 0 ? downloadInstallCommands.ExtractCommand.Substring(0, exeEnd + 4) : downloadInstallCommands.ExtractCommand;
+                    string exe = GetExtractorPath(downloadInstallCommands.ExtractCommand);
 					TrustStatus trustStatus = FileValidator.GetTrustStatus(Path.Combine(update.LocalPath, exe));
 					if (trustStatus != TrustStatus.Trusted)
 					{

@@ -83,6 +83,16 @@ namespace Rendavan.GenericPackageInstaller
         }
 
         /// <summary>
+        /// The extractor's file: the extract command up to and including its first ".exe", or the
+        /// whole command when it has none.
+        /// </summary>
+        protected static string GetExtractorPath(string extractCommand)
+        {
+            int exeEnd = extractCommand.ToLower().IndexOf(".exe");
+            return exeEnd >= 0 ? extractCommand.Substring(0, exeEnd + 4) : extractCommand;
+        }
+
+        /// <summary>
         /// retrieve command name and argument list from combined string
         /// </summary>
         /// <param name="cmdLine">The command line for seperating into cmd and args</param>

@@ -81,8 +81,7 @@ namespace Rendavan.GenericPackageInstaller
 
 				// The signed file checked is the extract command up to and including its first
 				// ".exe"; for "setup.exe /DIR x" that is "setup.exe".
-				int exeEnd = iCmds.ExtractCommand.ToLower().IndexOf(".exe");
-				string commandPath = exeEnd >= 0 ? iCmds.ExtractCommand.Substring(0, exeEnd+4) : iCmds.ExtractCommand;
+				string commandPath = GetExtractorPath(iCmds.ExtractCommand);
 
 				TrustStatus trustStatus = FileValidator.GetTrustStatus(Path.Combine(update.LocalPath, commandPath));
 				// Anything other than Trusted stops the install with return code 1000 and records

@@ -93,8 +93,7 @@ namespace Rendavan.GenericPackageInstaller
 						GetCmdArgs(PathExpander.getExpandedPath(manualICmds.ManualInstallCommand, true), ref cmd, ref args);
 						// With an extract command, the file checked is the extractor up to its
 						// first ".exe" (or the whole command when it has none), not the manual-install command.
-						int exeEnd = manualICmds.ExtractCommand.ToLower().IndexOf(".exe");
-						string commandPath = exeEnd >= 0 ? manualICmds.ExtractCommand.Substring(0, exeEnd+4) : manualICmds.ExtractCommand;
+						string commandPath = GetExtractorPath(manualICmds.ExtractCommand);
 						TrustStatus trustStatus = FileValidator.GetTrustStatus(Path.Combine(update.LocalPath, commandPath));
 						if (trustStatus != TrustStatus.Trusted)
 						{

@@ -134,8 +134,7 @@ namespace Rendavan.GenericPackageInstaller
                     }
 
                     //extract file sigining check
-                    int exeEnd = installCommand.ExtractCommand.ToLower().IndexOf(".exe");
-                    string extractFile = exeEnd >= 0 ? installCommand.ExtractCommand.Substring(0, exeEnd + 4) : installCommand.ExtractCommand;
+                    string extractFile = GetExtractorPath(installCommand.ExtractCommand);
 
                     TrustStatus trustStatus = FileValidator.GetTrustStatus(Path.Combine(update.LocalPath, extractFile));
 

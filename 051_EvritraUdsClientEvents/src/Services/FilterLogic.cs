@@ -31,8 +31,9 @@ namespace Evritra.Uds.ClientEvents.Services
             // A required version with no digits normalizes to "", and int.Parse on that throws, as
             // does a run too long for int.
             var reqParts = NormalizeVersion(required).Split('.').Select(int.Parse).ToArray();
-            if (string.IsNullOrEmpty(actual) || NormalizeVersion(actual).Length == 0) return false;
-            var actualParts = NormalizeVersion(actual).Split('.').Select(int.Parse).ToArray();
+            var actualVersion = string.IsNullOrEmpty(actual) ? string.Empty : NormalizeVersion(actual);
+            if (actualVersion.Length == 0) return false;
+            var actualParts = actualVersion.Split('.').Select(int.Parse).ToArray();
 
             // Missing trailing parts count as zero, so 1.2 and 1.2.0 compare equal.
             for (int i = 0; i < Math.Max(reqParts.Length, actualParts.Length); i++)

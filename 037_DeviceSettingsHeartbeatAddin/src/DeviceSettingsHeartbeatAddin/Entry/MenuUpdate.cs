@@ -942,7 +942,6 @@ namespace DeviceSettingsHeartbeatAddin.Entry
             }
             try
             {
-                int foundCount = 0;
                 var foundIndices = new List<int>();
                 var batteryCount = GetBatteryCount();
                 LogUtil.Logger.Info($"PowerMenuUpdateThinkBatteryInformation think battery {batteryCount}");
@@ -960,12 +959,11 @@ namespace DeviceSettingsHeartbeatAddin.Entry
 
                         if (iret == 0)
                         {
-                            foundCount++;
                             foundIndices.Add(i);
                         }
                     }
 
-                    if (foundCount > 0)
+                    if (foundIndices.Count > 0)
                     {
                         menuList[MenuPage.Power].Add("BatteryInformation");
                     }

@@ -288,7 +288,6 @@ namespace Rendavan.Engine.Process
             System.Collections.IList declinedUpdates = db.GetUpdateWithStatus(UpdateStatus.DECLINED);
 
 
-            bool found = false;
             bool[] matched = new bool[declinedUpdates.Count];
             // Declined updates matched on Id plus ServerURL are skipped in the Id-only pass; the
             // others still get the Id-only pass.
@@ -300,7 +299,6 @@ namespace Rendavan.Engine.Process
                         && String.Compare(((Update)declinedUpdates[i]).ServerURL, upds[j].ServerURL, true, System.Globalization.CultureInfo.InvariantCulture) == 0)
                     {
                         upds[j].Status = UpdateStatus.DECLINED;
-                        found = true;
                         matched[i] = true;
                         break;
                     }

@@ -178,13 +178,10 @@ namespace SecurityCenter.Services
                 if (shellItem != null)
                     Marshal.ReleaseComObject(shellItem);
                 if (comInitialized)
-                    CoUninitialize();
+                    NativeMethods.CoUninitialize();
             }
             return result;
         }
-
-        [DllImport("ole32.dll")]
-        private static extern void CoUninitialize();
 
         /// <summary>
         /// Prefix test on the Windows folder, e.g. "C:\\Windows" starts with "C:\\" so drive C is

@@ -609,7 +609,6 @@ namespace GarneVel.SystemUpdateAddin
             try
             {
                 Dictionary<Update, string> downloadingupdate = new Dictionary<Update, string>();
-                bool hasREBOOT_REQUIRED = false;
                 Rendavan.Engine.PluginDataBase.Instance.GetPluginDataBase(ref updatedatabase, ref downloadingupdate);
                 ArrayList normallist = new ArrayList();
                 foreach (string guid in pendinglist)
@@ -628,7 +627,6 @@ namespace GarneVel.SystemUpdateAddin
                             {
                                 hasRestartUpdate = true;
                             }
-                            hasREBOOT_REQUIRED = true;
                         }
                         else if (upd.Package.Reboot != null && RebootType.REBOOT_DELAYED == upd.Package.Reboot.Type)
                         {

@@ -12,6 +12,9 @@ namespace SecurityCenter.Services.WinProps
         [DllImport("ole32.dll")]
         public static extern int CoInitializeEx(IntPtr pvReserved, COINIT dwCoInit);
 
+        [DllImport("ole32.dll")]
+        public static extern void CoUninitialize();
+
         [DllImport("shell32.dll", CharSet = CharSet.Unicode, PreserveSig = true)]
         public static extern HRESULT SHCreateItemFromParsingName(
             [In, MarshalAs(UnmanagedType.LPWStr)] string pszPath,
