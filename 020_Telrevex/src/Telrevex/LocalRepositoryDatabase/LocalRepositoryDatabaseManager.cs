@@ -50,7 +50,7 @@ namespace Telrevex.LocalRepositoryDatabase
         /// </summary>
         public override IXsltContextFunction ResolveFunction(string prefix, string name, XPathResultType[] ArgTypes)
         {
-            IXsltContextFunction R = null;
+            IXsltContextFunction result = null;
             bool appropriateNSFound = false;
             foreach (string nameSpace in this)
             {
@@ -62,9 +62,9 @@ namespace Telrevex.LocalRepositoryDatabase
             }
             if (appropriateNSFound && name == EqualsFunction.FunctionName)
             {
-                R = new EqualsFunction();
+                result = new EqualsFunction();
             }
-            return R;
+            return result;
         }
 
         public override IXsltContextVariable ResolveVariable(string prefix, string name)
@@ -95,11 +95,11 @@ namespace Telrevex.LocalRepositoryDatabase
             /// </summary>
             private string GetStringFromInvokeArgument( Object arg )
             {
-                string R = null;
+                string result = null;
 
                 if( arg is string )
                 {
-                    R = (string) arg;
+                    result = (string) arg;
                 }
                 else if( arg is XPathNodeIterator )
                 {
@@ -109,7 +109,7 @@ namespace Telrevex.LocalRepositoryDatabase
                         XPathNavigator navigator = itr.Current;
                         if( navigator != null )
                         {
-                            R = navigator.ToString();
+                            result = navigator.ToString();
                         }
                         else
                         {
@@ -126,12 +126,12 @@ namespace Telrevex.LocalRepositoryDatabase
                     throw new ArgumentException("Equals() only support string or node path");
                 }
 
-                if( R == null )
+                if( result == null )
                 {
                     throw new ArgumentException("Get string value from invoke argument is null.");
                 }
 
-                return R;
+                return result;
             }
 
             /// <summary>
@@ -153,9 +153,9 @@ namespace Telrevex.LocalRepositoryDatabase
                 string arg0 = xpath1.ToUpper( System.Globalization.CultureInfo.InvariantCulture );
                 string arg1 = xpath2.ToUpper( System.Globalization.CultureInfo.InvariantCulture );
 
-                Boolean R = false;
-                R = (arg0 == arg1);
-                return R;
+                Boolean result = false;
+                result = (arg0 == arg1);
+                return result;
             }
 
             public int Maxargs
@@ -387,7 +387,7 @@ namespace Telrevex.LocalRepositoryDatabase
             else
                 LogUtil.Logger.Info("Received data -> ShareName: " + shareName + ", OS: " + os + ", OSLang: " + oslang + ", Agent: " + agent );
 
-			Descriptor[] R = new Descriptor[0];
+			Descriptor[] result = new Descriptor[0];
 			try
 			{		
 				totalDescriptors = 0;
@@ -442,14 +442,14 @@ namespace Telrevex.LocalRepositoryDatabase
 					{
 						DatabaseProcessor.DataEvent -= new DatabaseEvent(_Progress);
 						DatabaseProcessor.DataEvent += new DatabaseEvent(_Progress);
-						R = DatabaseProcessor.getDescriptors(databaseProcessedFile, mtm, os, oslang, agent, isNeedCmdFilter);
+						result = DatabaseProcessor.getDescriptors(databaseProcessedFile, mtm, os, oslang, agent, isNeedCmdFilter);
 					}
 				}
 				else if (forDockFirmware)
 				{
 					//File not found and we are checking dock firmwares. All to be done.
 					LogUtil.Logger.Info("No database.xml file found. No applicable packages is available for dock in this case." );
-					R = new Descriptor[0];
+					result = new Descriptor[0];
 				}
 				else
 				{
@@ -459,7 +459,7 @@ namespace Telrevex.LocalRepositoryDatabase
 					totalDescriptors = 2;
 					currentDescriptor = 1;
 					currentDescriptor = 2;
-					R = RepositoryFolderSearch.GetPackagesFromFolder(shareName);
+					result = RepositoryFolderSearch.GetPackagesFromFolder(shareName);
 				}				
 			}
 			catch( DirectoryNotFoundException ex)
@@ -491,7 +491,7 @@ namespace Telrevex.LocalRepositoryDatabase
                     DiskUtilities.DeleteFileLongPath(Path.Combine(appDataFolder, SCHEMA_FILE));
                 }      
             }
-			return R;
+			return result;
 		}
 
 		/// <summary>
@@ -499,11 +499,11 @@ namespace Telrevex.LocalRepositoryDatabase
 		/// </summary>
 		private static string LoadFile( string file )
 		{
-			string R = null;
+			string result = null;
 			TextReader xmlStream = new StreamReader(file, true);
 			try
 			{
-				R = xmlStream.ReadToEnd();
+				result = xmlStream.ReadToEnd();
 			}
 			catch(Exception)
 			{
@@ -511,7 +511,7 @@ namespace Telrevex.LocalRepositoryDatabase
 			}
 			xmlStream.Close();
 
-			return R;
+			return result;
 		}
 
 		/// <summary>
