@@ -31,9 +31,9 @@ namespace Telrevex.Util
         /// </summary>
         public static string ReadSZ(REGUTIL_KEYS key, string subKey, string name)
         {
-            using (RegistryKey k = Root(key).OpenSubKey(subKey))
+            using (RegistryKey registryKey = Root(key).OpenSubKey(subKey))
             {
-                return k?.GetValue(name)?.ToString();
+                return registryKey?.GetValue(name)?.ToString();
             }
         }
 
@@ -42,12 +42,12 @@ namespace Telrevex.Util
         /// </summary>
         public static int ReadDWORD(REGUTIL_KEYS key, string subKey, string name)
         {
-            using (RegistryKey k = Root(key).OpenSubKey(subKey))
+            using (RegistryKey registryKey = Root(key).OpenSubKey(subKey))
             {
-                object v = k?.GetValue(name);
-                if (v is int i)
+                object value = registryKey?.GetValue(name);
+                if (value is int i)
                     return i;
-                return v != null && int.TryParse(v.ToString(), out int parsed) ? parsed : -1;
+                return value != null && int.TryParse(value.ToString(), out int parsed) ? parsed : -1;
             }
         }
 
@@ -56,9 +56,9 @@ namespace Telrevex.Util
         /// </summary>
         public static void DeleteRegName(REGUTIL_KEYS key, string subKey, string name, bool throwOnMissingValue)
         {
-            using (RegistryKey k = Root(key).OpenSubKey(subKey, true))
+            using (RegistryKey registryKey = Root(key).OpenSubKey(subKey, true))
             {
-                k?.DeleteValue(name, throwOnMissingValue);
+                registryKey?.DeleteValue(name, throwOnMissingValue);
             }
         }
     }
