@@ -27,11 +27,11 @@ namespace Telrevex.Nls
             {
                 foreach (string line in File.ReadAllLines(path))
                 {
-                    string l = line.Trim();
-                    int eq = l.IndexOf('=');
-                    if (l.Length == 0 || l.StartsWith("#") || eq <= 0)
+                    string trimmedLine = line.Trim();
+                    int equalsIndex = trimmedLine.IndexOf('=');
+                    if (trimmedLine.Length == 0 || trimmedLine.StartsWith("#") || equalsIndex <= 0)
                         continue;
-                    strings[l.Substring(0, eq).Trim()] = l.Substring(eq + 1).Trim();
+                    strings[trimmedLine.Substring(0, equalsIndex).Trim()] = trimmedLine.Substring(equalsIndex + 1).Trim();
                 }
             }
             catch (IOException e)
