@@ -179,10 +179,10 @@ namespace GenericMessagingAddin.Services.Evaluation
                 {
                     if (scheduledMessage.MessageId != msgId)
                     {
-                        var tmpMsg = allMessages.FirstOrDefault(m => m.Id == scheduledMessage.MessageId);
+                        var queuedMessage = allMessages.FirstOrDefault(m => m.Id == scheduledMessage.MessageId);
                         // This category match is case-insensitive, like the matches in Evaluate,
                         // so a schedule entry whose category differs only in case is counted.
-                        if (tmpMsg != null && tmpMsg.Category?.Equals(categoryId, StringComparison.OrdinalIgnoreCase) == true)
+                        if (queuedMessage != null && queuedMessage.Category?.Equals(categoryId, StringComparison.OrdinalIgnoreCase) == true)
                         {
                             countInQueue++;
                         }
