@@ -135,10 +135,10 @@ namespace GenericMessagingAddin.Services.Evaluation
             List<Guid> list = new List<Guid>();
             try
             {
-                var arr = ruleToken?.Value<JArray>(@"DuplicateMessageList")?.ToList();
-                if (arr != null && arr.Any())
+                var duplicateMessageList = ruleToken?.Value<JArray>(@"DuplicateMessageList")?.ToList();
+                if (duplicateMessageList != null && duplicateMessageList.Any())
                 {
-                    foreach (var item in arr)
+                    foreach (var item in duplicateMessageList)
                     {
                         if (Guid.TryParse(item.ToString(), out var guid))
                         {
@@ -251,8 +251,8 @@ namespace GenericMessagingAddin.Services.Evaluation
                     return false;
                 }
 
-                var lastone = messageDisplayed.OrderBy(d => d.Occurance).LastOrDefault();
-                var timespan = (DateTime.Now - lastone.Occurance);
+                var lastDisplayed = messageDisplayed.OrderBy(d => d.Occurance).LastOrDefault();
+                var timespan = (DateTime.Now - lastDisplayed.Occurance);
                 if (timespan.TotalDays < days)
                 {
                     LogUtil.Logger.Info($"EvaluateHistoricalRepeat: The number of days is less than the days specified between repeats.");
@@ -325,8 +325,8 @@ namespace GenericMessagingAddin.Services.Evaluation
                     return false;
                 }
 
-                var lastone = messageDisplayed.OrderBy(d => d.Occurance).LastOrDefault();
-                var delta = DateTime.Now - lastone.Occurance;
+                var lastDisplayed = messageDisplayed.OrderBy(d => d.Occurance).LastOrDefault();
+                var delta = DateTime.Now - lastDisplayed.Occurance;
                 // For example, with TimespanBetween "1:0:00:00" and the last display 20 hours ago,
                 // the rule fails. It passes again once 24 hours have elapsed.
                 if (delta < maxTimespan)
