@@ -68,7 +68,7 @@ namespace GenericMessagingAddin.Utilities
                 var tokenHandler = new JwtSecurityTokenHandler();
                 tokenHandler.MaximumTokenSizeInBytes = int.MaxValue;
                 var token = tokenHandler.ReadJwtToken(tokenContent);
-                var tokenS = "{" + Environment.NewLine;
+                var payloadText = "{" + Environment.NewLine;
                 var items = token.Payload.ToArray();
                 for (int i = 0; i < items.Length; i++)
                 {
@@ -79,17 +79,17 @@ namespace GenericMessagingAddin.Utilities
                         value = string.Format("\"{0}\"", item.Value);
                     }
 
-                    tokenS += string.Format("\"{0}\":{1}", item.Key, value);
+                    payloadText += string.Format("\"{0}\":{1}", item.Key, value);
                     if (i != items.Length - 1)
                     {
-                        tokenS += ",";
+                        payloadText += ",";
                     }
 
-                    tokenS += Environment.NewLine;
+                    payloadText += Environment.NewLine;
                 }
 
-                tokenS += "}";
-                return tokenS;
+                payloadText += "}";
+                return payloadText;
             }
             catch (Exception ex)
             {
