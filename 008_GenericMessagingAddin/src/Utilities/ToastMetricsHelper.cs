@@ -208,25 +208,25 @@ namespace GenericMessagingAddin.Utilities
                         break;
                     case Services.Notify.DisplayResult.Error:
                         var systemSetting = NotificationSettingsHelper.GetSystemNotificationSettings(message.AppUserModelId);
-                        var nerSetting = systemSetting.ToString();
+                        var settingText = systemSetting.ToString();
                         var addNotificationSucceed = false;
                         switch (systemSetting)
                         {
                             // With notifications enabled the cause of the error cannot be told
                             // from settings, so it is reported as Unknown.
                             case NotificationSetting.Enabled:
-                                nerSetting = "Unknown";
+                                settingText = "Unknown";
                                 break;
                             case NotificationSetting.DisabledForApplication:
                             case NotificationSetting.DisabledForUser:
-                                if (NotificationCenterAgent.GetInstance().AddNotification(message, nerSetting))
+                                if (NotificationCenterAgent.GetInstance().AddNotification(message, settingText))
                                 {
                                     addNotificationSucceed = true;
                                 }
                                 break;
                         }
 
-                        metric = EventFactory.CreateMessageActionEvent(message.Association, message.Id.ToString(), message.Title, message.SourceType.ToString(), message.SessionId, EventFactory.Constants.ActionType.Error, nerSetting, addNotificationSucceed? "Entered message center" : string.Empty);
+                        metric = EventFactory.CreateMessageActionEvent(message.Association, message.Id.ToString(), message.Title, message.SourceType.ToString(), message.SessionId, EventFactory.Constants.ActionType.Error, settingText, addNotificationSucceed? "Entered message center" : string.Empty);
                         break;
                 }
                 // The display event is logged without await, so failures inside Log are not caught
