@@ -70,13 +70,13 @@ namespace GenericMessagingAddin.Services.Repositories.SQLite
                         // Inserts store four fractional-second digits while UpdateSchedule stores
                         // whole seconds; GetAllScheduled sorts these as text, where "…:05" sorts
                         // before "…:05.0000".
-                        var txicurrentDateTime = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss.ffff", CultureInfo.InvariantCulture);
+                        var currentDateTimeText = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss.ffff", CultureInfo.InvariantCulture);
                         var scheduledDateTimeText = scheduledDateTime.ToString("yyyy-MM-ddTHH:mm:ss.ffff", CultureInfo.InvariantCulture);
 
                         using (SQLiteCommand cmd = new SQLiteCommand("INSERT INTO PromotionalMessageSchedule (MessageID,Requested,Scheduled,SessionId) values(@messageId,@requestedTimeText,@scheduledTimeText,@SessionIdText)"))
                         {
                             cmd.Parameters.Add(new SQLiteParameter("@messageId", messageId.ToString()));
-                            cmd.Parameters.Add(new SQLiteParameter("@requestedTimeText", txicurrentDateTime));
+                            cmd.Parameters.Add(new SQLiteParameter("@requestedTimeText", currentDateTimeText));
                             cmd.Parameters.Add(new SQLiteParameter("@scheduledTimeText", scheduledDateTimeText));
                             cmd.Parameters.Add(new SQLiteParameter("@SessionIdText", sessionIdText));
                             MessagingDatabase.GetInstance().ExecuteNonQuery(cmd);
@@ -196,11 +196,11 @@ namespace GenericMessagingAddin.Services.Repositories.SQLite
                 // time are replaced.
                 using (SQLiteCommand cmd = new SQLiteCommand("UPDATE PromotionalMessageSchedule SET Requested=@requestedTimeText,Scheduled=@scheduledTimeText WHERE MessageID= @messageId"))
                 {
-                    var txicurrentDateTime = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture);
+                    var currentDateTimeText = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture);
                     var scheduleTime = scheduledDateTime.ToString("yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture);
 
                     cmd.Parameters.Add(new SQLiteParameter("@messageId", messageId.ToString()));
-                    cmd.Parameters.Add(new SQLiteParameter("@requestedTimeText", txicurrentDateTime));
+                    cmd.Parameters.Add(new SQLiteParameter("@requestedTimeText", currentDateTimeText));
                     cmd.Parameters.Add(new SQLiteParameter("@scheduledTimeText", scheduleTime));
 
                     MessagingDatabase.GetInstance().ExecuteNonQuery(cmd);
