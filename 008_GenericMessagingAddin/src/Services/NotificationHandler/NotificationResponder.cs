@@ -91,23 +91,23 @@ namespace GenericMessagingAddin.Services.NotificationHandler
                 return null;
             }
 
-            string inputParametersOld = notificationInvokedRequest.Arguments;
+            string query = notificationInvokedRequest.Arguments;
 
             // Empty link will onlu have the prefix 'http://' and no query string, the prefix need removed before parse.
-            if (inputParametersOld.StartsWith("http:") || inputParametersOld.StartsWith("https:"))
+            if (query.StartsWith("http:") || query.StartsWith("https:"))
             {
-                var queryPos = inputParametersOld.IndexOf('?');
-                inputParametersOld = (queryPos > 0) ? inputParametersOld.Substring(queryPos + 1) : inputParametersOld;
+                var queryPos = query.IndexOf('?');
+                query = (queryPos > 0) ? query.Substring(queryPos + 1) : query;
             }
 
             // The "param?" prefix is matched case-insensitively and removed so the first key is
             // not read as "param?notificationId".
-            if (inputParametersOld.StartsWith("param?", StringComparison.InvariantCultureIgnoreCase))
+            if (query.StartsWith("param?", StringComparison.InvariantCultureIgnoreCase))
             {
-                inputParametersOld = inputParametersOld.Substring("param?".Length);
+                query = query.Substring("param?".Length);
             }
 
-            NameValueCollection keyPairs = System.Web.HttpUtility.ParseQueryString(inputParametersOld);
+            NameValueCollection keyPairs = System.Web.HttpUtility.ParseQueryString(query);
             // Input that yields no pairs is treated like missing arguments.
             if (keyPairs.Count <= 0)
             {
