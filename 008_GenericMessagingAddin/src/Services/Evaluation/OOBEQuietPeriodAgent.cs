@@ -93,10 +93,10 @@ namespace GenericMessagingAddin.Services.Evaluation
         }
         private OOBEQuietPeriodAgent()
         {
-            var c = InstanceContainer.GetInstance();
-            _transactionAgent = c.Resolve<IMessageTransactionAgent>();
-            _machineInformationAgent = c.Resolve<IMachineInformationAgent>();
-            _settingsAgent = c.Resolve<ISettingsAgent>();
+            var container = InstanceContainer.GetInstance();
+            _transactionAgent = container.Resolve<IMessageTransactionAgent>();
+            _machineInformationAgent = container.Resolve<IMachineInformationAgent>();
+            _settingsAgent = container.Resolve<ISettingsAgent>();
             // The settings must load before any evaluation. If loading fails, they stay null and
             // Evaluate fails every message.
             InitializeSettings();
@@ -143,13 +143,13 @@ namespace GenericMessagingAddin.Services.Evaluation
                     return defaultValue;//if not set, returned the default settings.
                 }
                 var setting = settings.First();
-                if (!bool.TryParse(setting.Value, out var s))
+                if (!bool.TryParse(setting.Value, out var limitEnabled))
                 {
                     // is not in correct format, cannot convert to bool
                     // return default settings
                     return defaultValue;
                 }
-                return s;
+                return limitEnabled;
             }
             catch (Exception ex)
             {
