@@ -153,8 +153,7 @@ namespace GenericMessagingAddin.Services.Repositories.Messages
                     }
                 }
                 
-                IEnumerable<Message> messageList = GetMessageCollection(digestNameList, addinConfig);
-                return messageList;
+                return GetMessageCollection(digestNameList, addinConfig);
             }
             catch (Exception ex)
             {
@@ -276,8 +275,7 @@ namespace GenericMessagingAddin.Services.Repositories.Messages
         {
             try
             {
-                var message = SerializeUtil.Serialization<Message>.FromJson(File.ReadAllText(file.FullName));
-                return message;
+                return SerializeUtil.Serialization<Message>.FromJson(File.ReadAllText(file.FullName));
             }
             catch (Exception ex)
             {
