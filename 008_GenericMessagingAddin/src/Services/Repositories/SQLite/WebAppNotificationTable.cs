@@ -365,8 +365,7 @@ namespace GenericMessagingAddin.Services.Repositories.SQLite
                 using (SQLiteCommand cmd = new SQLiteCommand(query))
                 {
                     cmd.Parameters.Add(new SQLiteParameter("@read", read));
-                    int count = MessagingDatabase.GetInstance().GetCount(cmd);
-                    return count;
+                    return MessagingDatabase.GetInstance().GetCount(cmd);
                 }
             }
             catch (Exception ex)
