@@ -221,7 +221,7 @@ namespace Telrevex
                // The cancelled flag passed here is always false, so CancelDownload cannot stop a
                // transfer in progress.
                connector.DoEventDownloadBean(bean, ref cancelled, null);
-               this.DownloadedBytes += (long)((connector.Current as UNCObject.DownloadStatus)?.DownloadSize ?? 0);
+               this.DownloadedBytes += (connector.Current as UNCObject.DownloadStatus)?.DownloadSize ?? 0;
             }
 
             LogUtil.Logger.Info("the File to download is completed: " + bean.ServerPath);
