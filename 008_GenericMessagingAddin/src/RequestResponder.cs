@@ -1311,7 +1311,7 @@ namespace GenericMessagingAddin
 		/// <returns>
 		///     <para>state true/false.</para>
 		/// </returns>
-		public Response GetStateCommand(string payload, Action<Response> progressCallback,CancellationToken none)
+		public Response GetStateCommand(string payload, Action<Response> progressCallback,CancellationToken cancellationToken)
 		{
 			LogUtil.Logger.Info("Responding to Get-State");
 			try
@@ -1344,7 +1344,7 @@ namespace GenericMessagingAddin
 		/// <returns>
 		///     <para>state true/false.</para>
 		/// </returns>
-		public Response GetStateCommandEx(string payload, Action<Response> progressCallback, CancellationToken none)
+		public Response GetStateCommandEx(string payload, Action<Response> progressCallback, CancellationToken cancellationToken)
 		{
 			LogUtil.Logger.Info("Responding to Get-State");
 			try
@@ -1394,7 +1394,7 @@ namespace GenericMessagingAddin
 		/// <returns>
 		///     <para>state true/false.</para>
 		/// </returns>
-		public async Task<Response> SetStateCommandAsync(string payload, Action<Response> progressCallback, CancellationToken none)
+		public async Task<Response> SetStateCommandAsync(string payload, Action<Response> progressCallback, CancellationToken cancellationToken)
 		{
 			// The payload is a bare JSON boolean such as "true". A JSON null deserialises to null
 			// and is rejected. Malformed JSON throws here, outside the try.
@@ -1440,7 +1440,7 @@ namespace GenericMessagingAddin
 		/// <returns>
 		///     <para>state true/false.</para>
 		/// </returns>
-		public async Task<Response> SetStateCommandAsyncEx(string payload, Action<Response> progressCallback, CancellationToken none)
+		public async Task<Response> SetStateCommandAsyncEx(string payload, Action<Response> progressCallback, CancellationToken cancellationToken)
 		{
 			try
 			{
