@@ -602,8 +602,7 @@ namespace GenericMessagingAddin.Services.Evaluation
         {
             try
             {
-                object oDateTimeOffset = data.GetValueByName(name);
-                if(oDateTimeOffset is DateTimeOffset dateTimeOffset)
+                if(data.GetValueByName(name) is DateTimeOffset dateTimeOffset)
                 {
                     return dateTimeOffset;
                 }
@@ -623,8 +622,7 @@ namespace GenericMessagingAddin.Services.Evaluation
         {
             try
             {
-                object oGuid = data.GetValueByName(name);
-                if (oGuid is Guid guid)
+                if (data.GetValueByName(name) is Guid guid)
                 {
                     return guid;
                 }
