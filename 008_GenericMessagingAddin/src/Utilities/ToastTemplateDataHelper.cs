@@ -248,13 +248,13 @@ namespace GenericMessagingAddin.Utilities
         /// </summary>
         private static string EscapeQueryString(string queryString)
         {
-            string randomTextPart1 = "__TEMP__" + Guid.NewGuid().ToString("N").Substring(0, 8) + "__TEMP__";
-            string randomTextPart2 = "__TEMP__" + Guid.NewGuid().ToString("N").Substring(0, 8) + "__TEMP__";
+            string ampersandMarker = "__TEMP__" + Guid.NewGuid().ToString("N").Substring(0, 8) + "__TEMP__";
+            string equalsMarker = "__TEMP__" + Guid.NewGuid().ToString("N").Substring(0, 8) + "__TEMP__";
             return System.Uri.EscapeDataString(queryString
-                .Replace("&", randomTextPart1)
-                .Replace("=", randomTextPart2))
-                .Replace(randomTextPart1, "&")
-                .Replace(randomTextPart2, "=");
+                .Replace("&", ampersandMarker)
+                .Replace("=", equalsMarker))
+                .Replace(ampersandMarker, "&")
+                .Replace(equalsMarker, "=");
         }
 
     }
