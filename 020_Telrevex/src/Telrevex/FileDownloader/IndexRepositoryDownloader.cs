@@ -50,7 +50,7 @@ namespace Telrevex.FileDownloader
 		* This local variable means to stop the proccess of downloading instructed by user.
 		*/
         private bool finished;
-        private downloadingDelegate j;
+        private downloadingDelegate progressDelegate;
 
         private IUncAuthenticator unc;
 
@@ -308,7 +308,7 @@ namespace Telrevex.FileDownloader
             if (bean != null)
             {
                 this.FileToDownloadBeanList = new FileToDownloadBean[] { bean };
-                this.j = downDelegate;
+                this.progressDelegate = downDelegate;
                 Reset();
                 StartDownLoader();
             }
