@@ -9,7 +9,7 @@ namespace Telrevex
 	/// </summary>
 	public class Singleton
 	{
-		private static Mutex m;
+		private static Mutex mutex;
 		private static Mutex m_tray;
 
 		/// <summary>
@@ -19,7 +19,7 @@ namespace Telrevex
 		public static bool AmIFirst(string processName)
 		{
 			bool createdNew;
-			m = new Mutex(false,processName,out createdNew);
+			mutex = new Mutex(false,processName,out createdNew);
 			if (!createdNew)//if mutex already exists
 			{
 				return false;//exit
@@ -36,7 +36,7 @@ namespace Telrevex
 			{
 				// Keeps the mutex reachable until this point so the GC cannot collect it and free
 				// the name early.
-				GC.KeepAlive(m);
+				GC.KeepAlive(mutex);
 			}
 			catch (Exception)
 			{
@@ -46,14 +46,14 @@ namespace Telrevex
 
 		public static void ReleaseMutex()
 		{
-			if (m==null)
+			if (mutex==null)
                 return;
                 
 				// The mutex is created without ownership, so WaitOne is taken first to make
 				// ReleaseMutex legal.
-				m.WaitOne();
-				m.ReleaseMutex();
-				m = null;
+				mutex.WaitOne();
+				mutex.ReleaseMutex();
+				mutex = null;
 		}
 
 		public static void CreateMutexForTray(string processName)
