@@ -266,18 +266,18 @@ namespace Telrevex.ConnectionSettings
                                          requestStatus.ToString());
                     throw new ProxyConnectionException("Cannot connect to the proxy server");
                 }
-                HttpStatusCode sc;
+                HttpStatusCode statusCode;
                 if (requestStatus == 407)
                 {
-                    sc = HttpStatusCode.ProxyAuthenticationRequired;
+                    statusCode = HttpStatusCode.ProxyAuthenticationRequired;
                 } else
                 {
                     // Safe to cast here: we.Response is non-null whenever requestStatus is not
                     // 407.
-                    sc = ((HttpWebResponse)we.Response).StatusCode;
+                    statusCode = ((HttpWebResponse)we.Response).StatusCode;
                 }
 
-                if (sc == HttpStatusCode.ProxyAuthenticationRequired)
+                if (statusCode == HttpStatusCode.ProxyAuthenticationRequired)
                 {
                     LogUtil.Logger.Warn("Proxy Authentication required");
                     throw new ProxyAuthenticationException("Error authenitcating with server");
@@ -401,21 +401,21 @@ namespace Telrevex.ConnectionSettings
                 LogUtil.Logger.Error("Uri set to null reference");
                 throw new ArgumentNullException("Url set to null reference");
             }            
-            IWebProxy wp = null;
+            IWebProxy systemProxy = null;
             // The system proxy is read while impersonating, so the user's proxy settings apply
             // rather than the process account's.
             using (ImpersonateHelper ico = new ImpersonateHelper())
             {
-                wp = WebRequest.GetSystemWebProxy();
+                systemProxy = WebRequest.GetSystemWebProxy();
             }
             // A null proxy or a bypassed host both mean a direct route.
-            if (wp == null || wp.IsBypassed(uri))
+            if (systemProxy == null || systemProxy.IsBypassed(uri))
             {
                 connectionList.Add(ConnectionType.DirectConnection());
                 LogUtil.Logger.Info("Direct connection found");
             } else
             {
-                Uri proxyUri = wp.GetProxy(uri);
+                Uri proxyUri = systemProxy.GetProxy(uri);
                 Connection connection =
                     ConnectionType.ProxyConnection(proxyUri.Host, proxyUri.Port);
                 connectionList.Add(connection);
