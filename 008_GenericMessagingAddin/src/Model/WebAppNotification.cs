@@ -256,11 +256,11 @@ namespace GenericMessagingAddin.Model
 
         private static Toast GetTemplateDataXml(string xml)
         {
-            var xsi = new System.Xml.Serialization.XmlSerializer(typeof(Toast));
+            var serializer = new System.Xml.Serialization.XmlSerializer(typeof(Toast));
             Toast templateData;
             using (TextReader reader = new StringReader(xml))
             {
-                templateData = (Toast)xsi.Deserialize(reader);
+                templateData = (Toast)serializer.Deserialize(reader);
             }
 
             return templateData;
