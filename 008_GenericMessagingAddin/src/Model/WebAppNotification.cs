@@ -98,7 +98,7 @@ namespace GenericMessagingAddin.Model
             // text, which may be null.
             var content = templateData.Visual.Binding.Texts.Count >= 2 ? templateData.Visual.Binding.Texts.ElementAt(1) : templateData.Visual.Binding.Group?.SubGroup?.Text;
             var timestamp = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
-            return new WebAppNotification(null, message.Id, title, content, message.Initiative, timestamp, false, SetActions(templateData), category: message.Category);
+            return new WebAppNotification(null, message.Id, title, content, message.Initiative, timestamp, false, GetActionsJson(templateData), category: message.Category);
         }
 
         public static WebAppNotification FromInappPromoMessage(Message message)
@@ -137,7 +137,7 @@ namespace GenericMessagingAddin.Model
 
             // Timestamp gets the shifted end-minus-30-days value while LastUpdateTime keeps the
             // real creation time; the constructor's argument order is swapped on purpose.
-            return new WebAppNotification(null, message.Id, title, string.Empty, message.Initiative, lastUpdateTime, false, SetActions(templateData), image.Url, Constants.WebAppNotificationMessageType.OnlyImage, message.Category, timestamp);
+            return new WebAppNotification(null, message.Id, title, string.Empty, message.Initiative, lastUpdateTime, false, GetActionsJson(templateData), image.Url, Constants.WebAppNotificationMessageType.OnlyImage, message.Category, timestamp);
         }
 
         public static WebAppNotification FromDataRow(DataRow row)
@@ -191,7 +191,7 @@ namespace GenericMessagingAddin.Model
         /// Builds the actions JSON; Body is always set, and Buttons is null when the toast has no
         /// actions.
         /// </summary>
-        private static string SetActions(Toast templateData)
+        private static string GetActionsJson(Toast templateData)
         {
             var webAppActions = new WebAppNotificationActions
             {
