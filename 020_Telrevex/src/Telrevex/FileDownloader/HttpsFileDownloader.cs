@@ -429,7 +429,7 @@ namespace Telrevex.FileDownloader
                         }
                         else if (e is DownloadException)
                         {
-                            throw e as DownloadException;
+                            throw e;
                         }
                         else if (e is ProxyAuthenticationException || e is ProxyAuthenticationCanceledException)
                         {
@@ -607,11 +607,11 @@ namespace Telrevex.FileDownloader
                 }
                 else if (e is ConnectException)
                 {
-                    throw e as ConnectException;
+                    throw e;
                 }
                 else if (e is DownloadException)
                 {
-                    throw e as DownloadException;
+                    throw e;
                 }
                 else if (e is ProxyAuthenticationException || e is ProxyAuthenticationCanceledException)
                     throw e;
