@@ -234,7 +234,7 @@ namespace Evritra.Uds.ClientEvents.Services
 
             // Despite its name, this call's result is used as the decoded JSON text of the
             // payload.
-            var bodyDecoded = StringUtility.Base64UrlEncodeAsString(jwtBody);
+            var bodyDecoded = StringUtility.Base64UrlDecodeAsString(jwtBody);
             if (string.IsNullOrEmpty(bodyDecoded))
             {
                 _logger.LogError("Base-64 Decoded JWT body is empty");

@@ -72,7 +72,7 @@ namespace Evritra.Uds.ClientEvents.Utilities
         /// </summary>
         /// <param name="input">URL-safe base64 encoded text</param>
         /// <returns>Original string</returns>
-        public static string Base64UrlEncodeAsString(string input)
+        public static string Base64UrlDecodeAsString(string input)
         {
             var bytes = Base64UrlDecode(input);
             return Encoding.UTF8.GetString(bytes);
