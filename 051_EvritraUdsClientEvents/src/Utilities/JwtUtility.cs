@@ -29,13 +29,13 @@ namespace Evritra.Uds.ClientEvents.Utilities
                 }
 
                 // Split the token into its three parts
-                (string PayloadB64, string Base64UrlPayload, string SignatureB64) parts = GetJwtParts(token);
+                (string HeaderB64, string PayloadB64, string SignatureB64) parts = GetJwtParts(token);
 
                 // Convert signature from base64url to normal base64
                 byte[] signatureBytes = StringUtility.Base64UrlDecode(parts.SignatureB64);
 
                 // Create a byte array from the first 2 parts joined by the dot separator
-                string payload = parts.PayloadB64 + "." + parts.Base64UrlPayload;
+                string payload = parts.HeaderB64 + "." + parts.PayloadB64;
                 // The signature covers the header and payload exactly as they appear in the token
                 // text, joined by a dot, before any decoding.
                 byte[] payloadBytes = Encoding.UTF8.GetBytes(payload);
@@ -71,7 +71,7 @@ namespace Evritra.Uds.ClientEvents.Utilities
         }
 
         // Split the provided JWT as parts expected of a JWT token.
-        private static (string PayloadB64, string Base64UrlPayload, string SignatureB64) GetJwtParts(string jwt)
+        private static (string HeaderB64, string PayloadB64, string SignatureB64) GetJwtParts(string jwt)
         {
             // A null or blank token and a wrong part count both throw, and the caller turns that
             // into a false result.
