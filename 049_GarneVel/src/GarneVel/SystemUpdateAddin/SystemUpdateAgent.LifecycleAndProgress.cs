@@ -132,8 +132,8 @@ namespace GarneVel.SystemUpdateAddin
         {
             try
             {
-                bool flag = ContractAgent.CheckThirdRequestRunning();
-                if (flag)
+                bool isThirdRequestRunning = ContractAgent.CheckThirdRequestRunning();
+                if (isThirdRequestRunning)
                 {
                     return false;
                 }
@@ -157,7 +157,7 @@ namespace GarneVel.SystemUpdateAddin
                     }
                 }
                 LogUtil.Logger.Info("Unload SystemUpdatePlugin");
-                LogUtil.Logger.Info(string.Format("CheckThirdRequestRunning: {0}", flag));
+                LogUtil.Logger.Info(string.Format("CheckThirdRequestRunning: {0}", isThirdRequestRunning));
                 AddinEnvironment.Exit();
                 return true;
             }
@@ -177,8 +177,8 @@ namespace GarneVel.SystemUpdateAddin
         {
             try
             {
-                bool flag = ContractAgent.CheckThirdRequestRunning();
-                if (flag)
+                bool isThirdRequestRunning = ContractAgent.CheckThirdRequestRunning();
+                if (isThirdRequestRunning)
                 {
                     return false;
                 }
@@ -203,7 +203,7 @@ namespace GarneVel.SystemUpdateAddin
                     return false;
                 }
                 LogUtil.Logger.Info("Cancel keepalive SystemUpdateAddin");
-                LogUtil.Logger.Info(string.Format("CheckThirdRequestRunning: {0}", flag));
+                LogUtil.Logger.Info(string.Format("CheckThirdRequestRunning: {0}", isThirdRequestRunning));
                 AddinEnvironment.CancelKeepAlive();
                 return true;
             }
@@ -296,22 +296,22 @@ namespace GarneVel.SystemUpdateAddin
         /// </summary>
         private string GetCurrentVantageVersion(ref bool isForEnterprise)
         {
-            string text = string.Empty;
+            string version = string.Empty;
             isForEnterprise = false;
-            text = GetCurrentUWPVersion(UAP_FAMILYNAME);
-            if (string.IsNullOrEmpty(text))
+            version = GetCurrentUWPVersion(UAP_FAMILYNAME);
+            if (string.IsNullOrEmpty(version))
             {
-                text = GetCurrentUWPVersion(UAP_FAMILYNAME_BETA);
-                if (string.IsNullOrEmpty(text))
+                version = GetCurrentUWPVersion(UAP_FAMILYNAME_BETA);
+                if (string.IsNullOrEmpty(version))
                 {
-                    text = GetCurrentUWPVersion(UAP_VANTAGE_LE_FAMILYNAME);
-                    if (!string.IsNullOrEmpty(text))
+                    version = GetCurrentUWPVersion(UAP_VANTAGE_LE_FAMILYNAME);
+                    if (!string.IsNullOrEmpty(version))
                     {
                         isForEnterprise = true;
                     }
                 }
             }
-            return text;
+            return version;
         }
 
         /// <summary>
@@ -324,9 +324,9 @@ namespace GarneVel.SystemUpdateAddin
             return delegate (Update[] updates)
             {
                 bool result = false;
-                string[] array = (from item in updates
+                string[] updateIds = (from item in updates
                                   select item.Id).ToArray<string>();
-                SUMessageBox.Win32DialogResult dialogResult = IsContinueAfterPopNotifyMessageBox(array, confirmOptions.AvailableUpdateList, confirmOptions.SupportDefer, confirmOptions.AppName, confirmOptions.DetectDND, confirmOptions.SupportLater, confirmOptions.AutoClose, false);
+                SUMessageBox.Win32DialogResult dialogResult = IsContinueAfterPopNotifyMessageBox(updateIds, confirmOptions.AvailableUpdateList, confirmOptions.SupportDefer, confirmOptions.AppName, confirmOptions.DetectDND, confirmOptions.SupportLater, confirmOptions.AutoClose, false);
                 this.SendMetricClickRebootNotification(dialogResult, confirmOptions.SupportLater);
                 if (dialogResult == SUMessageBox.Win32DialogResult.OK_YES)
                 {
@@ -416,7 +416,7 @@ namespace GarneVel.SystemUpdateAddin
                     {
                         cancelScheduleUpdateHandler();
                     }
-                    UpateTaskListDataBase.Instance.UpdateUpdateTaskListByRemovelist(array);
+                    UpateTaskListDataBase.Instance.UpdateUpdateTaskListByRemovelist(updateIds);
                     UpateTaskListDataBase.Instance.CheckAndNotify();
                 }
                 return result;
@@ -438,7 +438,7 @@ namespace GarneVel.SystemUpdateAddin
             {
                 SearchProgressResponse searchProgressResponse = new SearchProgressResponse();
                 searchProgressResponse.CurrentStep = msg_info.CurrentStep.ToString();
-                Response obj = new Response
+                Response progressResponse = new Response
                 {
                     ErrorCode = 0,
                     ErrorDesc = "Succeed",
@@ -447,7 +447,7 @@ namespace GarneVel.SystemUpdateAddin
                     Type = ResponseType.Immediate
                 };
                 SendSystemUpdateStatusResponse(PROGRESS_TYPE.SearchProgress, msg_info.Percentage.ToString(), searchProgressResponse, null, null);
-                this._getavailableupdatesdelegate(obj);
+                this._getavailableupdatesdelegate(progressResponse);
             }
             catch (Exception ex)
             {
@@ -482,13 +482,13 @@ namespace GarneVel.SystemUpdateAddin
         {
             try
             {
-                SystemUpdateStatusResponse obj = new SystemUpdateStatusResponse();
-                obj = ConstructSystemUpdateStatusResponse(progresstype, Percentage, searchprogress, downloadprogress, installprogress, null);
+                SystemUpdateStatusResponse statusResponse = new SystemUpdateStatusResponse();
+                statusResponse = ConstructSystemUpdateStatusResponse(progresstype, Percentage, searchprogress, downloadprogress, installprogress, null);
                 Response response = new Response();
                 response.ErrorCode = 0;
                 response.ErrorDesc = "Succeed";
                 response.Percentage = int.Parse(Percentage);
-                response.Payload = obj.ToJson();
+                response.Payload = statusResponse.ToJson();
                 response.Type = ResponseType.Immediate;
                 this.SetCurrentStatusResponse(response);
                 if (_IsReportProgress)
@@ -595,7 +595,7 @@ namespace GarneVel.SystemUpdateAddin
                         LogUtil.Logger.Info("error msgtype " + msgtype.ToString());
                         break;
                 }
-                Response obj = new Response
+                Response progressResponse = new Response
                 {
                     ErrorCode = 0,
                     ErrorDesc = "Succeed",
@@ -603,7 +603,7 @@ namespace GarneVel.SystemUpdateAddin
                     Payload = type,
                     Type = ResponseType.Immediate
                 };
-                intermediateResponseFunction(obj);
+                intermediateResponseFunction(progressResponse);
             }
             catch (Exception ex)
             {
@@ -625,7 +625,7 @@ namespace GarneVel.SystemUpdateAddin
             PROGRESS_TYPE progress = PROGRESS_TYPE.None;
             DownloadProgressResponse downloadProgressResponse = null;
             InstallProgressResponse installProgressResponse = null;
-            string text = string.Empty;
+            string payload = string.Empty;
             try
             {
                 switch (msg_info.CurrentActionType)
@@ -639,7 +639,7 @@ namespace GarneVel.SystemUpdateAddin
                         downloadProgressResponse.UpdateTaskList = GetUpdateTaskList();
 
 
-                        text = downloadProgressResponse.ToJson();
+                        payload = downloadProgressResponse.ToJson();
                         percentage = msg_info.DownloadProgress.Percentage;
                         break;
                     case CURRENT_ACTION_TYPE.ActionType_Install:
@@ -649,23 +649,23 @@ namespace GarneVel.SystemUpdateAddin
                         installProgressResponse.DownloadNumber = msg_info.InstallProgress.DownloadNumber.ToString();
                         installProgressResponse.TotalNumber = msg_info.InstallProgress.TotalNumber.ToString();
                         installProgressResponse.UpdateTaskList = GetUpdateTaskList();
-                        text = installProgressResponse.ToJson();
+                        payload = installProgressResponse.ToJson();
                         percentage = msg_info.InstallProgress.Percentage;
                         break;
                     default:
                         LogUtil.Logger.Info("Exception: msg_info.CurrentActionType :" + msg_info.CurrentActionType.ToString());
                         break;
                 }
-                Response obj = new Response
+                Response progressResponse = new Response
                 {
                     ErrorCode = 0,
                     ErrorDesc = "Succeed",
                     Percentage = percentage,
-                    Payload = text,
+                    Payload = payload,
                     Type = ResponseType.Immediate
                 };
                 SendSystemUpdateStatusResponse(progress, percentage.ToString(), null, downloadProgressResponse, installProgressResponse);
-                this._downloadandinstalldelegate(obj);
+                this._downloadandinstalldelegate(progressResponse);
             }
             catch (Exception ex)
             {
@@ -675,22 +675,22 @@ namespace GarneVel.SystemUpdateAddin
         /// A null reboot is written as "null". Output is one line per update, for example "Driver
         /// X[reboot type 1]".
         /// </summary>
-        private string GetUpdateListAsString(Update[] ups)
+        private string GetUpdateListAsString(Update[] updates)
         {
             StringBuilder stringBuilder = new StringBuilder();
-            string arg;
+            string rebootType;
 
-            foreach (Update update in ups)
+            foreach (Update update in updates)
             {
                 if (update.Package.Reboot != null)
                 {
-                    arg = ((int)update.Package.Reboot.Type).ToString();
+                    rebootType = ((int)update.Package.Reboot.Type).ToString();
                 }
                 else
                 {
-                    arg = "null";
+                    rebootType = "null";
                 }
-                stringBuilder.AppendFormat("{0}[reboot type {1}]\r\n", update.Title, arg);
+                stringBuilder.AppendFormat("{0}[reboot type {1}]\r\n", update.Title, rebootType);
             }
             return stringBuilder.ToString();
         }
@@ -717,18 +717,18 @@ namespace GarneVel.SystemUpdateAddin
         /// </summary>
         private Action<SystemUpdateOptions>[] ConfigGetStatusOptions(bool isReportProgress)
         {
-            Action<SystemUpdateOptions>[] array = null;
+            Action<SystemUpdateOptions>[] options = null;
             if (EnvironmentManager.Instance.IsAutoUdpateCancelSupported)
             {
                 if (GarneVel.SystemUpdateAddin.ScheduleUpdate.ScheduleUpdateStatusManager.Instance.Status == GarneVel.SystemUpdateAddin.ScheduleUpdate.ScheduleUpdateStatus.DownloadAndInstallInProgress || (isReportProgress && GarneVel.SystemUpdateAddin.ScheduleUpdate.ScheduleUpdateStatusManager.Instance.Status == GarneVel.SystemUpdateAddin.ScheduleUpdate.ScheduleUpdateStatus.DownloadAndInstallCanceled))
                 {
-                    array = new Action<SystemUpdateOptions>[]
+                    options = new Action<SystemUpdateOptions>[]
                     {
                         SystemUpdateOptions.WithCheckScheduleUpdateStatus(true)
                     };
                 }
             }
-            return array;
+            return options;
         }
     }
 }
