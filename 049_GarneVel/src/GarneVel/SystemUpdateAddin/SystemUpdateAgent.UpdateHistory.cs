@@ -54,16 +54,16 @@ namespace GarneVel.SystemUpdateAddin
                 }
 
                 List<Modern.Contracts.SystemOptimization.SystemUpdate.UpdateInformation> criticalUpdateInfoList = new List<Modern.Contracts.SystemOptimization.SystemUpdate.UpdateInformation>();
-                bool workAround = false;
+                bool forceRefresh = false;
                 // Only the exact string "ForceRefresh" runs a fresh online check. Any other value,
                 // including null, uses the cached update lists below.
                 if (requestXml.RetrievalMethod != null && requestXml.RetrievalMethod == "ForceRefresh")
                 {
-                    workAround = true;
+                    forceRefresh = true;
                 }
                 int countOfCriticalUpdatesPickList = 0;
 
-                if (workAround)
+                if (forceRefresh)
                 {
                     Evritra.VantageService.Utilities.LogUtil.Logger.Info(string
                       .Format("GetCriticalUpdateNumber,check for update.\r\n" ));
@@ -433,12 +433,12 @@ namespace GarneVel.SystemUpdateAddin
                         };
                         items.Add(updatesItem);
                     }
-                    foreach (var temp in items)
+                    foreach (var historyItem in items)
                     {
                         // Indexes 0, 2 and 5 are PackageID, PackageDesc and Status in the list
                         // built above. Reordering that list changes what this log line shows.
-                        LogUtil.Logger.Info("Update history item:\n " + temp?.UpdateAttributeItemList[0]?.value + " \n "
-                                                                             + temp?.UpdateAttributeItemList[2]?.value + " \n " + temp?.UpdateAttributeItemList[5]?.value);
+                        LogUtil.Logger.Info("Update history item:\n " + historyItem?.UpdateAttributeItemList[0]?.value + " \n "
+                                                                             + historyItem?.UpdateAttributeItemList[2]?.value + " \n " + historyItem?.UpdateAttributeItemList[5]?.value);
                     }
                 }
                 response.UpdateHistoryList = items.ToArray();
