@@ -118,19 +118,19 @@ namespace Evritra.Uds.ClientEvents.Utilities
             }
 
             // Create a new byte array that contains the eight byte cng prefix, and the public key payload
-            int pathToPublicValue = 96; // the 96 bytes of the public key after the prefix
+            int publicKeyLength = 96; // the 96 bytes of the public key after the prefix
             // The blob is the 8-byte header plus 96 bytes of key data, so 104 bytes in all.
-            byte[] justMyX = new byte[cngBlobPrefix.Length + pathToPublicValue];
+            byte[] cngKeyBlob = new byte[cngBlobPrefix.Length + publicKeyLength];
 
             // Copy the prefix bytes CNG expects
-            Buffer.BlockCopy(cngBlobPrefix, 0, justMyX, 0, cngBlobPrefix.Length);
+            Buffer.BlockCopy(cngBlobPrefix, 0, cngKeyBlob, 0, cngBlobPrefix.Length);
 
             // Copy the 96 bytes after the prefix that hold the public key
-            Buffer.BlockCopy(xFromCert, xPrefixExpectation.Length, justMyX, cngBlobPrefix.Length, pathToPublicValue);
+            Buffer.BlockCopy(xFromCert, xPrefixExpectation.Length, cngKeyBlob, cngBlobPrefix.Length, publicKeyLength);
 
             // An input longer than the expected header plus 96 bytes has its extra bytes ignored;
             // a shorter one makes BlockCopy throw.
-            return CngKey.Import(justMyX, CngKeyBlobFormat.EccPublicBlob);
+            return CngKey.Import(cngKeyBlob, CngKeyBlobFormat.EccPublicBlob);
         }
     }
 }
