@@ -277,9 +277,9 @@ namespace RenveVel.Entry
             {
                 try
                 {
-                    int r = NativeMethods.WlanCloseHandle(handle, IntPtr.Zero);
-                    LogUtil.Logger.Info($"Wlan handle closed. Result=0x{r:X}");
-					return r;
+                    int closeResult = NativeMethods.WlanCloseHandle(handle, IntPtr.Zero);
+                    LogUtil.Logger.Info($"Wlan handle closed. Result=0x{closeResult:X}");
+					return closeResult;
                 }
                 catch (Exception ex)
                 {

@@ -400,8 +400,8 @@ namespace RenveVel.Services
             }
 
             bool enable;
-            bool ret = bool.TryParse(status, out enable);
-            if (ret)
+            bool parsed = bool.TryParse(status, out enable);
+            if (parsed)
             {
                 return enable;
             }

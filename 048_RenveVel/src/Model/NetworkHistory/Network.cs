@@ -244,8 +244,8 @@ namespace RenveVel.Model.NetworkHistory
                 List<Explanation> explanations = new List<Explanation>();
                 if (!string.IsNullOrEmpty(value))
                 {
-                    var array = value.Split(',');
-                    foreach (var item in array)
+                    var tokens = value.Split(',');
+                    foreach (var item in tokens)
                     {
                         // Every token is checked against every enum value, case-insensitively and
                         // after trimming. Unknown tokens are skipped, and repeated tokens add
