@@ -92,7 +92,7 @@ namespace RenveVel.Services
         public void SaveSessionState(SessionState state)
         {
             _userData.State = state;
-            SaveUserDateToXmlFile();
+            SaveUserDataToXmlFile();
         }
 
         public MessageHistory GetMessageHistory()
@@ -103,7 +103,7 @@ namespace RenveVel.Services
         public void SaveMessageHistory(MessageHistory history)
         {
             _userData.MessageHistory = history;
-            SaveUserDateToXmlFile();
+            SaveUserDataToXmlFile();
         }
 
         public NetworkHistory GetNetworkHistory()
@@ -114,7 +114,7 @@ namespace RenveVel.Services
         public void SaveNetworkHistory(NetworkHistory history)
         {
             _userData.NetworkHistory = history;
-            SaveUserDateToXmlFile();
+            SaveUserDataToXmlFile();
         }
 
         public PromoteToastState GetPromoteToastState()
@@ -131,14 +131,14 @@ namespace RenveVel.Services
             var oldInterval = _userData.PromoteToast.Interval;
             _userData.PromoteToast = promoteToast;
             _userData.PromoteToast.Interval = oldInterval;
-            SaveUserDateToXmlFile();
+            SaveUserDataToXmlFile();
         }
         /// <summary>
         /// The write truncates the file, rewinds it and saves it while holding _lockObj. The lock
         /// makes concurrent saves take turns on the shared stream. DateCreated is set on the first
         /// save only.
         /// </summary>
-        private void SaveUserDateToXmlFile()
+        private void SaveUserDataToXmlFile()
         {
             if (!_userData.DateCreated.HasValue)
             {
