@@ -199,11 +199,10 @@ namespace Evritra.Uds.ClientEvents.Services
 
         public async Task<ProductPolicy> GetProductPolicyAsync(string productName)
         {
-            var pol = await GetPolicyAsync();
+            var policy = await GetPolicyAsync();
             // Product ids match without regard to case; null is returned when no policy or product
             // matches.
-            var result = pol?.Products?.FirstOrDefault(x => x.Id != null && x.Id.Equals(productName, StringComparison.OrdinalIgnoreCase));
-            return result;
+            return policy?.Products?.FirstOrDefault(x => x.Id != null && x.Id.Equals(productName, StringComparison.OrdinalIgnoreCase));
         }
 
         /// <summary>
