@@ -231,8 +231,7 @@ namespace Evritra.Uds.ClientEvents.Services
                 return null;
             }
 
-            // Despite its name, this call's result is used as the decoded JSON text of the
-            // payload.
+            // The result is the decoded JSON text of the payload.
             var bodyDecoded = StringUtility.Base64UrlDecodeAsString(jwtBody);
             if (string.IsNullOrEmpty(bodyDecoded))
             {
