@@ -85,10 +85,10 @@ internal static class UdsBundleTransformer
         for (int i = 0; i < bundles.Count(); i++)
         {
             var bundle = bundles.ElementAt(i);
-            var size2 = GetSizeOfBundleInBytes(bundle);
+            var bundleSize = GetSizeOfBundleInBytes(bundle);
             // A bundle larger than the limit on its own cannot share a batch without overflowing,
             // so it is first broken into pieces that each carry its context.
-            if (size2 > PaddedMaxBundleSizeBytes)
+            if (bundleSize > PaddedMaxBundleSizeBytes)
             {
                 // single bundle is too big.
                 var smallerBundles = SplitSingleBundleIntoMultiple(bundle, _logger);
@@ -103,7 +103,7 @@ internal static class UdsBundleTransformer
             }
             else
             {
-                addItemToCurrentBatch(bundle, size2);
+                addItemToCurrentBatch(bundle, bundleSize);
             }
 
             // when we are done, add the leftovers that are not completely filling up a batch and passing the limit.
