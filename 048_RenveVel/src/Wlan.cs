@@ -13,19 +13,19 @@ namespace RenveVel {
             // Creates the Network List Manager COM object from its CLSID.
             var networkListManager = (NETWORKLIST.NetworkListManager)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("DCB00C01-570F-4A9B-8D69-199FDBA5723B")));
             var connections = networkListManager.GetNetworkConnections();
-            NETWORKLIST.INetworkConnection nc;
+            NETWORKLIST.INetworkConnection connection;
             uint fetched = 0;
             // Fetches one connection at a time; fetched becomes 0 once the enumeration is
             // exhausted, which ends the loop.
-            connections.Next(1, out nc, ref fetched);
+            connections.Next(1, out connection, ref fetched);
             while (fetched == 1)
             {
                 // object.Equals compares the boxed Guid values, so two equal adapter IDs match.
-                if (object.Equals(nc.GetAdapterId() , id))
+                if (object.Equals(connection.GetAdapterId() , id))
                 {
-                    return nc.IsConnectedToInternet;
+                    return connection.IsConnectedToInternet;
                 }
-                connections.Next(1, out nc, ref fetched);
+                connections.Next(1, out connection, ref fetched);
             }
             // Also returned when no connection has the given adapter ID.
             return false;
