@@ -56,13 +56,13 @@ public class SortableEventRecord : EventRecord
         // The order device, environment, product, user must stay fixed, or equal contexts would
         // hash differently.
         var result = new StringBuilder();
-        GetFingerprint(result, context.Device);
+        AppendFingerprint(result, context.Device);
         result.Append('|');
-        GetFingerprint(result, context.Environment);
+        AppendFingerprint(result, context.Environment);
         result.Append('|');
-        GetFingerprint(result, context.Product);
+        AppendFingerprint(result, context.Product);
         result.Append('|');
-        GetFingerprint(result, context.User);
+        AppendFingerprint(result, context.User);
         result.Append('|');
 
         return StringUtility.GetSha256hash(result.ToString());
@@ -73,7 +73,7 @@ public class SortableEventRecord : EventRecord
     /// </summary>
     /// <param name="sb">StringBuilder to append to</param>
     /// <param name="context">Context to append</param>
-    private static void GetFingerprint(StringBuilder sb, DeviceContext context)
+    private static void AppendFingerprint(StringBuilder sb, DeviceContext context)
     {
         if (context == null || sb == null)
         {
@@ -91,7 +91,7 @@ public class SortableEventRecord : EventRecord
     /// </summary>
     /// <param name="sb">StringBuilder to append to</param>
     /// <param name="context">Context to append</param>
-    private static void GetFingerprint(StringBuilder sb, EnvironmentContext context)
+    private static void AppendFingerprint(StringBuilder sb, EnvironmentContext context)
     {
         if (context == null || sb == null)
         {
@@ -110,7 +110,7 @@ public class SortableEventRecord : EventRecord
     /// </summary>
     /// <param name="sb">StringBuilder to append to</param>
     /// <param name="context">Context to append</param>
-    private static void GetFingerprint(StringBuilder sb, ProductContext context)
+    private static void AppendFingerprint(StringBuilder sb, ProductContext context)
     {
         if (context == null || sb == null)
         {
@@ -127,7 +127,7 @@ public class SortableEventRecord : EventRecord
     /// </summary>
     /// <param name="sb">StringBuilder to append to</param>
     /// <param name="context">Context to append</param>
-    private static void GetFingerprint(StringBuilder sb, UserContext context)
+    private static void AppendFingerprint(StringBuilder sb, UserContext context)
     {
         if (context == null || sb == null)
         {
