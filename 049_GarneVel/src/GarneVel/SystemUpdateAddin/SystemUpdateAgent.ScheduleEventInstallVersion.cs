@@ -48,7 +48,7 @@ namespace GarneVel.SystemUpdateAddin
                     downloadAndInstallRequest.UpdateItem = arrayLists.ToArray(typeof(Item)) as Item[];
                     // The handler result is a tuple whose second item is the thread status; a null
                     // tuple leaves the default status.
-                    Tuple<DownloadAndInstallResponse, ProgressThread.ThreadStatus> tuples = await this.DownloadAndInstallUpdatesAndHandleResult(downloadAndInstallRequest, 0u, null, new Action<Evritra.VantageService.Utilities.Contract.Response>(this.mydelegate), false, confirmOptions);
+                    Tuple<DownloadAndInstallResponse, ProgressThread.ThreadStatus> tuples = await this.DownloadAndInstallUpdatesAndHandleResult(downloadAndInstallRequest, 0u, null, new Action<Evritra.VantageService.Utilities.Contract.Response>(this.IgnoreResponse), false, confirmOptions);
                     if (tuples != null)
                     {
                         result = tuples.Item2;
@@ -273,7 +273,7 @@ namespace GarneVel.SystemUpdateAddin
                     UpdateInformationResponse updates = await this.SystemUpdate_GetAvailableUpdates(new UpdateInformationRequest
                     {
                         Language = this.GetCurrentUserLanguage()
-                    }, new System.Action<Evritra.VantageService.Utilities.Contract.Response>(this.mydelegate), executeType, isNeedPatch, true);
+                    }, new System.Action<Evritra.VantageService.Utilities.Contract.Response>(this.IgnoreResponse), executeType, isNeedPatch, true);
                     Dictionary<string, DetailedUpdateHistory> detailedUpdateMap = null;
                     // Packages installed on the last run are removed from the results, except for
                     // command-line updates, which keep the full list.

@@ -217,7 +217,7 @@ namespace GarneVel.SystemUpdateAddin
             return response;
         }
         
-        private void mydelegate(Evritra.VantageService.Utilities.Contract.Response response)
+        private void IgnoreResponse(Evritra.VantageService.Utilities.Contract.Response response)
         {
 
         }

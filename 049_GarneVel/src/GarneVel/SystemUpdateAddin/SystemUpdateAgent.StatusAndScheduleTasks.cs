@@ -299,7 +299,7 @@ namespace GarneVel.SystemUpdateAddin
                     List<String> newPendingList = new List<string>();
                     UpdateInformationRequest updateList = new UpdateInformationRequest();
                     updateList.Language = "en";
-                    UpdateInformationResponse updateInforRsp = await SystemUpdate_GetAvailableUpdates(updateList, mydelegate, ExecuteType.CheckForUpdates, true, false);
+                    UpdateInformationResponse updateInforRsp = await SystemUpdate_GetAvailableUpdates(updateList, IgnoreResponse, ExecuteType.CheckForUpdates, true, false);
 
                     List<String> removeList = new List<string>();
                     if (updateInforRsp.UpdateInfo != null && updateInforRsp.UpdateInfo.Length > 0)
