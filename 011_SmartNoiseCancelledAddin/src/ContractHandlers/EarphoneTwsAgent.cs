@@ -1584,13 +1584,13 @@ namespace SmartNoiseCancelledAddin.ContractHandlers
             LogUtil.Logger.Info($"GenericToastPopup: cmd = {cmd}");
 
             string sID;
-            Dictionary<string, string> dict1;
-            if (GetToastConfig(data, _machineType, out sID, out dict1))
+            Dictionary<string, string> placeholders;
+            if (GetToastConfig(data, _machineType, out sID, out placeholders))
             {
                 if (_enableToastPopupWndOpt == 1)
                 {
 
-                    if (ToastPopupWndMain(sID, dict1))
+                    if (ToastPopupWndMain(sID, placeholders))
                     {
                         LogUtil.Logger.Info($"GenericToastPopup: ToastPopupWndMain(sID, dict1). and will be display later!!sID = {sID}");
                     }
@@ -1602,7 +1602,7 @@ namespace SmartNoiseCancelledAddin.ContractHandlers
                 else//call messaging Addins QueueMessage()
                 {
                     string dlgId = "";
-                    ToastPopupWndImplSub1(sID, dict1, out dlgId);
+                    ToastPopupWndImplSub1(sID, placeholders, out dlgId);
                 }
 
             }
@@ -1626,10 +1626,10 @@ namespace SmartNoiseCancelledAddin.ContractHandlers
         /// that has isSend not "0" and a toastFiledName adds "%name%" mapped to the input value
         /// with the same property name, or "" if the input lacks it.
         /// </summary>
-        public bool GetToastConfig(string data, string machineType, out string sId, out Dictionary<string, string> dict1)
+        public bool GetToastConfig(string data, string machineType, out string sId, out Dictionary<string, string> placeholders)
         {
             sId = "";
-            dict1 = new Dictionary<string, string>();
+            placeholders = new Dictionary<string, string>();
 
             JObject jsonObjectInput = JObject.Parse(data);
             // JObject.Parse throws rather than returning null, so this branch only guards against
@@ -1730,7 +1730,7 @@ namespace SmartNoiseCancelledAddin.ContractHandlers
                     }
                 }
                 // Add throws if two fields map to the same placeholder name.
-                dict1.Add(sFiledName, sFiledValue);
+                placeholders.Add(sFiledName, sFiledValue);
             }
 
             return sId != "";
@@ -1887,34 +1887,34 @@ namespace SmartNoiseCancelledAddin.ContractHandlers
         /// Parses "a=1&amp;b=2" into pairs. Items without "=" are skipped, and text after a second
         /// "=" is dropped. A duplicate key throws from Add. It always returns true.
         /// </summary>
-        public bool GetNotificationArgumentsDictionary(string Input,  out Dictionary<string, string> dict1)
+        public bool GetNotificationArgumentsDictionary(string Input,  out Dictionary<string, string> arguments)
         {
-            dict1 = new Dictionary<string, string>();
+            arguments = new Dictionary<string, string>();
             string toast_properties_separator = "&";
             string toast_property_separator = "=";
-            var List1 = new List<string>(Input.Split(new[] { toast_properties_separator }, StringSplitOptions.None));
-            foreach (string item in List1)
+            var items = new List<string>(Input.Split(new[] { toast_properties_separator }, StringSplitOptions.None));
+            foreach (string item in items)
             {
 
-                string[] List2 = item.Split(new[] { toast_property_separator }, StringSplitOptions.None);
-                if (List2.Length >= 2)
+                string[] keyAndValue = item.Split(new[] { toast_property_separator }, StringSplitOptions.None);
+                if (keyAndValue.Length >= 2)
                 {
-                    dict1.Add(List2[0], List2[1]);
+                    arguments.Add(keyAndValue[0], keyAndValue[1]);
                 }
             }
 
             return true;
         }
 
-        public string GetbuttonClickedValue(string Input1)
+        public string GetbuttonClickedValue(string notificationArguments)
         {
             string buttonClicked = "";
-            Dictionary<string, string> dict1;
-            GetNotificationArgumentsDictionary(Input1, out dict1);
+            Dictionary<string, string> arguments;
+            GetNotificationArgumentsDictionary(notificationArguments, out arguments);
             string buttonClicked_key = "buttonClicked";
-            if (dict1.ContainsKey(buttonClicked_key))
+            if (arguments.ContainsKey(buttonClicked_key))
             {
-                buttonClicked = dict1[buttonClicked_key];
+                buttonClicked = arguments[buttonClicked_key];
             }
             return buttonClicked;
         }
@@ -1945,18 +1945,18 @@ namespace SmartNoiseCancelledAddin.ContractHandlers
         /// Only the first-connect and connected toast ids can be shown. Any other id returns false
         /// without showing anything.
         /// </summary>
-        private bool ToastPopupWndMain(string sID, Dictionary<string, string> dict1)
+        private bool ToastPopupWndMain(string sID, Dictionary<string, string> placeholders)
         {
             bool bRet = false;
 
             ToastPopupWndType toastWndType = GetToastPopupWndType(sID);
             if (toastWndType == ToastPopupWndType.FirstPopup)
             {
-                bRet = FirstConnectPopupWndHanle(sID, dict1);
+                bRet = FirstConnectPopupWndHanle(sID, placeholders);
             }
             else if (toastWndType == ToastPopupWndType.ConnectedPopup)
             {
-                bRet = NormalConnectedPopupWndHanle(sID, dict1);
+                bRet = NormalConnectedPopupWndHanle(sID, placeholders);
             }
 
             return bRet;
@@ -1967,7 +1967,7 @@ namespace SmartNoiseCancelledAddin.ContractHandlers
         /// new one, so at most one is tracked. The result is true only if the new dialog id was
         /// saved.
         /// </summary>
-        private bool FirstConnectPopupWndHanle(string sID, Dictionary<string, string> dict1)
+        private bool FirstConnectPopupWndHanle(string sID, Dictionary<string, string> placeholders)
         {
             bool bRet = false;
 
@@ -1994,7 +1994,7 @@ namespace SmartNoiseCancelledAddin.ContractHandlers
             }
 
             string sDialogId = "";
-            if (ToastPopupWndImplMain(sID, dict1, out sDialogId))
+            if (ToastPopupWndImplMain(sID, placeholders, out sDialogId))
             {
                 LogUtil.Logger.Info("[FirstConnectPopupWndHanle] ToastPopupWndImplMain() success!");
                 if (sDialogId != "")
@@ -2024,7 +2024,7 @@ namespace SmartNoiseCancelledAddin.ContractHandlers
         /// in that window. For example, with max 30, min 5 and 22 s elapsed, 8 s is left and the
         /// timer uses 8. With 28 s elapsed only 2 s is left, so the timer uses 5.
         /// </summary>
-        private bool NormalConnectedPopupWndHanle(string sID, Dictionary<string, string> dict1)
+        private bool NormalConnectedPopupWndHanle(string sID, Dictionary<string, string> placeholders)
         {
             bool bRet = false;
 
@@ -2055,7 +2055,7 @@ namespace SmartNoiseCancelledAddin.ContractHandlers
             }
 
             string sDialogId = "";
-            if (ToastPopupWndImplMain(sID, dict1, out sDialogId))
+            if (ToastPopupWndImplMain(sID, placeholders, out sDialogId))
             {
                 LogUtil.Logger.Info("[NormalConnectedPopupWndHanle] ToastPopupWndImplMain() success!");
                 if (sDialogId != "")
@@ -2270,17 +2270,17 @@ namespace SmartNoiseCancelledAddin.ContractHandlers
 
         private string GenerateDismissMessagePayload(string sDlgId)
         {
-            JObject jsonObject1 = new JObject
+            JObject payload = new JObject
             {
                 ["toastDialogId"] = sDlgId,
             };
-            return jsonObject1.ToString();
+            return payload.ToString();
         }
 
-        private bool ToastPopupWndImplMain(string sID, Dictionary<string, string> dict1, out string sDialogId)
+        private bool ToastPopupWndImplMain(string sID, Dictionary<string, string> placeholders, out string sDialogId)
         {
             sDialogId = "";
-            return ToastPopupWndImplSub2(sID, dict1, out sDialogId);           
+            return ToastPopupWndImplSub2(sID, placeholders, out sDialogId);           
         }
 
 
@@ -2332,25 +2332,25 @@ namespace SmartNoiseCancelledAddin.ContractHandlers
         /// Always returns true and never sets a dialog id. The outcome of the queued message is
         /// only logged on the worker thread.
         /// </summary>
-        private bool ToastPopupWndImplSub1(string sID, Dictionary<string, string> dict1, out string sDialogId)
+        private bool ToastPopupWndImplSub1(string sID, Dictionary<string, string> placeholders, out string sDialogId)
         {
             sDialogId = "";
 
-            ToastPopupWndByQueueMessage obj1 = new ToastPopupWndByQueueMessage();
-            if (obj1 != null)
+            ToastPopupWndByQueueMessage queuedPopup = new ToastPopupWndByQueueMessage();
+            if (queuedPopup != null)
             {
-                obj1.m_ToastID = sID;
-                obj1.m_toastDict=dict1;
+                queuedPopup.m_ToastID = sID;
+                queuedPopup.m_toastDict=placeholders;
 
                 LogUtil.Logger.Info("Before exec obj1.StartThread()...");
-                obj1.StartThread();
+                queuedPopup.StartThread();
                 LogUtil.Logger.Info("After exec obj1.StartThread()...");
             }
 
             return true;
         }
 
-        private bool ToastPopupWndImplSub2(string sID, Dictionary<string, string> dict1, out string sDialogId)
+        private bool ToastPopupWndImplSub2(string sID, Dictionary<string, string> placeholders, out string sDialogId)
         {
             sDialogId = "";
             var rpcClient = new RpcClient("8EEFA2E8-D033-4A08-A484-139C0B09371D");
@@ -2358,7 +2358,7 @@ namespace SmartNoiseCancelledAddin.ContractHandlers
             {
                 Contract = "SystemManagement.Messaging",
                 Command = "Trigger-Message",
-                Payload = GenerateTriggerMessagePayload(sID, dict1),
+                Payload = GenerateTriggerMessagePayload(sID, placeholders),
             };
             LogUtil.Logger.Info("before exec rpcClient.MakeRequest(" + request.ToJson() + ")");
             var response = rpcClient.MakeRequest(request.ToJson());
@@ -2414,24 +2414,24 @@ namespace SmartNoiseCancelledAddin.ContractHandlers
         /// Each placeholder becomes a {key,value} entry in resources. sDlgId here is the toast id,
         /// not a dialog id.
         /// </summary>
-        private string GenerateTriggerMessagePayload(string sDlgId, Dictionary<string, string> dict1)
+        private string GenerateTriggerMessagePayload(string sDlgId, Dictionary<string, string> placeholders)
         {
-            JArray array1 = new JArray();
-            foreach (KeyValuePair<string, string> pair in dict1)
+            JArray resources = new JArray();
+            foreach (KeyValuePair<string, string> pair in placeholders)
             {
-                JObject jsonObject1 = new JObject
+                JObject resource = new JObject
                 {
                     ["key"] = pair.Key,
                     ["value"] = pair.Value
                 };
-                array1.Add(jsonObject1);
+                resources.Add(resource);
             }
 
             JObject jsonObject = new JObject
             {
                 ["id"] = sDlgId,
                 ["associatedApp"] = "E046963F.EvritraCompanion_k1h2ywk1493x8",
-                ["resources"] = array1,
+                ["resources"] = resources,
                 ["canPopupAtSameTime"] = true
             };
             return jsonObject.ToString();
