@@ -2204,19 +2204,19 @@ namespace SmartNoiseCancelledAddin.ContractHandlers
             string KeyPath = _keyEarphoneTWS;
             string valueName = "ToastPopupStartTime";
 
-            long lValue1 = GetCurrentTimeStamp();
+            long currentTimeStamp = GetCurrentTimeStamp();
 
-            if (!SetRegValue(rootkey, KeyPath, valueName, lValue1))
+            if (!SetRegValue(rootkey, KeyPath, valueName, currentTimeStamp))
             {
                 LogUtil.Logger.Info("[SetBTConnectStartTimeToReg] SetRegValue() fail!KeyPath is: " + KeyPath + ",valueName is: " + valueName + " ");
             }
             else
             {
-                LogUtil.Logger.Info($"[SetBTConnectStartTimeToReg] SetRegValue() successful!KeyPath is: {KeyPath},valueName is: {valueName} ,Tcurrent is:{lValue1}!");
+                LogUtil.Logger.Info($"[SetBTConnectStartTimeToReg] SetRegValue() successful!KeyPath is: {KeyPath},valueName is: {valueName} ,Tcurrent is:{currentTimeStamp}!");
             }
 
             valueName = "ToastPopupStartTimeCopy";
-            SetRegValue(rootkey, KeyPath, valueName, lValue1);
+            SetRegValue(rootkey, KeyPath, valueName, currentTimeStamp);
         }
 
         private void ResetBTConnectStartTimeToReg()
@@ -2224,14 +2224,14 @@ namespace SmartNoiseCancelledAddin.ContractHandlers
             RegistryKey rootkey = Registry.CurrentUser;
             string KeyPath = _keyEarphoneTWS;
             string valueName = "ToastPopupStartTime";
-            long lValue1 = 0;
-            if (!SetRegValue(rootkey, KeyPath, valueName, lValue1))
+            long startTimeStamp = 0;
+            if (!SetRegValue(rootkey, KeyPath, valueName, startTimeStamp))
             {
                 LogUtil.Logger.Info("SetRegValue() fail!KeyPath is: " + KeyPath + ",valueName is: " + valueName + " ");
             }
             else
             {
-                LogUtil.Logger.Info($"SetRegValue() successful!KeyPath is: {KeyPath},valueName is: {valueName} ,Tcurrent is:{lValue1}!");
+                LogUtil.Logger.Info($"SetRegValue() successful!KeyPath is: {KeyPath},valueName is: {valueName} ,Tcurrent is:{startTimeStamp}!");
             }
         }
 
@@ -2448,24 +2448,21 @@ namespace SmartNoiseCancelledAddin.ContractHandlers
         /// OpenSubKey does not create the key, so writes fail until the key exists. Only
         /// InitSmartShareRegistry creates keys.
         /// </summary>
-        private static bool SetRegValue(RegistryKey rootkey, string KeyPath, string valueName, string value1)
+        private static bool SetRegValue(RegistryKey rootkey, string KeyPath, string valueName, string value)
         {
             bool bRet = false;
-            string sKeyPath1 = KeyPath;
-            string sValueName1 = valueName;
-            string sValue1 = value1;
             try
             {
-                using (RegistryKey registryKey = rootkey.OpenSubKey(sKeyPath1, true))
+                using (RegistryKey registryKey = rootkey.OpenSubKey(KeyPath, true))
                 {
                     if (registryKey != null)
                     {
-                        registryKey.SetValue(sValueName1, sValue1, RegistryValueKind.String);
+                        registryKey.SetValue(valueName, value, RegistryValueKind.String);
                         bRet = true;
                     }
                     else
                     {
-                        LogUtil.Logger.Info("The registry key cannot be found。registryKeyPath: " + sKeyPath1 + ", valueName1: " + sValueName1 + "！");
+                        LogUtil.Logger.Info("The registry key cannot be found。registryKeyPath: " + KeyPath + ", valueName1: " + valueName + "！");
                     }
                 }
             }
@@ -2476,23 +2473,21 @@ namespace SmartNoiseCancelledAddin.ContractHandlers
             return bRet;
         }
 
-        private static bool SetRegValue(RegistryKey rootkey, string KeyPath, string valueName, long nvalue1)
+        private static bool SetRegValue(RegistryKey rootkey, string KeyPath, string valueName, long value)
         {
             bool bRet = false;
-            string sKeyPath1 = KeyPath;
-            string sValueName1 = valueName;
             try
             {
-                using (RegistryKey registryKey = rootkey.OpenSubKey(sKeyPath1, true))
+                using (RegistryKey registryKey = rootkey.OpenSubKey(KeyPath, true))
                 {
                     if (registryKey != null)
                     {
-                        registryKey.SetValue(sValueName1, nvalue1, RegistryValueKind.QWord);
+                        registryKey.SetValue(valueName, value, RegistryValueKind.QWord);
                         bRet = true;
                     }
                     else
                     {
-                        LogUtil.Logger.Info("The registry key cannot be found。registryKeyPath: " + sKeyPath1 + ", valueName1: " + sValueName1 + "！");
+                        LogUtil.Logger.Info("The registry key cannot be found。registryKeyPath: " + KeyPath + ", valueName1: " + valueName + "！");
                     }
                 }
             }
@@ -2504,36 +2499,34 @@ namespace SmartNoiseCancelledAddin.ContractHandlers
         }
 
         /// <summary>
-        /// Returns true when the key exists even if the value is missing; value1 is then "".
+        /// Returns true when the key exists even if the value is missing; value is then "".
         /// </summary>
-        private static bool GetRegValue(RegistryKey rootkey, string KeyPath, string valueName, out string value1)
+        private static bool GetRegValue(RegistryKey rootkey, string KeyPath, string valueName, out string value)
         {
-            value1 = "";
+            value = "";
             bool bRet = false;
 
-            string sKeyPath1 = KeyPath;
-            string sValueName1 = valueName;
 
             try
             {
-                using (RegistryKey registryKey = rootkey.OpenSubKey(sKeyPath1))
+                using (RegistryKey registryKey = rootkey.OpenSubKey(KeyPath))
                 {
                     if (registryKey != null)
                     {
-                        object registryValue = registryKey.GetValue(sValueName1);
+                        object registryValue = registryKey.GetValue(valueName);
                         if (registryValue != null)
                         {
-                            value1 = registryValue.ToString();
+                            value = registryValue.ToString();
                         }
                         else
                         {
-                            LogUtil.Logger.Info("Cannot find the registry key value。1:registryKeyPath: " + sKeyPath1 + ", valueName1: " + sValueName1 + "！");
+                            LogUtil.Logger.Info("Cannot find the registry key value。1:registryKeyPath: " + KeyPath + ", valueName1: " + valueName + "！");
                         }
                         bRet = true;
                     }
                     else
                     {
-                        LogUtil.Logger.Info("Cannot find the registry key value。2:registryKeyPath: " + sKeyPath1 + ", valueName1: " + sValueName1 + "！");
+                        LogUtil.Logger.Info("Cannot find the registry key value。2:registryKeyPath: " + KeyPath + ", valueName1: " + valueName + "！");
                     }
                 }
             }
@@ -2546,37 +2539,35 @@ namespace SmartNoiseCancelledAddin.ContractHandlers
         }
 
         /// <summary>
-        /// Returns true only if the value exists and parses as Int64. Otherwise value1 stays 0,
+        /// Returns true only if the value exists and parses as Int64. Otherwise value stays 0,
         /// which callers treat as "unset".
         /// </summary>
-        private static bool GetRegValue(RegistryKey rootkey, string KeyPath, string valueName, out long value1)
+        private static bool GetRegValue(RegistryKey rootkey, string KeyPath, string valueName, out long value)
         {
-            value1 = 0;
+            value = 0;
             bool bRet = false;
 
-            string sKeyPath1 = KeyPath;
-            string sValueName1 = valueName;
             try
             {
-                using (RegistryKey registryKey = rootkey.OpenSubKey(sKeyPath1))
+                using (RegistryKey registryKey = rootkey.OpenSubKey(KeyPath))
                 {
                     if (registryKey != null)
                     {
-                        object registryValue = registryKey.GetValue(sValueName1);
+                        object registryValue = registryKey.GetValue(valueName);
                         if (registryValue != null)
                         {
-                            value1 = Int64.Parse(registryValue.ToString());
+                            value = Int64.Parse(registryValue.ToString());
                             bRet = true;
                         }
                         else
                         {
-                            LogUtil.Logger.Info("Cannot find the registry key value。1:registryKeyPath: " + sKeyPath1 + ", valueName1: " + sValueName1 + "！");
+                            LogUtil.Logger.Info("Cannot find the registry key value。1:registryKeyPath: " + KeyPath + ", valueName1: " + valueName + "！");
                         }
 
                     }
                     else
                     {
-                        LogUtil.Logger.Info("Cannot find the registry key value。2:registryKeyPath: " + sKeyPath1 + ", valueName1: " + sValueName1 + "！");
+                        LogUtil.Logger.Info("Cannot find the registry key value。2:registryKeyPath: " + KeyPath + ", valueName1: " + valueName + "！");
                     }
                 }
             }
@@ -2880,8 +2871,8 @@ namespace SmartNoiseCancelledAddin.ContractHandlers
             RegistryKey rootkey = Registry.CurrentUser;
             string KeyPath = _keySmartShare;
             string valueName = "SmartShare";
-            string value1 = enableSmartShare ? "1" : "0";
-            SetRegValue(rootkey, KeyPath, valueName, value1);
+            string value = enableSmartShare ? "1" : "0";
+            SetRegValue(rootkey, KeyPath, valueName, value);
         }
 
         private void EnsureRegistryKeyExists(string registryPath)
@@ -3269,15 +3260,15 @@ namespace SmartNoiseCancelledAddin.ContractHandlers
             string KeyPath = _keyEarphoneTWS;
             string valueName = "HideForDayDateAndTime";
 
-            long lValue1 = GetCurrentTimeStamp();
+            long currentTimeStamp = GetCurrentTimeStamp();
 
-            if (!SetRegValue(rootkey, KeyPath, valueName, lValue1))
+            if (!SetRegValue(rootkey, KeyPath, valueName, currentTimeStamp))
             {
                 LogUtil.Logger.Info("[SetHideForDayDateAndTimeToReg] SetRegValue() fail!KeyPath is: " + KeyPath + ",valueName is: " + valueName + " ");
             }
             else
             {
-                LogUtil.Logger.Info($"[SetHideForDayDateAndTimeToReg] SetRegValue() successful!KeyPath is: {KeyPath},valueName is: {valueName} ,Tcurrent is:{lValue1}!");
+                LogUtil.Logger.Info($"[SetHideForDayDateAndTimeToReg] SetRegValue() successful!KeyPath is: {KeyPath},valueName is: {valueName} ,Tcurrent is:{currentTimeStamp}!");
             }
 
         }
