@@ -2617,25 +2617,25 @@ namespace SmartNoiseCancelledAddin.ContractHandlers
                 return;
             }
 
-            var token1 = token.SelectToken("enableOpt");
-            var token2 = token.SelectToken("connectedMaxAllowSeconds");
-            var token3 = token.SelectToken("connectedMinDisplaySeconds");
-            var token4 = token.SelectToken("popupAfterBleReconnect");
-            if (token1 != null)
+            var enableOptToken = token.SelectToken("enableOpt");
+            var maxAllowSecondsToken = token.SelectToken("connectedMaxAllowSeconds");
+            var minDisplaySecondsToken = token.SelectToken("connectedMinDisplaySeconds");
+            var popupAfterReconnectToken = token.SelectToken("popupAfterBleReconnect");
+            if (enableOptToken != null)
             {
-                _enableToastPopupWndOpt = token1.Value<int>();
+                _enableToastPopupWndOpt = enableOptToken.Value<int>();
             }
-            if (token2 != null)
+            if (maxAllowSecondsToken != null)
             {
-                _BT2BleConnectedMaxAllowSeconds = token2.Value<long>();
+                _BT2BleConnectedMaxAllowSeconds = maxAllowSecondsToken.Value<long>();
             }
-            if (token3 != null)
+            if (minDisplaySecondsToken != null)
             {
-                _NormalConnectedMinDisplaySeconds = token3.Value<long>();
+                _NormalConnectedMinDisplaySeconds = minDisplaySecondsToken.Value<long>();
             }
-            if (token4 != null)
+            if (popupAfterReconnectToken != null)
             {
-                _popupAfterBleReconnect = token4.Value<int>();
+                _popupAfterBleReconnect = popupAfterReconnectToken.Value<int>();
             }
         }
 
@@ -2816,46 +2816,46 @@ namespace SmartNoiseCancelledAddin.ContractHandlers
                 return;
             }
 
-            var token2 = token.SelectToken("removeFromShelf");
-            if (token2 != null)
+            var removeFromShelfToken = token.SelectToken("removeFromShelf");
+            if (removeFromShelfToken != null)
             {
-                _twsFwUpdRemoveFromShelf = token2.Value<int>();
+                _twsFwUpdRemoveFromShelf = removeFromShelfToken.Value<int>();
             }
 
-            var token3 = token.SelectToken("UseQaEnvironment");
-            if (token3 != null)
+            var useQaEnvironmentToken = token.SelectToken("UseQaEnvironment");
+            if (useQaEnvironmentToken != null)
             {
-                if (token3.Value<int>() > 0)
+                if (useQaEnvironmentToken.Value<int>() > 0)
                 {
                     _UseQaEnvironment = true;
                 }
 
             }
 
-            var token4 = token.SelectToken("GetUDSServerFWVersionMaxTime");
-            if (token4 != null)
+            var limitToken = token.SelectToken("GetUDSServerFWVersionMaxTime");
+            if (limitToken != null)
             {
-                _GetUDSServerFWVersionMaxTime = token4.Value<int>();
+                _GetUDSServerFWVersionMaxTime = limitToken.Value<int>();
             }
-            token4 = token.SelectToken("FwDownloadMaxTime");
-            if (token4 != null)
+            limitToken = token.SelectToken("FwDownloadMaxTime");
+            if (limitToken != null)
             {
-                _FwDownloadMaxTime = token4.Value<int>();
+                _FwDownloadMaxTime = limitToken.Value<int>();
             }
-            token4 = token.SelectToken("FwInstallMaxTime");
-            if (token4 != null)
+            limitToken = token.SelectToken("FwInstallMaxTime");
+            if (limitToken != null)
             {
-                _FwInstallMaxTime = token4.Value<int>();
+                _FwInstallMaxTime = limitToken.Value<int>();
             }
-            token4 = token.SelectToken("FwDownloadUpdPercentInterval");
-            if (token4 != null)
+            limitToken = token.SelectToken("FwDownloadUpdPercentInterval");
+            if (limitToken != null)
             {
-                _FwDownloadUpdPercentInterval = token4.Value<int>();
+                _FwDownloadUpdPercentInterval = limitToken.Value<int>();
             }
-            token4 = token.SelectToken("FwUpgradeUpdPercentInterval");
-            if (token4 != null)
+            limitToken = token.SelectToken("FwUpgradeUpdPercentInterval");
+            if (limitToken != null)
             {
-                _FwUpgradeUpdPercentInterval = token4.Value<int>();
+                _FwUpgradeUpdPercentInterval = limitToken.Value<int>();
             }
         }
 
