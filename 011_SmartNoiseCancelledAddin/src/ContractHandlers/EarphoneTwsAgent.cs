@@ -183,7 +183,7 @@ namespace SmartNoiseCancelledAddin.ContractHandlers
                 FixConnectStatus();
             }
             
-            InitDictionary1();
+            InitProductIdToFamilySet();
 
             InitToastPopupWndOptParam();
 
@@ -268,7 +268,7 @@ namespace SmartNoiseCancelledAddin.ContractHandlers
                 {
                     // Static call, so it runs without touching Instance state or the whitelist
                     // checks.
-                    StartBleScan_New1();
+                    StartBleScanWithoutPayload();
                 }
                 else if (action == "ToggleBleScan")
                 {
@@ -361,12 +361,12 @@ namespace SmartNoiseCancelledAddin.ContractHandlers
             if (status == "1")
             {
                 LogUtil.Logger.Info("Before exec  StartBleScan_New1....");
-                StartBleScan_New1();
+                StartBleScanWithoutPayload();
             }
             else if (status == "0")
             {
                 LogUtil.Logger.Info("Before exec  StopBleScan_New1....");
-                StopBleScan_New1();
+                StopBleScanWithoutPayload();
             }
             else
             {
@@ -1236,7 +1236,7 @@ namespace SmartNoiseCancelledAddin.ContractHandlers
 
                 sendData["fw_version"] = "";
                 sendData["allowUpdate"] = 0;
-                sendData["notAllowUpdReson"] = GetNotAllowUpdReson1();
+                sendData["notAllowUpdReson"] = GetNotAllowUpdReason();
 
             }
 
@@ -1344,7 +1344,7 @@ namespace SmartNoiseCancelledAddin.ContractHandlers
         /// <summary>
         /// The product to family mapping: A07C runs on consumer families and A089 on SMB families.
         /// </summary>
-        private void InitDictionary1()
+        private void InitProductIdToFamilySet()
         {
             _productId2FamilySet = new Dictionary<string, HashSet<string>>();
             _productId2FamilySet.Add("A07C", _includeFamily);
@@ -1503,7 +1503,7 @@ namespace SmartNoiseCancelledAddin.ContractHandlers
             LogUtil.Logger.Info("Send Contract: " + request.Contract + ", Command: " + request.Command + ", Payload: " + request.Payload + ",response:" + response);
         }
 
-        internal static void StartBleScan_New1()
+        internal static void StartBleScanWithoutPayload()
         {
             LogUtil.Logger.Info("Enter StartBleScan_New1()...");
             var rpcClient = new RpcClient("8EEFA2E8-D033-4A08-A484-139C0B09371D");
@@ -1519,7 +1519,7 @@ namespace SmartNoiseCancelledAddin.ContractHandlers
             LogUtil.Logger.Info("Exit StartBleScan_New1()...");
         }
 
-        internal static void StopBleScan_New1()
+        internal static void StopBleScanWithoutPayload()
         {
             LogUtil.Logger.Info("Enter StopBleScan_New1()...");
             var rpcClient = new RpcClient("8EEFA2E8-D033-4A08-A484-139C0B09371D");
@@ -1602,7 +1602,7 @@ namespace SmartNoiseCancelledAddin.ContractHandlers
                 else//call messaging Addins QueueMessage()
                 {
                     string dlgId = "";
-                    ToastPopupWndImplSub1(sID, placeholders, out dlgId);
+                    ToastPopupWndImplByQueueMessage(sID, placeholders, out dlgId);
                 }
 
             }
@@ -2280,7 +2280,7 @@ namespace SmartNoiseCancelledAddin.ContractHandlers
         private bool ToastPopupWndImplMain(string sID, Dictionary<string, string> placeholders, out string sDialogId)
         {
             sDialogId = "";
-            return ToastPopupWndImplSub2(sID, placeholders, out sDialogId);           
+            return ToastPopupWndImplByTriggerMessage(sID, placeholders, out sDialogId);           
         }
 
 
@@ -2332,7 +2332,7 @@ namespace SmartNoiseCancelledAddin.ContractHandlers
         /// Always returns true and never sets a dialog id. The outcome of the queued message is
         /// only logged on the worker thread.
         /// </summary>
-        private bool ToastPopupWndImplSub1(string sID, Dictionary<string, string> placeholders, out string sDialogId)
+        private bool ToastPopupWndImplByQueueMessage(string sID, Dictionary<string, string> placeholders, out string sDialogId)
         {
             sDialogId = "";
 
@@ -2350,7 +2350,7 @@ namespace SmartNoiseCancelledAddin.ContractHandlers
             return true;
         }
 
-        private bool ToastPopupWndImplSub2(string sID, Dictionary<string, string> placeholders, out string sDialogId)
+        private bool ToastPopupWndImplByTriggerMessage(string sID, Dictionary<string, string> placeholders, out string sDialogId)
         {
             sDialogId = "";
             var rpcClient = new RpcClient("8EEFA2E8-D033-4A08-A484-139C0B09371D");
@@ -2753,7 +2753,7 @@ namespace SmartNoiseCancelledAddin.ContractHandlers
         /// Reason codes: 5 means both checks failed, 4 means not whitelisted, 3 means no ability,
         /// and 0 means both passed.
         /// </summary>
-        private long GetNotAllowUpdReson1()
+        private long GetNotAllowUpdReason()
         {
             long reason = 0;
             if (!_isInWhiteList && !_isAbility)
