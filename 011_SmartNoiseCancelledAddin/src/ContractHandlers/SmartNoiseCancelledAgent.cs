@@ -558,20 +558,20 @@ namespace SmartNoiseCancelledAddin.ContractHandlers
         private bool IsInWhiteList()
         {
             // Conditions are tried in order and the first match wins, so a family rejected by
-            // condition 1 can still be accepted by conditions 2 to 4.
+            // IsFamilyPrefixInWhiteList can still be accepted by the checks after it.
             string strFamilyName = Device.Smbios.Family.ToString();
 
-            if (IsInWhiteListCondition1(strFamilyName))
+            if (IsFamilyPrefixInWhiteList(strFamilyName))
             {
                 return true;
             }
 
-            if (IsInWhiteListCondition2(strFamilyName))
+            if (IsFamilyNameInWhiteList(strFamilyName))
             {
                 return true;
             }
 
-            if (IsInWhiteListCondition3(strFamilyName))
+            if (IsFamilyPrefixAndSuffixInWhiteList(strFamilyName))
             {
                 return true;
             }
@@ -580,7 +580,7 @@ namespace SmartNoiseCancelledAddin.ContractHandlers
             string strEnclosureTypesName = Device.Smbios.EvritraEnclosureType.ToString();
             string strMTMName = Device.Smbios.Mtm.ToString();
 
-            if (IsInWhiteListCondition4(strBrandsName, strEnclosureTypesName, strMTMName))
+            if (IsDesktopMtmInWhiteList(strBrandsName, strEnclosureTypesName, strMTMName))
             {
                 return true;
             }
@@ -588,30 +588,30 @@ namespace SmartNoiseCancelledAddin.ContractHandlers
             return false;
         }
 
-        private bool IsInWhiteListCondition1(string strFamilyName)
+        private bool IsFamilyPrefixInWhiteList(string strFamilyName)
         {
             // Families ending in "7" or in "7" plus one more character are excluded before the
             // prefix check, e.g. "IdeaPad 3 17IRU7" and "Yoga 7i" both return false here.
-            string strWhiteListCondition1 = @"7(.)?$";
-            if (Regex.IsMatch(strFamilyName, strWhiteListCondition1, RegexOptions.IgnoreCase))
+            string excludedFamilyEnding = @"7(.)?$";
+            if (Regex.IsMatch(strFamilyName, excludedFamilyEnding, RegexOptions.IgnoreCase))
             {
                 return false;
             }
 
             bool isMatch = false;
-            HashSet<string> hashSetWhite1 = new HashSet<string>();
+            HashSet<string> familyPrefixes = new HashSet<string>();
             // "^IdeaPad+" means "IdeaPa" followed by one or more "d", so it matches any family
             // starting with "IdeaPad", case-insensitive.
-            hashSetWhite1.Add(@"^IdeaPad+");
-            hashSetWhite1.Add(@"^Yoga+");
-            hashSetWhite1.Add(@"^Legion+");
-            hashSetWhite1.Add(@"^LOQ+");
-            hashSetWhite1.Add(@"^Evritra+");
-            hashSetWhite1.Add(@"^Slim+");
-            hashSetWhite1.Add(@"^Flex+");
-            hashSetWhite1.Add(@"^G5000+");
+            familyPrefixes.Add(@"^IdeaPad+");
+            familyPrefixes.Add(@"^Yoga+");
+            familyPrefixes.Add(@"^Legion+");
+            familyPrefixes.Add(@"^LOQ+");
+            familyPrefixes.Add(@"^Evritra+");
+            familyPrefixes.Add(@"^Slim+");
+            familyPrefixes.Add(@"^Flex+");
+            familyPrefixes.Add(@"^G5000+");
 
-            foreach (var item in hashSetWhite1)
+            foreach (var item in familyPrefixes)
             {
                 if (Regex.IsMatch(strFamilyName, item, RegexOptions.IgnoreCase))
                 {
@@ -622,10 +622,10 @@ namespace SmartNoiseCancelledAddin.ContractHandlers
             return isMatch;
         }
 
-        private bool IsInWhiteListCondition2(string strFamilyName)
+        private bool IsFamilyNameInWhiteList(string strFamilyName)
         {
             bool isMatch = false;
-            HashSet<string> hashSetWhite2 = new HashSet<string>((new List<string>()
+            HashSet<string> familyPatterns = new HashSet<string>((new List<string>()
             {
                 @"^IdeaPad 1 15IRU7$",
                 @"^IdeaPad 15 IRU7$",
@@ -643,7 +643,7 @@ namespace SmartNoiseCancelledAddin.ContractHandlers
             }).ToArray());
 
 
-            foreach (var item in hashSetWhite2)
+            foreach (var item in familyPatterns)
             {
                 if (Regex.IsMatch(strFamilyName, item, RegexOptions.IgnoreCase))
                 {
@@ -654,25 +654,25 @@ namespace SmartNoiseCancelledAddin.ContractHandlers
             return isMatch;
         }
 
-        private bool IsInWhiteListCondition3(string strFamilyName)
+        private bool IsFamilyPrefixAndSuffixInWhiteList(string strFamilyName)
         {
             bool isMatch = false;
-            bool isExcludedMatch = false;
-            HashSet<string> hashSetWhite3 = new HashSet<string>();
-            hashSetWhite3.Add(@"^ThinkBook+");
-            hashSetWhite3.Add(@"^ThinkPad E+");
-            hashSetWhite3.Add(@"^ThinkPad T14p+");
-            hashSetWhite3.Add(@"^V+");
-            hashSetWhite3.Add(@"^K14+");
-            hashSetWhite3.Add(@"^ZhaoYang+");
+            bool hasSuffix = false;
+            HashSet<string> familyPrefixes = new HashSet<string>();
+            familyPrefixes.Add(@"^ThinkBook+");
+            familyPrefixes.Add(@"^ThinkPad E+");
+            familyPrefixes.Add(@"^ThinkPad T14p+");
+            familyPrefixes.Add(@"^V+");
+            familyPrefixes.Add(@"^K14+");
+            familyPrefixes.Add(@"^ZhaoYang+");
 
             // These patterns carry no anchor, so a match anywhere in the family name counts. With
             // "+" only the last letter may repeat, e.g. "IRU+" matches "IRU" and "IRUU".
-            HashSet<string> hashSetBlackSub = new HashSet<string>((new List<string>() {@"IRU+" , @"IRH+" , @"APH+" , @"IMP+" , @"IRL+" , @"ARP+" , @"APO+" , @"ABP+" , 
+            HashSet<string> familySuffixes = new HashSet<string>((new List<string>() {@"IRU+" , @"IRH+" , @"APH+" , @"IMP+" , @"IRL+" , @"ARP+" , @"APO+" , @"ABP+" , 
                                     @"IRP+" , @"IRU+" , @"IAN+" , @"AMN+" , @"APX+" , @"ABU+" , @"IRX+" , @"IMH+" , @"AHP+" , @"IAH+" , @"IML+" , @"IMU+" , 
                                     @"IAX+" , @"ASP+" , @"AKP+" , @"LNL+" , @"QOY+" , @"ASK+" , @"IAU+" , @"IAL+" , @"ADR+" , @"AFR+" , @"IPL+" , @"IRL-SE+" , @"IRR+" , @"AHR+" , @"AGP+" , @"IPH+", @"IPD+", @"IAR+", @"Q8Y+", @"IWC+"}).ToArray());
 
-            foreach (var item in hashSetWhite3)
+            foreach (var item in familyPrefixes)
             {
                 if (Regex.IsMatch(strFamilyName, item, RegexOptions.IgnoreCase))
                 {
@@ -686,11 +686,11 @@ namespace SmartNoiseCancelledAddin.ContractHandlers
                 return isMatch;
             }
 
-            foreach (var itemBlackSub in hashSetBlackSub)
+            foreach (var suffix in familySuffixes)
             {
-                if (Regex.IsMatch(strFamilyName, itemBlackSub, RegexOptions.IgnoreCase))
+                if (Regex.IsMatch(strFamilyName, suffix, RegexOptions.IgnoreCase))
                 {
-                    isExcludedMatch = true;
+                    hasSuffix = true;
                     break;
                 }
             }
@@ -698,9 +698,9 @@ namespace SmartNoiseCancelledAddin.ContractHandlers
             // Returns true only when the family matches a prefix above and also contains one of
             // the listed suffixes. A family that matches a prefix but none of the suffixes is
             // rejected.
-            return isExcludedMatch;
+            return hasSuffix;
         }
-        private bool IsInWhiteListCondition4(string strBrandsName, string strEnclosureTypesName, string strMTMName)
+        private bool IsDesktopMtmInWhiteList(string strBrandsName, string strEnclosureTypesName, string strMTMName)
         {
             // Requires all three: a brand that is not exactly "think", a desktop enclosure, and an
             // MTM starting with "21N9".
