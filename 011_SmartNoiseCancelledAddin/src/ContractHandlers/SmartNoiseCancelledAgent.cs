@@ -301,7 +301,7 @@ namespace SmartNoiseCancelledAddin.ContractHandlers
             if (obj == null)
                 return ResNCStatus;
 
-            ResNCStatus.MicrophoneStatus = (int)obj["microphone_mode"].Value<int>();
+            ResNCStatus.MicrophoneStatus = obj["microphone_mode"].Value<int>();
 
             int iSpeakerStatus = obj["speaker_mode"].Value<int>();
             // Disable and Enable both mark the speaker as supported. Any other value is treated as
@@ -366,7 +366,7 @@ namespace SmartNoiseCancelledAddin.ContractHandlers
 
             ResNCStatus.IsSupportVoiceIdInHearset = false;
 
-            int iProgress = (int)obj["issupport_spacial"].Value<int>();
+            int iProgress = obj["issupport_spacial"].Value<int>();
             if (iProgress == (int)ConstantUtil.Ability.Supported)
             {
                 ResNCStatus.IsSupportSpacialMode = true;
@@ -406,12 +406,12 @@ namespace SmartNoiseCancelledAddin.ContractHandlers
                 ResNCStatus.IsSupportVoiceIdMode = false;
             }
 
-            ResNCStatus.NCVendor = (int)obj["vendorid"].Value<int>();
+            ResNCStatus.NCVendor = obj["vendorid"].Value<int>();
 
-            ResNCStatus.MicPageEnable = (bool)obj["mic_page_enable"].Value<bool>();
-            ResNCStatus.IsMicModeVoiceID = (bool)obj["is_mic_mode_voiceID"].Value<bool>();
-            ResNCStatus.IsMicSetVoiceID = (bool)obj["is_mic_set_voiceID"].Value<bool>();
-            ResNCStatus.TwsMicVoiceIDUIStatus = (int)obj["tws_mic_voiceID_ui_status"].Value<int>();
+            ResNCStatus.MicPageEnable = obj["mic_page_enable"].Value<bool>();
+            ResNCStatus.IsMicModeVoiceID = obj["is_mic_mode_voiceID"].Value<bool>();
+            ResNCStatus.IsMicSetVoiceID = obj["is_mic_set_voiceID"].Value<bool>();
+            ResNCStatus.TwsMicVoiceIDUIStatus = obj["tws_mic_voiceID_ui_status"].Value<int>();
 
             return ResNCStatus;
         }
