@@ -381,16 +381,16 @@ namespace DeviceSettingsHeartbeatAddin
                 if (tags.Count > 0)
                 {
                     var addinBatteryToolbar = "EvritraBatteryGaugeAddin";
-                    var addinBatteryToolbar2 = "InstalledAddin_EvritraBatteryGaugeAddin";
+                    var installedAddinBatteryToolbar = "InstalledAddin_EvritraBatteryGaugeAddin";
                     // The plain add-in tag is preferred, and the InstalledAddin_ tag is the
                     // fallback; if neither exists the result is empty.
                     if (tags.ContainsKey(addinBatteryToolbar))
                     {
                         activeVersion = tags[addinBatteryToolbar];
                     }
-                    else if (tags.ContainsKey(addinBatteryToolbar2))
+                    else if (tags.ContainsKey(installedAddinBatteryToolbar))
                     {
-                        activeVersion = tags[addinBatteryToolbar2];
+                        activeVersion = tags[installedAddinBatteryToolbar];
                     }
                 }
             }

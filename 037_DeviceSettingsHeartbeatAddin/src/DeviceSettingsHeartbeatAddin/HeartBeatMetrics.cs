@@ -590,19 +590,19 @@ namespace DeviceSettingsHeartbeatAddin
                         }
 
                         //get battery Information
-                        Request request2 = new Request() { Contract = "SystemInformation.Battery", Command = "Get-BatteryInformation", Payload = "" };
-                        string requestResult2 = _rpcClient.MakeRequest(request2.ToJson());
+                        Request batteryRequest = new Request() { Contract = "SystemInformation.Battery", Command = "Get-BatteryInformation", Payload = "" };
+                        string batteryRequestResult = _rpcClient.MakeRequest(batteryRequest.ToJson());
 
-                        LogUtil.Logger.Info("Response for [" + request2.Contract + "]: [" + request2.Command + "]" + Environment.NewLine + "request:" + Environment.NewLine + request2.Payload + "response:" + Environment.NewLine + requestResult2 + Environment.NewLine);
-                        if (requestResult2 != null)
+                        LogUtil.Logger.Info("Response for [" + batteryRequest.Contract + "]: [" + batteryRequest.Command + "]" + Environment.NewLine + "request:" + Environment.NewLine + batteryRequest.Payload + "response:" + Environment.NewLine + batteryRequestResult + Environment.NewLine);
+                        if (batteryRequestResult != null)
                         {
-                            int errorCode = Serialization<Response>.FromJson(requestResult2).ErrorCode;
+                            int errorCode = Serialization<Response>.FromJson(batteryRequestResult).ErrorCode;
                             if (IsServiceRPCNotAavailable(errorCode))
                             {
                                 UpdateCancelLabel(errorCode);
                                 return;
                             }
-                            var payload = Serialization<Response>.FromJson(requestResult2).Payload;
+                            var payload = Serialization<Response>.FromJson(batteryRequestResult).Payload;
                             if (payload != null)
                             {
                                 var response = JsonConvert.DeserializeObject<BatteryInformationResponse>(payload);

@@ -2131,26 +2131,26 @@ namespace DeviceSettingsHeartbeatAddin.Entry
                     string biosResponsePayload = Response.FromJson(biosResponse).Payload;
                     if (null != biosResponsePayload)
                     {
-                        var biosSGw1 = JsonConvert.DeserializeObject<BiosFunction>(biosResponsePayload);
-                        if (biosSGw1 != null)
+                        var biosFunction = JsonConvert.DeserializeObject<BiosFunction>(biosResponsePayload);
+                        if (biosFunction != null)
                         {
                             // Menu update secureWipe
-                            if (biosSGw1.SecureWipe)
+                            if (biosFunction.SecureWipe)
                             {
                                 menuList[MenuPage.AdvancedSettings].Add("secureWipe");
                             }
                             // Menu update SetupUtility
-                            if (biosSGw1.SetupUtility)
+                            if (biosFunction.SetupUtility)
                             {
                                 menuList[MenuPage.AdvancedSettings].Add("SetupUtility");
                             }
                             // Menu update InterruptMenu
-                            if (biosSGw1.InterruptMenu)
+                            if (biosFunction.InterruptMenu)
                             {
                                 menuList[MenuPage.AdvancedSettings].Add("InterruptMenu");
                             }
                             // Menu update BiosAssistant
-                            if (biosSGw1.BiosAssistant)
+                            if (biosFunction.BiosAssistant)
                             {
                                 // BiosAssistant support adds two entries, BiosAssistant and
                                 // PCReset.
@@ -2158,7 +2158,7 @@ namespace DeviceSettingsHeartbeatAddin.Entry
                                 menuList[MenuPage.AdvancedSettings].Add("PCReset");
                             }
                             // Menu update LogoDIY
-                            if (biosSGw1.LogoDIY)
+                            if (biosFunction.LogoDIY)
                             {
                                 menuList[MenuPage.AdvancedSettings].Add("LogoDIY");
                             }
@@ -2203,12 +2203,12 @@ namespace DeviceSettingsHeartbeatAddin.Entry
                     string biosResponsePayload = Response.FromJson(biosResponse).Payload;
                     if (null != biosResponsePayload)
                     {
-                        var biosSGw1 = JsonConvert.DeserializeObject<BiosCapability>(biosResponsePayload);
-                        if (biosSGw1 != null)
+                        var biosCapability = JsonConvert.DeserializeObject<BiosCapability>(biosResponsePayload);
+                        if (biosCapability != null)
                         {
-                            LogUtil.Logger.Info($"Get GPU Mode Caps: {biosSGw1.SupportGPUMode}");
+                            LogUtil.Logger.Info($"Get GPU Mode Caps: {biosCapability.SupportGPUMode}");
                             // Only BIOS GPU mode capability values 2 and 3 enable GpuMode.
-                            if ((biosSGw1.SupportGPUMode == 2) || (biosSGw1.SupportGPUMode == 3))
+                            if ((biosCapability.SupportGPUMode == 2) || (biosCapability.SupportGPUMode == 3))
                             {
                                 LogUtil.Logger.Info("Support GPU Mode wave1");
                                 return true;
@@ -2286,14 +2286,14 @@ namespace DeviceSettingsHeartbeatAddin.Entry
                     string biosResponsePayload = Response.FromJson(biosResponse).Payload;
                     if (null != biosResponsePayload)
                     {
-                        var ioControlSGw1 = JsonConvert.DeserializeObject<IOControlResponse>(biosResponsePayload);
-                        if (ioControlSGw1 != null)
+                        var ioControl = JsonConvert.DeserializeObject<IOControlResponse>(biosResponsePayload);
+                        if (ioControl != null)
                         {
                             // A null item array makes the comparison false, so IOControl is added
                             // only when there is at least one item.
-                            if (ioControlSGw1.IOControlItems?.Length > 0)
+                            if (ioControl.IOControlItems?.Length > 0)
                             {
-                                LogUtil.Logger.Info($"Has IOControl items: count = {ioControlSGw1.IOControlItems?.Length}");
+                                LogUtil.Logger.Info($"Has IOControl items: count = {ioControl.IOControlItems?.Length}");
                                 menuList[MenuPage.AdvancedSettings].Add("IOControl");
                             }
                             else
