@@ -220,19 +220,19 @@ namespace SmartInteractAddin.ContractHandlers.ZeroTouch
                     }
                 }
             }
-            PayloadTypes.ZeroTouch.InternalRequest InternalReqTwo = new PayloadTypes.ZeroTouch.InternalRequest
+            PayloadTypes.ZeroTouch.InternalRequest InternalStatusReq = new PayloadTypes.ZeroTouch.InternalRequest
             {
                 Command = "Get-HPDStatus",
                 Payload = string.Empty
             };
-            var result2 = ZeroTouchAgent.GetInstance().HandleRequest(InternalReqTwo.ToJson());
-            LogUtil.Logger.Info("ZeroTouch CommandGet_HPDStatus " + InternalReqTwo.ToJson() + " " + result2);
-            if (!string.IsNullOrEmpty(result2))
+            var statusResult = ZeroTouchAgent.GetInstance().HandleRequest(InternalStatusReq.ToJson());
+            LogUtil.Logger.Info("ZeroTouch CommandGet_HPDStatus " + InternalStatusReq.ToJson() + " " + statusResult);
+            if (!string.IsNullOrEmpty(statusResult))
             {
                 Dictionary<string, string> dict = null;
                 try
                 {
-                    var internalReqResult = Evritra.VantageService.Utilities.SerializeUtil.Serialization<PayloadTypes.ZeroTouch.InternalResponse>.FromJson(result2);
+                    var internalReqResult = Evritra.VantageService.Utilities.SerializeUtil.Serialization<PayloadTypes.ZeroTouch.InternalResponse>.FromJson(statusResult);
                     dict = JsonConvert.DeserializeObject<Dictionary<string, string>>(internalReqResult.Payload);
                 }
                 catch (Exception ex)
