@@ -247,7 +247,7 @@ namespace SmartInteractAddin.ContractHandlers.EyeCareMode.Utils
             { 12000, new ushort[] { 195, 209, 255 } }
         };
 
-        private static string dirt = @"Software\Evritra\VantageService\AddinData\SmartInteractAddin\ECM";
+        private static string addinRegPath = @"Software\Evritra\VantageService\AddinData\SmartInteractAddin\ECM";
         object _setLock = null;
         RAMP _rampTemplateGet;
         Dictionary<string, RAMP> _rampTemplate = null;
@@ -259,7 +259,7 @@ namespace SmartInteractAddin.ContractHandlers.EyeCareMode.Utils
             _rampTemplateGet.Red = new ushort[256];
             _rampTemplateGet.Green = new ushort[256];
             _rampTemplateGet.Blue = new ushort[256];
-            using (RegistryKey software = Registry.CurrentUser.OpenSubKey(dirt, false))
+            using (RegistryKey software = Registry.CurrentUser.OpenSubKey(addinRegPath, false))
             {
                 if (software != null)
                 {
@@ -460,7 +460,7 @@ namespace SmartInteractAddin.ContractHandlers.EyeCareMode.Utils
                         // The saved value holds 256 entries of red, green and blue, each a 2-byte
                         // ushort, 1536 bytes in all; the constructor reads it back at offsets i*6,
                         // i*6+2 and i*6+4.
-                        using (RegistryKey software = Registry.CurrentUser.CreateSubKey(dirt))
+                        using (RegistryKey software = Registry.CurrentUser.CreateSubKey(addinRegPath))
                         {
                             if (software != null)
                             {

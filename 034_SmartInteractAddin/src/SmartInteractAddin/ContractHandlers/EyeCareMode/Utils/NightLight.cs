@@ -47,11 +47,11 @@ namespace SmartInteractAddin.ContractHandlers.EyeCareMode.Utils
         private DateTime _dtSunrise = new DateTime();
         private DateTime _dtSunset = new DateTime();
         private static readonly object _ctLock = new();
-        private static string dirt1 = @"Software\Microsoft\Windows\CurrentVersion\CloudStore\Store\Cache\DefaultAccount\$$windows.data.bluelightreduction.bluelightreductionstate\Current";
+        private static string blueLightReductionStateRegPath = @"Software\Microsoft\Windows\CurrentVersion\CloudStore\Store\Cache\DefaultAccount\$$windows.data.bluelightreduction.bluelightreductionstate\Current";
         private static string windowsCurrentVersionRegistryKey = @"SOFTWARE\Microsoft\Windows NT\CurrentVersion";
         private static string windowsMajorVersionNumberRegistryValue = "CurrentBuildNumber";
-        private static string dirt = @"Software\Evritra\IMController\PluginData\EvritraVisionProtectionPlugin";
-        private static string dirtBG = @"Software\Evritra\IMController\PluginData\EvritraVisionProtectionPlugin\BG";
+        private static string pluginRegPath = @"Software\Evritra\IMController\PluginData\EvritraVisionProtectionPlugin";
+        private static string pluginRegBGPath = @"Software\Evritra\IMController\PluginData\EvritraVisionProtectionPlugin\BG";
         private static string addinRegPath = @"Software\Evritra\VantageService\AddinData\SmartInteractAddin\ECM";
         private static string addinRegBGPath = @"Software\Evritra\VantageService\AddinData\SmartInteractAddin\ECM\BG";
         private static string regTempuserSet = "Temp_UserSet";
@@ -767,10 +767,10 @@ namespace SmartInteractAddin.ContractHandlers.EyeCareMode.Utils
                         bool bUIVersionFourX = false;
                         bool bFromBG = false;
                         bool bPriorECM5X = false;
-                        int index1 = req.Items.FindIndex(o => o.Key == "RemoveECM");
+                        int itemIndex = req.Items.FindIndex(o => o.Key == "RemoveECM");
                         // Only the presence of "RemoveECM" matters; its value is ignored. The flag
                         // becomes the mode flag in every queued triple.
-                        if (index1 >= 0)
+                        if (itemIndex >= 0)
                         {
                             _bRemove = true;
                         }
@@ -778,10 +778,10 @@ namespace SmartInteractAddin.ContractHandlers.EyeCareMode.Utils
                         {
                             _bRemove = false;
                         }
-                        index1 = req.Items.FindIndex(o => o.Key == "Source");
-                        if (index1 >= 0)
+                        itemIndex = req.Items.FindIndex(o => o.Key == "Source");
+                        if (itemIndex >= 0)
                         {
-                            string strVersion = req.Items[index1].Value;
+                            string strVersion = req.Items[itemIndex].Value;
                             // Exact sources ("3.X", "BG3.X") are matched before substring ones.
                             // Because of this order, a source that contains both "HOTKEY" and "SE"
                             // is handled as a hotkey.
@@ -2603,7 +2603,7 @@ namespace SmartInteractAddin.ContractHandlers.EyeCareMode.Utils
         {
             try
             {
-                using (RegistryKey writeKey = Registry.CurrentUser.OpenSubKey(dirt1, true))
+                using (RegistryKey writeKey = Registry.CurrentUser.OpenSubKey(blueLightReductionStateRegPath, true))
                 {
                     if (null != writeKey)
                     {
@@ -2728,7 +2728,7 @@ namespace SmartInteractAddin.ContractHandlers.EyeCareMode.Utils
         /// </summary>
         private void UpdateRegisterFromPlugin()
         {
-            using (RegistryKey readKey = Registry.CurrentUser.OpenSubKey(dirt))
+            using (RegistryKey readKey = Registry.CurrentUser.OpenSubKey(pluginRegPath))
             {
                 RegistryKey writeKey = Registry.CurrentUser.OpenSubKey(addinRegPath);
                 if ((null == writeKey) && (null != readKey))
@@ -2781,7 +2781,7 @@ namespace SmartInteractAddin.ContractHandlers.EyeCareMode.Utils
 
         private void UpdateBGRegisterFromPlugin()
         {
-            using (RegistryKey readKey = Registry.CurrentUser.OpenSubKey(dirtBG))
+            using (RegistryKey readKey = Registry.CurrentUser.OpenSubKey(pluginRegBGPath))
             {
                 RegistryKey writeKey = Registry.CurrentUser.OpenSubKey(addinRegBGPath);
                 if ((null == writeKey) && (null != readKey))
