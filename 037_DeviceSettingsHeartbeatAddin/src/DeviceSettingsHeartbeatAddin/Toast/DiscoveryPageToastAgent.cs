@@ -439,15 +439,15 @@ namespace DeviceSettingsHeartbeatAddin.Toast
             // Localized strings are used only if all three are non-blank, so a partly translated
             // culture never mixes languages.
             var cultureInfo = new CultureInfo(GetPreferredLanguage());
-            string t = GetNLSString(Constants.DiscoveryPageToastTitle, cultureInfo);
-            string d = GetNLSString(Constants.DiscoveryPageToastDescription, cultureInfo);
-            string e = GetNLSString(Constants.DiscoveryPageToastExplorerMoreButton, cultureInfo);
+            string localizedTitle = GetNLSString(Constants.DiscoveryPageToastTitle, cultureInfo);
+            string localizedDescription = GetNLSString(Constants.DiscoveryPageToastDescription, cultureInfo);
+            string localizedExplorerMore = GetNLSString(Constants.DiscoveryPageToastExplorerMoreButton, cultureInfo);
 
-            if (!String.IsNullOrWhiteSpace(t) && !String.IsNullOrWhiteSpace(d) && !String.IsNullOrWhiteSpace(e))
+            if (!String.IsNullOrWhiteSpace(localizedTitle) && !String.IsNullOrWhiteSpace(localizedDescription) && !String.IsNullOrWhiteSpace(localizedExplorerMore))
             {
-                title = t;
-                description = d;
-                explorerMore = e;
+                title = localizedTitle;
+                description = localizedDescription;
+                explorerMore = localizedExplorerMore;
 
                 LogUtil.Logger.Info($"GetToastNativeText Vantage Support Multiple Langugages - title: {title}, description: {description}, explorerMore: {explorerMore}");
             }
