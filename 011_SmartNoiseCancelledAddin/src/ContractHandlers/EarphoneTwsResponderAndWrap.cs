@@ -336,13 +336,13 @@ namespace SmartNoiseCancelledAddin.ContractHandlers
         {
             byte* text = null;
             se_plugin_action(action, data, &text);
-            string str = string.Empty;
+            string response = string.Empty;
             if ((IntPtr)text != IntPtr.Zero)
             {
-                str = readString(text);
+                response = readString(text);
                 se_plugin_delete((IntPtr)text);
             }
-            return str;
+            return response;
         }
 
         unsafe private static int FNSECallBack(byte* strmodule, byte* action, byte* data, byte** response, int repLen)
