@@ -636,8 +636,8 @@ namespace SmartInteractAddin.ContractHandlers.PrivacyProtection
         private void PrivacyProtectionMetricsData()
         {
             LogUtil.Logger.Info("Send Privacy Alert Metrics Data!");
-            object obj = new Tuple<string, string, string, string, string, string, string>("PrivacyAlert", "event", "SensorData", "True", "0", "null", "0");
-            EventLogger.Instance.Log("TaskAction", obj);
+            object metricsData = new Tuple<string, string, string, string, string, string, string>("PrivacyAlert", "event", "SensorData", "True", "0", "null", "0");
+            EventLogger.Instance.Log("TaskAction", metricsData);
         }
 
         //the callback function from Toast will triger this function
