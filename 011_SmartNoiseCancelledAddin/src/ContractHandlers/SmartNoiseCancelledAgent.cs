@@ -343,7 +343,7 @@ namespace SmartNoiseCancelledAddin.ContractHandlers
             int iHeadsetStatus = obj["hearset_mode"].Value<int>();
             // A headset value of 1 turns off shared and spatial mode. Any other value turns them
             // on, and shared mode can still be switched off by is_support_shared_mode below.
-            if (iHeadsetStatus == 1)
+            if (iHeadsetStatus == (int)ConstantUtil.Status.Enable)
             {
                 ResNCStatus.HeadsetStatus = true;
                 ResNCStatus.SharedModeEnabled = false;
@@ -379,11 +379,11 @@ namespace SmartNoiseCancelledAddin.ContractHandlers
             int iVoiceIdStatus = obj["voiceid_mode"].Value<int>();
             switch (iVoiceIdStatus)
             {
-                case 0:
+                case (int)ConstantUtil.Status.Disable:
                     ResNCStatus.IsSupportVoiceIdMode = true;
                     ResNCStatus.VoiceIdStatus = false;
                     break;
-                case 1:
+                case (int)ConstantUtil.Status.Enable:
                     ResNCStatus.IsSupportVoiceIdMode = true;
                     ResNCStatus.VoiceIdStatus = true;
                     break;
