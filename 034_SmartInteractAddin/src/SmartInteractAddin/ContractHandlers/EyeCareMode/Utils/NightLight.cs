@@ -2269,7 +2269,7 @@ namespace SmartInteractAddin.ContractHandlers.EyeCareMode.Utils
                         {
                             // An empty path means this source is not available, so its thread just
                             // ends.
-                            if (string.IsNullOrWhiteSpace(locationRegInfoList[threadID].Dirt))
+                            if (string.IsNullOrWhiteSpace(locationRegInfoList[threadID].KeyPath))
                             {
                                 return;
                             }
@@ -2278,9 +2278,9 @@ namespace SmartInteractAddin.ContractHandlers.EyeCareMode.Utils
                             int nNotifyFilter = REG_NOTIFY_CHANGE_NAME | REG_NOTIFY_CHANGE_ATTRIBUTES
                                                                            | REG_NOTIFY_CHANGE_LAST_SET |
                                                                            REG_NOTIFY_CHANGE_SECURITY;
-                            int resultation = PInvokeHelper.RegOpenKeyEx(locationRegInfoList[threadID].Hive, locationRegInfoList[threadID].Dirt,
+                            int resultation = PInvokeHelper.RegOpenKeyEx(locationRegInfoList[threadID].Hive, locationRegInfoList[threadID].KeyPath,
                                 PInvokeHelper.RegOption.NonVolatile, PInvokeHelper.RegSAM.Notify | locationRegInfoList[threadID].RegSam, ref nativeHandle);
-                            LogUtil.Logger.Info($"**********start reg monitor: {resultation} {locationRegInfoList[threadID].Hive} {locationRegInfoList[threadID].RegSam} {locationRegInfoList[threadID].Dirt}");
+                            LogUtil.Logger.Info($"**********start reg monitor: {resultation} {locationRegInfoList[threadID].Hive} {locationRegInfoList[threadID].RegSam} {locationRegInfoList[threadID].KeyPath}");
                             if (0 == resultation)
                             {
                                 try
@@ -2367,12 +2367,12 @@ namespace SmartInteractAddin.ContractHandlers.EyeCareMode.Utils
                 locationRegInfoList.Clear();
                 // The device-level key is read from the 64-bit view in HKLM. The per-user sources
                 // use the 32-bit view of HKCU.
-                locationRegInfoList.Add(new LocationMonitorRegInfo {Hive = HKEY_LOCAL_MACHINE, Dirt = LocationPermissionCheck.LocationPermissionCheck.strDeviceRS, RegSam = PInvokeHelper.RegSAM.WOW64_64Key });
+                locationRegInfoList.Add(new LocationMonitorRegInfo {Hive = HKEY_LOCAL_MACHINE, KeyPath = LocationPermissionCheck.LocationPermissionCheck.strDeviceRS, RegSam = PInvokeHelper.RegSAM.WOW64_64Key });
 
-                locationRegInfoList.Add(new LocationMonitorRegInfo { Hive = HKEY_CURRENT_USER, Dirt = LocationPermissionCheck.LocationPermissionCheck.strServiceRS, RegSam = PInvokeHelper.RegSAM.WOW64_32Key });
-                locationRegInfoList.Add(new LocationMonitorRegInfo { Hive = HKEY_CURRENT_USER, Dirt = LocationPermissionCheck.LocationPermissionCheck.strCompanionRS, RegSam = PInvokeHelper.RegSAM.WOW64_32Key });
-                locationRegInfoList.Add(new LocationMonitorRegInfo { Hive = HKEY_CURRENT_USER, Dirt = LocationPermissionCheck.LocationPermissionCheck.strCompanionBetaRS, RegSam = PInvokeHelper.RegSAM.WOW64_32Key });
-                locationRegInfoList.Add(new LocationMonitorRegInfo { Hive = HKEY_CURRENT_USER, Dirt = LocationPermissionCheck.LocationPermissionCheck.strEnterpriseRS, RegSam = PInvokeHelper.RegSAM.WOW64_32Key });
+                locationRegInfoList.Add(new LocationMonitorRegInfo { Hive = HKEY_CURRENT_USER, KeyPath = LocationPermissionCheck.LocationPermissionCheck.strServiceRS, RegSam = PInvokeHelper.RegSAM.WOW64_32Key });
+                locationRegInfoList.Add(new LocationMonitorRegInfo { Hive = HKEY_CURRENT_USER, KeyPath = LocationPermissionCheck.LocationPermissionCheck.strCompanionRS, RegSam = PInvokeHelper.RegSAM.WOW64_32Key });
+                locationRegInfoList.Add(new LocationMonitorRegInfo { Hive = HKEY_CURRENT_USER, KeyPath = LocationPermissionCheck.LocationPermissionCheck.strCompanionBetaRS, RegSam = PInvokeHelper.RegSAM.WOW64_32Key });
+                locationRegInfoList.Add(new LocationMonitorRegInfo { Hive = HKEY_CURRENT_USER, KeyPath = LocationPermissionCheck.LocationPermissionCheck.strEnterpriseRS, RegSam = PInvokeHelper.RegSAM.WOW64_32Key });
             }
             catch (Exception e)
             {
@@ -4014,10 +4014,10 @@ namespace SmartInteractAddin.ContractHandlers.EyeCareMode.Utils
         class LocationMonitorRegInfo
         {
             private uint _hive;
-            private string _dirt;
+            private string _keyPath;
             private PInvokeHelper.RegSAM _regSam;
             public uint Hive { get => _hive; set => _hive = value; }
-            public string Dirt { get => _dirt; set => _dirt = value; }
+            public string KeyPath { get => _keyPath; set => _keyPath = value; }
             public PInvokeHelper.RegSAM RegSam { get => _regSam; set => _regSam = value; }
         }
 
