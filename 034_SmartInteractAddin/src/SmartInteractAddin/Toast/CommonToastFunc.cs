@@ -149,22 +149,22 @@ namespace SmartInteractAddin.Toast
         /// <returns></returns>
         public static bool IsHypothesisSupportFeature(string featurePayload)
         {
-            bool flag = false;
+            bool isSupported = false;
             try
             {
                 RpcClient rpcClient = new RpcClient("8EEFA2E8-D033-4A08-A484-139C0B09371D");
                 var request = new Request() { Contract = "Utilities.DeviceFilter", Command = "calc", Payload = featurePayload };
-                string text = rpcClient.MakeRequest(request.ToJson(), null, null);
-                Logger.Info("IsHypothesisSupport response = " + text);
-                if (text != null)
+                string response = rpcClient.MakeRequest(request.ToJson(), null, null);
+                Logger.Info("IsHypothesisSupport response = " + response);
+                if (response != null)
                 {
-                    string payload = Response.FromJson(text)?.Payload;
+                    string payload = Response.FromJson(response)?.Payload;
                     if (payload != null)
                     {
                         object result = DeviceFilterResponse.FromJson(payload)?.Result;
                         if (result != null)
                         {
-                            flag = string.Equals(result.ToString(), "true", StringComparison.InvariantCultureIgnoreCase);
+                            isSupported = string.Equals(result.ToString(), "true", StringComparison.InvariantCultureIgnoreCase);
                         }
                     }
                 }
@@ -174,7 +174,7 @@ namespace SmartInteractAddin.Toast
                 Logger.Info("IsHypothesisSupport Exception: " + ex.ToString());
                 return false;
             }
-            return flag;
+            return isSupported;
         }
 
         /// <summary>
