@@ -54,9 +54,9 @@ namespace SmartDisplayAddin.Entry
                     Directory.Delete(folderPath, true);
                 }
             }
-            catch (Exception exception2)
+            catch (Exception exception)
             {
-                LogUtil.Logger.Error("Delete error " + exception2.Message);
+                LogUtil.Logger.Error("Delete error " + exception.Message);
             }
         }
 
@@ -66,17 +66,17 @@ namespace SmartDisplayAddin.Entry
         /// </summary>
         private void DoRecoveryWork()
         {
-            int num = 0;
-            int num2 = 0;
-            SmartWirelessAgent.GetInstance().GetRepairStatus(ref num, ref num2);
-            if (num == 1)
+            int status = 0;
+            int count = 0;
+            SmartWirelessAgent.GetInstance().GetRepairStatus(ref status, ref count);
+            if (status == 1)
             {
                 SmartWirelessAgent.GetInstance().UnlockRecovery();
-                LogUtil.Logger.Info($"do wlan recovery. state = {num}");
+                LogUtil.Logger.Info($"do wlan recovery. state = {status}");
             }
             else
             {
-                LogUtil.Logger.Info($"not recovery. state = {num}");
+                LogUtil.Logger.Info($"not recovery. state = {status}");
             }
         }
 
@@ -86,31 +86,29 @@ namespace SmartDisplayAddin.Entry
         /// </summary>
         private void DoGpuOCRecoveryWork()
         {
-            int num = 0;
-            SmartOCAgent instance = SmartOCAgent.GetInstance();
-            num = instance.GetAbility();
-            if ((num == 1) || (num == 2))
+            int ability = 0;
+            ability = SmartOCAgent.GetInstance().GetAbility();
+            if ((ability == 1) || (ability == 2))
             {
-                LogUtil.Logger.Info($"do gpuoc recovery. ability = {num}");
+                LogUtil.Logger.Info($"do gpuoc recovery. ability = {ability}");
             }
             else
             {
-                LogUtil.Logger.Info($"gpuoc not recovery. ability = {num}");
+                LogUtil.Logger.Info($"gpuoc not recovery. ability = {ability}");
             }
         }
 
         private void DoSRRecoveryWork()
         {
-            int num = 0;
-            SmartSuperResolutionAgent instance = SmartSuperResolutionAgent.GetInstance();
-            num = instance.GetAbility();
-            if ((num == 1) || (num == 2))
+            int ability = 0;
+            ability = SmartSuperResolutionAgent.GetInstance().GetAbility();
+            if ((ability == 1) || (ability == 2))
             {
-                LogUtil.Logger.Info($"do SR recovery. ability = {num}");
+                LogUtil.Logger.Info($"do SR recovery. ability = {ability}");
             }
             else
             {
-                LogUtil.Logger.Info($"SR not recovery. ability = {num}");
+                LogUtil.Logger.Info($"SR not recovery. ability = {ability}");
             }
         }
 
@@ -157,10 +155,9 @@ namespace SmartDisplayAddin.Entry
         public override void OnNetworkChange(NetworkChangeEventArgs eventArgs)
         {
             bool? isConnected = eventArgs.IsConnected;
-            bool flag = false;
             // HasValue is checked so that null, which GetValueOrDefault turns into false, is not
             // taken as disconnected.
-            if ((isConnected.GetValueOrDefault() == flag) && isConnected.HasValue)
+            if ((isConnected.GetValueOrDefault() == false) && isConnected.HasValue)
             {
                 SmartAntennaResponder.BHasInternet = false;
                 LogUtil.Logger.Debug("wlan change. disable SmartAntenna function.");
@@ -207,8 +204,8 @@ namespace SmartDisplayAddin.Entry
                 if (eventArgs.NewValue == "1")
                 {
                     AddinEnvironment.Setup("SmartDisplayAddin");
-                    bool flag = AddinEnvironment.RequestKeepAlive();
-                    LogUtil.Logger.Info("RequestKeepAlive " + flag.ToString());
+                    bool keepAliveGranted = AddinEnvironment.RequestKeepAlive();
+                    LogUtil.Logger.Info("RequestKeepAlive " + keepAliveGranted.ToString());
                 }
             }
         }

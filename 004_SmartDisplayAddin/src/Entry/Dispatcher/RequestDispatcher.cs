@@ -144,7 +144,7 @@ namespace SmartDisplayAddin.Entry.Dispatcher
         /// </summary>
         public static Response HandleRequest(Request req, Action<Response> progressCallback = null)
         {
-            Response response2;
+            Response response;
             try
             {
                 LogUtil.Logger.Info("HandleRequest - start");
@@ -156,7 +156,7 @@ namespace SmartDisplayAddin.Entry.Dispatcher
                     // the caller unchanged.
                     return ContractHandlerMap[req.Contract][req.Command](req.Payload, progressCallback);
                 }
-                response2 = new Response
+                response = new Response
                 {
                     ErrorDesc = req.Contract + "-" + req.Command + " is not supported",
                     ErrorCode = 404,
@@ -167,14 +167,14 @@ namespace SmartDisplayAddin.Entry.Dispatcher
             {
                 // Any exception, from lookup or from the handler, becomes a response carrying its
                 // HResult and message, with Type SDK_ERROR as in the 404 case.
-                response2 = new Response
+                response = new Response
                 {
                     ErrorCode = exception.HResult,
                     ErrorDesc = exception.Message,
                     Type = ResponseType.SDK_ERROR
                 };
             }
-            return response2;
+            return response;
         }
     }
 }
