@@ -39,22 +39,21 @@ namespace SmartDisplayAddin.ContractHandlers
             int colorTempAbility = 0;
             int superResolutionAbility = 0;
             int ocAbility = 0;
-            bool le = false;
-            Architecture pArchitecture = RuntimeInformation.ProcessArchitecture;
+            bool luminousAbility = false;
             // Native agents are only queried on X64; on other architectures the payload reports 0
             // abilities, except isPower, which is queried unconditionally below.
-            if (pArchitecture.ToString() == "X64")
+            if (RuntimeInformation.ProcessArchitecture.ToString() == "X64")
             {
                 adaptiveDisplayAbility = SmartAutoBrightnessAgent.GetInstance().GetAbility();
                 autoBrightnessAbility = SmartAutoBrightnessAgent.GetInstance().GetAutoBrightnessAbility();
                 colorTempAbility = SmartAutoBrightnessAgent.GetInstance().GetColorTempAbility();
                 superResolutionAbility = SmartSuperResolutionAgent.GetInstance().GetAbility();
                 ocAbility = SmartOCAgent.GetInstance().GetAbility();
-                le = SELuminousAgent.GetInstance().GetAbility();
+                luminousAbility = SELuminousAgent.GetInstance().GetAbility();
             }
 
             string Lighting = "0";
-            if (le)
+            if (luminousAbility)
             {
                 Lighting = "1";
             }
@@ -121,9 +120,9 @@ namespace SmartDisplayAddin.ContractHandlers
                 OCStatus = 2;
             }
             LogUtil.Logger.Info($"adaptiveDisplayAbility: {adaptiveDisplayAbility}, ocAbility: {ocAbility}");
-            LogUtil.Logger.Info($"superResolutionStatus: {F2001status}, ocAbilityStatus: {F1003status}, lightingFeature: {le}");
+            LogUtil.Logger.Info($"superResolutionStatus: {F2001status}, ocAbilityStatus: {F1003status}, lightingFeature: {luminousAbility}");
             // Lighting support asks the host to keep the add-in alive.
-            if (le)
+            if (luminousAbility)
             {
 
                 Evritra.VantageService.Utilities.Addin.AddinEnvironment.Setup("SmartDisplayAddin");
@@ -191,9 +190,9 @@ namespace SmartDisplayAddin.ContractHandlers
         public static Response GetSRState(string payload, Action<Response> progressCallback)
         {
             LogUtil.Logger.Info($"GetSRState ");
-            int adaptiveDisplayAbility;
+            int superResolutionAbility;
 
-            adaptiveDisplayAbility = SmartSuperResolutionAgent.GetInstance().GetAbility();
+            superResolutionAbility = SmartSuperResolutionAgent.GetInstance().GetAbility();
 
             var response = new Response()
             {
@@ -203,7 +202,7 @@ namespace SmartDisplayAddin.ContractHandlers
                 Type = ResponseType.Completed
             };
 
-            if (adaptiveDisplayAbility != 1)
+            if (superResolutionAbility != 1)
             {
                 response.Payload = $"0";
             }
@@ -241,10 +240,10 @@ namespace SmartDisplayAddin.ContractHandlers
  
             try
             {
-                JObject jarr = (JObject)JsonConvert.DeserializeObject(payload);
-                string data = jarr["F1003"].ToString();
-                string gpu = jarr["gpu"].ToString();
-                string vram = jarr["vram"].ToString();
+                JObject json = (JObject)JsonConvert.DeserializeObject(payload);
+                string data = json["F1003"].ToString();
+                string gpu = json["gpu"].ToString();
+                string vram = json["vram"].ToString();
                 int iData = Convert.ToInt32(data);
                 int igpu = Convert.ToInt32(gpu);
                 int ivram = Convert.ToInt32(vram);
@@ -281,9 +280,9 @@ namespace SmartDisplayAddin.ContractHandlers
         public static Response GetOCState(string payload, Action<Response> progressCallback)
         {
             LogUtil.Logger.Info($"GetOCState ");
-            int adaptiveDisplayAbility;
+            int ocAbility;
 
-            adaptiveDisplayAbility = SmartOCAgent.GetInstance().GetAbility();
+            ocAbility = SmartOCAgent.GetInstance().GetAbility();
 
             var response = new Response()
             {
@@ -303,7 +302,7 @@ namespace SmartDisplayAddin.ContractHandlers
             int ocstate = 0;
             // When unsupported, F1003 is reported as 0 but the parameters are still read from the
             // plug-in.
-            if (adaptiveDisplayAbility == 1)
+            if (ocAbility == 1)
             {
                 ocstate = SmartOCAgent.GetInstance().GetOCState();
                 OCStatus = ocstate;
@@ -391,8 +390,8 @@ namespace SmartDisplayAddin.ContractHandlers
             };
             try
             {
-                int powermode = SmartOCAgent.GetInstance().GetIsSMBMachine();
-                if (powermode == 1)
+                int isSMBMachine = SmartOCAgent.GetInstance().GetIsSMBMachine();
+                if (isSMBMachine == 1)
                 {
                     response.Payload = $"1";
                 }

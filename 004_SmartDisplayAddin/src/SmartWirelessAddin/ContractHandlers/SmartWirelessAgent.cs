@@ -260,11 +260,11 @@ namespace SmartWirelessAddin.ContractHandlers
 
         public void GetRepairStatus(ref int status, ref int count)
         {
-            int s = 0, c = 0;
-            SWGetRepairStatus(ref s, ref c);
-            LogUtil.Logger.Info(string.Format("GetRepairStatus:{0} {1}", s, c));
-            status = s;
-            count = c;
+            int repairStatus = 0, repairCount = 0;
+            SWGetRepairStatus(ref repairStatus, ref repairCount);
+            LogUtil.Logger.Info(string.Format("GetRepairStatus:{0} {1}", repairStatus, repairCount));
+            status = repairStatus;
+            count = repairCount;
         }
 
         public void StartManualRepair()
@@ -350,9 +350,9 @@ namespace SmartWirelessAddin.ContractHandlers
 
         }
 
-        public bool GetNotificationArgumentsDictionary(string Input, out Dictionary<string, string> dict1)
+        public bool GetNotificationArgumentsDictionary(string Input, out Dictionary<string, string> arguments)
         {
-            dict1 = new Dictionary<string, string>();
+            arguments = new Dictionary<string, string>();
 
             string delimiterKeyValue = "&";
             string delimiterKeyContent = "=";
@@ -364,23 +364,23 @@ namespace SmartWirelessAddin.ContractHandlers
                 string[] strLst = item.Split(new string[] { delimiterKeyContent }, StringSplitOptions.None);
                 if (strLst.Length >= 2)
                 {
-                    dict1.Add(strLst[0], strLst[1]);
+                    arguments.Add(strLst[0], strLst[1]);
                 }
             }
 
             return true;
         }
 
-        public string GetbuttonClickedValue(string Input1)
+        public string GetbuttonClickedValue(string notificationArguments)
         {
             string ret = "";
 
-            GetNotificationArgumentsDictionary(Input1, out Dictionary<string, string> dict12);
+            GetNotificationArgumentsDictionary(notificationArguments, out Dictionary<string, string> arguments);
 
-            string match1 = "buttonClicked";
-            if (dict12.ContainsKey(match1))
+            string buttonClickedKey = "buttonClicked";
+            if (arguments.ContainsKey(buttonClickedKey))
             {
-                ret = dict12[match1];
+                ret = arguments[buttonClickedKey];
             }
 
             return ret;
@@ -475,10 +475,10 @@ namespace SmartWirelessAddin.ContractHandlers
             string response = client.MakeRequest(request.ToJson());
             LogUtil.Logger.Info("After Send Contract: " + request.Contract + ", Command: " + request.Command + ", Payload: " + request.Payload + ",response:" + response);
 
-            var test = JObject.Parse(response);
-            if (test != null && test["payload"] != null && test["payload"].Type == JTokenType.String)
+            var responseJson = JObject.Parse(response);
+            if (responseJson != null && responseJson["payload"] != null && responseJson["payload"].Type == JTokenType.String)
             {
-                var payload = JObject.Parse(test["payload"].ToString());
+                var payload = JObject.Parse(responseJson["payload"].ToString());
 
                 if (payload != null && payload["SettingList"] != null && payload["SettingList"].Type == JTokenType.Array)
                 {
@@ -631,10 +631,10 @@ namespace SmartWirelessAddin.ContractHandlers
 
             try
             {
-                JObject test = JObject.Parse(response);
-                if (test != null && test["payload"] != null)
+                JObject responseJson = JObject.Parse(response);
+                if (responseJson != null && responseJson["payload"] != null)
                 {
-                    var payload = JObject.Parse(test["payload"].ToString());
+                    var payload = JObject.Parse(responseJson["payload"].ToString());
                     if (payload != null)
                     {
                         var result = payload.SelectToken("result");
@@ -726,8 +726,7 @@ namespace SmartWirelessAddin.ContractHandlers
 
             LogUtil.Logger.Info("callback register ok.");
 
-            bool test = FilterAble.EvaluateFilter(filterConsumerVantage);
-            if (test)
+            if (FilterAble.EvaluateFilter(filterConsumerVantage))
             {
                 LogUtil.Logger.Info("Running environment: Consumer Vantage");
                 _ApSwitchPopupToastId = ApSwitchPopupToastIdConsumerVantage;
