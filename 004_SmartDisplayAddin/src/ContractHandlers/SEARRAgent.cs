@@ -120,18 +120,18 @@ namespace SmartDisplayAddin.ContractHandlers
 
             if (_asyncMsgHandle != null)
             {
-                string mid = readString(strmodule);
-                string ac = readString(action);
-                string d = readString(data);
+                string moduleId = readString(strmodule);
+                string actionName = readString(action);
+                string dataText = readString(data);
 
-                var refvstr = _asyncMsgHandle(mid, ac, d);
+                var reply = _asyncMsgHandle(moduleId, actionName, dataText);
                 // A null handler result becomes an empty string so the response buffer still
                 // receives a terminator.
-                refvstr = (refvstr == null) ? "" : refvstr;
+                reply = (reply == null) ? "" : reply;
 
                 // Written only if the reply plus its terminator fits in repLen bytes; otherwise
                 // the response is left untouched.
-                writeString(response, repLen, refvstr);
+                writeString(response, repLen, reply);
             }
 
             return 0;

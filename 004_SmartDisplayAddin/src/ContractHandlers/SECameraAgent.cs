@@ -113,16 +113,16 @@ namespace SmartDisplayAddin.ContractHandlers
 
             if (_asyncMsgHandle != null)
             {
-                string mid = readString(strmodule);
-                string ac = readString(action);
-                string d = readString(data);
+                string moduleId = readString(strmodule);
+                string actionName = readString(action);
+                string dataText = readString(data);
 
-                var refvstr = _asyncMsgHandle(mid, ac, d);
+                var reply = _asyncMsgHandle(moduleId, actionName, dataText);
                 // Null result becomes empty so the plugin still gets a terminated reply.
-                refvstr = (refvstr == null) ? "" : refvstr;
+                reply = (reply == null) ? "" : reply;
 
                 // Skipped silently when the reply plus terminator exceeds repLen.
-                writeString(response, repLen, refvstr);
+                writeString(response, repLen, reply);
             }
 
             return 0;

@@ -84,11 +84,11 @@ namespace SmartDisplayAddin.ContractHandlers
         {
             FNPluginInit();
 
-            object t = Microsoft.Win32.Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Evritra\VantageService\AddinData\EvritraGamingAddin\Event\MachineLearning\AIChipChangeEvent", "AIChipStatusState", null);
+            object aiChipStatusState = Microsoft.Win32.Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Evritra\VantageService\AddinData\EvritraGamingAddin\Event\MachineLearning\AIChipChangeEvent", "AIChipStatusState", null);
             // ToString is compared as text, so a DWORD 1 and a string "1" both match.
-            if (t != null && t.ToString().Equals("1"))
+            if (aiChipStatusState != null && aiChipStatusState.ToString().Equals("1"))
             {
-                LogUtil.Logger.Info("smartdisplay registry value ::===== " + t.ToString());
+                LogUtil.Logger.Info("smartdisplay registry value ::===== " + aiChipStatusState.ToString());
                 AddinEnvironment.Setup("SmartDisplayAddin");
                 bool ok = AddinEnvironment.RequestKeepAlive();
                 LogUtil.Logger.Info("RequestKeepAlive " + ok.ToString());

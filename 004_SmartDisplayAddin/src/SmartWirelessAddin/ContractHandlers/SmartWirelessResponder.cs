@@ -321,15 +321,15 @@ namespace SmartWirelessAddin.ContractHandlers
                 }
             }
             // The reply reports the switch state without checking init; the loop above only waits.
-            bool sw;
+            bool switchOpen;
 
-            sw = SmartWirelessAgent.GetInstance().GetWifiSwitchStatus();
+            switchOpen = SmartWirelessAgent.GetInstance().GetWifiSwitchStatus();
            
             Response res = new Response()
             {
                 ErrorCode = 0,
                 ErrorDesc = "Succeed",
-                Payload = sw ? "{\"status\":\"open\"}" : "{\"status\":\"close\"}",
+                Payload = switchOpen ? "{\"status\":\"open\"}" : "{\"status\":\"close\"}",
                 Type = ResponseType.Call
             };
             return res;
@@ -540,7 +540,7 @@ namespace SmartWirelessAddin.ContractHandlers
             if (type == 99)     /// WiFi recovery num event type == 99
             {
                 // The status is always "open" here; only the count comes from the agent.
-                Event smartWirelessEvent1 = new Event()
+                Event recoveryNumEvent = new Event()
                 {
                     Name = "WiFiRecoveryNumEvent",
                     EventArgs = new WiFiRecoveryNumEvent()
@@ -549,14 +549,14 @@ namespace SmartWirelessAddin.ContractHandlers
                         Times = value
                     }.ToJson()
                 };
-                Logger.Info(" " + smartWirelessEvent1.EventArgs + " ");
-                EventHelper.FireCustomEvent(smartWirelessEvent1);
+                Logger.Info(" " + recoveryNumEvent.EventArgs + " ");
+                EventHelper.FireCustomEvent(recoveryNumEvent);
                 return;
             }
 
             if (type == 10)     /// WiFi recovery status event, Step == 10
             {
-                Event smartWirelessEvent2 = new Event()
+                Event recoveryStatusEvent = new Event()
                 {
                     Name = "WiFiRecoveryStatusChangeEvent",
                     EventArgs = new WiFiRecoveryStatusChangeEvent()
@@ -565,8 +565,8 @@ namespace SmartWirelessAddin.ContractHandlers
                         Status = value
                     }.ToJson()
                 };
-                Logger.Info(" " + smartWirelessEvent2.EventArgs + " ");
-                EventHelper.FireCustomEvent(smartWirelessEvent2);
+                Logger.Info(" " + recoveryStatusEvent.EventArgs + " ");
+                EventHelper.FireCustomEvent(recoveryStatusEvent);
                 return;
             }
 
