@@ -100,8 +100,8 @@ namespace SmartDisplayAddin.ContractHandlers
         {
             string method = "GetAbility";
             string clientparam = "";
-            int lightMode = FNPluginMethodCall(method, clientparam);
-            bool ab = lightMode == 1;
+            int ability = FNPluginMethodCall(method, clientparam);
+            bool ab = ability == 1;
             return ab;
         }
 

@@ -103,8 +103,8 @@ namespace SmartDisplayAddin.ContractHandlers
             };
             SmartAntennaInfoResponse smartAntennaInfoRes=new SmartAntennaInfoResponse();
                
-            int intstatus = 0;
-             int cout = 0;
+            int mode = 0;
+             int status = 0;
              int signal1=0;
             int signal2=0;
             int signal3=0;
@@ -129,17 +129,17 @@ namespace SmartDisplayAddin.ContractHandlers
                             break;
                         case (int)ConnectionTyoe.Wifi:
                             // wifi
-                            SmartAntennaAgent.GetInstance().GetSmartAntennaStatus(ref cout, ref intstatus, ref signal1, ref signal2, ref signal3, ref signal4);
-                            LogUtil.Logger.Info(string.Format("status = {0}, mode = {1},signal1={2},signal2={3},signal3={4},signal4={5}",cout, intstatus, signal1,signal2,signal3, signal4));
+                            SmartAntennaAgent.GetInstance().GetSmartAntennaStatus(ref status, ref mode, ref signal1, ref signal2, ref signal3, ref signal4);
+                            LogUtil.Logger.Info(string.Format("status = {0}, mode = {1},signal1={2},signal2={3},signal3={4},signal4={5}",status, mode, signal1,signal2,signal3, signal4));
                             // 20 is the scanning state. Any other value is reported as "open".
-                            if (cout == 20)
+                            if (status == 20)
                             {
                                 LogUtil.Logger.Info("antenna is scanning, can't to result msg.");
                                 smartAntennaInfoRes.Status="scan";
                             }
                             else
                             {
-                                LogUtil.Logger.Info(string.Format("has internet. set smart antenna status. ui status = {0}, scan status = {1}", ui_status, cout));
+                                LogUtil.Logger.Info(string.Format("has internet. set smart antenna status. ui status = {0}, scan status = {1}", ui_status, status));
                                 smartAntennaInfoRes.Status = "open";
                             }
                             smartAntennaInfoRes.Connecttype = 1;
@@ -161,9 +161,9 @@ namespace SmartDisplayAddin.ContractHandlers
                     LogUtil.Logger.Info("status disable, can't get status.");
                     smartAntennaInfoRes.Connecttype = -1;
                     smartAntennaInfoRes.Status = "close";
-                    // With the UI switch off, intstatus is set to 0, so the corner switch below
+                    // With the UI switch off, mode is set to 0, so the corner switch below
                     // leaves Orientation empty and all signals at 0.
-                    intstatus = 0;
+                    mode = 0;
                 }
 
             }
@@ -174,7 +174,7 @@ namespace SmartDisplayAddin.ContractHandlers
             }
              
             strMode = string.Empty;
-                switch (intstatus)
+                switch (mode)
                 {
                  case 0://NOANTENNA
                         break;
