@@ -619,11 +619,11 @@ namespace SmartDisplayAddin.ContractHandlers
             }
             if (nNet == 1)
             {
-                ret = 2;//eth
+                ret = (int)ConnectionTyoe.Ethernet;
             }
             if (nWifi == 1 && nNet == 0)
             {
-                ret = 1;//wifi
+                ret = (int)ConnectionTyoe.Wifi;
             }
             LogUtil.Logger.Info(string.Format("concetionType : {0}", ret));
             return ret;
