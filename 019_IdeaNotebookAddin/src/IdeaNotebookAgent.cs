@@ -414,16 +414,16 @@ namespace IdeaNotebookAddin
                                                 // arrives at the same time. The 3000 ms timeout
                                                 // makes the loop wake up periodically even when the
                                                 // driver never signals.
-                                                int iRet = WaitHandle.WaitAny(new WaitHandle[] { terminalEvent, manualResetEvent }, 3000);
+                                                int signaledIndex = WaitHandle.WaitAny(new WaitHandle[] { terminalEvent, manualResetEvent }, 3000);
                                                 // Index 0 is the named terminal event.
                                                 // StopSelnotraVpcEventMonitorThread sets it once the
                                                 // request count reaches zero.
-                                                if (iRet == 0)
+                                                if (signaledIndex == 0)
                                                 {
                                                     LogUtil.Logger.Info("SelnotraVpcEventMonitor.SelnotraVpcEventMonitorThread Received terminal event, will closed.");
                                                     break;
                                                 }
-                                                else if (iRet == 1)
+                                                else if (signaledIndex == 1)
                                                 {
                                                     // The driver signalled the registered event. The
                                                     // source has to be queried before Reset, so that a
@@ -445,14 +445,14 @@ namespace IdeaNotebookAddin
                                                         this.RetrieveBatteryInformationAndNotify();
                                                     }
                                                 }
-                                                else if (iRet == 258)
+                                                else if (signaledIndex == WaitHandle.WaitTimeout)
                                                 {
                                                     // This occurs when system enters suspended mode (WaitForSingleObject returns WAIT_TIMEOUT)
                                                     this.RetrieveBatteryInformationAndNotify();
                                                 }
                                                 else
                                                 {
-                                                    LogUtil.Logger.Warn(string.Format("SelnotraVpcEventMonitor.SelnotraVpcEventMonitorThread Received unknown event arrange index \"{0}\".", iRet));
+                                                    LogUtil.Logger.Warn(string.Format("SelnotraVpcEventMonitor.SelnotraVpcEventMonitorThread Received unknown event arrange index \"{0}\".", signaledIndex));
                                                 }
                                             } ////while
                                         }
@@ -1078,12 +1078,12 @@ namespace IdeaNotebookAddin
                     pluginRegistryKey.DeleteValue("BatteryChargeMode");
                 }
 
-                object usetModeChgMode = pluginRegistryKey.GetValue("ChargeModeSetByUser");
+                object chargeModeSetByUser = pluginRegistryKey.GetValue("ChargeModeSetByUser");
 
-                if (usetModeChgMode != null)
+                if (chargeModeSetByUser != null)
                 {
                     LogUtil.Logger.Info(@"Deleting ChargeModeSetByUser");
-                    int userChangeChargeMode = Convert.ToInt32(usetModeChgMode);
+                    int userChangeChargeMode = Convert.ToInt32(chargeModeSetByUser);
                     pluginRegistryKey.DeleteValue("ChargeModeSetByUser");
 
                     // Only a user-set flag of 1 registers the session events. The old value is
@@ -1237,13 +1237,13 @@ namespace IdeaNotebookAddin
 
         public uint GetKblOutput(uint input)
         {
-            uint kbl_output = input;
+            uint kblInput = input;
             uint bytesReturned = 0;
 
             if (NativeHelper.DoDeviceIoControl(
                     this.selnotraVpcHandle,
                     IoCtlKblC,
-                    ref kbl_output,
+                    ref kblInput,
                     ref bytesReturned))
             {
                 // The driver's output value is written into bytesReturned, and that value is
@@ -1262,13 +1262,13 @@ namespace IdeaNotebookAddin
 
         public uint GetKBLROutput(uint input)
         {
-            uint kbl_output = input;
+            uint kblrInput = input;
             uint bytesReturned = 0;
 
             if (NativeHelper.DoDeviceIoControl(
                     this.selnotraVpcHandle,
                     IoCtlKblR,
-                    ref kbl_output,
+                    ref kblrInput,
                     ref bytesReturned))
             {
                 // On success the driver's KBLR output value is returned. UInt32.MaxValue means the
@@ -1340,13 +1340,13 @@ namespace IdeaNotebookAddin
 
         public uint GetKBLAOutput(uint input)
         {
-            uint kbla_output = input;
+            uint kblaInput = input;
             uint bytesReturned = 0;
 
             if (NativeHelper.DoDeviceIoControl(
                     this.selnotraVpcHandle,
                     IoCtlKblA,
-                    ref kbla_output,
+                    ref kblaInput,
                     ref bytesReturned))
             {
                 // On success the driver's KBLA output value is returned. UInt32.MaxValue means the
