@@ -45,12 +45,12 @@ namespace IdeaNotebookAddin.ContractHandlers
             // enables night charging; any other choice leaves the mode unchanged.
             if (-1 != (notification.NotificationArguments.IndexOf("choice=turnOn", StringComparison.InvariantCultureIgnoreCase)))
             {
-                var opt1 = new BatteryMgmtRequest
+                var nightChargeRequest = new BatteryMgmtRequest
                 {
                     BatteryNightChargeMode = BatteryNightChargeModeType.Enable,
                 };
 
-                 BatteryMgmtHandler.SetBatteryNightChargeMode(opt1.ToJson());
+                 BatteryMgmtHandler.SetBatteryNightChargeMode(nightChargeRequest.ToJson());
             }
         }
     }

@@ -73,13 +73,13 @@ namespace IdeaNotebookAddin.ToastUtils
             }
 
             // Any positive DWORD counts as opted out, not just 1.
-            var yes = Convert.ToInt32(neverPopVal) > 0;
+            var neverPop = Convert.ToInt32(neverPopVal) > 0;
             
             valueKey.Close();
             mainKey.Close();
             
-            LogUtil.Logger.Info("\"NeverPopNightChargeToast\": " + yes);
-            return yes;
+            LogUtil.Logger.Info("\"NeverPopNightChargeToast\": " + neverPop);
+            return neverPop;
         }
 
         public static bool RegSetNightChargeToastLastTime(long value)
