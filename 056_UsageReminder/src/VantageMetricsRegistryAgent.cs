@@ -15,11 +15,11 @@ namespace UsageReminder
         internal bool RemoveRegistryKey()
         {
             var retVal = false;
-            using (var hklm = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Default))
+            using (var hkcu = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Default))
             {
                 // A missing key gives null, so nothing is deleted and the method still returns
                 // true.
-                using (RegistryKey subKey = hklm?.OpenSubKey(MetricsRelativePath, RegistryKeyPermissionCheck.ReadWriteSubTree))
+                using (RegistryKey subKey = hkcu?.OpenSubKey(MetricsRelativePath, RegistryKeyPermissionCheck.ReadWriteSubTree))
                 {
                     // The value must exist, because DeleteValue with true throws when it is missing.
                     subKey?.DeleteValue(MetricsKey, true);
@@ -33,15 +33,15 @@ namespace UsageReminder
         {
             try
             {
-                using (var hklm = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Default))
+                using (var hkcu = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Default))
                 {
-                    RegistryKey subKey = hklm?.OpenSubKey(MetricsRelativePath, RegistryKeyPermissionCheck.ReadWriteSubTree);
+                    RegistryKey subKey = hkcu?.OpenSubKey(MetricsRelativePath, RegistryKeyPermissionCheck.ReadWriteSubTree);
                     try
                     {
                         // Creates the key when it is absent. Any failure is logged and not rethrown.
                         if (subKey == null)
                         {
-                            subKey = hklm.CreateSubKey(MetricsRelativePath, RegistryKeyPermissionCheck.ReadWriteSubTree);
+                            subKey = hkcu.CreateSubKey(MetricsRelativePath, RegistryKeyPermissionCheck.ReadWriteSubTree);
                         }
 
                         subKey?.SetValue(MetricsKey, value);
