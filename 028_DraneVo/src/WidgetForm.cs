@@ -250,11 +250,11 @@ namespace DraneVo
 
         private void ConfigureWindowStyle()
         {
-            int l = Win32.GetWindowLong(Handle, Win32.GWL_EXSTYLE);
+            int exStyle = Win32.GetWindowLong(Handle, Win32.GWL_EXSTYLE);
             // Tool-window style with the app-window flag cleared keeps the widget out of the
             // taskbar and Alt+Tab.
-            l |= 0x00000080; // WS_EX_TOOLWINDOW
-            Win32.SetWindowLong(Handle, Win32.GWL_EXSTYLE, l & ~(Win32.WS_EX_APPWINDOW));
+            exStyle |= 0x00000080; // WS_EX_TOOLWINDOW
+            Win32.SetWindowLong(Handle, Win32.GWL_EXSTYLE, exStyle & ~(Win32.WS_EX_APPWINDOW));
         }
 
         private void HandleWidgetVisibility()

@@ -132,10 +132,10 @@ namespace DraneVo.Config
                         // ignored. With no match, or when a filter throws, the trimmed Default stays.
                         try
                         {
-                            var p = s.Filters?.FirstOrDefault(filter => filter.Process() != null);
-                            if (p != null)
+                            var matchedFilter = s.Filters?.FirstOrDefault(filter => filter.Process() != null);
+                            if (matchedFilter != null)
                             {
-                                _cacheConfig[s.Key] = p.Value.Trim();
+                                _cacheConfig[s.Key] = matchedFilter.Value.Trim();
                             }
                         }
                         catch (Exception e)

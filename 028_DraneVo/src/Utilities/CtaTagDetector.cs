@@ -19,12 +19,12 @@ namespace DraneVo.Utilities
                 var rpcClient = new RpcClient("8EEFA2E8-D033-4A08-A484-139C0B09371D");
                 var payload = new JsonObject{ { "var", JsonValue.CreateStringValue("DeviceTags.System.Profile.CTA") } };
                 var request = new JsonObject { { "contract", JsonValue.CreateStringValue("Utilities.DeviceFilter") }, { "command", JsonValue.CreateStringValue("calc") }, { "payload", JsonValue.CreateStringValue(payload.Stringify()) } }.Stringify();
-                var rep = rpcClient.MakeRequest(request, null, null);
-                var json = JsonObject.Parse(rep);
-                var json1 = JsonObject.Parse(json["payload"].GetString());
+                var reply = rpcClient.MakeRequest(request, null, null);
+                var json = JsonObject.Parse(reply);
+                var payloadJson = JsonObject.Parse(json["payload"].GetString());
                 // The tag counts as present when the result is any non-null JSON value; any RPC or
                 // parse failure yields false.
-                return json1["result"].ValueType != JsonValueType.Null;
+                return payloadJson["result"].ValueType != JsonValueType.Null;
             }
             catch
             {

@@ -41,8 +41,7 @@ namespace DraneVo.InjectionObject.Components
         {
             get
             {
-                var timspan =  PowerManager.RemainingDischargeTime;
-                return timspan.TotalMilliseconds;
+                return PowerManager.RemainingDischargeTime.TotalMilliseconds;
             }
         }
 

@@ -89,8 +89,8 @@ namespace DraneVo.Features.Metrics.Helper
                     // queue of 20 takes about two seconds to drain.
                     while (enable && TaskMetricQueue.Count > 0)
                     {
-                        var one = TaskMetricQueue.Dequeue();
-                        MetricsClient.SendAsync(one);
+                        var metricData = TaskMetricQueue.Dequeue();
+                        MetricsClient.SendAsync(metricData);
                         Task.Delay(100).Wait();
                     }
 
