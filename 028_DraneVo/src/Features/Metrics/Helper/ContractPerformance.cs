@@ -220,7 +220,7 @@ namespace DraneVo.Features.Metrics.Helper
             {
                 try
                 {
-                    result = long.Parse((string)dic[property]);
+                    result = long.Parse(dic[property]);
                 }
                 catch { }
             }
