@@ -47,11 +47,11 @@ namespace DraneVo
                 LogUtil.Logger.Info("Restart widget, and close exist instances");
                 SingleInstanceManager.StopExistInstances();
             }
-            // This is the session id, not a security identifier, so the lock is per session.
-            var sid = GetCurrentUserSid();
+            // The lock name holds the session id, so the lock is per session.
+            var sessionId = GetCurrentSessionId();
             // The Local namespace confines the mutex to this session, which allows one widget per
             // logged-on session.
-            var lockSessionName = "Local\\BatteryWidgetHost_" + sid;
+            var lockSessionName = "Local\\BatteryWidgetHost_" + sessionId;
             // The mutex is held until Main returns; releasing it early would let a second instance
             // start.
             using (new Mutex(true, lockSessionName, out var isCreatedNewAppInstance))
@@ -184,7 +184,7 @@ namespace DraneVo
             Process.GetCurrentProcess().Kill();
         }
 
-        private static string GetCurrentUserSid()
+        private static string GetCurrentSessionId()
         {
             return Process.GetCurrentProcess().SessionId.ToString();
         }
