@@ -32,8 +32,8 @@ namespace UsageReminder
         /// </summary>
         protected static void CopySubContainer(IContainer source, IContainer target)
         {
-            var containers = source.GetValues(false);
-            foreach (IContainerValue v in containers)
+            var values = source.GetValues(false);
+            foreach (IContainerValue v in values)
             {
                 target.SetValue(v.GetName(), v.GetValueAsString());
 
@@ -41,11 +41,11 @@ namespace UsageReminder
 
             var names = source.GetSubContainerNames();
 
-            foreach (string s in names)
+            foreach (string name in names)
             {
-                target.CreateSubContainer(s);
-                IContainer subTarget = target.GetSubContainer(s);
-                CopySubContainer(source.GetSubContainer(s), subTarget);
+                target.CreateSubContainer(name);
+                IContainer subTarget = target.GetSubContainer(name);
+                CopySubContainer(source.GetSubContainer(name), subTarget);
 
             }
         }
@@ -141,8 +141,7 @@ namespace UsageReminder
 
         public Evritra.Modern.Utilities.Services.Wrappers.Settings.IContainer GetADRegistry()
         {
-            IContainer theReg = _iContainerSystem.LoadContainer(Constants.ADRegistryRoot);
-            return theReg;
+            return _iContainerSystem.LoadContainer(Constants.ADRegistryRoot);
         }
         /// <summary>
         /// Returns false when no container was loaded.

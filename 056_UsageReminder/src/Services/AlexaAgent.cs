@@ -102,14 +102,14 @@ namespace UsageReminder.Services
                     If total displayed counter(5) is high for the message frequency(3) - It will skip
                     Else - It will toast the message.
                  */
-                string frequeny = AddinSettingsAgent.GetSettings(Constants.AlexaMessageFrequency);
-                if (!string.IsNullOrEmpty(frequeny))
+                string frequency = AddinSettingsAgent.GetSettings(Constants.AlexaMessageFrequency);
+                if (!string.IsNullOrEmpty(frequency))
                 {
                     try
                     {
                         // A non-numeric frequency, stored count or stored date throws here. The
                         // inner catch then blocks the toast.
-                        int noOfDaysToSkipMessage = int.Parse(frequeny);
+                        int noOfDaysToSkipMessage = int.Parse(frequency);
                         string totalMessagesToastedCountStr = alexaRegistryAgent.GetRegistryValue(Constants.AlexaRegistryKey);
                         if (!string.IsNullOrEmpty(totalMessagesToastedCountStr))
                         {
@@ -124,8 +124,8 @@ namespace UsageReminder.Services
                             else
                             {
                                 isSupported = false;
-                                LogUtil.Logger.Log(LogUtil.Logger.Level.Information, $"Alexa Notification: The Alexa message cannot be toasted becuase the message frequency {frequeny} has already been reached");
-                                _infoStack.Append($"The Alexa message cannot be toasted becuase the message frequency {frequeny} has already been reached");
+                                LogUtil.Logger.Log(LogUtil.Logger.Level.Information, $"Alexa Notification: The Alexa message cannot be toasted becuase the message frequency {frequency} has already been reached");
+                                _infoStack.Append($"The Alexa message cannot be toasted becuase the message frequency {frequency} has already been reached");
                             }
                         }
 
@@ -159,8 +159,8 @@ namespace UsageReminder.Services
                     catch (Exception ex)
                     {
                         isSupported = false;
-                        LogUtil.Logger.Log(LogUtil.Logger.Level.Error, $"Alexa Notification: Error parsing message frequency {frequeny}, exception message:" + ex.Message);
-                        _infoStack.Append($"Error parsing message frequency {frequeny}");
+                        LogUtil.Logger.Log(LogUtil.Logger.Level.Error, $"Alexa Notification: Error parsing message frequency {frequency}, exception message:" + ex.Message);
+                        _infoStack.Append($"Error parsing message frequency {frequency}");
                     }
                 }
                 else
