@@ -97,9 +97,9 @@ namespace Rendavan.Engine.Process
 			// run.
 			instance.CleanDatabase();
 			updatesResponse = new ArrayList();
-			string empty = string.Empty;
-			bool flag = false;
-			List<string> list = new List<string>();
+			string installCommand = string.Empty;
+			bool installersFound = false;
+			List<string> rejectedFolders = new List<string>();
 			foreach (Update updates in updatesList)
 			{
 				// Cancel is only checked between packages, so a package that is being handled runs
@@ -110,7 +110,7 @@ namespace Rendavan.Engine.Process
 					throw new UserCancelException("The user was cancel the operation");
 				}
 				updateLoad++;
-				string text = "";
+				string xmlFilePath = "";
 				FileStream fileStream = null;
 				StreamReader streamReader = null;
 				// This check only reports metrics and never rejects the package. The real hash
@@ -123,12 +123,12 @@ namespace Rendavan.Engine.Process
 				}
 				try
 				{
-					text = updates.LocalPath + updates.FileName;
-					if (!File.Exists(text))
+					xmlFilePath = updates.LocalPath + updates.FileName;
+					if (!File.Exists(xmlFilePath))
 					{
 						throw new Exception("Failed to validate update XML2 file because the file does not exist.");
 					}
-					fileStream = new FileStream(text, FileMode.Open, FileAccess.Read, FileShare.Read);
+					fileStream = new FileStream(xmlFilePath, FileMode.Open, FileAccess.Read, FileShare.Read);
 					streamReader = new StreamReader(fileStream, Encoding.UTF8);
 					string xml = streamReader.ReadToEnd();
 					XMLFileValidator xMLFileValidator = new XMLFileValidator();
@@ -146,8 +146,8 @@ namespace Rendavan.Engine.Process
 					// not removed while other packages are still being read.
 					if (EnvironmentManager.Instance.PackageSignature && trustStatus != 0)
 					{
-						LogUtil.Logger.Info(string.Format("Trust Status: {0}. Fail to validate {1}. Cannot process package because the xml file digital signature is invalid", trustStatus, text));
-						list.Add(updates.LocalPath);
+						LogUtil.Logger.Info(string.Format("Trust Status: {0}. Fail to validate {1}. Cannot process package because the xml file digital signature is invalid", trustStatus, xmlFilePath));
+						rejectedFolders.Add(updates.LocalPath);
 						if (streamReader != null)
 						{
 							streamReader.Close();
@@ -175,7 +175,7 @@ namespace Rendavan.Engine.Process
 							throw new Exception("Failed to validate update XML2 file due to an incorrect hash value.");
 						}
 					}
-					update = new Update(text, fileStream);
+					update = new Update(xmlFilePath, fileStream);
 					streamReader.Close();
 					fileStream.Close();
 					update.LocalPath = updates.LocalPath;
@@ -221,9 +221,9 @@ namespace Rendavan.Engine.Process
 						}
 						else
 						{
-							// The flag stays true only if every installer file can be reached, so
+							// installersFound stays true only if every installer file can be reached, so
 							// an empty installer list ends up as LOCAL.
-							flag = true;
+							installersFound = true;
 							foreach (FileToDownloadBean installerFile in update.GetInstallerFiles())
 							{
 								string serverPath = installerFile.ServerPath;
@@ -231,21 +231,21 @@ namespace Rendavan.Engine.Process
 								{
 									// Builds the parent folder of the installer file with a
 									// trailing separator and uses it as the share to connect to.
-									string[] array = serverPath.Split(Path.DirectorySeparatorChar);
+									string[] pathParts = serverPath.Split(Path.DirectorySeparatorChar);
 									StringBuilder stringBuilder = new StringBuilder();
-									for (int i = 0; i < array.Length - 1; i++)
+									for (int i = 0; i < pathParts.Length - 1; i++)
 									{
-										stringBuilder.Append(array[i]);
+										stringBuilder.Append(pathParts[i]);
 										stringBuilder.Append(Path.DirectorySeparatorChar.ToString());
 									}
-									string text2 = stringBuilder.ToString();
+									string shareFolder = stringBuilder.ToString();
 									Connector uNCConnector = UNCAuthenticator.UNCConnector;
-									uNCConnector.DoEvent(UNCAction.CONNECT, text2);
+									uNCConnector.DoEvent(UNCAction.CONNECT, shareFolder);
 									if (!((GeneralStatus)uNCConnector.Current).IsSuccess)
 									{
-										LogUtil.Logger.Info("Can not connect to share folder via UNCServer " + text2 + ", try to use UNC.");
+										LogUtil.Logger.Info("Can not connect to share folder via UNCServer " + shareFolder + ", try to use UNC.");
 										IUncAuthenticator uncAuthenticator = new RendavanUNCAuthenticator();
-										uncAuthenticator.Connect(text2);
+										uncAuthenticator.Connect(shareFolder);
 									}
 								}
 								else if (!Directory.Exists(Path.GetDirectoryName(serverPath)))
@@ -258,12 +258,12 @@ namespace Rendavan.Engine.Process
 								{
 									Connector uNCConnector2 = UNCAuthenticator.UNCConnector;
 									uNCConnector2.DoEvent(UNCAction.EXIST, serverPath);
-									// The result of the connector's EXIST check decides the flag.
+									// The result of the connector's EXIST check decides installersFound.
 									// The log line after it is written whether the check passed or
 									// failed.
-									flag = ((GeneralStatus)uNCConnector2.Current).IsSuccess;
+									installersFound = ((GeneralStatus)uNCConnector2.Current).IsSuccess;
 									LogUtil.Logger.Info("Can not open " + serverPath + " with UNCServer.");
-									if (!flag)
+									if (!installersFound)
 									{
 										break;
 									}
@@ -272,26 +272,26 @@ namespace Rendavan.Engine.Process
 								{
 									if (!File.Exists(serverPath))
 									{
-										flag = false;
+										installersFound = false;
 										LogUtil.Logger.Info("Can not open " + serverPath);
 										break;
 									}
 									continue;
 								}
 							}
-							if (flag)
+							if (installersFound)
 							{
 								update.RepositoryType = RepositoryTypes.LOCAL;
 							}
 							else
 							{
-								InstallCommands getInstallCommands = update.GetInstallCommands;
-								empty = string.Empty;
-								if (getInstallCommands != null)
+								InstallCommands installCommands = update.GetInstallCommands;
+								installCommand = string.Empty;
+								if (installCommands != null)
 								{
 									// A DIRECT_INF install is checked by its INF file. Other
 									// install types are checked by their command line.
-									empty = ((update.Package.Install.Type == InstallType.DIRECT_INF) ? getInstallCommands.InfFile : getInstallCommands.InstallCommand);
+									installCommand = ((update.Package.Install.Type == InstallType.DIRECT_INF) ? installCommands.InfFile : installCommands.InstallCommand);
 								}
 								if (update.ServerURL.StartsWith("\\") && !Directory.Exists(update.ServerURL))
 								{
@@ -301,7 +301,7 @@ namespace Rendavan.Engine.Process
 								// Changes the current directory for the whole process so that the
 								// relative names in CmdFileExist are found under ServerURL.
 								System.Environment.CurrentDirectory = update.ServerURL;
-								if (CmdFileExist(empty))
+								if (CmdFileExist(installCommand))
 								{
 									update.RepositoryType = RepositoryTypes.PRELOAD;
 								}
@@ -338,7 +338,7 @@ namespace Rendavan.Engine.Process
 					}
 				}
 			}
-			foreach (string item in list)
+			foreach (string item in rejectedFolders)
 			{
 				Directory.Delete(item, true);
 			}
@@ -401,19 +401,19 @@ namespace Rendavan.Engine.Process
 				' ',
 				','
 			};
-			string[] array = cmdLine.Split(separator);
-			string text = $"{array[0]}.exe";
-			string text2 = $"{array[0]}.com";
-			string text3 = $"{array[0]}.bat";
-			if (System.IO.File.Exists(array[0]) || System.IO.File.Exists(text) || System.IO.File.Exists(text2) || System.IO.File.Exists(text3))
+			string[] tokens = cmdLine.Split(separator);
+			string exeName = $"{tokens[0]}.exe";
+			string comName = $"{tokens[0]}.com";
+			string batName = $"{tokens[0]}.bat";
+			if (System.IO.File.Exists(tokens[0]) || System.IO.File.Exists(exeName) || System.IO.File.Exists(comName) || System.IO.File.Exists(batName))
 			{
 				return true;
 			}
-			if (array.Length > 1)
+			if (tokens.Length > 1)
 			{
-				for (int i = 1; i < array.Length; i++)
+				for (int i = 1; i < tokens.Length; i++)
 				{
-					if (System.IO.File.Exists(array[i]))
+					if (System.IO.File.Exists(tokens[i]))
 					{
 						return true;
 					}
