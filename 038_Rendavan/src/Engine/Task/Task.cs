@@ -263,12 +263,12 @@ namespace Rendavan.Engine.Task
         /// </summary>
         public bool Pause(bool bPause)
         {
-            bool flag = false;
+            bool paused = false;
             if (this.CurrentProcess != null)
             {
-                flag = this.CurrentProcess.Pause(bPause);
+                paused = this.CurrentProcess.Pause(bPause);
             }
-            return flag;
+            return paused;
         }
 
         /// <summary>
@@ -335,7 +335,7 @@ namespace Rendavan.Engine.Task
         /// </summary>
         private bool IsDownloadXml(out int downloadFileCount)
         {
-            bool flag = false;
+            bool isXml = false;
             downloadFileCount = 0;
             if (this.CurrentProcess.processName.Equals("HttpsFileDownloaderProcess"))
             {
@@ -344,10 +344,10 @@ namespace Rendavan.Engine.Task
                 {
                     downloadFileCount = currentProcess.DownloadFileCount;
                     LogUtil.Logger.Info("****HttpsFileDownloaderProcess, type is: " + currentProcess.DownloadType);
-                    flag = currentProcess.DownloadType == FactoryFileDownloader.Download_Type.XML;
+                    isXml = currentProcess.DownloadType == FactoryFileDownloader.Download_Type.XML;
                 }
             }
-            return flag;
+            return isXml;
         }
 
         /// <summary>
@@ -356,11 +356,11 @@ namespace Rendavan.Engine.Task
         /// </summary>
         private void SendDownloadXmlMetrics(string duration, int taskCount)
         {
-            MetricEventFactory.CheckForUpdatesEventTaskParams param1 = new MetricEventFactory.CheckForUpdatesEventTaskParams();
-            param1.RepoType = MetricEventFactory.RepositoryType;
-            param1.IsLoggedIn = Rendavan.Environment.EnvironmentManager.IsLIDLoggedIn;
-            param1.VantageVersion = Rendavan.Environment.EnvironmentManager.CurrentUapVersion;
-            Rendavan.Util.NewMetricCollection.DownloadXml(MetricEventFactory.LaunchMode, taskCount, param1, duration, MetricEventFactory.Constants.TaskResult.Success.ToString(), "");
+            MetricEventFactory.CheckForUpdatesEventTaskParams taskParams = new MetricEventFactory.CheckForUpdatesEventTaskParams();
+            taskParams.RepoType = MetricEventFactory.RepositoryType;
+            taskParams.IsLoggedIn = Rendavan.Environment.EnvironmentManager.IsLIDLoggedIn;
+            taskParams.VantageVersion = Rendavan.Environment.EnvironmentManager.CurrentUapVersion;
+            Rendavan.Util.NewMetricCollection.DownloadXml(MetricEventFactory.LaunchMode, taskCount, taskParams, duration, MetricEventFactory.Constants.TaskResult.Success.ToString(), "");
         }
 
         /// <summary>
@@ -369,25 +369,25 @@ namespace Rendavan.Engine.Task
         /// </summary>
         private void SendEvaluateUpdatesMetrics(string duration, Rendavan.Beans.Update[] updateList)
         {
-            MetricEventFactory.CheckForUpdatesEventTaskParams param1 = new MetricEventFactory.CheckForUpdatesEventTaskParams();
-            param1.RepoType = MetricEventFactory.RepositoryType;
-            param1.IsLoggedIn = Rendavan.Environment.EnvironmentManager.IsLIDLoggedIn;
-            param1.VantageVersion = Rendavan.Environment.EnvironmentManager.CurrentUapVersion;
-            System.Collections.Generic.List<MetricEventFactory.EvaluateUpdatesEventDescription> generics1 = new System.Collections.Generic.List<MetricEventFactory.EvaluateUpdatesEventDescription>();
+            MetricEventFactory.CheckForUpdatesEventTaskParams taskParams = new MetricEventFactory.CheckForUpdatesEventTaskParams();
+            taskParams.RepoType = MetricEventFactory.RepositoryType;
+            taskParams.IsLoggedIn = Rendavan.Environment.EnvironmentManager.IsLIDLoggedIn;
+            taskParams.VantageVersion = Rendavan.Environment.EnvironmentManager.CurrentUapVersion;
+            System.Collections.Generic.List<MetricEventFactory.EvaluateUpdatesEventDescription> slowUpdates = new System.Collections.Generic.List<MetricEventFactory.EvaluateUpdatesEventDescription>();
             if (updateList.Length != 0)
             {
-                foreach (Rendavan.Beans.Update update1 in updateList)
+                foreach (Rendavan.Beans.Update update in updateList)
                 {
                     MetricEventFactory.EvaluateUpdatesEventDescription item = new MetricEventFactory.EvaluateUpdatesEventDescription();
-                    item.UpdateId = update1.Id;
-                    item.Duration = update1.CheckDuration;
-                    float num1 = 0f;
-                    if (float.TryParse(item.Duration, out num1) && (num1 >= 5))
+                    item.UpdateId = update.Id;
+                    item.Duration = update.CheckDuration;
+                    float seconds = 0f;
+                    if (float.TryParse(item.Duration, out seconds) && (seconds >= 5))
                     {
-                        generics1.Add(item);
+                        slowUpdates.Add(item);
                     }
                 }
-                Rendavan.Util.NewMetricCollection.EvaluateUpdates(MetricEventFactory.LaunchMode, updateList.Length, param1, duration, MetricEventFactory.Constants.TaskResult.Success.ToString(), generics1);
+                Rendavan.Util.NewMetricCollection.EvaluateUpdates(MetricEventFactory.LaunchMode, updateList.Length, taskParams, duration, MetricEventFactory.Constants.TaskResult.Success.ToString(), slowUpdates);
             }
         }
 
