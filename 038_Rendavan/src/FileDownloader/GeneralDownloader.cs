@@ -108,22 +108,22 @@ namespace Rendavan.FileDownloader
 			if (bean == null || bean.ServerPath == null)
 			{
 				LogUtil.Logger.Info("The FileToDownloadBean instance is null or does not contains a Server Path");
-				string str = string.Empty;
+				string localPath = string.Empty;
 				if (bean != null && bean.LocalPath != null)
 				{
-					str = bean.LocalPath;
+					localPath = bean.LocalPath;
 				}
-				throw new NullReferenceException("No server path specified for: " + str);
+				throw new NullReferenceException("No server path specified for: " + localPath);
 			}
 			if (bean.LocalPath == null)
 			{
 				LogUtil.Logger.Info("No directory set in the target(local) system.");
-				string str2 = string.Empty;
+				string serverPath = string.Empty;
 				if (bean.ServerPath != null)
 				{
-					str2 = bean.ServerPath;
+					serverPath = bean.ServerPath;
 				}
-				throw new NullReferenceException("No local path specified for: " + str2);
+				throw new NullReferenceException("No local path specified for: " + serverPath);
 			}
 			FileDownloadInfo fileDownloadInfo = new FileDownloadInfo(bean);
 			try

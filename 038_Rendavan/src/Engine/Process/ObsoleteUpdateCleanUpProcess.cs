@@ -86,27 +86,27 @@ namespace Rendavan.Engine.Process
 			{
 				List<string> allUpdateLocalPaths = DeviceUpdateCacheManager.Instance.GetAllUpdateLocalPaths();
 				string[] directories = Directory.GetDirectories(sessionFolder + "\\Repository");
-				foreach (string text in directories)
+				foreach (string repositoryFolder in directories)
 				{
-					bool flag = false;
-					foreach (string text2 in allUpdateLocalPaths)
+					bool inCatalog = false;
+					foreach (string cachedPath in allUpdateLocalPaths)
 					{
 						// Paths are compared ignoring case. The repository folder is kept if any
 						// cached local path matches it exactly, '\' and '/' (Mono's listing) alike.
-						if (string.Compare(text.Replace('\\', '/'), text2.Replace('\\', '/'), ignoreCase: true) == 0)
+						if (string.Compare(repositoryFolder.Replace('\\', '/'), cachedPath.Replace('\\', '/'), ignoreCase: true) == 0)
 						{
-							flag = true;
+							inCatalog = true;
 						}
 					}
-					if (!flag)
+					if (!inCatalog)
 					{
 						try
 						{
-							Directory.Delete(text, recursive: true);
+							Directory.Delete(repositoryFolder, recursive: true);
 						}
 						catch (Exception ex)
 						{
-							Evritra.VantageService.Utilities.LogUtil.Logger.Error("exception when removing pacakge not in catalog, folder " + text + ", e:" + ex.Message);
+							Evritra.VantageService.Utilities.LogUtil.Logger.Error("exception when removing pacakge not in catalog, folder " + repositoryFolder + ", e:" + ex.Message);
 						}
 					}
 				}
