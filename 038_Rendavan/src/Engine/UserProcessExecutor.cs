@@ -125,8 +125,7 @@ namespace Rendavan.Engine
                             {
                                 // If the helper cannot be started, the exception is swallowed and
                                 // the method falls through to return 0.
-                                var tmp = ExecuteDiDriverInstall64(DiDriverInstall64, infFilePath);
-                                return tmp;
+                                return ExecuteDiDriverInstall64(DiDriverInstall64, infFilePath);
                             }
                             catch(Exception e) { }
 
@@ -216,12 +215,12 @@ namespace Rendavan.Engine
                 else
                 {
 					LogUtil.Logger.Info("UserProcessInstaller - Current user is standard user, start to execute command with rundll32");
-                    bool flag = false;
+                    bool commandWritten = false;
                     // [1] Write command line to the file for rundll32 to read
                     using(TextWriter InWriter = new StreamWriter(Rendavan.Environment.EnvironmentManager.InstallcommandFilePath, false))
                     {
                         InWriter.WriteLine("\"" + file + "\"" + " " + commandLine);
-                        flag = true;
+                        commandWritten = true;
                         InWriter.Close();
                     }
 
@@ -232,7 +231,7 @@ namespace Rendavan.Engine
                     }
 
                     // [3] Polling the RC flag file to install command by rundll32.
-                    if(flag)
+                    if(commandWritten)
                     {
                         bool isWaiting = true;
                         // There is no timeout; if the RC flag never appears, this loop never ends.
@@ -314,8 +313,8 @@ namespace Rendavan.Engine
 
         private static void AddEnvironmentVariables(string fileName)
         {
-            int flag = GetExeRequiredAddressWidth(fileName);
-            switch(flag)
+            int addressWidth = GetExeRequiredAddressWidth(fileName);
+            switch(addressWidth)
             {
                 case 32:
                     Add32bitEVs();

@@ -363,7 +363,7 @@ namespace Rendavan.Engine.Process
                 {
                     CatalogInfo catalogInfo = new CatalogInfo();
                     int retryCount = 0;
-                    bool flag = false;
+                    bool descriptorFound = false;
                     try
                     {
                         do
@@ -376,8 +376,8 @@ namespace Rendavan.Engine.Process
                                 catalogGex.Remove(mtm);
                             }
 
-                            flag = GetAndParseCatalogDescriptorFile(ref needTryAgain, ref catalogInfo, mtm);
-                            if (flag || !needTryAgain)
+                            descriptorFound = GetAndParseCatalogDescriptorFile(ref needTryAgain, ref catalogInfo, mtm);
+                            if (descriptorFound || !needTryAgain)
                                 break;
 
                             //We did a retry when we didn't get the desc file.
@@ -395,7 +395,7 @@ namespace Rendavan.Engine.Process
 
                         // When no descriptor was obtained, this machine type is skipped. Any error
                         // recorded for it stays in catalogGex for PostProcess.
-                        if (!flag)
+                        if (!descriptorFound)
                         {
                             continue;
                         }

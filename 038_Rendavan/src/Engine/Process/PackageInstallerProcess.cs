@@ -75,10 +75,10 @@ namespace Rendavan.Engine.Process
 			    ev.TotalUpdatesToInstall = this.CountUpdateToShow(this.InstallUpdates);
                 ev.ProcessName = this.ProcessName;
                 ev.GroupProcessName = this.groupProcessName;
-                int num = (this.currentInstaller == null) ? 0 : this.currentInstaller.Progress;
+                int installerProgress = (this.currentInstaller == null) ? 0 : this.currentInstaller.Progress;
 			    if (this.InstallUpdates != null && this.InstallUpdates.Count > 0)
 			    {
-                    int proUptd = num / this.InstallUpdates.Count;
+                    int proUptd = installerProgress / this.InstallUpdates.Count;
                     // totalInstall counts the update in progress, so subtracting 1 counts only the
                     // finished ones. Zero means nothing has started.
                     int processuptd = (this.totalInstall == 0) ? 0 : ((int)(((this.totalInstall) - 1) * 80.0 / this.InstallUpdates.Count));
