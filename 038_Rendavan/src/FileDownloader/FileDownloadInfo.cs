@@ -156,9 +156,9 @@ namespace Rendavan.FileDownloader
 		/// Trusts the saved offset only if the checksum matches the bean's and the temp file length
 		/// equals that offset; otherwise it resets to 0. Any parse error leaves the result false.
 		/// </summary>
-		private bool varifyInfo(string str)
+		private bool varifyInfo(string info)
 		{
-			string[] array = str.Split(';');
+			string[] fields = info.Split(';');
 			bool result = false;
 			if (!bCheckCrc)
 			{
@@ -166,10 +166,10 @@ namespace Rendavan.FileDownloader
 			}
 			try
 			{
-				if (array.Length >= 2)
+				if (fields.Length >= 2)
 				{
-					downloadsize = long.Parse(array[0]);
-					crc = array[1];
+					downloadsize = long.Parse(fields[0]);
+					crc = fields[1];
 					FileInfo fileInfo = new FileInfo(tempFilePath);
 					if (StringUtilities.Compare(bean.CRC, crc, splitNumField: true) && fileInfo.Length == downloadsize)
 					{
@@ -192,14 +192,14 @@ namespace Rendavan.FileDownloader
 		{
 			FileStream fileStream = null;
 			BinaryReader binaryReader = null;
-			string text = string.Empty;
+			string content = string.Empty;
 			try
 			{
 				fileStream = new FileStream(InfoFilePath, FileMode.Open, FileAccess.Read);
 				binaryReader = new BinaryReader(fileStream);
 				for (byte[] bytes = binaryReader.ReadBytes(1024); bytes.Length != 0; bytes = binaryReader.ReadBytes(1024))
 				{
-					text += Encoding.ASCII.GetString(bytes);
+					content += Encoding.ASCII.GetString(bytes);
 				}
 			}
 			catch (Exception)
@@ -216,7 +216,7 @@ namespace Rendavan.FileDownloader
 					fileStream.Close();
 				}
 			}
-			return text;
+			return content;
 		}
 
 		/// <summary>
@@ -242,8 +242,7 @@ namespace Rendavan.FileDownloader
 				}
 				else if (bCheckCrc && File.Exists(TempFilePath) && File.Exists(InfoFilePath))
 				{
-					string str = readLogFile();
-					if (!varifyInfo(str))
+					if (!varifyInfo(readLogFile()))
 					{
 						createLogAndTempFiles();
 					}

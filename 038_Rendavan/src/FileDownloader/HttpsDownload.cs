@@ -48,11 +48,11 @@ namespace Rendavan.FileDownloader
 			IDictionaryEnumerator enumerator = requestHeaders.GetEnumerator();
 			while (enumerator.MoveNext())
 			{
-				string text = (string)enumerator.Entry.Key;
+				string headerName = (string)enumerator.Entry.Key;
 				string attributeValue = (string)enumerator.Entry.Value;
 				try
 				{
-					switch (text)
+					switch (headerName)
 					{
 					case ACCEPT:
 						webRequest.Accept = attributeValue;
@@ -73,7 +73,7 @@ namespace Rendavan.FileDownloader
 				}
 				catch (Exception ex)
 				{
-					LogUtil.Logger.Info("An error ocurred while setting the header: " + text + ", e:" + ex.Message);
+					LogUtil.Logger.Info("An error ocurred while setting the header: " + headerName + ", e:" + ex.Message);
 				}
 			}
 		}
@@ -233,7 +233,7 @@ namespace Rendavan.FileDownloader
 			downloadingstates = DOWNLOADING_STATES.DOWNLOADING;
 			try
 			{
-				int num = 0;
+				int attempt = 0;
 				do
 				{
 					if (IsCancel(fileInfo))
@@ -251,10 +251,10 @@ namespace Rendavan.FileDownloader
 					}
 					// The attempt counter is raised after a failure, so with retryLimit 2 the
 					// attempts run as 0, 1 and 2, and the third failure marks the file as Failed.
-					num++;
-					if (num <= retryLimit)
+					attempt++;
+					if (attempt <= retryLimit)
 					{
-						LogUtil.Logger.Info("Failed request in attempt #" + (num - 1) + ", wait for " + retryWaitTime + " seconds.");
+						LogUtil.Logger.Info("Failed request in attempt #" + (attempt - 1) + ", wait for " + retryWaitTime + " seconds.");
 						Thread.Sleep(retryWaitTime * SECOND);
 					}
 					else
@@ -262,7 +262,7 @@ namespace Rendavan.FileDownloader
 						fileInfo.DlStatus = FileDownloadStatus.Failed;
 					}
 				}
-				while (num <= retryLimit && !IsCancel(fileInfo));
+				while (attempt <= retryLimit && !IsCancel(fileInfo));
 			}
 			catch (Exception ex)
 			{
@@ -345,8 +345,8 @@ namespace Rendavan.FileDownloader
 						WebException ex2 = ex.InnerException as WebException;
 						if (ex2.Response != null)
 						{
-							int num = (int)((HttpWebResponse)ex2.Response).StatusCode;
-							LogUtil.Logger.Error("doDownloadByHttps InterExcpetion is WebExcpetion, StatusCode is:" + num);
+							int statusCode = (int)((HttpWebResponse)ex2.Response).StatusCode;
+							LogUtil.Logger.Error("doDownloadByHttps InterExcpetion is WebExcpetion, StatusCode is:" + statusCode);
 						}
 						else
 						{
@@ -478,28 +478,28 @@ namespace Rendavan.FileDownloader
 					return;
 				}
 				byte[] buffer = new byte[BlockSize];
-				int num = stream.Read(buffer, 0, BlockSize);
+				int bytesRead = stream.Read(buffer, 0, BlockSize);
 				if (IsCancel(fileInfo))
 				{
 					return;
 				}
-				while (num > 0)
+				while (bytesRead > 0)
 				{
 					if (IsCancel(fileInfo))
 					{
 						return;
 					}
-					fileStream.Write(buffer, 0, num);
-					fileInfo.DownloadSize += num;
+					fileStream.Write(buffer, 0, bytesRead);
+					fileInfo.DownloadSize += bytesRead;
 					if (downDelegate != null)
 					{
-						downDelegate(num);
+						downDelegate(bytesRead);
 					}
 					if (IsCancel(fileInfo))
 					{
 						return;
 					}
-					num = stream.Read(buffer, 0, BlockSize);
+					bytesRead = stream.Read(buffer, 0, BlockSize);
 					if (IsCancel(fileInfo))
 					{
 						return;
