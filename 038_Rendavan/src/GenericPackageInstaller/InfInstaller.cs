@@ -32,7 +32,7 @@ namespace Rendavan.GenericPackageInstaller
 		public override bool InstallUpdate(ref int iReturnCode)
 		{
 			char [] delimitor			= new char[]{','};
-			bool flag					= false;
+			bool installed					= false;
 			InstallCommands iCmds		= null;
 			string[] IDs				= null;
 			
@@ -134,7 +134,7 @@ namespace Rendavan.GenericPackageInstaller
 				if(!GenericPackageInstaller.FileExist(iCmds.InfFile))
 				{
 					LogUtil.Logger.Info(string.Format("File {0} do not exist", iCmds.InfFile));
-					flag = FILE_NOT_FOUND;
+					installed = FILE_NOT_FOUND;
 					iReturnCode = -1;
 				}
 				else
@@ -153,7 +153,7 @@ namespace Rendavan.GenericPackageInstaller
 						LogUtil.Logger.Trace("Values to use for the INF installation (the windows service is required)-> INF path: "+iCmds.InfFile+", HardwareID: "+ID);
 						if (WindowsServiceInstaller.ExecuteInf(EnvironmentManager.GetAppDataFolder(), iCmds.InfFile, ID) != 0)
 						{
-							flag = true;
+							installed = true;
 							LogUtil.Logger.Info(string.Format("{0}update with hardware ID {1} was installed succesfully under windows service", update.Title, ID));
 							break;
 						}
@@ -166,7 +166,7 @@ namespace Rendavan.GenericPackageInstaller
 
 					// Falls back to compatible-ID installation only when no hardware-ID install
 					// succeeded.
-					if(!flag)
+					if(!installed)
 					{
 						foreach(string ID in IDs)
 						{
@@ -174,7 +174,7 @@ namespace Rendavan.GenericPackageInstaller
 
 							if (WindowsServiceInstaller.ExecuteInfByCompatibleID(EnvironmentManager.GetAppDataFolder(), iCmds.InfFile, ID) != 0)
 							{
-								flag = true;
+								installed = true;
 								LogUtil.Logger.Info(string.Format("{0} update with compatible hardware ID {1} was installed succesfully under windows service", update.Title, ID));
 								break;
 							}
@@ -197,7 +197,7 @@ namespace Rendavan.GenericPackageInstaller
 				progress = 99;
 			}
 
-			return flag;
+			return installed;
 		}
 	}
 }

@@ -946,50 +946,50 @@ namespace Rendavan.Gur
             int targetValue = 0;
             if (type != null && type.Length != 0)
             {
-                int flag = 0;
+                int requestedTypeMask = 0;
                 // Type names are matched without case. Unknown names add no bit.
                 foreach (string typeItem in type)
                 {
                     if (StringUtilities.Compare(typeItem, CD_ROM, true))
                     {
-                        flag |= CD_ROM_BITMASK;
+                        requestedTypeMask |= CD_ROM_BITMASK;
                     }
                     else if (StringUtilities.Compare(typeItem, CD_R, true))
                     {
-                        flag |= CD_R_BITMASK;
+                        requestedTypeMask |= CD_R_BITMASK;
                     }
                     else if (StringUtilities.Compare(typeItem, CD_RW, true))
                     {
-                        flag |= CD_RW_BITMASK;
+                        requestedTypeMask |= CD_RW_BITMASK;
                     }
                     else if (StringUtilities.Compare(typeItem, DVD_ROM, true))
                     {
-                        flag |= DVD_ROM_BITMASK;
+                        requestedTypeMask |= DVD_ROM_BITMASK;
                     }
                     else if (StringUtilities.Compare(typeItem, DVD_R, true))
                     {
-                        flag |= DVD_R_BITMASK;
+                        requestedTypeMask |= DVD_R_BITMASK;
                     }
                     else if (StringUtilities.Compare(typeItem, DVD_RAM, true))
                     {
-                        flag |= DVD_RAM_BITMASK;
+                        requestedTypeMask |= DVD_RAM_BITMASK;
                     }
                     else if (StringUtilities.Compare(typeItem, BD_ROM, true))
                     {
-                        flag |= BD_ROM_BITMASK;
+                        requestedTypeMask |= BD_ROM_BITMASK;
                     }
                     else if (StringUtilities.Compare(typeItem, BD_RW, true))
                     {
-                        flag |= BD_RW_BITMASK;
+                        requestedTypeMask |= BD_RW_BITMASK;
                     }
                     else if (StringUtilities.Compare(typeItem, HD_DVD, true))
                     {
-                        flag |= HD_DVD_BITMASK;
+                        requestedTypeMask |= HD_DVD_BITMASK;
                     }
                 }
                 // The low bits of the return value carry the drive-type flags. Only the requested
                 // ones are kept, so a result of 0x18 with DVD-R requested gives 0x10.
-                targetValue = returnValue & flag;
+                targetValue = returnValue & requestedTypeMask;
             }
 
             int countValue = 0;
