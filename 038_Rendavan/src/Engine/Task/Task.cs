@@ -80,75 +80,75 @@ namespace Rendavan.Engine.Task
         {
             get
             {
-                TaskEvent event2 = new TaskEvent();
+                TaskEvent taskEvent = new TaskEvent();
                 // For ApplicableUpdatesTask, finished processes count for only 70 of the 100
                 // points. PackageRecognizerProcess progress fills part of the remaining 30, in the
                 // common-event branch below.
                 if (this.Name == "ApplicableUpdatesTask")
                 {
-                    event2.Progress = ((this.processRunning - 1) * 70) / this.ProcessList.Count;
+                    taskEvent.Progress = ((this.processRunning - 1) * 70) / this.ProcessList.Count;
                 }
                 else
                 {
-                    event2.Progress = ((this.processRunning - 1) * 100) / this.ProcessList.Count;
+                    taskEvent.Progress = ((this.processRunning - 1) * 100) / this.ProcessList.Count;
                 }
-                IEvent event3 = this.CurrentProcess.progress;
-                event2.Event = new ProcessEvent();
-                if (event3 is DownloadProcessEvent)
+                IEvent processEvent = this.CurrentProcess.progress;
+                taskEvent.Event = new ProcessEvent();
+                if (processEvent is DownloadProcessEvent)
                 {
-                    event2.Event.DownloadEvent = (DownloadProcessEvent)event3;
-                    event2.Event.GroupProcessName = event2.Event.DownloadEvent.GroupProcessName;
-                    event2.Event.ProcessName = event2.Event.DownloadEvent.ProcessName;
-                    event2.Event.Progress = event2.Event.DownloadEvent.Progress;
-                    event2.Progress += event2.Event.DownloadEvent.Progress / this.ProcessList.Count;
-                    event2.Event.CommonEvent = null;
-                    event2.Event.InstallEvent = null;
-                    return event2;
+                    taskEvent.Event.DownloadEvent = (DownloadProcessEvent)processEvent;
+                    taskEvent.Event.GroupProcessName = taskEvent.Event.DownloadEvent.GroupProcessName;
+                    taskEvent.Event.ProcessName = taskEvent.Event.DownloadEvent.ProcessName;
+                    taskEvent.Event.Progress = taskEvent.Event.DownloadEvent.Progress;
+                    taskEvent.Progress += taskEvent.Event.DownloadEvent.Progress / this.ProcessList.Count;
+                    taskEvent.Event.CommonEvent = null;
+                    taskEvent.Event.InstallEvent = null;
+                    return taskEvent;
                 }
-                if (event3 is InstallProcessEvent)
+                if (processEvent is InstallProcessEvent)
                 {
-                    event2.Event.InstallEvent = (InstallProcessEvent)event3;
-                    event2.Event.GroupProcessName = event2.Event.InstallEvent.GroupProcessName;
-                    event2.Event.ProcessName = event2.Event.InstallEvent.ProcessName;
-                    event2.Event.Progress = event2.Event.InstallEvent.Progress;
-                    event2.Progress += event2.Event.InstallEvent.Progress / this.ProcessList.Count;
-                    event2.Event.CommonEvent = null;
-                    event2.Event.DownloadEvent = null;
-                    return event2;
+                    taskEvent.Event.InstallEvent = (InstallProcessEvent)processEvent;
+                    taskEvent.Event.GroupProcessName = taskEvent.Event.InstallEvent.GroupProcessName;
+                    taskEvent.Event.ProcessName = taskEvent.Event.InstallEvent.ProcessName;
+                    taskEvent.Event.Progress = taskEvent.Event.InstallEvent.Progress;
+                    taskEvent.Progress += taskEvent.Event.InstallEvent.Progress / this.ProcessList.Count;
+                    taskEvent.Event.CommonEvent = null;
+                    taskEvent.Event.DownloadEvent = null;
+                    return taskEvent;
                 }
-                if (event3 is CommonProcessEvent)
+                if (processEvent is CommonProcessEvent)
                 {
-                    event2.Event.CommonEvent = (CommonProcessEvent)event3;
-                    event2.Event.GroupProcessName = event2.Event.CommonEvent.GroupProcessName;
-                    event2.Event.ProcessName = event2.Event.CommonEvent.ProcessName;
-                    event2.Event.Progress = event2.Event.CommonEvent.Progress;
-                    event2.Progress += event2.Event.CommonEvent.Progress / this.ProcessList.Count;
+                    taskEvent.Event.CommonEvent = (CommonProcessEvent)processEvent;
+                    taskEvent.Event.GroupProcessName = taskEvent.Event.CommonEvent.GroupProcessName;
+                    taskEvent.Event.ProcessName = taskEvent.Event.CommonEvent.ProcessName;
+                    taskEvent.Event.Progress = taskEvent.Event.CommonEvent.Progress;
+                    taskEvent.Progress += taskEvent.Event.CommonEvent.Progress / this.ProcessList.Count;
                     if (this.CurrentProcess is PackageRecognizerProcess)
                     {
                         // Scales the recognizer's own progress by 30% of the completed-process
                         // share and then divides by 100. Example with 4 processes, the third
                         // running at 50%: 50*(2*30)/4 = 750, and 750/100 = 7, which is added.
-                        int progress = (event2.Event.CommonEvent.Progress * ((this.processRunning - 1) * 30)) / this.ProcessList.Count;
-                        event2.Progress += progress / 100;
+                        int progress = (taskEvent.Event.CommonEvent.Progress * ((this.processRunning - 1) * 30)) / this.ProcessList.Count;
+                        taskEvent.Progress += progress / 100;
                     }
-                    event2.Event.DownloadEvent = null;
-                    event2.Event.InstallEvent = null;
-                    return event2;
+                    taskEvent.Event.DownloadEvent = null;
+                    taskEvent.Event.InstallEvent = null;
+                    return taskEvent;
                 }
                 // This branch does not return early and does not clear SearchingEvent in the other
                 // branches; it falls through to the same return below.
-                if (event3 is SearchLocalProcessEvent)
+                if (processEvent is SearchLocalProcessEvent)
                 {
-                    event2.Event.SearchingEvent = event3 as SearchLocalProcessEvent;
-                    event2.Event.GroupProcessName = event2.Event.SearchingEvent.GroupProcessName;
-                    event2.Event.ProcessName = event2.Event.SearchingEvent.ProcessName;
-                    event2.Event.Progress = event2.Event.SearchingEvent.Progress;
-                    event2.Progress += event2.Event.SearchingEvent.Progress / this.ProcessList.Count;
-                    event2.Event.CommonEvent = null;
-                    event2.Event.DownloadEvent = null;
-                    event2.Event.InstallEvent = null;
+                    taskEvent.Event.SearchingEvent = processEvent as SearchLocalProcessEvent;
+                    taskEvent.Event.GroupProcessName = taskEvent.Event.SearchingEvent.GroupProcessName;
+                    taskEvent.Event.ProcessName = taskEvent.Event.SearchingEvent.ProcessName;
+                    taskEvent.Event.Progress = taskEvent.Event.SearchingEvent.Progress;
+                    taskEvent.Progress += taskEvent.Event.SearchingEvent.Progress / this.ProcessList.Count;
+                    taskEvent.Event.CommonEvent = null;
+                    taskEvent.Event.DownloadEvent = null;
+                    taskEvent.Event.InstallEvent = null;
                 }
-                return event2;
+                return taskEvent;
             }
         }
 
