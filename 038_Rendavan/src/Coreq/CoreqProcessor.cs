@@ -45,16 +45,16 @@ namespace Rendavan.Coreq
         }
 
         //----------------------
-        private void AddUpdateList(Rendavan.Beans.Update update, ArrayList updatelists, ArrayList updatelists2)
+        private void AddUpdateList(Rendavan.Beans.Update update, ArrayList orderedUpdates, ArrayList visitedUpdates)
         {
-            // The second list records every update already visited, so shared or circular coreq
+            // visitedUpdates records every update already visited, so shared or circular coreq
             // and child links cannot recurse forever. Updates already installed, or with an unmet
             // dependency or critical version, are skipped along with their coreqs and children.
-            if (updatelists2.IndexOf(update) == -1 && !update.Detector.DetectInstalled && update.Detector.DetectDependence && update.Detector.DetectCriticalVersion)
+            if (visitedUpdates.IndexOf(update) == -1 && !update.Detector.DetectInstalled && update.Detector.DetectDependence && update.Detector.DetectCriticalVersion)
             {
                 // The update is marked visited before its coreqs are walked, so a coreq that
                 // points back to it stops here.
-                updatelists2.Add(update);
+                visitedUpdates.Add(update);
                 UpdateDatabaseStatus(update);
 
                 //1.get coreq updates
@@ -64,12 +64,12 @@ namespace Rendavan.Coreq
                     // gives prerequisite, then update, then dependents.
                     for (int i = 0; i < update.Detector.CoreqUpdates.Length; i++)
                     {
-                        AddUpdateList(update.Detector.CoreqUpdates[i], updatelists, updatelists2);
+                        AddUpdateList(update.Detector.CoreqUpdates[i], orderedUpdates, visitedUpdates);
                     }
                 }
 
                 //2.get current updated
-                updatelists.Add(update);
+                orderedUpdates.Add(update);
 
                 //3.get child updates
                 Rendavan.Beans.Update[] childupdates = update.Detector.ChildUpdates;
@@ -77,7 +77,7 @@ namespace Rendavan.Coreq
                 {
                     for (int j = 0; j < childupdates.Length; j++)
                     {
-                        AddUpdateList(childupdates[j], updatelists, updatelists2);
+                        AddUpdateList(childupdates[j], orderedUpdates, visitedUpdates);
                     }
                 }
             }
@@ -330,14 +330,14 @@ namespace Rendavan.Coreq
                 }
 
                 //Add update list			
-                ArrayList res1 = new ArrayList();
-                ArrayList res2 = new ArrayList();
+                ArrayList orderedUpdates = new ArrayList();
+                ArrayList visitedUpdates = new ArrayList();
                 for (int i = 0; i < updates.Length; i++)
                 {
-                    AddUpdateList(updates[i], res1, res2);
+                    AddUpdateList(updates[i], orderedUpdates, visitedUpdates);
                 }
 
-                Rendavan.Beans.Update[] ups2 = res1.ToArray(typeof(Rendavan.Beans.Update)) as Rendavan.Beans.Update[];
+                Rendavan.Beans.Update[] ups2 = orderedUpdates.ToArray(typeof(Rendavan.Beans.Update)) as Rendavan.Beans.Update[];
 
                 if (this.cancel)
                 {
