@@ -120,11 +120,11 @@ namespace Rendavan.FileDownloader
 			{
 				return;
 			}
-			using (FileStream fileStream2 = File.Create(InfoFilePath))
+			using (FileStream infoFileStream = File.Create(InfoFilePath))
 			{
 				byte[] bytes = new ASCIIEncoding().GetBytes(ToString());
-				fileStream2.Write(bytes, 0, bytes.Length);
-				fileStream2.Close();
+				infoFileStream.Write(bytes, 0, bytes.Length);
+				infoFileStream.Close();
 			}
 		}
 

@@ -503,7 +503,7 @@ namespace Rendavan.Logic
             // search ended.
             currentstep++;
             _cancelDownloadInstallProcess = new CancellationTokenSource();
-            Task ReportInstallProgress1 = this.ReportInstallProgress(this._cancelDownloadInstallProcess.Token);
+            Task reportInstallProgressTask = this.ReportInstallProgress(this._cancelDownloadInstallProcess.Token);
 
             try
             {
@@ -512,7 +512,7 @@ namespace Rendavan.Logic
                 updatedetails = sdk.InstallUpdates(DownloadAndInstallUpdates, OnlyDownloadUpdates, new Telrevex.FileDownloader.downloadingDelegate(OnDownloadDelegate));
                 TerminateCurrentThread();
 
-                await ReportInstallProgress1;
+                await reportInstallProgressTask;
                 // If a cancel arrived while installing, the status stays CancelingCriticalProcess.
                 // The next line then forces it to ProcessFinishedAlready, because the install
                 // could not be interrupted.
