@@ -389,7 +389,6 @@ namespace Rendavan.Engine
                                 {
                                     System.Environment.CurrentDirectory = update.LocalPath;
                                 }
-                                // modify Bug 591238 - Win10:Drivers show on update history after install from LSU without internet
                                 // the property set below is prerequisite for DetectInstall            
                                 gur.SetXmlDescriptor(update);
                                 gur.EGatherParser = egatherParser;
@@ -451,7 +450,6 @@ namespace Rendavan.Engine
                                 {
                                     System.Environment.CurrentDirectory = update.LocalPath;
                                 }
-                                // modify Bug 591238 - Win10:Drivers show on update history after install from LSU without internet
                                 // the property set below is prerequisite for DetectInstall            
                                 gur.SetXmlDescriptor(update);
                                 gur.EGatherParser = egatherParser;

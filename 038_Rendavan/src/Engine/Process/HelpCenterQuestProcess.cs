@@ -883,7 +883,7 @@ namespace Rendavan.Engine.Process
 
                 if(catalogFileString == null)
                 {
-                    //validate catalogFileString, [B]HT5424970
+                    //validate catalogFileString
                     return false;
                 }
 
