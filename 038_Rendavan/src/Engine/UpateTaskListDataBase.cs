@@ -159,45 +159,45 @@ namespace Rendavan.Engine
         /// </summary>
         public static string GetStatusStringForResponse(string status)
         {
-            string str = string.Empty;
+            string responseStatus = string.Empty;
             switch (status)
             {
                 case "pendingdownload":
-                    str = "pending-download";
+                    responseStatus = "pending-download";
                     break;
                 case "downloading":
-                    str = "downloading";
+                    responseStatus = "downloading";
                     break;
                 case "downloaded":
-                    str = "downloaded";
+                    responseStatus = "downloaded";
                     break;
                 case "downloadfailed":
-                    str = "download-failed";
+                    responseStatus = "download-failed";
                     break;
                 case "pendinginstall":
-                    str = "pending-install";
+                    responseStatus = "pending-install";
                     break;
                 case "installing":
-                    str = "installing";
+                    responseStatus = "installing";
                     break;
                 case "pendingdetectinstall":
-                    str = "pending-detectinstall";
+                    responseStatus = "pending-detectinstall";
                     break;
                 case "installed":
-                    str = "installed";
+                    responseStatus = "installed";
                     break;
                 case "installfailed":
-                    str = "install-failed";
+                    responseStatus = "install-failed";
                     break;
                 case "canceled":
-                    str = "canceled";
+                    responseStatus = "canceled";
                     break;
                 case "IgnoredDueToACNotPlugged":
-                    str = "IgnoredDueToACNotPlugged";
+                    responseStatus = "IgnoredDueToACNotPlugged";
                     break;
             }
 
-            return str;
+            return responseStatus;
         }
 
         /// <summary>
@@ -380,7 +380,7 @@ namespace Rendavan.Engine
                             foreach (Update update in pluginArrToDetectInst)
                             {
                                 // save current dir and change current dir
-                                string temp = System.Environment.CurrentDirectory;
+                                string previousDirectory = System.Environment.CurrentDirectory;
                                 // When the package folder is missing, the current directory is
                                 // left unchanged and detection is skipped. The update then counts
                                 // as a failure.
@@ -430,7 +430,7 @@ namespace Rendavan.Engine
 
                                 // 3.After doing detection and record stuff, then restore CurrentDirectory
                                 // if not restore, following reg write and history saving process will fail because of scheduled task non-system privilege
-                                System.Environment.CurrentDirectory = temp;
+                                System.Environment.CurrentDirectory = previousDirectory;
 
                                 // update percentage for detect plugin installation: (8.....36-8=28)
                                 count++;
@@ -444,7 +444,7 @@ namespace Rendavan.Engine
                             foreach (Update update in nonPluginArrToDetectInst)
                             {
                                 // save current dir and change current dir
-                                string temp = System.Environment.CurrentDirectory;
+                                string previousDirectory = System.Environment.CurrentDirectory;
                                 bool isPackageExist = Directory.Exists(update.LocalPath);
                                 if (isPackageExist)
                                 {
@@ -485,7 +485,7 @@ namespace Rendavan.Engine
                                 }
 
                                 // restore env after detect install
-                                System.Environment.CurrentDirectory = temp;
+                                System.Environment.CurrentDirectory = previousDirectory;
                             }
 
                         }
