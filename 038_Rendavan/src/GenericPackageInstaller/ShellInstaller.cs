@@ -228,12 +228,12 @@ namespace Rendavan.GenericPackageInstaller
 				}
 				else
 				{
-					long[] aux = new long[0];
-					aux = StringUtilities.ExtractDataFromRCString(installCommand.RCcancel);
+					long[] cancelCodes = new long[0];
+					cancelCodes = StringUtilities.ExtractDataFromRCString(installCommand.RCcancel);
 
-					for(int i = 0; i< aux.Length; i++)
+					for(int i = 0; i< cancelCodes.Length; i++)
 					{	
-						if(aux[i] == output)
+						if(cancelCodes[i] == output)
 						{
 							retval = false;
 							break;
@@ -252,12 +252,12 @@ namespace Rendavan.GenericPackageInstaller
 				}
 				else
 				{
-					long[] aux = new long[0];
-					aux = StringUtilities.ExtractDataFromRCString(installCommand.RC);
+					long[] successCodes = new long[0];
+					successCodes = StringUtilities.ExtractDataFromRCString(installCommand.RC);
 		
-					for(int i = 0; i< aux.Length; i++)
+					for(int i = 0; i< successCodes.Length; i++)
 					{	
-						if(aux[i]==output)
+						if(successCodes[i]==output)
 						{
 							retval = true;
 							break;
@@ -277,25 +277,25 @@ namespace Rendavan.GenericPackageInstaller
 				}
 				else
 				{
-					long tmp = 0;
-					long[] aux = new long[0];
-					aux = StringUtilities.ExtractDataFromRCFailureString(installCommand.RCfailure);
+					long overlap = 0;
+					long[] failureMasks = new long[0];
+					failureMasks = StringUtilities.ExtractDataFromRCFailureString(installCommand.RCfailure);
 			
 					// RCfailure values are bit masks. The install passes only if no mask shares a
 					// bit with the return code, and the first overlap makes it fail. Example: mask
 					// 0x6 and code 0x4 give 4, which is a failure.
-					for(int i = 0; i< aux.Length; i++)
+					for(int i = 0; i< failureMasks.Length; i++)
 					{	
-						tmp = (aux[i] & output);
+						overlap = (failureMasks[i] & output);
 
-						if (tmp == 0)
+						if (overlap == 0)
 						{
 							retval = true;
 						}
 						else
 						{
 							retval = false;
-							string answer = Convert.ToString(tmp, 2);
+							string answer = Convert.ToString(overlap, 2);
 							ArrayList indexFaults = new ArrayList();
 							// Collects the 1-based bit positions of the overlap, counted from the
 							// least significant bit. This reuses the outer loop index, so the loop

@@ -25,12 +25,12 @@ namespace Rendavan.Util
                     return false;
                 }
                 FileVersionInfo info = FileVersionInfo.GetVersionInfo(file);
-                string text = info.FileMajorPart + "." + info.FileMinorPart + "." + info.FileBuildPart + "." + info.FilePrivatePart;
-                if (info.FileVersion == null && text == "0.0.0.0")
+                string versionText = info.FileMajorPart + "." + info.FileMinorPart + "." + info.FileBuildPart + "." + info.FilePrivatePart;
+                if (info.FileVersion == null && versionText == "0.0.0.0")
                 {
                     return false;
                 }
-                version.Clear().Append(text);
+                version.Clear().Append(versionText);
                 return true;
             }
             catch (Exception ex)

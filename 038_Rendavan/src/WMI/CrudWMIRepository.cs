@@ -447,8 +447,8 @@ namespace Rendavan.WMI
                     {
                         // The element type is looked up in the assembly that declares the array
                         // type; for an element type from another assembly this yields null.
-                        var temp = property.PropertyType.FullName.Replace("[]", string.Empty);
-                        var type = property.PropertyType.Assembly.GetType(temp);
+                        var elementTypeName = property.PropertyType.FullName.Replace("[]", string.Empty);
+                        var type = property.PropertyType.Assembly.GetType(elementTypeName);
                         var genericType = typeof(CrudWMIRepository<>).MakeGenericType(type);
                         var converter = Activator.CreateInstance(genericType);//Create a wmi converter object of the array 
                         var managementObjects = (Array)managementObject.GetPropertyValue(property.Name);
@@ -467,14 +467,14 @@ namespace Rendavan.WMI
                     {
                         // bool? values are stored as strings; an empty string maps back to null,
                         // so null and unset agree.
-                        var temp = (string)managementObject.GetPropertyValue(property.Name);
-                        if (string.IsNullOrEmpty(temp))
+                        var storedValue = (string)managementObject.GetPropertyValue(property.Name);
+                        if (string.IsNullOrEmpty(storedValue))
                         {
                             property.SetValue(t, null);
                         }
                         else
                         {
-                            var value = bool.Parse(temp);
+                            var value = bool.Parse(storedValue);
                             property.SetValue(t, value);
                         }
                     }
