@@ -302,7 +302,7 @@ namespace Rendavan.Coreq
 
                     // Each update adds an equal share of 95 steps. For 4 updates that is 23.75
                     // each, and the value is snapped to 95 afterwards to absorb float rounding.
-                    this.currentStep += (float)(95f / (float)updates.Length);
+                    this.currentStep += 95f / (float)updates.Length;
 
                 }
 

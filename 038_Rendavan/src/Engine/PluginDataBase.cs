@@ -98,7 +98,7 @@ namespace Rendavan.Engine
                 {
                     using (var sr = new StreamReader(file))
                     {
-                        Update[] updates = (Update[])JsonConvert.DeserializeObject<Update[]>(sr.ReadToEnd());
+                        Update[] updates = JsonConvert.DeserializeObject<Update[]>(sr.ReadToEnd());
 
                         foreach (Update update in updates)
                         {

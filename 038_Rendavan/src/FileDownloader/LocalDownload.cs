@@ -92,7 +92,7 @@ namespace Rendavan.FileDownloader
                         fileInfo.DlStatus = FileDownloadStatus.NotFoundAlready;
 
                         if (downDelegate != null && (!cancel))
-                            downDelegate((long)fileInfo.DownloadSize);
+                            downDelegate(fileInfo.DownloadSize);
 
                         throw new ConnectException("Failed to connect to Local Repository.");
                     }
@@ -104,7 +104,7 @@ namespace Rendavan.FileDownloader
                     fileInfo.DlStatus = FileDownloadStatus.NotFoundAlready;
 
                     if (downDelegate != null && (!cancel))
-                        downDelegate((long)fileInfo.DownloadSize);
+                        downDelegate(fileInfo.DownloadSize);
 
                     LogUtil.Logger.Info("Failed to find the file from server: " + fileInfo.Bean.ServerPath);
                     throw new Exception("the file does not exist int the server path");
@@ -197,7 +197,7 @@ namespace Rendavan.FileDownloader
 				if(IsAlreadyDownload(fileInfo))
 				{
 					if (downDelegate != null && (!cancel))
-						downDelegate((long)fileInfo.DownloadSize);
+						downDelegate(fileInfo.DownloadSize);
                     
                     return;
 				}	
@@ -208,7 +208,7 @@ namespace Rendavan.FileDownloader
 
 				//openning file
 				if (downDelegate != null && fileInfo.DownloadSize > 0 && (!cancel))
-					downDelegate((long)fileInfo.DownloadSize);
+					downDelegate(fileInfo.DownloadSize);
 
 				srcFileStream = new FileStream(fileInfo.Bean.ServerPath, FileMode.Open, FileAccess.Read);
 				// Both the source and the temp file are positioned at DownloadSize, so a partial
@@ -285,7 +285,7 @@ namespace Rendavan.FileDownloader
 			if (IsAlreadyDownload(fileInfo))
 			{
 				if (downDelegate != null && (!cancel))
-					downDelegate((long)fileInfo.DownloadSize);
+					downDelegate(fileInfo.DownloadSize);
 
 				return;
 			}

@@ -529,7 +529,7 @@ namespace Rendavan.Engine.Process
                     httpWebResponse = (HttpWebResponse)httpWebRequest.GetResponse();
                     if (httpWebResponse != null)
                     {
-                        catalogDescritorFileStream = (Stream)httpWebResponse.GetResponseStream();
+                        catalogDescritorFileStream = httpWebResponse.GetResponseStream();
                     }
                     else
                     {

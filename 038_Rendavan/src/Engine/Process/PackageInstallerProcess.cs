@@ -182,7 +182,7 @@ namespace Rendavan.Engine.Process
 			ArrayList updateResult = new ArrayList();
 			if (this.tempUpds != null && this.tempUpds.Length > 0)
 			{
-				foreach (Update upd in ((Update[])this.tempUpds))
+				foreach (Update upd in this.tempUpds)
 				{
 					LogUtil.Logger.Info(string.Format("status of {0} is {1}", upd.Id, upd.Status.ToString()));
 					UpdateHistoryManager ihm = new UpdateHistoryManager();
