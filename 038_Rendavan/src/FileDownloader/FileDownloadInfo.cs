@@ -294,8 +294,8 @@ namespace Rendavan.FileDownloader
 							// file at LocalPath is not deleted here, whatever the log line says.
 							if (!StringUtil.CheckFileCRC(bean.LocalPath, bean.CRC))
 							{
-								string sHA256Hash = CrcGenerator.GetSHA256Hash(bean.LocalPath);
-								EnvironmentUtilities.RecordCrcFailedFileInCache(bean.LocalPath, sHA256Hash, "");
+								string sha256Hash = CrcGenerator.GetSHA256Hash(bean.LocalPath);
+								EnvironmentUtilities.RecordCrcFailedFileInCache(bean.LocalPath, sha256Hash, "");
 								bean.Status = DownloadStatus.DOWNLOAD_ERR;
 								LogUtil.Logger.Info("the File " + bean.LocalPath + " was deleted after being downloaded because didn't matched with the CRC reveived from the repository");
 							}

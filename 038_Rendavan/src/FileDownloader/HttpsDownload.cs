@@ -201,12 +201,12 @@ namespace Rendavan.FileDownloader
 								// attempts.
 								base.retryLimit = 2;
 								base.retryWaitTime = 5;
-								int hTTPSPackageBlockSize = NetWorkDownloadBase.em.HTTPSPackageBlockSize;
+								int httpsPackageBlockSize = NetWorkDownloadBase.em.HTTPSPackageBlockSize;
 								// A block size of zero or less in the configuration keeps the base
 								// default.
-								if (hTTPSPackageBlockSize > 0)
+								if (httpsPackageBlockSize > 0)
 								{
-									base.BlockSize = hTTPSPackageBlockSize;
+									base.BlockSize = httpsPackageBlockSize;
 								}
 							}
 						}

@@ -131,7 +131,7 @@ namespace Rendavan.Engine.Process
 					fileStream = new FileStream(xmlFilePath, FileMode.Open, FileAccess.Read, FileShare.Read);
 					streamReader = new StreamReader(fileStream, Encoding.UTF8);
 					string xml = streamReader.ReadToEnd();
-					XMLFileValidator xMLFileValidator = new XMLFileValidator();
+					XMLFileValidator xmlFileValidator = new XMLFileValidator();
 					// Whitespace is kept because changing it would break the signature check, and
 					// no resolver is set so external entities are not loaded.
 					System.Xml.XmlDocument xmlDocument = new System.Xml.XmlDocument
@@ -140,7 +140,7 @@ namespace Rendavan.Engine.Process
 						XmlResolver = null
 					};
 					xmlDocument.LoadXml(xml);
-					TrustStatus trustStatus = xMLFileValidator.GetTrustStatus(xmlDocument.OuterXml);
+					TrustStatus trustStatus = xmlFileValidator.GetTrustStatus(xmlDocument.OuterXml);
 					// A nonzero trust status rejects the package only when signature checking is
 					// turned on. The folder is queued and deleted after the loop, so the files are
 					// not removed while other packages are still being read.
@@ -164,12 +164,12 @@ namespace Rendavan.Engine.Process
 					// A null expected hash skips this check completely.
 					if (updates.XMLSHA256 != null)
 					{
-						string sHA256Hash = Telrevex.Util.CrcGenerator.GetSHA256Hash(fileStream);
-						if (!sHA256Hash.Equals(updates.XMLSHA256, StringComparison.OrdinalIgnoreCase))
+						string sha256Hash = Telrevex.Util.CrcGenerator.GetSHA256Hash(fileStream);
+						if (!sha256Hash.Equals(updates.XMLSHA256, StringComparison.OrdinalIgnoreCase))
 						{
 							if (fileStream != null)
 							{
-								SendMetricsNotValidatedXMLCrc(updates, updates.XMLSHA256, sHA256Hash);
+								SendMetricsNotValidatedXMLCrc(updates, updates.XMLSHA256, sha256Hash);
 								fileStream.Close();
 							}
 							throw new Exception("Failed to validate update XML2 file due to an incorrect hash value.");
@@ -239,9 +239,9 @@ namespace Rendavan.Engine.Process
 										stringBuilder.Append(Path.DirectorySeparatorChar.ToString());
 									}
 									string shareFolder = stringBuilder.ToString();
-									Connector uNCConnector = UNCAuthenticator.UNCConnector;
-									uNCConnector.DoEvent(UNCAction.CONNECT, shareFolder);
-									if (!((GeneralStatus)uNCConnector.Current).IsSuccess)
+									Connector uncConnector = UNCAuthenticator.UNCConnector;
+									uncConnector.DoEvent(UNCAction.CONNECT, shareFolder);
+									if (!((GeneralStatus)uncConnector.Current).IsSuccess)
 									{
 										LogUtil.Logger.Info("Can not connect to share folder via UNCServer " + shareFolder + ", try to use UNC.");
 										IUncAuthenticator uncAuthenticator = new RendavanUNCAuthenticator();
@@ -251,17 +251,17 @@ namespace Rendavan.Engine.Process
 								else if (!Directory.Exists(Path.GetDirectoryName(serverPath)))
 								{
 									LogUtil.Logger.Info("Can not open " + serverPath + ", try to use UNC.");
-									IUncAuthenticator uncAuthenticator2 = new RendavanUNCAuthenticator();
-									uncAuthenticator2.Connect(Path.GetDirectoryName(serverPath));
+									IUncAuthenticator uncAuthenticator = new RendavanUNCAuthenticator();
+									uncAuthenticator.Connect(Path.GetDirectoryName(serverPath));
 								}
 								if (UNCAuthenticator.ConnectFromConnector)
 								{
-									Connector uNCConnector2 = UNCAuthenticator.UNCConnector;
-									uNCConnector2.DoEvent(UNCAction.EXIST, serverPath);
+									Connector uncConnector = UNCAuthenticator.UNCConnector;
+									uncConnector.DoEvent(UNCAction.EXIST, serverPath);
 									// The result of the connector's EXIST check decides installersFound.
 									// The log line after it is written whether the check passed or
 									// failed.
-									installersFound = ((GeneralStatus)uNCConnector2.Current).IsSuccess;
+									installersFound = ((GeneralStatus)uncConnector.Current).IsSuccess;
 									LogUtil.Logger.Info("Can not open " + serverPath + " with UNCServer.");
 									if (!installersFound)
 									{
@@ -295,8 +295,8 @@ namespace Rendavan.Engine.Process
 								}
 								if (update.ServerURL.StartsWith("\\") && !Directory.Exists(update.ServerURL))
 								{
-									IUncAuthenticator uncAuthenticator3 = new RendavanUNCAuthenticator();
-									uncAuthenticator3.Connect(update.ServerURL);
+									IUncAuthenticator uncAuthenticator = new RendavanUNCAuthenticator();
+									uncAuthenticator.Connect(update.ServerURL);
 								}
 								// Changes the current directory for the whole process so that the
 								// relative names in CmdFileExist are found under ServerURL.
