@@ -62,7 +62,7 @@ namespace Rendavan.Engine
         IDictionary updateValues;      
         IDictionary updateValuesTemp;//save the package which is in pick list but not notified.
         const string dbFile = "updates.ser";
-        const string dbFile2 = "updates.json";
+        const string jsonDbFile = "updates.json";
         const string dbFileTemp = "updates_temp.ser";
 
         string dbDirectory = EnvironmentManager.GetAppDataFolder() + "session" + @"\";
@@ -91,7 +91,7 @@ namespace Rendavan.Engine
         {
             try
             {
-                if (Path.GetFileName(file.Name).Equals(dbFile2))
+                if (Path.GetFileName(file.Name).Equals(jsonDbFile))
                 {
 					using (StreamReader sr = new StreamReader(file))
 					{
@@ -147,13 +147,13 @@ namespace Rendavan.Engine
                     Directory.CreateDirectory(dbDirectory);
                 }
 
-				if (File.Exists(dbDirectory + dbFile) && !File.Exists(dbDirectory + dbFile2))
+				if (File.Exists(dbDirectory + dbFile) && !File.Exists(dbDirectory + jsonDbFile))
 				{
 					fs = new FileStream(dbDirectory + dbFile, FileMode.Open);
 				}
 				else
 				{
-					fs = new FileStream(dbDirectory + dbFile2, FileMode.OpenOrCreate);
+					fs = new FileStream(dbDirectory + jsonDbFile, FileMode.OpenOrCreate);
 				}
                 
                 if (fs.Length > 0)
@@ -287,8 +287,8 @@ namespace Rendavan.Engine
 				}
 
 				File.Delete(dbDirectory + dbFile);
-				File.Delete(dbDirectory + dbFile2);
-				File.Move(dbDirectory + dbFileTemp, dbDirectory + dbFile2);
+				File.Delete(dbDirectory + jsonDbFile);
+				File.Move(dbDirectory + dbFileTemp, dbDirectory + jsonDbFile);
 
             }
             catch (Exception e)

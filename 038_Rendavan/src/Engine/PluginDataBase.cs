@@ -32,7 +32,7 @@ namespace Rendavan.Engine
             }
         }
 
-        private const string dbFile2 = "available_updates.json";
+        private const string jsonDbFile = "available_updates.json";
         private const string dbFile = "pluginupdates.ser";
         private const string dbFileTemp = "available_updates_temp.json";
         private const string checkUpdateFile = "checkUpdateFile.ser";
@@ -45,8 +45,8 @@ namespace Rendavan.Engine
             {
                 //判断json是否存在，如果存在，就使用json文件恢复任务
                 //如果json文件不存在，就使用二进制文件恢复任务
-                string dbFilePath = dbDirectory + dbFile2;
-                if (!File.Exists(dbDirectory + dbFile2) && File.Exists(dbDirectory + dbFile))
+                string dbFilePath = dbDirectory + jsonDbFile;
+                if (!File.Exists(dbDirectory + jsonDbFile) && File.Exists(dbDirectory + dbFile))
                 {
                     dbFilePath = dbDirectory + dbFile;
                 }
@@ -176,8 +176,8 @@ namespace Rendavan.Engine
                 fsDbFileTemp.Close();
                 fsDbFileTemp = null;
                 File.Delete(dbDirectory + dbFile);
-                File.Delete(dbDirectory + dbFile2);
-                File.Move(dbDirectory + dbFileTemp, dbDirectory + dbFile2);
+                File.Delete(dbDirectory + jsonDbFile);
+                File.Move(dbDirectory + dbFileTemp, dbDirectory + jsonDbFile);
             }
             catch (Exception e)
             {
