@@ -225,9 +225,9 @@ namespace Rendavan.Sdk
             LogUtil.Logger.Info("Return Applicable Updates");
             // Steps run in order: drop updates whose external files are missing or bad, remove
             // duplicates, apply the package-type policy, then record the result as Applicable.
-            ArrayList alist2 = RemoveDownloadFailedUpdates((ArrayList)task.Response);
+            ArrayList downloadedUpdates = RemoveDownloadFailedUpdates((ArrayList)task.Response);
             
-            Update[] upArr = ArrayListToUpdate(RemoveUpdatesByPackageTypePolicy(alist2, executeType, isCmdNeedFilter));
+            Update[] upArr = ArrayListToUpdate(RemoveUpdatesByPackageTypePolicy(downloadedUpdates, executeType, isCmdNeedFilter));
             //save the applicable updates which is retrun after removeing package type policy to updatehistory db
             SaveApplicableUpdatesInHistoryDatabase(upArr);
 
