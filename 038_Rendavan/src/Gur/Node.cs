@@ -88,8 +88,7 @@ namespace Rendavan.Gur
         /// </summary>
         public void AddSon(Node n)
         {
-            int c = sons.Count;
-            sons.Add(c, n);
+            sons.Add(sons.Count, n);
         }
 
         public int CountSons()
@@ -102,12 +101,12 @@ namespace Rendavan.Gur
         /// </summary>
         public Node[] GetSons()
         {
-            Node [] t = new Node[CountSons()];
+            Node [] children = new Node[CountSons()];
             for (int i = 0; i < CountSons(); i++)
             {
-                t[i] = (Node)(this.sons.GetByIndex(i));
+                children[i] = (Node)(this.sons.GetByIndex(i));
             }
-            return t;
+            return children;
         }
 
         /// <summary>
@@ -119,7 +118,7 @@ namespace Rendavan.Gur
         {
             String tab = "";
             int k = i;
-            int s = this.sons.Count;
+            int sonCount = this.sons.Count;
 
             while (k > 0)
             {
@@ -142,7 +141,7 @@ namespace Rendavan.Gur
                     Console.WriteLine(tab + "-{0} ({1}), {2}, {3}", this.Id, this.Status, this.NodeValue, this.NodePath);
                     break;
             }
-            for (int j = 0; j < s; j++)
+            for (int j = 0; j < sonCount; j++)
             {
                 ((Node)(this.sons.GetByIndex(j))).ShowSons(i, inf);
             }
@@ -158,7 +157,7 @@ namespace Rendavan.Gur
             StringBuilder sb = new StringBuilder();
             Node cursor;
             int k = i;
-            int s = this.sons.Count;
+            int sonCount = this.sons.Count;
 
             while (k > 0)
             {
@@ -181,7 +180,7 @@ namespace Rendavan.Gur
                     sb.Append(tab + "-" + this.Id + "(" + this.Eval + "), " + this.NodeValue + ", " + this.NodePath+System.Environment.NewLine);
                     break;
             }
-            for (int j = 0; j < s; j++)
+            for (int j = 0; j < sonCount; j++)
             {
                 cursor=((Node)(this.sons.GetByIndex(j)));
                 sb.Append(cursor.SonsString(i, inf));                
