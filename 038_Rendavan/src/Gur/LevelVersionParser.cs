@@ -36,20 +36,20 @@ namespace Rendavan.Gur
             // contain  *abc*
             else if (pattern.StartsWith(wildcard) && pattern.EndsWith(wildcard))
             {
-                // s is the length of the text between the two stars. For "*ab*" it is 2, giving
-                // filter "ab". A lone "*" gives s = 0 and an empty filter, which matches any
-                // value.
-                int s = 0;
+                // filterLength is the length of the text between the two stars. For "*ab*" it is
+                // 2, giving filter "ab". A lone "*" gives filterLength = 0 and an empty filter,
+                // which matches any value.
+                int filterLength = 0;
                 if (pattern.Length - 2 >= 0)
                 {
-                    s = pattern.Length - 2;
+                    filterLength = pattern.Length - 2;
                 }
 
-                var filter = pattern.Substring(1, s);
+                var filter = pattern.Substring(1, filterLength);
                 // For "*ab*" against "xaby", maxOffset is 2, so offsets 0, 1 and 2 are tried. A
                 // value shorter than the filter gives a negative maxOffset, so the loop never runs
                 // and the result stays false.
-                var maxOffset = val.Length - s;
+                var maxOffset = val.Length - filterLength;
                 for (int offset = 0; offset <= maxOffset; ++offset)
                 {
                     if (filter.Equals(val.Substring(offset, filter.Length)))
