@@ -221,7 +221,7 @@ namespace Telrevex.LocalRepositoryDatabase
         /// Settings are applied to the one shared downloader used for every secure web fetch; a
         /// failure is only logged, and the earlier settings stay in force.
         /// </summary>
-        public static void SetHttpsFileDownloaderHelloSetting(int blockSize, int retryLimit, int retryWaitTime, IConnectionSettings settings)
+        public static void SetHttpsFileDownloaderSettings(int blockSize, int retryLimit, int retryWaitTime, IConnectionSettings settings)
         {
             try
             {

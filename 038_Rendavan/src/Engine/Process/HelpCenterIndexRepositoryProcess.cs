@@ -362,7 +362,7 @@ namespace Rendavan.Engine.Process
 				
 					if (isHttps)
 					{
-						Telrevex.LocalRepositoryDatabase.LocalRepositoryDatabaseManager.SetHttpsFileDownloaderHelloSetting(env.HTTPSPackageBlockSize, env.HTTPSPackageRetryLimit, env.HTTPSPackageRetryWaitTime, new Rendavan.ConnectionSettings.ConnectionSettings());
+						Telrevex.LocalRepositoryDatabase.LocalRepositoryDatabaseManager.SetHttpsFileDownloaderSettings(env.HTTPSPackageBlockSize, env.HTTPSPackageRetryLimit, env.HTTPSPackageRetryWaitTime, new Rendavan.ConnectionSettings.ConnectionSettings());
 					}
 
 					string localTargetCode = env.MTM;
