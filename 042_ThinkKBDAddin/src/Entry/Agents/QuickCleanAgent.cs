@@ -19,7 +19,7 @@ namespace ThinkKBDAddin.Entry.Agents
 
         public void SetLockTime(int seconds)
         {
-            MemoryCacheHelper.Set(LockEndCacheKey, (object)DateTime.Now.AddSeconds(seconds), seconds);
+            MemoryCacheHelper.Set(LockEndCacheKey, DateTime.Now.AddSeconds(seconds), seconds);
         }
 
         public bool IsLocked()
