@@ -65,8 +65,8 @@ namespace ThinkKBDAddin.Entry
                 if (IntPtr.Zero == DLL_HANDLE)
                 {
                     DLL_HANDLE = NativeMethods.LoadLibrary(strDLL);
-                    int lastError1 = Marshal.GetLastWin32Error();
-                    LogUtil.Logger.Error("GetBaseUtilityAPIAddress GetLastWin32Error - reload" + lastError1);
+                    int reloadError = Marshal.GetLastWin32Error();
+                    LogUtil.Logger.Error("GetBaseUtilityAPIAddress GetLastWin32Error - reload" + reloadError);
                     if (IntPtr.Zero == DLL_HANDLE)
                     {
                         LogUtil.Logger.Error("Failed to load " + strDLL);

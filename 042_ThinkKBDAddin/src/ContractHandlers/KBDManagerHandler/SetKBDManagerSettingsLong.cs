@@ -131,7 +131,7 @@ namespace ThinkKBDAddin.ContractHandlers.KBDManagerHandler
 
             if (dlgResult == DialogResult.OK)
             {
-                SelectFileInfo stSelectedFileInfo = dialogInvoker.GetSelectedFileInfo();
+                SelectFileInfo selectedFileInfo = dialogInvoker.GetSelectedFileInfo();
 
                 UDKTypeList udkTypeList = new UDKTypeList();
                 UDKType udkType = new UDKType();
@@ -146,7 +146,7 @@ namespace ThinkKBDAddin.ContractHandlers.KBDManagerHandler
                 // If the chosen file is already registered as a launch file for this key type, the
                 // launch file info is reset to the existing entry and the lists are left
                 // unchanged.
-                if (true == UserDefinedKeyAgent.Instance.IsLaunchAppFileExist(udkTypeValue, stSelectedFileInfo.FilePath, ref launchFile))
+                if (true == UserDefinedKeyAgent.Instance.IsLaunchAppFileExist(udkTypeValue, selectedFileInfo.FilePath, ref launchFile))
                 {
                     UserDefinedKeyAgent.Instance.ResetLaunchFileInfo(launchFile);
                     return;
@@ -160,7 +160,7 @@ namespace ThinkKBDAddin.ContractHandlers.KBDManagerHandler
                 udkType.UDKSettingsList[0].Items.Add(actionTypeSetting);
                 udkTypeList.Items.Add(udkType);
 
-                UserDefinedKeyAgent.Instance.UpdateUDKTypeList(udkTypeList, stSelectedFileInfo);
+                UserDefinedKeyAgent.Instance.UpdateUDKTypeList(udkTypeList, selectedFileInfo);
             }
             else
             {

@@ -145,17 +145,17 @@ namespace ThinkKBDAddin.Entry.Agents
         {
             try
             {
-                TrustStatus t = FileValidator.GetTrustStatus(filePath);
+                TrustStatus fileStatus = FileValidator.GetTrustStatus(filePath);
                 string[] catalogs;
                 // The result of this call is ignored; only the catalog list is used below.
                 FileValidator.IsCatalogSigned(@filePath, out catalogs);
-                if (t == TrustStatus.Trusted || TrustStatus.ValidBaseline == t)
+                if (fileStatus == TrustStatus.Trusted || TrustStatus.ValidBaseline == fileStatus)
                     return true;
 
-                foreach (string s in catalogs)
+                foreach (string catalog in catalogs)
                 {
-                    TrustStatus t1 = FileValidator.GetTrustStatus(s);
-                    if (t1 == TrustStatus.Trusted || TrustStatus.ValidBaseline == t1)
+                    TrustStatus catalogStatus = FileValidator.GetTrustStatus(catalog);
+                    if (catalogStatus == TrustStatus.Trusted || TrustStatus.ValidBaseline == catalogStatus)
                         return true;
                 }
                 return false;

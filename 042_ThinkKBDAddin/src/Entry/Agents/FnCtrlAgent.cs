@@ -13,10 +13,10 @@ namespace ThinkKBDAddin.Entry.Agents
         public bool GetFnKeyLocation(ref bool location)
         {
             bool result = false;
-            BaseUtilityAgent bUA = new BaseUtilityAgent();
+            BaseUtilityAgent baseUtilityAgent = new BaseUtilityAgent();
 
             bool isExchanged = false;
-            if (bUA.GetFnKeyLocation(ref isExchanged))
+            if (baseUtilityAgent.GetFnKeyLocation(ref isExchanged))
             {
                 location = isExchanged;
                 result = true;

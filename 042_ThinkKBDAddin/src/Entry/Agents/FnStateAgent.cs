@@ -47,8 +47,8 @@ namespace ThinkKBDAddin.Entry.Agents
         {
             bool result = false;
             uint state = uint.MaxValue;
-            BaseUtilityAgent bUA = new BaseUtilityAgent();
-            if (bUA.GetFunctionState(ref state))
+            BaseUtilityAgent baseUtilityAgent = new BaseUtilityAgent();
+            if (baseUtilityAgent.GetFunctionState(ref state))
             {
                 FnPrimaryFunction = (state & FNSTATE_PRIMARY_F1F12KEYS) != 0;
                 FnStickKey = (state & FNSTATE_STICKY_ENABLED) != 0;
@@ -66,8 +66,8 @@ namespace ThinkKBDAddin.Entry.Agents
         {
             bool result = false;
             uint state = uint.MaxValue;
-            BaseUtilityAgent bUA = new BaseUtilityAgent();
-            if (bUA.GetFunctionState(ref state))
+            BaseUtilityAgent baseUtilityAgent = new BaseUtilityAgent();
+            if (baseUtilityAgent.GetFunctionState(ref state))
             {
                 FnPrimaryFunctionCapability = (state & FNSTATECAPABILITY_PRIMARY) != 0;
                 FnStickKeyCapability = (state & FNSTATECAPABILITY_STICKY) != 0;

@@ -91,19 +91,19 @@ namespace ThinkKBDAddin.Entry.Utils
             bool isRegPathExist = false;
             try
             {
-                RegistryKey hklm;
+                RegistryKey baseKey;
                 if(registryType == RegistryKeyType.LocalMachine)
                 {
                     // The 64-bit view is always forced, so a key written only under the 32-bit
                     // (WOW6432Node) view is not found here.
-                    hklm = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
+                    baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
                 }
                 else
                 {
-                    hklm = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry64);
+                    baseKey = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry64);
                 }
                 // The base key from OpenBaseKey is not disposed here; only the subkey is released.
-                using (RegistryKey subpath = hklm.OpenSubKey(path))
+                using (RegistryKey subpath = baseKey.OpenSubKey(path))
                 {
                     if (subpath != null)
                     {
