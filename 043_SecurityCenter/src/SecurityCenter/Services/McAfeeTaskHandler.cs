@@ -210,11 +210,10 @@ namespace SecurityCenter.Services
         /// <returns></returns>
         private static Task<McAfeeResponse> CallMcAfeeApiInParallel(McAfeeCallType requestType, string parameter)
         {
-            var task = Task.Run(() =>
+            return Task.Run(() =>
             {
                 return CallMcAfeeApi(requestType, parameter);
             });
-            return task;
         }
 
         /// <summary>
@@ -228,11 +227,11 @@ namespace SecurityCenter.Services
         {
             // A queued request with the same type and parameter whose task is not done is reused
             // instead of adding another call.
-            var popperty = Array.Find<McAfeeRequest>(Queue.GetQueue().ToArray(), (x) => x.Type == requestType && x.param == parameter);
-            if (popperty != null && popperty.CallAction != null && !popperty.CallAction.Task.IsCompleted)
+            var queuedRequest = Array.Find<McAfeeRequest>(Queue.GetQueue().ToArray(), (x) => x.Type == requestType && x.param == parameter);
+            if (queuedRequest != null && queuedRequest.CallAction != null && !queuedRequest.CallAction.Task.IsCompleted)
             {
                 Logger.Log(Logger.Level.Info, $"Use existed request for current request, type:{requestType}, parameter: {parameter}");
-                return popperty.CallAction.Task;
+                return queuedRequest.CallAction.Task;
             }
 
             if (currentProcessMessage != null &&
