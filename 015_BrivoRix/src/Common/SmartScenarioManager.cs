@@ -31,19 +31,19 @@ namespace BrivoRix.Common
 
         /// <summary>
         /// scene_mode "2" means automatic, and the predicted value is read from scene_predict;
-        /// otherwise scene_mode is the scenario itself. Unreadable or missing values give scenario
-        /// 3.
+        /// otherwise scene_mode is the scenario itself. Unreadable or missing values give
+        /// Common (3).
         /// </summary>
         private PayloadTypes.V2.SmartScenarioStatus ReadScenario()
         {
             var sceneMode = _registry?.QueryValue(SmartScenarioModePath, "scene_mode", true);
-            var result = new PayloadTypes.V2.SmartScenarioStatus { Scenario = 3 };
+            var result = new PayloadTypes.V2.SmartScenarioStatus { Scenario = (int)SmartScenario.Common };
             if (sceneMode == "2")
             {
                 result.AutoMode = true;
-                var sc = _registry?.QueryValue(SmartScenarioModePath, "scene_predict", true);
-                Logger.Trace("SmartScenario predict is " + sc);
-                if (int.TryParse(sc, out var value))
+                var predicted = _registry?.QueryValue(SmartScenarioModePath, "scene_predict", true);
+                Logger.Trace("SmartScenario predict is " + predicted);
+                if (int.TryParse(predicted, out var value))
                 {
                     result.Scenario = value;
                 }
