@@ -71,20 +71,21 @@ namespace BrivoRix.ContractHandlers
         {
             // The requested value can be forced off when the feature is flagged unsafe and the
             // network is reported safe.
-            var oldValue = value;
+            var appliedValue = value;
             
-            // SsidFencing 第一期功能不开放，因此 IsEnableUnsafe 不做定义，设置为 False；当对第一期扩展，提供不安全功能项时，需将此功能取消
-            if (oldValue && IsEnableUnsafe && NetworkIsSafeManager.IsNetworkSafety)
+            // IsEnableUnsafe is false unless the feature overrides it, as AutoPromptVPN does;
+            // SsidFencing does not.
+            if (appliedValue && IsEnableUnsafe && NetworkIsSafeManager.IsNetworkSafety)
             {
-                oldValue = false;
+                appliedValue = false;
             }
             
             // Storage is updated only when the queue accepts the value; Wait runs in every case.
-            if (_limitationQueue.Enqueue(oldValue, false))
+            if (_limitationQueue.Enqueue(appliedValue, false))
             {
-                Debug($"in SetModeState feature - {_feature} - value - {oldValue}");
+                Debug($"in SetModeState feature - {_feature} - value - {appliedValue}");
 
-                Storage.SetState(Name, oldValue);
+                Storage.SetState(Name, appliedValue);
             }
 
             _limitationQueue.Wait();
