@@ -150,12 +150,12 @@ namespace BrivoRix.ContractHandlers.SsidFencing
 
         private Response Delete(string payload, string clientId, Action<Response> progressCallback, ref bool stopDefaultScan)
         {
-            var deltedSsid = Serialization<DeleteSsid>.FromJson(payload);
+            var deletedSsid = Serialization<DeleteSsid>.FromJson(payload);
             // Removes every profile with that name; an unknown name still saves and returns the
             // current list.
             lock (_lock)
             {
-                Settings.SsidProfiles.RemoveAll(p => p.Name == deltedSsid.Name);
+                Settings.SsidProfiles.RemoveAll(p => p.Name == deletedSsid.Name);
                 SaveConfig();
                 return new Response { Type = ResponseType.Success, Payload = Settings.SsidProfiles.ToJson() };
             }
@@ -173,30 +173,30 @@ namespace BrivoRix.ContractHandlers.SsidFencing
 
         private Response SetSafe(string payload, string clientId, Action<Response> progressCallback, ref bool stopDefaultScan)
         {
-            var ssidProfile = Serialization<SafeSsid>.FromJson(payload);
+            var safeSsid = Serialization<SafeSsid>.FromJson(payload);
             // LastOrDefault matches the lookup in AddNewNetwork, so both act on the same entry
             // when names repeat.
             lock (_lock)
             {
-                var ssid = Settings.SsidProfiles.LastOrDefault(p => p.Name == ssidProfile.Name);
-                if (ssid != null)
+                var profile = Settings.SsidProfiles.LastOrDefault(p => p.Name == safeSsid.Name);
+                if (profile != null)
                 {
-                    ssid.IsSafe = ssidProfile.IsSafe;
+                    profile.IsSafe = safeSsid.IsSafe;
                     SaveConfig();
 
                     if (Enabled)
                     {
                         // The global flag changes only if the edited profile is the network currently
                         // connected.
-                        if (_networkManager.GetConnectedNetwork() == ssidProfile.Name)
+                        if (_networkManager.GetConnectedNetwork() == safeSsid.Name)
                         {
-                            NetworkIsSafeManager.IsNetworkSafety = ssidProfile.IsSafe;
+                            NetworkIsSafeManager.IsNetworkSafety = safeSsid.IsSafe;
                         }
                     }
                 }
 
                 // An unknown name gives a Success response with a null payload.
-                return new Response { Type = ResponseType.Success, Payload = ssid?.ToJson() };
+                return new Response { Type = ResponseType.Success, Payload = profile?.ToJson() };
             }
         }
 
