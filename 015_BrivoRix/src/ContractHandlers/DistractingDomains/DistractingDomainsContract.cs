@@ -51,7 +51,7 @@ namespace BrivoRix.ContractHandlers.DistractingDomains
             
             return new DistractingDomainsSettings()
             {
-                Domains = SetDefaultBlockedDomains(),
+                Domains = GetDefaultBlockedDomains(),
             };
         }
 
@@ -81,7 +81,7 @@ namespace BrivoRix.ContractHandlers.DistractingDomains
             _browserMonitor.Stop();
             _keepAliveManager.Cancel();
         }
-        private List<BlockedDomain> SetDefaultBlockedDomains()
+        private List<BlockedDomain> GetDefaultBlockedDomains()
         {
 
             // The second default list is used when the geo is "cn" or the Vantage type is Baiying.
@@ -201,8 +201,8 @@ namespace BrivoRix.ContractHandlers.DistractingDomains
                     }
                     if ((settings.Domains ?.Count ?? 0) > 0)
                     {
-                        var v = settings.Domains?.SingleOrDefault(x => x.Id == domain.Id);
-                        if (v != null)
+                        var storedDomain = settings.Domains?.SingleOrDefault(x => x.Id == domain.Id);
+                        if (storedDomain != null)
                         {
                             if (domain.Deleted == true)
                             {
@@ -213,9 +213,9 @@ namespace BrivoRix.ContractHandlers.DistractingDomains
                             }
                             // A change to Enable takes priority, so a Url change sent in the same
                             // entry is dropped.
-                            if (domain.Enable != null && domain.Enable != v.Enable)
+                            if (domain.Enable != null && domain.Enable != storedDomain.Enable)
                             {
-                                v.Enable = domain.Enable;
+                                storedDomain.Enable = domain.Enable;
                                 break;
                             }
 
@@ -225,7 +225,7 @@ namespace BrivoRix.ContractHandlers.DistractingDomains
                             {
                                 return;
                             }
-                            v.Url = domain.Url;
+                            storedDomain.Url = domain.Url;
                             break;
                         }
                         else
