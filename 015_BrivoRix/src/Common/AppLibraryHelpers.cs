@@ -21,18 +21,18 @@ namespace BrivoRix.Common
                 }
                 ImageConverter converter = new ImageConverter();
                 // The clone is converted, so the caller's bitmap is not handed to the converter.
-                byte[] array;
+                byte[] imageBytes;
                 using (Bitmap clone = (Bitmap)imageIcon.Clone())
                 {
-                    array = (byte[])converter.ConvertTo(clone, typeof(byte[]));
+                    imageBytes = (byte[])converter.ConvertTo(clone, typeof(byte[]));
                 }
-                if (array == null)
+                if (imageBytes == null)
                 {
                     return string.Empty;
                 }
                 // The prefix ends with a space before the Base64 text; readers of this string get
                 // that space too.
-                return "data:image/png;base64, " + System.Convert.ToBase64String(array);
+                return "data:image/png;base64, " + System.Convert.ToBase64String(imageBytes);
             }
             catch(Exception ex)
             {

@@ -137,14 +137,14 @@ namespace BrivoRix.Common
         private void OnSmartScenarioChanged(SmartScenario scenario)
         {
             EnableFeatures(scenario);
-            var local = AdaptiveModesEnvironment.GetVantageType(false) == VantageType.Baiying ? "zh-hans" : Evritra.VantageService.Utilities.DeviceInformation.Device.Os.CurrentLocale?.ToLowerInvariant();
-            var dic = new Dictionary<string, string>
+            var locale = AdaptiveModesEnvironment.GetVantageType(false) == VantageType.Baiying ? "zh-hans" : Evritra.VantageService.Utilities.DeviceInformation.Device.Os.CurrentLocale?.ToLowerInvariant();
+            var placeholders = new Dictionary<string, string>
             {
-                { "%scenario%", ToastResource.GetResource(scenario.ToString(), local) },
+                { "%scenario%", ToastResource.GetResource(scenario.ToString(), locale) },
                 { "%image%", string.Format(@"file:///{0}\Image\{1}.png", AdaptiveModesEnvironment.AssemblyDirectory, scenario) }
             };
 
-            _toastManager.SendToast(SmartModesToastType.OnBoarding, dic);
+            _toastManager.SendToast(SmartModesToastType.OnBoarding, placeholders);
         }
 
         private void EnableFeatures(SmartScenario scenario)

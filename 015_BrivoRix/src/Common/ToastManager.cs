@@ -100,8 +100,8 @@ namespace BrivoRix.Common
                             Payload = message,
                             ClientId = "SmartModesAddin",
                         }.ToJson();
-                        RpcClient rpl = new RpcClient("8EEFA2E8-D033-4A08-A484-139C0B09371D");
-                        rpl.MakeRequest(commandString, null, null);
+                        RpcClient rpcClient = new RpcClient("8EEFA2E8-D033-4A08-A484-139C0B09371D");
+                        rpcClient.MakeRequest(commandString, null, null);
                     }
                     catch (Exception ex)
                     {
@@ -167,11 +167,11 @@ namespace BrivoRix.Common
 
         private Guid? GetMessageId(SmartModesToastType toastType, VantageType vantageType)
         {
-            if (!_messages.TryGetValue(toastType, out var subscribe))
+            if (!_messages.TryGetValue(toastType, out var idsByEdition))
             {
                 return null;
             }
-            if (!subscribe.TryGetValue(vantageType, out Guid guid))
+            if (!idsByEdition.TryGetValue(vantageType, out Guid guid))
             {
                 return null;
             }

@@ -313,7 +313,7 @@ namespace BrivoRix.ContractHandlers.AutoPromptVPN
 
                 // When PromptForPublicNetwork is true, the VPN launches only on a public network.
                 // Otherwise it launches on any Wi-Fi connection.
-                var roomForAction = settings.PromptForPublicNetwork.Value;
+                var publicNetworkOnly = settings.PromptForPublicNetwork.Value;
                 // The first entry flagged as default is used. If no entry is flagged, nothing is
                 // launched.
                 var vpnClient = settings.VpnClients.FirstOrDefault(x => x.IsDefault.GetValueOrDefault());
@@ -323,7 +323,7 @@ namespace BrivoRix.ContractHandlers.AutoPromptVPN
                     return;
                 }
 
-                if (roomForAction)
+                if (publicNetworkOnly)
                 {
                     if (this._networkManager.IsPublicNetwork())
                     {
