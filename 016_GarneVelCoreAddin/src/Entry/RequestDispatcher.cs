@@ -217,7 +217,7 @@ namespace GarneVel.CoreAddin.Entry
         /// <summary>
         /// Unlike CommandHandler, these handlers receive the whole Request.
         /// </summary>
-        public delegate Response CompleteCommandHandler(Request res, Action<Response> progressCallback = null);
+        public delegate Response CompleteCommandHandler(Request request, Action<Response> progressCallback = null);
 
         #endregion
 

@@ -78,13 +78,12 @@ namespace GarneVel.CoreAddin.ContractHandlers.DeviceInfo.Monitor
 
         private static IEnumerable<StateDistribution> GetStateDistributions(byte[] array)
         {
-            var dis = new PerformanceDistribution(array);
-            for (var i = 0; i < dis.ProcessorCount; i++)
+            var distribution = new PerformanceDistribution(array);
+            for (var i = 0; i < distribution.ProcessorCount; i++)
             {
                 // Each processor's record starts at its own offset within the same buffer, taken
                 // from the header.
-                var s = new StateDistribution(array.Skip(dis.OffSets[i]).ToArray());
-                yield return s;
+                yield return new StateDistribution(array.Skip(distribution.OffSets[i]).ToArray());
             }
         }
 
@@ -140,14 +139,14 @@ namespace GarneVel.CoreAddin.ContractHandlers.DeviceInfo.Monitor
                 Buffer.BlockCopy(array, 0, header, 0, 8);
                 ProcessorNumber = header[0];
                 StateCount = header[1];
-                var lst = new List<HitCount>();
+                var hitCounts = new List<HitCount>();
                 for (var i = 0; i < StateCount; i++)
                 {
                     // Each hit-count entry is 16 bytes and starts after the 8-byte header.
-                    lst.Add(new HitCount(array.Skip(8 + 16 * i).Take(HitCount.Size).ToArray()));
+                    hitCounts.Add(new HitCount(array.Skip(8 + HitCount.Size * i).Take(HitCount.Size).ToArray()));
                 }
 
-                States = lst.ToArray();
+                States = hitCounts.ToArray();
             }
 
             public int ProcessorNumber { get; }
