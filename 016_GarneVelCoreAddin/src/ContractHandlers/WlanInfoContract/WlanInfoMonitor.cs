@@ -225,8 +225,8 @@ namespace GarneVel.CoreAddin.ContractHandlers.WlanInfoContract
         /// </summary>
         private static List<WlanBssEntry> GetHiddenBssEntries(Guid wlanInterfaceGuid)
         {
-            var dw = WlanGetNetworkBssList(_clientHandle, ref wlanInterfaceGuid, IntPtr.Zero, DOT11_BSS_TYPE.dot11_BSS_type_any, true, IntPtr.Zero, out SafeHWLANMEM pWlanBssList);
-            if (dw.Failed)
+            var bssListResult = WlanGetNetworkBssList(_clientHandle, ref wlanInterfaceGuid, IntPtr.Zero, DOT11_BSS_TYPE.dot11_BSS_type_any, true, IntPtr.Zero, out SafeHWLANMEM pWlanBssList);
+            if (bssListResult.Failed)
             {
                 LogUtil.Logger.Warn("Failed to get whole BSS list for network;");
                 return null;
@@ -311,7 +311,7 @@ namespace GarneVel.CoreAddin.ContractHandlers.WlanInfoContract
 
         private static WlanAvailableNetwork ToWlanAvailableNetwork(Guid wlanInterfaceGuid, WLAN_AVAILABLE_NETWORK network)
         {
-            var wlanAvailableNetwork = new WlanAvailableNetwork
+            return new WlanAvailableNetwork
             {
                 StrProfileName = network.strProfileName,
                 Ssid = network.dot11Ssid.ToString(),
@@ -325,26 +325,24 @@ namespace GarneVel.CoreAddin.ContractHandlers.WlanInfoContract
                 DwFlags = (uint)network.dwFlags,
                 UNumberOfBssids = network.uNumberOfBssids,
                 Dot11DefaultCipherAlgorithm = (uint)network.dot11DefaultCipherAlgorithm,
-                BssEntries = UpdateWlanBssEntry(wlanInterfaceGuid, network),
+                BssEntries = GetWlanBssEntries(wlanInterfaceGuid, network),
                 Dot11PhyTypes = network.dot11PhyTypes.Take((int)network.uNumberOfPhyTypes).Select(t => (uint)t).ToArray(),
             };
-
-            return wlanAvailableNetwork;
         }
 
         /// <summary>
         /// Looks up the access points behind one named network. Networks with an empty SSID return
         /// null, and their access points are reported under hidden entries instead.
         /// </summary>
-        private static List<WlanBssEntry> UpdateWlanBssEntry(Guid wlanInterfaceGuid, WLAN_AVAILABLE_NETWORK network)
+        private static List<WlanBssEntry> GetWlanBssEntries(Guid wlanInterfaceGuid, WLAN_AVAILABLE_NETWORK network)
         {
             if (string.IsNullOrEmpty(network.dot11Ssid.ToString()))
             {
                 return null;
             }
 
-            var dw = WlanGetNetworkBssList(_clientHandle, ref wlanInterfaceGuid, ref network.dot11Ssid, network.dot11BssType, network.bSecurityEnabled, IntPtr.Zero, out SafeHWLANMEM pWlanBssList);
-            if (dw.Failed)
+            var bssListResult = WlanGetNetworkBssList(_clientHandle, ref wlanInterfaceGuid, ref network.dot11Ssid, network.dot11BssType, network.bSecurityEnabled, IntPtr.Zero, out SafeHWLANMEM pWlanBssList);
+            if (bssListResult.Failed)
             {
                 LogUtil.Logger.Warn($"Failed to get BSS list for network: {network.dot11Ssid}");
                 return null;
@@ -399,7 +397,7 @@ namespace GarneVel.CoreAddin.ContractHandlers.WlanInfoContract
 
         private static WlanBssEntry ToWlanBssEntry(WLAN_BSS_ENTRY bssEntry, byte[] ie)
         {
-            var wlanBssEntry = new WlanBssEntry
+            return new WlanBssEntry
             {
                 UPhyId = bssEntry.uPhyId,
                 UcDot11MacAddress = BitConverter.ToString(bssEntry.dot11Bssid.ucDot11MacAddress),
@@ -416,8 +414,6 @@ namespace GarneVel.CoreAddin.ContractHandlers.WlanInfoContract
                 WlanRateSet = bssEntry.wlanRateSet.usRateSet.Take((int)bssEntry.wlanRateSet.uRateSetLength).ToArray(),
                 InformationElements = ie,
             };
-
-            return wlanBssEntry;
         }
 
         /// <summary>
@@ -426,8 +422,8 @@ namespace GarneVel.CoreAddin.ContractHandlers.WlanInfoContract
         /// </summary>
         private static WlanConnectionInfo GetCurrentWlanConnectionInfo(Guid wlanInterfaceGuid)
         {
-            var dw = WlanQueryInterface(_clientHandle, ref wlanInterfaceGuid, WLAN_INTF_OPCODE.wlan_intf_opcode_current_connection, IntPtr.Zero, out _, out var wlanConnectionAttributes, out var opCode);
-            if (!dw.Succeeded)
+            var queryResult = WlanQueryInterface(_clientHandle, ref wlanInterfaceGuid, WLAN_INTF_OPCODE.wlan_intf_opcode_current_connection, IntPtr.Zero, out _, out var wlanConnectionAttributes, out var opCode);
+            if (!queryResult.Succeeded)
             {
                 return null;
             }
@@ -459,7 +455,7 @@ namespace GarneVel.CoreAddin.ContractHandlers.WlanInfoContract
 
         private static WlanConnectionInfo ToWlanConnectionInfo(WLAN_CONNECTION_ATTRIBUTES currentConnection)
         {
-            var wlanConnectionInfo = new WlanConnectionInfo
+            return new WlanConnectionInfo
             {
                 StrProfileName = currentConnection.strProfileName,
                 Ssid = currentConnection.wlanAssociationAttributes.dot11Ssid.ToString(),
@@ -475,8 +471,6 @@ namespace GarneVel.CoreAddin.ContractHandlers.WlanInfoContract
                 UlRxRate = currentConnection.wlanAssociationAttributes.ulRxRate,
                 TxRate = currentConnection.wlanAssociationAttributes.ulTxRate,
             };
-
-            return wlanConnectionInfo;
         }
     }
 }
