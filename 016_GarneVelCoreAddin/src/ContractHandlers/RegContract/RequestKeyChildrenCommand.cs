@@ -25,25 +25,24 @@ namespace GarneVel.CoreAddin.ContractHandlers.RegContract
             using (new ImpersonateHelper())
             {
                 var request = Serialization<KeyChildrenRequest>.FromJson(payload);
-                var lst = new List<KeyList>();
+                var keyLists = new List<KeyList>();
 
                 foreach (var keyList in request.KeyList)
                 {
-                    lst.AddRange(GetChildrenKeys(keyList.Location));
+                    keyLists.AddRange(GetChildrenKeys(keyList.Location));
                 }
 
                 var keyChildrenResponse = new KeyChildrenResponse
                 {
-                    KeyList = lst.ToArray(),
+                    KeyList = keyLists.ToArray(),
                 };
 
-                var result = new Response
+                return new Response
                 {
                     ErrorCode = 0,
                     Type = default(ResponseType),
                     Payload = keyChildrenResponse.ToJson()
                 };
-                return result;
             }
         }
 
@@ -53,13 +52,13 @@ namespace GarneVel.CoreAddin.ContractHandlers.RegContract
         /// </summary>
         private static IEnumerable<KeyList> GetChildrenKeys(string location)
         {
-            var lst = new List<KeyList>();
+            var keyLists = new List<KeyList>();
             if (string.IsNullOrWhiteSpace(location))
-                return lst;
+                return keyLists;
             var keyValues = RegistryQuery.QueryAll(location, true);
             if (keyValues != null)
             {
-                lst.Add(new KeyList
+                keyLists.Add(new KeyList
                 {
                     Location = location,
                     KeyChildren = keyValues.Select(keyValue => new KeyChild
@@ -73,13 +72,13 @@ namespace GarneVel.CoreAddin.ContractHandlers.RegContract
 
             var subKeys = RegistryQuery.QuerySubKeys(location, true);
             if (subKeys == null)
-                return lst;
+                return keyLists;
             foreach (var subKey in subKeys)
             {
-                lst.AddRange(GetChildrenKeys(location + "\\" + subKey));
+                keyLists.AddRange(GetChildrenKeys(location + "\\" + subKey));
             }
 
-            return lst;
+            return keyLists;
         }
     }
 }

@@ -57,11 +57,11 @@ namespace GarneVel.CoreAddin.ContractHandlers.RegContract
                     {
                         using (var user = WindowsIdentity.GetCurrent())
                         {
-                            var userName = user.User?.Value;
-                            if (userName != null)
+                            var userSid = user.User?.Value;
+                            if (userSid != null)
                             {
                                 hKey = HKEY.HKEY_USERS;
-                                subKey = userName + "\\" + subKey;
+                                subKey = userSid + "\\" + subKey;
                             }
                         }
                     }
