@@ -111,14 +111,14 @@ namespace GarneVel.CoreAddin.ContractHandlers.RegEventContract.Service
                     var batch = new List<WaitHandle> { RegMonitorManager.StopEvent };
                     batch.AddRange(waitHandles.Skip(start).Take(batchSize));
                     var index = WaitHandle.WaitAny(batch.ToArray(), timeout);
-                    // 258 is WaitTimeout, and index 0 is StopEvent, which only triggers a rebuild of
-                    // the list.
+                    // Index 0 is StopEvent, which only triggers a rebuild of the list; WaitTimeout means
+                    // no handle was signalled.
                     if (index == 0)
                     {
                         break;
                     }
 
-                    if (index != 258)
+                    if (index != WaitHandle.WaitTimeout)
                     {
                         var key = batch[index];
                         RegMonitor regMonitor;
