@@ -30,11 +30,11 @@ namespace SmartPerformanceUserAddin
         private readonly object _statusLock = new object();
         private readonly string StatusChangedEvent = "Evritra.SmartUtility.StatusChangedEvent";
 
-        private DiskAnalyzer _objDiskAnalyzer;
+        private DiskAnalyzer _diskAnalyzer;
 
-        private DuplicateFileFinder _objDuplicateFileFinder;
+        private DuplicateFileFinder _duplicateFileFinder;
 
-        private BigFileFinder _objLargeFileFinder;
+        private BigFileFinder _largeFileFinder;
 
         private readonly object _apiLocker = new object();
 
@@ -84,9 +84,9 @@ namespace SmartPerformanceUserAddin
             // separator.
             var addinDataPath = VantageConfigUtil.ConfigurationRoot + @"AddinData\SmartPerformanceUserAddin";
             var logPath = VantageConfigUtil.ConfigurationRoot + @"Logs\SmartUtility";
-            _objDiskAnalyzer = new DiskAnalyzer(addinDataPath, logPath);
-            _objDuplicateFileFinder = new DuplicateFileFinder(addinDataPath, logPath);
-            _objLargeFileFinder = new BigFileFinder(addinDataPath, logPath);
+            _diskAnalyzer = new DiskAnalyzer(addinDataPath, logPath);
+            _duplicateFileFinder = new DuplicateFileFinder(addinDataPath, logPath);
+            _largeFileFinder = new BigFileFinder(addinDataPath, logPath);
             _sdkCommon = new SmartUtilitySDK.Common(addinDataPath, logPath);
             LogUtil.Logger.Info("SDK initialized");
         }
@@ -99,7 +99,7 @@ namespace SmartPerformanceUserAddin
             lock (_apiLocker)
             {
                 LogUtil.Logger.Debug("call sdk API to GetPCStorage");
-                return this._objDiskAnalyzer.GetPCStorage();
+                return this._diskAnalyzer.GetPCStorage();
             }
         }
 
@@ -130,7 +130,7 @@ namespace SmartPerformanceUserAddin
                 lock (_apiLocker)
                 {
                     LogUtil.Logger.Debug($"call sdk API to AnalyzeDisk {drivePath}, {driveType}");
-                    string sdkResult = this._objDiskAnalyzer.AnalyzeDisk(drivePath, driveType);
+                    string sdkResult = this._diskAnalyzer.AnalyzeDisk(drivePath, driveType);
                     LogUtil.Logger.Debug("result from sdk (AnalyzeDisk): " + sdkResult);
                     return sdkResult;
                 }
@@ -198,15 +198,15 @@ namespace SmartPerformanceUserAddin
             lock (_apiLocker)
             {
                 LogUtil.Logger.Debug("call sdk API to GetScanResDiskAnalyzer");
-                retStr = this._objDiskAnalyzer.GetScanResDiskAnalyzer();
+                retStr = this._diskAnalyzer.GetScanResDiskAnalyzer();
             }
             LogUtil.Logger.Debug("result from sdk (GetScanResDiskAnalyzer): " + retStr);
-            var analysResult = ConvertToAnalyzeResult(retStr);
-            if (analysResult.ResultCode == AnalyzeResultCode.Success.ToString())
+            var analyzeResult = ConvertToAnalyzeResult(retStr);
+            if (analyzeResult.ResultCode == AnalyzeResultCode.Success.ToString())
             {
                 SetStatus(FeatureNames.DiskAnalyzer, FeatureStatus.Completed);
             }
-            return analysResult;
+            return analyzeResult;
         }
 
         public string StopAnalyzeDisk()
@@ -230,7 +230,7 @@ namespace SmartPerformanceUserAddin
             SetStatus(FeatureNames.DiskAnalyzer, FeatureStatus.Cancelling);
             // This call is outside _apiLocker on purpose. The running scan holds that lock, so
             // taking it here would wait until the scan ended.
-            string retStr = this._objDiskAnalyzer.StopAnalyzeDisk();
+            string retStr = this._diskAnalyzer.StopAnalyzeDisk();
             LogUtil.Logger.Debug("result from sdk (StopAnalyzeDisk): " + retStr);
             lock (_cancelLock)
             {
@@ -346,7 +346,7 @@ namespace SmartPerformanceUserAddin
             lock (_apiLocker)
             {
                 LogUtil.Logger.Debug($"call sdk API to GetSubCategory {category}");
-                return this._objDiskAnalyzer.GetSubCategoryList(category);
+                return this._diskAnalyzer.GetSubCategoryList(category);
             }
         }
 
@@ -359,7 +359,7 @@ namespace SmartPerformanceUserAddin
             lock (_apiLocker)
             {
                 LogUtil.Logger.Debug($"call sdk API to GetFileList {fileType}");
-                return this._objDiskAnalyzer.GetFileList(fileType);
+                return this._diskAnalyzer.GetFileList(fileType);
             }
         }
 
@@ -405,10 +405,10 @@ namespace SmartPerformanceUserAddin
                     ResultDescription = $"Analyze result code is {jObject["code"]}"
                 };
             }
-            var categroyInfos = new List<CategoryItemInfo>();
+            var categoryInfos = new List<CategoryItemInfo>();
             if (!string.IsNullOrEmpty(jObject["list"]?.ToString()))
             {
-                categroyInfos = JArray.Parse(jObject["list"].ToString()).Select(p => new CategoryItemInfo()
+                categoryInfos = JArray.Parse(jObject["list"].ToString()).Select(p => new CategoryItemInfo()
                 {
                     Category = p["category"].ToString(),
                     Size = p["size"].Value<double>()
@@ -416,15 +416,15 @@ namespace SmartPerformanceUserAddin
             }
             // The "Others" category is moved to the end of the list; the match ignores case. The
             // other categories keep the SDK order.
-            var othersCategory = categroyInfos.FirstOrDefault(p => "Others".Equals(p.Category, StringComparison.OrdinalIgnoreCase));
-            if (othersCategory != null && categroyInfos.Remove(othersCategory))
+            var othersCategory = categoryInfos.FirstOrDefault(p => "Others".Equals(p.Category, StringComparison.OrdinalIgnoreCase));
+            if (othersCategory != null && categoryInfos.Remove(othersCategory))
             {
-                categroyInfos.Add(othersCategory);
+                categoryInfos.Add(othersCategory);
             }
             return new AnalyzeResult()
             {
-                ResultCode = jObject["code"].ToString().ToLower().Equals("success") ? (categroyInfos.Count == 0 ? AnalyzeResultCode.CategoryIsEmpty.ToString() : AnalyzeResultCode.Success.ToString()) : AnalyzeResultCode.SDKError.ToString(),
-                CategoryInfos = categroyInfos,
+                ResultCode = jObject["code"].ToString().ToLower().Equals("success") ? (categoryInfos.Count == 0 ? AnalyzeResultCode.CategoryIsEmpty.ToString() : AnalyzeResultCode.Success.ToString()) : AnalyzeResultCode.SDKError.ToString(),
+                CategoryInfos = categoryInfos,
                 ResultDescription = $"Analyze result code is {jObject["code"]}"
             };
         }
@@ -437,7 +437,7 @@ namespace SmartPerformanceUserAddin
             lock (_apiLocker)
             {
                 LogUtil.Logger.Debug("call sdk API to GetDUFFCapability");
-                return this._objDuplicateFileFinder.DuplicateInitialLoad() ?? string.Empty;
+                return this._duplicateFileFinder.DuplicateInitialLoad() ?? string.Empty;
             }
         }
 
@@ -456,7 +456,7 @@ namespace SmartPerformanceUserAddin
                 lock (_apiLocker)
                 {
                     LogUtil.Logger.Debug($"call sdk API to AnalyzeDuplicateFiles {folder}, {categoryFilters}");
-                    retStr = this._objDuplicateFileFinder.AnalyzeDuplicateFiles(folder, categoryFilters);
+                    retStr = this._duplicateFileFinder.AnalyzeDuplicateFiles(folder, categoryFilters);
                     LogUtil.Logger.Debug("result from sdk (AnalyzeDuplicateFiles): " + retStr);
                 }
                 lock (_cancelLock)
@@ -501,7 +501,7 @@ namespace SmartPerformanceUserAddin
             }
             LogUtil.Logger.Debug("call sdk API to cancel scan");
             SetStatus(FeatureNames.DuplicateFileFinder, FeatureStatus.Cancelling);
-            string retStr = this._objDuplicateFileFinder.StopAnalyzeDuplicateFile();
+            string retStr = this._duplicateFileFinder.StopAnalyzeDuplicateFile();
             LogUtil.Logger.Debug("result from sdk (StopAnalyzeDuplicateFile): " + retStr);
             lock (_cancelLock)
             {
@@ -534,7 +534,7 @@ namespace SmartPerformanceUserAddin
             lock (_apiLocker)
             {
                 LogUtil.Logger.Debug("call sdk API to GetScanResDuplicateFiles");
-                retStr = this._objDuplicateFileFinder.GetScanResDuplicateFiles();
+                retStr = this._duplicateFileFinder.GetScanResDuplicateFiles();
                 LogUtil.Logger.Debug("result from sdk (GetScanResDuplicateFiles): " + retStr);
             }
             var scanResult = ConvertToScanResult(retStr);
@@ -556,7 +556,7 @@ namespace SmartPerformanceUserAddin
                     ResultDescription = $"Scan result code is {jObject["code"]}"
                 };
             }
-            var categroyInfos = new List<CategoryInfo>();
+            var categoryInfos = new List<CategoryInfo>();
             if (!string.IsNullOrEmpty(jObject["list"]?.ToString()))
             {
                 var dirList = JArray.Parse(jObject["list"].ToString());
@@ -586,15 +586,15 @@ namespace SmartPerformanceUserAddin
                         // TotalSize comes from the SDK and is not summed from the files.
                         if (categoryDetail.TotalSize > 0)
                         {
-                            categroyInfos.Add(categoryDetail);
+                            categoryInfos.Add(categoryDetail);
                         }
                     }
                 }
             }
             return new ScanResult()
             {
-                ResultCode = jObject["code"].ToString().ToLower().Equals("success") ? (categroyInfos.Count == 0 ? AnalyzeResultCode.CategoryIsEmpty.ToString() : AnalyzeResultCode.Success.ToString()) : AnalyzeResultCode.SDKError.ToString(),
-                CategoryInfos = categroyInfos,
+                ResultCode = jObject["code"].ToString().ToLower().Equals("success") ? (categoryInfos.Count == 0 ? AnalyzeResultCode.CategoryIsEmpty.ToString() : AnalyzeResultCode.Success.ToString()) : AnalyzeResultCode.SDKError.ToString(),
+                CategoryInfos = categoryInfos,
                 ScannedLocation = jObject["scanpath"]?.ToString(),
                 ResultDescription = $"Scan result code is {jObject["code"]}"
             };
@@ -621,7 +621,7 @@ namespace SmartPerformanceUserAddin
                     LogUtil.Logger.Debug($"call sdk API to Analyze Large File {drivePath}, {driveType}, {size}");
                     // Only the first path is scanned, with the size in MB. The other '|' entries
                     // are recorded in the status only. For example, size 500 means 500 MB.
-                    string sdkResult = this._objLargeFileFinder.GetLargeFiles(folderInfos[0].Name, size, "MB");
+                    string sdkResult = this._largeFileFinder.GetLargeFiles(folderInfos[0].Name, size, "MB");
 
                     LogUtil.Logger.Debug("result from sdk (GetLargeFiles): " + sdkResult);
                     return sdkResult;
@@ -683,7 +683,7 @@ namespace SmartPerformanceUserAddin
             lock (_apiLocker)
             {
                 LogUtil.Logger.Debug("call sdk API to GetScanResBigFile");
-                retStr = this._objLargeFileFinder.GetScanResBigFile();
+                retStr = this._largeFileFinder.GetScanResBigFile();
                 LogUtil.Logger.Debug("result from sdk (GetScanResBigFile): " + retStr);
             }
             var (scanRes, largeFiles) = ConvertToBGFFScanResult(retStr);
@@ -741,7 +741,7 @@ namespace SmartPerformanceUserAddin
             }
             LogUtil.Logger.Debug("call sdk API to cancel scan");
             SetStatus(FeatureNames.LargeFileFinder, FeatureStatus.Cancelling);
-            string retStr = this._objLargeFileFinder.StopAnalyzeBigFile();
+            string retStr = this._largeFileFinder.StopAnalyzeBigFile();
             LogUtil.Logger.Debug("result from sdk (StopAnalyzeBigFile): " + retStr);
             lock (_cancelLock)
             {
