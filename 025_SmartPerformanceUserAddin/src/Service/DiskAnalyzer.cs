@@ -91,12 +91,12 @@ namespace SmartPerformanceUserAddin.Service
                     {
                     foreach(ManagementObject disk in searcher.Get())
                         {
-                        string drirveType = disk["DriveType"].ToString();
+                        string driveType = disk["DriveType"].ToString();
                         DriverItemInfo driverInfo = new DriverItemInfo
                             {
                             Name = disk["DeviceID"].ToString().Trim().Substring(0, 1),
                             //Compatible with Win7
-                            Label = string.IsNullOrEmpty(disk["VolumeName"]?.ToString()) ? (drirveType.Equals("2") ? "USB Drive" : "Local Disk") : disk["VolumeName"].ToString(),
+                            Label = string.IsNullOrEmpty(disk["VolumeName"]?.ToString()) ? (driveType.Equals("2") ? "USB Drive" : "Local Disk") : disk["VolumeName"].ToString(),
                             AvailableSize = Round((Convert.ToDouble(disk["FreeSpace"]) / 1024), 2),
                             TotalSize = Round((Convert.ToDouble(disk["Size"]) / 1024), 2)
                             };
@@ -158,26 +158,26 @@ namespace SmartPerformanceUserAddin.Service
 
         public OpenFileLocationResult OpenFileLocation(OpenFileLocationRequest request)
             {
-            bool reuslt = false;
+            bool result = false;
             string resultDescription = "OpenFileLocation fail";
             try
                 {
-                string tagetFolder = Path.GetDirectoryName(request.File);
-                if(Directory.Exists(tagetFolder))
+                string targetFolder = Path.GetDirectoryName(request.File);
+                if(Directory.Exists(targetFolder))
                     {
                     // A trailing separator is added so Explorer is given a folder path that ends
                     // in a backslash.
-                    if(!tagetFolder.EndsWith(Path.DirectorySeparatorChar.ToString()))
+                    if(!targetFolder.EndsWith(Path.DirectorySeparatorChar.ToString()))
                         {
-                        tagetFolder += Path.DirectorySeparatorChar;
+                        targetFolder += Path.DirectorySeparatorChar;
                         }
                     Process.Start(new ProcessStartInfo
                         {
                         FileName = "explorer.exe",
-                        Arguments = tagetFolder,
+                        Arguments = targetFolder,
                         UseShellExecute = true,
                         });
-                    reuslt = true;
+                    result = true;
                     resultDescription = "OpenFileLocation success";
                     LogUtil.Logger.Debug("OpenFileLocation success");
                     }
@@ -191,14 +191,14 @@ namespace SmartPerformanceUserAddin.Service
             // by Result.
             return new OpenFileLocationResult(true)
                 {
-                Result = reuslt,
+                Result = result,
                 ResultDescription = resultDescription
                 };
             }
 
         public OpenFileResult OpenFile(OpenFileRequest request)
             {
-            bool reuslt = false;
+            bool result = false;
             string resultDescription = "OpenFile fail";
             try
                 {
@@ -206,15 +206,15 @@ namespace SmartPerformanceUserAddin.Service
                     {
                     // ShellExecute returns a value greater than 32 on success; 32 or less signals
                     // an error.
-                    reuslt = NativeMethod.ShellExecuteW(IntPtr.Zero, "open", request.File, null, null, 1) > 32;
-                    if(reuslt)
+                    result = NativeMethod.ShellExecuteW(IntPtr.Zero, "open", request.File, null, null, 1) > 32;
+                    if(result)
                         {
                         resultDescription = "OpenFile success";
                         }
                     }
                 else
                     {
-                    reuslt = false;
+                    result = false;
                     resultDescription = $"{request.File} is not exist";
                     }
                 }
@@ -225,7 +225,7 @@ namespace SmartPerformanceUserAddin.Service
                 }
             return new OpenFileResult(true)
                 {
-                Result = reuslt,
+                Result = result,
                 ResultDescription = resultDescription
                 };
             }
@@ -577,14 +577,14 @@ namespace SmartPerformanceUserAddin.Service
                 if (this.analyzeTask == null)
                     {
                     AnalyzeResult analyzeResultCache = sdkAgent.GetScanResDiskAnalyzer();
-                    var isWithinOneHour = TimestampManager.LoadTime("DSAZLastScanTime");
-                    var timeFlag = AddinSettingWrapper.Read("DSAZLastScanResultIsReset");
+                    var lastScanTime = TimestampManager.LoadTime("DSAZLastScanTime");
+                    var resetFlag = AddinSettingWrapper.Read("DSAZLastScanResultIsReset");
                     analyzeFolderTypeCache = AddinSettingWrapper.Read("DSAZLastScanLocationType");
                     analyzeFoldersCache = AddinSettingWrapper.Read("DSAZLastScanLocation");
 
                     // A stored result counts as expired when the last scan time is more than one
                     // hour old or when the reset flag is still "true".
-                    if (!TimestampManager.IsWithinOneHour(isWithinOneHour) || timeFlag == "true")
+                    if (!TimestampManager.IsWithinOneHour(lastScanTime) || resetFlag == "true")
                         {
                         string resultDescription = $"The last scan result is expired.";
                         LogUtil.Logger.Info(resultDescription);
@@ -619,11 +619,11 @@ namespace SmartPerformanceUserAddin.Service
                         }
                     if(analyzeResult.ResultCode == AnalyzeResultCode.Success.ToString())
                         {
-                        var ret = TimestampManager.LoadTime("DSAZLastScanTime");
-                        var timeFlag = AddinSettingWrapper.Read("DSAZLastScanResultIsReset");
+                        var lastScanTime = TimestampManager.LoadTime("DSAZLastScanTime");
+                        var resetFlag = AddinSettingWrapper.Read("DSAZLastScanResultIsReset");
                         // A successful scan is still reported as Expired once more than an hour
                         // has passed since it finished.
-                        if(!TimestampManager.IsWithinOneHour(ret) || timeFlag == "true")
+                        if(!TimestampManager.IsWithinOneHour(lastScanTime) || resetFlag == "true")
                             {
                             string resultDescription = $"The scan result is expired.";
                             LogUtil.Logger.Info(resultDescription);
@@ -652,11 +652,11 @@ namespace SmartPerformanceUserAddin.Service
                 {
                 var subMenuResultStr = sdkAgent.CloseSubMenu(sCode);
                 LogUtil.Logger.Debug("result from sdk (CloseSubMenu): " + subMenuResultStr);
-                JObject json_obj = JObject.Parse(subMenuResultStr);
+                JObject statusJson = JObject.Parse(subMenuResultStr);
                 return new CloseSubMenuResult()
                     {
-                    Result = json_obj["status"].ToString().ToLower().Equals("completed"),
-                    ResultDescription = $"CloseSubMenu response status is {json_obj["status"]}",
+                    Result = statusJson["status"].ToString().ToLower().Equals("completed"),
+                    ResultDescription = $"CloseSubMenu response status is {statusJson["status"]}",
                     };
                 }
             catch(Exception ex)
