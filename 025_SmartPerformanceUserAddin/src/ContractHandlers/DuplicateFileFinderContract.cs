@@ -82,7 +82,7 @@ namespace SmartPerformanceUserAddin.ContractHandlers
             try
             {
                 // Cancelling needs no payload. The payload argument is ignored.
-                response.Payload = _duplicateFileFinder.CancleScan().ToJson();
+                response.Payload = _duplicateFileFinder.CancelScan().ToJson();
             }
             catch (Exception e)
             {

@@ -218,7 +218,7 @@ namespace SmartPerformanceUserAddin.Service
         }
 
         /// <inheritdoc/>
-        public CancelAnalyzeResult CancleScan()
+        public CancelAnalyzeResult CancelScan()
         {
             CancelAnalyzeResult result = null;
             // Only one cancel may run at a time; a second call returns "cancelling" instead of
@@ -315,11 +315,11 @@ namespace SmartPerformanceUserAddin.Service
                 }
 
                 //// Maybe scanTask will be overwrite by 'scan' command, so we record it.
-                ScanResultInternal restun = this.scanTask.Result;
+                ScanResultInternal scanResult = this.scanTask.Result;
 
                 // Expiry is checked again on every call, because a result cached in scanTask can
                 // pass the one-hour limit or be reset after it was loaded.
-                if (restun.ResultCode == AnalyzeResultCode.Success.ToString())
+                if (scanResult.ResultCode == AnalyzeResultCode.Success.ToString())
                 {
                     var scanTime = TimestampManager.LoadTime("DUFFLastScanTime");
                     var isReset = AddinSettingWrapper.Read("DUFFLastScanResultIsReset");
@@ -329,13 +329,13 @@ namespace SmartPerformanceUserAddin.Service
                         LogUtil.Logger.Info(description);
                         // This changes the cached result itself, so later GetFiles calls on the
                         // same task see Expired as well.
-                        restun.ResultCode = AnalyzeResultCode.Expired.ToString();
-                        restun.ResultDescription = description;
-                        return restun;
+                        scanResult.ResultCode = AnalyzeResultCode.Expired.ToString();
+                        scanResult.ResultDescription = description;
+                        return scanResult;
                     }
                 }
 
-                return restun;
+                return scanResult;
             }
             catch (Exception e)
             {
@@ -372,13 +372,13 @@ namespace SmartPerformanceUserAddin.Service
                         // Marks every copy whose path matches, in all categories, so the cached
                         // pages show the new state without a rescan. This waits on scanTask if a
                         // scan is still running.
-                        foreach (CategoryInfo c in this.scanTask.Result.CategoryInfos)
+                        foreach (CategoryInfo category in this.scanTask.Result.CategoryInfos)
                         {
-                            foreach (DuplicateFileItem d in c.FileList)
+                            foreach (DuplicateFileItem file in category.FileList)
                             {
-                                if (d.FilePath == item.File)
+                                if (file.FilePath == item.File)
                                 {
-                                    d.OperatedState = "moved";
+                                    file.OperatedState = "moved";
                                 }
                             }
                         }
@@ -412,13 +412,13 @@ namespace SmartPerformanceUserAddin.Service
                     if (item.Result)
                     {
                         // Same marking as in MoveFiles, with the state "deleted".
-                        foreach (CategoryInfo c in this.scanTask.Result.CategoryInfos)
+                        foreach (CategoryInfo category in this.scanTask.Result.CategoryInfos)
                         {
-                            foreach (DuplicateFileItem d in c.FileList)
+                            foreach (DuplicateFileItem file in category.FileList)
                             {
-                                if (d.FilePath == item.File)
+                                if (file.FilePath == item.File)
                                 {
-                                    d.OperatedState = "deleted";
+                                    file.OperatedState = "deleted";
                                 }
                             }
                         }

@@ -21,10 +21,7 @@ namespace SmartPerformanceUserAddin.Service
 
         Task<DeleteFilesResult> DeleteFiles(DeleteFilesRequest request);
 
-        /// <summary>
-        /// The member is spelled CancleScan; callers have to use that exact name.
-        /// </summary>
-        CancelAnalyzeResult CancleScan();
+        CancelAnalyzeResult CancelScan();
 
         bool Reset();
     }
