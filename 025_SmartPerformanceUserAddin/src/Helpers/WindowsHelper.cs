@@ -145,10 +145,10 @@ namespace SmartPerformanceUserAddin.Helpers
         /// </summary>
         public static bool IsSymbolicLink(string folder)
         {
-            var dil = new DirectoryInfo(folder);
-            if ((dil.Attributes & FileAttributes.ReparsePoint) == FileAttributes.ReparsePoint)
+            var directoryInfo = new DirectoryInfo(folder);
+            if ((directoryInfo.Attributes & FileAttributes.ReparsePoint) == FileAttributes.ReparsePoint)
             {
-                LogUtil.Logger.Debug($"detect the path '{dil.FullName}' is a symbolic link");
+                LogUtil.Logger.Debug($"detect the path '{directoryInfo.FullName}' is a symbolic link");
                 return true;
             }
             return false;
