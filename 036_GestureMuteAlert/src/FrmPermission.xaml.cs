@@ -126,7 +126,7 @@ namespace GestureMuteAlert
                         if (data.Length > 1)
                         {
                             // A second byte of 3 means dark mode; any other value means light.
-                            isDarkMode = data[1] == 3;
+                            isDarkMode = data[1] == (byte)PipeDataParam.DarkMode;
                             if (_dataModel.IsDarkMode != isDarkMode)
                             {
                                 Logger.Info("permission trigger dark mode from UI");
@@ -180,11 +180,11 @@ namespace GestureMuteAlert
                 if (_result == null)
                 {
                     Logger.Info("return defalut value");
-                    // Default reply is two bytes: the dismiss code, then 4.
+                    // Default reply is two bytes: the dismiss code, then Default.
                     _result = new byte[] 
                     { 
                         (byte)PipeOutData.PermissionDismiss,
-                        4
+                        (byte)PipeDataParam.Default
                     };
                 }
                 return Convert.ToBase64String(_result);
@@ -202,12 +202,12 @@ namespace GestureMuteAlert
 
         private void SendMessageAsync(PipeOutData data)
         {
-            // The reply is always two bytes: the chosen action, then 4. It must be written before
-            // Set so the waiting thread reads it.
+            // The reply is always two bytes: the chosen action, then Default. It must be written
+            // before Set so the waiting thread reads it.
             _result = new byte[] 
             { 
                 (byte)data,
-                4 
+                (byte)PipeDataParam.Default
             };
             _resetEvent.Set();
             Logger.Info($"ready to return {data} data: {string.Join("-", _result.Select(b => b.ToString("X2")))}");
@@ -215,14 +215,14 @@ namespace GestureMuteAlert
 
         private void PositionWindow()
         {
-            double x = SystemParameters.WorkArea.Width;
-            double y = SystemParameters.WorkArea.Height;
+            double workAreaWidth = SystemParameters.WorkArea.Width;
+            double workAreaHeight = SystemParameters.WorkArea.Height;
 
             WindowStartupLocation = WindowStartupLocation.Manual;
             // Centred in the work area; for a 1920x1040 area and a 400x200 window, Left=760 and
             // Top=420.
-            Left = (x - this.Width) / 2;
-            Top = (y - this.Height) / 2;
+            Left = (workAreaWidth - this.Width) / 2;
+            Top = (workAreaHeight - this.Height) / 2;
 
             var source = PresentationSource.FromVisual(this);
             if (source?.CompositionTarget != null)

@@ -189,7 +189,7 @@ namespace GestureMuteAlert
                 return false;
             }
             // Example: Confirm with the box checked gives { (byte)PipeOutData.Confirm, 1 }.
-            _result = new byte[2] { (byte)info, (model.IsChecked == true) ? (byte)1 : (byte)0 };
+            _result = new byte[2] { (byte)info, (model.IsChecked == true) ? (byte)PipeDataParam.Checked : (byte)PipeDataParam.UnChecked };
             // Releases the pipe handler waiting in AlertPipeDataArrivedAsync; it must come after
             // _result is assigned.
             _resultEvent.Set();
@@ -315,7 +315,7 @@ namespace GestureMuteAlert
                         {
                             // Only a second byte equal to 3 selects dark mode; a missing byte
                             // means light.
-                            isDarkMode = data[1] == 3;
+                            isDarkMode = data[1] == (byte)PipeDataParam.DarkMode;
                         }
 
                         if (_dataModel.IsDarkMode != isDarkMode)
@@ -382,7 +382,7 @@ namespace GestureMuteAlert
                 if (_result == null)
                 {
                     // Reply used when nothing has been stored yet.
-                    _result = new byte[2] { 8, 0x04 };
+                    _result = new byte[2] { (byte)PipeOutData.Default, (byte)PipeDataParam.Default };
                 }
                 // The reply goes back over the pipe Base64-encoded, so two bytes become four
                 // characters.
