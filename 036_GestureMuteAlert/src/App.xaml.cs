@@ -21,13 +21,13 @@ namespace GestureMuteAlert
         {
             Logger.Info("App:" + args);
             // Extra comma-separated fields past the second are ignored.
-            var splited = args.Split(',');
+            var parts = args.Split(',');
 
-            if (splited.Length >= 2)
+            if (parts.Length >= 2)
             {
-                _endpoint = splited[0];
+                _endpoint = parts[0];
                 // A non-numeric pid leaves _parentPid null, which makes startup shut the app down.
-                if (int.TryParse(splited[1], out int pid))
+                if (int.TryParse(parts[1], out int pid))
                 {
                     _parentPid = pid;
                 }

@@ -62,9 +62,9 @@ namespace GestureMuteAlert
         {
             base.Show();
             var model = (GestureViewModel)this.DataContext;
-            var loc = model.IsMuted ? model.Loc["Mic_Mute_Text"] : model.Loc["Mic_UnMute_Text"];
+            var automationName = model.IsMuted ? model.Loc["Mic_Mute_Text"] : model.Loc["Mic_UnMute_Text"];
             // Screen readers get the mute or unmute text as the window name.
-            System.Windows.Automation.AutomationProperties.SetName(this, loc);
+            System.Windows.Automation.AutomationProperties.SetName(this, automationName);
             Topmost = true;
             Activate();
             // Stopping before Start restarts the full interval, so repeated gestures keep the
@@ -101,13 +101,13 @@ namespace GestureMuteAlert
 
         private void PositionWindow()
         {
-            double x = SystemParameters.WorkArea.Width;
-            double y = SystemParameters.WorkArea.Height;
+            double workAreaWidth = SystemParameters.WorkArea.Width;
+            double workAreaHeight = SystemParameters.WorkArea.Height;
 
             WindowStartupLocation = WindowStartupLocation.Manual;
-            Left = (x - this.Width) / 2;
+            Left = (workAreaWidth - this.Width) / 2;
             // Sits 50 DIPs above the bottom of the work area, horizontally centred.
-            Top = y - this.Height - 50; // 放在屏幕靠下位置
+            Top = workAreaHeight - this.Height - 50; // 放在屏幕靠下位置
 
             var source = PresentationSource.FromVisual(this);
             if (source?.CompositionTarget != null)
@@ -153,7 +153,7 @@ namespace GestureMuteAlert
                 try
                 {
                     // show window
-                    if ((byte)cmdType == (byte)PipeInData.Mute)
+                    if (cmdType == PipeInData.Mute)
                     {
                         Logger.Info($"Receive from RPC: Show mute");
                         UpdateIcon(true);
