@@ -14,8 +14,8 @@ namespace GestureMuteAlert.Service
         private static readonly Lazy<SignalHub> _instance = new Lazy<SignalHub>(() => new SignalHub());
 
         private GarneVel.RpcServer _rpcServer;
-        private readonly byte[] _defaultResponse = { 0x08, 0x04 };
-        private readonly byte[] _errorResponse = { 0x09, 0x04 };
+        private readonly byte[] _defaultResponse = { (byte)PipeOutData.Default, (byte)PipeDataParam.Default };
+        private readonly byte[] _errorResponse = { (byte)PipeOutData.Error, (byte)PipeDataParam.Default };
         private static readonly ConcurrentDictionary<Guid, PendingRequest> _pendingRequests = new ConcurrentDictionary<Guid, PendingRequest>();
 
         public static event Func<byte[], Guid, Task<string>> PipeDataArrivedAsync;
@@ -53,7 +53,7 @@ namespace GestureMuteAlert.Service
 
             // Null and empty replies are skipped, and the rest are joined with "|". The bag gives
             // no fixed order.
-            var responseStr = string.Join("|", pending.Responses.Where(r => !string.IsNullOrEmpty(r)));
+            var responseStr = string.Join("|", pending.Responses.Where(reply => !string.IsNullOrEmpty(reply)));
             LogUtil.Logger.Info($"merged response {id}, string: {responseStr}, length {responseStr.Length}");
 
             // TrySetResult means a second completion does nothing, and TryRemove above already
@@ -133,13 +133,13 @@ namespace GestureMuteAlert.Service
                 {
                     try
                     {
-                        var r = await handler(request, id);
+                        var reply = await handler(request, id);
                         // A null reply or a thrown exception adds a null entry, so the count still
                         // reaches ExpectedCount; null entries are skipped when merging.
-                        if (r != null)
+                        if (reply != null)
                         {
-                            LogUtil.Logger.Info($"add task {id} response: {r}");
-                            pending.Responses.Add(r);
+                            LogUtil.Logger.Info($"add task {id} response: {reply}");
+                            pending.Responses.Add(reply);
                         }
                         else
                         {
@@ -177,7 +177,7 @@ namespace GestureMuteAlert.Service
                     else
                     {
                         LogUtil.Logger.Info("received empty data from all tasks, return default empty response");
-                        response = new byte[] { 0x08, 0x04 };
+                        response = new byte[] { (byte)PipeOutData.Default, (byte)PipeDataParam.Default };
                     }
                 }
                 catch (Exception ex)

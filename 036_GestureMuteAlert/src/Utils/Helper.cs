@@ -64,9 +64,9 @@ namespace GestureMuteAlert.Utils
                 // raised.
                 if (string.Compare(System.Globalization.CultureInfo.CurrentUICulture.Name, language, true) != 0)
                 {
-                    var ci = new System.Globalization.CultureInfo(language);
-                    System.Globalization.CultureInfo.CurrentCulture = ci;
-                    System.Globalization.CultureInfo.CurrentUICulture = ci;
+                    var culture = new System.Globalization.CultureInfo(language);
+                    System.Globalization.CultureInfo.CurrentCulture = culture;
+                    System.Globalization.CultureInfo.CurrentUICulture = culture;
                 }
 
                 LanguageChanged?.Invoke(language);
