@@ -61,9 +61,9 @@ namespace GestureMuteAlert.Utils
             {
                 using (var searchCollection = searcher.Get())
                 {
-                    foreach (var mo in searchCollection)
+                    foreach (var processRow in searchCollection)
                     {
-                        return Convert.ToUInt32(mo["ParentProcessId"]);
+                        return Convert.ToUInt32(processRow["ParentProcessId"]);
                     }
                 }
             }
@@ -89,8 +89,8 @@ namespace GestureMuteAlert.Utils
 
             // GetProcessById throws when the process has exited. That happens before the try
             // block, so the exception reaches the caller.
-            var tmpProcess = Process.GetProcessById((int)pid);
-            LogUtil.Logger.Info($"caller pid:{pid}, name: {tmpProcess.ProcessName}");
+            var callerProcess = Process.GetProcessById((int)pid);
+            LogUtil.Logger.Info($"caller pid:{pid}, name: {callerProcess.ProcessName}");
             // Only positive results are cached, for 30 minutes by local time. A pid reused by
             // another process within that window is also treated as trusted.
             if (ProcTrust.ContainsKey(pid) && ProcTrust[pid].Item2)

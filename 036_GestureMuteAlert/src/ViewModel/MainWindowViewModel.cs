@@ -132,9 +132,9 @@ namespace GestureMuteAlert.ViewModel
         }
         
 
-        public void SwitchLanguage(CultureInfo ci)
+        public void SwitchLanguage(CultureInfo culture)
         {
-            Loc.Refresh(ci);
+            Loc.Refresh(culture);
         }
 
         private void Init()

@@ -189,9 +189,9 @@ namespace GestureMuteAlert.ViewModel
             }
         }
 
-        public void SwitchLanguage(CultureInfo ci)
+        public void SwitchLanguage(CultureInfo culture)
         {
-            Loc.Refresh(ci);
+            Loc.Refresh(culture);
         }
 
         private void LanguageChanged(string language)
