@@ -222,7 +222,7 @@ namespace AppSelWindow.ViewModel
 
         private IntPtr windowHandle = IntPtr.Zero;
 
-        private IntPtr _wih = IntPtr.Zero;
+        private IntPtr _previousOwner = IntPtr.Zero;
 
         public MainWindow MainWindows { get; set; }
 
@@ -260,10 +260,10 @@ namespace AppSelWindow.ViewModel
             bool ret = true;
             try
             {
-                string systemDirectory = Environment.GetFolderPath(Environment.SpecialFolder.System) + "\\" + AppSelWindow.Model.Constants.Common.WindowsResourceDllName;
+                string resourceDllPath = Environment.GetFolderPath(Environment.SpecialFolder.System) + "\\" + AppSelWindow.Model.Constants.Common.WindowsResourceDllName;
                 IntPtr handle = IntPtr.Zero;
 
-                handle = NativeMethods.LoadLibrary(systemDirectory);
+                handle = NativeMethods.LoadLibrary(resourceDllPath);
                 if (handle != IntPtr.Zero)
                 {
                     // The fields are written directly, skipping OnPropertyChanged; this is done
@@ -289,19 +289,19 @@ namespace AppSelWindow.ViewModel
             // other name makes OK do nothing.
             if ("item1".Equals(SelectedTab.Name))
             {
-                Object obj = AppSelectTree_ViewModel.SelectedItem;
-                if (obj?.GetType() == typeof(FileItem))
+                Object selectedItem = AppSelectTree_ViewModel.SelectedItem;
+                if (selectedItem?.GetType() == typeof(FileItem))
                 {
-                    var newObj = obj as FileItem;
-                    if (newObj != null)
+                    var fileItem = selectedItem as FileItem;
+                    if (fileItem != null)
                     {
                         SecurityInfo securityInfo = new SecurityInfo();
-                        string filePath = newObj.Path;
+                        string filePath = fileItem.Path;
                         // When ArgsPath is set, the signature check runs on that file, but the
                         // reported AppPath is still Path.
-                        if (!String.IsNullOrEmpty(newObj.ArgsPath))
+                        if (!String.IsNullOrEmpty(fileItem.ArgsPath))
                         {
-                            filePath = newObj.ArgsPath;
+                            filePath = fileItem.ArgsPath;
                         }
                         // Returns false when the user declines the unsigned-program prompt or the
                         // check throws; the dialog then stays open with no output.
@@ -309,9 +309,9 @@ namespace AppSelWindow.ViewModel
                         {
                             GetApplicationInfo = new GetAppInfo
                             {
-                                DisplayName = newObj.Name,
-                                ApplicationType = newObj.Type,
-                                AppPath = newObj.Path,
+                                DisplayName = fileItem.Name,
+                                ApplicationType = fileItem.Type,
+                                AppPath = fileItem.Path,
                                 VerificationType = securityInfo.Type.ToString(),
                                 ClientID = App.ClientId
                             };
@@ -344,12 +344,12 @@ namespace AppSelWindow.ViewModel
             {
                 // For store apps the path field carries the AppUserModelId and the verification
                 // field is left empty, but the field count stays the same as for desktop programs.
-                if (StoreAppList_ViewModel.SelectedItem is PackageView spackageView)
+                if (StoreAppList_ViewModel.SelectedItem is PackageView packageView)
                 {
-                    GetApplicationInfo.DisplayName = spackageView.DisplayName;
+                    GetApplicationInfo.DisplayName = packageView.DisplayName;
                     GetApplicationInfo.ApplicationType = AppType.UAP;
-                    GetApplicationInfo.AppPath = spackageView.AppUserModelId;
-                    GetApplicationInfo.FullName = spackageView.FullName;
+                    GetApplicationInfo.AppPath = packageView.AppUserModelId;
+                    GetApplicationInfo.FullName = packageView.FullName;
 
                     MainWindows.SelectApplicationResult = SelectAppDlgResult.OK;
 
@@ -389,8 +389,8 @@ namespace AppSelWindow.ViewModel
                 {
                     if (AppSelectTree_ViewModel.SelectedItem?.GetType() == typeof(FileItem))
                     {
-                        var newObj = AppSelectTree_ViewModel.SelectedItem as FileItem;
-                        OkBtnIsEnabled = newObj != null;
+                        var fileItem = AppSelectTree_ViewModel.SelectedItem as FileItem;
+                        OkBtnIsEnabled = fileItem != null;
                     }
                     else
                     {
@@ -456,20 +456,20 @@ namespace AppSelWindow.ViewModel
         /// Checks the file's own signature first, then each security catalog that lists it. Any
         /// single trusted source is enough, and any exception means untrusted.
         /// </summary>
-        private bool CVlibrary(String strInstallPath)
+        private bool CVlibrary(String filePath)
         {
             try
             {
-                var trust = Evritra.CertificateValidation.FileValidator.GetTrustStatus(strInstallPath);
+                var trust = Evritra.CertificateValidation.FileValidator.GetTrustStatus(filePath);
                 if (Evritra.CertificateValidation.TrustStatus.Trusted == trust)
                 {
                     return true;
                 }
-                if (Evritra.CertificateValidation.FileValidator.IsCatalogSigned(strInstallPath, out string[] securityCatalogs) && securityCatalogs != null)
+                if (Evritra.CertificateValidation.FileValidator.IsCatalogSigned(filePath, out string[] securityCatalogs) && securityCatalogs != null)
                 {
-                    foreach (string i in securityCatalogs)
+                    foreach (string catalog in securityCatalogs)
                     {
-                        trust = Evritra.CertificateValidation.FileValidator.GetTrustStatus(i);
+                        trust = Evritra.CertificateValidation.FileValidator.GetTrustStatus(catalog);
                         if (Evritra.CertificateValidation.TrustStatus.Trusted == trust)
                         {
                             return true;
@@ -499,7 +499,7 @@ namespace AppSelWindow.ViewModel
             {
                 SetForegroundWindow(windowHandle);
                 EnableWindow(windowHandle, true);
-                _windowInteropHelper.Owner = _wih;
+                _windowInteropHelper.Owner = _previousOwner;
             }
 
         }
@@ -511,10 +511,10 @@ namespace AppSelWindow.ViewModel
         /// </summary>
         private void Loaded_Event()
         {
-            Func<string, bool> GetStoreWindow = (proName) =>
+            Func<string, bool> GetStoreWindow = (processName) =>
             {
                 //check for store
-                Process[] processes = Process.GetProcessesByName(proName);
+                Process[] processes = Process.GetProcessesByName(processName);
                 // A process with no main window is skipped; true means a matching process exists,
                 // even if none of them had a window.
                 if (processes.Length > 0)
@@ -527,7 +527,7 @@ namespace AppSelWindow.ViewModel
                             if (windowHandle != IntPtr.Zero)
                             {
                                 _windowInteropHelper = new WindowInteropHelper(MainWindows);
-                                _wih = _windowInteropHelper.Owner;
+                                _previousOwner = _windowInteropHelper.Owner;
                                 _windowInteropHelper.Owner = windowHandle;
                                 break;
                             }
@@ -566,7 +566,7 @@ namespace AppSelWindow.ViewModel
                 if (windowHandle != IntPtr.Zero)
                 {
                     _windowInteropHelper = new WindowInteropHelper(MainWindows);
-                    _wih = _windowInteropHelper.Owner;
+                    _previousOwner = _windowInteropHelper.Owner;
                     _windowInteropHelper.Owner = windowHandle;
 
                     SetForegroundWindow(windowHandle);
