@@ -148,18 +148,18 @@ namespace AppSelWindow.Model.Item
             if (source != null)
             {
                 // GetHbitmap creates a GDI bitmap handle that is released once converted.
-                IntPtr ip = source.GetHbitmap();
-                System.Windows.Media.Imaging.BitmapSource bs = null;
+                IntPtr hBitmap = source.GetHbitmap();
+                System.Windows.Media.Imaging.BitmapSource bitmapSource = null;
                 try
                 {
-                    bs = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap
-                       (ip, IntPtr.Zero, Int32Rect.Empty,
+                    bitmapSource = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap
+                       (hBitmap, IntPtr.Zero, Int32Rect.Empty,
                           System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
                 }
                 catch (Exception) { return null; }
-                finally { DeleteObject(ip); }
+                finally { DeleteObject(hBitmap); }
 
-                return bs;
+                return bitmapSource;
             }
             else
             {
@@ -229,12 +229,12 @@ namespace AppSelWindow.Model.Item
                     _desktopDirItem = dirItemPublic;
 
                     //Combin standalone app path
-                    DirectoryItem dirItemPrivite = new DirectoryItem();
-                    if (GetDirectoryItem(ShellDll.ShellAPI.CSIDL.STARTMENU, ref dirItemPrivite))
+                    DirectoryItem dirItemPrivate = new DirectoryItem();
+                    if (GetDirectoryItem(ShellDll.ShellAPI.CSIDL.STARTMENU, ref dirItemPrivate))
                     {
                         // Items from both menus are simply appended, so a folder present in both
                         // appears twice until ReArrange, which keeps both copies.
-                        foreach (var item in dirItemPrivite.Items)
+                        foreach (var item in dirItemPrivate.Items)
                         {
                             _desktopDirItem.Items.Add(item);
                         }
@@ -271,7 +271,7 @@ namespace AppSelWindow.Model.Item
             {
                 System.IntPtr ptrdesktop;
                 ShellDll.ShellAPI.SHGetDesktopFolder(out ptrdesktop);
-                ShellDll.IShellFolder startmenuFolderout = (ShellDll.IShellFolder)Marshal.GetTypedObjectForIUnknown(ptrdesktop, typeof(ShellDll.IShellFolder));
+                ShellDll.IShellFolder desktopFolder = (ShellDll.IShellFolder)Marshal.GetTypedObjectForIUnknown(ptrdesktop, typeof(ShellDll.IShellFolder));
 
                 int retValue;
                 IntPtr pIdl = IntPtr.Zero;
@@ -282,36 +282,36 @@ namespace AppSelWindow.Model.Item
                 {
                     try
                     {
-                        DirectoryItem dirItem1 = new DirectoryItem();
+                        DirectoryItem startMenuDirItem = new DirectoryItem();
                         StringBuilder pszText = new StringBuilder(260);
                         System.Guid riid = ShellDll.ShellAPI.IID_IShellFolder;
                         System.IntPtr ptr;
-                        startmenuFolderout.BindToObject(pIdl, IntPtr.Zero, ref riid, out ptr);
+                        desktopFolder.BindToObject(pIdl, IntPtr.Zero, ref riid, out ptr);
                         ShellDll.IShellFolder shellFolder = (ShellDll.IShellFolder)Marshal.GetTypedObjectForIUnknown(ptr, typeof(ShellDll.IShellFolder));
-                        dirItem1.Items = GetDesktopItems(shellFolder, ptrdesktop);
+                        startMenuDirItem.Items = GetDesktopItems(shellFolder, ptrdesktop);
 
                         // Only the first subfolder (typically "Programs") is kept as the result;
                         // the other subfolders are dropped.
-                        var fitem = dirItem1.Items.Where(x => x.ItemType == ItemType.Directory).ToList().FirstOrDefault();
-                        if (fitem != null)
+                        var firstDirectory = startMenuDirItem.Items.Where(x => x.ItemType == ItemType.Directory).ToList().FirstOrDefault();
+                        if (firstDirectory != null)
                         {
-                            DirectoryItem tempDirItem = fitem as DirectoryItem;
-                            if (tempDirItem != null)
+                            DirectoryItem firstDirItem = firstDirectory as DirectoryItem;
+                            if (firstDirItem != null)
                             {
                                 // Loose files at the top level are added into that first folder so
                                 // they are not lost; every item is marked expanded.
-                                foreach (var item in dirItem1.Items)
+                                foreach (var item in startMenuDirItem.Items)
                                 {
                                     if (item.ItemType == ItemType.File)
                                     {
-                                        tempDirItem.Items.Add(item);
+                                        firstDirItem.Items.Add(item);
                                     }
 
                                     item.IsExpanded = true;
                                 }
                             }
 
-                            dirResult = tempDirItem;
+                            dirResult = firstDirItem;
                         }
                     }
                     catch (Exception)
@@ -679,22 +679,22 @@ namespace AppSelWindow.Model.Item
         /// <summary>
         /// Method for Getting the each desktop item icon
         /// </summary>
-        /// <param name="hIcon"></param>
+        /// <param name="icon"></param>
         /// <returns></returns>
-        private static System.Windows.Media.ImageSource GetImageSourceFromIcon(System.Drawing.Icon hIcon)
+        private static System.Windows.Media.ImageSource GetImageSourceFromIcon(System.Drawing.Icon icon)
         {
             // Returns null for a null icon, a zero handle or a conversion error; the result is
             // frozen so other threads can use it.
             try
             {
-                if (hIcon != null)
+                if (icon != null)
                 {
-                    if (hIcon.Handle == System.IntPtr.Zero)
+                    if (icon.Handle == System.IntPtr.Zero)
                     {
                         return null;
                     }
 
-                    var bitmapSource = System.Windows.Interop.Imaging.CreateBitmapSourceFromHIcon(hIcon.Handle,
+                    var bitmapSource = System.Windows.Interop.Imaging.CreateBitmapSourceFromHIcon(icon.Handle,
                                                                                     System.Windows.Int32Rect.Empty,
                                                                                     System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
                     bitmapSource.Freeze();
