@@ -51,7 +51,7 @@ namespace AppSelWindow.Utils
             StringBuilder targetPathBuilder = new StringBuilder(1024);
             // Passing a null find-data pointer and flags of 0 returns the target path in its
             // default form.
-            native.GetPath(targetPathBuilder, targetPathBuilder.Capacity, System.IntPtr.Zero, (uint)0);
+            native.GetPath(targetPathBuilder, targetPathBuilder.Capacity, System.IntPtr.Zero, 0);
 
             TargetPath = targetPathBuilder.ToString();
 
@@ -64,7 +64,7 @@ namespace AppSelWindow.Utils
 
             /* WINDOWSTATE */
 
-            uint windowStyle = (uint)0;
+            uint windowStyle = 0;
             native.GetShowCmd(out windowStyle);
 
             WindowState = (ShortcutWindowState)(int)windowStyle;
