@@ -66,10 +66,10 @@ namespace Native.ShellIcon
         private static Bitmap GetIcon(string fileName, SHGFI flags, bool isFolder = false)
         {
             SHFILEINFO fileInfo = new SHFILEINFO();
-            // The 0x100 value is ORed in on every call, so an icon handle is always requested even
+            // SHGFI.Icon is ORed in on every call, so an icon handle is always requested even
             // when the flags passed in lack Icon.
             if (Win32.SHGetFileInfo(fileName, isFolder ? FILE_ATTRIBUTE_DIRECTORY : FILE_ATTRIBUTE_NORMAL,
-                ref fileInfo, (uint)Marshal.SizeOf(fileInfo), 0x000000100 | (uint)flags) != IntPtr.Zero)
+                ref fileInfo, (uint)Marshal.SizeOf(fileInfo), (uint)SHGFI.Icon | (uint)flags) != IntPtr.Zero)
             {
                 Icon icon = Icon.FromHandle(fileInfo.hIcon);
                 Icon tempIcon = (Icon)icon.Clone();
