@@ -10,7 +10,7 @@ namespace BrivoRix.Common
     {
         public static event Action<SmartModesFeature> OnBaseSafetySettingUpdated;
 
-        public static void IsEanbleUnsafeSettingUpdated(SmartModesFeature feature)
+        public static void NotifyEnableUnsafeSettingUpdated(SmartModesFeature feature)
         {
             OnBaseSafetySettingUpdated?.Invoke(feature);
         }

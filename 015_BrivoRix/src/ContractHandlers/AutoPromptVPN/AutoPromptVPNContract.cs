@@ -220,7 +220,7 @@ namespace BrivoRix.ContractHandlers.AutoPromptVPN
             // changed. The result tells the caller whether the settings need saving.
             OnPromptVPNActionsUpdated(newSettings.PromptForPublicNetwork, ref oldSettings, ref hasUpdate);
             OnDefaultVPNUpdated(newSettings.VpnClients, ref oldSettings, ref hasUpdate);
-            OnEanbleUnsafeUpdated(newSettings.IsEnableUnsafe, ref oldSettings, ref hasUpdate);
+            OnEnableUnsafeUpdated(newSettings.IsEnableUnsafe, ref oldSettings, ref hasUpdate);
             return hasUpdate;
         }
 
@@ -409,7 +409,7 @@ namespace BrivoRix.ContractHandlers.AutoPromptVPN
             Settings.VpnClients = newList;
         }
 
-        private void OnEanbleUnsafeUpdated(bool? value, ref AutoPromptVPNSettings settings, ref bool hasUpdate)
+        private void OnEnableUnsafeUpdated(bool? value, ref AutoPromptVPNSettings settings, ref bool hasUpdate)
         {
             if (value != null && settings.IsEnableUnsafe != value)
             {
@@ -417,7 +417,7 @@ namespace BrivoRix.ContractHandlers.AutoPromptVPN
                 settings.IsEnableUnsafe = value;
                 // The base safety management is told about the change, so the unsafe-network
                 // setting takes effect for this feature.
-                EnableBaseSafetyManagement.IsEanbleUnsafeSettingUpdated(SmartModesFeature.AutoPromptVPN);
+                EnableBaseSafetyManagement.NotifyEnableUnsafeSettingUpdated(SmartModesFeature.AutoPromptVPN);
             }
         }
     }
