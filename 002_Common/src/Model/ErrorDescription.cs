@@ -1,7 +1,7 @@
 namespace Common.Model
 {
     // The older numbering of ErrorCode (from 1000, without MissingEventName) is left out: the enum
-    // built is the newer one in ErrorCode.2.cs, which the responders use; the descriptions below
+    // built is the newer one in ErrorCode.cs, which the responders use; the descriptions below
     // serve it.
 #if ERRORCODE_V1
     /// <summary>
