@@ -190,17 +190,17 @@ namespace NormeVik.Entry
         /// </summary>
         public static Response HandleRequest(Request req, Action<Response> progressCallback = null)
         {
-            (string str, double num) = SplitContractVersion(req.Contract);
-            (string str2, SegmentType seg, double num2) = SplitCommandVersion(req.Command);
+            (string contractName, double contractVersion) = SplitContractVersion(req.Contract);
+            (string commandName, SegmentType segment, double commandVersion) = SplitCommandVersion(req.Command);
             try
             {
-                if (ContractHandlerMap.ContainsKey((str, num)) && ContractHandlerMap[(str, num)].ContainsKey((str2, seg, num2)))
+                if (ContractHandlerMap.ContainsKey((contractName, contractVersion)) && ContractHandlerMap[(contractName, contractVersion)].ContainsKey((commandName, segment, commandVersion)))
                 {
-                    return ContractHandlerMap[(str, num)][(str2, seg, num2)](req.Payload, progressCallback);
+                    return ContractHandlerMap[(contractName, contractVersion)][(commandName, segment, commandVersion)](req.Payload, progressCallback);
                 }
-                if (CompleteContractHandlerMap.ContainsKey((str, num)) && CompleteContractHandlerMap[(str, num)].ContainsKey((str2, seg, num2)))
+                if (CompleteContractHandlerMap.ContainsKey((contractName, contractVersion)) && CompleteContractHandlerMap[(contractName, contractVersion)].ContainsKey((commandName, segment, commandVersion)))
                 {
-                    return CompleteContractHandlerMap[(str, num)][(str2, seg, num2)](req, progressCallback);
+                    return CompleteContractHandlerMap[(contractName, contractVersion)][(commandName, segment, commandVersion)](req, progressCallback);
                 }
                 // An unsupported command is reported with code 404 but Type stays Success, so
                 // callers must check ErrorCode, not Type.
@@ -226,46 +226,46 @@ namespace NormeVik.Entry
 
         private static ValueTuple<string, double> SplitContractVersion(string contract)
         {
-            string item = contract;
-            double item2 = 1.0;
-            if (!string.IsNullOrEmpty(item) && item.Contains("@"))
+            string name = contract;
+            double version = 1.0;
+            if (!string.IsNullOrEmpty(name) && name.Contains("@"))
             {
-                string[] array = item.Split(new char[] { '@' });
-                item = array[0];
+                string[] parts = name.Split(new char[] { '@' });
+                name = parts[0];
                 // Invariant culture keeps "2.5" from failing or misreading under locales that use
                 // a comma decimal. A text after '@' that is not a number throws FormatException,
                 // and anything after a second '@' is ignored.
-                item2 = Double.Parse(array[1], CultureInfo.InvariantCulture);
+                version = Double.Parse(parts[1], CultureInfo.InvariantCulture);
             }
-            return new ValueTuple<string, double>(item, item2);
+            return new ValueTuple<string, double>(name, version);
         }
 
         private static ValueTuple<string, SegmentType, double> SplitCommandVersion(string command)
         {
-            string item = command;
-            double item2 = 1.0;
+            string name = command;
+            double version = 1.0;
             SegmentType segmentType = SegmentType.General;
-            if (!string.IsNullOrEmpty(item))
+            if (!string.IsNullOrEmpty(name))
             {
-                if (item.Contains("@"))
+                if (name.Contains("@"))
                 {
-                    string[] array = item.Split(new char[] { '@' });
-                    item = array[0];
-                    item2 = Double.Parse(array[1], CultureInfo.InvariantCulture);
+                    string[] parts = name.Split(new char[] { '@' });
+                    name = parts[0];
+                    version = Double.Parse(parts[1], CultureInfo.InvariantCulture);
                 }
-                if (item.Contains(":"))
+                if (name.Contains(":"))
                 {
-                    string[] array = item.Split(new char[] { ':' });
-                    item = array[0];
+                    string[] parts = name.Split(new char[] { ':' });
+                    name = parts[0];
                     // An unknown segment name quietly falls back to General instead of failing.
                     // The match is case-sensitive, because IsDefined compares names exactly.
-                    if (Enum.IsDefined(typeof(SegmentType), array[1]))
+                    if (Enum.IsDefined(typeof(SegmentType), parts[1]))
                     {
-                        segmentType = (SegmentType)Enum.Parse(typeof(SegmentType), array[1]);
+                        segmentType = (SegmentType)Enum.Parse(typeof(SegmentType), parts[1]);
                     }
                 }
             }
-            return new ValueTuple<string, SegmentType, double>(item, segmentType, item2);
+            return new ValueTuple<string, SegmentType, double>(name, segmentType, version);
         }
     }
 }
