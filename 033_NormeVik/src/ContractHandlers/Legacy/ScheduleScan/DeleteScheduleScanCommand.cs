@@ -15,11 +15,11 @@ namespace NormeVik.ContractHandlers.Legacy.ScheduleScan
             try
             {
                 // The payload goes to the service unchanged, which parses and validates it.
-                string str = new ScheduleScanService().DeleteScheduleScan(payload, true);
+                string deleteResponse = new ScheduleScanService().DeleteScheduleScan(payload, true);
                 return new Response
                 {
                     Type = ResponseType.Success,
-                    Payload = str,
+                    Payload = deleteResponse,
                     ErrorDesc = "Success"
                 };
             }
