@@ -101,15 +101,11 @@ namespace TalviRio.Entry.Dispatcher
                 if (eventArgs.TaskName == "TalviRioDailyScheduleTask")
                 {                  
                     var tasks  = new List<Task>();
-                    UsageReminderRequestResponder urr = new UsageReminderRequestResponder();
-                    tasks.Add(urr.RespondToDailyEventAsync());
-                    CloudRequestResponder crr = new CloudRequestResponder();
-                    tasks.Add(crr.RespondToDailyEventAsync());
+                    tasks.Add(new UsageReminderRequestResponder().RespondToDailyEventAsync());
+                    tasks.Add(new CloudRequestResponder().RespondToDailyEventAsync());
                     tasks.Add(VantageAutoLaunchResponder.GetInstance().RespondToDailyEventAsync());
-                    MetricsToastResponder mtr = new MetricsToastResponder();
-                    tasks.Add(mtr.RespondToDailyEventAsync());
-                    SurveyResponder csatRr = new SurveyResponder();
-                    tasks.Add(csatRr.RespondToDailyEventAsync());
+                    tasks.Add(new MetricsToastResponder().RespondToDailyEventAsync());
+                    tasks.Add(new SurveyResponder().RespondToDailyEventAsync());
                     // WhenAll runs all five daily tasks concurrently; if any fail, only the first
                     // exception's message is logged.
                     await Task.WhenAll(tasks);
