@@ -13,11 +13,11 @@ namespace NormeVik.Core.Utils
             var lastDayOfMonth = DateTime.DaysInMonth(year, month);
             // The day is clamped to the end of the month, for example day 31 in February 2023
             // becomes the 28th.
-            var day2 = Math.Min(day, lastDayOfMonth);
+            var clampedDay = Math.Min(day, lastDayOfMonth);
 
             // time must be 12-hour text with AM or PM, for example "09:30 PM", and hours need two
             // digits because of "hh"; anything else throws FormatException.
-            return DateTime.ParseExact(string.Format("{0}-{1}-{2} {3}", year, month, day2, time), "yyyy-M-d hh:mm tt", CultureInfo.InvariantCulture);
+            return DateTime.ParseExact(string.Format("{0}-{1}-{2} {3}", year, month, clampedDay, time), "yyyy-M-d hh:mm tt", CultureInfo.InvariantCulture);
         }
     }
 }
