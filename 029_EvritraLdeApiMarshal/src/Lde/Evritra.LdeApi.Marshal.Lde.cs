@@ -224,11 +224,11 @@ namespace Evritra.LdeApi.Marshal.Lde
         }
         private StringContextEventHandler? _OnGetAvailableModulesEventHandler;
 
-        public void RegisterOnGetAvailableModules(Action<string, nint> onInitilize, nint ffiContext)
+        public void RegisterOnGetAvailableModules(Action<string, nint> onGetAvailableModules, nint ffiContext)
         {
             _OnGetAvailableModulesEventHandler = (payload, context) =>
             {
-                onInitilize(payload, context);
+                onGetAvailableModules(payload, context);
             };
             ExternOnGetAvailableModules(ref _moduleHandler, _OnGetAvailableModulesEventHandler!, ffiContext);
         }

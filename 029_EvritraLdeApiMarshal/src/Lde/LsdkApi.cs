@@ -139,17 +139,17 @@ namespace Evritra.LdeApi.Marshal.Lde
         /// Wraps the caller's action in a delegate owned by this object, so its lifetime is tied to
         /// this wrapper and not to the caller.
         /// </summary>
-        public void RegisterOnInitialize(Action<IntPtr> onInitilize, IntPtr ffiContext)
+        public void RegisterOnInitialize(Action<IntPtr> onInitialize, IntPtr ffiContext)
         {
             // ffiContext is not used here. Native code passes it back as the callback argument,
             // and that argument is what reaches the action.
-            _OnInitialize =(IntPtr context) => { onInitilize.Invoke(context); };
+            _OnInitialize =(IntPtr context) => { onInitialize.Invoke(context); };
             ExternOnInitialize(in _lsdkHandler, _OnInitialize, ffiContext);
         }
 
-        public void RegisterOnInitializeError(Action<string, nint> onInitilize, nint ffiContext)
+        public void RegisterOnInitializeError(Action<string, nint> onInitializeError, nint ffiContext)
         {
-            _OnInitializeError = (string payload, nint context) => { onInitilize.Invoke(payload, context); };
+            _OnInitializeError = (string payload, nint context) => { onInitializeError.Invoke(payload, context); };
             ExternOnInitializeError(in _lsdkHandler, _OnInitializeError, ffiContext);
         }
 

@@ -15,8 +15,8 @@ namespace Evritra.LdeApi.Marshal.Core.Interfaces
         void SetToolVerifier(IToolApi toolApi);
         void SetDiagnosticExecutor(IExecutionApi executionApi);
 
-        void RegisterOnInitialize(Action<IntPtr> onInitilize, IntPtr ffiContext);
-        void RegisterOnInitializeError(Action<string, IntPtr> onInitilize, IntPtr ffiContext);
+        void RegisterOnInitialize(Action<IntPtr> onInitialize, IntPtr ffiContext);
+        void RegisterOnInitializeError(Action<string, IntPtr> onInitializeError, IntPtr ffiContext);
         void RegisterOnScriptLoadError(Action<string, IntPtr> onError, IntPtr ffiContext);
         void RegisterOnScriptSaveError(Action<string, IntPtr> onError, IntPtr ffiContext);
         void RegisterOnUninitializeError(Action<string, IntPtr> onError, IntPtr ffiContext);

@@ -19,7 +19,7 @@ namespace Evritra.LdeApi.Marshal.Core.Interfaces
         void RegisterOnModuleNotResponsiveError(Action<string, IntPtr> onError, IntPtr ffiContext);
         void RegisterOnUnloadModuleError(Action<string, IntPtr> onError, IntPtr ffiContext);
         void RegisterOnUpdateSettingsError(Action<string, IntPtr> onError, IntPtr ffiContext);
-        void RegisterOnGetAvailableModules(Action<string, IntPtr> onInitilize, IntPtr ffiContext);
+        void RegisterOnGetAvailableModules(Action<string, IntPtr> onGetAvailableModules, IntPtr ffiContext);
         void RegisterOnLoadModule(Action<string, IntPtr> onLoadModule, IntPtr ffiContext);
         void RegisterOnLoadModulesFinish(Action<IntPtr> onLoadModulesFinish, IntPtr ffiContext);
         void RegisterOnUnloadModulesFinished(Action<IntPtr> onUnloadModulesFinish, IntPtr ffiContext);
