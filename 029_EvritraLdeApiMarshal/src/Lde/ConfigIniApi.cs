@@ -50,9 +50,9 @@ namespace Evritra.LdeApi.Marshal.Lde
         private StringContextEventHandler _OnParseErrorEventHandler;
         public void RegisterOnParseError(Action<string, IntPtr> onError, IntPtr ffiContext)
         {
-            _OnParseErrorEventHandler = (p, _c) =>
+            _OnParseErrorEventHandler = (payload, context) =>
             {
-                onError(p, _c);
+                onError(payload, context);
             };
             ExternOnParseError(ref _configIniHandler, _OnParseErrorEventHandler, ffiContext);
         }

@@ -90,9 +90,9 @@ namespace Evritra.LdeApi.Marshal.Lde
         /// </summary>
         public void RegisterOnModuleDeviceScan(Action<string, IntPtr> onModuleDeviceScanDelegate, IntPtr ffiContext)
         {
-            _OnModuleDeviceScanEventHandler = (p, _c) =>
+            _OnModuleDeviceScanEventHandler = (payload, context) =>
             {
-                onModuleDeviceScanDelegate(p, _c);
+                onModuleDeviceScanDelegate(payload, context);
             };
 
             ExternOnModuleDeviceScan(ref _deviceHandler, _OnModuleDeviceScanEventHandler, ffiContext);
@@ -105,9 +105,9 @@ namespace Evritra.LdeApi.Marshal.Lde
         private StringContextEventHandler _OnModuleDeviceProbeFinishedEventHandler;
         public void RegisterOnModuleDeviceProbeFinished(Action<string, IntPtr> onModuleDeviceProbeFinishedDelegate, IntPtr ffiContext)
         {
-            _OnModuleDeviceProbeFinishedEventHandler = (p, _c) =>
+            _OnModuleDeviceProbeFinishedEventHandler = (payload, context) =>
             {
-                onModuleDeviceProbeFinishedDelegate(p, _c);
+                onModuleDeviceProbeFinishedDelegate(payload, context);
 
             };
             ExternOnModuleDeviceProbeFinished(ref _deviceHandler, _OnModuleDeviceProbeFinishedEventHandler, ffiContext);
@@ -118,11 +118,11 @@ namespace Evritra.LdeApi.Marshal.Lde
         /// running.
         /// </summary>
         private ContextEventHandler _OnProbeDevicesFinishedEventHandler;
-        public void RegisterOnProbeDevicesFinished(Action<IntPtr> onModuleDeviceProbeFinishedDelegate, IntPtr ffiContext)
+        public void RegisterOnProbeDevicesFinished(Action<IntPtr> onProbeDevicesFinishedDelegate, IntPtr ffiContext)
         {
-            _OnProbeDevicesFinishedEventHandler = (_c) =>
+            _OnProbeDevicesFinishedEventHandler = (context) =>
             {
-                onModuleDeviceProbeFinishedDelegate(_c);
+                onProbeDevicesFinishedDelegate(context);
             };
             ExternOnProbeDevicesFinished(ref _deviceHandler, _OnProbeDevicesFinishedEventHandler, ffiContext);
         }
@@ -131,11 +131,11 @@ namespace Evritra.LdeApi.Marshal.Lde
         /// Retained so the scan-finished callback remains valid until native code invokes it.
         /// </summary>
         private ContextEventHandler _OnDevicesScanFinishedEventHandler;
-        public void RegisterOnDevicesScanFinished(Action<IntPtr> onModuleDeviceScanFinishDelegate, IntPtr ffiContext)
+        public void RegisterOnDevicesScanFinished(Action<IntPtr> onDevicesScanFinishedDelegate, IntPtr ffiContext)
         {
-            _OnDevicesScanFinishedEventHandler = (_c) =>
+            _OnDevicesScanFinishedEventHandler = (context) =>
             {
-                onModuleDeviceScanFinishDelegate(_c);
+                onDevicesScanFinishedDelegate(context);
             };
             ExternOnDevicesScanFinished(ref _deviceHandler, _OnDevicesScanFinishedEventHandler, ffiContext);
         }

@@ -13,7 +13,7 @@ namespace Evritra.LdeApi.Marshal.Core.Interfaces
 
         void RegisterOnModuleDeviceScan(Action<string, IntPtr> onModuleDeviceScanDelegate, IntPtr ffiContext);
         void RegisterOnModuleDeviceProbeFinished(Action<string, IntPtr> onModuleDeviceProbeFinishedDelegate, IntPtr ffiContext);
-        void RegisterOnProbeDevicesFinished(Action<IntPtr> onModuleDeviceProbeFinishedDelegate, IntPtr ffiContext);
-        void RegisterOnDevicesScanFinished(Action<IntPtr> onModuleDeviceScanFinishDelegate, IntPtr ffiContext);
+        void RegisterOnProbeDevicesFinished(Action<IntPtr> onProbeDevicesFinishedDelegate, IntPtr ffiContext);
+        void RegisterOnDevicesScanFinished(Action<IntPtr> onDevicesScanFinishedDelegate, IntPtr ffiContext);
     }
 }
