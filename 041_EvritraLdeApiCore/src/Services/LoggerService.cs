@@ -23,8 +23,7 @@ namespace Evritra.LdeApi.Core.Services
 		/// </summary>
 		public void Log<T>(LogLevel level, string message, [CallerMemberName] string caller = "")
 		{
-			var t = typeof(T);
-			var typeName = t.Name;
+			var typeName = typeof(T).Name;
 
 			// A null logger makes every call a no-op.
 			_logger?.Log(level, $"[{typeName}::{caller}] - {message}");
