@@ -45,8 +45,7 @@ namespace NormeVik.LdeApi.Mapper.Mappers.DoScan
         {
             // The aggregator is copied into the response type through a JSON round trip, so only
             // properties whose JSON names match are carried over and the rest keep their defaults.
-            var doScanResponse = JsonConvert.DeserializeObject<DoScanResponse>(JsonConvert.SerializeObject(doScanResponseAggregator));
-            return doScanResponse;
+            return JsonConvert.DeserializeObject<DoScanResponse>(JsonConvert.SerializeObject(doScanResponseAggregator));
         }
 
         private Module ExtractLdeApiModuleFromScanResponseAggregator(ScanResponseAggregator aggregator, List<Module> ldeApiItemsToScan)
