@@ -457,12 +457,10 @@ namespace NormeVik.LdeApi.Mapper.Mappers.ThermalTool
             // The first matching module and then the first matching device win, so duplicate ids
             // resolve to the earliest entry. Null is returned when a module, its device list or
             // the device is absent.
-            var deviceAggregator = aggregator.Modules
+            return aggregator.Modules
                 ?.FirstOrDefault(m => m.ModuleId == ldeApiResult.ModuleId)
                 ?.DevicesThermalToolAggregator
                 ?.FirstOrDefault(d => d.DeviceId == ldeApiResult.DeviceId);
-
-            return deviceAggregator;
         }
 
         /// <summary>
