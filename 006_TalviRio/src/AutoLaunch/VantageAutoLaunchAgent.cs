@@ -45,13 +45,13 @@ namespace TalviRio.AutoLaunch
         /// </summary>
         public Task<bool> AutoLaunchVantage()
         {
-            bool ret = false;
+            bool launched = false;
 
             try
             {
                 if (!IsInWindowsNewAndWithinOOBEBeginTime() && IsInternetAvailable() && this.IsVersionUpdated() && this.IsAutoLaunchEnabledBySettings() && this.IsAutoLaunchEnabledByAd())
                 {
-                    ret = LaunchVantage();
+                    launched = LaunchVantage();
                 }
             }
             catch (Exception ex)
@@ -59,7 +59,7 @@ namespace TalviRio.AutoLaunch
                 Logger.Error("AutoLaunchVantage failed with exception: " + ex.Message);
             }
 
-            return Task.FromResult(ret);
+            return Task.FromResult(launched);
         }
 
         /// <summary>

@@ -299,11 +299,11 @@ namespace TalviRio.AutoLaunch.Service
                     Payload = null
                 };
 
-                string ret = rpcClient.MakeRequest(request.ToJson(), null, null);
+                string responseJson = rpcClient.MakeRequest(request.ToJson(), null, null);
 
-                LogUtil.Logger.Log(LogUtil.Logger.Level.Debug, "VantageService.DeviceInfo Get-DeviceInfo response: " + ret);
+                LogUtil.Logger.Log(LogUtil.Logger.Level.Debug, "VantageService.DeviceInfo Get-DeviceInfo response: " + responseJson);
 
-                info = MachineInfo.FromJson(Response.FromJson(ret).Payload);
+                info = MachineInfo.FromJson(Response.FromJson(responseJson).Payload);
             }
             catch (Exception ex)
             {

@@ -75,11 +75,11 @@ namespace TalviRio.AutoLaunch.Service
                     Payload = null
                 };
 
-                string ret = rpcClient.MakeRequest(request.ToJson(), null, null);
+                string responseJson = rpcClient.MakeRequest(request.ToJson(), null, null);
 
-                LogUtil.Logger.Log(LogUtil.Logger.Level.Debug, "OobeAgent.RequestIsQuietTime response: " + ret);
+                LogUtil.Logger.Log(LogUtil.Logger.Level.Debug, "OobeAgent.RequestIsQuietTime response: " + responseJson);
 
-                QuietPeriodResponse result = Serialization<QuietPeriodResponse>.FromJson(Response.FromJson(ret).Payload);
+                QuietPeriodResponse result = Serialization<QuietPeriodResponse>.FromJson(Response.FromJson(responseJson).Payload);
                 isQuietTime = result.IsQuietPeriod;
             }
             catch (Exception ex)
