@@ -79,7 +79,7 @@ namespace TalviRio.AppLauncher
                         {
                             // if rundll32 is validated, then check arguments path as target path
                             var dllPath = arguments.Split(',')[0].Trim();
-                            if (IsWhileListPath(path) && IsWhileListPath(dllPath))
+                            if (IsWhiteListPath(path) && IsWhiteListPath(dllPath))
                             {
                                 isValidTarget = true;
                             }
@@ -87,7 +87,7 @@ namespace TalviRio.AppLauncher
                         else
                         {
                             // check if located in white list path as trusted path
-                            if (IsWhileListPath(path))
+                            if (IsWhiteListPath(path))
                             {
                                 isValidTarget = true;
                             }
@@ -218,7 +218,7 @@ namespace TalviRio.AppLauncher
                         var externalValidator = new ExternalCertificateValidator();
                         return externalValidator.AssertDigitalSignatureIsValid(targetPath);
                     case "whitelist-folder":
-                        return IsWhileListPath(targetPath);
+                        return IsWhiteListPath(targetPath);
                     default:
                         return false;
                 }
@@ -254,7 +254,7 @@ namespace TalviRio.AppLauncher
             _locationWhiteList.Add(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86));
         }
 
-        private bool IsWhileListPath(string path)
+        private bool IsWhiteListPath(string path)
         {
             if (string.IsNullOrWhiteSpace(path))
             {
