@@ -7,7 +7,7 @@ using Evritra.VantageService.Utilities.Contract;
 namespace TalviRio.ContractHandlers.SupportDocuments
 {
     /// <summary>
-    /// Class used to handle all requests related to support documents with GetSupportDocments contract.
+    /// Class used to handle all requests related to support documents with GetSupportDocuments contract.
     /// </summary>
     public class GetSupportDocumentsCommand 
     {
@@ -18,14 +18,14 @@ namespace TalviRio.ContractHandlers.SupportDocuments
         {
             // Blocks the calling thread until the async call completes. An exception thrown inside
             // reaches the caller wrapped in an AggregateException, not as the original type.
-            return GetSupportDocments(payload, progressCallback).Result;
+            return GetSupportDocuments(payload, progressCallback).Result;
         }
 
         /// <summary>
         /// Gets a list of support documents.
         /// </summary>
         /// <returns><see cref="Response"/> object containing a JSON payload _with_ a list of support documents.</returns>
-        public async static Task<Evritra.VantageService.Utilities.Contract.Response> GetSupportDocments(string payload, Action<Evritra.VantageService.Utilities.Contract.Response> progressCallback = null)
+        public async static Task<Evritra.VantageService.Utilities.Contract.Response> GetSupportDocuments(string payload, Action<Evritra.VantageService.Utilities.Contract.Response> progressCallback = null)
         {
             #region Invalid Parameter Check
             // Null, empty and whitespace-only payloads are rejected before any parsing, so
