@@ -17,6 +17,7 @@ using NormeVik.ContractHandlers.Legacy.GetScanLog;
 using NormeVik.ContractHandlers.Legacy.GetStatus;
 using NormeVik.ContractHandlers.Legacy.ScheduleScan;
 using NormeVik.Core.Enums;
+using NormeVik.Engine.Utils;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -207,7 +208,7 @@ namespace NormeVik.Entry
                 return new Response
                 {
                     ErrorDesc = req.Contract + "-" + req.Command + " is not supported",
-                    ErrorCode = 404,
+                    ErrorCode = (int)Constants.ErrorCode.CommandNotFound,
                     Type = ResponseType.Success
                 };
             }
