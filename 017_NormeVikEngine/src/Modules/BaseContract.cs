@@ -6,6 +6,7 @@ using NormeVik.Core.Factories;
 using NormeVik.Core.Modules;
 using NormeVik.Core.Services;
 using NormeVik.Engine.Services;
+using NormeVik.Engine.Utils;
 using NormeVik.LdeApi.Manager.Interfaces;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -89,7 +90,7 @@ namespace NormeVik.Engine.Modules
             catch (Exception ex)
             {
                 LoggerFactory.Error<BaseContract>("Exception", ex, nameof(GetPreScanInformation));
-                return Task.FromResult(new JObject { { "ErrorCode", -1 }, { "Data", ex.Message }, { "Response", new JObject() } }.ToString(Formatting.None));
+                return Task.FromResult(new JObject { { "ErrorCode", Constants.DefaultErrorCode }, { "Data", ex.Message }, { "Response", new JObject() } }.ToString(Formatting.None));
             }
         }
 
