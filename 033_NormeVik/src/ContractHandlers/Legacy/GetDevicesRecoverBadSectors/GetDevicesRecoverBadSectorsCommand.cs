@@ -15,18 +15,18 @@ namespace NormeVik.ContractHandlers.Legacy.GetDevicesRecoverBadSectors
         {
             try
             {
-                var (item1, item2) = BaseContract.Instance.GetDevicesRecoverBadSectors();
+                var (status, devicesOrError) = BaseContract.Instance.GetDevicesRecoverBadSectors();
 
-                // Status 1 means item2 holds an error message, which becomes an error response.
+                // Status 1 means devicesOrError holds an error message, which becomes an error response.
                 // Any other status is treated as success.
-                if(item1 == 1)
+                if(status == 1)
                 {
-                    return ResponseUtilities.ExceptionMessageFactory(new Exception(item2));
+                    return ResponseUtilities.ExceptionMessageFactory(new Exception(devicesOrError));
                 }
 
                 return new Response()
                 {
-                    Payload = item2
+                    Payload = devicesOrError
                 };
             }
             catch (Exception e)
