@@ -282,25 +282,25 @@ namespace TalviRio.AutoLaunch
             string targetedSetting = settingsAgent.GetSetting(targeted);
             string excludedSetting = settingsAgent.GetSetting(excluded);
 
-            bool check = true;
+            bool isTargeted = true;
 
             if (!string.IsNullOrEmpty(targetedSetting))
             {
-                check = targetedSetting.ToUpperInvariant().Contains(actualValue.ToUpperInvariant());
+                isTargeted = targetedSetting.ToUpperInvariant().Contains(actualValue.ToUpperInvariant());
             }
 
             // If both targeted and exclude is set, only set exclude
             if (!string.IsNullOrEmpty(excludedSetting))
             {
-                check = !excludedSetting.ToUpperInvariant().Contains(actualValue.ToUpperInvariant());
+                isTargeted = !excludedSetting.ToUpperInvariant().Contains(actualValue.ToUpperInvariant());
             }
 
-            if (!check)
+            if (!isTargeted)
             {
                 Logger.Log(Logger.Level.Info, "Vantage won't launch for not targeted setting, targeted: " + targetedSetting + ", exclude:" + excludedSetting + ", current value:" + actualValue + ".");
             }
 
-            return check;
+            return isTargeted;
         }
 
         private bool IsChancePercentageMet()
