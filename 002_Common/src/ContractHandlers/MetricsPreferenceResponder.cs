@@ -174,13 +174,13 @@ namespace Common.ContractHandlers
                     return false;
                 }
                 
-                var sudo = Path.Combine(Environment.SystemDirectory, "cmd.exe");
+                var cmdPath = Path.Combine(Environment.SystemDirectory, "cmd.exe");
                 using (var launcher = new ProcessLauncher())
                 {
                     // The helper is started through cmd.exe with the app id and "1"/"0"; its path
                     // is quoted inside /c.
                     using (var process =
-                        launcher.LaunchUserProcess(sudo, "/c \"\"" + execFilePath + "\" " + LDIId + " " + settingValue + "\""))
+                        launcher.LaunchUserProcess(cmdPath, "/c \"\"" + execFilePath + "\" " + LDIId + " " + settingValue + "\""))
                     {
                         // Waits at most 128 seconds; a timeout or a null process falls through to
                         // the registry check.
