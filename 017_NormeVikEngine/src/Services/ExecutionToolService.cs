@@ -139,7 +139,7 @@ namespace NormeVik.Engine.Services
                     LoggerFactory.Trace<ExecutionToolService>("module: " + JsonConvert.SerializeObject(module), nameof(SetThermalToolAlert));
 
                     // Only the first threshold entry with a matching module name is used.
-                    var th = thermalToolThresholds.FirstOrDefault(th => th.ModuleName == module.ModuleName);
+                    var threshold = thermalToolThresholds.FirstOrDefault(th => th.ModuleName == module.ModuleName);
                     foreach (DeviceThermalTool device in module.DevicesThermalTool)
                     {
                         // Each device starts at NoData, so a device at or below both thresholds
@@ -148,15 +148,15 @@ namespace NormeVik.Engine.Services
 
                         // A module whose thresholds are both zero or negative is treated as having
                         // none.
-                        if (th == null || (th.Critical <= 0 && th.Warning <= 0))
+                        if (threshold == null || (threshold.Critical <= 0 && threshold.Warning <= 0))
                         {
                             LoggerFactory.Trace<ExecutionToolService>("No thresholds found for module: " + module.ModuleName + ", device: " + device.DeviceId, nameof(SetThermalToolAlert));
                         }
-                        else if (th.Critical > 0 && device.TemperatureCelsius > th.Critical)
+                        else if (threshold.Critical > 0 && device.TemperatureCelsius > threshold.Critical)
                         {
                             device.AlertType = AlertTypesEnums.Critical;
                         }
-                        else if (device.TemperatureCelsius > th.Warning)
+                        else if (device.TemperatureCelsius > threshold.Warning)
                         {
                             device.AlertType = AlertTypesEnums.Warning;
                         }
