@@ -1,51 +1,53 @@
-using QuabeTec.PayloadTypes;
-using Evritra.VantageService.Utilities;
-using Evritra.VantageService.Utilities.Contract;
 using System;
+using QuabeTec.PayloadTypes;
+using Windows.System.Power;
+using Evritra.VantageService.Utilities.Contract;
+using Evritra.VantageService.Utilities.LogUtil;
+#if UWP_CSWINRT
+using PowerManager = global::Windows.System.Power.PowerManager;
+#endif
 
 namespace QuabeTec.ContractHandlers
 {
-    class GetSystemPowerStatusCommand
+    public class GetSystemPowerStatusCommand
     {
-        public static Response Handle(string addinName, Action<Response> progressCallback)
+        public static Response Handle(string payload, Action<Response> progressCallback = null)
         {
-            // The payload argument is ignored; the status is always read from the power helper.
-            return GetPW(addinName);
-        }
+            Logger.Info("[Handle] GetSystemPowerStatus Command Handle begin.");
 
-        private static Response GetPW(string addinName)
-        {
+            var resp = new Response
+            {
+                Payload = string.Empty,
+                Type = ResponseType.Immediate
+            };
+
             try
             {
-                var provider = PowerHelperFactory.GetInstance();
-                var getPortableBatteryResult = provider.GetPortableBattery();
-
-                var power = new GetSysPowerStatusResponse()
+                var statusResp = new GetSysPowerStatusResponse
                 {
-                    BatteryFlag = getPortableBatteryResult.PowerStatus.BatteryFlag,
-                    Percentage = getPortableBatteryResult.PowerStatus.Percentage,
-                    RemainingTime = getPortableBatteryResult.PowerStatus.RemainingTime
+                    BatteryFlag = (byte) PowerManager.BatteryStatus,
+                    Percentage = PowerManager.RemainingChargePercent,
+                    RemainingTime = PowerManager.RemainingDischargeTime.TotalMinutes
                 };
+                resp.Payload = statusResp.ToJson();
 
-                var response = new Response()
-                {
-                    Payload = power.ToJson(),
-                    Type = ResponseType.UNARY
-                };
-
-                return response;
+                resp.ErrorCode = 0;
+                resp.ErrorDesc = "Succeed";
+                Logger.Info("[Handle] GetSystemPowerStatus Command Handle Success.");
             }
             catch (Exception e)
             {
-                LogUtil.Logger.Error($"Get SysPower status failed. Caused by {e.Message}");
-                // On failure the error code is left unset and the payload is empty, so callers
-                // must treat an empty payload as failure.
-                return new Response()
+                var errResp = new ExceptionResponse
                 {
-                    Payload = "",
-                    Type = ResponseType.UNARY
+                    Message = e.Message
                 };
+                resp.Payload = errResp.ToJson();
+                resp.ErrorCode = -1;
+                resp.ErrorDesc = "Failed";
+                Logger.Error("[Handle] GetSystemPowerStatusCommand failed error: " + e.Message);
             }
+
+            return resp;
         }
     }
 }

@@ -1,94 +1,118 @@
-using QuabeTec.PayloadTypes;
-using Evritra.VantageService.Utilities;
-using Evritra.VantageService.Utilities.Contract;
-using QuabeTec.Model;
 using System;
+using QuabeTec.Model;
+using QuabeTec.PayloadTypes;
+#if UWP_CSWINRT
+using AddinSetting = Evritra.VantageService.Utilities.Addin.AddinSetting;
+#endif
+using Evritra.VantageService.Utilities;
 using Evritra.VantageService.Utilities.Addin;
+using Evritra.VantageService.Utilities.Contract;
+using Evritra.VantageService.Utilities.LogUtil;
 
 namespace QuabeTec.ContractHandlers
 {
-	class WidgetHostStatusCommands
-	{
-		/// <summary>
-		/// read Widget capability
-		/// </summary>
-		/// <param name="addinName"></param>
-		/// <returns></returns>
-		public static Response ReadHandle(string addinName, Action<Response> progressCallback)
-		{
-			try
-			{
-				// The payload is parsed as a list of keys; an invalid or empty payload produces an
-				// empty settings list.
-				WidgetWidgetStatusSettingRequest widgetWidgetStatusSettingRequest = WidgetWidgetStatusSettingRequest.FromJson(addinName) as WidgetWidgetStatusSettingRequest;
-				LogUtil.Logger.Info($"BatteryWidgetAddin.Entry:Widget Agent WidgetHostStatus [{ widgetWidgetStatusSettingRequest?.ToJson()}]");
+    public class WidgetHostStatusCommands
+    {
+        public static Response ReadHandle(string payload, Action<Response> progressCallback = null)
+        {
+            Logger.Info("[Handle] Read-WidgetHostStatus Command Handle begin.");
 
-				var getResponse = new WidgetWidgetStatusSettingResponse();
-				var keys = widgetWidgetStatusSettingRequest?.Keys;
-				IAddinSetting storeManager = AddinSetting.CurrentUser;
-				// A null key list makes the comparison false, so the loop is skipped.
-				for (int i = 0; i < keys?.Count; i++)
-				{
-					// Keys with no stored value are still returned, with whatever Read gives for
-					// them.
-					var value = storeManager.Read(keys[i]);
-					getResponse.Settings.Add(new WidgetWidgetStatusSetting()
-					{
-						Key = keys[i],
-						Value = value
-					});
-				}
-				var response = new Response()
-				{
-					Payload = getResponse.ToJson()
-				};
+            var resp = new Response
+            {
+                Payload = string.Empty,
+                Type = ResponseType.Immediate
+            };
+            try
+            {
+                var keys = Evritra.VantageService.Utilities.SerializeUtil.Serialization<WidgetWidgetStatusSettingRequest>
+                    .FromJson(payload);
 
-				return response;
-			}
-			catch (System.Exception ex)
-			{
-				// The read path logs and returns the same "Set" failure text as the write path.
-				LogUtil.Logger.Error($"Set the local storage failed. Caused by {ex.Message}");
-				return new Response
-				{
-					ErrorCode = -1,
-					ErrorDesc = "Set the local storage failed"
-				};
-			}
-		}
+                var responsePayload = new WidgetWidgetStatusSettingResponse();
 
-		/// <summary>
-		/// Write capability by registry
-		/// </summary>
-		/// <param name="addinName"></param>
-		/// <returns></returns>
-		public static Response WriteHandle(string addinName, Action<Response> progressCallback)
-		{
-			try
-			{
-				WidgetWidgetStatusSetting setting = WidgetWidgetStatusSetting.FromJson(addinName) as WidgetWidgetStatusSetting;
-				LogUtil.Logger.Info($"BatteryWidgetAddin.Entry:Widget Agent WidgetHostStatusWrite [{ setting?.ToJson()}]");
+                foreach (var setting in keys.Keys)
+                {
+                    var item = new WidgetWidgetStatusSetting
+                    {
+                        Key = setting,
+                        Value = AddinSetting.CurrentUser.Read(setting)
+                    };
+                    responsePayload.Settings.Add(item);
+                }
 
-				IAddinSetting storeManager = AddinSetting.CurrentUser;
-				// A null setting passes null key and value on to the store; any exception that
-				// causes is caught below.
-				storeManager.Write(setting?.Key, setting?.Value);
-				var response = new Response()
-				{
-				};
+                resp.Payload = responsePayload.ToJson();
 
-				return response;
-			}
-			catch (System.Exception ex)
-			{
-				LogUtil.Logger.Error($"Set the local storage failed. Caused by {ex.Message}");
-				return new Response
-				{
-					ErrorCode = -1,
-					ErrorDesc = "Set the local storage failed"
-				};
-			}
-		}
+                resp.ErrorCode = 0;
+                resp.ErrorDesc = "Succeed";
+            }
+            catch (Exception e)
+            {
+                var errResp = new ExceptionResponse
+                {
+                    Message = e.Message
+                };
+                resp.Payload = errResp.ToJson();
+                resp.ErrorCode = -1;
+                resp.ErrorDesc = "Failed";
+                Logger.Error("Exception while handling Read-WidgetHostStatus command. ErrMsg: " + e.Message);
+            }
 
-	}
+            return resp;
+        }
+
+        public static Response WriteHandle(string payload, Action<Response> progressCallback = null)
+        {
+            Logger.Info("[Handle] Write-WidgetHostStatus Command Handle begin.");
+
+            var resp = new Response
+            {
+                Payload = string.Empty,
+                Type = ResponseType.Immediate
+            };
+            try
+            {
+                var keyValues = Evritra.VantageService.Utilities.SerializeUtil.Serialization<WidgetWidgetStatusSettingResponse>
+                    .FromJson(payload);
+
+                var responsePayload = new WidgetWidgetStatusSettingResponse();
+
+                foreach (var setting in keyValues.Settings)
+                {
+                    var item = new WidgetWidgetStatusSetting
+                    {
+                        Key = setting.Key,
+                        Value = AddinSetting.CurrentUser.Write(setting.Key, setting.Value).ToString()
+                    };
+                    responsePayload.Settings.Add(item);
+                }
+
+                resp.Payload = responsePayload.ToJson();
+
+                resp.ErrorCode = 0;
+                resp.ErrorDesc = "Succeed";
+            }
+            catch (Exception e)
+            {
+                var errResp = new ExceptionResponse
+                {
+                    Message = e.Message
+                };
+                resp.Payload = errResp.ToJson();
+                resp.ErrorCode = -1;
+                resp.ErrorDesc = "Failed";
+                Logger.Error("Exception while handling Write-WidgetHostStatus command. ErrMsg: " + e.Message);
+            }
+
+            return resp;
+        }
+
+        public static void ClearAllSettings()
+        {
+            var allKeys = AddinSetting.CurrentUser.AllSettings?.Keys;
+            if (allKeys != null)
+                foreach (var item in allKeys)
+                {
+                    AddinSetting.CurrentUser.Delete(item);
+                }
+        }
+    }
 }
