@@ -133,9 +133,9 @@ namespace SelveZo.WMI
                 LogUtil.Logger.Info("WmiAgent GetBiosCapability WMI return: " + strRet);
                 // Bits 16 to 23 of the capability word hold the version byte: high nibble major,
                 // low nibble minor. For example, 0x00120000 gives version 1.2.
-                int nData = (int)GetIntegerSomeBit(uint.Parse(strRet), 16, 8);
-                data.MajorVer = (int)GetIntegerSomeBit((uint)nData, 4, 4);
-                data.MinorVer = (int)GetIntegerSomeBit((uint)nData, 0, 4);
+                int nData = GetIntegerSomeBit(uint.Parse(strRet), 16, 8);
+                data.MajorVer = GetIntegerSomeBit((uint)nData, 4, 4);
+                data.MinorVer = GetIntegerSomeBit((uint)nData, 0, 4);
 
                 instanceName = GetInstanceName(WmiClassGetBiosSelections);
                 Dictionary<string, string> dictwmiParam = new Dictionary<string, string>();
