@@ -113,8 +113,7 @@ namespace SelveZo.WMI
             int nMask = GetMask(len);
             // Shifts first, then masks, so Start counts from bit 0. For example, with _Resource
             // 0x00120000, Start 16 and len 8, the result is 0x12.
-            int nValue = (int)(_Resource >> Start) & nMask;
-            return nValue;
+            return (int)(_Resource >> Start) & nMask;
         }
 
         #region GPU advance
