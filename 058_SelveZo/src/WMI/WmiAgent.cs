@@ -583,10 +583,10 @@ namespace SelveZo.WMI
                 dictwmiParam["ValueData"] = val ?? "";
                 // Bit 31 of the returned word signals success; a non-numeric reply throws and
                 // returns a failed status.
-                var strRet = uint.Parse(_wmiProvider.CallMethod(WmiNamespace, WmiClassEvritraBiosAssistant, instanceName, "SetValue", dictwmiParam, "ReturnData"));
+                var data = uint.Parse(_wmiProvider.CallMethod(WmiNamespace, WmiClassEvritraBiosAssistant, instanceName, "SetValue", dictwmiParam, "ReturnData"));
                 return new BiosSettings
                 {
-                    CommandStatus = (strRet & 0x80000000) == 0x80000000
+                    CommandStatus = (data & 0x80000000) == 0x80000000
                 };
 
             }
