@@ -544,9 +544,9 @@ namespace SelveZo.Bios
         {
             try
             {
-                uint strVersion = _biosAssistantProvider.GetLogoDIYVersion();
-                uint majorVer = (strVersion & 0xFFFF0000) >> 16;
-                uint minorVer = strVersion & 0xFFFF;
+                uint packedVersion = _biosAssistantProvider.GetLogoDIYVersion();
+                uint majorVer = (packedVersion & 0xFFFF0000) >> 16;
+                uint minorVer = packedVersion & 0xFFFF;
                 LogUtil.Logger.Info($"CheckLogoDIYVersion version: {majorVer}.{minorVer}");
                 if (majorVer > 2)
                 {
