@@ -433,7 +433,7 @@ namespace SelveZo.Bios
                     string base64 = string.Empty;
                     // A thumbnail is built only for non-empty files up to 40 MB. The hash is
                     // computed regardless, and it is what SetLogoDIY later compares against.
-                    if (file_size > 0 && file_size <= 40 * 1024 * 1024)
+                    if (file_size > 0 && file_size <= CommonUtils.MaxSupportedImageSize)
                     {
                         base64 = CommonUtils.MakeThumbnailBase64(filepath, ratio, ref width, ref height);
                     }
