@@ -53,13 +53,11 @@ namespace SelveZo.Entry.Dispatcher
                 if (ContractHandlerMap.ContainsKey(req.Contract) &&
                         ContractHandlerMap[req.Contract].ContainsKey(req.Command))
                 {
-                    var resp = ContractHandlerMap[req.Contract][req.Command](req.Payload, progressCallback);
-                    return resp;
+                    return ContractHandlerMap[req.Contract][req.Command](req.Payload, progressCallback);
                 }
                 else
                 {
-                    Response errResp = new Response() { ErrorDesc = req.Contract + "-" + req.Command + " is not supported", ErrorCode = 404, Type = ResponseType.Regular };
-                    return errResp;
+                    return new Response() { ErrorDesc = req.Contract + "-" + req.Command + " is not supported", ErrorCode = 404, Type = ResponseType.Regular };
                 }
             }
             catch (Exception ex)
