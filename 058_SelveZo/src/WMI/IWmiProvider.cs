@@ -11,6 +11,6 @@ namespace SelveZo.WMI
         /// <summary>
         /// Returns one string for each result row, taken from the named property.
         /// </summary>
-        List<string> QueryData(string wmiNS, string query, string poropty);
+        List<string> QueryData(string wmiNS, string query, string property);
     }
 }    

@@ -52,16 +52,16 @@ namespace SelveZo.WMI
         /// Returns the named property from every matching instance, skipping null or empty values,
         /// so list positions need not match instance positions.
         /// </summary>
-        public List<string> QueryData(string wmiNS, string query, string poropty)
+        public List<string> QueryData(string wmiNS, string query, string property)
         {
             List<string> result = new List<string>();
-            LogUtil.Logger.Info("WMI QueryData " + wmiNS + " | " + query + " | " + poropty);
+            LogUtil.Logger.Info("WMI QueryData " + wmiNS + " | " + query + " | " + property);
             using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(wmiNS, query))
             using (ManagementObjectCollection results = searcher.Get())
             foreach (ManagementObject mobj in results)
             using (mobj)
             {
-                var setting = mobj[poropty]?.ToString();
+                var setting = mobj[property]?.ToString();
                 LogUtil.Logger.Info("WMI QueryData result: " + setting);
                 if (!string.IsNullOrEmpty(setting))
                 {
