@@ -88,19 +88,19 @@ namespace SelveZo.ContractHandlers
             if (processInfo == null)
                 return;
             char[] separaterSharp = new char[] { '|' };
-            var processTemp = processInfo.Split(separaterSharp, StringSplitOptions.RemoveEmptyEntries);
+            var processEntries = processInfo.Split(separaterSharp, StringSplitOptions.RemoveEmptyEntries);
             char[] separaterColon = new char[] { ':' };
-            foreach (var sTemp in processTemp)
+            foreach (var processEntry in processEntries)
             {
-                string[] stmp = sTemp.Split(separaterColon, StringSplitOptions.RemoveEmptyEntries);
-                if (stmp.Length == 3)
+                string[] fields = processEntry.Split(separaterColon, StringSplitOptions.RemoveEmptyEntries);
+                if (fields.Length == 3)
                 {
-                    if (!ProcessCheckList(stmp[1]))
+                    if (!ProcessCheckList(fields[1]))
                     {
                         ProcessItem item = new ProcessItem();
-                        item.Pid = stmp[0];
-                        item.Name = stmp[1];
-                        item.Icon = stmp[2];
+                        item.Pid = fields[0];
+                        item.Name = fields[1];
+                        item.Icon = fields[2];
                         processList?.Add(item);
                     }
                 }
