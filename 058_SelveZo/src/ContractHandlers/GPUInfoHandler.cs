@@ -87,8 +87,8 @@ namespace SelveZo.ContractHandlers
         {
             if (processInfo == null)
                 return;
-            char[] separaterSharp = new char[] { '|' };
-            var processEntries = processInfo.Split(separaterSharp, StringSplitOptions.RemoveEmptyEntries);
+            char[] separaterPipe = new char[] { '|' };
+            var processEntries = processInfo.Split(separaterPipe, StringSplitOptions.RemoveEmptyEntries);
             char[] separaterColon = new char[] { ':' };
             foreach (var processEntry in processEntries)
             {
