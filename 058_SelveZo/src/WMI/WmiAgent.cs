@@ -171,13 +171,13 @@ namespace SelveZo.WMI
             try
             {
                 string wmiQuery = "SELECT * FROM " + WmiClassEvritraBiosSetting;
-                List<string> aList = _wmiProvider.QueryData(WmiNamespace, wmiQuery, "CurrentSetting");
+                List<string> currentSettings = _wmiProvider.QueryData(WmiNamespace, wmiQuery, "CurrentSetting");
                 string graphicDevice = string.Empty;
-                if (aList != null && aList.Count > 0)
+                if (currentSettings != null && currentSettings.Count > 0)
                 {
                     // Find returns null when no entry matches, so the Split below throws and the
                     // catch returns an empty string.
-                    graphicDevice = aList.Find(item => item.Contains("GraphicsDevice"));
+                    graphicDevice = currentSettings.Find(item => item.Contains("GraphicsDevice"));
                 }
                 LogUtil.Logger.Info("WmiAgent GetAdvancedGPUMode: " + graphicDevice);
 
@@ -301,11 +301,11 @@ namespace SelveZo.WMI
             try
             {
                 string wmiQuery = "SELECT * FROM " + WmiClassEvritraBiosSetting;
-                List<string> aList = _wmiProvider.QueryData(WmiNamespace, wmiQuery, "CurrentSetting");
+                List<string> currentSettings = _wmiProvider.QueryData(WmiNamespace, wmiQuery, "CurrentSetting");
                 string graphicDevice = string.Empty;
-                if (aList != null && aList.Count > 0)
+                if (currentSettings != null && currentSettings.Count > 0)
                 {
-                    graphicDevice = aList.Find(item => item.Contains("GraphicsDevice"));
+                    graphicDevice = currentSettings.Find(item => item.Contains("GraphicsDevice"));
                 }
                 LogUtil.Logger.Info("WmiAgent GetGPUMode graphicDevice: " + graphicDevice);
 
@@ -389,16 +389,16 @@ namespace SelveZo.WMI
             try
             {
                 string wmiQuery = "SELECT * FROM " + WmiClassEvritraBiosSetting;
-                List<string> aList = _wmiProvider.QueryData(WmiNamespace, wmiQuery, "CurrentSetting");
+                List<string> currentSettings = _wmiProvider.QueryData(WmiNamespace, wmiQuery, "CurrentSetting");
 
-                if (aList != null && aList.Count > 0)
+                if (currentSettings != null && currentSettings.Count > 0)
                 {
                     List<string> ctrlItems = new List<string>();
                     ctrlItems.AddRange(_smbIOControlItems);
                     ctrlItems.AddRange(_tpeIOControlItems);
                     foreach (string item in ctrlItems)
                     {
-                        foreach (string subitem in aList)
+                        foreach (string subitem in currentSettings)
                         {
                             string[] items = subitem.Split(new char[] { ',' });
                             if (items != null && items.Length > 1 && String.Compare(items[0], item, StringComparison.OrdinalIgnoreCase) == 0)
@@ -606,10 +606,10 @@ namespace SelveZo.WMI
             try
             {
                 string wmiQuery = "SELECT * FROM " + className;
-                List<string> aList = _wmiProvider.QueryData(WmiNamespace, wmiQuery, "InstanceName");
-                if (aList != null && aList.Count > 0)
+                List<string> instanceNames = _wmiProvider.QueryData(WmiNamespace, wmiQuery, "InstanceName");
+                if (instanceNames != null && instanceNames.Count > 0)
                 {
-                    return aList[0];
+                    return instanceNames[0];
                 }
             }
             catch (Exception ex)
