@@ -88,8 +88,7 @@ namespace SEHeartBeatAddin.ContractHandlers
             {
                 settingList = list
             };
-            string jsonPayload = JsonConvert.SerializeObject(wrapper, Formatting.Indented);
-            return jsonPayload;
+            return JsonConvert.SerializeObject(wrapper, Formatting.Indented);
         }
 
         /// <summary>
