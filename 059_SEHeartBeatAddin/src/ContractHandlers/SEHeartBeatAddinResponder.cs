@@ -110,7 +110,6 @@ namespace SEHeartBeatAddin.ContractHandlers
             {
                 foreach (var package in vanFamilyNamePackages)
                 {
-                    var version = package.Id.FamilyName;
                     LogUtil.Logger.Info("vanFamilyNamePackage：" + package.Id.FamilyName);
                     return true;
                 }
@@ -119,7 +118,6 @@ namespace SEHeartBeatAddin.ContractHandlers
             {
                 foreach (var package in vanBeatFamilyNamePackages)
                 {
-                    var version = package.Id.FamilyName;
                     LogUtil.Logger.Info("vanBeatFamilyNamePackage：" + package.Id.FamilyName);
                     return true;
                 }
@@ -128,7 +126,6 @@ namespace SEHeartBeatAddin.ContractHandlers
             {
                 foreach (var package in settingsForEnterpriseFamiliyNamePackages)
                 {
-                    var version = package.Id.FamilyName;
                     LogUtil.Logger.Info("settingsForEnterpriseFamiliyNamePackage：" + package.Id.FamilyName);
                     return true;
                 }
