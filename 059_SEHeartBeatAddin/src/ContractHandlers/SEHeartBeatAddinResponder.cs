@@ -103,7 +103,7 @@ namespace SEHeartBeatAddin.ContractHandlers
             // FindPackagesForUser with an empty user security identifier queries the current user.
             var pm = new PackageManager();
             var vanFamilyNamePackages = pm.FindPackagesForUser(String.Empty, vanFamilyName);
-            var vanBeatFamilyNamePackages = pm.FindPackagesForUser(String.Empty, vanBetaFamilyName);
+            var vanBetaFamilyNamePackages = pm.FindPackagesForUser(String.Empty, vanBetaFamilyName);
             var settingsForEnterpriseFamiliyNamePackages = pm.FindPackagesForUser(String.Empty, settingsForEnterpriseFamiliyName);
 
             if (vanFamilyNamePackages.Any())
@@ -114,9 +114,9 @@ namespace SEHeartBeatAddin.ContractHandlers
                     return true;
                 }
             }
-            if (vanBeatFamilyNamePackages.Any())
+            if (vanBetaFamilyNamePackages.Any())
             {
-                foreach (var package in vanBeatFamilyNamePackages)
+                foreach (var package in vanBetaFamilyNamePackages)
                 {
                     LogUtil.Logger.Info("vanBeatFamilyNamePackage：" + package.Id.FamilyName);
                     return true;
