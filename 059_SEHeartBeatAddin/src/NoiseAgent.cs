@@ -354,20 +354,20 @@ namespace SEHeartBeatAddin
 
                 JObject payloadJson = JObject.Parse(payload);
                 // Call Pick up UI
-                String ui_show_1 = payloadJson["answer_hangup"].ToString();
+                String callPickupState = payloadJson["answer_hangup"].ToString();
                 // The values are 0 for hidden, 1 for Off and 2 for On. Only 1 and 2 write the key
                 // and mark the earbuds as connected.
-                if (ui_show_1 == "0")
+                if (callPickupState == "0")
                 {
                     LogUtil.Logger.Info($"TWS: Current UI not show");
                 }
-                else if (ui_show_1 == "1")
+                else if (callPickupState == "1")
                 {
                     map["Features.HardwareSettings.TWS.Callpickup"] = "Off";
                     _twsConnect = true;
                     LogUtil.Logger.Info($"TWS:Current Callpickup UI is OFF");
                 }
-                else if (ui_show_1 == "2")
+                else if (callPickupState == "2")
                 {
                     map["Features.HardwareSettings.TWS.Callpickup"] = "On";
                     _twsConnect = true;
@@ -379,19 +379,19 @@ namespace SEHeartBeatAddin
                 }
 
                 // Click Switch
-                String ui_show_2 = payloadJson["switch"].ToString();
+                String clickSwitchState = payloadJson["switch"].ToString();
                 // Click switch uses the same 0/1/2 encoding as call pickup, and is reported
                 // separately from it.
-                if (ui_show_2 == "0")
+                if (clickSwitchState == "0")
                 {
                     LogUtil.Logger.Info($"TWS: Current UI not show");
                 }
-                else if (ui_show_2 == "1")
+                else if (clickSwitchState == "1")
                 {
                     map["Features.HardwareSettings.TWS.Clickswitch"] = "Off";
                     LogUtil.Logger.Info($"TWS:Current Clickswitch UI is OFF");
                 }
-                else if (ui_show_2 == "2")
+                else if (clickSwitchState == "2")
                 {
                     map["Features.HardwareSettings.TWS.Clickswitch"] = "On";
                     LogUtil.Logger.Info($"TWS:Current Clickswitch UI is ON");
@@ -485,10 +485,10 @@ namespace SEHeartBeatAddin
                 JObject payloadJson = JObject.Parse(payload);
 
                 // Microphone NoiseCancell
-                String uiStatus_2 = payloadJson["TwsMicVoiceIDUIStatus"].ToString();
+                String micVoiceIdUiStatus = payloadJson["TwsMicVoiceIDUIStatus"].ToString();
                 // "0" means the earbud noise-cancelling UI is hidden, and nothing is reported. Any
                 // other value reports On or Off from IsMicModeVoiceID.
-                if (uiStatus_2 == "0")
+                if (micVoiceIdUiStatus == "0")
                 {
                     LogUtil.Logger.Info($"ui_enable_2 == 0, so currently, ui not show, return");
                     return;
