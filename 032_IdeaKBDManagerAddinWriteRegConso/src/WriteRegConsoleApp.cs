@@ -69,7 +69,7 @@ namespace IdeaKBDManagerAddin_WriteRegConsoleApp
                     LogUtil.Logger.Info("Write Reg Request:" + reqStr);
                     try
                     {
-                        var response = defaultClient.MakeRequest(reqStr, (RpcClient.ProgressCallBack)null, (RpcClient.HeartBeatCallBack)null);
+                        var response = defaultClient.MakeRequest(reqStr, null, null);
                         LogUtil.Logger.Info("Write Reg Response:" + response.ToString());
                         // A response without an errorcode field deserializes to 0 and ends the loop as
                         // a success.
