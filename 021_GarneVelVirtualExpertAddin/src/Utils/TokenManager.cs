@@ -1,3 +1,4 @@
+using GarneVel.VirtualExpertAddin.Common;
 using GarneVel.VirtualExpertAddin.PayloadTypes.UserSessionContract;
 using Evritra.VantageService.Utilities.LogUtil;
 using Microsoft.IdentityModel.Tokens;
@@ -44,7 +45,7 @@ namespace GarneVel.VirtualExpertAddin.Utils
                 Logger.Debug("Invalid wust token");
                 // Return codes: 0 means stored, -1 means no usable token (also when the exchange
                 // failed), -15 means the credential write failed, -16 means wust is empty.
-                return -16;
+                return (int)ErrorCode.InvalidToken;
             }
 
             UDSToken udsToken = await ExchangeUdsToken(wust, clientId);
@@ -56,7 +57,7 @@ namespace GarneVel.VirtualExpertAddin.Utils
             if (token == null || string.IsNullOrEmpty(token.RefreshToken))
             {
                 Logger.Debug("Invalid uds token");
-                return -1;
+                return (int)ErrorCode.Unknown;
             }
             // Only the refresh token is persisted. Access tokens are never stored and must be
             // fetched again each time.
@@ -64,10 +65,10 @@ namespace GarneVel.VirtualExpertAddin.Utils
             if (result == false)
             {
                 Logger.Debug("Failed to store uds token");
-                return -15;
+                return (int)ErrorCode.StorageError;
             }
 
-            return 0;
+            return (int)ErrorCode.Success;
         }
 
         public async Task<UDSToken> FetchTokenResponseAsync()
