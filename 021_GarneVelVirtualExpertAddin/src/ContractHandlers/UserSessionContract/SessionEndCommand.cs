@@ -20,14 +20,12 @@ namespace GarneVel.VirtualExpertAddin.ContractHandlers.UserSessionContract
             bool success = tokenManager.RemoveToken();
 
             // No ErrorDesc is set, unlike the other handlers.
-            var response = new Response
+            return new Response
                     {
                         ErrorCode = success ? (int)ErrorCode.Success : (int)ErrorCode.Unknown,
                         Payload = success ? "Success" : "Failed",
                         Type = ResponseType.complete
                     };
-
-            return response;
         }
     }
 }
