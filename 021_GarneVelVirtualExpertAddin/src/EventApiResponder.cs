@@ -76,7 +76,7 @@ namespace GarneVel.VirtualExpertAddin
                 }.ToJson()
             };
 
-            var res = EventHelper.FireCustomEvent(e);
+            EventHelper.FireCustomEvent(e);
             
             // The subscription is parsed from the payload only after the progress event has
             // already fired, so a bad payload still fires that event.
