@@ -27,8 +27,8 @@ namespace GarneVel.VirtualExpertAddin
         {
             // A payload that does not parse as an Event is not caught here; the exception reaches
             // the dispatcher, which turns it into an error response.
-            Event v = Event.FromJson(payload);
-            return new Response() { ErrorCode = EventHelper.FireCustomEvent(v) };
+            Event customEvent = Event.FromJson(payload);
+            return new Response() { ErrorCode = EventHelper.FireCustomEvent(customEvent) };
         }
 
         /// <summary>
@@ -80,14 +80,14 @@ namespace GarneVel.VirtualExpertAddin
             
             // The subscription is parsed from the payload only after the progress event has
             // already fired, so a bad payload still fires that event.
-            EventSubscription s = EventSubscription.FromJson(payload);
-            return new Response() { ErrorCode = EventHelper.RegisterCustomEvent(s) };
+            EventSubscription subscription = EventSubscription.FromJson(payload);
+            return new Response() { ErrorCode = EventHelper.RegisterCustomEvent(subscription) };
         }
 
         public static Response UnRegisterEvent(string payload, Action<Response> progresscallback)
         {
-            var s = EventSubscription.FromJson(payload);
-            return new Response() { ErrorCode = EventHelper.UnRegisterCustomEvent(s) };
+            var subscription = EventSubscription.FromJson(payload);
+            return new Response() { ErrorCode = EventHelper.UnRegisterCustomEvent(subscription) };
         }
     }
 }
