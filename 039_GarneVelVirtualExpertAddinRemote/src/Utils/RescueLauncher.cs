@@ -70,8 +70,7 @@ namespace GarneVel.VirtualExpertAddin.RemoteDesktop.Utils
                         }
                         // The process id is discarded; StartSession finds the process by name
                         // instead.
-                        ErrorCode result = LaunchRescueProcess(filePath, out _);
-                        return result;
+                        return LaunchRescueProcess(filePath, out _);
                     }
                 }
                 catch (Exception ex)
