@@ -119,7 +119,7 @@ namespace GarneVel.VirtualExpertAddin.RemoteDesktop
                 }
             }
             RescueLauncher.ClearDownloadFiles();
-            return 0;
+            return (int)ErrorCode.WrapperSuccess;
         }
 
     }
