@@ -50,8 +50,7 @@ namespace SmartColorAddin.ContractHandlers
         public string SetAuxiliaryAimingState(int v)
         {
 
-            var auxiliaryMode = SetAuxiliaryMode(v);
-            return auxiliaryMode;
+            return SetAuxiliaryMode(v);
         }
         
         public string SetAuxiliaryAimingColor(string color)
@@ -61,26 +60,22 @@ namespace SmartColorAddin.ContractHandlers
         
         public string SetFPSState(int v)
         {
-            var fpsMode = SetFPSMode(v);
-            return fpsMode;
+            return SetFPSMode(v);
         }
 
         public string GetAuxiliaryAimingState()
         {
-            var auxiliaryMode = GetAuxiliaryMode();
-            return auxiliaryMode.ToString();
+            return GetAuxiliaryMode().ToString();
         }
 
         public string GetAuxiliaryAimingColor()
         {
-            var auxiliaryColor = GetAuxiliaryColor();
-            return auxiliaryColor;
+            return GetAuxiliaryColor();
         }
 
         public string GetFPSState()
         {
-            var fpsMode = GetFPSMode();
-            return fpsMode.ToString();
+            return GetFPSMode().ToString();
         }
 
         public string StartSEGameTool()
