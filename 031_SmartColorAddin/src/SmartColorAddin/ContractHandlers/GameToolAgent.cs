@@ -47,10 +47,10 @@ namespace SmartColorAddin.ContractHandlers
             return $@"{{""Ability"":{smartEngineAbility.ToString()}, ""AuxiliaryAimingState"":{auxiliaryMode.ToString()}, ""AuxiliaryAimingColor"":{auxiliaryColor}, ""FPSState"": {fpsMode.ToString()}}}";
         }
 
-        public string SetAuxiliaryAimingState(int v)
+        public string SetAuxiliaryAimingState(int state)
         {
 
-            return SetAuxiliaryMode(v);
+            return SetAuxiliaryMode(state);
         }
         
         public string SetAuxiliaryAimingColor(string color)
@@ -58,9 +58,9 @@ namespace SmartColorAddin.ContractHandlers
             return SetAuxiliaryColor(color);
         }
         
-        public string SetFPSState(int v)
+        public string SetFPSState(int state)
         {
-            return SetFPSMode(v);
+            return SetFPSMode(state);
         }
 
         public string GetAuxiliaryAimingState()
