@@ -128,12 +128,12 @@ namespace SESmartBoostAddin
             se_plugin_init(ADDINID, fnsecallback);
             GC.KeepAlive(fnsecallback);
 
-            byte* stiSflag = null;
-            se_plugin_action("ability", string.Empty, &stiSflag);
-            var stiFlag = readString(stiSflag);
-            if ((IntPtr)stiSflag != IntPtr.Zero)
+            byte* abilityReplyPtr = null;
+            se_plugin_action("ability", string.Empty, &abilityReplyPtr);
+            var abilityReply = readString(abilityReplyPtr);
+            if ((IntPtr)abilityReplyPtr != IntPtr.Zero)
             {
-                se_plugin_delete((IntPtr)stiSflag);
+                se_plugin_delete((IntPtr)abilityReplyPtr);
             }
         }
 
