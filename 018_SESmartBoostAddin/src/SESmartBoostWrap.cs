@@ -45,20 +45,20 @@ namespace SESmartBoostAddin
 
         private unsafe static string readString(byte* bp)
         {
-            IntPtr pEntryPoint = (IntPtr)bp;
+            IntPtr pString = (IntPtr)bp;
 
-            if (pEntryPoint == IntPtr.Zero)
+            if (pString == IntPtr.Zero)
             {
                 return string.Empty;
             }
 
-            if (Marshal.ReadByte(pEntryPoint) == 0)
+            if (Marshal.ReadByte(pString) == 0)
             {
                 return string.Empty;
             }
             //calculate length bytes
             int strLen = 0;
-            byte* p = (byte*)pEntryPoint.ToPointer();
+            byte* p = (byte*)pString.ToPointer();
             while (*p != 0)
             {
                 strLen++;
@@ -67,7 +67,7 @@ namespace SESmartBoostAddin
             //alloc buffer
             byte[] strBytes = new byte[strLen];
             //read bytes
-            Marshal.Copy(pEntryPoint, strBytes, 0, strLen);
+            Marshal.Copy(pString, strBytes, 0, strLen);
             //to string
             return Encoding.UTF8.GetString(strBytes, 0, strLen);
         }
@@ -95,10 +95,10 @@ namespace SESmartBoostAddin
             Buffer.BlockCopy(strBytes, 0, tstrBytes, 0, strBytes.Length);
             tstrBytes[strBytes.Length] = 0;
 
-            IntPtr pEntryPoint = (IntPtr)bpp;
+            IntPtr pBuffer = (IntPtr)bpp;
 
             //write to unsafe buffer
-            Marshal.Copy(tstrBytes, 0, pEntryPoint, tstrBytes.Length);
+            Marshal.Copy(tstrBytes, 0, pBuffer, tstrBytes.Length);
         }
 
         /// <summary>
