@@ -110,11 +110,11 @@ namespace SmartScenarioAddin
             // Before registration the callback does nothing and still returns 0.
             if (_asyncMsgHandle != null)
             {
-                 string resString = readString(strmodule);
+                 string moduleString = readString(strmodule);
                 string actionString = readString(action);
                 string dataString = readString(data);
 
-                string handleResult = _asyncMsgHandle(resString, actionString, dataString);
+                string handleResult = _asyncMsgHandle(moduleString, actionString, dataString);
                 handleResult = handleResult ?? string.Empty;
 
                 if (response != IntPtr.Zero && repLen > 0)
