@@ -67,15 +67,15 @@ namespace SmartScenarioAddin
         /// </summary>
         unsafe private static string readString(byte* bp)
         {
-            IntPtr bp1 = (IntPtr)bp;
-            if (Marshal.ReadByte(bp1) == 0)
+            IntPtr pString = (IntPtr)bp;
+            if (Marshal.ReadByte(pString) == 0)
                 return string.Empty;
 
             int len = 0;
-            for (byte* s = (byte*)bp1.ToPointer(); *s != 0; ++s)
+            for (byte* s = (byte*)pString.ToPointer(); *s != 0; ++s)
                 len++;
             byte[] bt = new byte[len];
-            Marshal.Copy(bp1, bt, 0, len);
+            Marshal.Copy(pString, bt, 0, len);
 
             return Encoding.UTF8.GetString(bt, 0, len);
         }
