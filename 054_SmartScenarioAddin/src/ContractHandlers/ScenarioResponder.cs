@@ -22,14 +22,13 @@ namespace SmartScenarioAddin.ContractHandlers
             Logger.Info("GetAbilityCommand " + payload);
             bool isSupport = ScenarioAgent.Instance.GetAbility();
 
-            Response rsp = new Response
+            return new Response
             {
                 ErrorCode = 0,
                 ErrorDesc = "Succeed",
                 Payload = isSupport ? "1":"0",
                 Type = ResponseType.Once
             };
-            return rsp;
         }
 
         public static Response GetSceneStatusCommand(string payload, Action<Response> reportProgress)
@@ -37,14 +36,13 @@ namespace SmartScenarioAddin.ContractHandlers
             Logger.Info("GetSceneStatusCommand " + payload);
             string ret = ScenarioAgent.Instance.GetSceneStatus();
 
-            Response rsp = new Response
+            return new Response
             {
                 ErrorCode = 0,
                 ErrorDesc = "Succeed",
                 Payload = ret,
                 Type = ResponseType.Once
             };
-            return rsp;
         }
 
         public static Response SetSceneModeCommand(string payload, Action<Response> reportProgress)
@@ -58,14 +56,13 @@ namespace SmartScenarioAddin.ContractHandlers
                 ret = SEActionMapping.SetSceneModeMapping(payload);
             }
 
-            Response rsp = new Response
+            return new Response
             {
                 ErrorCode = 0,
                 ErrorDesc = "Succeed",
                 Payload = ret,
                 Type = ResponseType.Once
             };
-            return rsp;
         }
 
         public static Response ResetSceneCommand(string payload, Action<Response> reportProgress)
@@ -89,28 +86,26 @@ namespace SmartScenarioAddin.ContractHandlers
         {
             Logger.Info("RecogPauseCommand " + payload);
             string ret = ScenarioAgent.Instance.RecogPause();
-            Response rsp = new Response
+            return new Response
             {
                 ErrorCode = 0,
                 ErrorDesc = "Succeed",
                 Payload = ret,
                 Type = ResponseType.Once
             };
-            return rsp;
         }
 
         public static Response RecogRestoreCommand(string payload, Action<Response> reportProgress)
         {
             Logger.Info("RecogRestoreCommand " + payload);
             string ret = ScenarioAgent.Instance.RecogRestore();
-            Response rsp = new Response
+            return new Response
             {
                 ErrorCode = 0,
                 ErrorDesc = "Succeed",
                 Payload = ret,
                 Type = ResponseType.Once
             };
-            return rsp;
         }
 
         public static Response UninstallResetCommand(string payload, Action<Response> reportProgress)
@@ -118,28 +113,26 @@ namespace SmartScenarioAddin.ContractHandlers
             Logger.Info("UninstallResetCommand " + payload);
             // The reply always carries "0", whatever Uninstall did.
             ScenarioAgent.Instance.Uninstall();
-            Response rsp = new Response
+            return new Response
             {
                 ErrorCode = 0,
                 ErrorDesc = "Succeed",
                 Payload = "0",
                 Type = ResponseType.Once
             };
-            return rsp;
         }
 
         public static Response AutomationTestCommand(string payload, Action<Response> reportProgress)
         {
             Logger.Info("AutomationTestCommand " + payload);
             string ret = ScenarioAgent.Instance.AutomationTest(payload);
-            Response rsp = new Response
+            return new Response
             {
                 ErrorCode = 0,
                 ErrorDesc = "Succeed",
                 Payload = ret,
                 Type = ResponseType.Once
             };
-            return rsp;
         }
 
         public static Response GetCurrentProfileCommand(string payload, Action<Response> reportProgress)
@@ -147,28 +140,26 @@ namespace SmartScenarioAddin.ContractHandlers
             Logger.Info("GetCurrentProfileCommand " + payload);
             // Always asks for the profile with the flag set to true.
             string ret = ScenarioAgent.Instance.GetCurrentProfileV2(true);
-            Response rsp = new Response
+            return new Response
             {
                 ErrorCode = 0,
                 ErrorDesc = "Succeed",
                 Payload = ret,
                 Type = ResponseType.Once
             };
-            return rsp;
         }
 
         public static Response CloseTipsCommand(string payload, Action<Response> reportProgress)
         {
             Logger.Info("CloseTipsCommand " + payload);
             string ret = ScenarioAgent.Instance.CloseTips();
-            Response rsp = new Response
+            return new Response
             {
                 ErrorCode = 0,
                 ErrorDesc = "Succeed",
                 Payload = ret,
                 Type = ResponseType.Once
             };
-            return rsp;
         }
 
         public static Response SetDispatchCommand(string payload, Action<Response> reportProgress)
@@ -178,14 +169,13 @@ namespace SmartScenarioAddin.ContractHandlers
             // off.
             bool isSupport = payload == "1";
             ScenarioAgent.Instance.IsSupportDispatch = isSupport;
-            Response rsp = new Response
+            return new Response
             {
                 ErrorCode = 0,
                 ErrorDesc = "Succeed",
                 Payload = isSupport ? "1" : "0",
                 Type = ResponseType.Once
             };
-            return rsp;
         }
     }
 }
