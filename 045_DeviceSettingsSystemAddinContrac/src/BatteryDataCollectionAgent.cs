@@ -418,7 +418,7 @@ namespace DeviceSettingsSystemAddin.ContractHandlers.WMIHandler.Generic
 
             // Unlike the other readers, this always emits one setting, even when the data is
             // invalid.
-            BatteryDataResponse BatteryDataResponseResult = new BatteryDataResponse()
+            return new BatteryDataResponse()
             {
                 SettingList = {
                     new Setting
@@ -429,8 +429,6 @@ namespace DeviceSettingsSystemAddin.ContractHandlers.WMIHandler.Generic
                     }
                 }
             };
-
-            return BatteryDataResponseResult;
         }
 
         /// <summary>
