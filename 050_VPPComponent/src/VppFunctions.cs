@@ -165,10 +165,9 @@ namespace VPPComponent
             // null.
             if(date?.Length > 7)
             {
-                string dateString = date;
-                string year = dateString.Substring(0, 4);
-                string month = dateString.Substring(4, 2);
-                string day = dateString.Substring(6, 2);
+                string year = date.Substring(0, 4);
+                string month = date.Substring(4, 2);
+                string day = date.Substring(6, 2);
                 return year + "-" + month + "-" + day;
             }
             return "1900-01-01";
