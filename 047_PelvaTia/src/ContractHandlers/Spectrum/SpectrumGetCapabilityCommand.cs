@@ -19,8 +19,7 @@ namespace PelvaTia.ContractHandlers.Spectrum
             Response res = new Response();
             try
             {
-                CapabilityResponsePayload response = null;
-                response = SpectrumSettingsAgent.GetCapabilityAndStartMonitor();
+                CapabilityResponsePayload response = SpectrumSettingsAgent.GetCapabilityAndStartMonitor();
                 // A null capability result gives an empty payload with no error code.
                 res.Payload = response != null ? response.ToJson() : string.Empty;
             }
