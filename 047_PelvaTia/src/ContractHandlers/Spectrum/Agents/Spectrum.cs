@@ -279,9 +279,7 @@ namespace PelvaTia.ContractHandlers.Spectrum.Agents
         {
             bool bIsCapable = false;
             int intCapable = -1;
-            string strCapable = string.Empty;
-
-            strCapable = AddinSetting.CurrentUser.Read(KeyCapableSetting);
+            string strCapable = AddinSetting.CurrentUser.Read(KeyCapableSetting);
             if (!string.IsNullOrEmpty(strCapable))
             {
                 intCapable = Convert.ToInt32(strCapable);
