@@ -22,10 +22,10 @@ namespace PelvaTia.Entry.Dispatcher
             bool isSuccess = true;
             try
             {
-                string localAppDatPath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
+                string localAppDataPath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
                 // Builds the same path the constants above describe. File.Delete does not throw on
                 // a missing file, so an absent config still counts as success.
-                string strConfigFile = localAppDatPath + "\\Evritra\\Vantage\\AddinData\\PelvaTia\\ModeConfig.ini";
+                string strConfigFile = localAppDataPath + "\\Evritra\\Vantage\\AddinData\\PelvaTia\\ModeConfig.ini";
 
                 File.Delete(strConfigFile);                 
             }
