@@ -253,13 +253,13 @@ namespace WidgetShared.Utilities
             try
             {
                 // Level 0 returns USER_INFO_0 records; -1 asks for the whole list in one buffer.
-                NativeMethod.NetUserEnum(null, 0, 2, out var bufPtr, -1, out var eticalReadData, out var totalData, out var resumeHandle);
+                NativeMethod.NetUserEnum(null, 0, 2, out var bufPtr, -1, out var entriesRead, out var totalData, out var resumeHandle);
 
-                if(eticalReadData > 0)
+                if(entriesRead > 0)
                 {
-                    var userInfos = new NativeMethod.USER_INFO_0[eticalReadData];
+                    var userInfos = new NativeMethod.USER_INFO_0[entriesRead];
                     var offset = bufPtr;
-                    for(var i = 0; i < eticalReadData; i++)
+                    for(var i = 0; i < entriesRead; i++)
                     {
                         userInfos[i] = (NativeMethod.USER_INFO_0)Marshal.PtrToStructure(offset, typeof(NativeMethod.USER_INFO_0));
                         // Records sit back to back in the buffer, so each step advances by one
