@@ -127,8 +127,8 @@ namespace WidgetShared.Utilities
 
             // Appends "widget" unless the key already ends with it, e.g. "bhmc" becomes
             // "bhmcwidget" while "bhmcwidget" stays the same.
-            var indexOfWdiget = key.LastIndexOf("widget");
-            if(indexOfWdiget == -1 || indexOfWdiget != key.Length - 6) // 6 is length of 'widget'
+            var indexOfWidget = key.LastIndexOf("widget");
+            if(indexOfWidget == -1 || indexOfWidget != key.Length - 6) // 6 is length of 'widget'
             {
                 return key + "widget";
             }
@@ -177,10 +177,10 @@ namespace WidgetShared.Utilities
 
             var offlineFolder = WebUIUpdateHelper.GetInstance().GetLatestFolder();
             LogUtil.Logger.Info("Offline Upgrade Folder is " + offlineFolder);
-            var appList1 = new List<WebApp>();
+            var upgradeAppList = new List<WebApp>();
             if(!string.IsNullOrEmpty(offlineFolder))
             {
-                appList1 = GetWebAppListFromUIVersionJson(offlineFolder);
+                upgradeAppList = GetWebAppListFromUIVersionJson(offlineFolder);
             }
 
             var offlinepath = Path.Combine(PathUtil.GetWidgetHostDir(), "offline");
@@ -188,7 +188,7 @@ namespace WidgetShared.Utilities
 
             // Offline-folder apps come first and upgrade-folder apps after, so on equal versions
             // the first one seen, the offline one, is kept.
-            appList.AddRange(appList1);
+            appList.AddRange(upgradeAppList);
 
             var webappDictionary = new Dictionary<string, WebApp>();
 
