@@ -106,9 +106,9 @@ namespace SmartPanelAddin.Entry.Dispatcher
                             // and supported, so two such monitors call SetGamutType twice.
                             if (resultAdvancedValue == 1 && resultSuportdValue == 1)
                             {
-                                int tccongamutType = 1;
-                                Logger.Info("On Receive ACM Change, TconAgent.SetGamutType: " + tccongamutType.ToString());
-                                int a = Convert.ToInt32(TconAgent.SetGamutType((ulong)tccongamutType));
+                                int tconGamutType = 1;
+                                Logger.Info("On Receive ACM Change, TconAgent.SetGamutType: " + tconGamutType.ToString());
+                                int ret = Convert.ToInt32(TconAgent.SetGamutType((ulong)tconGamutType));
                             }
                         }
                     }
