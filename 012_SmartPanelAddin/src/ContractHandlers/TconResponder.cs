@@ -381,48 +381,48 @@ namespace SmartPanelAddin.ContractHandlers
 
             try
             {
-                using (var hkeys = Registry.LocalMachine.OpenSubKey(TconResponder.regPath))
+                using (var hkey = Registry.LocalMachine.OpenSubKey(TconResponder.regPath))
                 {
-                if (hkeys == null)
+                if (hkey == null)
                 {
                     return;
                 }
                 // Display mode is applied first, before the features that may depend on it. Each
                 // value is read back as a decimal string written by SaveToRegistry.
-                var key = hkeys.GetValue("TconSettings_DisplayMode");
-                if (key != null)
+                var storedValue = hkey.GetValue("TconSettings_DisplayMode");
+                if (storedValue != null)
                 {
-                    TconAgent.SetDisplayMode(UInt64.Parse(key.ToString()));
+                    TconAgent.SetDisplayMode(UInt64.Parse(storedValue.ToString()));
                 }
 
-                key = hkeys.GetValue("TconSettings_DynamicOD");
-                if (key != null)
+                storedValue = hkey.GetValue("TconSettings_DynamicOD");
+                if (storedValue != null)
                 {
-                    TconAgent.SetDynamicOD(UInt64.Parse(key.ToString()));
+                    TconAgent.SetDynamicOD(UInt64.Parse(storedValue.ToString()));
                 }
 
-                key = hkeys.GetValue("TconSettings_GamutType");
-                if (key != null)
+                storedValue = hkey.GetValue("TconSettings_GamutType");
+                if (storedValue != null)
                 {
-                    var value = key.ToString();
+                    var value = storedValue.ToString();
                     LogUtil.Logger.Info($"TconAgent.SetGamutType: {UInt64.Parse(value).ToString()}");
                     TconAgent.SetGamutType(UInt64.Parse(value));
                 }
 
-                key = hkeys.GetValue("TconSettings_ShadowBoost");
-                if (key != null)
+                storedValue = hkey.GetValue("TconSettings_ShadowBoost");
+                if (storedValue != null)
                 {
-                    TconAgent.SetShadowBoost(UInt64.Parse(key.ToString()));
+                    TconAgent.SetShadowBoost(UInt64.Parse(storedValue.ToString()));
                 }
 
-                key = hkeys.GetValue("TconSettings_BeyondVision");
-                if (key != null)
+                storedValue = hkey.GetValue("TconSettings_BeyondVision");
+                if (storedValue != null)
                 {
                     // Stored as "1" or "0"; any other text turns the feature off.
-                    TconAgent.SetBeyondVision(key.ToString() == "1");
+                    TconAgent.SetBeyondVision(storedValue.ToString() == "1");
                 }
 
-                hkeys.Close();
+                hkey.Close();
                 }
 
             }
@@ -445,34 +445,34 @@ namespace SmartPanelAddin.ContractHandlers
                 // succeeds.
                 UInt64 level = 0;
                 bool bEnable = false;
-                String key = string.Empty;
+                String value = string.Empty;
                 if (TconAgent.GetDisplayMode(ref level) == 0)
                 {
-                    key = level.ToString();
-                    hkey.SetValue("TconSettings_DisplayMode", key);
+                    value = level.ToString();
+                    hkey.SetValue("TconSettings_DisplayMode", value);
                 }
 
                 if (TconAgent.GetDynamicOD(ref level) == 0)
                 {
-                    key = level.ToString();
-                    hkey.SetValue("TconSettings_DynamicOD", key);
+                    value = level.ToString();
+                    hkey.SetValue("TconSettings_DynamicOD", value);
                 }
 
                 if (TconAgent.GetGamutType(ref level) == 0)
                 {
-                    key = level.ToString();
-                    hkey.SetValue("TconSettings_GamutType", key);
+                    value = level.ToString();
+                    hkey.SetValue("TconSettings_GamutType", value);
                 }
 
                 if (TconAgent.GetShadowBoost(ref level) == 0)
                 {
-                    key = level.ToString();
-                    hkey.SetValue("TconSettings_ShadowBoost", key);
+                    value = level.ToString();
+                    hkey.SetValue("TconSettings_ShadowBoost", value);
                 }
 
                 TconAgent.GetBeyondVision(ref bEnable);
-                key = bEnable == true ? "1" : "0";
-                hkey.SetValue("TconSettings_BeyondVision", key);
+                value = bEnable == true ? "1" : "0";
+                hkey.SetValue("TconSettings_BeyondVision", value);
 
                 hkey.Close();
 
