@@ -215,13 +215,13 @@ namespace SmartPanelAddin.ContractHandlers
                 RegistryKey key = Registry.LocalMachine.CreateSubKey(regPath, true);
 
                 ulong state = 0;
-                string gamutWhiteList = string.Empty;
+                string gamutType = string.Empty;
                 TconAgent.GetGamutType(ref state);
-                gamutWhiteList += state.ToString();
+                gamutType += state.ToString();
 
-                LogUtil.Logger.Info(@"Save To Reg: " + gamutWhiteList);
+                LogUtil.Logger.Info(@"Save To Reg: " + gamutType);
 
-                key.SetValue(@"TconSettings_GamutType", gamutWhiteList);
+                key.SetValue(@"TconSettings_GamutType", gamutType);
                 key.Close();
             }
             catch (Exception e)
