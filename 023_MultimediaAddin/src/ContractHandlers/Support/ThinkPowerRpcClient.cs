@@ -62,7 +62,7 @@ namespace MultimediaAddin.ContractHandlers.Support
             if (valid)
                 status = value;
             {
-                // overwrite charge status by power supply status, case 00288392
+                // overwrite charge status by power supply status
                 if (status == 2 && PowerManager.PowerSupplyStatus != PowerSupplyStatus.NotPresent)
                 {
                     // A status of 2 with a power supply present is reported as 3, a value outside
