@@ -61,7 +61,7 @@ namespace MultimediaAddin.Entry
                 LogUtil.Logger.Info("OnAppxDeploymentEvent: uninstall");
                 // The null-conditional calls let the restore continue when a singleton accessor
                 // returns null.
-                CameraAccess.Instannce?.RestoreDefaultAsync(string.Empty);
+                CameraAccess.Instance?.RestoreDefaultAsync(string.Empty);
                 DolbyAccess.GetInstance()?.AppUninstall();
                 AppScenarioAgent.GetInstance()?.RestoreStatus((int)FNMode.AppUninstall);
                 BatteryToast.Instance()?.Restore();
@@ -118,7 +118,7 @@ namespace MultimediaAddin.Entry
             {
                 LogUtil.Logger.Info(e.ToIntentedJson());
                 LogUtil.Logger.Info("UnloadBaiyingEvent");
-                CameraAccess.Instannce?.RestoreDefaultAsync(string.Empty);
+                CameraAccess.Instance?.RestoreDefaultAsync(string.Empty);
                 DolbyAccess.GetInstance()?.AppUninstall();
                 AppScenarioAgent.GetInstance()?.RestoreStatus((int)FNMode.AppUninstall);
                 BatteryToast.Instance()?.Restore();

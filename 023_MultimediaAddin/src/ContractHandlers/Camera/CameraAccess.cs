@@ -12,7 +12,7 @@ namespace MultimediaAddin.ContractHandlers.Camera
         public const string RegPath = @"Software\Evritra\VantageService\AddinData\MultimediaAddin\Camera";
         public const string ConsentPath = @"Software\Microsoft\Windows\CurrentVersion\CapabilityAccessManager\ConsentStore\webcam";
 
-        public static CameraAccess Instannce { get; } = new CameraAccess();
+        public static CameraAccess Instance { get; } = new CameraAccess();
 
         public bool GetPrivacy()
         {

@@ -7,7 +7,7 @@ namespace MultimediaAddin.ContractHandlers.Camera
     {
         public static Response HandleCommand(Request request, Action<Response> reportProgress = null)
         {
-            CameraAccess camera = CameraAccess.Instannce;
+            CameraAccess camera = CameraAccess.Instance;
             string payload = string.Empty;
             switch (request.Command)
             {
