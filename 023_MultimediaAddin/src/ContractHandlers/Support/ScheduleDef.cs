@@ -49,11 +49,7 @@ namespace MultimediaAddin.ContractHandlers.Support
         public const string regHRValue = @"HRValue";
         public const string regHRNextTime = @"HRNextTime";
         public const string regHRRunTime = @"HRRunTime";
-        /// <summary>
-        /// The constant name is spelled differently from the value it stores, so search for both
-        /// when renaming.
-        /// </summary>
-        public const string regHRRunTimestampe = @"HRRunTimestamp";
+        public const string regHRRunTimestamp = @"HRRunTimestamp";
 
         public const string regInfoBatteryInformation = @"InfoBatteryInformation";
     }

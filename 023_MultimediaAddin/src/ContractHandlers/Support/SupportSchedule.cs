@@ -63,7 +63,7 @@ namespace MultimediaAddin.ContractHandlers.Support
             EventHelper.UnRegisterScheduleEvent(ScheduleName);
             using (RegistryKey key = Registry.CurrentUser.OpenSubKey(ScheduleDef.regHealthReportKey, true))
             {
-                foreach (string name in new[] { ScheduleDef.regHRInit, ScheduleDef.regHRValue, ScheduleDef.regHRNextTime, ScheduleDef.regHRRunTime, ScheduleDef.regHRRunTimestampe })
+                foreach (string name in new[] { ScheduleDef.regHRInit, ScheduleDef.regHRValue, ScheduleDef.regHRNextTime, ScheduleDef.regHRRunTime, ScheduleDef.regHRRunTimestamp })
                 {
                     key?.DeleteValue(name, false);
                 }
@@ -75,7 +75,7 @@ namespace MultimediaAddin.ContractHandlers.Support
         {
             LogUtil.Logger.Info("RunHealthReportSchedule");
             CommonRequest.WriteRegString(ScheduleDef.regHealthReportKey, ScheduleDef.regHRRunTime, DateTime.Now.ToString("s"));
-            CommonRequest.WriteRegString(ScheduleDef.regHealthReportKey, ScheduleDef.regHRRunTimestampe, DateTimeOffset.Now.ToUnixTimeSeconds().ToString());
+            CommonRequest.WriteRegString(ScheduleDef.regHealthReportKey, ScheduleDef.regHRRunTimestamp, DateTimeOffset.Now.ToUnixTimeSeconds().ToString());
             CommonRequest.WriteRegString(ScheduleDef.regHealthReportKey, ScheduleDef.regHRNextTime, EventHelper.GetNextRunTime(ScheduleName).ToString("s"));
             MessagingHelper.QueueMessage(MessageId, new Dictionary<string, string>(), InstallationChecker.VantageFamilyName);
         }
