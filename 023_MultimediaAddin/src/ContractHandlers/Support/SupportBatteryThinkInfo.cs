@@ -82,7 +82,7 @@ namespace MultimediaAddin.ContractHandlers.Support
 
                     response.BatteryList[i - 1].BatteryHealth = health;
                     response.BatteryList[i - 1].AcAdapterType = thinkClient.GetAcSourceType(i);
-                    response.BatteryList[i - 1].AcWattage = thinkClient.GetAcdapterWattage(i);
+                    response.BatteryList[i - 1].AcWattage = thinkClient.GetAcAdapterWattage(i);
                     // GetBatteryCondition may change this through ref; if it doesn't, the adapter
                     // status stays "Supported".
                     string acStatus = "Supported";

@@ -489,7 +489,7 @@ namespace MultimediaAddin.ContractHandlers.Support
         /// </summary>
         /// <param name="battnum">Battery Num</param>
         /// <returns>Value of AC adapter wattage</returns>
-        public int GetAcdapterWattage(int battnum)
+        public int GetAcAdapterWattage(int battnum)
         {
             int result = 0;
 
