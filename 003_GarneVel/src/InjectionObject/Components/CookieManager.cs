@@ -67,10 +67,10 @@ namespace GarneVel.InjectionObject.Components
                     return;
                 }
                 
-                var cookieManager = AppConfiguration.Instance.WebAppContainer?.WebView2?.CoreWebView2;
-                if (cookieManager?.CookieManager != null)
+                var coreWebView2 = AppConfiguration.Instance.WebAppContainer?.WebView2?.CoreWebView2;
+                if (coreWebView2?.CookieManager != null)
                 {
-                    cookieManager.CookieManager.DeleteCookiesWithDomainAndPath(
+                    coreWebView2.CookieManager.DeleteCookiesWithDomainAndPath(
                         cookieInfo.Name, cookieInfo.Domain, cookieInfo.Path);
                 }
             }
