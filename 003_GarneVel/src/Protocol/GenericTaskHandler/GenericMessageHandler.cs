@@ -117,13 +117,12 @@ namespace GarneVel.Protocol.GenericTaskHandler
             // backslashes in the query cannot break out of the payload literal, e.g.
             // ?notificationId=7 becomes {'arguments':'?notificationId=7'}.
             string payload = "{'arguments':" + JsonConvert.ToString(argument, '\'') + "}";
-            string request = JsonConvert.SerializeObject(new
+            return JsonConvert.SerializeObject(new
             {
                 contract = NotificationInvokedContractName,
                 command = NotificationInvocationCommandName,
                 payload
             });
-            return request;
         }
 
     }
