@@ -26,14 +26,12 @@ namespace SmartPanelAddin.ContractHandlers
 
         public static Response GetAbility(string payload, Action<Response> reportProgress)
         {
-            Response response = new Response()
+            return new Response()
             {
                 ErrorCode = BiosODResponder.initRet == false ? 1 : 0,
                 ErrorDesc = BiosODResponder.initRet == true ? "Succeed" : "Failed",
                 Type = ResponseType.SyncData
             };
-
-            return response;
         }
 
         /// <summary>
@@ -42,14 +40,12 @@ namespace SmartPanelAddin.ContractHandlers
         public static Response Uninit(string payload, Action<Response> reportProgress)
         {
             var ret = BiosODAgent.Uninit();
-            Response response = new Response()
+            return new Response()
             {
                 ErrorCode = ret == false ? 1 : 0,
                 ErrorDesc = ret == true ? "Succeed" : "Failed",
                 Type = ResponseType.SyncData
             };
-
-            return response;
         }
 
         public static Response GetODStatus(string payload, Action<Response> reportProgress)
@@ -57,15 +53,13 @@ namespace SmartPanelAddin.ContractHandlers
             bool ret = false;
             bool status = false;
             ret = BiosODAgent.GetODStatus(ref status);
-            Response response = new Response()
+            return new Response()
             {
                 ErrorCode = ret == false ? 1 : 0,
                 ErrorDesc = ret == true ? "Succeed" : "Failed",
                 Payload = (status == true ? 1 : 0).ToString(),
                 Type = ResponseType.SyncData
             };
-
-            return response;
         }
 
         public static Response SetODStatus(string payload, Action<Response> reportProgress)
@@ -73,14 +67,12 @@ namespace SmartPanelAddin.ContractHandlers
             // int.Parse throws on empty or non-numeric payloads; any positive value turns
             // overdrive on.
             bool ret = BiosODAgent.SetODStatus(int.Parse(payload) > 0);
-            Response response = new Response()
+            return new Response()
             {
                 ErrorCode = ret == false ? 1 : 0,
                 ErrorDesc = ret == true ? "Succeed" : "Failed",
                 Type = ResponseType.SyncData
             };
-
-            return response;
         }
 
         /// <summary>
