@@ -103,14 +103,13 @@ namespace SmartPanelAddin.ContractHandlers
                 }
             }
             
-            var result = new Response
+            return new Response
             {
                 ErrorCode = (int)_initRet,
                 ErrorDesc = _initRet == 0 ? "Succeed" : "Failed",
                 Payload = initPayload.ToJson(),
                 Type = ResponseType.Final
             };
-            return result;
         }
 
         /**
@@ -119,13 +118,12 @@ namespace SmartPanelAddin.ContractHandlers
         public static Response Uninit(string payload, Action<Response> reportProgress)
         {
             var ret = TconAgent.Uninit();
-            var result = new Response
+            return new Response
             {
                 ErrorCode = ret ? 0 : 1,
                 ErrorDesc = (ret ? "Succeed" : "Failed"),
                 Type = ResponseType.Final
             };
-            return result;
         }
 
         /**
