@@ -26,31 +26,31 @@ namespace QuabeTec.ContractHandlers
                 var vantageApp =
                     pkgMgr.FindPackagesForUser(string.Empty, "E046963F.EvritraCompanion_k1h2ywk1493x8");
 
-                string key;
+                string uri;
                 if (vantageApp.Any())
                 {
                     switch (payload)
                     {
                         case "BatteryDetail":
-                            key = string.Format("evritra-vantage3:device-settings?batterydetail={0:D}",
+                            uri = string.Format("evritra-vantage3:device-settings?batterydetail={0:D}",
                                 RandomHelper.GetRandomInt());
                             break;
                         case "Power":
                         case "BatteryHealth":
                         case "BatteryWaranty":
-                            key = "evritra-vantage3:power";
+                            uri = "evritra-vantage3:power";
                             break;
                         default:
-                            key = string.Empty;
+                            uri = string.Empty;
                             break;
                     }
                 }
                 else
                 {
-                    key = "ms-windows-store://pdp/?ProductId=9WZDNCRFJ4MV";
+                    uri = "ms-windows-store://pdp/?ProductId=9WZDNCRFJ4MV";
                 }
 
-                if (key == string.Empty)
+                if (uri == string.Empty)
                 {
                     Logger.Error("[Handle] GetBatteryWidgetStatus  Command is empty");
                     resp.ErrorCode = -1;
@@ -59,7 +59,7 @@ namespace QuabeTec.ContractHandlers
                     return resp;
                     
                 }
-                if (!ProcessUtil.StartProcessByProtocol(key))
+                if (!ProcessUtil.StartProcessByProtocol(uri))
                 {
                     Logger.Error("[Handle] GetBatteryWidgetStatus  Command failed");
                     resp.ErrorCode = -1;
