@@ -23,9 +23,9 @@ namespace QuabeTec.Util
                 }
 
                 // Reads the per-user Run key opened read-only; a missing key counts as no entry.
-                using (RegistryKey localmachine = Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Run", false))
+                using (RegistryKey runKey = Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Run", false))
                 {
-                    return localmachine?.GetValue(strHostName) != null;
+                    return runKey?.GetValue(strHostName) != null;
                 }
             }
             catch (Exception e)
