@@ -7,13 +7,13 @@ namespace QuabeTec.ContractHandlers
 {
     class GetSystemPowerStatusCommand
     {
-        public static Response Handle(string addinName, Action<Response> progressCallback)
+        public static Response Handle(string payload, Action<Response> progressCallback)
         {
             // The payload argument is ignored; the status is always read from the power helper.
-            return GetPW(addinName);
+            return GetPW(payload);
         }
 
-        private static Response GetPW(string addinName)
+        private static Response GetPW(string payload)
         {
             try
             {

@@ -12,15 +12,15 @@ namespace QuabeTec.ContractHandlers
 		/// <summary>
 		/// read Widget capability
 		/// </summary>
-		/// <param name="addinName"></param>
+		/// <param name="payload"></param>
 		/// <returns></returns>
-		public static Response ReadHandle(string addinName, Action<Response> progressCallback)
+		public static Response ReadHandle(string payload, Action<Response> progressCallback)
 		{
 			try
 			{
 				// The payload is parsed as a list of keys; an invalid or empty payload produces an
 				// empty settings list.
-				WidgetWidgetStatusSettingRequest widgetWidgetStatusSettingRequest = WidgetWidgetStatusSettingRequest.FromJson(addinName) as WidgetWidgetStatusSettingRequest;
+				WidgetWidgetStatusSettingRequest widgetWidgetStatusSettingRequest = WidgetWidgetStatusSettingRequest.FromJson(payload) as WidgetWidgetStatusSettingRequest;
 				LogUtil.Logger.Info($"BatteryWidgetAddin.Entry:Widget Agent WidgetHostStatus [{ widgetWidgetStatusSettingRequest?.ToJson()}]");
 
 				var getResponse = new WidgetWidgetStatusSettingResponse();
@@ -60,13 +60,13 @@ namespace QuabeTec.ContractHandlers
 		/// <summary>
 		/// Write capability by registry
 		/// </summary>
-		/// <param name="addinName"></param>
+		/// <param name="payload"></param>
 		/// <returns></returns>
-		public static Response WriteHandle(string addinName, Action<Response> progressCallback)
+		public static Response WriteHandle(string payload, Action<Response> progressCallback)
 		{
 			try
 			{
-				WidgetWidgetStatusSetting setting = WidgetWidgetStatusSetting.FromJson(addinName) as WidgetWidgetStatusSetting;
+				WidgetWidgetStatusSetting setting = WidgetWidgetStatusSetting.FromJson(payload) as WidgetWidgetStatusSetting;
 				LogUtil.Logger.Info($"BatteryWidgetAddin.Entry:Widget Agent WidgetHostStatusWrite [{ setting?.ToJson()}]");
 
 				IAddinSetting storeManager = AddinSetting.CurrentUser;

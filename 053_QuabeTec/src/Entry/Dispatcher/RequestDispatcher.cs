@@ -41,7 +41,6 @@ namespace QuabeTec.Entry.Dispatcher
                 // an error response below.
                 if (ContractHandlerMap.ContainsKey(req.Contract) && ContractHandlerMap[req.Contract].ContainsKey(req.Command))
                 {
-                    // The request payload is passed in the parameter the handlers call addinName.
                     return ContractHandlerMap[req.Contract][req.Command](req.Payload, progressCallback);
                 }
                 else
