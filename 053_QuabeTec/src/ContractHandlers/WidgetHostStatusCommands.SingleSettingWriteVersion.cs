@@ -20,7 +20,7 @@ namespace QuabeTec.ContractHandlers
 			{
 				// The payload is parsed as a list of keys; an invalid or empty payload produces an
 				// empty settings list.
-				WidgetWidgetStatusSettingRequest widgetWidgetStatusSettingRequest = WidgetWidgetStatusSettingRequest.FromJson(payload) as WidgetWidgetStatusSettingRequest;
+				WidgetWidgetStatusSettingRequest widgetWidgetStatusSettingRequest = WidgetWidgetStatusSettingRequest.FromJson(payload);
 				LogUtil.Logger.Info($"BatteryWidgetAddin.Entry:Widget Agent WidgetHostStatus [{ widgetWidgetStatusSettingRequest?.ToJson()}]");
 
 				var getResponse = new WidgetWidgetStatusSettingResponse();
@@ -66,7 +66,7 @@ namespace QuabeTec.ContractHandlers
 		{
 			try
 			{
-				WidgetWidgetStatusSetting setting = WidgetWidgetStatusSetting.FromJson(payload) as WidgetWidgetStatusSetting;
+				WidgetWidgetStatusSetting setting = WidgetWidgetStatusSetting.FromJson(payload);
 				LogUtil.Logger.Info($"BatteryWidgetAddin.Entry:Widget Agent WidgetHostStatusWrite [{ setting?.ToJson()}]");
 
 				IAddinSetting storeManager = AddinSetting.CurrentUser;
