@@ -27,13 +27,11 @@ namespace QuabeTec.ContractHandlers
                     RemainingTime = getPortableBatteryResult.PowerStatus.RemainingTime
                 };
 
-                var response = new Response()
+                return new Response()
                 {
                     Payload = power.ToJson(),
                     Type = ResponseType.UNARY
                 };
-
-                return response;
             }
             catch (Exception e)
             {

@@ -38,12 +38,10 @@ namespace QuabeTec.ContractHandlers
 						Value = value
 					});
 				}
-				var response = new Response()
+				return new Response()
 				{
 					Payload = getResponse.ToJson()
 				};
-
-				return response;
 			}
 			catch (System.Exception ex)
 			{
@@ -73,11 +71,9 @@ namespace QuabeTec.ContractHandlers
 				// A null setting passes null key and value on to the store; any exception that
 				// causes is caught below.
 				storeManager.Write(setting?.Key, setting?.Value);
-				var response = new Response()
+				return new Response()
 				{
 				};
-
-				return response;
 			}
 			catch (System.Exception ex)
 			{
