@@ -10,10 +10,10 @@ namespace QuabeTec.ContractHandlers
         public static Response Handle(string payload, Action<Response> progressCallback)
         {
             // The payload argument is ignored; the status is always read from the power helper.
-            return GetPW(payload);
+            return GetPowerStatus(payload);
         }
 
-        private static Response GetPW(string payload)
+        private static Response GetPowerStatus(string payload)
         {
             try
             {
