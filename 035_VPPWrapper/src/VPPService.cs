@@ -53,24 +53,24 @@ namespace VPPWrapper
 
                 var vppCnt = new VppFunctions();
                 string[] query = { "manufacturer" };
-                var machinefo = new MachineInformation();
+                var machineInfo = new MachineInformation();
                 var bios = vppCnt.GetBios();
                 //The biosname read from bios maybe includes special words that backend cannot accept, so need refine them
-                machinefo.biosName = RefineBiosInfo(bios.name);
-                machinefo.biosVersion = RefineBiosInfo(bios.version);
-                machinefo.machineTypeModel = Device.Smbios.Mtm;
+                machineInfo.biosName = RefineBiosInfo(bios.name);
+                machineInfo.biosVersion = RefineBiosInfo(bios.version);
+                machineInfo.machineTypeModel = Device.Smbios.Mtm;
                 query[0] = "SystemFamily";
                 var ret = vppCnt.GetWin32Property(VppFunctions.Win32Table.Product, query);
                 // Assumes the Product query returns at least one value; an empty result throws and
                 // is caught below, returning false.
-                machinefo.modelName = ret[0];
-                machinefo.operatingSystemName = SanitizeOSName(Device.Os.OsName);
-                machinefo.operatingSystemVersion = Device.Os.OsFullVersion;
+                machineInfo.modelName = ret[0];
+                machineInfo.operatingSystemName = SanitizeOSName(Device.Os.OsName);
+                machineInfo.operatingSystemVersion = Device.Os.OsFullVersion;
                 var serialNumber = Device.Smbios.EvritraSerialNumber;
-                machinefo.serialNumber = serialNumber;
+                machineInfo.serialNumber = serialNumber;
 
-                var sendContent = new StringContent(JsonConvert.SerializeObject(machinefo), Encoding.UTF8, "application/json");
-                LogUtil.Logger.Info("CollectDataAsync -> Start to post machine info: " + JsonConvert.SerializeObject(machinefo));
+                var sendContent = new StringContent(JsonConvert.SerializeObject(machineInfo), Encoding.UTF8, "application/json");
+                LogUtil.Logger.Info("CollectDataAsync -> Start to post machine info: " + JsonConvert.SerializeObject(machineInfo));
                 HttpResponseMessage response = await _client.PostAsync(VppMachineDataUri, sendContent);
                 LogUtil.Logger.Info($"CollectDataAsync -> Post data result: {VppMachineDataUri} {response.StatusCode}");
                 // Drivers are posted only after the machine record is accepted, since their URI
