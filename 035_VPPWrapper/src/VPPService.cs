@@ -51,16 +51,16 @@ namespace VPPWrapper
                 // later request from this instance.
                 _client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", accessToken);
 
-                var vppCnt = new VppFunctions();
+                var vppFunctions = new VppFunctions();
                 string[] query = { "manufacturer" };
                 var machineInfo = new MachineInformation();
-                var bios = vppCnt.GetBios();
+                var bios = vppFunctions.GetBios();
                 //The biosname read from bios maybe includes special words that backend cannot accept, so need refine them
                 machineInfo.biosName = RefineBiosInfo(bios.name);
                 machineInfo.biosVersion = RefineBiosInfo(bios.version);
                 machineInfo.machineTypeModel = Device.Smbios.Mtm;
                 query[0] = "SystemFamily";
-                var ret = vppCnt.GetWin32Property(VppFunctions.Win32Table.Product, query);
+                var ret = vppFunctions.GetWin32Property(VppFunctions.Win32Table.Product, query);
                 // Assumes the Product query returns at least one value; an empty result throws and
                 // is caught below, returning false.
                 machineInfo.modelName = ret[0];
@@ -80,7 +80,7 @@ namespace VPPWrapper
                     return false;
                 }
 
-                var drivers = vppCnt.GetAllDrivers();
+                var drivers = vppFunctions.GetAllDrivers();
                 sendContent = new StringContent(JsonConvert.SerializeObject(drivers), Encoding.UTF8, "application/json");
                 LogUtil.Logger.Info("CollectDataAsync -> Start to post driver info： " + JsonConvert.SerializeObject(drivers));
 
