@@ -288,7 +288,7 @@ namespace PrinoRix
 
         ClipboardItem GetClipboardItem(ContentType type, string content, string fileName, Bitmap image = null)
         {
-            string abs = "";
+            string abstractInfo = "";
             if (type == ContentType.Image && image != null)
             {
                 int thumbnailWidth = THUMBNAIL_WIDTH;
@@ -314,10 +314,10 @@ namespace PrinoRix
                 using (Image thumbnail = image.GetThumbnailImage(thumbnailWidth, thumbnailHeight, () => false, System.IntPtr.Zero))
                 {
                     string format = GetImageFormatString(image.RawFormat);
-                    abs = Util.Util.ImageToBase64(thumbnail);
+                    abstractInfo = Util.Util.ImageToBase64(thumbnail);
                     // Builds a data URI that pages can show directly. An unknown format gives
                     // "data:image/;base64,...".
-                    abs = string.Format("data:image/{0};base64,{1}", format, abs);
+                    abstractInfo = string.Format("data:image/{0};base64,{1}", format, abstractInfo);
                 }
 
                 // The full image is stored as base64 in Content; GetList and the change event
@@ -326,26 +326,26 @@ namespace PrinoRix
             }
             else if (type == ContentType.File)
             {
-                abs = fileName;
+                abstractInfo = fileName;
             }
             else
             {
                 if (string.IsNullOrEmpty(content))
                 {
                     content = "";
-                    abs = "";
+                    abstractInfo = "";
                 }
                 else
                 {
                     // The abstract holds the first 90 characters; shorter text is kept whole.
-                    abs = (content.Length > ABSTRACT_LENGTH) ? content.Substring(0, ABSTRACT_LENGTH) : content;
+                    abstractInfo = (content.Length > ABSTRACT_LENGTH) ? content.Substring(0, ABSTRACT_LENGTH) : content;
                 }
             }
 
             ClipboardItem item = new ClipboardItem
             {
                 Type = type,
-                AbstractInfo = abs,
+                AbstractInfo = abstractInfo,
                 Content = content,
                 Time = Util.Util.GetCurrentTicksForJs(),
                 Hash = content != null? Util.Util.GetHash(content) : null
