@@ -342,7 +342,7 @@ namespace PrinoRix
                 }
             }
 
-            ClipboardItem item = new ClipboardItem
+            return new ClipboardItem
             {
                 Type = type,
                 AbstractInfo = abstractInfo,
@@ -350,8 +350,6 @@ namespace PrinoRix
                 Time = Util.Util.GetCurrentTicksForJs(),
                 Hash = content != null? Util.Util.GetHash(content) : null
             };
-
-            return item;
         }
 
         string GetImageFormatString(ImageFormat format)
