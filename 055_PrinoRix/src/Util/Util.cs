@@ -42,8 +42,7 @@ namespace PrinoRix.Util
             int same = ss.GroupBy(c => c).Sum(g => Math.Min(g.Count(), ds.Count(c => c == g.Key)));
             int s1 = ss.Length - same;
             int s2 = ds.Length - same;
-            decimal value = (n * same) / (n * same + n1 * s2 + n2 * s1);
-            return value;
+            return (n * same) / (n * same + n1 * s2 + n2 * s1);
         }
 
         /// <summary>
