@@ -65,12 +65,12 @@ namespace PrinoRix.Util
                     }
                     else
                     {
-                        DirectoryInfo d1 = new DirectoryInfo(d);
+                        DirectoryInfo subDirectory = new DirectoryInfo(d);
                         // Recursion runs whenever the subfolder has any entries, so it is empty
                         // before Directory.Delete.
-                        if (d1.GetFileSystemInfos().Length != 0)
+                        if (subDirectory.GetFileSystemInfos().Length != 0)
                         {
-                            ClearFolder(d1.FullName);
+                            ClearFolder(subDirectory.FullName);
                         }
                         Directory.Delete(d);
                     }
