@@ -64,7 +64,7 @@ namespace Evritra.Messaging.Desktop.Ui.ViewModel
         /// <summary>
         /// Gets or sets command to open web browser
         /// </summary>
-        private Evritra.Messaging.Desktop.Ui.Utilities.Mvvm.RelayCommand _hyperLinkClickCommand;
+        private Evritra.Messaging.Desktop.Ui.Utilities.Mvvm.RelayCommand _hyperLinkClickCommand2;
 
         /// <summary>
         /// Gets or sets command to open web browser(CTA)
@@ -1000,8 +1000,8 @@ namespace Evritra.Messaging.Desktop.Ui.ViewModel
         {
             get
             {
-                return this._hyperLinkClickCommand ??
-                       (this._hyperLinkClickCommand =
+                return this._hyperLinkClickCommand2 ??
+                       (this._hyperLinkClickCommand2 =
                            new Evritra.Messaging.Desktop.Ui.Utilities.Mvvm.RelayCommand(
                                () =>
                                {
