@@ -1172,33 +1172,33 @@ namespace Evritra.Messaging.Desktop.Ui.ViewModel
                     string checkBoxAccompanyingText = pagetwo?.CheckBoxAccompanyingText;
                     if (!string.IsNullOrEmpty(checkBoxAccompanyingText))
                     {
-                        int checkBoxcount1 = checkBoxAccompanyingText.IndexOf("{0}");
-                        int checkBoxcount2 = checkBoxAccompanyingText.IndexOf("{1}");
-                        int checkBoxcount3 = checkBoxAccompanyingText.IndexOf("{2}");
+                        int firstMarkerIndex = checkBoxAccompanyingText.IndexOf("{0}");
+                        int secondMarkerIndex = checkBoxAccompanyingText.IndexOf("{1}");
+                        int thirdMarkerIndex = checkBoxAccompanyingText.IndexOf("{2}");
 
                         // IndexOf returns -1 when a marker is absent, so each part is set only
                         // when its marker is found. Parts whose marker is missing keep their
                         // earlier value, null on first load.
-                        if (checkBoxAccompanyingText.Length > checkBoxcount1 && checkBoxcount1 >= 0)
+                        if (checkBoxAccompanyingText.Length > firstMarkerIndex && firstMarkerIndex >= 0)
                         {
-                            this.CheckBoxText = checkBoxAccompanyingText.Substring(0, checkBoxcount1);
+                            this.CheckBoxText = checkBoxAccompanyingText.Substring(0, firstMarkerIndex);
                             this.CheckBoxText = this.CheckBoxText.Trim();
                         }
 
                         // When "{2}" is present, the middle text is taken by the first branch of
                         // the conditional. Otherwise it is the text between the end of "{0}" and
                         // the start of "{1}".
-                        if (checkBoxAccompanyingText.Length >= (checkBoxcount2 + 3) && checkBoxcount2 >= 0)
+                        if (checkBoxAccompanyingText.Length >= (secondMarkerIndex + 3) && secondMarkerIndex >= 0)
                         {
-                            this.CheckBoxMiddleText = checkBoxcount3 > 0 ? checkBoxAccompanyingText.Substring(checkBoxcount1 + 3, checkBoxcount3 - (checkBoxcount1 + 3)) : checkBoxAccompanyingText.Substring(checkBoxcount1 + 3, checkBoxcount2 - (checkBoxcount1 + 3));
+                            this.CheckBoxMiddleText = thirdMarkerIndex > 0 ? checkBoxAccompanyingText.Substring(firstMarkerIndex + 3, thirdMarkerIndex - (firstMarkerIndex + 3)) : checkBoxAccompanyingText.Substring(firstMarkerIndex + 3, secondMarkerIndex - (firstMarkerIndex + 3));
                             this.CheckBoxMiddleText = this.CheckBoxMiddleText.Trim();
                         }
 
                         // The end part is everything after the three characters of "{2}". A marker
                         // at the very end yields an empty string.
-                        if (checkBoxAccompanyingText.Length >= (checkBoxcount3 + 3) && checkBoxcount3 >= 0)
+                        if (checkBoxAccompanyingText.Length >= (thirdMarkerIndex + 3) && thirdMarkerIndex >= 0)
                         {
-                            this.CheckBoxEndText = checkBoxAccompanyingText.Substring(checkBoxcount3 + 3);
+                            this.CheckBoxEndText = checkBoxAccompanyingText.Substring(thirdMarkerIndex + 3);
                             this.CheckBoxEndText = this.CheckBoxEndText.Trim();
                         }
                     }
@@ -1266,25 +1266,25 @@ namespace Evritra.Messaging.Desktop.Ui.ViewModel
                     string checkBoxAccompanyingText = pagetwo?.CheckBoxAccompanyingText;
                     if (!string.IsNullOrEmpty(checkBoxAccompanyingText))
                     {
-                        int checkBoxcount1 = checkBoxAccompanyingText.IndexOf("{0}");
-                        int checkBoxcount2 = checkBoxAccompanyingText.IndexOf("{1}");
-                        int checkBoxcount3 = checkBoxAccompanyingText.IndexOf("{2}");
+                        int firstMarkerIndex = checkBoxAccompanyingText.IndexOf("{0}");
+                        int secondMarkerIndex = checkBoxAccompanyingText.IndexOf("{1}");
+                        int thirdMarkerIndex = checkBoxAccompanyingText.IndexOf("{2}");
 
-                        if (checkBoxAccompanyingText.Length > checkBoxcount1 && checkBoxcount1 >= 0)
+                        if (checkBoxAccompanyingText.Length > firstMarkerIndex && firstMarkerIndex >= 0)
                         {
-                            this.CheckBoxText = checkBoxAccompanyingText.Substring(0, checkBoxcount1);
+                            this.CheckBoxText = checkBoxAccompanyingText.Substring(0, firstMarkerIndex);
                             this.CheckBoxText = this.CheckBoxText.Trim();
                         }
 
-                        if (checkBoxAccompanyingText.Length >= (checkBoxcount2 + 3) && checkBoxcount2 >= 0)
+                        if (checkBoxAccompanyingText.Length >= (secondMarkerIndex + 3) && secondMarkerIndex >= 0)
                         {
-                            this.CheckBoxMiddleText = checkBoxcount3 > 0 ? checkBoxAccompanyingText.Substring(checkBoxcount1 + 3, checkBoxcount3 - (checkBoxcount1 + 3)) : checkBoxAccompanyingText.Substring(checkBoxcount1 + 3, checkBoxcount2 - (checkBoxcount1 + 3));
+                            this.CheckBoxMiddleText = thirdMarkerIndex > 0 ? checkBoxAccompanyingText.Substring(firstMarkerIndex + 3, thirdMarkerIndex - (firstMarkerIndex + 3)) : checkBoxAccompanyingText.Substring(firstMarkerIndex + 3, secondMarkerIndex - (firstMarkerIndex + 3));
                             this.CheckBoxMiddleText = this.CheckBoxMiddleText.Trim();
                         }
 
-                        if (checkBoxAccompanyingText.Length >= (checkBoxcount3 + 3) && checkBoxcount3 >= 0)
+                        if (checkBoxAccompanyingText.Length >= (thirdMarkerIndex + 3) && thirdMarkerIndex >= 0)
                         {
-                            this.CheckBoxEndText = checkBoxAccompanyingText.Substring(checkBoxcount3 + 3);
+                            this.CheckBoxEndText = checkBoxAccompanyingText.Substring(thirdMarkerIndex + 3);
                             this.CheckBoxEndText = this.CheckBoxEndText.Trim();
                         }
                     }
