@@ -130,18 +130,18 @@ namespace Evritra.Messaging.Desktop.Ui.ViewModel.Messaging
         }
         private string GetButtonClickParam(string arguments)
         {
-            NameValueCollection sURLColAct = HttpUtility.ParseQueryString(arguments);
+            NameValueCollection queryParameters = HttpUtility.ParseQueryString(arguments);
 
-            if (sURLColAct.Count <= 0)
+            if (queryParameters.Count <= 0)
             {
                 return null;
             }
 
-            foreach (string s in sURLColAct)
+            foreach (string key in queryParameters)
             {
-                if (s.ToLowerInvariant() == "buttonclicked")
+                if (key.ToLowerInvariant() == "buttonclicked")
                 {
-                    return sURLColAct[s.ToString()];
+                    return queryParameters[key.ToString()];
                 }
             }
             return null;
