@@ -141,7 +141,7 @@ namespace Evritra.Messaging.Desktop.Ui.ViewModel.Messaging
             {
                 if (key.ToLowerInvariant() == "buttonclicked")
                 {
-                    return queryParameters[key.ToString()];
+                    return queryParameters[key];
                 }
             }
             return null;
