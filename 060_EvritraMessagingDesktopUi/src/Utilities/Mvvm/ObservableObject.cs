@@ -42,11 +42,11 @@ namespace Evritra.Messaging.Desktop.Ui.Utilities.Mvvm
 
         protected void RaisePropertyChanged(string propertyName)
         {
-            var eve = PropertyChanged;
-            if(eve != null)
+            var handler = PropertyChanged;
+            if(handler != null)
             {
                 var args = new PropertyChangedEventArgs(propertyName);
-                eve(this, args);
+                handler(this, args);
             }
         }
 
