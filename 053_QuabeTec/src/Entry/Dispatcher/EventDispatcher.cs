@@ -148,8 +148,8 @@ namespace QuabeTec.Entry.Dispatcher
                     // them on the command line.
                     if (ProcessUtil.GetProcessStatusByName(PathUtil.GetHostName(), widgetHostExePath) == 0)
                     {
-                        string contract = WidgetHostRpcClientHelper.SendContractToHost(AddinConstant.ContractForCustomerEvent, eventName, messagingNotification?.NotificationArguments);
-                        LogUtil.Logger.Info($"ForwardEventToWidgetHost {eventName}-{payload} response: {contract}");
+                        string response = WidgetHostRpcClientHelper.SendContractToHost(AddinConstant.ContractForCustomerEvent, eventName, messagingNotification?.NotificationArguments);
+                        LogUtil.Logger.Info($"ForwardEventToWidgetHost {eventName}-{payload} response: {response}");
                     }
                     else
                     {
@@ -175,9 +175,9 @@ namespace QuabeTec.Entry.Dispatcher
                 }
                 else
                 {
-                    string contract = WidgetHostRpcClientHelper.SendContractToHost(AddinConstant.ContractForCustomerEvent, eventName,
+                    string response = WidgetHostRpcClientHelper.SendContractToHost(AddinConstant.ContractForCustomerEvent, eventName,
                         payload);
-                    LogUtil.Logger.Info($"ForwardEventToWidgetHost {eventName}-{payload} response: {contract}");
+                    LogUtil.Logger.Info($"ForwardEventToWidgetHost {eventName}-{payload} response: {response}");
                 }
             }
             catch (Exception e)
