@@ -122,11 +122,11 @@ namespace QuabeTec.Entry.Dispatcher
         private static bool WidgetProcessNotExist()
         {
             string widgetHostExePath = PathUtil.GetWidgetHostExePath();
-            int isWidgetHostRunning = ProcessUtil.GetProcessStatusByName(PathUtil.GetHostName(), widgetHostExePath);
-            LogUtil.Logger.Info($"WidgetProcessNotExist, widget process is already running?: {isWidgetHostRunning}");
+            int widgetHostStatus = ProcessUtil.GetProcessStatusByName(PathUtil.GetHostName(), widgetHostExePath);
+            LogUtil.Logger.Info($"WidgetProcessNotExist, widget process is already running?: {widgetHostStatus}");
             // A status of 0 means the host is running, so any nonzero status is treated as not
             // running.
-            return isWidgetHostRunning != 0;
+            return widgetHostStatus != 0;
         }
 
         private static void ForwardEventToWidgetHost(string eventName, string payload)
