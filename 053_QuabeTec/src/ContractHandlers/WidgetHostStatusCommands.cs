@@ -24,17 +24,17 @@ namespace QuabeTec.ContractHandlers
             };
             try
             {
-                var keys = Evritra.VantageService.Utilities.SerializeUtil.Serialization<WidgetWidgetStatusSettingRequest>
+                var request = Evritra.VantageService.Utilities.SerializeUtil.Serialization<WidgetWidgetStatusSettingRequest>
                     .FromJson(payload);
 
                 var responsePayload = new WidgetWidgetStatusSettingResponse();
 
-                foreach (var setting in keys.Keys)
+                foreach (var key in request.Keys)
                 {
                     var item = new WidgetWidgetStatusSetting
                     {
-                        Key = setting,
-                        Value = AddinSetting.CurrentUser.Read(setting)
+                        Key = key,
+                        Value = AddinSetting.CurrentUser.Read(key)
                     };
                     responsePayload.Settings.Add(item);
                 }
