@@ -29,7 +29,7 @@ namespace PrinoRix
             Status = "success"
         };
 
-        private const string filePath = @"Evritra\Vantage\AddinData\BatteryWidgetAddin\temp";
+        private const string tempFolderPath = @"Evritra\Vantage\AddinData\BatteryWidgetAddin\temp";
         private const string FILECLASS_JPG = "255216";
         private const string FILECLASS_GIF = "7173";
         private const string FILECLASS_BMP = "6677";
@@ -412,7 +412,7 @@ namespace PrinoRix
 
                 if (item.Type == ContentType.Image && !string.IsNullOrEmpty(item.Content))
                 {
-                    string folderPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), filePath);
+                    string folderPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), tempFolderPath);
                     if (!Directory.Exists(folderPath))
                     {
                         Directory.CreateDirectory(folderPath);
@@ -521,7 +521,7 @@ namespace PrinoRix
 
         private void ClearTempFolder()
         {
-            Util.Util.ClearFolder(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), filePath));
+            Util.Util.ClearFolder(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), tempFolderPath));
         }
 
         /// <summary>
