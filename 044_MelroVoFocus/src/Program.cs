@@ -10,7 +10,7 @@ namespace MelroVo.Focus {
     class Program {
         static readonly List<string> Commands = new List<string> { "start", "resume" };
         static readonly Dictionary<string, Func<string[], int>> CommandHanders = new Dictionary<string, Func<string[], int>> { { Commands[0], Start }, { Commands[1], Resume } };
-        static AutoResetEvent _are = new AutoResetEvent(false);
+        static AutoResetEvent _exitEvent = new AutoResetEvent(false);
         static FocusSessionManager manager = null;
 
         static int Main(string[] args) {
@@ -53,13 +53,13 @@ namespace MelroVo.Focus {
                             manager.DeactivateFocus();
                         }
 
-                        _are.Set();
+                        _exitEvent.Set();
                     }
                 } catch 
                 { 
                     // Without a usable focus manager only this listener can release the main wait.
                     if (manager == null || !FocusSessionManager.IsSupported) {
-                        _are.Set();
+                        _exitEvent.Set();
                     }
                 }
             });
@@ -91,13 +91,13 @@ namespace MelroVo.Focus {
 
             // Blocks until either the pipe listener sees any byte or end of stream, or focus turns
             // off. If no manager was obtained, only the pipe can release this wait.
-            _are.WaitOne();
+            _exitEvent.WaitOne();
             return 0;
         }
 
         private static void Manager_IsFocusActiveChanged(FocusSessionManager sender, object args) {
             if (!sender.IsFocusActive) {
-                _are.Set();
+                _exitEvent.Set();
             }
         }
 
@@ -125,7 +125,7 @@ namespace MelroVo.Focus {
                 // nothing to do
             }
 
-            _are.WaitOne();
+            _exitEvent.WaitOne();
             return 0;
         }
     }
