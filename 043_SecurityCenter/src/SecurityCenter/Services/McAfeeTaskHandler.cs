@@ -72,7 +72,7 @@ namespace SecurityCenter.Services
                 {
                     workerRunning = false;
                     // A request queued while this worker was stopping gets a new worker.
-                    if (Queue.GetQueue().ToArray().Length > 0)
+                    if (Queue.GetQueue().Any())
                     {
                         RestartWorker();
                     }
