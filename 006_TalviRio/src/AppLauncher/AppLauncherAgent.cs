@@ -113,8 +113,8 @@ namespace TalviRio.AppLauncher
                         int? processId = null;
                         if (isValidTarget)
                         {
-                            string argument = request.DesktopAppLaunchDetails.Arguments;
-                            processId = CurrentPriviligeProcessLauncher.Instance.LaunchUserProcess(pathToLnkFile, argument, null, true);
+                            // the shortcut starts its validated target with the shortcut's own arguments, none from the request
+                            processId = CurrentPriviligeProcessLauncher.Instance.LaunchUserProcess(pathToLnkFile, null, null, true);
                         }
 
                         if (processId != null)

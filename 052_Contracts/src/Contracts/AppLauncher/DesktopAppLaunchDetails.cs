@@ -4,7 +4,7 @@ using Newtonsoft.Json;
 namespace Contracts.AppLauncher
 {
     /// <summary>
-    /// All strings, with no checks here; Arguments is passed along as given.
+    /// All strings, with no checks here; a shortcut is launched with its own arguments, not with Arguments.
     /// </summary>
     public sealed class DesktopAppLaunchDetails : Serialization<DesktopAppLaunchDetails>
     {
