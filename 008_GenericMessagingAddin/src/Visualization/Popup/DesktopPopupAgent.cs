@@ -193,7 +193,7 @@ namespace GenericMessagingAddin.Visualization.Popup
                 {
                     return new DesktopResult() { DesktopDisplayResult = DesktopDisplayResult.Invalid };
                 }
-                // Taken before the display task starts and released only after its result is read,
+                // Taken before the display task starts and released only once that task has ended,
                 // so the window slot stays held while the user interacts with it.
                 _semaphoreSlimSlRecs.Wait();
                 var displayTask = messageManager.DisplaySLRecsMessageAsync(desktopMessage, cancelToken);
@@ -210,10 +210,16 @@ namespace GenericMessagingAddin.Visualization.Popup
                 }
                 runner.ShowMessageWindow(windowType);
 
-                displayTask.Wait();
+                try
+                {
+                    displayTask.Wait();
+                }
+                finally
+                {
+                    _semaphoreSlimSlRecs.Release();
+                }
 
                 DesktopResult result= displayTask.Result;
-                _semaphoreSlimSlRecs.Release();
                 return result;
             });
         }
