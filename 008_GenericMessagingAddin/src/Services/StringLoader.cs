@@ -55,14 +55,15 @@ namespace GenericMessagingAddin.Services
             }
 
             // Configuration is loaded once and cached; an empty or missing localization list
-            // returns an empty string on that first call only.
+            // returns an empty string on every call.
             if (_config == null)
             {
                 _config = await _configAgent.GetConfigurationAsync();
-                if (!(_config?.LocalizationList != null && _config.LocalizationList.Any()))
-                {
-                    return result;
-                }
+            }
+
+            if (!(_config?.LocalizationList != null && _config.LocalizationList.Any()))
+            {
+                return result;
             }
 
             // Entries with a null or empty AppId never match, and locale matching here is
