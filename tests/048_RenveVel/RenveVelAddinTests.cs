@@ -149,6 +149,26 @@ namespace Tests.RenveVel
             Assert.Equal(new[] { Tuple.Create(Explanation.ArpSpoofing, ""), Tuple.Create(Explanation.IpSpoofing, "ip") }, reasons);
         }
 
+        // A record trimmed earlier (plain SSID cleared, hashed SSID kept) still tells a later
+        // connection to the same network that its promote was shown.
+        [Fact]
+        public void NetworkHistoryTrim_KeepsRecordsWhosePlainSsidWasCleared()
+        {
+            var history = global::RenveVel.Services.UserDataAgent.Instance.GetNetworkHistory();
+            history.Networks.Add(new global::RenveVel.Model.NetworkHistory.Network { Id = "t2", HashedSsid = "h2", StartTime = DateTime.Now, PromoteTime = DateTime.Now });
+            try
+            {
+                global::RenveVel.Services.NotificationAndUserDataManager.Instance.NetworkDisconnected("CafeNet");
+
+                Assert.Contains(history.Networks, n => n.Id == "t2");
+            }
+            finally
+            {
+                history.Networks.RemoveAll(n => n.Id == "t2");
+                global::RenveVel.Services.UserDataAgent.Instance.SaveNetworkHistory(history);
+            }
+        }
+
         [Fact]
         public void GetSecurityInformation_AnswersThroughTheSecurityCentre()
         {

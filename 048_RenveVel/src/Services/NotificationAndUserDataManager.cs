@@ -864,7 +864,7 @@ namespace RenveVel.Services
         private void TrimUnassessedNetwork(List<Network> unAssessNetworks) //remove records that ssid is not know yet
         {
             //remove useless history records
-            unAssessNetworks.RemoveAll(o => (o.Ssid == null));
+            unAssessNetworks.RemoveAll(o => (o.HashedSsid == null));
 
             //remove outdated record that ssid is not know yet like connection stop
             unAssessNetworks.RemoveAll(o => ((o.StartTime + PluginConstants.Get.MaxTimeSpanForUnAssessedNetworkHistory) < DateTime.Now));
