@@ -134,21 +134,21 @@ namespace RenveVel.Services
             SaveUserDataToXmlFile();
         }
         /// <summary>
-        /// The write truncates the file, rewinds it and saves it while holding _lockObj. The lock
-        /// makes concurrent saves take turns on the shared stream. DateCreated is set on the first
-        /// save only.
+        /// The dates are set, the data serialized and the file truncated, rewound and saved while
+        /// holding _lockObj. The lock makes concurrent saves take turns, so the last write holds
+        /// the newest data. DateCreated is set on the first save only.
         /// </summary>
         private void SaveUserDataToXmlFile()
         {
-            if (!_userData.DateCreated.HasValue)
-            {
-                _userData.DateCreated = DateTime.Now;
-            }
-            _userData.DateModified = DateTime.Now;
-            string userData = _userData.ToXml();
-
             lock (_lockObj)
             {
+                if (!_userData.DateCreated.HasValue)
+                {
+                    _userData.DateCreated = DateTime.Now;
+                }
+                _userData.DateModified = DateTime.Now;
+                string userData = _userData.ToXml();
+
                 try
                 {
                     _userDataXmlDoc.LoadXml(userData);
