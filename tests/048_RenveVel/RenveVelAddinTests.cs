@@ -149,6 +149,17 @@ namespace Tests.RenveVel
             Assert.Equal(new[] { Tuple.Create(Explanation.ArpSpoofing, ""), Tuple.Create(Explanation.IpSpoofing, "ip") }, reasons);
         }
 
+        [Fact]
+        public void WiFiAssessmentResponse_ReadsBackTheConnectedTime()
+        {
+            var response = new WiFiSecurityAssessmentResponse();
+            response.NetworkAssessmentList.Add(new NetworkAssessment { WiFiName = "CafeNet", ConnectedTime = "2020-05-01T14:30:00" });
+
+            string time = WiFiSecurityAssessmentResponse.FromJson(response.ToJson()).NetworkAssessmentList.Single().ConnectedTime;
+
+            Assert.Equal("2020-05-01T14:30:00", time, ignoreCase: true);
+        }
+
         // A record trimmed earlier (plain SSID cleared, hashed SSID kept) still tells a later
         // connection to the same network that its promote was shown.
         [Fact]

@@ -131,6 +131,12 @@ namespace RenveVel.PayloadTypes
                         networkAssessment.IsConnected = isConnected;
                     }
 
+                    Setting connectedTimeSetting = setting.FirstOrDefault(settingItem => settingItem.Key == ContractConstants.Get.KeyConnectedTime);
+                    if (connectedTimeSetting != null)
+                    {
+                        networkAssessment.ConnectedTime = connectedTimeSetting.Value;
+                    }
+
                     // The level is replaced only when both the code and the text are present and
                     // the code matches a defined enum value; otherwise the constructor's Green
                     // default remains.
