@@ -160,6 +160,19 @@ namespace Tests.RenveVel
             Assert.Equal("2020-05-01T14:30:00", time, ignoreCase: true);
         }
 
+        [Fact]
+        public void Responses_KeepReasonTextsWithCommas()
+        {
+            var reasons = new System.Collections.Generic.List<Tuple<Explanation, string>> { Tuple.Create(Explanation.EvilTwin, "Careful, a copy"), Tuple.Create(Explanation.IpSpoofing, "ip, forged") };
+            var assessment = new WiFiSecurityAssessmentResponse();
+            assessment.NetworkAssessmentList.Add(new NetworkAssessment { AssessmentReasons = reasons });
+            var history = new WiFiSecurityHistoryResponse();
+            history.NetworkHistoryList.Add(new NetworkHistory { AssessmentLevel = Tuple.Create(AssessmentLevel.Yellow, "Caution"), AssessmentReasons = reasons });
+
+            Assert.Equal(reasons, WiFiSecurityAssessmentResponse.FromJson(assessment.ToJson()).NetworkAssessmentList.Single().AssessmentReasons);
+            Assert.Equal(reasons, WiFiSecurityHistoryResponse.FromJson(history.ToJson()).NetworkHistoryList.Single().AssessmentReasons);
+        }
+
         // A record trimmed earlier (plain SSID cleared, hashed SSID kept) still tells a later
         // connection to the same network that its promote was shown.
         [Fact]

@@ -3,6 +3,7 @@ using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Xml.Serialization;
 
 namespace RenveVel.PayloadTypes {
@@ -134,7 +135,9 @@ namespace RenveVel.PayloadTypes {
                     }
                     Setting reasonStringSetting = item.FirstOrDefault(setting => setting.Key == ContractConstants.Get.KeyAssessmentReason);
                     if(reasonStringSetting != null && !string.IsNullOrEmpty(reasonStringSetting.Value)) {
-                        foreach(string reasonString in reasonStringSetting.Value.Split(',')) {
+                        // The writer joins texts with a bare comma; a comma inside a display
+                        // text is followed by a space, so it stays in its text.
+                        foreach(string reasonString in Regex.Split(reasonStringSetting.Value, @",(?!\s)")) {
                             explanationStringList.Add(reasonString);
                         }
                     }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Xml.Serialization;
 using Evritra.VantageService.Utilities.SerializeUtil;
 using Newtonsoft.Json;
@@ -199,9 +200,10 @@ namespace RenveVel.PayloadTypes
                     var reasonSetting = setting.FirstOrDefault(settingItem => settingItem.Key == ContractConstants.Get.KeyAssessmentReason);
                     if (reasonSetting != null && !string.IsNullOrEmpty(reasonSetting.Value))
                     {
-                        // Texts are split on every comma and not trimmed, so a reason text
-                        // containing a comma becomes two entries.
-                        foreach (var itemInString in reasonSetting.Value.Split(','))
+                        // Texts are split on the bare commas the writer puts between them and not
+                        // trimmed; a comma inside a display text is followed by a space, so it
+                        // stays in its text.
+                        foreach (var itemInString in Regex.Split(reasonSetting.Value, @",(?!\s)"))
                         {
                             reasons.Add(itemInString);
                         }
