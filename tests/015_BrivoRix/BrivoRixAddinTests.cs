@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition.Hosting;
 using System.Linq;
+using System.Reflection;
 using BrivoRix.ContractHandlers.Focus;
+using BrivoRix.ContractHandlers.Shield;
 using BrivoRix.Entry;
 using Evritra.VantageService.Utilities.Addin;
 using Evritra.VantageService.Utilities.Contract;
@@ -148,6 +150,23 @@ namespace Tests.BrivoRix
         {
             Call("SmartModes.SsidFencing", "Set-Config", "{\"isAutoSafety\":true}");
             Assert.True((bool)Payload(Call("SmartModes.SsidFencing", "Get-Config"))["isAutoSafety"]);
+        }
+
+        private class NetworkListener : INetworkChanged
+        {
+            public int Notified;
+            public void NotifyNetworkChanged() => Notified++;
+        }
+
+        [Fact]
+        public void WlanDisconnect_NotifiesNetworkListeners()
+        {
+            var listener = new NetworkListener();
+            ((List<INetworkChanged>)typeof(AddinEntry).GetField("_networkChanged", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(_addin)).Add(listener);
+
+            _addin.OnWlanEvent(new WlanEventArgs { Trigger = WlanEventTrigger.Disconnected });
+
+            Assert.Equal(1, listener.Notified);
         }
 
         [Fact]

@@ -79,8 +79,8 @@ namespace BrivoRix.Entry
             var autoPromptVPNContract = new AutoPromptVPNContract(storage, appManager, networkManager);
             var toastManager = new ToastManager(storage);
             var ssidFencingContract = new SsidFencingContract(storage, networkManager, toastManager);
-            // Only these two contracts react to Wi-Fi connect events; adding a network-aware
-            // feature requires listing it here as well.
+            // Only these two contracts react to Wi-Fi connect and disconnect events; adding a
+            // network-aware feature requires listing it here as well.
             _networkChanged = new List<INetworkChanged>
             {
                 ssidFencingContract,
@@ -185,11 +185,11 @@ namespace BrivoRix.Entry
         }
 
         /// <summary>
-        /// Only connect events notify listeners; disconnects and other WLAN triggers are ignored.
+        /// Connect and disconnect events notify listeners; other WLAN triggers are ignored.
         /// </summary>
         public override void OnWlanEvent(WlanEventArgs eventArgs)
         {
-            if (eventArgs.Trigger == WlanEventTrigger.Connect)
+            if (eventArgs.Trigger == WlanEventTrigger.Connect || eventArgs.Trigger == WlanEventTrigger.Disconnected)
             {
                 foreach (var networkChanged in _networkChanged)
                 {
