@@ -3447,6 +3447,13 @@ namespace IdeaNotebookAddin
             }
             kblNativeOverlapped.EventHandle = eventHandle;
             kblEventMonitorLabel = true;
+            // The driver writes the overlapped structure and the change value after
+            // DeviceIoControl returns, so both sit in unmanaged memory that the garbage collector
+            // does not move. The task frees them when it ends.
+            IntPtr pOverlapped = Marshal.AllocHGlobal(Marshal.SizeOf<NativeOverlapped>());
+            Marshal.StructureToPtr(kblNativeOverlapped, pOverlapped, false);
+            IntPtr pChangeData = Marshal.AllocHGlobal(sizeof(uint));
+            Marshal.WriteInt32(pChangeData, 0);
 
             // Run monitoring in a separate task
             kblMonitoringTask = Task.Run(() =>
@@ -3467,10 +3474,10 @@ namespace IdeaNotebookAddin
                                 IOCTL_WATCH_KBL_EVENT,
                                 ref eventData,
                                 (uint)Marshal.SizeOf<KblEventNativeHelper.EventData>(),
-                                ref changeData,
+                                pChangeData,
                                 sizeof(uint),
                                 IntPtr.Zero,
-                                ref kblNativeOverlapped
+                                pOverlapped
                             );
 
                         // With an overlapped handle, a false result together with ERROR_IO_PENDING
@@ -3490,7 +3497,7 @@ namespace IdeaNotebookAddin
                             // Get operation result
                             result = KblEventNativeHelper.GetOverlappedResult(
                                     hKblEventDevice,
-                                    ref kblNativeOverlapped,
+                                    pOverlapped,
                                     out _,  // bytesReturned
                                     true    // bWait
                                 );
@@ -3500,6 +3507,7 @@ namespace IdeaNotebookAddin
                                 LogUtil.Logger.Info($"RegisterArmKBLEvent - GetOverlappedResult failed (Error: {Marshal.GetLastWin32Error()})");
                                 break;
                             }
+                            changeData = (uint)Marshal.ReadInt32(pChangeData);
                             
                             LogUtil.Logger.Info($"RegisterArmKBLEvent - Event Change Detected: {changeData}");
                             // Only a change value of 1 triggers a sync to the UI. Other values are
@@ -3524,6 +3532,8 @@ namespace IdeaNotebookAddin
                         break;
                     }
                 }
+                Marshal.FreeHGlobal(pChangeData);
+                Marshal.FreeHGlobal(pOverlapped);
             });
         }
 

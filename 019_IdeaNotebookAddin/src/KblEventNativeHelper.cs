@@ -56,7 +56,12 @@ namespace IdeaNotebookAddin
 
         [DllImport("kernel32.dll", SetLastError = true)]
         [DefaultDllImportSearchPaths(DllImportSearchPath.System32)]
-        public static extern bool GetOverlappedResult(SafeFileHandle hFile, ref NativeOverlapped lpOverlapped,
+        public static extern bool DeviceIoControl(SafeFileHandle hDevice, uint dwIoControlCode, ref EventData lpInBuffer,
+            uint nInBufferSize, IntPtr lpOutBuffer, uint nOutBufferSize, IntPtr lpBytesReturned, IntPtr lpOverlapped);
+
+        [DllImport("kernel32.dll", SetLastError = true)]
+        [DefaultDllImportSearchPaths(DllImportSearchPath.System32)]
+        public static extern bool GetOverlappedResult(SafeFileHandle hFile, IntPtr lpOverlapped,
             out uint lpNumberOfBytesTransferred, bool bWait);
     }
 }
