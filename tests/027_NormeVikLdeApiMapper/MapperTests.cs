@@ -6,6 +6,7 @@ using Evritra.LdeApi.Core.Models;
 using NormeVik.Core.DataTypes;
 using NormeVik.Core.Wrapper.Interfaces;
 using NormeVik.LdeApi.Mapper.Mappers;
+using NormeVik.LdeApi.Mapper.Mappers.DoRecoverBadSectors;
 using NormeVik.LdeApi.Mapper.Mappers.DoScan;
 using NormeVik.LdeApi.Mapper.Mappers.GetScanLog;
 using Newtonsoft.Json.Linq;
@@ -68,6 +69,23 @@ namespace Tests.NormeVikLdeApiMapper
             var request = new DoScanRequest { Requests = { new ScanRequest { Tests = { new TestRequest { Id = MemoryTest, GroupId = "d9", ModuleName = "memory" } } } } };
             var aggregator = new DoScanRequestMapper().DoScanRequestToDoScanResponseAggregator(request);
             Assert.ThrowsAny<Exception>(() => new DoScanResponseAggregatorMapper().DoScanResponseAggregatorToListOfModules(aggregator, Loaded()));
+        }
+
+        /// <summary>DoRecoverBadSectors: the engine's closing result code sets the device's status; a script error is an error, a scheduled run is queued.</summary>
+        [Theory]
+        [InlineData("ErrorExecutionScript", TestResultType.Error)]
+        [InlineData("Scheduled", TestResultType.Queued)]
+        [InlineData("SUCCESS", TestResultType.Successful)]
+        public void RecoverBadSectors_CompletionCodeSetsStatus(string code, TestResultType expected)
+        {
+            var mapper = new DoRecoverBadSectorsMapper();
+            var aggregator = mapper.RecoverBadSectorsRequestToRecoverBadSectorsResponseAggregator(new RecoverBadSectorsRequest { Devices = new List<string> { "d0" } });
+            void Send(ExecutionTypes type, string message) =>
+                mapper.ResultToRecoverBadSectorsResponseAggregator(aggregator, new Result { Execution = type, ModuleId = "1", DeviceId = "d0", TestId = "50", Message = message });
+            Send(ExecutionTypes.StartupTimestamp, "Wed, 01 May 24 10:00:00 UTC");
+            Send(ExecutionTypes.CompleteMessageString, "{\"timestamp\":\"Wed, 01 May 24 10:02:30 UTC\",\"result\":\"" + code + "\"}");
+
+            Assert.Equal((expected, "00:02:30"), (aggregator.Devices.Single().Status, aggregator.Devices.Single().ElapsedTime));
         }
 
         /// <summary>GetScanLog: a stored log becomes the scan log, with each test's result and the group's verdict.</summary>

@@ -468,15 +468,15 @@ namespace NormeVik.LdeApi.Mapper.Mappers.DoRecoverBadSectors
                 "GetRecoverBadSectorsStatus");
 
             // The table is rebuilt on every call. Any code found in it wins over the sector count.
-            // ErrorExecutionScript maps to Successful and Scheduled maps to AbortedWithBadSectors,
-            // whatever nonFixedSectors holds.
+            // ErrorExecutionScript maps to Error and Scheduled maps to Queued, whatever
+            // nonFixedSectors holds.
             Dictionary<ToolResultsType, TestResultType> recoverBadSectorsStatusToTestResultType = new Dictionary<ToolResultsType, TestResultType>()
             {
                 { ToolResultsType.Canceled, TestResultType.Canceled },
                 { ToolResultsType.OutOfDiskTemporaryAreaSpace, TestResultType.OutOfDiskTemporaryAreaSpace },
                 { ToolResultsType.SkippedMirrorPartition, TestResultType.SkippedMirrorPartition },
-                { ToolResultsType.ErrorExecutionScript, TestResultType.Successful },
-                { ToolResultsType.Scheduled, TestResultType.AbortedWithBadSectors },
+                { ToolResultsType.ErrorExecutionScript, TestResultType.Error },
+                { ToolResultsType.Scheduled, TestResultType.Queued },
             };
 
             if (recoverBadSectorsStatusToTestResultType.ContainsKey(codeStatus))
