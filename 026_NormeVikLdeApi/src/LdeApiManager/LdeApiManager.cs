@@ -146,14 +146,13 @@ namespace NormeVik.LdeApi.LdeApiManager
             LoggerFactory.Trace<LdeApiManager>(
                 $"ModulesRequestedFromVantage: {modulesRequestedFromVantage}",
                 nameof(LdeApiGetItemsToScan));
-            // This is awaited before the try, so the Release in finally pairs with a wait that has
-            // completed. The mapping on the next line runs while the semaphore is already held. If
-            // that mapping throws, nothing releases the semaphore.
-            await _semaphoreToControlEndPointsAccess.WaitAsync();
-            
             var modulesToBeLoaded = itemsToScanResponseMapper.ItemsToScanRequestToStringArray(modulesRequestedFromVantage);
             LoggerFactory.Trace<LdeApiManager>("modulesToBeLoaded:" + JsonConvert.SerializeObject(modulesToBeLoaded),
                 nameof(LdeApiGetItemsToScan));
+            // This is awaited right before the try, so the Release in finally pairs with a wait
+            // that has completed.
+            await _semaphoreToControlEndPointsAccess.WaitAsync();
+            
             try
             {
                 // The current directory is process-wide. It is set to the engine folder before
