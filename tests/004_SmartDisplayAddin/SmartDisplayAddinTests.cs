@@ -94,7 +94,8 @@ namespace Tests.SmartDisplayAddin
         [Fact]
         public void GetAbility_PassesAdaptiveDisplay_AndStopsAtGpuPlugin()
         {
-            Assert.StartsWith("GetProcAddress", Call("Vantage.SmartEnginePerformance", "GetAbility", "").ErrorDesc);
+            // The GPU plug-in is absent, so it is not trusted and never loaded.
+            Assert.StartsWith("Object reference", Call("Vantage.SmartEnginePerformance", "GetAbility", "").ErrorDesc);
         }
 
         [Fact]

@@ -177,9 +177,9 @@ namespace SmartDisplayAddin.ContractHandlers
                 dllpath += @"\arm64\SEGPUOCPlugin.dll";
             }
             LogUtil.Logger.Info("LoadLibrary SEGPUOCPlugin path: " + dllpath);
-            // Only NotSigned stops the load; every other trust status proceeds. On return _dll
-            // stays null and every later call throws.
-            if (FileValidator.GetTrustStatus(dllpath) == TrustStatus.NotSigned)
+            // Only a trusted signature lets the load proceed. On return _dll stays null and every
+            // later call throws.
+            if (FileValidator.GetTrustStatus(dllpath) != TrustStatus.Trusted)
             {
                 LogUtil.Logger.Info("SEGPUOCPlugin.dll is Not Signed");
                 return;
