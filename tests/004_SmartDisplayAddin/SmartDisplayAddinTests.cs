@@ -1,6 +1,8 @@
 using System;
 using System.ComponentModel.Composition.Hosting;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.InteropServices;
 using Evritra.VantageService.Utilities.Contract;
 using Evritra.VantageService.Utilities.EventHub;
 using Evritra.VantageService.Utilities.EventHub.EventArgs;
@@ -126,6 +128,19 @@ namespace Tests.SmartDisplayAddin
             Assert.Equal(1, (int)JObject.Parse(Call("Vantage.SmartEnginePerformance", "Get-SmartAntennaAbility", "{}").Payload)["ability"]);
             Assert.Equal("true", Call("Vantage.SmartEnginePerformance", "Set-SmartAntennaStatus", "{\"status\":1}").Payload);
             Assert.Equal(1, Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Evritra\VantageService\AddinData\SmartDisplayAddin\SmartAntenna", "SAStatus", 0));
+        }
+
+        [Fact]
+        public void SmartAntenna_MessageReply_ReachesThePluginsBuffer()
+        {
+            global::SmartDisplayAddin.ContractHandlers.SEAntennaWrap.Instance.RegisterSEMessage((module, action, data) => "{\"ok\":1}");
+            IntPtr text = Marshal.StringToHGlobalAnsi("x"), buffer = Marshal.AllocHGlobal(64);
+            typeof(global::SmartDisplayAddin.ContractHandlers.SEAntennaWrap).GetMethod("FNSECallBack", BindingFlags.NonPublic | BindingFlags.Static)
+                .Invoke(null, new object[] { text, text, text, buffer, 64 });
+            string reply = Marshal.PtrToStringAnsi(buffer);
+            Marshal.FreeHGlobal(text);
+            Marshal.FreeHGlobal(buffer);
+            Assert.Equal("{\"ok\":1}", reply);
         }
 
         [Fact]

@@ -25,7 +25,7 @@ namespace SmartDisplayAddin.ContractHandlers
         /// RegisterSEMessage.
         /// </summary>
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-        private unsafe delegate int _fnsecallback(byte* strmodule, byte* action, byte* data, byte[] response, int repLen);
+        private unsafe delegate int _fnsecallback(byte* strmodule, byte* action, byte* data, byte* response, int repLen);
         private _fnsecallback fnsecallback;
 
         [DllImport(PLUGINNAME, CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
@@ -135,7 +135,7 @@ namespace SmartDisplayAddin.ContractHandlers
         /// <summary>
         /// Always returns 0 to the plug-in. Nothing is done when no handler is registered.
         /// </summary>
-        private static unsafe int FNSECallBack(byte* strmodule, byte* action, byte* data, byte[] response, int repLen)
+        private static unsafe int FNSECallBack(byte* strmodule, byte* action, byte* data, byte* response, int repLen)
         {
             if (_asyncMsgHandle != null)
             {
@@ -148,8 +148,14 @@ namespace SmartDisplayAddin.ContractHandlers
                 if (resp == null)
                     resp = string.Empty;
 
-                response = Encoding.UTF8.GetBytes(resp);
-                repLen = response.Length;
+                // Written with its terminator into the plug-in's buffer only where it fits in
+                // repLen bytes.
+                var reply = Encoding.UTF8.GetBytes(resp);
+                if (response != null && reply.Length < repLen)
+                {
+                    Marshal.Copy(reply, 0, (IntPtr)response, reply.Length);
+                    response[reply.Length] = 0;
+                }
             }
 
             return 0;
