@@ -2,8 +2,9 @@
  * add-in calls (its LZPluginMethodCall import is never called). LZPluginInit answers an engine
  * that is present. se_plugin_action keeps the members of the JSON it was last given (the add-in
  * sends {"status":<AIChipStatusState>} with "SetFpsStatus") as the engine's state
- * and answers {"error_code":0,<state>} in the caller's reply buffer: the caller passes that
- * buffer as a string by value, so the reply is cut to the length of the string it holds. */
+ * and answers {"error_code":0,<state>} in the caller's reply buffer of 1024 characters (as the
+ * add-in passes it), cut to fit. */
+#include <stdio.h>
 #include <string.h>
 
 static char state[1024];
@@ -18,11 +19,10 @@ int se_plugin_action(const char *method, const char *param, char *response)
         state[e - b - 1] = 0;
     }
     if (response) {
-        size_t room = strlen(response);
         char reply[sizeof state + 20];
         strcpy(reply, *state ? "{\"error_code\":0," : "{\"error_code\":0");
         strcat(strcat(reply, state), "}");
-        strncpy(response, reply, room);
+        snprintf(response, 1024, "%s", reply);
     }
     return 0;
 }

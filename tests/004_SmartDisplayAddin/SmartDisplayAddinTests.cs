@@ -66,6 +66,14 @@ namespace Tests.SmartDisplayAddin
         }
 
         [Fact]
+        public void SmartFps_CallMethod_AnswersThePluginsReply()
+        {
+            var agent = typeof(global::SmartDisplayAddin.SmartAntennaScanOvertime).Assembly.GetType("SmartDisplayAddin.ContractHandlers.SmartFpsAgent");
+            object reply = agent.GetMethod("CallMethod").Invoke(agent.GetMethod("GetInstance").Invoke(null, null), new object[] { "SetFpsStatus", "{\"status\":1}", "" });
+            Assert.Equal("{\"error_code\":0,\"status\":1}", reply);
+        }
+
+        [Fact]
         public void SmartWireless_SetRecoveryStatus_RefusesUnknownValue()
         {
             var response = Call("Vantage.SmartWireless", "Set-RecoveryStatus", "maybe");

@@ -3,6 +3,7 @@ using Evritra.VantageService.Utilities.LogUtil;
 using Evritra.VantageService.Utilities.Addin;
 using Microsoft.Win32;
 using System;
+using System.Text;
 
 namespace SmartDisplayAddin.ContractHandlers
 {
@@ -41,18 +42,18 @@ namespace SmartDisplayAddin.ContractHandlers
 
         [System.Runtime.InteropServices.DllImport(NativeDllName64, EntryPoint = "se_plugin_action", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
         [System.Runtime.InteropServices.DefaultDllImportSearchPaths(System.Runtime.InteropServices.DllImportSearchPath.AssemblyDirectory)]
-        private static extern int Se_plugin_action64(string method, string in_param, string response);
+        private static extern int Se_plugin_action64(string method, string in_param, StringBuilder response);
 
         [System.Runtime.InteropServices.DllImport(NativeDllName32, EntryPoint = "se_plugin_action", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
         [System.Runtime.InteropServices.DefaultDllImportSearchPaths(System.Runtime.InteropServices.DllImportSearchPath.AssemblyDirectory)]
-        private static extern int Se_plugin_action32(string method, string in_param, string response);
+        private static extern int Se_plugin_action32(string method, string in_param, StringBuilder response);
 
 
         // delegate declare
         public delegate bool DelPluginInit();
         public delegate int DelPluginMethodCall(string method, string in_param, ref long data, ref int size);
 
-        public delegate int DelSePluginMethodCall(string method, string in_param, string response);
+        public delegate int DelSePluginMethodCall(string method, string in_param, StringBuilder response);
 
 
         /// <summary>
@@ -112,11 +113,11 @@ namespace SmartDisplayAddin.ContractHandlers
 
         public string CallMethod(string method, string param, string response)
         {
-           // The native return code is ignored, and the same response string passed in is returned
-           // unchanged to the caller.
-           FSeluginMethodCall(method, param, response);
+           // The plug-in writes its reply into a buffer of 1024 characters that starts with the
+           // caller's response; a native error code gives null.
+           var reply = new StringBuilder(response, 1024);
 
-            return response;
+            return FSeluginMethodCall(method, param, reply) == 0 ? reply.ToString() : null;
         }
     }
 }
