@@ -1,7 +1,8 @@
 /* Stand-in for GPUInfo.dll, the graphics-process library that 058_SelveZo calls through GPUInfoHandler.
    It lists this machine's processes that hold a graphics device open (/dev/dri, /dev/nvidia*) as
-   "pid:name:path|" in UTF-16, ends the processes it is given, and shows the display-switch prompt
-   (there is no screen to draw it on here, so it only takes the request). */
+   "pid:name:path|" in UTF-16, ends the processes it is given, answers the display-switch capability of a
+   machine that has it, and shows the display-switch prompt (there is no screen to draw it on here, so it
+   only takes the request). */
 #include <dirent.h>
 #include <signal.h>
 #include <stdint.h>
@@ -55,6 +56,16 @@ int KillProcessByIds(const char *processIds)
         if (pid > 0 && kill(pid, SIGKILL) == 0) ended++;
     }
     return ended;
+}
+
+/* A machine with the display switch, drawing on the integrated GPU, without an external display. */
+int DDSCapbility(int *isSupported, int *usingDGpu, int *hasExternalDisplay, int *renderingModeId)
+{
+    *isSupported = 1;
+    *usingDGpu = 0;
+    *hasExternalDisplay = 0;
+    *renderingModeId = 0;
+    return 1;
 }
 
 int DDSShow(const char *payload) { return payload != NULL; }

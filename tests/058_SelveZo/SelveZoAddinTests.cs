@@ -90,6 +90,12 @@ namespace Tests.SelveZo
         }
 
         [Fact]
+        public void GetDDSCapbility_AnswersTheLibrarysCapability()
+        {
+            Assert.True((bool)JObject.Parse(Call("Get-DDSCapbility").Payload)["isSupported"]);
+        }
+
+        [Fact]
         public void SetShowDDS_IsShown()
         {
             Assert.True((bool)JObject.Parse(Call("Set-ShowDDS").Payload)["result"]);

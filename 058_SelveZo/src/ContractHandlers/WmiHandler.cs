@@ -66,6 +66,7 @@ namespace SelveZo.ContractHandlers
         public static Response GetDDSCapbility(string payload, Action<Response> progressCallback = null)
         {
             DDSCapbilityData ddscap = new DDSCapbilityData();
+            GPUInfoHandler.GetDDSCapbility(ref ddscap);
             return HandlerUtils.MakeCommonReponse(ddscap.ToJson());
         }
 
