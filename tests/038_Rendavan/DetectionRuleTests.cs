@@ -1,5 +1,7 @@
+using System;
 using System.IO;
 using System.Text;
+using System.Threading.Tasks;
 using Microsoft.Win32;
 using Rendavan.Beans;
 using Rendavan.Gur;
@@ -76,6 +78,27 @@ namespace Tests.Rendavan
             finally
             {
                 GUR2.CandidateUpdates = null;
+            }
+        }
+
+        // A rule that runs a tool (optical drive) as a standard user, with no helper to answer:
+        // the wait ends at the executor's timeout and the rule fails.
+        [Fact]
+        public void ToolRuleWithoutHelperStopsAtTheTimeout()
+        {
+            var timeout = typeof(global::Rendavan.Engine.UserProcessExecutor).GetField("timeout", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            object saved = timeout.GetValue(null);
+            timeout.SetValue(null, 1000L);
+            Directory.CreateDirectory(global::Rendavan.Environment.EnvironmentManager.GetAppDataFolder());
+            Update update = Package("pkgD", "PKGD", "<DetectInstall><_OpticalDriveDetection><Type>DVD-ROM</Type></_OpticalDriveDetection></DetectInstall>");
+            try
+            {
+                Assert.True(Task.Run(() => update.LoadUpdateDetector(false)).Wait(TimeSpan.FromSeconds(20)));
+                Assert.False(update.Detector.DetectInstalled);
+            }
+            finally
+            {
+                timeout.SetValue(null, saved);
             }
         }
     }

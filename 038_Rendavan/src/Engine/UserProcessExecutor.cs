@@ -27,7 +27,11 @@ namespace Rendavan.Engine
 
         private static string installType = null;
 
-        private static long timeout = 0L;
+        /// <summary>
+        /// Longest wait, in milliseconds, for a standard user's helper to hand back a command's
+        /// return code.
+        /// </summary>
+        private static long timeout = 60 * 60 * 1000L;
 
         private static bool hideWindow = false;
 
@@ -234,8 +238,10 @@ namespace Rendavan.Engine
                     if(commandWritten)
                     {
                         bool isWaiting = true;
-                        // There is no timeout; if the RC flag never appears, this loop never ends.
-                        while(isWaiting)
+                        long waited = 0;
+                        // If the RC flag does not appear within timeout, the command is withdrawn
+                        // and iRet stays int.MinValue.
+                        while(isWaiting && waited < timeout)
                         {
                             if(File.Exists(Rendavan.Environment.EnvironmentManager.RcFlagFilePath))
                             {
@@ -265,8 +271,11 @@ namespace Rendavan.Engine
                             {
                                 // RC flag file not there yet. Waiting for it.
                                 Thread.Sleep(500);
+                                waited += 500;
                             }
                         }
+                        if(isWaiting)
+                            File.Delete(Rendavan.Environment.EnvironmentManager.CommandFlagFilePath);
                     }
                 }
             }
