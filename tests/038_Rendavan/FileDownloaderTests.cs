@@ -92,6 +92,28 @@ namespace Tests.Rendavan
             }
         }
 
+        // A UNC repository reached through the connector: a copy that fails there (the file is
+        // gone) is reported as failed, not finished.
+        [Fact]
+        public void FailedConnectorCopyIsNotFinished()
+        {
+            string root = Path.Combine(Path.GetTempPath(), "h8dl" + Path.GetRandomFileName());
+            FileToDownloadBean bean = Bean(root, null);
+            bean.RepositoryLocation = "\\\\" + root.TrimStart('/').Replace('/', '\\');
+            File.Delete(bean.ServerPath);
+            FileDownloadInfo info = new FileDownloadInfo(bean);
+            try
+            {
+                Assert.ThrowsAny<System.Exception>(() => new LocalDownload(null).StartDownload(info, null));
+                Assert.Equal(FileDownloadStatus.Failed, info.DlStatus);
+            }
+            finally
+            {
+                global::Telrevex.UNC_Authenticator.UNCAuthenticator.ConnectFromConnector = false;
+                Directory.Delete(root, true);
+            }
+        }
+
         // The BITS path: the job is handed to the BITS wrapper, here fetching from the local server.
         [Fact]
         public void BitsDownloadFetchesFromTheServer()

@@ -306,6 +306,10 @@ namespace Rendavan.FileDownloader
 
 				Telrevex.UNCObject.DownloadStatus st = (Telrevex.UNCObject.DownloadStatus)conn.Current;
 
+				// A transfer that the connector reports as failed (not cancelled) fails the file.
+				if (!st.IsSuccess && !cancel)
+					throw new Exception("the connector did not copy the file: " + st.Message);
+
 				// The connector does the UNC transfer, so the resume info file and the temp file
 				// are removed afterward.
 				File.Delete(fileInfo.InfoFilePath);
