@@ -91,8 +91,9 @@ namespace Rendavan.GenericPackageInstaller
 							manualICmds = update.GetManualInstallCommands;
 						}
 						GetCmdArgs(PathExpander.getExpandedPath(manualICmds.ManualInstallCommand, true), ref cmd, ref args);
-						// With an extract command, the file checked is the extractor up to its
-						// first ".exe" (or the whole command when it has none), not the manual-install command.
+						// With an extract command, the file checked here is the extractor up to its
+						// first ".exe" (or the whole command when it has none); the manual-install
+						// command is checked below, once it is there.
 						string commandPath = GetExtractorPath(manualICmds.ExtractCommand);
 						TrustStatus trustStatus = FileValidator.GetTrustStatus(Path.Combine(update.LocalPath, commandPath));
 						if (trustStatus != TrustStatus.Trusted)
@@ -127,6 +128,18 @@ namespace Rendavan.GenericPackageInstaller
 						LogUtil.Logger.Info(string.Format("Update {0} manual install file is not exist", update.Title));
 						iReturnCode = -1;
 						return FILE_NOT_FOUND;
+					}
+
+					// The file the service runs is checked too, whether extracted or already there.
+					TrustStatus commandTrustStatus = FileValidator.GetTrustStatus(cmd);
+					if (commandTrustStatus != TrustStatus.Trusted)
+					{
+						if(!EnvironmentManager.UpdatesSignatureFailed.Contains(update.Id))
+							EnvironmentManager.UpdatesSignatureFailed.Add(update.Id);
+						iReturnCode = 1000;
+						LogUtil.Logger.Error("Package Signature Verification Failed, ID:" + update.Id + "; TrustStatus:" + commandTrustStatus.ToString());
+						NewMetricCollection.Exception(new ExceptionEventTaskParams { ExceptionInfo = "Package Signature Verification Failed, ID:" + update.Id }, "");
+						return false;
 					}
 
 					LogUtil.Logger.Info(string.Format("Update {0} is being install using Windows Service", update.Title));
