@@ -3,10 +3,10 @@ namespace Evritra.CertificateValidation
     /// <summary>
     /// Whether a file carries a valid signature of Evritra. The callers name the good result
     /// Trusted, Success, Ok or SignedByEvritra, and a missing file FileNotFound or NotFound.
+    /// Trusted is 0, as a caller compares the number.
     /// </summary>
     public enum TrustStatus
     {
-        Unknown,
         Trusted,
         TRUSTED = Trusted,
         Success = Trusted,
@@ -18,6 +18,7 @@ namespace Evritra.CertificateValidation
         NotTrusted,
         NotSigned = NotTrusted,
         FileNotFound,
-        NotFound = FileNotFound
+        NotFound = FileNotFound,
+        Unknown
     }
 }
