@@ -846,7 +846,7 @@ namespace SmartWirelessAddin.ContractHandlers
 
                 XMLFileValidator xmlFileValidator = new XMLFileValidator();
                 var trustStatus = xmlFileValidator.GetTrustStatus(addinManifestPath);
-                if (trustStatus == TrustStatus.NotSigned)
+                if (trustStatus != TrustStatus.Trusted)
                 {
                     LogUtil.Logger.Info("AddinManifest.xml Not Signed");
                     return "AddinManifest.xml not signed";
