@@ -130,16 +130,20 @@ namespace Rendavan.GenericPackageInstaller
 						return FILE_NOT_FOUND;
 					}
 
-					// The file the service runs is checked too, whether extracted or already there.
-					TrustStatus commandTrustStatus = FileValidator.GetTrustStatus(cmd);
-					if (commandTrustStatus != TrustStatus.Trusted)
+					// With an extract command, the file the service runs is checked too, whether
+					// extracted or already there; without one it was checked above.
+					if(!string.IsNullOrEmpty(manualICmds.ExtractCommand))
 					{
-						if(!EnvironmentManager.UpdatesSignatureFailed.Contains(update.Id))
-							EnvironmentManager.UpdatesSignatureFailed.Add(update.Id);
-						iReturnCode = 1000;
-						LogUtil.Logger.Error("Package Signature Verification Failed, ID:" + update.Id + "; TrustStatus:" + commandTrustStatus.ToString());
-						NewMetricCollection.Exception(new ExceptionEventTaskParams { ExceptionInfo = "Package Signature Verification Failed, ID:" + update.Id }, "");
-						return false;
+						TrustStatus commandTrustStatus = FileValidator.GetTrustStatus(cmd);
+						if (commandTrustStatus != TrustStatus.Trusted)
+						{
+							if(!EnvironmentManager.UpdatesSignatureFailed.Contains(update.Id))
+								EnvironmentManager.UpdatesSignatureFailed.Add(update.Id);
+							iReturnCode = 1000;
+							LogUtil.Logger.Error("Package Signature Verification Failed, ID:" + update.Id + "; TrustStatus:" + commandTrustStatus.ToString());
+							NewMetricCollection.Exception(new ExceptionEventTaskParams { ExceptionInfo = "Package Signature Verification Failed, ID:" + update.Id }, "");
+							return false;
+						}
 					}
 
 					LogUtil.Logger.Info(string.Format("Update {0} is being install using Windows Service", update.Title));
