@@ -59,9 +59,13 @@ namespace GarneVel.CoreAddin.ContractHandlers.RegContract
                             };
                             return res;
                         }
-                        foreach (var keyChild in key.KeyChildren)
+                        // As the read-back does, write as the logged-on user: the service's own HKCU is not theirs.
+                        using (new ImpersonateHelper())
                         {
-                            RegistryQuery.WriteValue(key.Location, keyChild.Name, keyChild.Value, true, keyChild.Type);
+                            foreach (var keyChild in key.KeyChildren)
+                            {
+                                RegistryQuery.WriteValue(key.Location, keyChild.Name, keyChild.Value, true, keyChild.Type);
+                            }
                         }
                     }
                 }
