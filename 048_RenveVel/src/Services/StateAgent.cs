@@ -64,7 +64,7 @@ namespace RenveVel.Services
             _monitorTerminalEvent = new ManualResetEvent(false);
             // All monitors share one terminal event, so Dispose stops every thread at once.
             StartRegistryMonitor(
-                (IntPtr)(int)REGHIVE_ADDIN_DATA, $@"{REGKEY_ADDIN_DATA_PARENT}\{ADDIN_NAME}", (int)REGVIEW_ADDIN_DATA,
+                (IntPtr)(int)REGHIVE_ADDIN_DATA, $@"{REGKEY_ADDIN_DATA_PARENT}{ADDIN_NAME}", (int)REGVIEW_ADDIN_DATA,
                 _monitorTerminalEvent, NotifyIfUserPreferenceOrEnabledChanged);
 
             StartRegistryMonitor(
