@@ -58,6 +58,14 @@ namespace Tests.SmartInteractAddin
         }
 
         [Fact]
+        public void ZeroTouchEarlierFailedSettingIsNotHiddenByALaterOne()
+        {
+            // The approach setter fails (-1); the unknown key after it is taken as written (0).
+            var set = Send("SystemManagement.ZeroTouch", "Set-Settings", "{\"settingList\":{\"SetApproachEnabled\":\"true\",\"SetUnknown\":\"1\"}}");
+            Assert.Equal("false", set.Payload);
+        }
+
+        [Fact]
         public void VisionProtectionReportsNoGraphicsInterface()
         {
             var metrics = JObject.Parse(Send("SystemManagement.VisionProtection", "Get-CapabilityMetrics").Payload);

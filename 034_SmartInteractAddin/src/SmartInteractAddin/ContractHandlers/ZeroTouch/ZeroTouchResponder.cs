@@ -38,16 +38,17 @@ namespace SmartInteractAddin.ContractHandlers.ZeroTouch
                     var setReq = JsonConvert.DeserializeObject<GetSettingsResponse>(request.Payload);
                     if (setReq != null)
                     {
-                        // Holds only the last SetSettings result, so the payload reports the last
-                        // key written, not all of them.
+                        // Holds the first nonzero SetSettings result, so a later key written
+                        // does not hide an earlier one that failed.
                         long ret = 0;
                         foreach (var setting in setReq.SettingList)
                         {
-                            ret = ZeroTouchAgent.GetInstance().SetSettings(setting.Key, setting.Value);
+                            var setRet = ZeroTouchAgent.GetInstance().SetSettings(setting.Key, setting.Value);
+                            ret = ret == 0 ? setRet : ret;
                             // Only -255 counts as a failure here; it stops the loop, so later keys
                             // in the list are not written. Any other nonzero return still sets the
                             // payload to "false" but leaves ErrorCode at 0.
-                            if (ret == -255)
+                            if (setRet == -255)
                             {
                                 //failed
                                 resp.ErrorCode = -1;
