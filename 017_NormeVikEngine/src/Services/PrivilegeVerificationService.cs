@@ -117,7 +117,7 @@ namespace NormeVik.Engine.Services
 
         /// <summary>
         /// A member counts as a match when its objectSid or its WinNT name equals the user's SID
-        /// string. Enumeration stops at the first match.
+        /// string, or when it is a group that holds the user. Enumeration stops at the first match.
         /// </summary>
         private static bool CheckMember(DirectoryEntry group, (string userName, string userSid) currentUser)
         {
@@ -137,7 +137,7 @@ namespace NormeVik.Engine.Services
                     var isMemberUserName = !string.IsNullOrEmpty(memberSid) && memberSid.Equals(currentUser.userSid, StringComparison.OrdinalIgnoreCase);
                     var isMemberSid = !string.IsNullOrEmpty(memberName) && memberName.Equals(currentUser.userSid, StringComparison.OrdinalIgnoreCase);
 
-                    if (isMemberUserName || isMemberSid)
+                    if (isMemberUserName || isMemberSid || adsMember.SchemaClassName == groupSchemaClassName && CheckMember(adsMember, currentUser))
                     {
                         isMember = true;
                         break;
