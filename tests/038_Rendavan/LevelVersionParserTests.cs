@@ -24,6 +24,7 @@ namespace Tests.Rendavan
         [InlineData("*52WW", "N1ET52WW", true)]
         [InlineData("win10*", "win10.sp1", true)]
         [InlineData("win10*", "win100", false)]
+        [InlineData("1.2.*", "1.3.0", false)]
         public void ParseLevelMatchesWildcards(string pattern, string value, bool expected)
         {
             Assert.Equal(expected, LevelVersionParser.parseLevel(pattern, value));

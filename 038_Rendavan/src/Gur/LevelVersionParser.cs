@@ -107,7 +107,7 @@ namespace Rendavan.Gur
                 {
                     LogUtil.Logger.Info("Level Parser second check!!!");
                     // ends with "."
-                    if (val.StartsWith(pattern_temp.Substring(0, pattern_temp.Length - 2)))
+                    if (val.StartsWith(pattern_temp.Substring(0, pattern_temp.Length - 1)))
                     {
                         result = true;
                     }
