@@ -1153,9 +1153,9 @@ namespace Rendavan.Engine.Process
 
         private static void UpdateXML(string title)
         {
-            // Runs only when the major version is at least 6 and the minor version is at least 2.
+            // Runs only when the OS version is at least 6.2.
             // A missing file is not an error.
-            if (System.Environment.OSVersion.Version.Major >= 6 && System.Environment.OSVersion.Version.Minor >= 2)
+            if (System.Environment.OSVersion.Version >= new Version(6, 2))
             {
                 string strFullFileName = EnvironmentManager.GetAppDataFolder() + @"session\criticalupdates.xml";
 
