@@ -204,6 +204,34 @@ namespace Tests.GarneVel
             }
         }
 
+        // A run that throws (here the AC power check of a reboot-type package, which needs a desktop)
+        // leaves no update details: a package of the task list that the user cancelled still fails the answer.
+        [Fact]
+        public void CancelledPackageIsAnsweredWhenTheRunThrew()
+        {
+            string db = EnvironmentManager.GetAppDataFolder() + @"session\available_updates.json";
+            string kept = File.Exists(db) ? File.ReadAllText(db) : null;
+            var pkg = new Update { Id = "pkg1", Package = new PackageElement { Id = "pkg1", Files = new FilesElement(), Reboot = new RebootElement { Type = RebootType.REBOOT_REQUIRED } } };
+            PluginDataBase.Instance.SavePluginDatabase(new Dictionary<string, Update> { ["pkg1"] = pkg }, null);
+            try
+            {
+                UpateTaskListDataBase.Instance.CreateUpdateTaskListBeforeDownloadAndInstall(new[] { pkg, new Update { Package = new PackageElement { Id = "pkg2" } } }, 0);
+                UpateTaskListDataBase.Instance.ChangeUpdateTaskStatus("pkg2", UpdateTaskStatus.canceled);
+
+                JObject done = Run("Do-DownloadAndInstallUpdates", "{\"UpdateItem\":[{\"PackageID\":\"pkg1\",\"action\":\"DownloadAndInstall\"}]}");
+                Assert.Equal("1", (string)done["Status"]);
+                Assert.Equal("Canceled", (string)done["UpdateResultItem"].Single(i => (string)i["PackageID"] == "pkg2")["actionResult"]);
+            }
+            finally
+            {
+                UpateTaskListDataBase.Instance.SetUpdateTaskStage(UpdateTaskStage.idle);
+                if (kept == null)
+                    File.Delete(db);
+                else
+                    File.WriteAllText(db, kept);
+            }
+        }
+
         [Fact]
         public void ScheduleSetIsTheScheduleRead()
         {

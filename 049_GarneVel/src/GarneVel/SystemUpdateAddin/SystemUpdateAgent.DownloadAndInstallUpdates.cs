@@ -437,7 +437,7 @@ namespace GarneVel.SystemUpdateAddin
                                         // Matches on Update.Id against the status PackageID; only
                                         // the first match is cancelled, and ChangePendingStatus
                                         // runs even when no match is found.
-                                        List<Rendavan.Beans.Update> selectedItems = Enumerable.ToList(Enumerable.Where(installResult.Item1, (Rendavan.Beans.Update u) => u.Id == updateStatusItem.PackageID));
+                                        List<Rendavan.Beans.Update> selectedItems = Enumerable.ToList(Enumerable.Where(installResult.Item1 ?? new Rendavan.Beans.Update[0], (Rendavan.Beans.Update u) => u.Id == updateStatusItem.PackageID));
                                         if (selectedItems != null && selectedItems.Count > 0)
                                         {
                                             Rendavan.Beans.Update selectedItem = selectedItems[0];
