@@ -738,7 +738,8 @@ namespace GarneVel.SystemUpdateAddin
 
                         continueToReboot = true;
                     }
-                    else
+                    // A refused auto update whose dialog asks to be shown again also asks for a notification.
+                    if (!exitCode.Equals((int)Win32DialogResult.UnExpected))
                     {
                         if (triggerType == TriggerType.AutoUpdate && rbRequest.Title == CURRENT_UAP_NAME)
                         {
