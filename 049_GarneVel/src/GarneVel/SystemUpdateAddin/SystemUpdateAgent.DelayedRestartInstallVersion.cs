@@ -202,9 +202,11 @@ namespace GarneVel.SystemUpdateAddin
                     }
 
                     // If the user cancels during the normal updates, nothing else runs: no reboot
-                    // prompt, no defer or later task, and no task-list cleanup.
+                    // prompt, no defer or later task, and no task-list cleanup; the agent is no
+                    // longer busy.
                     if (result == ThreadStatus.Cancel)
                     {
+                        IsCheckingOrInstalling = false;
                         return;
                     }
 
